@@ -1,0 +1,48 @@
+/*
+ * Small extensions for GameObjects, comparable values and case-insensitive ordinal string checks.
+ */
+using UnityEngine;
+using System;
+
+public static class ExtensionMethods
+{
+    //GameObject extensions
+    public static T AddOrGetComponent<T>(this GameObject gameObject) where T : Component
+    {
+        // Returns the existing component when there is one, so a call adds at most one component.
+        var result = gameObject.GetComponent<T>();
+        if (result == null)
+            result = gameObject.AddComponent<T>();
+        return result;
+    }
+
+    public static void AddChild(this GameObject gameObject, GameObject o)
+    {
+        // Setting transform.parent keeps the child's world position.
+        o.transform.parent = gameObject.transform;
+    }
+
+    // Math helpers
+    public static T Clamp<T>(this T val, T min, T max) where T : IComparable<T>
+    {
+        // Expects min to be at or below max. 15.Clamp(0, 10) returns 10, and -3 returns 0.
+        if (val.CompareTo(min) < 0) return min;
+        else if (val.CompareTo(max) > 0) return max;
+        else return val;
+    }
+
+    public static bool EqualsIgnoreCase(this string str, string other)
+    {
+        return str.Equals(other, System.StringComparison.OrdinalIgnoreCase);
+    }
+
+    public static bool ContainsIgnoreCase(this string str, string other)
+    {
+        return str.IndexOf(other, StringComparison.OrdinalIgnoreCase) >= 0;
+    }
+
+    public static bool StartsWithIgnoreCase(this string str, string other)
+    {
+        return str.StartsWith(other, StringComparison.OrdinalIgnoreCase);
+    }
+}

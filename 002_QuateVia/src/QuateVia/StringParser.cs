@@ -1,0 +1,111 @@
+/*
+ * Converts trimmed text to numbers or booleans. Null, empty or whitespace input, and text that
+ * fails with FormatException, return the caller's default; other exceptions pass through.
+ */
+using System;
+using System.Globalization;
+
+namespace QuateVia{
+	namespace stringutils{
+		/// <summary>
+		/// StringParser contains helper methods to convert string variables to different formats.
+		/// Accepts null values and in that case it returns the default value.
+		/// Accepts empty strings and in that case it returns the default value.
+		/// </summary>
+		public class StringParser
+		{
+			public static byte GetByte(string str, byte defaultValue = 0) {
+				if (str == null || str.Trim().Length == 0) {
+					return defaultValue;
+				}
+
+				try {
+					// Out-of-range text such as "300" throws OverflowException, which is not
+					// caught.
+					return byte.Parse(str.Trim());
+				} catch (FormatException) {
+					return defaultValue;
+				}
+			}
+
+			public static int GetInt(string str, int defaultValue = 0) {
+				if (str == null || str.Trim().Length == 0) {
+					return defaultValue;
+				}
+
+				try {
+					// Uses the current culture's number format, unlike the floating-point methods
+					// below.
+					return Convert.ToInt32(str.Trim());
+				} catch (FormatException) {
+					return defaultValue;
+				}
+			}
+
+			public static long GetLong(string str, long defaultValue = 0L) {
+				if (str == null || str.Trim().Length == 0) {
+					return defaultValue;
+				}
+
+				try {
+					return long.Parse(str.Trim());
+				} catch (FormatException) {
+					return defaultValue;
+				}
+			}
+
+			public static double GetDouble(string str, double defaultValue = 0.0) {
+				if (str == null || str.Trim().Length == 0) {
+					return defaultValue;
+				}
+
+				try {
+					// NumberStyles.Any with the invariant culture accepts ',' as a group
+					// separator, so "1,5" parses as 15, not 1.5.
+					return double.Parse(str.Trim(), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat);
+				} catch (FormatException) {
+					return defaultValue;
+				}
+			}
+
+			public static float GetFloat(string str, float defaultValue = 0.0f) {
+				if (str == null || str.Trim().Length == 0) {
+					return defaultValue;
+				}
+
+				try {
+					return float.Parse(str.Trim(), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat);
+				} catch (FormatException) {
+					return defaultValue;
+				}
+			}
+
+			public static bool GetBoolean(string str, bool defaultValue = false) {
+				if (str == null || str.Trim().Length == 0) {
+					return defaultValue;
+				}
+
+				// Accepts only true or false in any letter case; other text throws
+				// FormatException.
+				return Boolean.Parse(str.Trim());
+			}
+
+			public static string[] SplitString(string arrStr) {
+				string[] arr;
+				// Commas split only when one appears after the first character, otherwise spaces
+				// split; repeated spaces leave empty entries, so "a  b" gives three items.
+				if (arrStr.IndexOf(',') > 0) { arr = arrStr.Split(',');
+				} else { arr = arrStr.Split(' ');  }
+
+				for (int i = 0; i < arr.Length; i++)
+				{
+					if (!String.IsNullOrEmpty(arr[i])) {
+						arr[i] = arr[i].Trim();
+					}
+				}
+
+				return arr;
+			}
+		}
+	}
+}

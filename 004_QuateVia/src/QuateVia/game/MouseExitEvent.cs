@@ -1,0 +1,9 @@
+/*
+ * MouseEvent subtype with no added fields; only its type sets it apart.
+ */
+namespace QuateVia.game
+{
+	public class MouseExitEvent : MouseEvent
+	{
+	}
+}

@@ -1,0 +1,9 @@
+/*
+ * Event data that carries only the sender and adds no fields.
+ */
+namespace QuateVia.game
+{
+	public class SetClickableEvent : BaseEvent
+	{
+	}
+}

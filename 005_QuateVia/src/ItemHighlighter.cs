@@ -1,0 +1,8 @@
+/*
+ * Abstract component base with no members of its own.
+ */
+using UnityEngine;
+
+public abstract class ItemHighlighter : MonoBehaviour
+{
+}

@@ -1,0 +1,13 @@
+/*
+ * Declares a component with no fields or methods, so adding it has no effect.
+ */
+using System.Diagnostics;
+
+using GraphoGame.util;
+using QuateVia.sound;
+
+using UnityEngine;
+
+using Stopwatch = System.Diagnostics.Stopwatch;
+
+public class LowPerformanceSimulator : MonoBehaviour { }

@@ -1,0 +1,26 @@
+/*
+ * Forwards a clicked item's trial object to the item-selected event, always with false, and
+ * reports a formed word and its correctness through the trial-selected event.
+ */
+using QuateVia.game;
+using QuateVia.game.debugtools;
+
+namespace QuateVia.ingame
+{
+    public class WordFormingItemBehaviour : BaseItemBehaviour
+    {
+
+        internal override void ItemClicked(BaseEvent e)
+        {
+            BaseTrialObject obj = e.sender.GetComponent<BaseTrialObject>();
+            itemEvents.InvokeItemSelectedEvent(obj, false);
+        }
+
+        internal void WordFormed(string slotString, bool correct)
+        {
+            itemEvents.InvokeTrialSelectedEvent(slotString, correct);
+        }
+
+    }
+
+}

@@ -1,0 +1,17 @@
+/*
+ * A MonoBehaviour whose Start and Update bodies are empty.
+ */
+using GraphoGame.sharing;
+using UnityEngine;
+
+//handles shares from other players & groups that are waiting to be accepted 
+public class PendingShareHandler : MonoBehaviour
+{
+	void Start () 
+	{
+	}
+	
+	void Update () 
+	{
+	}
+}
