@@ -23,5 +23,7 @@ namespace QuateVia
 		[Obsolete("Use GamePlatform.OSX instead!")] OSX_x86_x64 = 11,
 		[Obsolete("Use GamePlatform.OSX instead!")] OSX_Universal = 12,
 		OSX = 13, /// OSX_Universal was renamed to OSX since from Unity 2018.2 onwards it describes the platform being non-Universal
+		EDITOR = 14,
+		STANDALONE = 15,
 	}
 }

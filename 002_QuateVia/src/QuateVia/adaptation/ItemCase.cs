@@ -27,6 +27,23 @@ namespace QuateVia.adaptation
 		/// <summary>
 		/// Automatic - The item case will be selected based on some stats.
 		/// </summary>
-		Automatic
+		Automatic,
+		/// <summary>
+		/// Both cases, upper and lower.
+		/// </summary>
+		Both,
+		Mixed,
+		Combined,
+		Random,
+		/// <summary>
+		/// The letter case setting is off.
+		/// </summary>
+		OFF,
+		// Other spellings callers use.
+		UNDEFINED = Undefined, UNKNOWN = Undefined, None = Undefined, NONE = Undefined,
+		Lower = LowerCase, LOWERCASE = LowerCase, Lowercase = LowerCase,
+		Upper = UpperCase, UPPERCASE = UpperCase, UPPER = UpperCase,
+		AUTO = Automatic,
+		BOTH = Both, ALL = Both, ANY = Both
 	}
 }

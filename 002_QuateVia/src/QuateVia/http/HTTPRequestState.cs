@@ -17,6 +17,7 @@ namespace QuateVia.http
 		ConnectedSSL,
 		Writing,
 		Reading,
-		Done
+		Done,
+		Finished = Done
 	}
 }

@@ -20,5 +20,13 @@ namespace QuateVia.game.Logging {
 		/// Section-wise analysis
 		/// </summary>
 		PhonologyTest = 3,
+		/// <summary>
+		/// No analysis of the session.
+		/// </summary>
+		NONE = 4,
+		CSI_AUTO_STOPPING = 5,
+		CONTINUOUS_ASK = 6,
+		KT_AUTO_STOPPING = 7,
+		Assesment = 8,
 	}
 }
