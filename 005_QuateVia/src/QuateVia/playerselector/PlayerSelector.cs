@@ -401,7 +401,7 @@ namespace QuateVia.playerselector {
 
 							UnableToLoadPlayerProfilesFromServer = false;
 
-							if (groupsResult == ZalnenorStatusCode.OK) {
+							if (groupsResult == GraphoStatusCode.OK) {
 								// Bit 0 of the status byte turns on the incoming-share
 								// notification.
 								if ((statusByte & 1) != 0)
@@ -451,14 +451,14 @@ namespace QuateVia.playerselector {
 		/// Only NoServerConnection keeps retrying; other failures end the fetch and leave
 		/// loadingStatus at FailedFromServer.
 		/// </summary>
-		private void HandleGroupFetchError(User user, ZalnenorStatusCode groupsResult, int tryCount)
+		private void HandleGroupFetchError(User user, GraphoStatusCode groupsResult, int tryCount)
 		{
-			if (groupsResult == ZalnenorStatusCode.NoServerConnection) {
+			if (groupsResult == GraphoStatusCode.NoServerConnection) {
 				Debug.Log("No server connection");
 
 				RetryUpdatePlayerGroupsFromServer(user, tryCount);
 			}
-			else if (groupsResult == ZalnenorStatusCode.InvalidRefreshToken) {
+			else if (groupsResult == GraphoStatusCode.InvalidRefreshToken) {
 				Debug.Log("Invalid refresh token, logging out");
 
 				Ekapeli.EkapeliInstance.ActivateModule(SceneName.LogInModule, false);
@@ -549,14 +549,14 @@ namespace QuateVia.playerselector {
 			if (AuthServer.ConnectionAvailable && GameServer.ConnectionAvailable) {
 
 				GameServer.Instance.QueueNetworkCall(delegate () {
-					GameServer.Instance.UpdatePlayerProfiles(playersToUpdate, delegate (ZalnenorStatusCode result, List<Player> updatedPlayers) {
+					GameServer.Instance.UpdatePlayerProfiles(playersToUpdate, delegate (GraphoStatusCode result, List<Player> updatedPlayers) {
 						// Unity's overloaded equality makes a destroyed component compare equal to
 						// null, which stops a late callback here.
 						if (this == null) {
 							// This object has already been destroyed since the operation has succeeded on a previous attempt
 							return;
 						}
-						if (result == ZalnenorStatusCode.OK) {
+						if (result == GraphoStatusCode.OK) {
 							loadingStatus = LoadingStatus.Loaded;
 							// The rebuild keeps existing elements in their places because
 							// positions are not forced.
@@ -564,7 +564,7 @@ namespace QuateVia.playerselector {
 							ShowNewPlayerHint();
 
 						}
-						else if (result == ZalnenorStatusCode.InvalidRefreshToken) {
+						else if (result == GraphoStatusCode.InvalidRefreshToken) {
 							Debug.Log("Invalid refresh token, logging out");
 
 							Ekapeli.EkapeliInstance.ActivateModule(SceneName.LogInModule, false);
@@ -572,7 +572,7 @@ namespace QuateVia.playerselector {
 						else {
 							// Only a missing connection starts another attempt; other errors store
 							// their text and end the update.
-							if (result == ZalnenorStatusCode.NoServerConnection) {
+							if (result == GraphoStatusCode.NoServerConnection) {
 								loadingStatus = LoadingStatus.FailedFromServer;
 								StartCoroutine(UpdatePlayerProfilesFromServerRoutine(playersToUpdate, tryCount + 1));
 								UnableToLoadPlayerProfilesFromServer = true;
@@ -656,9 +656,9 @@ namespace QuateVia.playerselector {
 		/// On OK the registered player's local data is reloaded and sent to the server; any other
 		/// result is ignored.
 		/// </summary>
-		void AutoRegisterLocalPlayerCallback(ZalnenorStatusCode result, Player player, long oldID, long newPlayerID)
+		void AutoRegisterLocalPlayerCallback(GraphoStatusCode result, Player player, long oldID, long newPlayerID)
 		{
-			if (result == ZalnenorStatusCode.OK) {
+			if (result == GraphoStatusCode.OK) {
 				
 				player.LoadLocalData();
 
@@ -2137,7 +2137,7 @@ namespace QuateVia.playerselector {
 								LogServer.Instance.QueueNetworkCall(() => {
 									try {
 										LogServer.Instance.SendLogs(UserHandler.Instance.CurrentUser, player, (result, b, c) => {
-											if (result != ZalnenorStatusCode.OK) {
+											if (result != GraphoStatusCode.OK) {
 												serverErrorText = result.ToString();
 											}
 										}, true);
@@ -2287,7 +2287,7 @@ namespace QuateVia.playerselector {
 			PlayerHandler.RegisterNewPlayer(playerData, new List<long>(), RegisterCheatPlayerCallback);
 		}
 
-		public void RegisterCheatPlayerCallback( ZalnenorStatusCode result, Player player, long oldPlayerID, long newPlayerID ) {
+		public void RegisterCheatPlayerCallback( GraphoStatusCode result, Player player, long oldPlayerID, long newPlayerID ) {
 			// Gender is picked with even odds and copied into the avatar settings.
 			player.gender = Gender.boy;
 			if (UnityEngine.Random.Range(0, 2) == 0)

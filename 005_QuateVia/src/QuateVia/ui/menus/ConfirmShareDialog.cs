@@ -73,9 +73,9 @@ namespace QuateVia.ui.menus
             });
         }
 
-        private void ConfirmShareCallback(ZalnenorStatusCode result, bool accepted) {
+        private void ConfirmShareCallback(GraphoStatusCode result, bool accepted) {
             ProgressDialogUI.CloseProgressDialog();
-            if (result == ZalnenorStatusCode.Success) {
+            if (result == GraphoStatusCode.Success) {
                 if (ownerDialog) {
                     wasAccepted = true;
                 } else {

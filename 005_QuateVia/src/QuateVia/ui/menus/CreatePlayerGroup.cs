@@ -118,10 +118,10 @@ namespace QuateVia.ui.menus
             }
         }
 
-        private void RenameCallback(ZalnenorStatusCode result, PlayerGroup group) {
+        private void RenameCallback(GraphoStatusCode result, PlayerGroup group) {
             ProgressDialogUI.CloseProgressDialog();
             switch (result) {
-                case ZalnenorStatusCode.Success:
+                case GraphoStatusCode.Success:
                     Debug.Log("Player group " + group.groupName + " renamed");
                     MenuManager.Instance.BackToPreviousMenu();
 
@@ -131,7 +131,7 @@ namespace QuateVia.ui.menus
                     OnGroupUpdated = null;
                     break;
 
-                case ZalnenorStatusCode.ERR_INVALID_NAME:
+                case GraphoStatusCode.ERR_INVALID_NAME:
                     MenuManager.Instance.ShowErrorDialog(Language.Get("playerGroups_error"), Language.Get("playerGroups_errorInvalidName"));
                     Debug.LogError("Invalid group name");
                     nameField.text = previousGroupName;
@@ -144,10 +144,10 @@ namespace QuateVia.ui.menus
             }
         }
 
-        private void AddCallback(ZalnenorStatusCode result, string groupName, long groupID) {
+        private void AddCallback(GraphoStatusCode result, string groupName, long groupID) {
             ProgressDialogUI.CloseProgressDialog();
             switch (result) {
-                case ZalnenorStatusCode.Success:
+                case GraphoStatusCode.Success:
                     Debug.Log("Player group " + groupName + " created");
                     MenuManager.Instance.BackToPreviousMenu();
 
@@ -157,7 +157,7 @@ namespace QuateVia.ui.menus
                     OnGroupUpdated = null;
                     break;
 
-                case ZalnenorStatusCode.ERR_INVALID_NAME:
+                case GraphoStatusCode.ERR_INVALID_NAME:
                     MenuManager.Instance.ShowErrorDialog(Language.Get("playerGroups_error"), Language.Get("playerGroups_errorInvalidName"));
                     Debug.LogError("Invalid group name");
                     nameField.text = "";

@@ -52,12 +52,12 @@ namespace QuateVia.ui.menus
         }
 
 
-        private void PendingShareCallback(ZalnenorStatusCode result, List<PendingShare> share) {
+        private void PendingShareCallback(GraphoStatusCode result, List<PendingShare> share) {
             ProgressDialogUI.CloseProgressDialog();
-            if (result == ZalnenorStatusCode.Success && share.Count == 1) {
+            if (result == GraphoStatusCode.Success && share.Count == 1) {
                 codeField.text = string.Empty;
                 ConfirmShare(share[0]);
-            } else if (result == ZalnenorStatusCode.ERR_NO_RELATIONSHIP) {
+            } else if (result == GraphoStatusCode.ERR_NO_RELATIONSHIP) {
                 Debug.Log("Failed to retrieve the share " + enteredCode + " from the server: " + result);
                 MenuManager.Instance.ShowErrorDialog(Language.Get("playerGroups_error"), Language.Get("sharing_failedToGetShare"));
             } else {

@@ -63,10 +63,10 @@ namespace QuateVia.ui.menus
             }
         }
 
-        private void ListSharesCallback(ZalnenorStatusCode result, List<PendingShare> shares) {
+        private void ListSharesCallback(GraphoStatusCode result, List<PendingShare> shares) {
             ProgressDialogUI.CloseProgressDialog();
             doneButton.interactable = true;
-            if (result == ZalnenorStatusCode.Success) {
+            if (result == GraphoStatusCode.Success) {
                 print("List shares: " + result + ", " + shares.Count + " shares");
                 PopulateShares(shares);
             } else {
