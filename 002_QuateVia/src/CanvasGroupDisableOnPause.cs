@@ -2,7 +2,7 @@
  * Makes the CanvasGroup on this GameObject non-interactive and non-blocking while the game is
  * paused, and restores both on unpause.
  */
-using ZalnenorGame;
+using QuateVia;
 using UnityEngine;
 
 [System.Obsolete("Should probably use DisableUI instead")]

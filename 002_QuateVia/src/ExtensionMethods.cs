@@ -45,4 +45,10 @@ public static class ExtensionMethods
     {
         return str.StartsWith(other, StringComparison.OrdinalIgnoreCase);
     }
+
+    // The UTF-16 code units of the string in hex, e.g. "a\u0308" gives "0061 0308".
+    public static string ToHexString(this string str)
+    {
+        return string.Join(" ", Array.ConvertAll(str.ToCharArray(), c => ((int) c).ToString("X4")));
+    }
 }

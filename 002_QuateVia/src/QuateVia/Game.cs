@@ -246,6 +246,13 @@ namespace QuateVia {
 			return false;
 		}
 
+		/// <summary>
+		/// The module component of type T in the loaded scenes, or null when there is none.
+		/// </summary>
+		public static T FindModule<T>() where T : Component {
+			return FindObjectOfType<T>();
+		}
+
 		public static bool Exited {
 			get {
 				return gameState == GameState.EXITED;

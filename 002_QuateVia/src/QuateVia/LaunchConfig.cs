@@ -12,7 +12,6 @@ using System.Globalization;
 using UnityEngine;
 using UnityEngine.Networking;
 using QuateVia.files;
-using QuateVia.logging.events;
 
 namespace QuateVia
 {

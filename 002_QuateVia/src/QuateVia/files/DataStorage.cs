@@ -7,8 +7,6 @@
  * roots and never create folders. They throw IOException when the root they need was never set.
  */
 using QuateVia;
-using QuateVia.logging;
-using STA.FileSystem;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,0 +1,20 @@
+/*
+ * One file of an update file list: where to download it, its size in bytes (0 when not known; the
+ * downloaders fill it in from the server) and its checksum.
+ */
+namespace QuateVia.updater
+{
+	public class FileListEntry
+	{
+		public string fileURI;
+		public long fileSize;
+		public string fileCheckSum;
+
+		public FileListEntry(string fileURI, long fileSize, string fileCheckSum)
+		{
+			this.fileURI = fileURI;
+			this.fileSize = fileSize;
+			this.fileCheckSum = fileCheckSum;
+		}
+	}
+}
