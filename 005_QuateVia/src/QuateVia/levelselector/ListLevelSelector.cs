@@ -241,7 +241,7 @@ namespace QuateVia.levelselector {
 		public override bool ExitModule() {
 			// Goes back to the player selector when players and levels are chosen together.
 			// Otherwise it restarts the level selector. It always reports the exit as handled.
-			if (QuateVia.game.GameSettings.levelSelection.levelSelector == levelselector.LevelSelectorType.PlayersAndLevels) {
+			if (QuateVia.game.GameSettings.levelSelection.levelSelector == game.LevelSelectorType.PlayersAndLevels) {
 				QuateVia.playerselector.PlayerSelector.StartPlayerSelector();
 			}
 			else {
@@ -252,7 +252,7 @@ namespace QuateVia.levelselector {
 		}
 
 		protected internal override void ProcessLevelCheat() {
-			if (QuateVia.game.GameSettings.levelSelection.levelSelector == levelselector.LevelSelectorType.PlayersAndLevels) {
+			if (QuateVia.game.GameSettings.levelSelection.levelSelector == game.LevelSelectorType.PlayersAndLevels) {
 				QuateVia.playerselector.PlayerSelector.StartPlayerSelector();
 			}
 		}
