@@ -3,7 +3,7 @@
  * count, played levels and a last-changed time, and turns all of it into protobuf bytes and back.
  * Most mutations end in Changed, which passes the importance on to the base class and stamps
  * lastPlayedTimeStamp with the current UTC time. Serialize writes each dictionary entry as a type
- * byte plus the bytes from GraphoSerializer, and Deserialize reads them back the same way.
+ * byte plus the bytes from ZalnenorSerializer, and Deserialize reads them back the same way.
  * LoadFromFile and SaveToDisk move those bytes to and from the player's file. All of that file
  * access goes through one static lock.
  */
@@ -14,6 +14,7 @@ using System.Threading;
 using QuateVia.adaptation;
 using QuateVia.files;
 using QuateVia.GraphoTools.serialization;
+using QuateVia.ZalnenorTools.serialization;
 using QuateVia.Protobuf.Player;
 using QuateVia.game;
 using Graphogame.levels;
@@ -102,7 +103,7 @@ public class PlayerProgress : ChangeablePlayerData, IGraphoSerializable {
         using (MemoryStream stream = new MemoryStream(data.bytes, 0, data.bytes.Length)) {
             using (var reader = new BinaryReader(stream)) {
                 try {
-                    object obj = GraphoSerializer.Read(reader, (DataType)data.dataType);
+                    object obj = ZalnenorSerializer.Read(reader, (DataType)data.dataType);
                     if (obj != null) {
                         progressData[(ProgressID)data.progressID] = obj;
                     }
@@ -146,7 +147,7 @@ public class PlayerProgress : ChangeablePlayerData, IGraphoSerializable {
                         DataType dataType = obj.GetDataType();
                         item.dataType = (byte)dataType;
 
-                        GraphoSerializer.Write(writer, dataType, obj);
+                        ZalnenorSerializer.Write(writer, dataType, obj);
                     } catch (Exception e) {
                         Debug.LogError("Failed to serialize " + key);
                         Debug.LogException(e);

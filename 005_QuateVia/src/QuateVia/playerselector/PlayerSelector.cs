@@ -683,7 +683,7 @@ namespace QuateVia.playerselector {
 
 			// Assigned here and cleared in OnDestroy, so the firewall warning only appears while
 			// this screen exists.
-			ZalnenorServerConnection.onSuspectedFirewallBlock = ShowSuspectedFirewallWarning;
+			GraphoServerConnection.onSuspectedFirewallBlock = ShowSuspectedFirewallWarning;
 
 			Game.Instance.PauseEvent += OnPaused;
 		}
@@ -725,7 +725,7 @@ namespace QuateVia.playerselector {
 
 			MenuManager.Instance.OnTakeFeedbackScreenshot -= OnTakeFeedbackScreenshot;
 
-			ZalnenorServerConnection.onSuspectedFirewallBlock = null;
+			GraphoServerConnection.onSuspectedFirewallBlock = null;
 		}
 
 		/// <summary>

@@ -9,6 +9,7 @@ using QuateVia.adventuremap.serialization;
 using QuateVia.Analysis;
 using QuateVia.avatar;
 using QuateVia.files;
+using QuateVia.GraphoTools.serialization;
 using QuateVia.levelselector.map;
 using QuateVia.player;
 using QuateVia.player.alerts;
@@ -26,33 +27,33 @@ namespace QuateVia.ZalnenorTools.serialization
         /// Get the class type of a serializable Zalnenor object.
         /// </summary>
         /// <exception cref="System.NotImplementedException"></exception>
-        public static System.Type GetSerializableType(ZalnenorSerializableID id)
+        public static System.Type GetSerializableType(GraphoSerializableID id)
         {
             switch (id)
             {
-                case ZalnenorSerializableID.ShopInventoryProgress:
+                case GraphoSerializableID.ShopInventoryProgress:
                     return null;
-                case ZalnenorSerializableID.PlayerInventory:
+                case GraphoSerializableID.PlayerInventory:
                     return typeof(PlayerInventory);
-                case ZalnenorSerializableID.Player:
+                case GraphoSerializableID.Player:
                     return typeof(Player);
-                case ZalnenorSerializableID.PlayerProgress:
+                case GraphoSerializableID.PlayerProgress:
                     return typeof(PlayerProgress);
-                case ZalnenorSerializableID.PlayedLevels:
+                case GraphoSerializableID.PlayedLevels:
                     return typeof(PlayedLevels);
-                case ZalnenorSerializableID.AnalysisData:
+                case GraphoSerializableID.AnalysisData:
                     return typeof(AnalysisData);
-                case ZalnenorSerializableID.AvatarSettings:
+                case GraphoSerializableID.AvatarSettings:
                     return typeof(PlayerAvatarSettings);
-                case ZalnenorSerializableID.StickerBook:
+                case GraphoSerializableID.StickerBook:
                     return typeof(StickerBook);
-                case ZalnenorSerializableID.PlayerGroup:
+                case GraphoSerializableID.PlayerGroup:
                     return typeof(PlayerGroup);
-                case ZalnenorSerializableID.PlayerProgressOverview:
+                case GraphoSerializableID.PlayerProgressOverview:
                     return typeof(ProgressOverview);
-                case ZalnenorSerializableID.PlayerAlerts:
+                case GraphoSerializableID.PlayerAlerts:
                     return typeof(PlayerAlerts);
-                case ZalnenorSerializableID.AdventureState:
+                case GraphoSerializableID.AdventureState:
                     return typeof(AdventureState);
                 default:
                     throw new System.NotImplementedException(id + " not implemented");
@@ -377,7 +378,7 @@ namespace QuateVia.ZalnenorTools.serialization
 
                         if (length > 0)
                         {
-                            ZalnenorSerializableID id = (ZalnenorSerializableID)reader.ReadByte();
+                            GraphoSerializableID id = (GraphoSerializableID)reader.ReadByte();
                             byte[] bytes = reader.ReadBytes(length);
                             System.Type type = GetSerializableType(id);
                             if (type == null)
@@ -386,7 +387,7 @@ namespace QuateVia.ZalnenorTools.serialization
                                 Debug.Log("Read obsolete serialized data, skipping..");
                                 return null;
                             }
-                            var serializable = (IZalnenorSerializable)Activator.CreateInstance(type);
+                            var serializable = (IGraphoSerializable)Activator.CreateInstance(type);
                             serializable.Deserialize(bytes);
                             value = serializable;
                         }
@@ -495,7 +496,7 @@ namespace QuateVia.ZalnenorTools.serialization
 					break;
                 case DataType.ZALNENOR_SERIALIZABLE:
                     {
-                        var serializable = (IZalnenorSerializable)val;
+                        var serializable = (IGraphoSerializable)val;
                         byte[] bytes = serializable.Serialize();
                         int length = 0; //Default length 0
 
@@ -506,7 +507,7 @@ namespace QuateVia.ZalnenorTools.serialization
 
                         if (length > 0)
                         {
-                            ZalnenorSerializableID id = serializable.GetSerializableID();
+                            GraphoSerializableID id = serializable.GetSerializableID();
                             writer.Write((byte) id);
                             writer.Write(bytes);
                         }

@@ -9,6 +9,7 @@
  * CreateInstanceForTesting must run before Instance returns anything.
  */
 using QuateVia.GraphoTools.serialization;
+using QuateVia.ZalnenorTools.serialization;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.player;
@@ -730,7 +731,7 @@ namespace QuateVia.adventuremap.serialization
         {
             // The binary blob doesn't include the override, so the override is written to its own
             // setting, one that doesn't trigger a server save.
-            byte[] data = GraphoSerializer.Serialize(this);
+            byte[] data = ZalnenorSerializer.Serialize(this);
             PlayerHandler.CurrentPlayer.progress
                 .SetSetting(ProgressID.AdventureCurrentMapOverride, this.CurrentMapOverride, DataChangeImportance.DoesNotTriggerSaveToServer);
             PlayerHandler.CurrentPlayer.progress
@@ -754,7 +755,7 @@ namespace QuateVia.adventuremap.serialization
                 _instance = new AdventureState();
                 return;
             }
-            _instance = GraphoSerializer.Deserialize<AdventureState>(data);
+            _instance = ZalnenorSerializer.Deserialize<AdventureState>(data);
             _instance.CurrentMapOverride = PlayerHandler.CurrentPlayer.progress
                 .GetSetting(ProgressID.AdventureCurrentMapOverride, (string)null);
             ErrorLog.LogWithoutConsole("Adventure state loaded.");

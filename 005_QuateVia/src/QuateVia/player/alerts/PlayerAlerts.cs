@@ -2,12 +2,13 @@
  * Keeps a player's active alerts by name and stores them as a versioned binary blob inside the
  * progress overview. Processors replace or remove entries through SetAlert and RemoveAlert, and
  * display code reads them through the query methods and GetAlertTooltip. SerializeTo hands the
- * object to GraphoSerializer and saves the bytes under one key. DeserializeFrom reverses that and
+ * object to ZalnenorSerializer and saves the bytes under one key. DeserializeFrom reverses that and
  * falls back to an empty set when data is missing or unreadable. Serialize and Deserialize define
  * the byte layout, with each alert writing its own body after a type byte.
  */
 using System.Collections.Generic;
 using QuateVia.GraphoTools.serialization;
+using QuateVia.ZalnenorTools.serialization;
 using UnityEngine;
 
 namespace QuateVia.player.alerts
@@ -141,7 +142,7 @@ namespace QuateVia.player.alerts
 
         public void SerializeTo(ProgressOverview progress)
         {
-            byte[] data = GraphoSerializer.Serialize(this);
+            byte[] data = ZalnenorSerializer.Serialize(this);
             progress.SetVaryingData(KEY_ALERTS, data);
         }
 
@@ -158,7 +159,7 @@ namespace QuateVia.player.alerts
                     byte[] data = progress.GetVaryingData(KEY_ALERTS);
                     if (data != null)
                     {
-                        return GraphoSerializer.Deserialize<PlayerAlerts>(data);
+                        return ZalnenorSerializer.Deserialize<PlayerAlerts>(data);
                     }
                 }
             }

@@ -14,12 +14,13 @@ using QuateVia.connection;
 using QuateVia.files;
 using QuateVia.user;
 using QuateVia.GraphoTools.serialization;
+using QuateVia.ZalnenorTools.serialization;
 using UnityEngine;
 
 namespace Assets.shared.Script.user {
     /// <summary>
     /// Class UserSettings. Contains settings that are speciphic to users. The setting data is being saved localy and on the server 
-    /// as a serialized byte array. Settings can contain all types that can be serialized by GraphoSerializer.
+    /// as a serialized byte array. Settings can contain all types that can be serialized by ZalnenorSerializer.
     /// Settings are defined by setting ID i.e the defined UserSetting enum values.
     /// </summary>
     public class UserSettings {
@@ -183,7 +184,7 @@ namespace Assets.shared.Script.user {
         private UserSettingsInternal currentSettings;
         /// <summary>
         /// Layout: the format byte, an Int32 changeCount, an Int32 entry count, then for each entry
-        /// an Int16 ID, a DataType byte and the value as GraphoSerializer writes that type.
+        /// an Int16 ID, a DataType byte and the value as ZalnenorSerializer writes that type.
         /// DeSerialize reads in the same order.
         /// </summary>
         private byte[] Serialize() {
@@ -197,7 +198,7 @@ namespace Assets.shared.Script.user {
                         var val = pair.Value;
                         DataType dataType = val.GetDataType();
                         writer.Write((byte)dataType);
-                        GraphoSerializer.Write(writer, dataType, val);
+                        ZalnenorSerializer.Write(writer, dataType, val);
                     }
                 }
                 return memoryStream.ToArray();
@@ -220,7 +221,7 @@ namespace Assets.shared.Script.user {
                         for (int i = 0; i < cnt; i++) {
                             var id = reader.ReadInt16();
                             var dataType = (DataType)reader.ReadByte();
-                            var val = GraphoSerializer.Read(reader, dataType);
+                            var val = ZalnenorSerializer.Read(reader, dataType);
                             s.settings[id] = val;
                         }
                         return s;
