@@ -1,0 +1,151 @@
+// Stand-in for Unity's UnityEngine.Resources and ResourceRequest: reads from a "Resources" folder under Application.DataRoot
+// and from the folders listed in UNITY_STANDIN_RESOURCES; text files become TextAssets, other known files blank placeholders, else null.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public class ResourceRequest : AsyncOperation
+    {
+        internal Object m_Asset;
+        public Object asset => m_Asset;
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
+        static readonly string[] s_TextExt = { ".txt", ".bytes", ".xml", ".json", ".csv", ".html", ".htm", ".yaml", ".fnt" };
+        static readonly string[] s_ImageExt = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".gif", ".bmp", ".tif", ".exr" };
+        static readonly string[] s_AudioExt = { ".wav", ".mp3", ".ogg", ".aif", ".aiff" };
+
+        static IEnumerable<string> Roots()
+        {
+            yield return Path.Combine(Application.DataRoot, "Resources");
+            string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
+            if (string.IsNullOrEmpty(extra)) yield break;
+            foreach (string p in extra.Split(Path.PathSeparator))
+                if (p.Length > 0) yield return p;
+        }
+
+        static IEnumerable<string> FilesFor(string path)
+        {
+            path = path.Replace('\\', '/').Trim('/');
+            string dirPart = Path.GetDirectoryName(path) ?? "", namePart = Path.GetFileName(path);
+            foreach (string root in Roots())
+            {
+                string dir = Path.Combine(root, dirPart);
+                if (!Directory.Exists(dir)) continue;
+                foreach (string f in Directory.GetFiles(dir))
+                    if (Path.GetFileNameWithoutExtension(f) == namePart && !f.EndsWith(".meta")) yield return f;
+            }
+        }
+
+        static bool Has(string[] list, string ext) => Array.IndexOf(list, ext) >= 0;
+
+        // Makes the asset of a file, as the requested type; null where the file can't be that type.
+        static Object Make(string file, Type type)
+        {
+            string ext = Path.GetExtension(file).ToLowerInvariant();
+            string name = Path.GetFileNameWithoutExtension(file);
+            Object o = null;
+            if (Has(s_TextExt, ext))
+            {
+                if (type.IsAssignableFrom(typeof(TextAsset))) o = new TextAsset(File.ReadAllBytes(file));
+            }
+            else if (Has(s_ImageExt, ext))
+            {
+                Texture2D tex = Texture2D.Placeholder(file);
+                if (type == typeof(Sprite)) o = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+                else if (type.IsAssignableFrom(typeof(Texture2D))) o = tex;
+            }
+            else if (Has(s_AudioExt, ext))
+            {
+                if (type.IsAssignableFrom(typeof(AudioClip))) o = AudioClip.Placeholder(file);
+            }
+            else if (ext == ".prefab")
+            {
+                if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(name, true);
+                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                    o = new GameObject(name, true).AddComponent(type);
+            }
+            else if (type != typeof(Object) && typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type))
+            {
+                o = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+            }
+            if (o != null) o.name = name;
+            return o;
+        }
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (path == null) return null;
+            string key = path.Replace('\\', '/').Trim('/') + "|" + systemTypeInstance.FullName;
+            lock (s_Cache)
+            {
+                if (s_Cache.TryGetValue(key, out Object cached) && cached) return cached;
+                foreach (string file in FilesFor(path))
+                {
+                    Object o = Make(file, systemTypeInstance);
+                    if (o != null) { s_Cache[key] = o; return o; }
+                }
+            }
+            return null;
+        }
+
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            var l = new List<T>();
+            foreach (Object o in LoadAll(path, typeof(T))) l.Add((T)o);
+            return l.ToArray();
+        }
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            var l = new List<Object>();
+            string rel = (path ?? "").Replace('\\', '/').Trim('/');
+            foreach (string root in Roots())
+            {
+                string dir = Path.Combine(root, rel);
+                if (!Directory.Exists(dir)) continue;
+                foreach (string f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                {
+                    if (f.EndsWith(".meta")) continue;
+                    string inner = Path.GetRelativePath(root, f).Replace('\\', '/');
+                    inner = inner.Substring(0, inner.Length - Path.GetExtension(inner).Length);
+                    Object o = Load(inner, systemTypeInstance);
+                    if (o != null && !l.Contains(o)) l.Add(o);
+                }
+            }
+            return l.ToArray();
+        }
+
+        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            var req = new ResourceRequest();
+            EngineLoop.OnNextFrame(() => { req.m_Asset = Load(path, type); req.Complete(); });
+            return req;
+        }
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+            if (assetToUnload is GameObject || assetToUnload is Component)
+                throw new ArgumentException("UnloadAsset may only be used on individual assets and can not be used on GameObject's / Components / AssetBundles or GameManagers");
+            lock (s_Cache)
+                foreach (var kv in new List<KeyValuePair<string, Object>>(s_Cache))
+                    if (ReferenceEquals(kv.Value, assetToUnload)) s_Cache.Remove(kv.Key);
+        }
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var op = new AsyncOperation();
+            op.Complete();
+            return op;
+        }
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>(true);
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.FindObjectsOfType(type, true);
+    }
+}

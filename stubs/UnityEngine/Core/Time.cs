@@ -1,0 +1,52 @@
+// Stand-in for Unity's UnityEngine.Time: the clock of EngineLoop, advancing a fixed frame step scaled by timeScale.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        internal static float s_Time, s_UnscaledTime, s_DeltaTime, s_UnscaledDeltaTime, s_LevelLoadTime, s_FixedTime;
+        internal static int s_FrameCount;
+        static float s_TimeScale = 1f;
+
+        public static float time => s_Time;
+        public static float deltaTime => s_DeltaTime;
+        public static float smoothDeltaTime => s_DeltaTime;
+        public static float unscaledTime => s_UnscaledTime;
+        public static float unscaledDeltaTime => s_UnscaledDeltaTime;
+        public static float fixedTime => s_FixedTime;
+        public static float fixedUnscaledTime => s_UnscaledTime;
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
+        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float timeScale
+        {
+            get => s_TimeScale;
+            set { if (value < 0f) Debug.LogError("Time.timeScale can't be negative"); else s_TimeScale = value; }
+        }
+        public static int frameCount => s_FrameCount;
+        public static int renderedFrameCount => s_FrameCount;
+        public static float realtimeSinceStartup => s_UnscaledTime;
+        public static double realtimeSinceStartupAsDouble => s_UnscaledTime;
+        public static double timeAsDouble => s_Time;
+        public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
+        public static float captureDeltaTime { get; set; }
+        public static int captureFramerate { get; set; }
+        public static bool inFixedTimeStep => false;
+
+        internal static void Advance(float frameSeconds)
+        {
+            s_FrameCount++;
+            s_UnscaledDeltaTime = frameSeconds;
+            s_DeltaTime = frameSeconds * s_TimeScale;
+            s_UnscaledTime += frameSeconds;
+            s_Time += s_DeltaTime;
+            s_FixedTime = s_Time;
+        }
+        internal static void ResetClock()
+        {
+            s_Time = s_UnscaledTime = s_DeltaTime = s_UnscaledDeltaTime = s_LevelLoadTime = s_FixedTime = 0f;
+            s_FrameCount = 0;
+            s_TimeScale = 1f;
+            fixedDeltaTime = 0.02f;
+        }
+    }
+}
