@@ -29,7 +29,7 @@ public sealed partial class SaveDataSerializer : TypeModel
     long userId = protoUser.userID;
     // A field header is the tag (field << 3) | wire type, so a user id of 5 becomes the bytes 0x08
     // 0x05.
-    ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
     ProtoWriter.WriteInt64(userId, writer);
     string userName = protoUser.userName;
     if (userName != null)
@@ -50,7 +50,7 @@ public sealed partial class SaveDataSerializer : TypeModel
       ProtoWriter.WriteString(refreshToken, writer);
     }
     byte userType = protoUser.userType;
-    ProtoWriter.WriteFieldHeader(5, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(5, WireType.Variant, writer);
     ProtoWriter.WriteByte(userType, writer);
     // Each id is written unpacked, as its own varint with a repeated field-6 header. An empty list
     // writes nothing and reads back as no change.
@@ -59,7 +59,7 @@ public sealed partial class SaveDataSerializer : TypeModel
     {
       foreach (long num6 in playerIds)
       {
-        ProtoWriter.WriteFieldHeader(6, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(6, WireType.Variant, writer);
         ProtoWriter.WriteInt64(num6, writer);
       }
     }
@@ -68,12 +68,12 @@ public sealed partial class SaveDataSerializer : TypeModel
     {
       foreach (long num6 in gameIds)
       {
-        ProtoWriter.WriteFieldHeader(7, WireType.Varint, writer);
+        ProtoWriter.WriteFieldHeader(7, WireType.Variant, writer);
         ProtoWriter.WriteInt64(num6, writer);
       }
     }
     long timeStamp = protoUser.timeStamp;
-    ProtoWriter.WriteFieldHeader(8, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(8, WireType.Variant, writer);
     ProtoWriter.WriteInt64(timeStamp, writer);
     List<string> playerGroupNames = protoUser.playerGroupNames;
     if (playerGroupNames != null)
@@ -101,7 +101,7 @@ public sealed partial class SaveDataSerializer : TypeModel
     long currentPlayerGroupId = protoUser.currentPlayerGroupID;
     if (currentPlayerGroupId != 0L)
     {
-      ProtoWriter.WriteFieldHeader(12, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(12, WireType.Variant, writer);
       ProtoWriter.WriteInt64(currentPlayerGroupId, writer);
     }
     List<ProtoPlayerGroupRights> groupUserRights = protoUser.playerGroupRights;
@@ -121,7 +121,7 @@ public sealed partial class SaveDataSerializer : TypeModel
     long defaultGroupId = protoUser.defaultGroupID;
     if (defaultGroupId != 0L)
     {
-      ProtoWriter.WriteFieldHeader(14, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(14, WireType.Variant, writer);
       ProtoWriter.WriteInt64(defaultGroupId, writer);
     }
     // The early return only skips a zero archived group id. Because this is the last field,
@@ -129,7 +129,7 @@ public sealed partial class SaveDataSerializer : TypeModel
     long archivedGroupId = protoUser.archivedGroupID;
     if (archivedGroupId == 0L)
       return;
-    ProtoWriter.WriteFieldHeader(15, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(15, WireType.Variant, writer);
     ProtoWriter.WriteInt64(archivedGroupId, writer);
   }
 
@@ -228,7 +228,7 @@ public sealed partial class SaveDataSerializer : TypeModel
           else
           {
             SubItemToken token = ProtoReader.StartSubItem(reader);
-            while (ProtoReader.HasSubValue(WireType.Varint, reader))
+            while (ProtoReader.HasSubValue(WireType.Variant, reader))
               playerIds1.Add(reader.ReadInt64());
             ProtoReader.EndSubItem(token, reader);
           }
@@ -261,7 +261,7 @@ public sealed partial class SaveDataSerializer : TypeModel
           else
           {
             SubItemToken token = ProtoReader.StartSubItem(reader);
-            while (ProtoReader.HasSubValue(WireType.Varint, reader))
+            while (ProtoReader.HasSubValue(WireType.Variant, reader))
               gameIds1.Add(reader.ReadInt64());
             ProtoReader.EndSubItem(token, reader);
           }
@@ -408,7 +408,7 @@ public sealed partial class SaveDataSerializer : TypeModel
     long savedUserId = protoUsersSave.savedUserID;
     if (savedUserId != 0L)
     {
-      ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+      ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
       ProtoWriter.WriteInt64(savedUserId, writer);
     }
     Dictionary<long, ProtoUser> usersOld = protoUsersSave.usersOld;
@@ -541,10 +541,10 @@ public sealed partial class SaveDataSerializer : TypeModel
     if (((object) protoUserAutoLogin).GetType() != typeof (ProtoUserAutoLogin))
       TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUserAutoLogin), ((object) protoUserAutoLogin).GetType());
     long gameId = protoUserAutoLogin.gameID;
-    ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
     ProtoWriter.WriteInt64(gameId, writer);
     long userId = protoUserAutoLogin.userID;
-    ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
     ProtoWriter.WriteInt64(userId, writer);
   }
 
@@ -602,15 +602,15 @@ public sealed partial class SaveDataSerializer : TypeModel
     if (((object) groupUserRights).GetType() != typeof (ProtoPlayerGroupRights))
       TypeModel.ThrowUnexpectedSubtype(typeof (ProtoPlayerGroupRights), ((object) groupUserRights).GetType());
     long userId = groupUserRights.userID;
-    ProtoWriter.WriteFieldHeader(1, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
     ProtoWriter.WriteInt64(userId, writer);
     long groupId = groupUserRights.groupID;
-    ProtoWriter.WriteFieldHeader(2, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
     ProtoWriter.WriteInt64(groupId, writer);
     // rightsType is an int written as a plain varint rather than zigzag-encoded, so a negative
     // value takes ten bytes on the wire.
     int rightsType = groupUserRights.rightsType;
-    ProtoWriter.WriteFieldHeader(3, WireType.Varint, writer);
+    ProtoWriter.WriteFieldHeader(3, WireType.Variant, writer);
     ProtoWriter.WriteInt32(rightsType, writer);
   }
 

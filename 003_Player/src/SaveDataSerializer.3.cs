@@ -20,7 +20,7 @@ sealed public partial class SaveDataSerializer : TypeModel {
 		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData),a.GetType());
 		{ // playerID
 			long x = a.playerID;
-			ProtoWriter.WriteFieldHeader(1, WireType.Varint, b);
+			ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
 			ProtoWriter.WriteInt64(x, b);
 		}
 		{ // totalTrialTime
@@ -28,21 +28,21 @@ sealed public partial class SaveDataSerializer : TypeModel {
 			// Zero totals are skipped to save space; the reader then leaves the field at whatever
 			// the target object already holds, which is 0 for a freshly constructed one.
 			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(2, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
 				ProtoWriter.WriteInt64(x, b);
 			}
 		}
 		{ // totalLevelTime
 			long x = a.totalLevelTime;
 			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(3, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
 				ProtoWriter.WriteInt64(x, b);
 			}
 		}
 		{ // totalGameTime
 			long x = a.totalGameTime;
 			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(4, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
 				ProtoWriter.WriteInt64(x, b);
 			}
 		}
@@ -96,7 +96,7 @@ sealed public partial class SaveDataSerializer : TypeModel {
 			// switch does not depend on order.
 			long x = a.totalTrialSelectableTime;
 			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(10, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(10, WireType.Variant, b);
 				ProtoWriter.WriteInt64(x, b);
 			}
 		}
@@ -284,21 +284,21 @@ sealed public partial class SaveDataSerializer : TypeModel {
 			// Counts are Int32 varints; a negative count would take ten bytes because it is
 			// sign-extended to 64 bits.
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(3, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
 		{ // distractorsCount
 			int x = a.distractorsCount;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(4, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
 		{ // learnedTimeStamp
 			long x = a.learnedTimeStamp;
 			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(5, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
 				ProtoWriter.WriteInt64(x, b);
 			}
 		}
@@ -361,21 +361,21 @@ sealed public partial class SaveDataSerializer : TypeModel {
 		{ // timesWronglySelected
 			int x = a.timesWronglySelected;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(1, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
 		{ // timesAppearedInAllTrials
 			int x = a.timesAppearedInAllTrials;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(2, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
 		{ // timesAppearedInCorrectTrial
 			int x = a.timesAppearedInCorrectTrial;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(3, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
@@ -434,35 +434,35 @@ sealed public partial class SaveDataSerializer : TypeModel {
 		{ // timesAppearedAsTarget
 			int x = a.timesAppearedAsTarget;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(2, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
 		{ // timesCorrectAsTarget
 			int x = a.timesCorrectAsTarget;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(3, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
 		{ // timesAppearedAsDistractorInAllTrials
 			int x = a.timesAppearedAsDistractorInAllTrials;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(4, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
 		{ // timesWronglySelectedAsDistractor
 			int x = a.timesWronglySelectedAsDistractor;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(5, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}
 		{ // timesAppearedAsDistractorInCorrectTrial
 			int x = a.timesAppearedAsDistractorInCorrectTrial;
 			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(6, WireType.Varint, b);
+				ProtoWriter.WriteFieldHeader(6, WireType.Variant, b);
 				ProtoWriter.WriteInt32(x, b);
 			}
 		}

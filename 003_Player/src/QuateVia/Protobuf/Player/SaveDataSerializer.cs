@@ -15,13 +15,8 @@ using System.ComponentModel;
 using System;
 using ProtoBuf;
 using ProtoBuf.Meta;
-using Analytics=QuateVia.Protobuf.Analytics;
 using Player=QuateVia.Protobuf.Player;
-using Level=QuateVia.Protobuf.Level;
-using Editor=QuateVia.Protobuf.Editor;
 #pragma warning disable CS1591, CS0612, CS3021, IDE1006
-namespace QuateVia.Protobuf.Player
-{
     public sealed partial class SaveDataSerializer : global::ProtoBuf.Meta.TypeModel
     {
         /// <summary>
@@ -646,5 +641,4 @@ namespace QuateVia.Protobuf.Player
             return obj;
         }
     }
-}
 #pragma warning restore CS1591, CS0612, CS3021, IDE1006
