@@ -18,7 +18,6 @@ using QuateVia.sound;
 using GraphoGame.gameconfig;
 using QuateVia.files;
 using QuateVia.ui;
-using ApplicationExit = ApplicationExit;
 using Graphogame.debug;
 using QuateVia.ingame;
 using System.Diagnostics;
@@ -384,7 +383,7 @@ namespace QuateVia {
             if (GameHandler.Instance.CurrentLevel == null && robotLoopLevel != null) {
                 Debug.Log("Robot is looping level " + robotLoopLevel.FullName);
 
-                if (robotLoopLevel.moduleSettings.gameModule == GameModuleType.levelSelector) {
+                if (robotLoopLevel.moduleSettings.gameModule == IngameModule.Generic) {
                     var level = robotLoopLevel.DeepCopy();
                     new levelselector.DefaultGenericModuleChooser().ChooseGenericModule(level, null);
                     GameHandler.Instance.StartLevel(level);

@@ -8,12 +8,10 @@
  * in one field that GetLevel, GetStream, the copy methods and the search helpers all read, so Load
  * or CreateInstance must run first.
  */
-using adaptation;
 using QuateVia.adaptation;
 using QuateVia.ingame;
 using QuateVia.player;
 using QuateVia.ui.menus;
-using ingame;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -965,7 +963,7 @@ namespace QuateVia.levels
             string[] paramArray = moduleParamsRaw.Split('|');
             // A generic module is refused, because the set of allowed params depends on the
             // concrete module.
-            if (level.settings.moduleSettings.gameModule == GameModuleName.GenericGameModule)
+            if (level.settings.moduleSettings.gameModule == IngameModule.Generic)
             {
                 throw new InvalidOperationException("Generic game modules cannot have module parameters, because parameters depend on the actual chosen module!");
             }
