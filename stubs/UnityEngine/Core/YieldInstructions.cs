@@ -71,8 +71,8 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        internal bool m_IsDone;
-        internal float m_Progress;
+        internal volatile bool m_IsDone;
+        internal volatile float m_Progress;
         Action<AsyncOperation> m_Completed;
 
         public bool isDone => m_IsDone;
