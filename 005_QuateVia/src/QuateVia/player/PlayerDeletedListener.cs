@@ -1,0 +1,7 @@
+/*
+ * Told of a player whose data PlayerHandler deleted.
+ */
+namespace QuateVia.player
+{
+	public delegate void PlayerDeletedListener(Player player);
+}
