@@ -1,6 +1,6 @@
 /*
- * How a trial's items are laid out: in rows (horizontal, as on a landscape screen), in columns
- * (vertical), or whichever gives the items more room (AUTO).
+ * How a trial's items are laid out: in rows (horizontal, as on a landscape screen), or in the
+ * arrangement that gives the items more room (AUTO).
  */
 namespace QuateVia.ingame
 {
@@ -9,6 +9,5 @@ namespace QuateVia.ingame
 		AUTO = 0,
 		HORIZONTAL = 1,
 		landscape = HORIZONTAL,
-		VERTICAL = 2,
 	}
 }
