@@ -13,6 +13,7 @@ namespace UnityEngine.UI
         public void Clear() => m_Positions.Clear();
     }
 
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] protected Color m_Color = Color.white;
@@ -23,17 +24,10 @@ namespace UnityEngine.UI
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public virtual Material material { get => m_Material; set => m_Material = value; }
 
-        public RectTransform rectTransform => transform as RectTransform ?? GetComponent<RectTransform>();
+        public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
 
-        public CanvasRenderer canvasRenderer
-        {
-            get
-            {
-                var renderer = GetComponent<CanvasRenderer>();
-                return renderer != null ? renderer : gameObject.AddComponent<CanvasRenderer>();
-            }
-        }
+        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
 
         // Nothing is drawn, so no mesh is ever rebuilt.
         public virtual void SetVerticesDirty() { }

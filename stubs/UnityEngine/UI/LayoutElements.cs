@@ -13,6 +13,7 @@ namespace UnityEngine.UI
         int layoutPriority { get; }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class LayoutElement : EventSystems.UIBehaviour, ILayoutElement
     {
         public float minWidth { get; set; } = -1f;
@@ -22,6 +23,7 @@ namespace UnityEngine.UI
         public int layoutPriority { get; set; } = 1;
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : EventSystems.UIBehaviour
     {
         public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }

@@ -2,6 +2,7 @@
 // their settings; no layout is computed because nothing is drawn.
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : EventSystems.UIBehaviour
     {
         public RectOffset padding { get; set; } = new RectOffset();
