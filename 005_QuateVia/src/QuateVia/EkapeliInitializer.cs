@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
 
 using Random = UnityEngine.Random;
-using GraphoGame.gameconfig;
 using QuateVia.user;
 using QuateVia.connection;
 using QuateVia.pets;

@@ -9,7 +9,7 @@
  * CurrentKnownServerDataTimeStamp, which profile and state replies update so that later calls can
  * skip requests.
  */
-using GraphoTools;
+using QuateVia.GraphoTools;
 using QuateVia.avatar;
 using QuateVia.compression;
 using QuateVia.files;

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Net.Security;
 using System.Threading;
 using QuateVia;
-using GraphoGame.bundles;
 using QuateVia.files;
 using QuateVia.http;
 using System.IO;
@@ -22,7 +21,6 @@ using QuateVia.user;
 using UnityEngine;
 using UnityEngine.Networking;
 using Priority_Queue;
-using CodeStage.AntiCheat.ObscuredTypes;
 
 namespace QuateVia.connection {
 public abstract class GraphoServerConnection {

@@ -15,7 +15,6 @@ using SystemInfo = UnityEngine.SystemInfo;
 using QuateVia.user;
 using QuateVia.game;
 using QuateVia.player;
-using GraphoGame.world;
 using QuateVia.files;
 
 namespace QuateVia.connection

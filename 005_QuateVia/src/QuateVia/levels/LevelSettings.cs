@@ -15,8 +15,6 @@ using QuateVia.adaptation;
 using QuateVia.game.Logging;
 using QuateVia.game;
 using System.Globalization;
-using QuateVia.game.StaticData;
-using QuateVia.ingame.ReadingGame;
 
 namespace QuateVia.levels
 {

@@ -14,7 +14,6 @@ using QuateVia.game.Logging;
 using QuateVia.game.Reward;
 using QuateVia.ingame;
 using QuateVia.ingame.balloongame;
-using QuateVia.ingame.basewritinggame;
 using QuateVia.ingame.bubblegame;
 using QuateVia.ingame.flashingwords;
 using QuateVia.ingame.flashlight;

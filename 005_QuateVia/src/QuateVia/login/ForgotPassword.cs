@@ -6,8 +6,6 @@
  */
 using QuateVia.connection;
 using QuateVia.avatar;
-using GraphoGame.graphic;
-using GraphoGame.language;
 using UnityEngine;
 using UnityEngine.UI;
 using QuateVia.ui.menus;

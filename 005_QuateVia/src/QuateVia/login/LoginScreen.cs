@@ -12,10 +12,8 @@ using QuateVia.ui.menus;
 using QuateVia.user;
 using QuateVia.playerselector;
 using QuateVia.connection;
-using GraphoGame.events;
 using QuateVia.game;
 using QuateVia.avatar;
-using GraphoGame.input;
 
 namespace QuateVia.login
 {

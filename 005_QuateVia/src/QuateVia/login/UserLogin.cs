@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using QuateVia.connection;
-using GraphoGame.language;
 using QuateVia.ui.menus;
 using QuateVia.ui;
 

@@ -6,7 +6,6 @@
  * runs, returns to the login panel on the next frame.
  */
 using QuateVia.connection;
-using GraphoGame.language;
 using UnityEngine;
 using UnityEngine.UI;
 using QuateVia.ui.menus;

@@ -16,7 +16,7 @@ using QuateVia.game;
 using QuateVia.game.Logging;
 using QuateVia.GraphoTools.serialization;
 using QuateVia.player.alerts;
-using QuateVia.player.stats.CurrentPlayerKnowledge;
+using static QuateVia.player.stats.CurrentPlayerKnowledge;
 using QuateVia.Protobuf.Player;
 using QuateVia.user;
 using System;

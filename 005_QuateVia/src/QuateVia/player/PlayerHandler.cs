@@ -22,7 +22,7 @@ using QuateVia.files;
 using QuateVia.adaptation;
 using QuateVia.playerselector;
 using QuateVia.ui.menus;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 
 using UnityEngine;
 using System.Linq;

@@ -9,7 +9,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using QuateVia.files;
-using QuateVia.GraphoTools.analysis;
 using QuateVia.GraphoTools.serialization;
 using QuateVia.Protobuf.Player;
 using UnityEngine;

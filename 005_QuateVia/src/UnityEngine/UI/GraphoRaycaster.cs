@@ -10,7 +10,6 @@ using UnityEngine.EventSystems;
 using System.Collections.Generic;
 using System;
 using QuateVia.ui;
-using Graphogame.unity.preferences;
 
 /// <summary>
 /// Custom <see cref="GraphicRaycaster"/>. Custom functionality registers this as active one.

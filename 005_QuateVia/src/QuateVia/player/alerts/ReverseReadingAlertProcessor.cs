@@ -8,7 +8,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using GoKitLite;
+using Prime31.GoKitLite;
 using QuateVia.adaptation.dimension;
 using UnityEngine;
 

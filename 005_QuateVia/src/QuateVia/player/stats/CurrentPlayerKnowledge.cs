@@ -6,7 +6,7 @@
 using System.Collections.Generic;
 using QuateVia.player;
 using QuateVia.player.alerts;
-using LearnedLettersScreen;
+using static LearnedLettersScreen;
 using UnityEngine;
 
 namespace QuateVia.player.stats

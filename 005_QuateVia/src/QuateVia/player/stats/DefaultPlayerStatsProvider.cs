@@ -12,7 +12,7 @@ using QuateVia.player;
 using QuateVia.Protobuf.Logging;
 using QuateVia.player.alerts;
 using UnityEngine;
-using GoKitLite;
+using Prime31.GoKitLite;
 
 namespace QuateVia.player.stats
 {

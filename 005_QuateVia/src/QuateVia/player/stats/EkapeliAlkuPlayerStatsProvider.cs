@@ -12,7 +12,7 @@ using QuateVia.Protobuf.Logging;
 using QuateVia.adaptation;
 using UnityEngine;
 using QuateVia.player.alerts;
-using GoKitLite;
+using Prime31.GoKitLite;
 using System.Linq;
 
 namespace QuateVia.player.stats
