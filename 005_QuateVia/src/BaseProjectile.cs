@@ -6,7 +6,7 @@
  */
 using UnityEngine;
 
-using ZalnenorGame;
+using QuateVia;
 
 public abstract class BaseProjectile : MonoBehaviour
 {

@@ -6,7 +6,7 @@
  * effects play while the carriage and wheels rotate.
  */
 using System.Collections;
-using ZalnenorGame;
+using QuateVia;
 using Prime31.GoKitLite;
 using UnityEngine;
 

@@ -14,7 +14,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Game = GraphoGame.Game;
+using Game = QuateVia.Game;
 using Localization;
 
 public class RestrictedModule : MonoBehaviour {

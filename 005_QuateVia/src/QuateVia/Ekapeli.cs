@@ -36,7 +36,6 @@ using QuateVia.player;
 using QuateVia.playerselector;
 using QuateVia.utils;
 using QuateVia.connection;
-using Loom = Loom;
 
 namespace QuateVia {
     /// <summary>

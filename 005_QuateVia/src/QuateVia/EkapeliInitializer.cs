@@ -13,7 +13,6 @@ using Random = UnityEngine.Random;
 using QuateVia.user;
 using QuateVia.connection;
 using QuateVia.pets;
-using Loom = Loom;
 using QuateVia.player;
 using QuateVia.sound;
 using QuateVia.utils;

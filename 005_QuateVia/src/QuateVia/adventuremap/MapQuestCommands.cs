@@ -11,7 +11,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using QuateVia.adventuremap.conversation;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;

@@ -9,7 +9,7 @@
  */
 using QuateVia.adaptation;
 using GraphoGame.Tools;
-using GraphoTools;
+using QuateVia.GraphoTools;
 using System;
 using System.Collections.Generic;
 using System.Text;

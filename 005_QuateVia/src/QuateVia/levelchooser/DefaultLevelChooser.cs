@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using QuateVia.player;
 using QuateVia.levels;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using UnityEngine;
 using QuateVia.adaptation;
 

@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using QuateVia.player;
 using QuateVia.levels;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using UnityEngine;
 using GraphoGame.playing;
 using QuateVia.game;

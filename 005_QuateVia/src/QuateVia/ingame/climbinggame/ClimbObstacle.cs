@@ -18,7 +18,7 @@ using GraphoGame.scenes;
 using QuateVia.sound;
 using GraphoGame.stats;
 using GraphoGame.tasks;
-using GraphoTools;
+using QuateVia.GraphoTools;
 using static QuateVia.scenes.LearningWordsTutorialScene;
 
 namespace QuateVia.ingame.climbinggame
