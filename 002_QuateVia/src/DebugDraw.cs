@@ -6,6 +6,7 @@
  */
 using System.Diagnostics;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Helper class for debug related drawing stuffs.

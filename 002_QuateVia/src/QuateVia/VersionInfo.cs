@@ -6,7 +6,6 @@
  * ParseLine reads, so Save followed by FromString round-trips a record.
  */
 using QuateVia.files;
-using SimpleJSON;
 
 using System;
 using System.Globalization;
