@@ -5,6 +5,7 @@
  * name. Copies build fresh level and settings objects through each member's own DeepCopy, so
  * editing a copy leaves the source untouched.
  */
+using System;
 using System.Collections.Generic;
 
 namespace QuateVia.levels

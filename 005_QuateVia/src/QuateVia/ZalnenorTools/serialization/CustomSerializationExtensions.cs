@@ -1,4 +1,5 @@
 using System;
+using QuateVia.GraphoTools.serialization;
 using QuateVia.levelselector.map;
 using Object = UnityEngine.Object;
 
