@@ -13,6 +13,8 @@ namespace UnityEngine
         /// <summary>Unscaled seconds that one frame lasts.</summary>
         public static float FrameTime = 1f / 60f;
         public static bool QuitRequested { get; internal set; }
+        /// <summary>Per-frame tick for engine components that advance on their own (directors), after Update.</summary>
+        internal static event Action EngineUpdate;
 
         static readonly List<GameObject> s_GameObjects = new List<GameObject>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
@@ -49,6 +51,7 @@ namespace UnityEngine
             ResumeCoroutines(frame, c => c.m_Wait is WaitForFixedUpdate);
             CallAll("FixedUpdate");
             CallAll("Update");
+            EngineUpdate?.Invoke();
             ResumeCoroutines(frame, c => c.m_Wait == s_NextFrame || (c.m_Wait is WaitForSeconds && Time.time >= c.m_WaitUntil)
                 || (c.m_Wait is Coroutine other && other.m_Done) || (c.m_Wait is AsyncOperation op && op.isDone));
             RunInvokes(frame);
@@ -78,6 +81,7 @@ namespace UnityEngine
             s_Invokes.Clear();
             s_PendingDestroy.Clear();
             lock (s_FrameStartActions) s_FrameStartActions.Clear();
+            EngineUpdate = null;
             ScriptableObject.ForgetAll();
             SceneManager.ResetScenes();
             Time.ResetClock();

@@ -1,0 +1,189 @@
+// Stand-in for Unity's 3D and 2D colliders, Collision and contact types: shapes and flags kept, bounds computed; no contacts happen.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+    public class PhysicMaterial : Object
+    {
+        public float bounciness { get; set; }
+        public float dynamicFriction { get; set; } = 0.6f;
+        public float staticFriction { get; set; } = 0.6f;
+    }
+
+    public class PhysicsMaterial2D : Object
+    {
+        public float bounciness { get; set; }
+        public float friction { get; set; } = 0.4f;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public float contactOffset { get; set; } = 0.01f;
+        public PhysicMaterial material { get; set; }
+        public PhysicMaterial sharedMaterial { get; set; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
+        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default;
+            if (!enabled || !gameObject.activeInHierarchy) return false;
+            if (bounds.IntersectRay(ray, out float d) && d <= maxDistance)
+            {
+                hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, m_Collider = this, normal = -ray.direction };
+                return true;
+            }
+            return false;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public override Bounds bounds { get { Vector3 s = transform.lossyScale; float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); return new Bounds(transform.TransformPoint(center), Vector3.one * 2f * r); } }
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+        public override Bounds bounds { get { var size = Vector3.one * 2f * radius; size[direction] = Mathf.Max(height, 2f * radius); return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); } }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+        public override Bounds bounds => sharedMesh == null ? base.bounds : new Bounds(transform.TransformPoint(sharedMesh.bounds.center), Vector3.Scale(sharedMesh.bounds.size, transform.lossyScale));
+    }
+
+    public class CharacterController : Collider
+    {
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public Vector3 center { get; set; }
+        public float slopeLimit { get; set; } = 45f;
+        public float stepOffset { get; set; } = 0.3f;
+        public float skinWidth { get; set; } = 0.08f;
+        public bool isGrounded { get; private set; }
+        public Vector3 velocity { get; private set; }
+        public bool detectCollisions { get; set; } = true;
+        public CollisionFlags Move(Vector3 motion)
+        {
+            transform.position += motion;
+            velocity = Time.deltaTime > 0 ? motion / Time.deltaTime : Vector3.zero;
+            return CollisionFlags.None;
+        }
+        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime); return isGrounded; }
+    }
+
+    [System.Flags]
+    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
+        public Collider thisCollider { get; internal set; }
+        public Collider otherCollider { get; internal set; }
+        public float separation { get; internal set; }
+    }
+
+    public class Collision : IEnumerable
+    {
+        internal ContactPoint[] m_Contacts = new ContactPoint[0];
+        public Vector3 relativeVelocity { get; internal set; }
+        public Vector3 impulse { get; internal set; }
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Collider collider { get; internal set; }
+        public Transform transform => collider != null ? collider.transform : null;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public ContactPoint[] contacts => m_Contacts;
+        public int contactCount => m_Contacts.Length;
+        public ContactPoint GetContact(int index) => m_Contacts[index];
+        public int GetContacts(ContactPoint[] contacts) { int n = System.Math.Min(contacts.Length, m_Contacts.Length); System.Array.Copy(m_Contacts, contacts, n); return n; }
+        public IEnumerator GetEnumerator() => m_Contacts.GetEnumerator();
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+        public bool usedByEffector { get; set; }
+        public Vector2 offset { get; set; }
+        public PhysicsMaterial2D sharedMaterial { get; set; }
+        public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
+        public virtual Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.zero);
+        public bool OverlapPoint(Vector2 point) { Bounds b = bounds; return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y; }
+        public bool IsTouching(Collider2D collider) => false;
+        public bool IsTouchingLayers() => false;
+        public bool IsTouchingLayers(int layerMask) => false;
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+        public float edgeRadius { get; set; }
+        public bool autoTiling { get; set; }
+        public override Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.Scale(new Vector3(size.x, size.y, 0f), transform.lossyScale));
+    }
+
+    public class CircleCollider2D : Collider2D
+    {
+        public float radius { get; set; } = 0.5f;
+        public override Bounds bounds { get { Vector3 s = transform.lossyScale; float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)); return new Bounds(transform.TransformPoint(offset), new Vector3(2f * r, 2f * r, 0f)); } }
+    }
+
+    public class PolygonCollider2D : Collider2D
+    {
+        readonly List<Vector2[]> m_Paths = new List<Vector2[]> { new Vector2[0] };
+        public Vector2[] points { get => m_Paths[0]; set => m_Paths[0] = value ?? new Vector2[0]; }
+        public int pathCount { get => m_Paths.Count; set { while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]); while (m_Paths.Count > value && m_Paths.Count > 1) m_Paths.RemoveAt(m_Paths.Count - 1); } }
+        public Vector2[] GetPath(int index) => m_Paths[index];
+        public void SetPath(int index, Vector2[] points) { pathCount = System.Math.Max(pathCount, index + 1); m_Paths[index] = points; }
+    }
+
+    public class EdgeCollider2D : Collider2D
+    {
+        public Vector2[] points { get; set; } = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
+        public float edgeRadius { get; set; }
+        public int pointCount => points.Length;
+    }
+
+    public struct ContactPoint2D
+    {
+        public Vector2 point { get; internal set; }
+        public Vector2 normal { get; internal set; }
+        public Collider2D collider { get; internal set; }
+        public Collider2D otherCollider { get; internal set; }
+    }
+
+    public class Collision2D
+    {
+        internal ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
+        public Collider2D collider { get; internal set; }
+        public Collider2D otherCollider { get; internal set; }
+        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Transform transform => collider != null ? collider.transform : null;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Vector2 relativeVelocity { get; internal set; }
+        public ContactPoint2D[] contacts => m_Contacts;
+        public int contactCount => m_Contacts.Length;
+        public ContactPoint2D GetContact(int index) => m_Contacts[index];
+    }
+}

@@ -1,0 +1,134 @@
+// Stand-in for Unity's immediate-mode drawing and editor-debug drawing (GL, Gizmos, GUI with GUISkin/GUIStyle, Cursor,
+// ScreenCapture): calls are accepted and draw nothing; GUI buttons are never clicked; a screenshot is a blank texture.
+using System;
+
+namespace UnityEngine
+{
+    public static class GL
+    {
+        public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1, LINE_STRIP = 2;
+        public static bool wireframe { get; set; }
+        public static void Begin(int mode) { }
+        public static void End() { }
+        public static void Color(Color c) { }
+        public static void Vertex(Vector3 v) { }
+        public static void Vertex3(float x, float y, float z) { }
+        public static void TexCoord(Vector3 v) { }
+        public static void TexCoord2(float x, float y) { }
+        public static void PushMatrix() { }
+        public static void PopMatrix() { }
+        public static void LoadOrtho() { }
+        public static void LoadIdentity() { }
+        public static void MultMatrix(Matrix4x4 m) { }
+        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawRay(Vector3 from, Vector3 direction) { }
+        public static void DrawRay(Ray r) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawIcon(Vector3 center, string name) { }
+        public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
+    }
+
+    public class GUIStyleState
+    {
+        public Color textColor { get; set; } = Color.black;
+        public Texture2D background { get; set; }
+    }
+
+    public class GUIStyle
+    {
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other) { if (other != null) { fontSize = other.fontSize; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; alignment = other.alignment; wordWrap = other.wordWrap; } }
+        public string name { get; set; } = "";
+        public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public float fixedWidth { get; set; }
+        public float fixedHeight { get; set; }
+        public TextAnchor alignment { get; set; }
+        public bool wordWrap { get; set; }
+        public bool richText { get; set; }
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public RectOffset padding { get; set; } = new RectOffset();
+        public RectOffset margin { get; set; } = new RectOffset();
+    }
+
+    public sealed class GUISkin : ScriptableObject
+    {
+        public GUIStyle label { get; set; } = new GUIStyle();
+        public GUIStyle button { get; set; } = new GUIStyle();
+        public GUIStyle box { get; set; } = new GUIStyle();
+        public GUIStyle textField { get; set; } = new GUIStyle();
+        public GUIStyle verticalScrollbar { get; set; } = new GUIStyle();
+        public GUIStyle verticalScrollbarThumb { get; set; } = new GUIStyle();
+        public GUIStyle horizontalScrollbar { get; set; } = new GUIStyle();
+        public GUIStyle horizontalScrollbarThumb { get; set; } = new GUIStyle();
+    }
+
+    public class GUIContent
+    {
+        public GUIContent() { }
+        public GUIContent(string text) { this.text = text; }
+        public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
+        public string text { get; set; } = "";
+        public Texture image { get; set; }
+        public string tooltip { get; set; } = "";
+    }
+
+    public static class GUI
+    {
+        static GUISkin s_Skin;
+        public static GUISkin skin { get => s_Skin ?? (s_Skin = ScriptableObject.CreateInstance<GUISkin>()); set => s_Skin = value; }
+        public static Color color { get; set; } = Color.white;
+        public static Color backgroundColor { get; set; } = Color.white;
+        public static Color contentColor { get; set; } = Color.white;
+        public static bool enabled { get; set; } = true;
+        public static int depth { get; set; }
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void Label(Rect position, GUIContent content) { }
+        public static void Box(Rect position, string text) { }
+        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text, GUIStyle style) => false;
+        public static bool Button(Rect position, GUIContent content) => false;
+        public static bool Toggle(Rect position, bool value, string text) => value;
+        public static string TextField(Rect position, string text) => text;
+        public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
+        public static void DrawTexture(Rect position, Texture image) { }
+        public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
+        public static void EndScrollView() { }
+        public static void BeginGroup(Rect position) { }
+        public static void EndGroup() { }
+    }
+
+    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorLockMode { None, Locked, Confined }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+    }
+
+    public static class ScreenCapture
+    {
+        public static void CaptureScreenshot(string filename) => CaptureScreenshot(filename, 1);
+        public static void CaptureScreenshot(string filename, int superSize)
+        {
+            string path = System.IO.Path.IsPathRooted(filename) ? filename : System.IO.Path.Combine(Application.persistentDataPath, filename);
+            System.IO.File.WriteAllBytes(path, CaptureScreenshotAsTexture(superSize).EncodeToPNG());
+        }
+        public static Texture2D CaptureScreenshotAsTexture() => CaptureScreenshotAsTexture(1);
+        public static Texture2D CaptureScreenshotAsTexture(int superSize) => new Texture2D(Screen.width * Math.Max(1, superSize), Screen.height * Math.Max(1, superSize), TextureFormat.RGBA32, false);
+    }
+}
