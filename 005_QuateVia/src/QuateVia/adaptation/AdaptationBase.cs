@@ -277,7 +277,7 @@ namespace QuateVia.adaptation
 			{
 				// Per-item target counters come from LetterKnowledge, which is kept apart from the
 				// PlayerKnowledge value that this method changes.
-				ProtoItemDistractorKnowledge kd = LetterKnowledge.GetItemKnowledge(selectedItem);
+				ProtoItemDistractorKnowledge kd = QuateVia.Analysis.LetterKnowledge.GetItemKnowledge(selectedItem);
 
 				//Was only target at the time == doesn't have a distractor pair yet
 				bool isNewItem = (kd.timesAppearedAsTarget == kd.timesCorrectAsTarget && kd.timesAppearedAsTarget >= 1);

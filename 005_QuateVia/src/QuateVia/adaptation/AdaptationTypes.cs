@@ -10,6 +10,8 @@ namespace QuateVia.adaptation
     public enum AdaptationType
     {
         UNDEFINED = 0,
+        NONE = UNDEFINED,
+        Generic = UNDEFINED,
         CategoryAdaptation = 1,
         SentenceFormingAdaptation = 2,
         GroupedSetsAdaptation = 3,
@@ -49,6 +51,7 @@ namespace QuateVia.adaptation
     public enum ContentType
     {
         Undefined = 0,
+        UNKNOWN = Undefined,
         Letters = 1,
         Syllables = 2,
         Words = 3,
@@ -71,7 +74,13 @@ namespace QuateVia.adaptation
     /// </summary>
     public enum ItemType
     {
+        UNKNOWN = -1,
         SELECTION = 0,
+        DEFAULT = SELECTION,
+        REGULAR = SELECTION,
+        NORMAL = SELECTION,
+        TARGET = SELECTION,
+        ANSWER = SELECTION,
         DISTRACTOR = 1,
         MODEL = 2,
         PREVIEW = 3,
@@ -96,6 +105,7 @@ namespace QuateVia.adaptation
     public enum ScoreMeterProgressType
     {
         GAME_DEFAULT = 0,
+        ADAPTATION_DEFAULT = GAME_DEFAULT,
         ONLY_CORRECT = 1,
         CORRECT_AND_INCORRECT = 2,
         ALL = 3,
@@ -104,6 +114,7 @@ namespace QuateVia.adaptation
     public enum ScoreMeterType
     {
         GAME_DEFAULT = 0,
+        ADAPTATION_DEFAULT = GAME_DEFAULT,
         NONE = 1,
         RADIAL = 2,
     }

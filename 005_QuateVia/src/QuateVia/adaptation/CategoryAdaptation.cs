@@ -9,7 +9,7 @@
 using System.Collections.Generic;
 using QuateVia.ingame;
 using QuateVia.sound;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using UnityEngine;
 
 namespace QuateVia.adaptation

@@ -7,7 +7,7 @@
  * current step's ingredients followed by a bench of tools, and every non-canceled answer moves to
  * the next step. The required order is SetupAdaptation, then SetContent, then trials.
  */
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 using System.Collections.Generic;
 using System.IO;
 using QuateVia;

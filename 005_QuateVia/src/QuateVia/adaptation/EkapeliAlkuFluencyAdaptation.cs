@@ -12,12 +12,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using QuateVia.ingame;
-using GraphoGame.loader.content;
-using GraphoGame.logic;
 using QuateVia.Protobuf.Logging;
-using GraphoGame.view;
 using System.Linq;
-using Grapho.add;
 using QuateVia.adaptation.dimension;
 using QuateVia.ingame.levelsummary;
 using QuateVia.levels;

@@ -9,16 +9,11 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using GraphoGame.view;
 
 using QuateVia.Protobuf.Logging;
-using GraphoGame.loader.content;
 using QuateVia.ingame;
-using GraphoGame.loader;
-using GraphoGame.logic;
 using QuateVia.levels;
 using QuateVia.ui;
-using GraphoGame.util;
 using System.Linq;
 using QuateVia.adaptation;
 using QuateVia.player;

@@ -11,15 +11,10 @@
 using UnityEngine;
 using System.Collections.Generic;
 using QuateVia.ingame;
-using GraphoGame.view;
-using GraphoGame.loader.content;
-using GraphoGame.loader;
-using GraphoGame.logic;
 using QuateVia.player;
 using QuateVia.adaptation.dimension;
-using GraphoGame.util;
 using QuateVia.ingame.levelsummary;
-using GraphoGame.loader.exceptions;
+using QuateVia.Protobuf.Logging;
 
 
 namespace QuateVia.adaptation

@@ -10,7 +10,7 @@ using System.Linq;
 using System.Text;
 using QuateVia.ingame;
 using QuateVia.sound;
-using GraphoGame.stringutils;
+using QuateVia.stringutils;
 
 namespace QuateVia.adaptation
 {

@@ -92,13 +92,13 @@ namespace QuateVia.adaptation
                 if (textCardHasSound)
                 {
                     cardOneVersion.presetSoundName = soundName;
-                    cardOneVersion.InitItemSound(buildRichTextSound: true);
+                    cardOneVersion.InitItemSound(true);
                 }
 
                 if(imageCardHasSound)
                 {
                     cardZeroVersion.presetSoundName = soundName;
-                    cardZeroVersion.InitItemSound(buildRichTextSound: true);
+                    cardZeroVersion.InitItemSound(true);
                 }
 
                 // Only the picture card looks up an image, in the level's image folder.

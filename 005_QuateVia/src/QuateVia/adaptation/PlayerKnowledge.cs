@@ -8,11 +8,8 @@
 using UnityEngine;
 using System;
 using QuateVia.ingame;
-using GraphoGame.view;
-using GraphoGame.logic;
 using QuateVia.player;
 using QuateVia.ui;
-using GraphoGame.util;
 
 namespace QuateVia.adaptation
 {

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuateVia.adaptation;
-using QuateVia.adaptation.Logic;
 using QuateVia.ingame;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using QuateVia.adaptation;
-using QuateVia.adaptation.Logic;
 using QuateVia.ingame;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -6,10 +6,8 @@
 using System.Collections.Generic;
 using QuateVia.adaptation.generaldimension;
 using QuateVia.ingame;
-using GraphoGame.Model.Outcomes;
 using QuateVia.player;
 using UnityEngine;
-using GraphoGame.Utilities;
 
 namespace QuateVia.adaptation.dimension
 {

@@ -18,6 +18,7 @@ namespace QuateVia.adaptation.dimension
     public enum RequirementType
     {
         knowsNothing = 0,
+        none = knowsNothing,
         knowsCharacters = 1,
         knowsAlphabetAndSyllableStructure = 2,
     }

@@ -254,7 +254,7 @@ namespace QuateVia.adaptation.dimension
 		/// Filled once by the static constructor and read by IsAllowed. Only the allowSame-false
 		/// path of the public GetRandomDistractor checks it.
 		/// </summary>
-		private static readonly HashSet<string> forbiddenWords = new HashSet<string>();
+		internal static readonly HashSet<string> forbiddenWords = new HashSet<string>();
 
 		static FinnishSyllableDistractorGenerator()
 		{

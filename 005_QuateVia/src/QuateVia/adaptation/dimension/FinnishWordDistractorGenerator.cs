@@ -153,7 +153,7 @@ namespace QuateVia.adaptation.dimension
         /// <summary>
         /// Whole words that Unacceptable matches after hyphens are removed from the candidate.
         /// </summary>
-        private static readonly string[] unacceptableList = new string[]
+        internal static readonly string[] unacceptableList = new string[]
         {
             "paska",
             "paskaa",

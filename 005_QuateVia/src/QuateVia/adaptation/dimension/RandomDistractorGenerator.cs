@@ -119,6 +119,14 @@ namespace QuateVia.adaptation.dimension
 		}
 
 		/// <summary>
+		/// Random choice knows no easier or harder distractors, so the percentage known is not used.
+		/// </summary>
+		public IList<TrialItem> GetDistractors(IList<ContentData> adjustedContentDimension, TrialItem target, ContentData content, float percentage)
+		{
+			return GetDistractors(adjustedContentDimension, target, content);
+		}
+
+		/// <summary>
 		/// Get the max amount of distractors this provider can generate
 		/// </summary>
 		public int GetMaxDistractors()

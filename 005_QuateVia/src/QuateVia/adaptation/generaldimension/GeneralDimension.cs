@@ -14,7 +14,6 @@ using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.player;
 using UnityEngine;
-using GraphoGame.Utilities;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
@@ -135,7 +134,7 @@ namespace QuateVia.adaptation.generaldimension
 		private ContentData previousContent;
 
 		private readonly bool onlyHard;
-		private readonly Random rand = new MersenneTwister();
+		private readonly System.Random rand = new MersenneTwister();
 
 		/// <summary>
 		/// Static cache shared by every dimension and keyed by content name; the lists inside are
