@@ -1,0 +1,197 @@
+// Part 002 (shared utilities): save files, settings, sound, error reports, compression and encryption,
+// each through 002's own code on the engine stand-in.
+using System;
+using System.IO;
+using System.Text;
+using System.Text.Json;
+using QuateVia;
+using QuateVia.compression;
+using QuateVia.encryption;
+using QuateVia.files;
+using QuateVia.sound;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+    [Collection("Engine")]
+    public class Part002Tests
+    {
+        static readonly string Root = Path.Combine(Path.GetTempPath(), "quatevia-part002-" + Environment.ProcessId);
+
+        static Part002Tests()
+        {
+            // The stand-in's data folders and, for DataStorage on Linux, the user's config folder.
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Root, "unity"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            LaunchConfig.Instance = new LaunchConfig(GameID.UnitTestGame);
+            DataStorage.CreateInstance(LaunchConfig.Instance);
+        }
+
+        sealed class TestGame : Game
+        {
+            public override void ActivateModule(SceneName moduleType, bool force = false) { }
+
+            void Awake()
+            {
+                _instance = this;
+                errorLogger = GetComponent<ErrorLog>();
+            }
+        }
+
+        static FileInfo NewFile(string name) =>
+            new FileInfo(Path.Combine(Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName, name));
+
+        [Fact]
+        public void FileOperations_ReadsBackWhatItWrote_WithEachFlag()
+        {
+            byte[] data = Encoding.UTF8.GetBytes(string.Concat(System.Linq.Enumerable.Repeat("player progress; ", 50)));
+            foreach (FileFlags flags in new[] { FileFlags.None, FileFlags.Compression, FileFlags.Encryption, FileFlags.CompressionAndEncryption })
+            {
+                FileInfo file = NewFile("save.dat");
+                FileOperations.WriteBinaryFileAuto(data, file, flags);
+
+                byte[] raw = File.ReadAllBytes(file.FullName);
+                Assert.Equal((byte)flags, raw[0]);
+                Assert.Equal(data, FileOperations.ReadBinaryFileBytesAuto(file));
+                if (flags == FileFlags.Compression)
+                {
+                    Assert.True(raw.Length < data.Length);
+                    Assert.Equal(new byte[] { 0x1f, 0x8b }, raw[1..3]); // gzip magic
+                }
+                if (flags != FileFlags.None)
+                    Assert.NotEqual(data, raw[1..]);
+            }
+        }
+
+        [Fact]
+        public void FileOperations_RefusesDamagedAndEmptyFiles()
+        {
+            byte[] data = Encoding.UTF8.GetBytes("stickers=12;coins=340");
+
+            FileInfo encrypted = NewFile("encrypted.dat");
+            FileOperations.WriteBinaryFileAuto(data, encrypted, FileFlags.Encryption);
+            byte[] raw = File.ReadAllBytes(encrypted.FullName);
+            File.WriteAllBytes(encrypted.FullName, raw[..^5]); // cut inside the last cipher block
+            Assert.Throws<EncryptionTool.DecryptionException>(() => FileOperations.ReadBinaryFileBytesAuto(encrypted));
+
+            FileInfo compressed = NewFile("compressed.dat");
+            File.WriteAllBytes(compressed.FullName, new byte[] { (byte)FileFlags.Compression, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 });
+            Assert.ThrowsAny<Exception>(() => FileOperations.ReadBinaryFileBytesAuto(compressed));
+
+            FileInfo empty = NewFile("empty.dat");
+            File.WriteAllBytes(empty.FullName, new byte[0]);
+            Assert.Throws<IOException>(() => FileOperations.ReadBinaryFileBytesAuto(empty));
+
+            // Data of zeroes only is taken for a broken save and not written (except in the Test edition).
+            FileInfo zeroes = NewFile("zeroes.dat");
+            Assert.ThrowsAny<Exception>(() => FileOperations.WriteBinaryFileRaw(zeroes, new byte[16]));
+            Assert.False(File.Exists(zeroes.FullName));
+        }
+
+        [Fact]
+        public void LocalSettingsManager_SettingsSurviveARestart()
+        {
+            LocalSettingsManager settings = LocalSettingsManager.Instance;
+            settings.MusicVolume = 0.25f;
+            settings.EffectsVolume = 3f; // clamped to 1
+            settings.UseOptimalResolution = true;
+
+            // A second manager reads settings.ini anew, as the next start of the game does.
+            var restarted = (LocalSettingsManager)Activator.CreateInstance(typeof(LocalSettingsManager), true);
+            Assert.Equal(0.25f, restarted.MusicVolume);
+            Assert.Equal(1f, restarted.EffectsVolume);
+            Assert.True(restarted.UseOptimalResolution);
+            Assert.True(restarted.MusicEnabled);
+            string ini = File.ReadAllText(DataStorage.Instance.GetCommonFile("settings.ini").FullName);
+            Assert.Contains("[VolumeSettings]", ini);
+            Assert.Contains("musicVolume=0.25", ini);
+        }
+
+        [Fact]
+        public void BaseSoundEngine_PlaysClipOnAnAudioSource_AndFreesTheChannelWhenItEnds()
+        {
+            EngineLoop.Reset();
+            new GameObject("game").AddComponent<TestGame>();
+            var mixer = new AudioMixer();
+            LocalSettingsManager.Instance.MasterVolume = 0.5f;
+
+            var go = new GameObject("sound");
+            var engine = go.AddComponent<BaseSoundEngine>();
+            engine.defaultAudioMixerGroup = mixer.FindMatchingGroups("Master")[0];
+            EngineLoop.Step(); // Start: master gain from the settings, first channel
+
+            Assert.True(mixer.GetFloat("masterGain", out float gain));
+            Assert.Equal(BaseSoundEngine.VolumeToGain(0.5f), gain, 3);
+
+            AudioClip bell = AudioClip.Create("bell", 4410, 1, 44100, false); // 0.1 s
+            PlayingSound playing = engine.Play(bell, 0.4f, 1.5f);
+
+            AudioSource source = Assert.Single(go.GetComponents<AudioSource>());
+            Assert.Same(bell, source.clip);
+            Assert.Equal(0.4f, source.volume);
+            Assert.Equal(1.5f, source.pitch);
+            Assert.Same(engine.defaultAudioMixerGroup, source.outputAudioMixerGroup);
+            Assert.True(source.isPlaying);
+            Assert.True(engine.IsPlaying());
+
+            // A second sound while the first plays gets a channel of its own.
+            engine.Play(AudioClip.Create("drum", 44100, 1, 44100, false));
+            Assert.Equal(2, go.GetComponents<AudioSource>().Length);
+
+            EngineLoop.Run(20); // past the bell's end: its channel is free again and is reused
+            Assert.Null(source.clip);
+            engine.Play(bell);
+            Assert.Equal(2, go.GetComponents<AudioSource>().Length);
+            Assert.Same(bell, source.clip);
+        }
+
+        [Fact]
+        public void ErrorLog_FormatsAReportFromALoggedError()
+        {
+            EngineLoop.Reset();
+            var go = new GameObject("game");
+            var log = go.AddComponent<ErrorLog>();
+            var game = go.AddComponent<TestGame>();
+            EngineLoop.Step();
+
+            log.LogHandler("Level file missing: level_12", "at LevelLoader.Load()", LogType.Error);
+            log.LogHandler("Level file missing: level_12", "at LevelLoader.Load()", LogType.Error); // a repeat is kept once
+            log.LogHandler("Failed to get device caps", "", LogType.Warning); // filtered out
+            log.LogHandler("Player 7 selected", "", LogType.Log);
+
+            using JsonDocument report = JsonDocument.Parse(game.GetErrorLog(0));
+            JsonElement[] entries = System.Linq.Enumerable.ToArray(report.RootElement.EnumerateArray());
+            Assert.Equal(3, entries.Length);
+            Assert.Equal("Error", entries[0].GetProperty("type").GetString());
+            Assert.Equal("Level file missing: level_12", entries[0].GetProperty("log").GetString());
+            Assert.Equal("at LevelLoader.Load()", entries[0].GetProperty("trace").GetString());
+            Assert.Equal("Log", entries[1].GetProperty("type").GetString());
+            Assert.False(entries[1].TryGetProperty("trace", out _));
+            Assert.Equal("Current player: -1", entries[2].GetProperty("log").GetString());
+
+            // Only the last entries when limited.
+            using JsonDocument last = JsonDocument.Parse(game.GetErrorLog(1));
+            Assert.Equal(1, last.RootElement.GetArrayLength());
+        }
+
+        [Fact]
+        public void CompressionAndEncryptionHelpers_GiveBackWhatTheyWereGiven()
+        {
+            const string text = "Äiti ja isä lukevat: koira, kissa, kala. ";
+            byte[] packed = GZipTool.CompressGZip(text);
+            Assert.Equal(text, GZipTool.UncompressStringGZip(packed));
+
+            string cipher = EncryptionTool.EncryptInsecure(text, 1234);
+            Assert.DoesNotContain("koira", cipher);
+            Assert.Equal(text, EncryptionTool.DecryptInsecure(cipher, 1234));
+            // A fresh IV each time: the same text encrypts differently.
+            Assert.NotEqual(cipher, EncryptionTool.EncryptInsecure(text, 1234));
+
+            FileInfo zip = NewFile("words.zip");
+            ZipFileCreator.CreateZip(zip, text, "words.txt");
+            Assert.Equal(text, ZipFileExtractor.ReadZipAsString(zip, "words.txt"));
+        }
+    }
+}
