@@ -3,7 +3,8 @@
  * CreatePool makes inactive instances ahead of time under the pool's own object; Spawn takes one
  * (or instantiates a new one when the pool is empty), puts it under the given parent at the given
  * local position and activates it; Recycle deactivates it and returns it to its pool (an object
- * that no pool spawned is destroyed instead); RecycleAll returns every live instance of a prefab.
+ * that no pool spawned is destroyed instead); RecycleAll returns every live instance of a prefab,
+ * and GetSpawned lists them. ObjectPoolExtensions offers the same calls on the objects themselves.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -149,6 +150,12 @@ public sealed class ObjectPool : MonoBehaviour
 		obj.SetActive(false);
 	}
 
+	/// <summary>The live (spawned, not recycled) instances of the prefab.</summary>
+	public static List<GameObject> GetSpawned(GameObject prefab)
+	{
+		return instance.spawnedObjects.Where(pair => pair.Value == prefab && pair.Key != null).Select(pair => pair.Key).ToList();
+	}
+
 	public static void RecycleAll<T>(T prefab) where T : Component
 	{
 		RecycleAll(prefab.gameObject);
@@ -163,5 +170,23 @@ public sealed class ObjectPool : MonoBehaviour
 			else
 				Recycle(spawned);
 		}
+	}
+}
+
+public static class ObjectPoolExtensions
+{
+	public static T Spawn<T>(this T prefab, Transform parent) where T : Component
+	{
+		return ObjectPool.Spawn(prefab, parent);
+	}
+
+	public static void Recycle<T>(this T obj) where T : Component
+	{
+		ObjectPool.Recycle(obj);
+	}
+
+	public static List<GameObject> GetSpawned(this GameObject prefab)
+	{
+		return ObjectPool.GetSpawned(prefab);
 	}
 }
