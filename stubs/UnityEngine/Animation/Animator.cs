@@ -188,6 +188,7 @@ namespace UnityEngine
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
         public void SetLookAtPosition(Vector3 lookAtPosition) { }
         public void SetLookAtWeight(float weight) { }
+        public void SetLookAtWeight(float weight, float bodyWeight, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) { }
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
         public void Rebind() { m_Floats.Clear(); m_Ints.Clear(); m_Bools.Clear(); m_LayerStates.Clear(); }
         public void Update(float deltaTime) { }

@@ -43,6 +43,7 @@ namespace UnityEngine
             m_Playing = true; m_Paused = false;
             time = from;
         }
+        public void PlayDelayed(float delay) { Play(); m_StartTime += delay; }
         public void Stop() { m_Playing = m_Paused = false; m_PausedAt = 0f; }
         public void Pause()
         {

@@ -27,7 +27,8 @@ namespace UnityEngine
             public Vector3 shapePosition, shapeRotation, shapeScale = Vector3.one;
             public bool noiseEnabled;
             public MinMaxCurve noiseStrength = 1f;
-            public float noiseFrequency = 0.5f;
+            public float noiseFrequency = 0.5f, noiseOctaveMultiplier = 0.5f;
+            public int noiseOctaves = 1;
             public bool colorOverLifetimeEnabled;
             public MinMaxGradient colorOverLifetime = Color.white;
             public bool sizeOverLifetimeEnabled;
@@ -158,6 +159,8 @@ namespace UnityEngine
             public MinMaxCurve strength { get => s.d.noiseStrength; set => s.d.noiseStrength = value; }
             public float strengthMultiplier { get => s.d.noiseStrength.constantMax; set { var c = s.d.noiseStrength; c.constantMax = value; s.d.noiseStrength = c; } }
             public float frequency { get => s.d.noiseFrequency; set => s.d.noiseFrequency = value; }
+            public int octaveCount { get => s.d.noiseOctaves; set => s.d.noiseOctaves = value; }
+            public float octaveMultiplier { get => s.d.noiseOctaveMultiplier; set => s.d.noiseOctaveMultiplier = value; }
         }
 
         public struct ColorOverLifetimeModule

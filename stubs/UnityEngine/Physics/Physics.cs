@@ -109,6 +109,7 @@ namespace UnityEngine
         public static bool queriesStartInColliders { get; set; } = true;
         public static bool autoSimulation { get; set; } = true;
         public static bool autoSyncTransforms { get; set; }
+        public static float timeToSleep { get; set; } = 0.5f;
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => default;
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) => default;
@@ -155,6 +156,7 @@ namespace UnityEngine
         public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore) { }
         public static void IgnoreLayerCollision(int layer1, int layer2) { }
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => false;
         public static bool Simulate(float step) => false;
         public static void SyncTransforms() { }
     }

@@ -8,5 +8,7 @@ namespace UnityEngine
         public LightShadows shadows { get; set; } = LightShadows.None;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public int cullingMask { get; set; } = -1;
     }
 }

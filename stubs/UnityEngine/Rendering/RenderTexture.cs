@@ -14,6 +14,7 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; } = true;
         public bool IsCreated() => m_Created;
         bool m_Created;
         public bool Create() { m_Created = true; return true; }
