@@ -38,6 +38,8 @@ namespace QuateVia.Tests
                 _instance = this;
                 errorLogger = GetComponent<ErrorLog>();
             }
+
+            public void AppPause(bool pauseStatus) => OnApplicationPause(pauseStatus);
         }
 
         static FileInfo NewFile(string name) =>
@@ -174,6 +176,31 @@ namespace QuateVia.Tests
             // Only the last entries when limited.
             using JsonDocument last = JsonDocument.Parse(game.GetErrorLog(1));
             Assert.Equal(1, last.RootElement.GetArrayLength());
+        }
+
+        [Fact]
+        public void Game_PauseStopsTime_AndTheAppComingBackLiftsOnlyASystemPause()
+        {
+            EngineLoop.Reset();
+            var go = new GameObject("game");
+            go.AddComponent<ErrorLog>();
+            var game = go.AddComponent<TestGame>();
+            var seen = new System.Collections.Generic.List<(bool, PauseCause)>();
+            game.PauseEvent += (paused, cause) => seen.Add((paused, cause));
+
+            Game.SetPaused(true, PauseCause.MENU);
+            Assert.True(Game.Paused);
+            Assert.Equal(0f, Time.timeScale);
+            game.AppPause(false); // back to the app: the menu's pause stays
+            Assert.True(Game.Paused);
+            Game.SetPaused(false, PauseCause.MENU);
+            Assert.Equal(1f, Time.timeScale);
+
+            game.AppPause(true);
+            Assert.Equal(PauseCause.system, game.pauseCause);
+            game.AppPause(false);
+            Assert.False(Game.Paused);
+            Assert.Equal(new[] { (true, PauseCause.MENU), (false, PauseCause.MENU), (true, PauseCause.system), (false, PauseCause.system) }, seen);
         }
 
         [Fact]
