@@ -43,7 +43,9 @@ namespace UnityEngine
         public bool isStatic { get; set; }
         public Scene scene => new Scene(m_SceneHandle);
         public bool activeSelf => m_ActiveSelf;
-        public bool activeInHierarchy
+        // A prefab asset is never active in a hierarchy, but lookups inside it follow its activeSelf flags.
+        public bool activeInHierarchy => !m_IsAsset && ActiveChain;
+        internal bool ActiveChain
         {
             get
             {
@@ -136,7 +138,7 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (includeInactive || activeInHierarchy)
+            if (includeInactive || ActiveChain)
             {
                 Component c = GetComponent(type);
                 if (c != null) return c;
@@ -163,7 +165,7 @@ namespace UnityEngine
             var l = new List<Component>();
             void Walk(GameObject go)
             {
-                if (!includeInactive && !go.activeInHierarchy) return;
+                if (!includeInactive && !go.ActiveChain) return;
                 foreach (Component c in go.m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) l.Add(c);
                 foreach (Transform child in go.m_Transform.m_Children.ToArray()) Walk(child.m_GameObject);
             }
@@ -178,7 +180,7 @@ namespace UnityEngine
         {
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
             {
-                if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
+                if (!includeInactive && !t.m_GameObject.ActiveChain) continue;
                 Component c = t.m_GameObject.GetComponent(type);
                 if (c != null) return c;
             }
@@ -190,7 +192,7 @@ namespace UnityEngine
             var l = new List<T>();
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
             {
-                if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
+                if (!includeInactive && !t.m_GameObject.ActiveChain) continue;
                 foreach (Component c in t.m_GameObject.m_Components) if (c is T x && !c.m_Destroyed) l.Add(x);
             }
             return l.ToArray();
@@ -200,7 +202,7 @@ namespace UnityEngine
             var l = new List<Component>();
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
             {
-                if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
+                if (!includeInactive && !t.m_GameObject.ActiveChain) continue;
                 l.AddRange(t.m_GameObject.GetComponents(type));
             }
             return l.ToArray();

@@ -93,7 +93,43 @@ namespace UnityEngine
         }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
-        public byte[] EncodeToPNG() => new byte[0];
+        // A real PNG of the kept pixels (RGBA, 8 bits, rows bottom-up as Unity stores them).
+        public byte[] EncodeToPNG()
+        {
+            var raw = new MemoryStream();
+            for (int y = m_Height - 1; y >= 0; y--)
+            {
+                raw.WriteByte(0);
+                for (int x = 0; x < m_Width; x++) { Color32 c = m_Pixels[y * m_Width + x]; raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b); raw.WriteByte(c.a); }
+            }
+            var z = new MemoryStream();
+            using (var zs = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Fastest, true)) raw.WriteTo(zs);
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+            var ihdr = new byte[13];
+            BigEndian(ihdr, 0, m_Width); BigEndian(ihdr, 4, m_Height);
+            ihdr[8] = 8; ihdr[9] = 6;
+            Chunk(png, "IHDR", ihdr);
+            Chunk(png, "IDAT", z.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+        static void BigEndian(byte[] b, int at, int v) { b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v; }
+        static void Chunk(Stream s, string type, byte[] data)
+        {
+            var head = new byte[8];
+            BigEndian(head, 0, data.Length);
+            for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
+            s.Write(head, 0, 8);
+            s.Write(data, 0, data.Length);
+            uint crc = 0xFFFFFFFF;
+            void Add(byte v) { crc ^= v; for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1; }
+            for (int i = 4; i < 8; i++) Add(head[i]);
+            foreach (byte v in data) Add(v);
+            var c = new byte[4];
+            BigEndian(c, 0, (int)~crc);
+            s.Write(c, 0, 4);
+        }
         public byte[] EncodeToJPG() => new byte[0];
         public byte[] EncodeToJPG(int quality) => new byte[0];
         public bool LoadImage(byte[] data) => LoadImage(data, false);
