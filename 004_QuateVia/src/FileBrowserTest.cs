@@ -6,7 +6,6 @@ using UnityEngine;
 
 
 using QuateVia;
-using GraphoGame.save;
 using QuateVia.files;
 using System.IO;
 

@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using QuateVia;
 using QuateVia.game;
+using QuateVia.ingame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -485,7 +486,7 @@ public static class GameObjectExtensions{
         return instantiated;
     }
 
-    public static bool IsVisibleToPlayer(this GameObject gameObject, bool checkAlpha) {
+    public static bool IsVisibleToPlayer(this GameObject gameObject, bool checkAlpha = true) {
         // Force always visible
         if (alwaysVisibleToPlayer) {
             return true;

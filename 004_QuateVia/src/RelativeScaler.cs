@@ -4,7 +4,6 @@
  * called by the updater, falls back to unit scale for empty bounds or a rotated object, and
  * otherwise multiplies the current local scale by the ratio GetRelativeScale finds.
  */
-using GraphoTools;
 using UnityEngine;
 
 public class RelativeScaler : RelativeTransformerBase
