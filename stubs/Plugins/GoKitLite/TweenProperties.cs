@@ -37,9 +37,15 @@ namespace Prime31.GoKitLite
 
 			var type = target as Type ?? target.GetType();
 			var instance = target is Type ? null : target;
-			var flags = BindingFlags.Public | BindingFlags.NonPublic | (instance == null ? BindingFlags.Static : BindingFlags.Instance);
-			var property = type.GetProperty(propertyName, flags);
-			var field = property == null ? type.GetField(propertyName, flags) : null;
+			var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly | (instance == null ? BindingFlags.Static : BindingFlags.Instance);
+			PropertyInfo property = null;
+			FieldInfo field = null;
+			// the most derived declaration wins, so a member hidden with 'new' is not ambiguous
+			for (var t = type; t != null && property == null && field == null; t = t.BaseType)
+			{
+				property = t.GetProperty(propertyName, flags);
+				field = property == null ? t.GetField(propertyName, flags) : null;
+			}
 			if (property != null)
 			{
 				_getter = () => (T)property.GetValue(instance);
