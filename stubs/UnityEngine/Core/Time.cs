@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Time: the clock of EngineLoop, advancing a fixed frame step scaled by timeScale.
+// Stand-in for Unity's UnityEngine.Time: the clock of EngineLoop, advancing a fixed frame step scaled by timeScale;
+// realtimeSinceStartup follows the wall clock.
 namespace UnityEngine
 {
     public static class Time
@@ -24,8 +25,11 @@ namespace UnityEngine
         }
         public static int frameCount => s_FrameCount;
         public static int renderedFrameCount => s_FrameCount;
-        public static float realtimeSinceStartup => s_UnscaledTime;
-        public static double realtimeSinceStartupAsDouble => s_UnscaledTime;
+        // Real time: the wall clock since start (or Reset), never behind the frames' unscaled time, so that both
+        // code blocking on it and code stepping frames against it move on.
+        public static float realtimeSinceStartup => (float)realtimeSinceStartupAsDouble;
+        public static double realtimeSinceStartupAsDouble => System.Math.Max(s_Clock.Elapsed.TotalSeconds, s_UnscaledTime);
+        static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
         public static double timeAsDouble => s_Time;
         public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
         public static float captureDeltaTime { get; set; }
@@ -46,6 +50,7 @@ namespace UnityEngine
             s_Time = s_UnscaledTime = s_DeltaTime = s_UnscaledDeltaTime = s_LevelLoadTime = s_FixedTime = 0f;
             s_FrameCount = 0;
             s_TimeScale = 1f;
+            s_Clock.Restart();
             fixedDeltaTime = 0.02f;
         }
     }
