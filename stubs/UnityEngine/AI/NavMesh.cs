@@ -7,8 +7,6 @@ namespace UnityEngine.AI
 {
     public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
     public enum NavMeshObstacleShape { Capsule, Box }
-    public enum ObstacleAvoidanceType { NoObstacleAvoidance, LowQualityObstacleAvoidance, MedQualityObstacleAvoidance, GoodQualityObstacleAvoidance, HighQualityObstacleAvoidance }
-    public enum CollectObjects { All, Volume, Children }
 
     public struct NavMeshHit
     {
@@ -102,7 +100,6 @@ namespace UnityEngine.AI
         public int agentTypeID { get; set; }
         public int areaMask { get; set; } = -1;
         public int avoidancePriority { get; set; } = 50;
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
 
         public bool Warp(Vector3 newPosition) => false;
         public void Move(Vector3 offset) { }
@@ -130,36 +127,10 @@ namespace UnityEngine.AI
         public Vector3 velocity { get; set; }
     }
 
-    public class NavMeshData : Object
-    {
-        public Bounds sourceBounds { get; set; }
-        public Vector3 position { get; set; }
-        public Quaternion rotation { get; set; } = Quaternion.identity;
-    }
-
     public class NavMeshSurface : MonoBehaviour
     {
-        public int agentTypeID { get; set; }
-        public CollectObjects collectObjects { get; set; }
         public Vector3 size { get; set; } = new Vector3(10f, 10f, 10f);
         public Vector3 center { get; set; } = new Vector3(0f, 2f, 0f);
-        public LayerMask layerMask { get; set; } = -1;
-        public int defaultArea { get; set; }
-        public bool overrideTileSize { get; set; }
-        public int tileSize { get; set; } = 256;
-        public bool overrideVoxelSize { get; set; }
-        public float voxelSize { get; set; }
-        public bool buildHeightMesh { get; set; }
-        public NavMeshData navMeshData { get; set; }
-        public void BuildNavMesh() { navMeshData = new NavMeshData { sourceBounds = new Bounds(center, size) }; }
-        public AsyncOperation UpdateNavMesh(NavMeshData data)
-        {
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
-        public void AddData() { }
-        public void RemoveData() { navMeshData = null; }
     }
 
     public class NavMeshModifier : MonoBehaviour

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
     public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-    public enum AnimationBlendMode { Blend, Additive }
 
     public sealed class AnimationEvent
     {
@@ -48,7 +46,6 @@ namespace UnityEngine
         public WrapMode wrapMode { get; set; }
         public float speed { get; set; } = 1f;
         public int layer { get; set; }
-        public AnimationBlendMode blendMode { get; set; }
         public float length => clip != null ? clip.length : 0f;
         public float time { get => (Time.time - m_Start) * speed; set => m_Start = Time.time - value / (speed == 0 ? 1 : speed); }
         public float normalizedTime { get => length > 0 ? time / length : 0f; set => time = value * length; }
@@ -70,7 +67,6 @@ namespace UnityEngine
         public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
         public bool animatePhysics { get; set; }
-        public AnimationCullingType cullingType { get; set; }
         public bool isPlaying { get { foreach (AnimationState s in m_States) if (s.IsPlaying()) return true; return false; } }
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
         public int GetClipCount() => m_States.Count;
@@ -96,21 +92,18 @@ namespace UnityEngine
             }
             return s;
         }
-        public bool Play() => Play(clip != null ? clip.name : null, PlayMode.StopSameLayer);
-        public bool Play(PlayMode mode) => Play(clip != null ? clip.name : null, mode);
-        public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
-        public bool Play(string animation, PlayMode mode)
+        public bool Play() => Play(clip != null ? clip.name : null);
+        public bool Play(string animation)
         {
             AnimationState s = StateFor(animation);
             if (s == null) return false;
-            foreach (AnimationState o in m_States) if (o != s && (mode == PlayMode.StopAll || o.layer == s.layer)) o.m_Playing = false;
+            foreach (AnimationState o in m_States) if (o != s && o.layer == s.layer) o.m_Playing = false;
             s.m_Start = Time.time;
             s.m_Playing = true;
             return true;
         }
         public void CrossFade(string animation) => Play(animation);
         public void CrossFade(string animation, float fadeLength) => Play(animation);
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation, mode);
         public AnimationState PlayQueued(string animation) => PlayQueued(animation, QueueMode.CompleteOthers);
         public AnimationState PlayQueued(string animation, QueueMode queue) { Play(animation); return this[animation]; }
         public AnimationState CrossFadeQueued(string animation) => PlayQueued(animation);
@@ -124,6 +117,4 @@ namespace UnityEngine
         public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.m_Start = Time.time; }
         public void Sample() { }
     }
-
-    public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
 }

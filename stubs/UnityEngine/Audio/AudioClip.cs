@@ -4,8 +4,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
-
     public sealed class AudioClip : Object
     {
         float[] m_Data;
@@ -15,7 +13,6 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
         public bool preloadAudioData => true;
         public bool LoadAudioData() => true;
         public bool UnloadAudioData() => true;

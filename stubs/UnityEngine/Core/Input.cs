@@ -1,8 +1,6 @@
 // Stand-in for Unity's UnityEngine.Input, Touch and TouchPhase: a player with nothing pressed and no touches.
 namespace UnityEngine
 {
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
         public int fingerId { get; set; }
@@ -10,7 +8,6 @@ namespace UnityEngine
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
         public int tapCount { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     public static class Input

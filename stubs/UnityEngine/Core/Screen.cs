@@ -2,7 +2,6 @@
 namespace UnityEngine
 {
     public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
     public struct Resolution
     {
@@ -25,7 +24,6 @@ namespace UnityEngine
         public static float dpi { get; set; } = 96f;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static bool autorotateToPortrait { get; set; }
         public static bool autorotateToPortraitUpsideDown { get; set; }
@@ -40,7 +38,6 @@ namespace UnityEngine
         {
             Screen.width = width; Screen.height = height; fullScreen = fullscreen;
         }
-        public static void SetResolution(int width, int height, FullScreenMode mode) { Screen.width = width; Screen.height = height; fullScreenMode = mode; }
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Networking download/upload/certificate handlers: the bytes of a real HTTP exchange.
+// Stand-in for Unity's UnityEngine.Networking download and upload handlers: the bytes of a real HTTP exchange.
 using System;
 using System.Text;
 
@@ -28,20 +28,6 @@ namespace UnityEngine.Networking
         public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
-    public sealed class DownloadHandlerFile : DownloadHandler
-    {
-        readonly string m_Path;
-        public DownloadHandlerFile(string path) { m_Path = path; }
-        public bool removeFileOnAbort { get; set; }
-        internal override void Receive(byte[] bytes)
-        {
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(m_Path)));
-            System.IO.File.WriteAllBytes(m_Path, bytes);
-            m_IsDone = true;
-        }
-        protected override byte[] GetData() => throw new NotSupportedException("Raw data access is not supported");
-    }
-
     public class UploadHandler : IDisposable
     {
         internal byte[] m_Data;
@@ -56,9 +42,4 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) { m_Data = data; }
     }
 
-    public class CertificateHandler : IDisposable
-    {
-        protected internal virtual bool ValidateCertificate(byte[] certificateData) => false;
-        public void Dispose() { }
-    }
 }

@@ -51,10 +51,8 @@ namespace UnityEngine.Networking
         public bool useHttpContinue { get; set; } = true;
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public bool disposeCertificateHandlerOnDispose { get; set; } = true;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public CertificateHandler certificateHandler { get; set; }
 
         public bool isDone => m_IsDone;
         public long responseCode { get; private set; }
@@ -169,7 +167,6 @@ namespace UnityEngine.Networking
         {
             if (disposeDownloadHandlerOnDispose) downloadHandler?.Dispose();
             if (disposeUploadHandlerOnDispose) uploadHandler?.Dispose();
-            if (disposeCertificateHandlerOnDispose) certificateHandler?.Dispose();
             m_Cancel?.Dispose();
         }
 

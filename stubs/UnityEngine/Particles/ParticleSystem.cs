@@ -29,14 +29,6 @@ namespace UnityEngine
             public MinMaxCurve noiseStrength = 1f;
             public float noiseFrequency = 0.5f, noiseOctaveMultiplier = 0.5f;
             public int noiseOctaves = 1;
-            public bool colorOverLifetimeEnabled;
-            public MinMaxGradient colorOverLifetime = Color.white;
-            public bool sizeOverLifetimeEnabled;
-            public MinMaxCurve sizeOverLifetime = 1f;
-            public bool velocityEnabled;
-            public MinMaxCurve velX = 0f, velY = 0f, velZ = 0f;
-            public bool textureSheetEnabled;
-            public int numTilesX = 1, numTilesY = 1;
         }
 
         internal readonly Data d = new Data();
@@ -163,51 +155,10 @@ namespace UnityEngine
             public float octaveMultiplier { get => s.d.noiseOctaveMultiplier; set => s.d.noiseOctaveMultiplier = value; }
         }
 
-        public struct ColorOverLifetimeModule
-        {
-            readonly ParticleSystem s;
-            internal ColorOverLifetimeModule(ParticleSystem s) { this.s = s; }
-            public bool enabled { get => s.d.colorOverLifetimeEnabled; set => s.d.colorOverLifetimeEnabled = value; }
-            public MinMaxGradient color { get => s.d.colorOverLifetime; set => s.d.colorOverLifetime = value; }
-        }
-
-        public struct SizeOverLifetimeModule
-        {
-            readonly ParticleSystem s;
-            internal SizeOverLifetimeModule(ParticleSystem s) { this.s = s; }
-            public bool enabled { get => s.d.sizeOverLifetimeEnabled; set => s.d.sizeOverLifetimeEnabled = value; }
-            public MinMaxCurve size { get => s.d.sizeOverLifetime; set => s.d.sizeOverLifetime = value; }
-            public float sizeMultiplier { get => s.d.sizeOverLifetime.constantMax; set { var c = s.d.sizeOverLifetime; c.constantMax = value; s.d.sizeOverLifetime = c; } }
-        }
-
-        public struct VelocityOverLifetimeModule
-        {
-            readonly ParticleSystem s;
-            internal VelocityOverLifetimeModule(ParticleSystem s) { this.s = s; }
-            public bool enabled { get => s.d.velocityEnabled; set => s.d.velocityEnabled = value; }
-            public MinMaxCurve x { get => s.d.velX; set => s.d.velX = value; }
-            public MinMaxCurve y { get => s.d.velY; set => s.d.velY = value; }
-            public MinMaxCurve z { get => s.d.velZ; set => s.d.velZ = value; }
-            public ParticleSystemSimulationSpace space { get; set; }
-        }
-
-        public struct TextureSheetAnimationModule
-        {
-            readonly ParticleSystem s;
-            internal TextureSheetAnimationModule(ParticleSystem s) { this.s = s; }
-            public bool enabled { get => s.d.textureSheetEnabled; set => s.d.textureSheetEnabled = value; }
-            public int numTilesX { get => s.d.numTilesX; set => s.d.numTilesX = value; }
-            public int numTilesY { get => s.d.numTilesY; set => s.d.numTilesY = value; }
-        }
-
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public ShapeModule shape => new ShapeModule(this);
         public NoiseModule noise => new NoiseModule(this);
-        public ColorOverLifetimeModule colorOverLifetime => new ColorOverLifetimeModule(this);
-        public SizeOverLifetimeModule sizeOverLifetime => new SizeOverLifetimeModule(this);
-        public VelocityOverLifetimeModule velocityOverLifetime => new VelocityOverLifetimeModule(this);
-        public TextureSheetAnimationModule textureSheetAnimation => new TextureSheetAnimationModule(this);
 
         // legacy properties
         [Obsolete] public Color startColor { get => d.startColor.color; set => d.startColor = value; }

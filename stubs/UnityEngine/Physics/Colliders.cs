@@ -6,26 +6,11 @@ namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
-    public class PhysicMaterial : Object
-    {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-    }
-
-    public class PhysicsMaterial2D : Object
-    {
-        public float bounciness { get; set; }
-        public float friction { get; set; } = 0.4f;
-    }
-
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public float contactOffset { get; set; } = 0.01f;
-        public PhysicMaterial material { get; set; }
-        public PhysicMaterial sharedMaterial { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
@@ -57,15 +42,6 @@ namespace UnityEngine
         public override Bounds bounds { get { Vector3 s = transform.lossyScale; float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); return new Bounds(transform.TransformPoint(center), Vector3.one * 2f * r); } }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-        public override Bounds bounds { get { var size = Vector3.one * 2f * radius; size[direction] = Mathf.Max(height, 2f * radius); return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); } }
-    }
-
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
@@ -90,7 +66,6 @@ namespace UnityEngine
             velocity = Time.deltaTime > 0 ? motion / Time.deltaTime : Vector3.zero;
             return CollisionFlags.None;
         }
-        public bool SimpleMove(Vector3 speed) { Move(speed * Time.deltaTime); return isGrounded; }
     }
 
     [System.Flags]
@@ -126,7 +101,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public bool usedByEffector { get; set; }
         public Vector2 offset { get; set; }
-        public PhysicsMaterial2D sharedMaterial { get; set; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
         public virtual Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.zero);
         public bool OverlapPoint(Vector2 point) { Bounds b = bounds; return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y; }
@@ -149,41 +123,4 @@ namespace UnityEngine
         public override Bounds bounds { get { Vector3 s = transform.lossyScale; float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)); return new Bounds(transform.TransformPoint(offset), new Vector3(2f * r, 2f * r, 0f)); } }
     }
 
-    public class PolygonCollider2D : Collider2D
-    {
-        readonly List<Vector2[]> m_Paths = new List<Vector2[]> { new Vector2[0] };
-        public Vector2[] points { get => m_Paths[0]; set => m_Paths[0] = value ?? new Vector2[0]; }
-        public int pathCount { get => m_Paths.Count; set { while (m_Paths.Count < value) m_Paths.Add(new Vector2[0]); while (m_Paths.Count > value && m_Paths.Count > 1) m_Paths.RemoveAt(m_Paths.Count - 1); } }
-        public Vector2[] GetPath(int index) => m_Paths[index];
-        public void SetPath(int index, Vector2[] points) { pathCount = System.Math.Max(pathCount, index + 1); m_Paths[index] = points; }
-    }
-
-    public class EdgeCollider2D : Collider2D
-    {
-        public Vector2[] points { get; set; } = { new Vector2(-0.5f, 0f), new Vector2(0.5f, 0f) };
-        public float edgeRadius { get; set; }
-        public int pointCount => points.Length;
-    }
-
-    public struct ContactPoint2D
-    {
-        public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
-        public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-    }
-
-    public class Collision2D
-    {
-        internal ContactPoint2D[] m_Contacts = new ContactPoint2D[0];
-        public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Vector2 relativeVelocity { get; internal set; }
-        public ContactPoint2D[] contacts => m_Contacts;
-        public int contactCount => m_Contacts.Length;
-        public ContactPoint2D GetContact(int index) => m_Contacts[index];
-    }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public enum ConfigurableJointMotion { Locked, Limited, Free }
     public enum RotationDriveMode { XYAndZ, Slerp }
     public enum JointProjectionMode { None, PositionAndRotation, PositionOnly }
-    public enum JointLimitState2D { Inactive, LowerLimit, UpperLimit, EqualLimits }
 
     public struct JointDrive
     {
@@ -12,25 +11,6 @@ namespace UnityEngine
         public float positionDamper { get; set; }
         public float maximumForce { get; set; }
     }
-
-    public struct SoftJointLimit
-    {
-        public float limit { get; set; }
-        public float bounciness { get; set; }
-        public float contactDistance { get; set; }
-    }
-
-    public struct SoftJointLimitSpring
-    {
-        public float spring { get; set; }
-        public float damper { get; set; }
-    }
-
-    public struct JointSpring { public float spring; public float damper; public float targetPosition; }
-    public struct JointMotor { public float targetVelocity; public float force; public bool freeSpin; }
-    public struct JointLimits { public float min; public float max; public float bounciness; }
-    public struct JointMotor2D { public float motorSpeed { get; set; } public float maxMotorTorque { get; set; } }
-    public struct JointAngleLimits2D { public float min { get; set; } public float max { get; set; } }
 
     public class Joint : Component
     {
@@ -51,27 +31,6 @@ namespace UnityEngine
 
     public class FixedJoint : Joint { }
 
-    public class HingeJoint : Joint
-    {
-        public bool useSpring { get; set; }
-        public JointSpring spring { get; set; }
-        public bool useMotor { get; set; }
-        public JointMotor motor { get; set; }
-        public bool useLimits { get; set; }
-        public JointLimits limits { get; set; }
-        public float angle => 0f;
-        public float velocity => 0f;
-    }
-
-    public class SpringJoint : Joint
-    {
-        public float spring { get; set; } = 10f;
-        public float damper { get; set; } = 0.2f;
-        public float minDistance { get; set; }
-        public float maxDistance { get; set; }
-        public float tolerance { get; set; } = 0.025f;
-    }
-
     public class ConfigurableJoint : Joint
     {
         public ConfigurableJointMotion xMotion { get; set; } = ConfigurableJointMotion.Free;
@@ -80,12 +39,6 @@ namespace UnityEngine
         public ConfigurableJointMotion angularXMotion { get; set; } = ConfigurableJointMotion.Free;
         public ConfigurableJointMotion angularYMotion { get; set; } = ConfigurableJointMotion.Free;
         public ConfigurableJointMotion angularZMotion { get; set; } = ConfigurableJointMotion.Free;
-        public SoftJointLimit linearLimit { get; set; }
-        public SoftJointLimitSpring linearLimitSpring { get; set; }
-        public SoftJointLimit lowAngularXLimit { get; set; }
-        public SoftJointLimit highAngularXLimit { get; set; }
-        public SoftJointLimit angularYLimit { get; set; }
-        public SoftJointLimit angularZLimit { get; set; }
         public JointDrive xDrive { get; set; }
         public JointDrive yDrive { get; set; }
         public JointDrive zDrive { get; set; }
@@ -140,20 +93,6 @@ namespace UnityEngine
         public bool autoConfigureDistance { get; set; } = true;
     }
 
-    public sealed class HingeJoint2D : AnchoredJoint2D
-    {
-        public bool useMotor { get; set; }
-        public JointMotor2D motor { get; set; }
-        public bool useLimits { get; set; }
-        public JointAngleLimits2D limits { get; set; }
-        public JointLimitState2D limitState => JointLimitState2D.Inactive;
-        public float jointAngle => 0f;
-        public float jointSpeed => 0f;
-    }
+    public sealed class HingeJoint2D : AnchoredJoint2D { }
 
-    public sealed class FixedJoint2D : AnchoredJoint2D
-    {
-        public float dampingRatio { get; set; }
-        public float frequency { get; set; }
-    }
 }

@@ -5,15 +5,9 @@ namespace UnityEngine
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
     public enum ForceMode2D { Force, Impulse }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    public enum CollisionDetectionMode2D { None = 0, Discrete = 0, Continuous = 1 }
-    public enum RigidbodySleepMode2D { NeverSleep, StartAwake, StartAsleep }
     [System.Flags]
     public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-    [System.Flags]
-    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
 
     public class Rigidbody : Component
     {
@@ -28,7 +22,6 @@ namespace UnityEngine
         public bool freezeRotation { get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public bool detectCollisions { get; set; } = true;
         public Vector3 centerOfMass { get; set; }
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
@@ -92,10 +85,6 @@ namespace UnityEngine
         public RigidbodyType2D bodyType { get; set; }
         public bool simulated { get; set; } = true;
         public bool freezeRotation { get; set; }
-        public RigidbodyConstraints2D constraints { get; set; }
-        public RigidbodyInterpolation2D interpolation { get; set; }
-        public CollisionDetectionMode2D collisionDetectionMode { get; set; }
-        public RigidbodySleepMode2D sleepMode { get; set; } = RigidbodySleepMode2D.StartAwake;
         public bool useAutoMass { get; set; }
         public Vector2 centerOfMass { get; set; }
         public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);

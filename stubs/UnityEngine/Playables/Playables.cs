@@ -10,7 +10,6 @@ namespace UnityEngine.Playables
     public enum DirectorWrapMode { Hold, Loop, None }
     public enum DirectorUpdateMode { DSPClock, GameTime, UnscaledGameTime, Manual }
     public enum PlayState { Paused, Playing, Delayed }
-    public enum DataStreamType { Animation, Audio, Texture, None }
 
     public interface IPlayable { PlayableHandle GetHandle(); }
     public interface IPlayableAsset
@@ -214,9 +213,7 @@ namespace UnityEngine.Timeline
 
     public class TimelineAsset : PlayableAsset
     {
-        public enum DurationMode { BasedOnClips, FixedLength }
         readonly List<PlayableBinding> m_Outputs = new List<PlayableBinding>();
-        public DurationMode durationMode { get; set; }
         public double fixedDuration { get; set; }
         public override double duration => fixedDuration;
         public override IEnumerable<PlayableBinding> outputs => m_Outputs;

@@ -1,11 +1,9 @@
-// Stand-in for Unity's UnityEngine.Camera and CameraClearFlags: settings kept, nothing rendered; Camera.main is the
+// Stand-in for Unity's UnityEngine.Camera: settings kept, nothing rendered; Camera.main is the
 // enabled camera tagged MainCamera; screen/viewport/world conversions computed for real from the screen size.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         public static Camera main
@@ -41,14 +39,12 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
         public int eventMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture { get; set; }
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }
         public bool useOcclusionCulling { get; set; } = true;
         public int targetDisplay { get; set; }
-        public DepthTextureMode depthTextureMode { get; set; }
         public Rect pixelRect { get => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight); set => rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         public int pixelWidth => (int)(rect.width * (targetTexture != null ? targetTexture.width : Screen.width));
         public int pixelHeight => (int)(rect.height * (targetTexture != null ? targetTexture.height : Screen.height));
@@ -87,7 +83,4 @@ namespace UnityEngine
         }
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
     }
-
-    [System.Flags]
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 }

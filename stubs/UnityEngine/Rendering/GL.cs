@@ -38,12 +38,6 @@ namespace UnityEngine
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
     }
 
-    public class GUIStyleState
-    {
-        public Color textColor { get; set; } = Color.black;
-        public Texture2D background { get; set; }
-    }
-
     public class GUIStyle
     {
         public GUIStyle() { }
@@ -56,7 +50,6 @@ namespace UnityEngine
         public TextAnchor alignment { get; set; }
         public bool wordWrap { get; set; }
         public bool richText { get; set; }
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
         public RectOffset padding { get; set; } = new RectOffset();
         public RectOffset margin { get; set; } = new RectOffset();
     }
@@ -73,16 +66,6 @@ namespace UnityEngine
         public GUIStyle horizontalScrollbarThumb { get; set; } = new GUIStyle();
     }
 
-    public class GUIContent
-    {
-        public GUIContent() { }
-        public GUIContent(string text) { this.text = text; }
-        public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-        public string text { get; set; } = "";
-        public Texture image { get; set; }
-        public string tooltip { get; set; } = "";
-    }
-
     public static class GUI
     {
         static GUISkin s_Skin;
@@ -95,11 +78,9 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Label(Rect position, GUIContent content) { }
         public static void Box(Rect position, string text) { }
         public static bool Button(Rect position, string text) => false;
         public static bool Button(Rect position, string text, GUIStyle style) => false;
-        public static bool Button(Rect position, GUIContent content) => false;
         public static bool Toggle(Rect position, bool value, string text) => value;
         public static string TextField(Rect position, string text) => text;
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
@@ -111,12 +92,10 @@ namespace UnityEngine
     }
 
     public enum CursorMode { Auto, ForceSoftware }
-    public enum CursorLockMode { None, Locked, Confined }
 
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 

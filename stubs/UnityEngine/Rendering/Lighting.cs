@@ -1,4 +1,4 @@
-// Stand-in for Unity's render settings (LightType, RenderSettings, AmbientMode, LightmapSettings, LightProbes, Projector,
+// Stand-in for Unity's render settings (RenderSettings, AmbientMode, LightmapSettings, LightProbes, Projector,
 // ShaderVariantCollection): values kept, nothing lit or rendered.
 using UnityEngine.Rendering;
 
@@ -9,9 +9,6 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public enum LightType { Spot, Directional, Point, Area = 3, Rectangle = 3, Disc = 4 }
-    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
 
     public static class RenderSettings
     {
@@ -23,7 +20,6 @@ namespace UnityEngine
         public static AmbientMode ambientMode { get; set; } = AmbientMode.Skybox;
         public static bool fog { get; set; }
         public static Color fogColor { get; set; } = Color.gray;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
         public static float fogDensity { get; set; } = 0.01f;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
@@ -40,13 +36,6 @@ namespace UnityEngine
     public static class LightmapSettings
     {
         public static LightProbes lightProbes { get; set; }
-        public static LightmapData[] lightmaps { get; set; } = new LightmapData[0];
-    }
-
-    public sealed class LightmapData
-    {
-        public Texture2D lightmapColor { get; set; }
-        public Texture2D lightmapDir { get; set; }
     }
 
     public sealed class Projector : Behaviour

@@ -12,10 +12,6 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
-    public enum LineAlignment { View, TransformZ, Local = 1 }
 
     public class Renderer : Component
     {
@@ -78,8 +74,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
         public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
         public Vector2 size { get => m_Size ?? (sprite != null ? (Vector2)sprite.bounds.size : Vector2.zero); set => m_Size = value; }
         Vector2? m_Size;
         public override Bounds bounds
@@ -129,8 +123,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public int numCornerVertices { get; set; }
         public int numCapVertices { get; set; }
-        public LineTextureMode textureMode { get; set; }
-        public LineAlignment alignment { get; set; }
     }
 
     public sealed class TrailRenderer : Renderer

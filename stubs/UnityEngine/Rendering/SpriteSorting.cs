@@ -11,8 +11,6 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    public enum TextAlignment { Left, Center, Right }
-
     public sealed class SpriteMask : Renderer
     {
         public Sprite sprite { get; set; }
@@ -42,7 +40,6 @@ namespace UnityEngine
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
         public float offsetZ { get; set; }
-        public TextAlignment alignment { get; set; }
         public TextAnchor anchor { get; set; }
         public float characterSize { get; set; } = 1f;
         public float lineSpacing { get; set; } = 1f;
