@@ -19,9 +19,6 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
 
         /// <summary>Root of the stand-in's data folders.</summary>
         public static string DataRoot
@@ -44,21 +41,12 @@ namespace UnityEngine
         public static string temporaryCachePath => Folder("cache");
         public static string streamingAssetsPath => Folder("StreamingAssets");
         public static string dataPath => Folder("Assets");
-        public static string consoleLogPath => Path.Combine(Folder("logs"), "Player.log");
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool isBatchMode => true;
         public static string version { get; set; } = "1.0";
-        public static string unityVersion => "2019.4.0f1";
-        public static string productName { get; set; } = "QuateVia";
-        public static string companyName { get; set; } = "";
-        public static string identifier { get; set; } = "";
-        public static string installerName => "";
-        public static string absoluteURL => "";
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -66,25 +54,28 @@ namespace UnityEngine
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
         {
-            if (wantsToQuit != null)
-                foreach (Func<bool> f in wantsToQuit.GetInvocationList())
-                    if (!f()) return;
             if (EngineLoop.QuitRequested) return;
             EngineLoop.QuitRequested = true;
             EngineLoop.Broadcast("OnApplicationQuit");
-            quitting?.Invoke();
         }
         public static void OpenURL(string url) { }
         public static bool CanStreamedLevelBeLoaded(string levelName) => !string.IsNullOrEmpty(levelName);
         public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0;
-        internal static void RaiseFocus(bool focus) => focusChanged?.Invoke(focus);
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             TextWriter w = type == LogType.Log ? Console.Out : Console.Error;
             w.WriteLine(type == LogType.Log ? condition : type + ": " + condition);
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            foreach (LogCallback handler in new[] { logMessageReceivedThreaded, logMessageReceived })
+            {
+                if (handler == null) continue;
+                foreach (LogCallback h in handler.GetInvocationList())
+                {
+                    // an exception in a log handler is printed, not logged again (that would call the handler again)
+                    try { h(condition, stackTrace, type); }
+                    catch (Exception e) { Console.Error.WriteLine("Exception in log handler: " + e); }
+                }
+            }
         }
     }
 }

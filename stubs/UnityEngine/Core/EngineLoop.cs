@@ -51,7 +51,7 @@ namespace UnityEngine
             ResumeCoroutines(frame, c => c.m_Wait is WaitForFixedUpdate);
             CallAll("FixedUpdate");
             CallAll("Update");
-            EngineUpdate?.Invoke();
+            Raise(EngineUpdate);
             ResumeCoroutines(frame, c => c.m_Wait == s_NextFrame || (c.m_Wait is WaitForSeconds && Time.time >= c.m_WaitUntil)
                 || (c.m_Wait is Coroutine other && other.m_Done) || (c.m_Wait is AsyncOperation op && op.isDone));
             RunInvokes(frame);
@@ -98,6 +98,17 @@ namespace UnityEngine
             foreach (Action a in actions)
             {
                 try { a(); } catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        /// <summary>Calls every handler of an event; one that throws is logged and the others still run, as in Unity.</summary>
+        internal static void Raise(Delegate handlers, params object[] args)
+        {
+            if (handlers == null) return;
+            foreach (Delegate d in handlers.GetInvocationList())
+            {
+                try { d.DynamicInvoke(args); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             }
         }
 

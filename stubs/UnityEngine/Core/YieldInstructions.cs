@@ -89,7 +89,7 @@ namespace UnityEngine
             if (m_IsDone) return;
             m_IsDone = true;
             m_Progress = 1f;
-            m_Completed?.Invoke(this);
+            EngineLoop.Raise(m_Completed, this);
         }
     }
 }

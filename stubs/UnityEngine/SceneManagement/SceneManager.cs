@@ -50,7 +50,7 @@ namespace UnityEngine.SceneManagement
             if (!scene.isLoaded) return false;
             Scene old = GetActiveScene();
             ActiveHandle = scene.handle;
-            if (old != scene) activeSceneChanged?.Invoke(old, scene);
+            if (old != scene) EngineLoop.Raise(activeSceneChanged, old, scene);
             return true;
         }
         public static Scene GetSceneAt(int index) => new Scene(s_Scenes[index].handle);
@@ -119,8 +119,8 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single) Time.s_LevelLoadTime = Time.time;
             try { sceneBuilder?.Invoke(scene); }
             finally { if (mode == LoadSceneMode.Additive) ActiveHandle = previousActive; }
-            if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, scene);
-            sceneLoaded?.Invoke(scene, mode);
+            if (mode == LoadSceneMode.Single) EngineLoop.Raise(activeSceneChanged, old, scene);
+            EngineLoop.Raise(sceneLoaded, scene, mode);
         }
 
         static void Unload(SceneData d)
@@ -129,7 +129,7 @@ namespace UnityEngine.SceneManagement
             foreach (GameObject go in scene.GetRootGameObjects()) go.DestroyNow();
             d.loaded = false;
             s_Scenes.Remove(d);
-            sceneUnloaded?.Invoke(scene);
+            EngineLoop.Raise(sceneUnloaded, scene);
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(NameOfPath(sceneName)));
