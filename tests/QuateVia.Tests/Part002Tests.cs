@@ -2,12 +2,14 @@
 // each through 002's own code on the engine stand-in.
 using System;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Text.Json;
 using QuateVia;
 using QuateVia.compression;
 using QuateVia.encryption;
 using QuateVia.files;
+using QuateVia.http;
 using QuateVia.sound;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -201,6 +203,68 @@ namespace QuateVia.Tests
             game.AppPause(false);
             Assert.False(Game.Paused);
             Assert.Equal(new[] { (true, PauseCause.MENU), (false, PauseCause.MENU), (true, PauseCause.system), (false, PauseCause.system) }, seen);
+        }
+
+        // A file server on this machine for the downloader: HEAD gives the size, GET the body or, with a Range, its tail.
+        static HttpListener Serve(byte[] body, System.Collections.Generic.List<string> requests, out string url)
+        {
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            url = "http://127.0.0.1:" + port + "/levels.pack";
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
+                    string range = ctx.Request.Headers["Range"];
+                    lock (requests) requests.Add(ctx.Request.HttpMethod + (range != null ? " " + range : ""));
+                    int from = range != null ? int.Parse(range.Substring("bytes=".Length).TrimEnd('-')) : 0;
+                    ctx.Response.StatusCode = from > 0 ? 206 : 200;
+                    ctx.Response.ContentLength64 = body.Length - from;
+                    if (ctx.Request.HttpMethod == "GET") ctx.Response.OutputStream.Write(body, from, body.Length - from);
+                    ctx.Response.Close();
+                }
+            });
+            return listener;
+        }
+
+        [Fact]
+        public void FileDownloader_DownloadsChecksAndResumes()
+        {
+            byte[] body = new byte[20000];
+            new System.Random(7).NextBytes(body);
+            string md5 = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(body)).ToLowerInvariant();
+            var requests = new System.Collections.Generic.List<string>();
+            using HttpListener server = Serve(body, requests, out string url);
+
+            FileInfo target = NewFile("levels.pack");
+            var download = new FileDownload(url, target.FullName, body.Length, md5);
+            Assert.Equal(target.FullName, new FileDownloader().DownloadFile(null, download).FullName);
+            Assert.Equal(body, File.ReadAllBytes(target.FullName));
+
+            // A partial file is completed with a ranged request.
+            File.WriteAllBytes(target.FullName, body[..8000]);
+            requests.Clear();
+            new FileDownloader().DownloadFile(null, download);
+            Assert.Equal(body, File.ReadAllBytes(target.FullName));
+            Assert.Contains("GET bytes=8000-", requests);
+
+            // A complete, valid file is not fetched again.
+            requests.Clear();
+            new FileDownloader().DownloadFile(null, download);
+            Assert.Empty(requests);
+
+            // A checksum that never matches: retried, then given up.
+            FileInfo other = NewFile("other.pack");
+            var wrong = new FileDownload(url, other.FullName, 0, "0000");
+            Assert.Throws<Exception>(() => new FileDownloader().DownloadFile(null, wrong));
+            Assert.False(File.Exists(other.FullName));
         }
 
         [Fact]

@@ -1,10 +1,11 @@
 /*
  * One file of an update file list: where to download it, its size in bytes (0 when not known; the
- * downloaders fill it in from the server) and its checksum.
+ * downloaders fill it in from the server) and its checksum. A value: a FileDownload copied carries
+ * its own copy.
  */
 namespace QuateVia.updater
 {
-	public class FileListEntry
+	public struct FileListEntry
 	{
 		public string fileURI;
 		public long fileSize;
