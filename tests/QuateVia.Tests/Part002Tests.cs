@@ -178,6 +178,7 @@ namespace QuateVia.Tests
             // Only the last entries when limited.
             using JsonDocument last = JsonDocument.Parse(game.GetErrorLog(1));
             Assert.Equal(1, last.RootElement.GetArrayLength());
+            UnityEngine.Object.DestroyImmediate(go); // the upload the error scheduled has nothing left to run on
         }
 
         [Fact]
