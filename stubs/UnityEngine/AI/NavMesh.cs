@@ -22,16 +22,13 @@ namespace UnityEngine.AI
         internal Vector3[] m_Corners = new Vector3[0];
         public Vector3[] corners => (Vector3[])m_Corners.Clone();
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-        public int GetCornersNonAlloc(Vector3[] results) { int n = System.Math.Min(results.Length, m_Corners.Length); System.Array.Copy(m_Corners, results, n); return n; }
         public void ClearCorners() { m_Corners = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
     }
 
     public static class NavMesh
     {
-        public const int AllAreas = -1;
         static readonly List<string> s_Areas = new List<string> { "Walkable", "Not Walkable", "Jump" };
         public static float avoidancePredictionTime { get; set; } = 2f;
-        public static int pathfindingIterationsPerFrame { get; set; } = 100;
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
@@ -48,15 +45,7 @@ namespace UnityEngine.AI
             hit = new NavMeshHit { position = sourcePosition };
             return false;
         }
-        public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask)
-        {
-            hit = default;
-            return false;
-        }
         public static int GetAreaFromName(string areaName) => s_Areas.IndexOf(areaName);
-        public static float GetAreaCost(int areaIndex) => 1f;
-        public static void SetAreaCost(int areaIndex, float cost) { }
-        public static void RemoveAllNavMeshData() { }
     }
 
     public sealed class NavMeshAgent : Behaviour
@@ -72,43 +61,29 @@ namespace UnityEngine.AI
             return isOnNavMesh;
         }
         public bool isOnNavMesh => false;
-        public bool isOnOffMeshLink => false;
         public bool hasPath => m_HasPath;
-        public bool pathPending => false;
-        public bool isPathStale => false;
         public NavMeshPathStatus pathStatus => NavMeshPathStatus.PathInvalid;
         public NavMeshPath path { get; set; } = new NavMeshPath();
         public float remainingDistance => m_HasPath ? Vector3.Distance(transform.position, m_Destination) : float.PositiveInfinity;
         public Vector3 steeringTarget => m_Destination;
         public Vector3 velocity { get; set; }
-        public Vector3 desiredVelocity => Vector3.zero;
         public Vector3 nextPosition { get => transform.position; set { } }
         public bool isStopped { get; set; }
         public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
         public float acceleration { get; set; } = 8f;
         public float stoppingDistance { get; set; }
-        public bool autoBraking { get; set; } = true;
-        public bool autoRepath { get; set; } = true;
-        public bool autoTraverseOffMeshLink { get; set; } = true;
-        public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
-        public bool updateUpAxis { get; set; } = true;
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
         public int agentTypeID { get; set; }
         public int areaMask { get; set; } = -1;
-        public int avoidancePriority { get; set; } = 50;
 
         public bool Warp(Vector3 newPosition) => false;
         public void Move(Vector3 offset) { }
         public void ResetPath() { m_HasPath = false; path.ClearCorners(); }
         public bool SetPath(NavMeshPath path) { this.path = path; m_HasPath = path.status != NavMeshPathStatus.PathInvalid; return m_HasPath; }
         public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path);
-        public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit) { hit = default; return false; }
         public bool Raycast(Vector3 targetPosition, out NavMeshHit hit) => NavMesh.Raycast(transform.position, targetPosition, out hit, areaMask);
-        public void CompleteOffMeshLink() { }
         [System.Obsolete] public void Stop() { isStopped = true; }
         [System.Obsolete] public void Resume() { isStopped = false; }
     }
@@ -121,9 +96,6 @@ namespace UnityEngine.AI
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public bool carving { get; set; }
-        public bool carveOnlyStationary { get; set; } = true;
-        public float carvingMoveThreshold { get; set; } = 0.1f;
-        public float carvingTimeToStationary { get; set; } = 0.5f;
         public Vector3 velocity { get; set; }
     }
 
@@ -137,7 +109,5 @@ namespace UnityEngine.AI
     {
         public bool overrideArea { get; set; }
         public int area { get; set; }
-        public bool ignoreFromBuild { get; set; }
-        public bool AffectsAgentType(int agentTypeID) => true;
     }
 }

@@ -10,12 +10,8 @@ namespace UnityEngine
     public sealed class AnimationEvent
     {
         public float time { get; set; }
-        public string functionName { get; set; }
-        public string stringParameter { get; set; }
         public float floatParameter { get; set; }
         public int intParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
-        public AnimationState animationState { get; internal set; }
     }
 
     public sealed class AnimationClip : Object
@@ -25,14 +21,9 @@ namespace UnityEngine
         public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
-        public bool isLooping => wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong;
         public bool empty => length <= 0f;
         public Bounds localBounds { get; set; }
         public AnimationEvent[] events { get => m_Events.ToArray(); set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); } }
-        public void AddEvent(AnimationEvent evt) => m_Events.Add(evt);
-        public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve) { }
-        public void ClearCurves() { }
-        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public sealed class AnimationState
@@ -64,12 +55,9 @@ namespace UnityEngine
         readonly List<AnimationState> m_States = new List<AnimationState>();
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
-        public bool animatePhysics { get; set; }
         public bool isPlaying { get { foreach (AnimationState s in m_States) if (s.IsPlaying()) return true; return false; } }
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
-        public int GetClipCount() => m_States.Count;
         public IEnumerator GetEnumerator() => m_States.ToArray().GetEnumerator();
 
         public void AddClip(AnimationClip clip, string newName)
@@ -106,7 +94,6 @@ namespace UnityEngine
         public void CrossFade(string animation, float fadeLength) => Play(animation);
         public AnimationState PlayQueued(string animation) => PlayQueued(animation, QueueMode.CompleteOthers);
         public AnimationState PlayQueued(string animation, QueueMode queue) { Play(animation); return this[animation]; }
-        public AnimationState CrossFadeQueued(string animation) => PlayQueued(animation);
         public void Blend(string animation) => Play(animation);
         public void Blend(string animation, float targetWeight) => Play(animation);
         public void Blend(string animation, float targetWeight, float fadeLength) => Play(animation);

@@ -20,10 +20,8 @@ namespace UnityEngine
         public float length => m_Length;
         public float speed => m_Speed;
         public float speedMultiplier => 1f;
-        public int tagHash => 0;
         public bool loop => m_Loop;
         public bool IsName(string name) => Animator.StringToHash(name) == m_Name || Animator.StringToHash(Last(name)) == m_Name;
-        public bool IsTag(string tag) => false;
         static string Last(string n) { int i = n.LastIndexOf('.'); return i >= 0 ? n.Substring(i + 1) : n; }
     }
 
@@ -53,7 +51,6 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     public sealed class Avatar : Object
@@ -87,17 +84,10 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
         public bool logWarnings { get; set; } = true;
         public bool fireEvents { get; set; } = true;
         public bool isInitialized => gameObject != null && gameObject.activeInHierarchy;
-        public bool hasBoundPlayables => runtimeAnimatorController != null;
         public bool isHuman => avatar != null && avatar.isHuman;
-        public int layerCount => 1 + m_LayerWeights.Count;
-        public Vector3 deltaPosition => Vector3.zero;
-        public Quaternion deltaRotation => Quaternion.identity;
-        public Vector3 rootPosition { get => transform.position; set => transform.position = value; }
-        public Quaternion rootRotation { get => transform.rotation; set => transform.rotation = value; }
 
         public AnimatorControllerParameter[] parameters
         {
@@ -110,7 +100,6 @@ namespace UnityEngine
                 return l.ToArray();
             }
         }
-        public int parameterCount => m_Floats.Count + m_Bools.Count + m_Ints.Count;
 
         public void SetFloat(string name, float value) => m_Floats[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => m_Floats[id] = value;
@@ -132,9 +121,6 @@ namespace UnityEngine
         public void ResetTrigger(int id) => m_Bools[id] = false;
 
         public void SetLayerWeight(int layerIndex, float weight) => m_LayerWeights[layerIndex] = weight;
-        public float GetLayerWeight(int layerIndex) => m_LayerWeights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f;
-        public string GetLayerName(int layerIndex) => layerIndex == 0 ? "Base Layer" : "Layer " + layerIndex;
-        public int GetLayerIndex(string layerName) => layerName == "Base Layer" ? 0 : -1;
 
         public void Play(string stateName) => Play(StringToHash(stateName), -1, 0f);
         public void Play(string stateName, int layer) => Play(StringToHash(stateName), layer, 0f);
@@ -147,12 +133,10 @@ namespace UnityEngine
             m_LayerStates[l] = stateNameHash;
             m_LayerStateStart[l] = Time.time - (float.IsInfinity(normalizedTime) ? 0f : normalizedTime);
         }
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) => Play(stateName, layer, 0f);
         public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) => Play(stateName, layer);
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) => Play(stateName, layer, normalizedTimeOffset);
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Play(stateHashName, layer, normalizedTimeOffset);
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1) => Play(stateName, layer);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
@@ -160,11 +144,8 @@ namespace UnityEngine
             float start = m_LayerStateStart.TryGetValue(layerIndex, out float s) ? s : 0f;
             return new AnimatorStateInfo { m_Name = state, m_Length = 1f, m_Speed = speed, m_NormalizedTime = (Time.time - start) * speed };
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) => default;
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) => 0;
         public bool IsInTransition(int layerIndex) => false;
         public bool HasState(int layerIndex, int stateID) => true;
 
@@ -175,18 +156,11 @@ namespace UnityEngine
         public void SetLookAtPosition(Vector3 lookAtPosition) { }
         public void SetLookAtWeight(float weight) { }
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) { }
-        public void Rebind() { m_Floats.Clear(); m_Ints.Clear(); m_Bools.Clear(); m_LayerStates.Clear(); }
         public void Update(float deltaTime) { }
-        public void StopPlayback() { }
-        public void StartPlayback() { }
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 }

@@ -5,24 +5,18 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
     {
         public static Vector3 mousePosition => Vector3.zero;
-        public static Vector2 mouseScrollDelta => Vector2.zero;
         public static bool mousePresent => true;
         public static bool anyKey => false;
-        public static bool anyKeyDown => false;
         public static string inputString => "";
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
-        public static bool touchSupported => false;
         public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
         public static Vector3 acceleration => Vector3.zero;
 
         public static Touch GetTouch(int index) => throw new System.ArgumentException("Index out of bounds.");
@@ -35,11 +29,8 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
-        public static bool GetButton(string buttonName) => false;
         public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
         public static void ResetInputAxes() { }
     }
 

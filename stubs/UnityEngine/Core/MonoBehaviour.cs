@@ -9,7 +9,6 @@ namespace UnityEngine
         // lifecycle state kept by EngineLoop
         internal bool m_Awoken, m_Started, m_OnEnableCalled;
 
-        public bool useGUILayout { get; set; } = true;
 
         public static void print(object message) => Debug.Log(message);
 
@@ -33,7 +32,6 @@ namespace UnityEngine
             if (!isActiveAndEnabledForCoroutines()) return null;
             return EngineLoop.StartCoroutine(this, routine, methodName);
         }
-        [Obsolete] public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
         bool isActiveAndEnabledForCoroutines() => m_GameObject != null && m_GameObject.activeInHierarchy && !m_Destroyed;
 
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.m_Routine == routine);

@@ -45,8 +45,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             obj.DestroyNow();
         }
-        public static void DestroyObject(Object obj) => Destroy(obj);
-        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 
         // Runs the object's teardown; overridden by GameObject and Component.
         internal virtual void DestroyNow() { m_Destroyed = true; ScriptableObject.Forget(this); }

@@ -72,7 +72,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { lock (s_Lock) { if (Values.Remove(key)) Save(); } }
-        public static void DeleteAll() { lock (s_Lock) { Values.Clear(); Save(); } }
 
         public static void Save()
         {

@@ -35,7 +35,6 @@ namespace UnityEngine
             try { m?.Invoke(so, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
-        public void SetDirty() { }
 
         internal override Object CloneAsset()
         {

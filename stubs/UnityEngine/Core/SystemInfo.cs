@@ -7,21 +7,15 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         public static string operatingSystem => Environment.OSVersion.VersionString;
         public static string deviceModel => "Stand-in";
         public static string deviceName => Environment.MachineName;
-        public static string deviceUniqueIdentifier => Environment.MachineName;
         public static DeviceType deviceType => DeviceType.Desktop;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
         public static int graphicsMemorySize => 0;
         public static string graphicsDeviceName => "Null Device";
-        public static string graphicsDeviceVersion => "NULL 1.0";
         public static string processorType => Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER") ?? "Unknown";
         public static int processorCount => Environment.ProcessorCount;
-        public static int processorFrequency => 0;
-        public static bool supportsGyroscope => false;
-        public static bool supportsAccelerometer => false;
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
     }
 }

@@ -14,9 +14,7 @@ namespace UnityEngine
         public static float unscaledTime => s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float fixedTime => s_FixedTime;
-        public static float fixedUnscaledTime => s_UnscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale
         {
@@ -24,17 +22,12 @@ namespace UnityEngine
             set { if (value < 0f) Debug.LogError("Time.timeScale can't be negative"); else s_TimeScale = value; }
         }
         public static int frameCount => s_FrameCount;
-        public static int renderedFrameCount => s_FrameCount;
         // Real time: the wall clock since start (or Reset), never behind the frames' unscaled time, so that both
         // code blocking on it and code stepping frames against it move on.
         public static float realtimeSinceStartup => (float)realtimeSinceStartupAsDouble;
         public static double realtimeSinceStartupAsDouble => System.Math.Max(s_Clock.Elapsed.TotalSeconds, s_UnscaledTime);
         static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
-        public static double timeAsDouble => s_Time;
         public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
-        public static float captureDeltaTime { get; set; }
-        public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep => false;
 
         internal static void Advance(float frameSeconds)
         {

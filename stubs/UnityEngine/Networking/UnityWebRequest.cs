@@ -23,7 +23,6 @@ namespace UnityEngine.Networking
         public const string kHttpVerbHEAD = "HEAD";
         public const string kHttpVerbPOST = "POST";
         public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
         public const string kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
@@ -46,9 +45,6 @@ namespace UnityEngine.Networking
         public Uri uri { get => url == null ? null : new Uri(url); set => url = value?.ToString(); }
         public string method { get; set; }
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
         public DownloadHandler downloadHandler { get; set; }
@@ -60,11 +56,9 @@ namespace UnityEngine.Networking
         public Result result { get; private set; } = Result.InProgress;
         public bool isNetworkError => result == Result.ConnectionError || result == Result.DataProcessingError;
         public bool isHttpError => result == Result.ProtocolError;
-        public bool isModifiable => m_Operation == null;
         public float downloadProgress => m_IsDone ? 1f : m_Operation == null ? -1f : 0f;
         public float uploadProgress => m_IsDone ? 1f : m_Operation == null ? -1f : 0f;
         public ulong downloadedBytes => (ulong)(downloadHandler?.m_Data?.Length ?? 0);
-        public ulong uploadedBytes => m_IsDone ? (ulong)(uploadHandler?.data?.Length ?? 0) : 0;
 
         public void SetRequestHeader(string name, string value)
         {

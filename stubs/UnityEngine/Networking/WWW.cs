@@ -36,10 +36,7 @@ namespace UnityEngine
         public string error => m_Request.isDone ? m_Request.error : null;
         public byte[] bytes => m_Request.isDone ? m_Request.downloadHandler.data ?? new byte[0] : new byte[0];
         public string text => m_Request.isDone ? m_Request.downloadHandler.text ?? "" : "";
-        public int bytesDownloaded => (int)m_Request.downloadedBytes;
-        public Dictionary<string, string> responseHeaders => m_Request.GetResponseHeaders() ?? new Dictionary<string, string>();
         public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
-        public AudioClip GetAudioClip() => AudioClip.Create(url, 44100, 1, 44100, false);
         public void Dispose() => m_Request.Dispose();
 
         public static string EscapeURL(string s) => UnityWebRequest.EscapeURL(s);

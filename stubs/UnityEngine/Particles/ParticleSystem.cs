@@ -41,7 +41,6 @@ namespace UnityEngine
             public float time { get; set; }
             public MinMaxCurve count { get; set; }
             public int cycleCount { get; set; }
-            public float repeatInterval { get; set; }
             public short minCount { get => (short)count.constantMin; set { } }
             public short maxCount { get => (short)count.constantMax; set { } }
             public Burst(float time, short count) : this() { this.time = time; this.count = count; cycleCount = 1; }
@@ -57,21 +56,15 @@ namespace UnityEngine
             public Vector3 velocity { get; set; }
             public float startLifetime { get; set; }
             public float startSize { get; set; }
-            public Vector3 startSize3D { get; set; }
             public Color32 startColor { get; set; }
             public float rotation { get; set; }
-            public Vector3 rotation3D { get; set; }
             public uint randomSeed { get; set; }
-            public void ResetPosition() { m_Position = Vector3.zero; }
-            public void ResetVelocity() { velocity = Vector3.zero; }
-            public void ResetStartColor() { startColor = Color.white; }
         }
 
         public struct Particle
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
-            public float remainingLifetime { get; set; }
             public float startLifetime { get; set; }
             public float startSize { get; set; }
             public Color32 startColor { get; set; }
@@ -92,7 +85,6 @@ namespace UnityEngine
             public MinMaxCurve startSpeed { get => s.d.startSpeed; set => s.d.startSpeed = value; }
             public float startSpeedMultiplier { get => s.d.startSpeed.constantMax; set { var c = s.d.startSpeed; c.constantMax = value; s.d.startSpeed = c; } }
             public MinMaxCurve startSize { get => s.d.startSize; set => s.d.startSize = value; }
-            public float startSizeMultiplier { get => s.d.startSize.constantMax; set { var c = s.d.startSize; c.constantMax = value; s.d.startSize = c; } }
             public MinMaxCurve startRotation { get => s.d.startRotation; set => s.d.startRotation = value; }
             public MinMaxCurve startRotationX { get => s.d.startRotationX; set => s.d.startRotationX = value; }
             public MinMaxCurve startRotationY { get => s.d.startRotationY; set => s.d.startRotationY = value; }
@@ -114,15 +106,8 @@ namespace UnityEngine
             internal EmissionModule(ParticleSystem s) { this.s = s; }
             public bool enabled { get => s.d.emissionEnabled; set => s.d.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => s.d.rateOverTime; set => s.d.rateOverTime = value; }
-            public float rateOverTimeMultiplier { get => s.d.rateOverTime.constantMax; set { var c = s.d.rateOverTime; c.constantMax = value; s.d.rateOverTime = c; } }
             public MinMaxCurve rateOverDistance { get => s.d.rateOverDistance; set => s.d.rateOverDistance = value; }
             [Obsolete] public MinMaxCurve rate { get => rateOverTime; set => rateOverTime = value; }
-            public int burstCount { get => s.d.bursts.Count; set { while (s.d.bursts.Count > value) s.d.bursts.RemoveAt(s.d.bursts.Count - 1); while (s.d.bursts.Count < value) s.d.bursts.Add(default); } }
-            public void SetBursts(Burst[] bursts) { s.d.bursts.Clear(); s.d.bursts.AddRange(bursts); }
-            public void SetBursts(Burst[] bursts, int size) { s.d.bursts.Clear(); for (int i = 0; i < size && i < bursts.Length; i++) s.d.bursts.Add(bursts[i]); }
-            public int GetBursts(Burst[] bursts) { int n = Math.Min(bursts.Length, s.d.bursts.Count); s.d.bursts.CopyTo(0, bursts, 0, n); return n; }
-            public void SetBurst(int index, Burst burst) => s.d.bursts[index] = burst;
-            public Burst GetBurst(int index) => s.d.bursts[index];
         }
 
         public struct ShapeModule
@@ -151,7 +136,6 @@ namespace UnityEngine
             public MinMaxCurve strength { get => s.d.noiseStrength; set => s.d.noiseStrength = value; }
             public float strengthMultiplier { get => s.d.noiseStrength.constantMax; set { var c = s.d.noiseStrength; c.constantMax = value; s.d.noiseStrength = c; } }
             public float frequency { get => s.d.noiseFrequency; set => s.d.noiseFrequency = value; }
-            public int octaveCount { get => s.d.noiseOctaves; set => s.d.noiseOctaves = value; }
             public float octaveMultiplier { get => s.d.noiseOctaveMultiplier; set => s.d.noiseOctaveMultiplier = value; }
         }
 
@@ -167,12 +151,9 @@ namespace UnityEngine
         [Obsolete] public float startSpeed { get => d.startSpeed.constantMax; set => d.startSpeed = value; }
         [Obsolete] public float startDelay { get => d.startDelay; set => d.startDelay = value; }
         [Obsolete] public float startRotation { get => d.startRotation.constantMax; set => d.startRotation = value; }
-        [Obsolete] public float emissionRate { get => d.rateOverTime.constantMax; set => d.rateOverTime = value; }
-        [Obsolete] public bool enableEmission { get => d.emissionEnabled; set => d.emissionEnabled = value; }
         [Obsolete] public bool loop { get => d.loop; set => d.loop = value; }
         [Obsolete] public bool playOnAwake { get => d.playOnAwake; set => d.playOnAwake = value; }
         [Obsolete] public float duration => d.duration;
-        [Obsolete] public float playbackSpeed { get => d.simulationSpeed; set => d.simulationSpeed = value; }
         [Obsolete] public int maxParticles { get => d.maxParticles; set => d.maxParticles = value; }
         [Obsolete] public ParticleSystemSimulationSpace simulationSpace { get => d.simulationSpace; set => d.simulationSpace = value; }
 
@@ -185,13 +166,11 @@ namespace UnityEngine
             }
         }
         public bool isPlaying { get { UpdateState(); return m_Playing && !m_Paused; } }
-        public bool isEmitting { get { UpdateState(); return m_Emitting && !m_Paused && (d.loop || Elapsed < d.startDelay + d.duration); } }
         public bool isStopped { get { UpdateState(); return !m_Playing && !m_Paused; } }
         public bool isPaused => m_Paused;
         public int particleCount { get { UpdateState(); return m_Playing || m_Paused ? Math.Min(m_Emitted, d.maxParticles) : 0; } }
         public float time { get => m_Playing ? Elapsed % Math.Max(d.duration, 0.0001f) : 0f; set => m_StartTime = Time.time - value; }
         public uint randomSeed { get; set; }
-        public bool useAutoRandomSeed { get; set; } = true;
 
         IEnumerable<ParticleSystem> Family(bool withChildren)
         {
@@ -242,21 +221,12 @@ namespace UnityEngine
                 p.m_Paused = true; p.m_Playing = false; p.m_PausedAt = t;
             }
         }
-        public int GetParticles(Particle[] particles) => Math.Min(particles.Length, particleCount);
-        public void SetParticles(Particle[] particles, int size) { m_Emitted = size; }
-        public void SetParticles(Particle[] particles) { m_Emitted = particles.Length; }
     }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
         public ParticleSystemRenderMode renderMode { get; set; }
-        public float sortingFudge { get; set; }
-        public float minParticleSize { get; set; }
-        public float maxParticleSize { get; set; } = 0.5f;
-        public float lengthScale { get; set; } = 2f;
-        public float velocityScale { get; set; }
         public Mesh mesh { get; set; }
-        public Material trailMaterial { get; set; }
         public Vector3 pivot { get; set; }
         public bool flip { get; set; }
     }

@@ -10,11 +10,9 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
@@ -54,12 +52,7 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public Vector3 center { get; set; }
-        public float slopeLimit { get; set; } = 45f;
-        public float stepOffset { get; set; } = 0.3f;
-        public float skinWidth { get; set; } = 0.08f;
-        public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
-        public bool detectCollisions { get; set; } = true;
         public CollisionFlags Move(Vector3 motion)
         {
             transform.position += motion;
@@ -75,45 +68,31 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
-        public float separation { get; internal set; }
     }
 
     public class Collision : IEnumerable
     {
         internal ContactPoint[] m_Contacts = new ContactPoint[0];
-        public Vector3 relativeVelocity { get; internal set; }
         public Vector3 impulse { get; internal set; }
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
         public GameObject gameObject => collider != null ? collider.gameObject : null;
         public ContactPoint[] contacts => m_Contacts;
-        public int contactCount => m_Contacts.Length;
-        public ContactPoint GetContact(int index) => m_Contacts[index];
-        public int GetContacts(ContactPoint[] contacts) { int n = System.Math.Min(contacts.Length, m_Contacts.Length); System.Array.Copy(m_Contacts, contacts, n); return n; }
         public IEnumerator GetEnumerator() => m_Contacts.GetEnumerator();
     }
 
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public bool usedByEffector { get; set; }
         public Vector2 offset { get; set; }
         public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
         public virtual Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.zero);
-        public bool OverlapPoint(Vector2 point) { Bounds b = bounds; return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y; }
-        public bool IsTouching(Collider2D collider) => false;
-        public bool IsTouchingLayers() => false;
-        public bool IsTouchingLayers(int layerMask) => false;
     }
 
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
-        public bool autoTiling { get; set; }
         public override Bounds bounds => new Bounds(transform.TransformPoint(offset), Vector3.Scale(new Vector3(size.x, size.y, 0f), transform.lossyScale));
     }
 

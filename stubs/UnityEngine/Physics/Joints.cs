@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public float positionSpring { get; set; }
         public float positionDamper { get; set; }
-        public float maximumForce { get; set; }
     }
 
     public class Joint : Component
@@ -21,12 +20,6 @@ namespace UnityEngine
         public bool autoConfigureConnectedAnchor { get; set; } = true;
         public float breakForce { get; set; } = float.PositiveInfinity;
         public float breakTorque { get; set; } = float.PositiveInfinity;
-        public bool enableCollision { get; set; }
-        public bool enablePreprocessing { get; set; } = true;
-        public float massScale { get; set; } = 1f;
-        public float connectedMassScale { get; set; } = 1f;
-        public Vector3 currentForce => Vector3.zero;
-        public Vector3 currentTorque => Vector3.zero;
     }
 
     public class FixedJoint : Joint { }
@@ -39,36 +32,24 @@ namespace UnityEngine
         public ConfigurableJointMotion angularXMotion { get; set; } = ConfigurableJointMotion.Free;
         public ConfigurableJointMotion angularYMotion { get; set; } = ConfigurableJointMotion.Free;
         public ConfigurableJointMotion angularZMotion { get; set; } = ConfigurableJointMotion.Free;
-        public JointDrive xDrive { get; set; }
-        public JointDrive yDrive { get; set; }
-        public JointDrive zDrive { get; set; }
         public JointDrive angularXDrive { get; set; }
         public JointDrive angularYZDrive { get; set; }
-        public JointDrive slerpDrive { get; set; }
         public RotationDriveMode rotationDriveMode { get; set; }
         public JointProjectionMode projectionMode { get; set; }
         public float projectionDistance { get; set; } = 0.1f;
         public float projectionAngle { get; set; } = 180f;
         public Vector3 targetPosition { get; set; }
-        public Vector3 targetVelocity { get; set; }
-        public Quaternion targetRotation { get; set; } = Quaternion.identity;
         public Vector3 targetAngularVelocity { get; set; }
         public Vector3 secondaryAxis { get; set; } = Vector3.up;
         public bool configuredInWorldSpace { get; set; }
-        public bool swapBodies { get; set; }
     }
 
     public class Joint2D : Behaviour
     {
         public Rigidbody2D connectedBody { get; set; }
-        public bool enableCollision { get; set; }
         public float breakForce { get; set; } = float.PositiveInfinity;
         public float breakTorque { get; set; } = float.PositiveInfinity;
         public Rigidbody2D attachedRigidbody => GetComponent<Rigidbody2D>();
-        public Vector2 reactionForce => Vector2.zero;
-        public float reactionTorque => 0f;
-        public Vector2 GetReactionForce(float timeStep) => Vector2.zero;
-        public float GetReactionTorque(float timeStep) => 0f;
     }
 
     public class AnchoredJoint2D : Joint2D
@@ -81,7 +62,6 @@ namespace UnityEngine
     public sealed class SpringJoint2D : AnchoredJoint2D
     {
         public float distance { get; set; } = 1f;
-        public float dampingRatio { get; set; }
         public float frequency { get; set; } = 1f;
         public bool autoConfigureDistance { get; set; } = true;
     }
@@ -89,7 +69,6 @@ namespace UnityEngine
     public sealed class DistanceJoint2D : AnchoredJoint2D
     {
         public float distance { get; set; } = 1f;
-        public bool maxDistanceOnly { get; set; }
         public bool autoConfigureDistance { get; set; } = true;
     }
 

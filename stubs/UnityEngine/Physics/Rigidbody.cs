@@ -16,18 +16,13 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool freezeRotation { get => (constraints & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation; set => constraints = value ? constraints | RigidbodyConstraints.FreezeRotation : constraints & ~RigidbodyConstraints.FreezeRotation; }
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
-        public bool detectCollisions { get; set; } = true;
         public Vector3 centerOfMass { get; set; }
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public Vector3 inertiaTensor { get; set; } = Vector3.one;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public float sleepThreshold { get; set; } = 0.005f;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
@@ -48,13 +43,10 @@ namespace UnityEngine
         }
         public void AddForce(float x, float y, float z) => AddForce(new Vector3(x, y, z));
         public void AddForce(float x, float y, float z, ForceMode mode) => AddForce(new Vector3(x, y, z), mode);
-        public void AddRelativeForce(Vector3 force) => AddForce(transform.TransformDirection(force));
-        public void AddRelativeForce(Vector3 force, ForceMode mode) => AddForce(transform.TransformDirection(force), mode);
         public void AddForceAtPosition(Vector3 force, Vector3 position) => AddForce(force);
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode) => AddForce(force, mode);
         public void AddTorque(Vector3 torque) => AddTorque(torque, ForceMode.Force);
         public void AddTorque(Vector3 torque, ForceMode mode) { if (!isKinematic) angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque : torque * Time.fixedDeltaTime; }
-        public void AddRelativeTorque(Vector3 torque) => AddTorque(transform.TransformDirection(torque));
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) => AddExplosionForce(explosionForce, explosionPosition, explosionRadius, 0f, ForceMode.Force);
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier) => AddExplosionForce(explosionForce, explosionPosition, explosionRadius, upwardsModifier, ForceMode.Force);
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
@@ -64,12 +56,9 @@ namespace UnityEngine
             float f = explosionRadius > 0f ? 1f - d.magnitude / explosionRadius : 1f;
             AddForce((d.normalized + Vector3.up * upwardsModifier).normalized * explosionForce * f, mode);
         }
-        public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
         public bool IsSleeping() => m_Sleeping || (velocity == Vector3.zero && angularVelocity == Vector3.zero);
         public void Sleep() { m_Sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
         public void WakeUp() { m_Sleeping = false; }
-        public void ResetCenterOfMass() { centerOfMass = Vector3.zero; }
-        public void ResetInertiaTensor() { inertiaTensor = Vector3.one; }
     }
 
     public sealed class Rigidbody2D : Component
@@ -79,13 +68,10 @@ namespace UnityEngine
         public float angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public float gravityScale { get; set; } = 1f;
         public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public RigidbodyType2D bodyType { get; set; }
         public bool simulated { get; set; } = true;
-        public bool freezeRotation { get; set; }
-        public bool useAutoMass { get; set; }
         public Vector2 centerOfMass { get; set; }
         public Vector2 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public float inertia { get; set; } = 1f;
@@ -101,17 +87,11 @@ namespace UnityEngine
             m_Awake = true;
             velocity += mode == ForceMode2D.Impulse ? force / mass : force / mass * Time.fixedDeltaTime;
         }
-        public void AddRelativeForce(Vector2 relativeForce, ForceMode2D mode = ForceMode2D.Force) => AddForce(transform.TransformDirection(relativeForce), mode);
         public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force) => AddForce(force, mode);
         public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force) { if (bodyType == RigidbodyType2D.Dynamic) angularVelocity += mode == ForceMode2D.Impulse ? torque / inertia : torque / inertia * Time.fixedDeltaTime; }
-        public bool IsAwake() => m_Awake;
         public bool IsSleeping() => !m_Awake;
         public void Sleep() { m_Awake = false; velocity = Vector2.zero; angularVelocity = 0f; }
         public void WakeUp() { m_Awake = true; }
-        public bool IsTouching(Collider2D collider) => false;
-        public bool OverlapPoint(Vector2 point) => false;
         public Vector2 GetPoint(Vector2 point) => transform.InverseTransformPoint(point);
-        public Vector2 GetRelativePoint(Vector2 relativePoint) => transform.TransformPoint(relativePoint);
-        public Vector2 GetPointVelocity(Vector2 point) => velocity;
     }
 }

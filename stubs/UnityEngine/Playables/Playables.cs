@@ -12,12 +12,6 @@ namespace UnityEngine.Playables
     public enum PlayState { Paused, Playing, Delayed }
 
     public interface IPlayable { PlayableHandle GetHandle(); }
-    public interface IPlayableAsset
-    {
-        double duration { get; }
-        IEnumerable<PlayableBinding> outputs { get; }
-        Playable CreatePlayable(PlayableGraph graph, GameObject owner);
-    }
     public interface IPlayableBehaviour { }
 
     public struct PlayableHandle
@@ -32,7 +26,6 @@ namespace UnityEngine.Playables
         public static Playable Null => default;
         public PlayableHandle GetHandle() => m_Handle;
         public bool IsValid() => m_Handle.m_Director != null || m_Handle.m_Behaviour != null;
-        public PlayableGraph GetGraph() => new PlayableGraph { m_Director = m_Handle.m_Director };
     }
 
     public static class PlayableExtensions
@@ -56,7 +49,6 @@ namespace UnityEngine.Playables
         public static PlayableGraph Create(string name) => default;
         public bool IsValid() => m_Director != null;
         public bool IsPlaying() => m_Director != null && m_Director.state == PlayState.Playing;
-        public int GetRootPlayableCount() => m_Director != null ? 1 : 0;
         public Playable GetRootPlayable(int index) => new Playable { m_Handle = new PlayableHandle { m_Director = m_Director } };
         public void Play() => m_Director?.Resume();
         public void Stop() => m_Director?.Stop();
@@ -70,9 +62,6 @@ namespace UnityEngine.Playables
         public ulong frameId => (ulong)Time.frameCount;
         public float deltaTime => Time.deltaTime;
         public float weight => 1f;
-        public float effectiveWeight => 1f;
-        public float effectiveSpeed => 1f;
-        public PlayState effectivePlayState => PlayState.Playing;
     }
 
     public struct PlayableBinding
@@ -86,13 +75,7 @@ namespace UnityEngine.Playables
 
     public abstract class PlayableBehaviour : IPlayableBehaviour
     {
-        public virtual void OnGraphStart(Playable playable) { }
-        public virtual void OnGraphStop(Playable playable) { }
-        public virtual void OnPlayableCreate(Playable playable) { }
-        public virtual void OnPlayableDestroy(Playable playable) { }
         public virtual void OnBehaviourPlay(Playable playable, FrameData info) { }
-        public virtual void OnBehaviourPause(Playable playable, FrameData info) { }
-        public virtual void PrepareFrame(Playable playable, FrameData info) { }
         public virtual void ProcessFrame(Playable playable, FrameData info, object playerData) { }
     }
 
@@ -110,7 +93,7 @@ namespace UnityEngine.Playables
         public static explicit operator ScriptPlayable<T>(Playable playable) => new ScriptPlayable<T> { m_Handle = playable.GetHandle() };
     }
 
-    public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
+    public abstract class PlayableAsset : ScriptableObject
     {
         public virtual double duration => PlayableBinding.DefaultDuration;
         public virtual IEnumerable<PlayableBinding> outputs => PlayableBinding.None;
@@ -173,7 +156,6 @@ namespace UnityEngine.Playables
             if (wasActive) stopped?.Invoke(this);
         }
         public void Evaluate() { }
-        public void RebuildGraph() { }
         void Untick()
         {
             if (m_Ticking) { m_Ticking = false; EngineLoop.EngineUpdate -= Tick; }
@@ -197,8 +179,6 @@ namespace UnityEngine.Playables
         }
 
         public void SetGenericBinding(Object key, Object value) { if (key != null) m_Bindings[key] = value; }
-        public Object GetGenericBinding(Object key) => key != null && m_Bindings.TryGetValue(key, out Object v) ? v : null;
-        public void ClearGenericBinding(Object key) { if (key != null) m_Bindings.Remove(key); }
     }
 }
 
@@ -217,7 +197,6 @@ namespace UnityEngine.Timeline
         public double fixedDuration { get; set; }
         public override double duration => fixedDuration;
         public override IEnumerable<PlayableBinding> outputs => m_Outputs;
-        public int outputTrackCount => m_Outputs.Count;
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go) => new Playable { m_Handle = new PlayableHandle { m_Director = graph.m_Director } };
     }
 }

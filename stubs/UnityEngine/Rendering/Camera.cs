@@ -28,7 +28,6 @@ namespace UnityEngine
                 return l.ToArray();
             }
         }
-        public static int allCamerasCount => allCameras.Length;
 
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
@@ -37,19 +36,16 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public RenderTexture targetTexture { get; set; }
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }
         public bool useOcclusionCulling { get; set; } = true;
-        public int targetDisplay { get; set; }
         public Rect pixelRect { get => new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight); set => rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         public int pixelWidth => (int)(rect.width * (targetTexture != null ? targetTexture.width : Screen.width));
         public int pixelHeight => (int)(rect.height * (targetTexture != null ? targetTexture.height : Screen.height));
         public float aspect { get => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; set { } }
-        public void ResetAspect() { }
         public void Render() { }
 
         Vector3 ViewportToCamera(Vector3 v)

@@ -12,7 +12,6 @@ namespace UnityEngine
         public bool hasBecomeVisible => isVisible && !wasVisible;
         public bool hasBecomeInvisible => !isVisible && wasVisible;
         public int currentDistance { get; internal set; }
-        public int previousDistance { get; internal set; }
     }
 
     public class CullingGroup : IDisposable
@@ -26,19 +25,7 @@ namespace UnityEngine
         public Camera targetCamera { get; set; }
         public void SetBoundingSpheres(BoundingSphere[] array) { m_Spheres = array ?? new BoundingSphere[0]; m_Count = m_Spheres.Length; }
         public void SetBoundingSphereCount(int count) => m_Count = Math.Min(count, m_Spheres.Length);
-        public void EraseSwapBack(int index) { if (index < m_Count) { m_Spheres[index] = m_Spheres[m_Count - 1]; m_Count--; } }
-        public void SetBoundingDistances(float[] distances) { }
-        public void SetDistanceReferencePoint(Vector3 point) { }
-        public void SetDistanceReferencePoint(Transform transform) { }
         public bool IsVisible(int index) => index >= 0 && index < m_Count;
-        public int GetDistance(int index) => 0;
-        public int QueryIndices(bool visible, int[] result, int firstIndex)
-        {
-            if (!visible) return 0;
-            int n = 0;
-            for (int i = firstIndex; i < m_Count && n < result.Length; i++) result[n++] = i;
-            return n;
-        }
         public void Dispose() { m_Spheres = new BoundingSphere[0]; m_Count = 0; }
     }
 }

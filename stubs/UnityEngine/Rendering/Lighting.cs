@@ -13,19 +13,12 @@ namespace UnityEngine
     public static class RenderSettings
     {
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-        public static Color ambientSkyColor { get => ambientLight; set => ambientLight = value; }
-        public static Color ambientEquatorColor { get; set; } = new Color(0.114f, 0.125f, 0.133f, 1f);
-        public static Color ambientGroundColor { get; set; } = new Color(0.047f, 0.043f, 0.035f, 1f);
-        public static float ambientIntensity { get; set; } = 1f;
         public static AmbientMode ambientMode { get; set; } = AmbientMode.Skybox;
         public static bool fog { get; set; }
         public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; } = 0.01f;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
-        public static Material skybox { get; set; }
         public static Light sun { get; set; }
-        public static float reflectionIntensity { get; set; } = 1f;
     }
 
     public sealed class LightProbes : Object
@@ -47,13 +40,10 @@ namespace UnityEngine
         public float aspectRatio { get; set; } = 1f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 2f;
-        public int ignoreLayers { get; set; }
     }
 
     public sealed class ShaderVariantCollection : Object
     {
-        public int shaderCount => 0;
-        public int variantCount => 0;
         public bool isWarmedUp { get; private set; }
         public void WarmUp() { isWarmedUp = true; }
         public void Clear() { }

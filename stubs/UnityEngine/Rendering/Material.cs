@@ -20,7 +20,6 @@ namespace UnityEngine
             lock (s_Ids) foreach (var kv in s_Ids) if (kv.Value == id) return kv.Key;
             return "#" + id;
         }
-        public bool isSupported => true;
         public int renderQueue => 2000;
     }
 
@@ -59,7 +58,6 @@ namespace UnityEngine
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
         public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public string[] shaderKeywords { get { var a = new string[m_Keywords.Count]; m_Keywords.CopyTo(a); return a; } set { m_Keywords.Clear(); foreach (string k in value) m_Keywords.Add(k); } }
 
         T Get<T>(string name, T def) => m_Values.TryGetValue(name, out object v) && v is T t ? t : def;
         public bool HasProperty(string name) => m_Values.ContainsKey(name) || name == "_Color" || name == "_MainTex";
@@ -77,7 +75,6 @@ namespace UnityEngine
         public int GetInt(string name) => (int)GetFloat(name);
         public void SetVector(string name, Vector4 value) => m_Values[name] = value;
         public void SetVector(int nameID, Vector4 value) => SetVector(Shader.NameOf(nameID), value);
-        public Vector4 GetVector(string name) => Get(name, Vector4.zero);
         public void SetTexture(string name, Texture value) => m_Values[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Shader.NameOf(nameID), value);
         public Texture GetTexture(string name) => Get<Texture>(name, null);
@@ -86,11 +83,6 @@ namespace UnityEngine
         public Vector2 GetTextureOffset(string name) => Get(name + "_ST_offset", Vector2.zero);
         public void SetTextureScale(string name, Vector2 value) => m_Values[name + "_ST_scale"] = value;
         public Vector2 GetTextureScale(string name) => Get(name + "_ST_scale", Vector2.one);
-        public void SetMatrix(string name, Matrix4x4 value) => m_Values[name] = value;
-        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
-        public void CopyPropertiesFromMaterial(Material mat) { foreach (var kv in mat.m_Values) m_Values[kv.Key] = kv.Value; }
         public bool SetPass(int pass) => true;
     }
 }

@@ -12,14 +12,12 @@ namespace UnityEngine
         }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; } = true;
         public bool IsCreated() => m_Created;
         bool m_Created;
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; }
-        public void DiscardContents() { }
         public static RenderTexture active { get; set; }
         public static RenderTexture GetTemporary(int width, int height) => new RenderTexture(width, height, 0);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);

@@ -28,7 +28,6 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
-        public int lightmapIndex { get; set; } = -1;
         public virtual Bounds bounds => new Bounds(transform.position, lossySize);
         protected virtual Vector3 lossySize => transform.lossyScale;
 
@@ -53,11 +52,6 @@ namespace UnityEngine
                 if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
         }
         public void SetPropertyBlock(MaterialPropertyBlock properties) { m_Block = properties; }
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            if (m_Block != null) foreach (var kv in m_Block.m_Values) dest.m_Values[kv.Key] = kv.Value;
-        }
     }
 
     public class MeshRenderer : Renderer
@@ -93,36 +87,24 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
-        public bool updateWhenOffscreen { get; set; }
         public Bounds localBounds { get; set; }
         public float GetBlendShapeWeight(int index) => m_Weights.TryGetValue(index, out float w) ? w : 0f;
         public void SetBlendShapeWeight(int index, float value) => m_Weights[index] = value;
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) mesh.CopyFrom(sharedMesh); }
     }
 
     public sealed class LineRenderer : Renderer
     {
         Vector3[] m_Positions = new Vector3[0];
         public int positionCount { get => m_Positions.Length; set => System.Array.Resize(ref m_Positions, System.Math.Max(0, value)); }
-        [System.Obsolete] public int numPositions { get => positionCount; set => positionCount = value; }
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
         public Vector3 GetPosition(int index) => m_Positions[index];
         public void SetPositions(Vector3[] positions) { for (int i = 0; i < positions.Length && i < m_Positions.Length; i++) m_Positions[i] = positions[i]; }
-        public int GetPositions(Vector3[] positions) { int n = System.Math.Min(positions.Length, m_Positions.Length); System.Array.Copy(m_Positions, positions, n); return n; }
-        public void SetVertexCount(int count) => positionCount = count;
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = AnimationCurve.Constant(0f, 1f, 1f);
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
-        public int numCornerVertices { get; set; }
-        public int numCapVertices { get; set; }
     }
 
     public sealed class TrailRenderer : Renderer
@@ -130,13 +112,10 @@ namespace UnityEngine
         public float time { get; set; } = 5f;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
         public bool emitting { get; set; } = true;
-        public bool autodestruct { get; set; }
-        public float minVertexDistance { get; set; } = 0.1f;
         public int positionCount => 0;
         public void Clear() { }
     }

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => Data == null || Data.handle < 0 ? -1 : SceneManager.buildScenes.IndexOf(Data.name);
         public bool isLoaded => Data != null && Data.loaded;
         public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects()
         {

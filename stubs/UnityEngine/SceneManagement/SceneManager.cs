@@ -59,11 +59,6 @@ namespace UnityEngine.SceneManagement
             SceneData d = s_Scenes.Find(s => s.name == name);
             return new Scene(d?.handle ?? 0);
         }
-        public static Scene GetSceneByPath(string scenePath)
-        {
-            SceneData d = s_Scenes.Find(s => "Assets/Scenes/" + s.name + ".unity" == scenePath);
-            return new Scene(d?.handle ?? 0);
-        }
         public static Scene GetSceneByBuildIndex(int buildIndex)
             => buildIndex >= 0 && buildIndex < buildScenes.Count ? GetSceneByName(buildScenes[buildIndex]) : new Scene(0);
 
@@ -147,29 +142,11 @@ namespace UnityEngine.SceneManagement
             });
             return op;
         }
-        [Obsolete] public static bool UnloadScene(string sceneName) { UnloadSceneAsync(sceneName); return true; }
-        public static Scene CreateScene(string sceneName)
-        {
-            var data = new SceneData { handle = s_NextHandle++, name = sceneName };
-            s_Scenes.Add(data);
-            return new Scene(data.handle);
-        }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go.transform.parent != null) throw new ArgumentException("Gameobject is not a root in a scene");
-            go.MoveToScene(scene.handle);
-        }
     }
 
     public static class SceneUtility
     {
         public static string GetScenePathByBuildIndex(int buildIndex)
             => buildIndex >= 0 && buildIndex < SceneManager.buildScenes.Count ? "Assets/Scenes/" + SceneManager.buildScenes[buildIndex] + ".unity" : "";
-        public static int GetBuildIndexByScenePath(string scenePath)
-        {
-            for (int i = 0; i < SceneManager.buildScenes.Count; i++)
-                if (GetScenePathByBuildIndex(i) == scenePath || SceneManager.buildScenes[i] == scenePath) return i;
-            return -1;
-        }
     }
 }
