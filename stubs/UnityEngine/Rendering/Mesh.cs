@@ -46,10 +46,6 @@ namespace UnityEngine
             vertices = verts.ToArray();
             triangles = tris.ToArray();
         }
-        internal void CopyFrom(Mesh src)
-        {
-            vertices = src.m_Vertices; triangles = (int[])src.triangles.Clone(); normals = (Vector3[])src.normals.Clone(); uv = (Vector2[])src.uv.Clone();
-        }
     }
 
     public struct CombineInstance

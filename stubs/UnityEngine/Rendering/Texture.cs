@@ -28,7 +28,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
         public TextureFormat format { get; private set; }
-        static Color32[] Fill(int n, Color32 c) { var a = new Color32[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
 
         // Blank texture for an image file: the size is read from a PNG header, else 2x2.
         internal static Texture2D Placeholder(string file)
