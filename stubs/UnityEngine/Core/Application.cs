@@ -56,6 +56,7 @@ namespace UnityEngine
         {
             if (EngineLoop.QuitRequested) return;
             EngineLoop.QuitRequested = true;
+            EngineLoop.ExitCode = exitCode;
             EngineLoop.Broadcast("OnApplicationQuit");
         }
         public static void OpenURL(string url) { }

@@ -13,6 +13,8 @@ namespace UnityEngine
         /// <summary>Unscaled seconds that one frame lasts.</summary>
         public static float FrameTime = 1f / 60f;
         public static bool QuitRequested { get; internal set; }
+        /// <summary>The exit code given to Application.Quit.</summary>
+        public static int ExitCode { get; internal set; }
         /// <summary>Per-frame tick for engine components that advance on their own (directors), after Update.</summary>
         internal static event Action EngineUpdate;
 
@@ -86,6 +88,7 @@ namespace UnityEngine
             SceneManager.ResetScenes();
             Time.ResetClock();
             QuitRequested = false;
+            ExitCode = 0;
         }
 
         /// <summary>Runs an action at the start of the next frame (used for asynchronous operations that complete on the next frame).</summary>
