@@ -118,7 +118,6 @@ namespace UnityEngine
         // ---- registry ----
         internal static void Register(GameObject go) => s_GameObjects.Add(go);
         internal static void Unregister(GameObject go) => s_GameObjects.Remove(go);
-        internal static void TouchRoot(GameObject go) { }
         internal static int RootIndex(GameObject go)
         {
             int i = 0;

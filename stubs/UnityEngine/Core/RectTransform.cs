@@ -23,6 +23,9 @@ namespace UnityEngine
             anchoredPosition = anchored;
         }
 
+        internal override object CaptureLocal() => anchoredPosition;
+        internal override void RestoreLocal(object local) => anchoredPosition = (Vector2)local;
+
         internal void CopyRectFrom(RectTransform src)
         {
             m_AnchorMin = src.m_AnchorMin; m_AnchorMax = src.m_AnchorMax; m_SizeDelta = src.m_SizeDelta; m_Pivot = src.m_Pivot;

@@ -154,6 +154,7 @@ namespace UnityEngine
             Vector3 wp = position, ws = lossyScale;
             Quaternion wr = rotation;
             bool wasActive = m_GameObject.activeInHierarchy;
+            object local = CaptureLocal();
             DetachFromParent();
             m_Parent = p;
             if (p != null)
@@ -161,7 +162,6 @@ namespace UnityEngine
                 p.m_Children.Add(this);
                 if (!m_GameObject.m_IsAsset && !p.m_GameObject.m_IsAsset) m_GameObject.MoveToScene(p.m_GameObject.m_SceneHandle);
             }
-            else EngineLoop.TouchRoot(m_GameObject);
             if (worldPositionStays)
             {
                 position = wp;
@@ -169,12 +169,14 @@ namespace UnityEngine
                 Vector3 ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(ps.x != 0 ? ws.x / ps.x : ws.x, ps.y != 0 ? ws.y / ps.y : ws.y, ps.z != 0 ? ws.z / ps.z : ws.z);
             }
+            else RestoreLocal(local);
             hasChanged = true;
-            OnParentChanged();
             bool nowActive = m_GameObject.activeInHierarchy;
             if (wasActive != nowActive && !m_GameObject.m_IsAsset) EngineLoop.ActivationChanged(m_GameObject, nowActive);
         }
-        internal virtual void OnParentChanged() { }
+        // What SetParent(p, false) keeps: the local position, or for a RectTransform its anchored position.
+        internal virtual object CaptureLocal() => null;
+        internal virtual void RestoreLocal(object local) { }
         internal void DetachFromParent()
         {
             if (m_Parent != null) m_Parent.m_Children.Remove(this);
