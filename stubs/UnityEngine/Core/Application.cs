@@ -70,6 +70,7 @@ namespace UnityEngine
             foreach (LogCallback handler in new[] { logMessageReceivedThreaded, logMessageReceived })
             {
                 if (handler == null) continue;
+                if (stackTrace == null) stackTrace = Environment.StackTrace;
                 foreach (LogCallback h in handler.GetInvocationList())
                 {
                     // an exception in a log handler is printed, not logged again (that would call the handler again)

@@ -43,7 +43,7 @@ namespace UnityEngine
         {
             if (!unityLogger.logEnabled) return;
             string text = message == null ? "Null" : message is string s ? s : message.ToString();
-            Application.RaiseLog(text, Environment.StackTrace, type);
+            Application.RaiseLog(text, null, type);
         }
     }
 
