@@ -199,6 +199,25 @@ namespace QuateVia.Tests
 			PlayerPrefs.DeleteKey("eula_Accepted");
 		}
 
+		[Fact]
+		public void EulaTextComesFromTheLanguageTableInTheChosenLanguage()
+		{
+			string table = Path.Combine(Directory.CreateDirectory(Path.Combine(Application.DataRoot, "Resources", "Language")).FullName, "Servers.txt");
+			File.WriteAllText(table, "key\tEnglish_UK\tFinnish\nnewuser_eula\tTerms\\nof use\tEhdot\n");
+			try {
+				Language.SwitchLanguage(LanguageCode.Finnish);
+				Assert.Equal("Ehdot", Language.Get("newuser_eula", "Servers"));
+				Language.SwitchLanguage(LanguageCode.English_UK);
+				Assert.Equal("Terms\nof use", Language.Get("newuser_eula", "Servers"));
+				Assert.False(Language.Has("newuser_pin", "Servers"));
+				Assert.Equal("", Language.Get("newuser_pin", "Servers"));
+				Assert.True(EULAForm.HasEULAText);
+			} finally {
+				File.Delete(table);
+				Language.SwitchLanguage(LanguageCode.English_UK);
+			}
+		}
+
 		private class FolderBrowser : FileBrowser
 		{
 			public void Open(DirectoryInfo directory) { ShowDirectory(directory); }
