@@ -73,7 +73,7 @@ namespace UnityEngine
             return run;
         }
 
-        /// <summary>Destroys every object, clears scenes, time and the quit flag.</summary>
+        /// <summary>Destroys every object; clears scenes (with sceneBuilder and buildScenes), time, cached resources and the quit flag.</summary>
         public static void Reset()
         {
             foreach (GameObject go in s_GameObjects.ToArray())
@@ -85,6 +85,7 @@ namespace UnityEngine
             lock (s_FrameStartActions) s_FrameStartActions.Clear();
             EngineUpdate = null;
             ScriptableObject.ForgetAll();
+            Resources.ClearCache();
             SceneManager.ResetScenes();
             Time.ResetClock();
             QuitRequested = false;

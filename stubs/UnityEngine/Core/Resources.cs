@@ -82,7 +82,7 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (path == null) return null;
-            string key = path.Replace('\\', '/').Trim('/') + "|" + systemTypeInstance.FullName;
+            string key = string.Join(Path.PathSeparator.ToString(), Roots()) + "|" + path.Replace('\\', '/').Trim('/') + "|" + systemTypeInstance.FullName;
             lock (s_Cache)
             {
                 if (s_Cache.TryGetValue(key, out Object cached) && cached) return cached;
@@ -130,6 +130,8 @@ namespace UnityEngine
             EngineLoop.OnNextFrame(() => { req.m_Asset = Load(path, type); req.Complete(); });
             return req;
         }
+
+        internal static void ClearCache() { lock (s_Cache) s_Cache.Clear(); }
 
         public static void UnloadAsset(Object assetToUnload)
         {

@@ -36,6 +36,8 @@ namespace UnityEngine.SceneManagement
 
         internal static void ResetScenes()
         {
+            sceneBuilder = null;
+            buildScenes.Clear();
             s_Scenes.Clear();
             var first = new SceneData { handle = s_NextHandle++, name = "Untitled" };
             s_Scenes.Add(first);
