@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Input, Touch and TouchPhase: a player with nothing pressed and no touches.
+// Stand-in for Unity's UnityEngine.Input and Touch: a player with nothing pressed and no touches.
 namespace UnityEngine
 {
     public struct Touch
