@@ -227,14 +227,15 @@ namespace UnityEngine
         internal static MethodInfo FindMethod(Type type, string name, int argCount)
         {
             var key = (type, name, argCount);
-            if (s_Methods.TryGetValue(key, out MethodInfo found)) return found;
+            lock (s_Methods) if (s_Methods.TryGetValue(key, out MethodInfo cached)) return cached;
+            MethodInfo found = null;
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
             {
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (m.Name == name && m.GetParameters().Length == argCount && !m.ContainsGenericParameters) { found = m; break; }
                 if (found != null) break;
             }
-            s_Methods[key] = found;
+            lock (s_Methods) s_Methods[key] = found;
             return found;
         }
         static object Call(MonoBehaviour mb, string name)
