@@ -9,7 +9,6 @@
 using UnityEngine;
 using QuateVia.avatar;
 using QuateVia.sound;
-using Grapho.languageData.GameEvents;
 
 namespace QuateVia.avatar
 {

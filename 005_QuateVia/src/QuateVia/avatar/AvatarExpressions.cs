@@ -4,9 +4,7 @@
  * Happiness to 1, -1 or 0 and holds it for a time, after which Update eases it back to 0.
  */
 using UnityEngine;
-using Grapho.Extensions;
 using TMPro;
-using Grapho.languageData.GameEvents;
 using System;
 
 namespace QuateVia.avatar

@@ -7,7 +7,6 @@
  */
 using System;
 using QuateVia.avatar.items;
-using GraphoGame.Utils;
 using UnityEngine;
 
 namespace QuateVia.avatar

@@ -7,7 +7,6 @@
  * arrays everything else shares.
  */
 using UnityEngine;
-using Grapho.Extensions;
 using Candlelight;
 using System;
 

@@ -3,7 +3,6 @@
  * keeps the instance as a child, or, with replaceImage, copies the sprite of the prefab's first
  * child Image into this object's Image and destroys the instance.
  */
-using GraphoGame.world;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

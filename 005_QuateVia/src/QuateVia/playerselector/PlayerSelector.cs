@@ -15,7 +15,6 @@ using Prime31.GoKitLite;
 using System;
 using System.Text;
 using System.Threading;
-using QuateVia.analysis;
 using QuateVia.avatar;
 using QuateVia.connection;
 using QuateVia.files;
@@ -29,7 +28,6 @@ using UnityEngine.UI;
 using TMPro;
 using QuateVia.player;
 using QuateVia.RobotRunner;
-using QuateVia.from_other_games;
 using QuateVia.game;
 using QuateVia.avatar.items;
 

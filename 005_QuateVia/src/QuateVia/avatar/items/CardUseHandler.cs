@@ -16,7 +16,7 @@ namespace QuateVia.avatar.items
             inventory.CardChangedListeners += HandleCardChanged;
         }
 
-        private void HandleCardChanged(global::Card card)
+        private void HandleCardChanged(QuateVia.Card card)
         {
             var enableSelecting = false;
 

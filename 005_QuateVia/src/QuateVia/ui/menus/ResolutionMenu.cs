@@ -10,9 +10,7 @@
  */
 using System;
 using System.Collections.Generic;
-using QuateVia.audio;
 using QuateVia.files;
-using QuateVia.localization;
 using QuateVia.sound;
 using TMPro;
 using UnityEngine;

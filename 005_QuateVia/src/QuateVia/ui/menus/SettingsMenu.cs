@@ -3,9 +3,7 @@
  * the parental gate succeeds; the player settings button is shown only when a player is active and
  * PlayerSettingsMenu has settings for that player.
  */
-using QuateVia.audio;
 using QuateVia.files;
-using QuateVia.localization;
 using QuateVia.player;
 using QuateVia.sound;
 using UnityEngine;

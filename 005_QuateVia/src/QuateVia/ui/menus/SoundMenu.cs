@@ -3,7 +3,6 @@
  * stored volumes on show, and on hide the values are saved and reloaded by both audio engines
  * before music resumes.
  */
-using QuateVia.audio;
 using QuateVia.files;
 using QuateVia.sound;
 
