@@ -11,7 +11,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using QuateVia.player;
-using Grapho.engine.utils;
 using QuateVia.connection;
 using QuateVia.game;
 using System.IO;

@@ -8,7 +8,6 @@
  */
 using UnityEngine;
 using UnityEngine.AI;
-using QuateVia.game.levelselect;
 
 public class AnimalAI : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using SPM;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

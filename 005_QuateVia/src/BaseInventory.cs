@@ -2,6 +2,7 @@
  * Base for inventories: defines the tab ids and two card events that subclasses raise through
  * OnCardActivated and OnCardChanged.
  */
+using QuateVia;
 using UnityEngine;
 
 /// <summary>

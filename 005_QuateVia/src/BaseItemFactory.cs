@@ -3,6 +3,7 @@
  * active. It also switches their clickability and moves them between active and pooled parents.
  * ItemFactory supplies the shared implementation.
  */
+using QuateVia;
 using System.Collections.Generic;
 using QuateVia.adaptation;
 using QuateVia.game;

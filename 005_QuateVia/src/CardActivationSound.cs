@@ -1,6 +1,7 @@
 /*
  * Plays the configured activation clip at the inspector volume when a card activates.
  */
+using QuateVia.ingame;
 using UnityEngine;
 using QuateVia.sound;
 using QuateVia.avatar.items;

@@ -2,6 +2,7 @@
  * Overlays a second detail sprite on a card's picture image. The picture's first child is reused
  * as the overlay, or a new one is built that stretches over the whole picture.
  */
+using QuateVia;
 using UnityEngine;
 using UnityEngine.UI;
 

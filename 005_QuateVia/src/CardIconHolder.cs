@@ -5,6 +5,8 @@
  * them and the card object. Update animates the shown fill down toward Progress at one unit per
  * second.
  */
+using QuateVia.ingame;
+using QuateVia;
 using UnityEngine;
 using UnityEngine.UI;
 using Prime31.GoKitLite;

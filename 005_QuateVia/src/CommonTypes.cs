@@ -144,8 +144,6 @@ public struct LevelSet
     public Sprite setIcon;
 }
 
-public delegate void LightingChangeListener(LightmapManager manager);
-
 [Serializable]
 public struct LightingInfo
 {
@@ -172,8 +170,6 @@ public enum PreferredTrajectory
     HIGH = 0,
     LOW = 1,
 }
-
-public delegate void ScheduledEventMethod();
 
 public interface DortaLixDistractorGenerator
 {
@@ -218,5 +214,3 @@ public enum TutorialKey : byte
     FirstColorAcquired = 18,
     ConsumableColorsButton = 19,
 }
-
-public delegate void WormStateChangeHandler(Worm w, Worm.WormState oldState, Worm.WormState newState);

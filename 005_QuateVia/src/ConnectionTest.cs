@@ -19,7 +19,6 @@ using QuateVia.levels;
 using QuateVia.ingame;
 using System.Text;
 using QuateVia;
-using QuateVia.game.settings;
 using System.Threading;
 using QuateVia.UnitTest;
 

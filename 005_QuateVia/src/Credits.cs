@@ -6,8 +6,6 @@
  */
 using System.Linq;
 using QuateVia.playerselector;
-using GraphoLearn.StageProgression;
-using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

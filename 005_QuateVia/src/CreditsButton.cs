@@ -16,10 +16,10 @@ public class CreditsButton : MonoBehaviour
 	{
 		// Hidden when credits are off, when there is no player and credits need one, or when a
 		// player exists whose session times do not make extras available.
-		if ((!GraphoGame.game.GameSettings.uiSettings.creditsButtonEnabled)
-		    || ((!GraphoGame.game.GameSettings.uiSettings.allowCreditsWithoutPlayer
-		         && GraphoGame.player.PlayerHandler.CurrentPlayer == null) || (GraphoGame.player.PlayerHandler.CurrentPlayer != null
-		                                                                       && !GraphoGame
+		if ((!QuateVia.game.GameSettings.uiSettings.creditsButtonEnabled)
+		    || ((!QuateVia.game.GameSettings.uiSettings.allowCreditsWithoutPlayer
+		         && QuateVia.player.PlayerHandler.CurrentPlayer == null) || (QuateVia.player.PlayerHandler.CurrentPlayer != null
+		                                                                       && !QuateVia
 			                                                                       .player.PlayerHandler
 			                                                                       .CurrentPlayerSessionTimes
 			                                                                       .extrasAvailable)))

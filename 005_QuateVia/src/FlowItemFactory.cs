@@ -6,11 +6,10 @@
  * then fills in its item and text. At the end the trial resets the shared worm to the centre and
  * to idle, and sets the module's camera speed back to the default.
  */
+using QuateVia;
 using QuateVia.adaptation;
-using GraphoGame.audio;
 using QuateVia.game;
 using QuateVia.ingame;
-using GraphoGame.log;
 using QuateVia.ingame.flowgame;
 using System.Collections.Generic;
 using TMPro;

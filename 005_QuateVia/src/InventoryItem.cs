@@ -5,6 +5,7 @@
  * stored values. Awake pushes the serialized count through its setter and clears the equipped
  * flag. InitItem resets a slot for a newly given card and adds its icon colour and detail.
  */
+using QuateVia;
 using UnityEngine;
 using TMPro;
 

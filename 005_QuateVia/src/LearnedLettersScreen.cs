@@ -12,7 +12,6 @@ using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using QuateVia;
-using QuateVia.Protobuf.LogResult;
 using System;
 using QuateVia.adaptation;
 using UnityEngine.UI;

@@ -8,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using QuateVia.Protobuf.Logging;
 using QuateVia.player;
-using GraphoUI.Utils;
-using GraphoUI.Utils.Text;
 using UnityEngine;
 
 public class LearningGraphBase

@@ -20,14 +20,14 @@ public class LevelsTest : MonoBehaviour
     {
         int count = 100;
 
-        GraphoGame.player.PlayerHandler.CurrentPlayer = new Player(1);
+        QuateVia.player.PlayerHandler.CurrentPlayer = new Player(1);
 
         List<string> start = new List<string>();
 
         for (int t = 0; t < count; ++t)
         {
             // The chooser is queried anew each round for the same player.
-            List<GameLevel> gameLevels = GraphoGame.game.GameSettings.levelSelection.levelChooser.FindNextPlayLevels(4, new DefaultGenericModuleChooser());
+            List<GameLevel> gameLevels = QuateVia.game.GameSettings.levelSelection.levelChooser.FindNextPlayLevels(4, new DefaultGenericModuleChooser());
             List<string> shown = new List<string>();
             GameLevel gameLevel = gameLevels[0];
             Trial trial;

@@ -7,7 +7,6 @@
  * minutes with more than 35% of it spent outside levels. HandleRestriction then shows a prefab or
  * a localized dialog.
  */
-using Localization;
 using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.player;

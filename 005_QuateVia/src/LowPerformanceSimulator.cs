@@ -3,7 +3,6 @@
  */
 using System.Diagnostics;
 
-using GraphoGame.util;
 using QuateVia.sound;
 
 using UnityEngine;

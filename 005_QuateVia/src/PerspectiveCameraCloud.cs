@@ -5,7 +5,6 @@
  * visible, Init runs again with startFromEdge: it draws a new size, alpha, speed and height and
  * puts the cloud just outside the edge it will move in from.
  */
-using GraphoGame.util;
 
 using UnityEngine;
 

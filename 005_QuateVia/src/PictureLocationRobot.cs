@@ -8,7 +8,6 @@
 using QuateVia.ingame;
 using UnityEngine;
 using System.Collections;
-using GraphoGame.types;
 using System;
 using QuateVia.adaptation;
 using System.Collections.Generic;

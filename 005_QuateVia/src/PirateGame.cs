@@ -10,12 +10,8 @@
  */
 using UnityEngine;
 using QuateVia.game;
-using GraphoGame.save;
 using QuateVia.ingame;
-using GraphoGame.level;
 using QuateVia.levels;
-using GraphoGame.track;
-using GraphoGame.level.manager;
 using QuateVia.adaptation;
 using QuateVia.sound;
 using System.Collections.Generic;

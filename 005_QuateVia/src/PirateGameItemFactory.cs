@@ -6,6 +6,7 @@
  * trialItemPool or instantiates the prefab, and the new balloon rises into place. Visible balloons
  * left without a slot fly off to the sides.
  */
+using QuateVia;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;

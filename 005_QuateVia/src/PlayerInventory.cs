@@ -5,6 +5,7 @@
  * that match no card are set aside and written back on the next Serialize, so they survive a load
  * and save round trip.
  */
+using QuateVia;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

@@ -17,7 +17,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
-using MenuManagement;
 using QuateVia;
 using QuateVia.user;
 using QuateVia.player;

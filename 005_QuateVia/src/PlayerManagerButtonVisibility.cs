@@ -5,7 +5,6 @@
  */
 using UnityEngine;
 using UnityEngine.UI;
-using GraphoGame.persistency;
 using QuateVia.playerselector;
 
     public class PlayerManagerButtonVisibility : MonoBehaviour

@@ -13,12 +13,9 @@ using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.ingame;
 using QuateVia.ui;
-using GraphoGame.util;
 using TMPro;
 using UnityEngine.UI;
-using Emotion;
-using GraphoGame.ChildSettings;
-using GraphoGame.Logging;
+using QuateVia.game.Logging;
 using QuateVia.player;
 using QuateVia.sound;
 

@@ -15,7 +15,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Game = QuateVia.Game;
-using Localization;
 
 public class RestrictedModule : MonoBehaviour {
 	public GameObject canvasObj;

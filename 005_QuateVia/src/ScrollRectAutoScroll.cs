@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using QuateVia.GraphoTools.math;
 
 public class ScrollRectAutoScroll: UIBehaviour, IBeginDragHandler, IEndDragHandler, IScrollHandler, IPointerClickHandler {
 

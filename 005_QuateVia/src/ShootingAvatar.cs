@@ -6,7 +6,6 @@
  */
 using System.Collections;
 using UnityEngine;
-using GraphoGame.Utility;
 using QuateVia.avatar;
 using QuateVia.sound;
 

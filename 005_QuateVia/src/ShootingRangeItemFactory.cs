@@ -5,6 +5,7 @@
  * object, reusing a deactivated pooled one before it instantiates a new one. Click listeners are
  * attached only the first time a given object is produced.
  */
+using QuateVia;
 using System;
 using System.Collections;
 using UnityEngine;

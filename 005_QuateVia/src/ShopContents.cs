@@ -8,6 +8,7 @@
  * ScrollPanelMoved, which reparents tiles outside the viewport. Awake must run before
  * ScrollPanelMoved, and inventoryPrefab must be set before Reload.
  */
+using QuateVia;
 using System;
 using System.Collections;
 using System.Collections.Generic;

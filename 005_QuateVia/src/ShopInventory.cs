@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using QuateVia;
 using QuateVia.game;
-using GraphoGame.localization;
 using QuateVia.avatar;
 using QuateVia.player;
 

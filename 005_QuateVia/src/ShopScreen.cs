@@ -11,7 +11,6 @@ using UnityEngine.UI;
 using QuateVia;
 using QuateVia.avatar;
 using QuateVia.avatar.items;
-using GraphoGame.localization;
 using QuateVia.player;
 using QuateVia.game;
 using PauseMenu = QuateVia.ui.menus.PauseMenu;

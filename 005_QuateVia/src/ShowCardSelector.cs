@@ -14,9 +14,7 @@ using System.Collections.Generic;
 
 using Prime31.GoKitLite;
 using QuateVia.player;
-using GraphoGame.path;
 using QuateVia.avatar;
-using GraphoGame.localization;
 using QuateVia.game;
 using QuateVia;
 

@@ -4,14 +4,32 @@
  * reset. Either way it is marked ACTIVE, parented, put on the world-space layer and tagged as
  * in-game, and a null item still yields an object, just without a name, item or text.
  */
+using System.Collections.Generic;
 using QuateVia;
 using QuateVia.adaptation;
+using QuateVia.game;
 using QuateVia.ingame;
 using TMPro;
 using UnityEngine;
 
 public class SimpleItemFactory : ItemFactory
 {
+    public override IList<BaseTrialObject> GenerateTrial(Trial activeTrial, GameEventListener<MouseClickedEvent> clickListener)
+    {
+        // One object per trial item, in the trial's order; only clickable items hear clicks.
+        var objects = new List<BaseTrialObject>(activeTrial.Items.Count);
+        foreach (TrialItem item in activeTrial.Items)
+        {
+            BaseTrialObject trialObject = CreateItem(item);
+            if (item.canClick)
+            {
+                trialObject.gameObject.AddEventListener(clickListener);
+            }
+            objects.Add(trialObject);
+        }
+        return objects;
+    }
+
     public override BaseTrialObject CreateItem(TrialItem item)
     {
         BaseTrialObject trialItem = null;

@@ -11,7 +11,7 @@ using System;
 using QuateVia.Protobuf.Logging;
 using QuateVia.adaptation;
 using QuateVia.ingame;
-using GraphoGame.Logging;
+using QuateVia.game.Logging;
 using QuateVia.player;
 using UnityEngine;
 using UnityEngine.UI;

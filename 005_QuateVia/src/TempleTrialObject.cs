@@ -7,6 +7,7 @@
  * pulsing and tint. ResetTrialObject returns the object to an inactive, empty state, with tweens
  * and click listeners removed.
  */
+using QuateVia;
 using System;
 using Prime31.GoKitLite;
 using QuateVia.game;

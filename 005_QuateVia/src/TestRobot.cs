@@ -11,12 +11,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuateVia.adaptation;
-using QuateVia.adaptation.coursestatistic;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.player;
-using GraphoGame.stats;
-using Stats.Formatter;
 using UnityEngine;
 
 public class TestRobot : Robot

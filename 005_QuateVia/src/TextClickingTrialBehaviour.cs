@@ -5,7 +5,6 @@
 using QuateVia;
 using QuateVia.ingame;
 using QuateVia.ui;
-using GraphoGame.util;
 using UnityEngine;
 
 public class TextClickingTrialBehaviour : BaseTrialBehaviour

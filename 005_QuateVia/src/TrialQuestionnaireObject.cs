@@ -3,7 +3,6 @@
  * whenever Item is assigned.
  */
 using System;
-using DevLocalization;
 using QuateVia.adaptation;
 using TMPro;
 using UnityEngine;

@@ -13,7 +13,6 @@ using QuateVia.ingame;
 using QuateVia;
 using UnityEngine;
 using QuateVia.adaptation;
-using File = GraphoGame.File;
 
 public class TrialTimeCounter : IDisposable
 {

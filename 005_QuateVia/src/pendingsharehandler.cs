@@ -1,7 +1,6 @@
 /*
  * A MonoBehaviour whose Start and Update bodies are empty.
  */
-using GraphoGame.sharing;
 using UnityEngine;
 
 //handles shares from other players & groups that are waiting to be accepted 
