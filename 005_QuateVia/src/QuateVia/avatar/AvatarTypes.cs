@@ -18,6 +18,7 @@ namespace QuateVia.avatar
     [Flags]
     public enum AvatarSlot
     {
+        none = 0,
         hair = 1,
         hat = 2,
         shirt = 4,

@@ -233,7 +233,7 @@ namespace QuateVia.avatar
 				{
 					animator.runtimeAnimatorController = newAnimControllerOverride;
 				}
-				skinColors = ColorsMap.Instance.GetColors(ColorType.Skin, mobileAvailable: true);
+				skinColors = ColorsMap.Instance.GetColors(ColorType.Skin);
 
 				((NewAvatarResources)avatarResources).ApplyMaterials(modelInstance, out newSkinMaterial);
 				// ApplyMaterials has just produced the skin material; the NewAvatarCustomization
@@ -1850,7 +1850,7 @@ namespace QuateVia.avatar
 		{
 			if (skinColors == null)
 			{
-				skinColors = ColorsMap.Instance.GetColors(ColorType.Skin, mobileAvailable: true);
+				skinColors = ColorsMap.Instance.GetColors(ColorType.Skin);
 			}
 			int bestID = 0;
 			float hsvDiff = float.MaxValue;

@@ -5,6 +5,7 @@
  * setup and disables the component if anything is missing, and OnEnable restarts the cycle with
  * the eyes open.
  */
+using QuateVia.ingame;
 using UnityEngine;
 
 namespace QuateVia.avatar

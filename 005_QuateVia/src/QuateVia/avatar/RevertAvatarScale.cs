@@ -22,7 +22,7 @@ namespace QuateVia.avatar
         /// </summary>
         public void SelectScalerSprite(AvatarBodyPart part, Vector3 scale) {
 
-            if(part == AvatarBodyPart.Body) //giant mode
+            if(part == AvatarBodyPart.Avatar) //giant mode
                 buttonIcon.sprite = giantAvatarSprite;
             else
             {

@@ -4,6 +4,7 @@
  * used only when the pet card category is enabled and a player with progress exists.
  */
 using QuateVia.player;
+using QuateVia.ingame;
 using UnityEngine;
 
 namespace QuateVia.pets

@@ -349,7 +349,7 @@ namespace QuateVia.playerselector {
 		/// </summary>
 		/// <param name="user">Defaults to current user</param>
 		/// <param name="tryCount">Try count.</param>
-		public void StartUpdatePlayerGroupsFromServer(User user, int tryCount)
+		public void StartUpdatePlayerGroupsFromServer(User user = null, int tryCount = 0)
 		{
 			// A null user means the current user.
 			if (user == null)
@@ -1487,7 +1487,7 @@ namespace QuateVia.playerselector {
 			loadingIcon.SetActive(true);
 
 			serverAnimation.Status = UserHandler.Instance.CurrentUser.isLocal ?
-				ServerAnimation.AnimStatus.Local : ServerAnimation.AnimStatus.Online;
+				ServerAnimation.AnimStatus.Local : ServerAnimation.AnimStatus.Synchronizing;
 
 			// Runs on a thread-pool thread: local users only load local data, while online users
 			// poll MustWaitForPlayerLoad every 100 ms, reload the player and fetch its game state;
@@ -1546,7 +1546,7 @@ namespace QuateVia.playerselector {
 								// data and a known timestamp later than the loaded one, which
 								// means the loaded copy is older than the server's.
 								if (!PlayerHandler.CurrentPlayer.CurrentKnownServerDataTimeStamp.IsUnixZeroOrLess() &&
-								    PlayerHandler.CurrentPlayer.ServerZalnenorPoints > PlayerHandler.CurrentPlayer.LocalZalnenorPoints &&
+								    PlayerHandler.CurrentPlayer.ServerGraphoPoints > PlayerHandler.CurrentPlayer.LocalGraphoPoints &&
 								    PlayerHandler.CurrentPlayer.CurrentKnownServerDataTimeStamp > PlayerHandler.CurrentPlayer.LoadedServerDataTimeStamp) {
 									Debug.LogWarning(
 										"Loaded timestamp is " + PlayerHandler.CurrentPlayer.LoadedServerDataTimeStamp +
@@ -1695,7 +1695,7 @@ namespace QuateVia.playerselector {
 			// over.
 			if (selectedPlayerDataLoaded == PlayerDataLoadedState.loaded) {
 				// Go to level selector
-				LevelSelector.StartLevelSelector();
+				BaseLevelSelector.StartLevelSelector();
 			}
 		}
 
@@ -2269,7 +2269,7 @@ namespace QuateVia.playerselector {
 				// Confirming sets the test player and goes straight to level selection.
 				PlayerAvatar.restoreScalerEffect = true;
 				PlayerHandler.SetTestPlayer();
-				LevelSelector.StartLevelSelector();
+				BaseLevelSelector.StartLevelSelector();
 			}
 		}
 

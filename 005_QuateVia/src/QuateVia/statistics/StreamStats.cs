@@ -143,9 +143,9 @@ namespace QuateVia.statistics
             for (int i = 0; i < stream.streamLevels.Count; ++i)
             {
                 GameLevel level = stream.streamLevels[i];
-                // Only levels whose analysis intention is References count, and of those, the
-                // three writing and forming modules are left out.
-                if (level.settings.analysisSettings.levelIntention == analysis.AnalysisInfo.LevelIntention.References 
+                // Only plain levels count, and of those, the three writing and forming modules are
+                // left out.
+                if (level.settings.analysisSettings.levelIntention == LevelIntention.LEVEL 
                     && level.moduleSettings.gameModule != ingame.IngameModule.BaseWritingGame 
                     && level.moduleSettings.gameModule != ingame.IngameModule.WordFormingGame 
                     && level.moduleSettings.gameModule != ingame.IngameModule.SentenceForming)

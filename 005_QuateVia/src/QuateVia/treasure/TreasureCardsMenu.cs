@@ -8,6 +8,7 @@
 using System.Collections.Generic;
 using QuateVia.adventuremap;
 using QuateVia.game;
+using QuateVia.ingame;
 using QuateVia.ui.menus;
 using UnityEngine;
 using UnityEngine.UI;

@@ -181,7 +181,7 @@ public class CanvasSwitcher : MonoBehaviour
             overlayCanvas.renderMode = RenderMode.ScreenSpaceOverlay;
             overlayCanvas.pixelPerfect = true;
             uGUICanvas.AddComponent<GraphicRaycaster> (); // Needed by the uGUI
-            uGUICanvas.AddComponent<ZalnenorResolution> ();
+            uGUICanvas.AddComponent<GraphoResolution> ();
 
             // If event system not found, we must create it here
             if (!FindObjectOfType<UnityEngine.EventSystems.EventSystem> ())

@@ -6,6 +6,7 @@
  * using the card.
  */
 using System.Collections.Generic;
+using QuateVia.ingame;
 using UnityEngine;
 
 namespace QuateVia.avatar.items

@@ -75,7 +75,7 @@ namespace QuateVia.ui.menus
     {
       Debug.Log(Thread.CurrentThread.Name + " server returned " + DateTime.Now.UnixTimeStampMilliSeconds());
       ProgressDialogUI.CloseProgressDialog();
-      if (result == AuthServer.ChangePasswordResult.success)
+      if (result == AuthServer.ChangePasswordResult.succeeded)
       {
         MenuManager.Instance.ShowMessageDialog(null, Language.Get("changePasswordSucceeded", "Servers"), () =>
         {

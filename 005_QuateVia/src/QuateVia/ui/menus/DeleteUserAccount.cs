@@ -51,7 +51,7 @@ namespace QuateVia.ui.menus
           ProgressDialogUI.CloseProgressDialog();
           switch (result)
           {
-            case AuthServer.DeleteUserAccountResult.success:
+            case AuthServer.DeleteUserAccountResult.succeeded:
               // The local copy of the user is removed only after the server confirms the deletion.
               UserHandler.Instance.DeleteUser(user);
               // The "EMAIL" placeholder in the localized text is replaced with the user name.
@@ -64,9 +64,8 @@ namespace QuateVia.ui.menus
                 });
               break;
 
-            // A wrong user name and a wrong password show the same message.
-            case AuthServer.DeleteUserAccountResult.username:
-            case AuthServer.DeleteUserAccountResult.password:
+            // A wrong user name or a wrong password.
+            case AuthServer.DeleteUserAccountResult.invalidinfo:
               MenuManager.Instance.ShowErrorDialog(Language.Get("deleteUserAccount", "Servers"), Language.Get("playerManager_passwordVerifyFailed"), null);
               break;
 

@@ -290,7 +290,7 @@ public class HousePassCodeDialog : PINBaseMenu
 
         // In create mode, done is always available, even with no slot filled, in which case
         // GetPassCode returns an empty string.
-        if (dialogPurpose == DialogPurpose.CreatePassCode)
+        if (dialogPurpose == DialogPurpose.SetPassCode)
         {
             // Allow saving at any time, but the pass-code might be invalid (no items attached to slots)
             doneButton.interactable = true;

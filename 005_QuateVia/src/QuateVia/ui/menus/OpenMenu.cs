@@ -46,7 +46,7 @@ namespace QuateVia.ui.menus
 
             if (isInLevelSelector)
                 MenuManager.Instance.SwitchMenu("Pause Menu",
-                    m => { m.GetComponent<PauseMenu>().menuType = PauseMenu.MenuType.LevelSelectorPauseMenu; });
+                    m => { m.GetComponent<QuateVia.ui.menus.PauseMenu>().menuType = QuateVia.ui.menus.PauseMenu.MenuType.LevelSelectorPauseMenu; });
             else
                 MenuManager.Instance.SwitchMenu("Pause Menu");
         }

@@ -121,7 +121,7 @@ namespace QuateVia.ui.menus
                                                                                                               // Closed first on every result, so no outcome leaves
                                                                                                               // the progress dialog on screen.
                                                                                                               ProgressDialogUI.CloseProgressDialog();
-                                                                                                              if (result == connection.AuthServer.VerifyPasswordResult.OK)
+                                                                                                              if (result == connection.AuthServer.VerifyPasswordResult.passwordok)
                                                                                                               {
                                                                                                                   // Remember the password was verified time so 
                                                                                                                   // later password protection won't ask for
@@ -130,13 +130,11 @@ namespace QuateVia.ui.menus
                                                                                                                   lastPWVerifiedTime = DateTime.Now;
                                                                                                                   listener.Invoke(PasswordResult.OK);
                                                                                                               }
-                                                                                                              else if (result == connection.AuthServer.VerifyPasswordResult.PLAYER_MISMATCH
-                                                                                                                    || result == connection.AuthServer.VerifyPasswordResult.INVALID_PASSWORD)
+                                                                                                              else if (result == connection.AuthServer.VerifyPasswordResult.passwordwrong)
                                                                                                               {
-                                                                                                                  // For a wrong password or a mismatched player, WRONG
-                                                                                                                  // is delivered only after the error dialog is
-                                                                                                                  // dismissed. Results other than OK, PLAYER_MISMATCH
-                                                                                                                  // and INVALID_PASSWORD reach neither branch.
+                                                                                                                  // For a wrong password, WRONG is delivered only after
+                                                                                                                  // the error dialog is dismissed. A connection failure
+                                                                                                                  // reaches neither branch.
                                                                                                                   MenuManager.Instance.ShowErrorDialog(
                                                                                                                       Language.Get("loginscreen_passfield", "Servers"),
                                                                                                                       Language.Get("playerManager_passwordVerifyFailed"),

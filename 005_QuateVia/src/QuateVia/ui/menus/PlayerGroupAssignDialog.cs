@@ -9,6 +9,7 @@
  */
 using QuateVia.connection;
 using QuateVia.player;
+using QuateVia.playercreation;
 using QuateVia.user;
 using System.Collections.Generic;
 using TMPro;

@@ -167,7 +167,7 @@ namespace QuateVia.ui.menus
 
 			// The card is bound to the player only after it has been reset. ExpandCard then pauses
 			// again, because CloseCard has just unpaused.
-			expandedCard.dummyPlayerCard.Init(PlayerHandler.CurrentPlayer);
+			expandedCard.dummyPlayerCard.Init(PlayerHandler.CurrentPlayer, null);
 
 			ExpandCard();
 		}

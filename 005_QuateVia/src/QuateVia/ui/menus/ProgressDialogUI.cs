@@ -203,7 +203,7 @@ namespace QuateVia.ui.menus
             });
         }
 
-        public static ProgressDialogUI ShowProgressDialog(string title, bool indeterminate, bool allowCancel) {
+        public static ProgressDialogUI ShowProgressDialog(string title, bool indeterminate = true, bool allowCancel = false) {
             ProgressParams progressParams = new ProgressParams("ProgressDialog", 0.0f, 1.0f, true);
             ProgressUpdate update = new ProgressUpdate(title, null, 0f, indeterminate, allowCancel);
             if (dialogInstance == null) {

@@ -25,7 +25,7 @@ namespace QuateVia.ui.menus
         {
 			// true opens the outgoing list, false the incoming one.
 			MenuManager.Instance.SwitchMenu("PendingSharesDialog", dialog =>
-				dialog.GetComponent<PendingSharesDialog>().Init(pendingShares ? PendingSharesDialog.ShareDialogType.Outgoing : PendingSharesDialog.ShareDialogType.Incoming));
+				dialog.GetComponent<PendingSharesDialog>().Init(pendingShares ? PendingSharesDialog.ShareDialogType.SentShares : PendingSharesDialog.ShareDialogType.PendingShares));
         }
 
         public void OpenEnterSharedCodeMenu()
