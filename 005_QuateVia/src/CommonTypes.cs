@@ -33,6 +33,14 @@ public enum CardCategory
     WEARABLE = 16,
     PETS = 32,
     COLORS = 64,
+    DECORATION = 128,
+    PLAY_TABLE = 256,
+    GameMisc = 512,
+    AVATAR = 1024,
+    FREE = 2048,
+    NONE = 0,
+    ALL = MAP | INGAME | USE_ON_ACQUIRE | INVENTORY | WEARABLE | PETS | COLORS | DECORATION | PLAY_TABLE | GameMisc | AVATAR | FREE,
+    All = ALL,
 }
 
 /// <summary>
@@ -56,6 +64,8 @@ public enum CardFeature
     MapExtra = 4096,
     NotForSale = 32768,
     Colorable = 65536,
+    ALL = 0x1FFFF,
+    All = ALL,
 }
 
 public enum CardPermanentType

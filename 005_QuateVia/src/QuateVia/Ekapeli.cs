@@ -153,15 +153,15 @@ namespace QuateVia {
                 return;
             }
             _instance = PersistentObject.AddComponent<Ekapeli>();
-            gameState = GameState.starting;
+            gameState = GameState.INITIALIZED;
         }
 
         /// <summary>
-        /// gameState starts as loading when the type is first used and moves to starting when the
+        /// gameState starts as NONE when the type is first used and moves to INITIALIZED when the
         /// instance is created.
         /// </summary>
         static Ekapeli() {
-            gameState = GameState.loading;
+            gameState = GameState.NONE;
         }
 
         public static Ekapeli EkapeliInstance => (Ekapeli) _instance;
@@ -245,7 +245,7 @@ namespace QuateVia {
         }
 
         private bool IsSceneChanging() {
-            return gameState == GameState.changingScene;
+            return gameState == GameState.LOADING_MODULE;
         }
 
         // Load module type
@@ -293,13 +293,13 @@ namespace QuateVia {
             // changingScene, which makes ExitPlayer back off and the scene-change check log an
             // error.
             Time.timeScale = 0.001f;
-            gameState = GameState.changingScene;
+            gameState = GameState.LOADING_MODULE;
             // Waiting one frame lets the loading dialog appear before the stacks are reset, data
             // is saved and the load begins.
             yield return null;
 
-            GUIHandler.ResetStacks();
-            GInput.ClearEscapeHandlers();
+            GUIHandler.ResetStacks(false);
+            GInput.ClearEscapeHandlers(false);
 
             // Player data is written to disk before the old scene is unloaded.
             PlayerDataSaver.Instance.SaveToDisk();
@@ -342,7 +342,7 @@ namespace QuateVia {
             InvokeSceneStarted(sceneName);
             GInput.inputEnabled = true;
 
-            gameState = GameState.scene;
+            gameState = GameState.RUNNING;
 
             // With the robot on, each finished load may restart its loop level.
             if (testRobotActive) {

@@ -146,7 +146,7 @@ namespace QuateVia
 
             trialItem.ItemState = BaseTrialObject.TrialItemState.ACTIVE;
 
-            SetTrialItemParent(trialItem.transform);
+            SetTrialItemParent(trialItem.transform, true, true);
             if (item != null)
             {
                 trialItem.name = "ItemObject " + item.name;

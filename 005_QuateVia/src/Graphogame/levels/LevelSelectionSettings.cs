@@ -62,7 +62,7 @@ namespace Graphogame.levels {
 		public LevelSelectionSettings()
 		{}
 
-		public LevelSelectionSettings(LevelSelectorType levelSelectorType, string levelStream, string assessmentStream, int repeatAssessmentAfterLevels, bool loopLevels,
+		public LevelSelectionSettings(LevelSelectorType levelSelectorType, string levelStream = null, string assessmentStream = null, int repeatAssessmentAfterLevels = -1, bool loopLevels = false,
 									  LevelChooser levelChooser=null)
 		{
 			this.levelSelector = levelSelectorType;

@@ -192,8 +192,9 @@ namespace QuateVia.RobotRunner
 				}
 			}
 
-			public static void LogHandler (string logString, string stackTrace, LogType type)
+			public static void LogHandler (string logString, string stackTrace, UnityEngine.LogType unityType)
 			{
+				LogType type = (LogType)unityType;
 				LogEntry logEntry = new LogEntry ();
 				logEntry.type = type;
 				logEntry.message = logString;

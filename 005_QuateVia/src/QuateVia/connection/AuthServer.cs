@@ -354,7 +354,7 @@ namespace QuateVia.connection
         /// </summary>
         internal void InvokeLogoutListener()
         {
-            UserHandler.Instance.RemoveAutoLogin();
+            UserHandler.Instance.RemoveAutoLogin(false);
 
             if (logoutListener != null)
             {
@@ -468,7 +468,7 @@ namespace QuateVia.connection
             // successful relogin recreates it through LoginWithPassword's permanent flag.
             bool permanent = (autoLogin != null && autoLogin.userID == user.UserID);
 
-            UserHandler.Instance.RemoveAutoLogin(); //remove auto login in this relogin failed. Otherwise user would be trapped in auto login failure
+            UserHandler.Instance.RemoveAutoLogin(false); //remove auto login in this relogin failed. Otherwise user would be trapped in auto login failure
 
             Loom.QueueOnMainThread(delegate ()
             {

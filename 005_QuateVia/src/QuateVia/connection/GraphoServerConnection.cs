@@ -849,12 +849,13 @@ public abstract class GraphoServerConnection {
             var req = new GraphoRequestPacket(command);
             req.AddParameter(UserHandler.Instance.CurrentUser.AuthToken);
             req.AddParameter(player.playerID);
-            AsyncFileDownloader.ErrorType downloadErrorType = AsyncFileDownloader.ErrorType.Minilog;
+            // A mini log that fails to download is tried again; a failed game log is skipped.
+            AsyncFileDownloader.ErrorType downloadErrorType = AsyncFileDownloader.ErrorType.RETRY;
             // Only full-log requests carry a player-token parameter, sent as an empty string when
             // there is no token. Minilog requests omit it, so the two commands have different
             // parameter layouts.
             if (!minilogs) {
-                downloadErrorType = AsyncFileDownloader.ErrorType.GameLog;
+                downloadErrorType = AsyncFileDownloader.ErrorType.CONTINUE;
                 if (playerToken != null) {
                     req.AddParameter(playerToken.GetToken());
                 }
@@ -894,7 +895,7 @@ public abstract class GraphoServerConnection {
                         {
                             int logLength = (int)response.GetNextParameter<long>();
                             string logLink = response.GetNextParameter<string>();
-                            FileDownload download = new FileDownload(logLink, null, logLength);
+                            FileDownload download = new FileDownload(logLink, null, logLength, null);
                             downloadLinks.Add(download);
                         }
                     }

@@ -244,13 +244,13 @@ namespace QuateVia.connection
             }
             else
             {
-                // Passes 400 as the cleanup amount, startBytes 0 and logAmount 100 to the shared
-                // download routine, saving into the player's synched folder.
+                // Passes 400 as the cleanup amount, no batches downloaded yet and at most 100
+                // batches to the shared download routine, saving into the player's synched folder.
                 int initialCleanupAmountSeconds = 400;
                 DirectoryInfo downloadDir = DataStorage.Instance.GetPlayerGameDir(player.playerID, synchedFolder);
                 var downloadedFiles = new List<FileInfo>();
                 GetLogsInternal(player, downloadedFiles, cursor, callback, logDownloadUpdate, initialCleanupAmountSeconds,
-                    GraphoServerCommands.GetPlayerLogs, false, downloadDir, UserHandler.Instance.CurrentUser.playerToken, startBytes: 0, logAmount: 100);
+                    GraphoServerCommands.GetPlayerLogs, false, downloadDir, UserHandler.Instance.CurrentUser.playerToken, batchesDownloaded: 0, maxBatchesToDownload: 100);
             }
         }
 
@@ -265,7 +265,7 @@ namespace QuateVia.connection
             int initialCleanupAmountSeconds = 400;
             var downloadedFiles = new List<FileInfo>();
             GetLogsInternal(player, downloadedFiles, cursor, callback, logDownloadUpdate, initialCleanupAmountSeconds,
-                GraphoServerCommands.GetPlayerLogs, false, downloadDir, playerToken, startBytes: 0, logAmount: int.MaxValue);
+                GraphoServerCommands.GetPlayerLogs, false, downloadDir, playerToken, batchesDownloaded: 0, maxBatchesToDownload: int.MaxValue);
         }
     }
 }

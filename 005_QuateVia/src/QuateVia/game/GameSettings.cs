@@ -628,7 +628,7 @@ namespace QuateVia.game
         /// </summary>
         public static bool isGame { get => generalSettings.isGame; }
         public static bool isEkapeli { get => generalSettings.isEkapeli; }
-        public static bool isGraphoGame { get => generalSettings.isGraphoGame; }
+        public static bool isGraphoGame { get => generalSettings.isQuateVia; }
         public static string defaultSoundFolder { get => generalSettings.defaultSoundFolder; }
 
         /// <summary>
@@ -1298,7 +1298,7 @@ namespace QuateVia.game
 
                         // read content
 
-                        DimensionTrigger dt2 = new DimensionTrigger("words", ContentType.Syllables, 0.6f);
+                        DimensionTrigger dt2 = new DimensionTrigger("words", ContentType.Syllables, 0.6f, -1);
                         // The words step follows the same pattern: the "words" trigger watches
                         // Syllables at 0.6, and a Words limit with 0 is keyed to that trigger's
                         // name.
@@ -1342,7 +1342,7 @@ namespace QuateVia.game
 
                         // fluence stream
 
-                        DimensionTrigger toFluency = new DimensionTrigger("FluencyContents", ContentType.Words, 1f);
+                        DimensionTrigger toFluency = new DimensionTrigger("FluencyContents", ContentType.Words, 1f, -1);
                         // This trigger watches Words at 1; its listener is attached after the
                         // trigger has been added to dimensionSettings.
                         dimensionSettings.AddDimensionTrigger(toFluency);

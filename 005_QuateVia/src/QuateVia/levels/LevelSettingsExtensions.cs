@@ -36,7 +36,7 @@ namespace QuateVia.levels
         /// example, ClassicGame returns null, and SetBaseSettings then stores that null in
         /// levelIcon over whatever icon was there before.
         /// </summary>
-        public static string GetOverrideLevelIcon(IngameModule gameModule)
+        public static string GetOverrideLevelIcon(this IngameModule gameModule)
         {
             switch (gameModule)
             {

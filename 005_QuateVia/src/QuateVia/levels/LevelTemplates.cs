@@ -388,7 +388,7 @@ namespace QuateVia.levels
 
                 case "FlashlightGameImages":
                     settings.SetBaseSettings(IngameModule.FlashlightGame);
-                    settings.moduleSettings.AddModuleParam(FlashlightGame.ModuleParams.TrialType, TrialType.ImageSelection);
+                    settings.moduleSettings.AddModuleParam(FlashlightGame.ModuleParams.TrialType, TrialType.Classic);
                     settings.adaptationSettings.AddAdaptationParam(GroupedSetsAdaptation.AdaptationParams.fixedOrderItems, true);
                     // The image variant raises the threshold to 60 and, unlike the dialog variant,
                     // also gives a constant reward on failure.

@@ -51,7 +51,7 @@ namespace QuateVia.login
         public void ServerAnswered(AuthServer.RequestPasswordResult result)
         {
             ProgressDialogUI.CloseProgressDialog();
-            if (result == AuthServer.RequestPasswordResult.success)
+            if (result == AuthServer.RequestPasswordResult.succeeded)
             {
                 MenuManager.Instance.ShowMessageDialog(null, Language.Get("loginscreen_retrievePassSucceeded", "Servers"),
                     delegate 

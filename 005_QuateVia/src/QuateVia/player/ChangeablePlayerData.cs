@@ -76,6 +76,9 @@ namespace QuateVia.player
         /// Default importance used by Changed.
         /// </summary>
         Normal,
-        High // data changed, send immediately. This is most like case for quit, background (mobile app) situation.
+        High, // data changed, send immediately. This is most like case for quit, background (mobile app) situation.
+        DoesNotTriggerSaveToServer = Low,
+        Important = High,
+        Critical = High,
     }
 }

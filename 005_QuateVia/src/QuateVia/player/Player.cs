@@ -920,12 +920,12 @@ namespace QuateVia.player {
                 if (avatarSettings != null) {
                     this.avatarSettings = avatarSettings;
                 } else if (this.avatarSettings == null) { //no saved avatarSettings exist or can't be read
-                    if (QuateVia.game.Game.IsDebugBuild) {
+                    if (QuateVia.Game.IsDebugBuild) {
                         Debug.LogWarning("Unable to load player (" + playerName + " - " + playerID + ") avatar settings from server/file (usually a player created in another game). Using default values.");
                     }
                     this.avatarSettings = new PlayerAvatarSettings(playerID, gender);
                     this.avatarSettings.SaveToDisk(this.avatarSettings.Serialize());
-                } else if (QuateVia.game.Game.IsDebugBuild) {
+                } else if (QuateVia.Game.IsDebugBuild) {
                     Debug.LogWarning("Unable to reload player (" + playerName + " - " + playerID + ") avatar settings from server/file. Using existing values.");
                 }
             } catch (Exception ex) {

@@ -218,7 +218,7 @@ namespace QuateVia.player
                 try
                 {
                     GameServer.Instance.SetGameState(player, new SetGameStateCallback(PlayerGameStateUpdated), forceUpdate);
-                    GameServer.Instance.SendMinilogs(player);
+                    GameServer.Instance.SendMinilogs(player, (result, user, sentPlayer) => { });
                     // The callback is invoked on both the success and the exception path, so once
                     // the queued call runs the caller always hears back exactly once.
                     if (callback != null)

@@ -78,12 +78,12 @@ namespace UnityEngine.UI
 
             if (isPointAtSelectableGameObject) {
                 // rawPointerPress is non-null while a press is in progress, and in that case
-                // DRAG_OFFSET is added to the cursor enum value.
-                MouseCursorManager.cursorType = MouseCursorManager.CursorType.HAND + ((eventData.rawPointerPress != null) ? (int)MouseCursorManager.CursorType.DRAG_OFFSET : 0);
+                // the offset of the click cursors is added to the cursor enum value.
+                MouseCursorManager.cursorType = MouseCursorManager.CursorType.HIGHLIGHT + ((eventData.rawPointerPress != null) ? (MouseCursorManager.CursorType.DEFAULT_CLICK - MouseCursorManager.CursorType.DEFAULT) : 0);
                 return;
             }
             
-            MouseCursorManager.cursorType = MouseCursorManager.CursorType.ARROW + ((eventData.rawPointerPress != null) ? (int)MouseCursorManager.CursorType.DRAG_OFFSET : 0);
+            MouseCursorManager.cursorType = MouseCursorManager.CursorType.DEFAULT + ((eventData.rawPointerPress != null) ? (MouseCursorManager.CursorType.DEFAULT_CLICK - MouseCursorManager.CursorType.DEFAULT) : 0);
         }
     }
 }

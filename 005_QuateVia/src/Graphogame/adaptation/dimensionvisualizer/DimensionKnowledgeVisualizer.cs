@@ -74,15 +74,15 @@ namespace graphogame.adaptation.dimensionvisualizer
 		{
 			string key = "levels/letter_contents";
 			string text = ResourceList.Instance.GetText(key);
-			letterContents = new LetterContents(text, key, 8);
+			letterContents = new LetterContents(text, key, 8, 0, new TargetSelector());
 			key = "levels/syllable_contents";
 			text = ResourceList.Instance.GetText(key);
 			// Syllable and word contents are built on the letter contents, so letters must be
 			// loaded first.
-			syllableContents = new SyllableContents(text, key, letterContents);
+			syllableContents = new SyllableContents(text, key, letterContents, new TargetSelector());
 			key = "levels/word_contents";
 			text = ResourceList.Instance.GetText(key);
-			wordContents = new WordContents(text, key, letterContents);
+			wordContents = new WordContents(text, key, letterContents, new TargetSelector());
 			// Letter knowledge is divided by this limit, so a letter at the limit shows a full
 			// bar; e.g. with a limit of 0.8, knowledge 0.4 shows half. Syllable and word values
 			// below are passed unscaled.

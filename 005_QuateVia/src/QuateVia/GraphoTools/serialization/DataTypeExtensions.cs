@@ -14,7 +14,7 @@ namespace QuateVia.GraphoTools.serialization
 {
     public static class DataTypeExtensions
     {
-        public static DataType GetDataType(object val)
+        public static DataType GetDataType(this object val)
         {
             if (val is byte[])
             {

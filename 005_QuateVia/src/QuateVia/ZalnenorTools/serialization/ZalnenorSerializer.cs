@@ -372,7 +372,7 @@ namespace QuateVia.ZalnenorTools.serialization
 						}
 						break;
 					}
-                case DataType.ZALNENOR_SERIALIZABLE:
+                case DataType.GRAPHO_SERIALIZABLE:
                     {
                         int length = reader.ReadInt32();
 
@@ -494,7 +494,7 @@ namespace QuateVia.ZalnenorTools.serialization
 				case DataType.STRING:
 					writer.Write((string) val);
 					break;
-                case DataType.ZALNENOR_SERIALIZABLE:
+                case DataType.GRAPHO_SERIALIZABLE:
                     {
                         var serializable = (IGraphoSerializable)val;
                         byte[] bytes = serializable.Serialize();

@@ -218,7 +218,7 @@ namespace QuateVia.player.stats
 			
 			// The knowledge header appears only when at least one stat is positive.
 			if (knownLetters > 0 || readingLevel > 0 || readingSpeed > 0)
-				result.Add(new PlayerManagerExpandedElement.BasicStatRow(Language.Get("playerManager_knowledge")));
+				result.Add(new PlayerManagerExpandedElement.BasicStatRow(Language.Get("playerManager_knowledge"), null));
 
             if (knownLetters > 0)
 				result.Add(new PlayerManagerExpandedElement.BasicStatRow(Language.Get("playerManager_knowledgeLetters"), string.Format("{0}/{1}", knownLetters, letters.Length)));

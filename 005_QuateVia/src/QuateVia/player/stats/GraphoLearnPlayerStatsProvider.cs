@@ -281,7 +281,7 @@ public class GraphoLearnPlayerStatsProvider : DefaultPlayerStatsProvider {
         }
 
         List<PlayerManagerExpandedElement.BasicStatRow> stats = new List<PlayerManagerExpandedElement.BasicStatRow>();
-        stats.Add(new PlayerManagerExpandedElement.BasicStatRow(Language.Get("playerManager_progress")));
+        stats.Add(new PlayerManagerExpandedElement.BasicStatRow(Language.Get("playerManager_progress"), null));
 
 		// The fraction is shown as a percentage with one decimal; for example 0.8 becomes 80.0%.
 		stats.Add(new PlayerManagerExpandedElement.BasicStatRow(Language.Get("playerManager_totalCorrect"),

@@ -7,7 +7,7 @@ using QuateVia.player.alerts;
 
 namespace QuateVia.player.stats
 {
-	public interface IPlayerStatsProvider
+	public interface IPlayerStatsProvider : IProcessPlayerData
 	{
 		bool showCorrectPercentageSorting { get; set; }
 		bool SupportsAlerts();
