@@ -196,7 +196,7 @@ public class PlayerProgress : ChangeablePlayerData, IGraphoSerializable {
         return progressData.ContainsKey(key);
     }
 
-    public T GetSetting<T>(ProgressID key, T defaultValue) {
+    public T GetSetting<T>(ProgressID key, T defaultValue = default) {
         if (progressData.ContainsKey(key)) {
             try {
                 // Boxed values unbox only to their exact type, so a stored int read as long fails

@@ -33,7 +33,7 @@ namespace QuateVia.ui.menus
     {
       // The old auto-login is removed before the selection changes, so SaveAutoLogin then stores
       // the newly selected local user.
-      UserHandler.Instance.RemoveAutoLogin();
+      UserHandler.Instance.RemoveAutoLogin(true);
       //pick local user
       UserHandler.Instance.SelectUser(0);
       UserHandler.Instance.SaveAutoLogin(UserHandler.Instance.CurrentUser);
