@@ -9,19 +9,13 @@
  */
 using System;
 using System.Collections.Generic;
-using QuateVia.Api;
 using QuateVia.game;
-using QuateVia.api;
-using QuateVia.Interaction;
 using QuateVia.sound;
-using QuateVia.state;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Collections;
-using UnityEngine.Scripting;
 using QuateVia.adaptation;
-using Zalnenor.Api;
 using TMPro;
 
 namespace QuateVia.ingame

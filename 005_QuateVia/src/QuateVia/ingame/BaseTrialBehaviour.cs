@@ -10,15 +10,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ADT;
-using ADT.FeedbackBehavior;
-using ADT.FeedbackBehavior.Reinforcement;
 using QuateVia.adaptation;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.sound;
-using Ekapeli;
-using GraphoWorld;
+using static QuateVia.Ekapeli;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -24,7 +24,6 @@ using QuateVia.game.Logging;
 using QuateVia.player;
 using QuateVia.sound;
 using QuateVia.levelselector;
-using QuateVia.Graphomotor;
 using QuateVia.levels;
 using QuateVia.adaptation;
 using QuateVia.avatar;
@@ -34,7 +33,6 @@ using QuateVia.Analysis;
 using QuateVia.ingame;
 using QuateVia.ingame.levelsummary;
 using QuateVia.ingame.scorebar;
-using QuateVia.ingame.trial;
 
 namespace QuateVia.ingame {
 

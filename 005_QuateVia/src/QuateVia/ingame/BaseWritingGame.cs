@@ -17,8 +17,6 @@ using QuateVia.adaptation;
 using QuateVia.levels;
 using QuateVia.sound;
 using QuateVia.game;
-using GraphoGameData;
-using GraphoGame.events;
 using UnityEngine.UI;
 using TMPro;
 

@@ -6,7 +6,6 @@ using UnityEngine;
 using UI = UnityEngine.UI;
 using QuateVia.player;
 using System;
-using JSON;
 
 namespace QuateVia.ingame
 {

@@ -3,7 +3,6 @@
  * since it is not permanent, and raises the usage events. It requires a CardIconColor next to it.
  */
 using UnityEngine;
-using GraphoGame.world;
 
 
 namespace QuateVia.ingame

@@ -15,7 +15,6 @@ using QuateVia.ingame.digging;
 using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.player;
-using QuateVia.util;
 using TMPro;
 
 namespace QuateVia.ingame

@@ -5,7 +5,7 @@
  * whether the sound repeats after a wrong answer.
  */
 using UnityEngine;
-using BaseTrialGame;
+using static QuateVia.ingame.BaseTrialGame;
 using QuateVia.levels;
 
 namespace QuateVia.ingame

@@ -15,6 +15,7 @@ using QuateVia.adventuremap;
 using QuateVia.ingame.pictureidentification;
 using QuateVia.ingame.sentenceforming;
 using QuateVia.ingame.soundassembly;
+using QuateVia.ingame.stargame;
 
 namespace QuateVia.ingame
 {

@@ -3,7 +3,6 @@
  * name, each with whether the choice was correct. Subscriptions go through
  * DelegateHelper.RegisterEvent, while removal uses plain delegate removal.
  */
-using ADT;
 
 namespace QuateVia.ingame
 {

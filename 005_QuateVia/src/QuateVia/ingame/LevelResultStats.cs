@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using QuateVia.Protobuf.Logging;
-using GraphoGame.Stats;
 
 namespace QuateVia.ingame
 {

@@ -7,7 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BaseTrialGame;
+using static QuateVia.ingame.BaseTrialGame;
 
 /// <summary>
 /// Adds entries one at a time with Add, so a key that is already present throws and the entries

@@ -6,7 +6,6 @@
  */
 using System.Collections.Generic;
 using QuateVia.player;
-using UI;
 using UnityEngine;
 
 namespace QuateVia.ingame

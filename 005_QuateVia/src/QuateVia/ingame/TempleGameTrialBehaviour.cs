@@ -6,7 +6,7 @@
 using UnityEngine;
 using System.Collections;
 using QuateVia.ingame;
-using GraphoGame.analysis;
+using QuateVia.Analysis;
 using QuateVia.game;
 
 namespace QuateVia.ingame

@@ -8,7 +8,6 @@
  * pool, which ClearPools empties.
  */
 using QuateVia.adaptation;
-using GraphoGame.Tools;
 using QuateVia.GraphoTools;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@
  * reports a formed word and its correctness through the trial-selected event.
  */
 using QuateVia.game;
-using QuateVia.game.debugtools;
 
 namespace QuateVia.ingame
 {

@@ -7,13 +7,9 @@
  * MoveLetters stops when it clears.
  */
 using QuateVia.adaptation;
-using QuateVia.ingame.Leveling;
 using QuateVia.sound;
-using GraphoGame.audio;
 using QuateVia.game;
-using QuateVia.game.debugtools;
 using QuateVia.Protobuf.Logging;
-using GraphoGame.Tools;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +17,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
-using UnityTimer;
 
 namespace QuateVia.ingame
 {

@@ -8,7 +8,6 @@
  */
 using Candlelight;
 using QuateVia.avatar;
-using GraphoGame.common;
 using Prime31.GoKitLite;
 using UnityEngine;
 

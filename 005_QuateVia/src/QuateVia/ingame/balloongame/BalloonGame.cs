@@ -20,7 +20,6 @@ using QuateVia.sound;
 using TMPro;
 using QuateVia.statistics;
 using Prime31.GoKitLite;
-using GraphoGame.modularsettings;
 
 namespace QuateVia.ingame.balloongame
 {

@@ -9,7 +9,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuateVia.sound;
-using QuateVia.ingame.storybook;
 using UnityEngine;
 using Prime31.GoKitLite;
 using QuateVia.avatar;

@@ -6,9 +6,8 @@
  */
 using System.Collections;
 using QuateVia.levels;
-using QuateVia.levels.adaptationmodel;
 using UnityEngine;
-using TrialResult = QuateVia.levels.TrialResult;
+using TrialResult = QuateVia.ingame.TrialResult;
 
 namespace QuateVia.ingame.bubblegame
 {

@@ -10,16 +10,8 @@ using Debug = UnityEngine.Debug;
 using System;
 using UnityEngine;
 using System.Xml.Serialization;
-using Cameras;
-using GameDataEditor;
-using GraphoGame.data;
-using GraphoGame.logging;
-using GraphoGame.scenes;
 using QuateVia.sound;
-using GraphoGame.stats;
-using GraphoGame.tasks;
 using QuateVia.GraphoTools;
-using static QuateVia.scenes.LearningWordsTutorialScene;
 
 namespace QuateVia.ingame.climbinggame
 {

@@ -15,7 +15,6 @@ using UnityEngine.UI;
 using UnityEngine;
 using TMPro;
 using Prime31.GoKitLite;
-using GraphoGame.data;
 using QuateVia.sound;
 
 namespace QuateVia.ingame.climbinggame

@@ -20,7 +20,6 @@ using QuateVia.game;
 using QuateVia.adaptation;
 using QuateVia.avatar;
 
-using QuateVia.analytics;
 using QuateVia.levels;
 using TMPro;
 

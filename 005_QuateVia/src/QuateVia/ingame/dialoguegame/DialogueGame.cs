@@ -9,12 +9,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using QuateVia.adaptation;
-using QuateVia.adaptation.difficulty;
-using QuateVia.global;
 using QuateVia.levels;
 using TMPro;
 using UnityEngine;
-using QuateVia.chunk;
 
 namespace QuateVia.ingame.dialoguegame
 {

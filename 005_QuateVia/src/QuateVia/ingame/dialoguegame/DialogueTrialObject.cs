@@ -1,5 +1,4 @@
 using QuateVia.adaptation;
-using QuateVia.common;
 using QuateVia.game;
 using TMPro;
 using UnityEngine;

@@ -18,7 +18,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Linq;
 using System.Text;
-using NaughtyAttributes;
 using TMPro;
 
 using QuateVia.adaptation;
@@ -27,7 +26,6 @@ using QuateVia.ingame.sentenceforming;
 using QuateVia.ingame;
 using QuateVia.game;
 using QuateVia.levels;
-using QuateVia.adaptation.logging;
 using QuateVia.user;
 using QuateVia.utils;
 using QuateVia.player;

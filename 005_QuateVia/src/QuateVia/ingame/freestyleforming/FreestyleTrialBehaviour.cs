@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using QuateVia.ingame;
-using QuateVia.adaptation.logging;
 using QuateVia.game;
 using QuateVia.ingame.sentenceforming;
 

@@ -8,12 +8,10 @@
  * runner reads and writes shared race state on GameModule: raceState, trialResult, PlayerPos,
  * PlayerMustWin and Winner.
  */
-using SuperTiled2Unity;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using UnityEngine;
-using NaughtyAttributes;
 
 using QuateVia.sound;
 using QuateVia.ingame;

@@ -13,11 +13,9 @@ namespace QuateVia.ingame.karaoke
     using UnityEngine;
     using System;
     using System.Collections.Generic;
-    using QuateVia.scenario;
     using QuateVia.levels;
     using TMPro;
     using System.Globalization;
-    using QuateVia.content;
     using QuateVia.game;
     using QuateVia.ingame.flashlight;
     using QuateVia.sound;

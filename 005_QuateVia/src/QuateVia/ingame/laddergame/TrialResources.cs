@@ -4,7 +4,6 @@
  */
 using QuateVia.adaptation;
 using QuateVia.ingame.laddergame;
-using GraphoGame.time;
 using UnityEngine;
 
 namespace QuateVia.ingame.laddergame
@@ -22,7 +21,11 @@ namespace QuateVia.ingame.laddergame
             WallTopLeft,
             WallTopRight,
             WallLeft,
-            WallRight
+            WallRight,
+            TOP_LEFT = WallTopLeft,
+            TOP_RIGHT = WallTopRight,
+            MIDDLE_LEFT = WallLeft,
+            MIDDLE_RIGHT = WallRight,
         }
 
         public FloorResources floorResources;

@@ -17,7 +17,6 @@ using QuateVia.player.alerts;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.Player;
 using QuateVia.sound;
-using JSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@
  * result, logs the tap sequence and ends the trial.
  */
 using QuateVia.game;
-using QuateVia.ingame.listeningcomprehension;
 using QuateVia.levels;
 using QuateVia.sound;
 using UnityEngine;

@@ -7,7 +7,6 @@
 using System.Collections;
 using QuateVia.adaptation;
 using QuateVia.sound;
-using QuateVia.sound.UI;
 using UnityEngine;
 
 namespace QuateVia.ingame.memorytaskcolours

@@ -13,7 +13,6 @@ namespace QuateVia.ingame.phonologytask
     using QuateVia.game;
     using QuateVia.ingame;
     using QuateVia.levels;
-    using QuateVia.proceduralLevels;
     using QuateVia.sound;
     using System;
     using System.Collections;
@@ -38,9 +37,9 @@ namespace QuateVia.ingame.phonologytask
         /// </summary>
         public enum ModuleParams
         {
-            [QuateVia.levels.Template(typeof(TaskType))]
+            [QuateVia.Template(typeof(TaskType))]
             taskType,
-            [QuateVia.levels.Template(typeof(bool))]
+            [QuateVia.Template(typeof(bool))]
             clickablePreviews
         }
 

@@ -11,8 +11,6 @@ using System.Collections.Generic;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.ingame.pictureidentification;
-using QuateVia.ingame.audiotospelling;
-using QuateVia.ingame.wordselfspelling;
 using QuateVia.sound;
 using QuateVia.ui;
 using JetBrains.Annotations;

@@ -13,7 +13,6 @@ using QuateVia.adaptation;
 using QuateVia.avatar;
 using QuateVia.levels;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;

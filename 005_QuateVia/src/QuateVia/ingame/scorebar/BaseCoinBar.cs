@@ -5,7 +5,6 @@
 using UnityEngine;
 using QuateVia.adaptation;
 using UnityEngine.UI;
-using game.session;
 
 namespace QuateVia.ingame.scorebar {
 	/// <summary>

@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using QuateVia.adaptation;
 using UnityEngine.UI;
-using game.session;
 using QuateVia.game;
 
 namespace QuateVia.ingame.scorebar {

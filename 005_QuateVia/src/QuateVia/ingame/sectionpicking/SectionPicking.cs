@@ -11,7 +11,6 @@
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
-using GraphoGame.attention;
 using TMPro;
 using UnityEngine;
 using QuateVia.ingame.sentenceforming;

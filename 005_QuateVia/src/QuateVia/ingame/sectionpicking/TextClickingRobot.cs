@@ -7,14 +7,10 @@
 using System.Collections;
 using QuateVia.ingame.pictureidentification;
 using QuateVia.ingame.sectionpicking;
-using QuateVia.ingame.swipehopping;
 using QuateVia.levels;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using QuateVia.ingame.wordgesture;
-using QuateVia.ingame.wordintegration;
-using QuateVia.ingame.wordlabeling;
 
 namespace QuateVia.ingame.sectionpicking
 {

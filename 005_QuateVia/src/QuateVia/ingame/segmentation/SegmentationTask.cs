@@ -7,8 +7,6 @@
  * the mesh is rebuilt. Correct pins are remembered for the next attempt, and feedback reveals the
  * real spaces by easing the spacing open or by emitting smoke.
  */
-using Graphology;
-using Graphology.ingame.letterlevel;
 using QuateVia.adaptation;
 using QuateVia.levels;
 using Prime31.GoKitLite;

@@ -3,7 +3,6 @@
  * lands on a free gap, the leftmost pin still in the container moves to the used-pin container and
  * animates into place. The drag handlers only set a flag, so a click that ends a drag is ignored.
  */
-using Graphology;
 using QuateVia.adaptation;
 using QuateVia.levels;
 using UnityEngine;

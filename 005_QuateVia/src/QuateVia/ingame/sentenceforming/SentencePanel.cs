@@ -12,7 +12,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Prime31.GoKitLite;
-using UI;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Events;

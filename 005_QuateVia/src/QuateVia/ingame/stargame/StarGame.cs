@@ -18,9 +18,7 @@ using QuateVia.ingame;
 using QuateVia.ingame.stargame;
 using QuateVia.levels;
 
-using GraphoGame.lexica;
 using QuateVia.player;
-using GraphoGame.screens;
 
 using Prime31.GoKitLite;
 

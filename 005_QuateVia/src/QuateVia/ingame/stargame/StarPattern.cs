@@ -9,7 +9,6 @@
  */
 using UnityEngine;
 using System.Collections.Generic;
-using GraphoGame.CustomExtensions;
 using System;
 using System.Linq;
 using QuateVia.sound;
