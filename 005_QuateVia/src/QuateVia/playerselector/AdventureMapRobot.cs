@@ -209,7 +209,7 @@ namespace QuateVia.playerselector
                             if ( path == null )
                             {
                                 // Try to walk random direction
-                                AvatarNavigator.Instance.NavigateTo(AvatarNavigator.Instance.transform.position + new Vector3(Random.Range(-10, 10), 0, Random.Range(-10, 10)));
+                                AvatarNavigator.Instance.NavigateTo(AvatarNavigator.Instance.transform.position + new Vector3(Random.Range(-10, 10), 0, Random.Range(-10, 10)), null);
                                 yield return new WaitForSecondsRealtime(0.25f);
                             } else
                             {
@@ -220,7 +220,7 @@ namespace QuateVia.playerselector
 
                                 // Going straight to the end portal is tried first; the path lists
                                 // are built only when NavigateTo refuses that target.
-                                if (AvatarNavigator.Instance.NavigateTo(endPortal.transform.position) == false)
+                                if (AvatarNavigator.Instance.NavigateTo(endPortal.transform.position, null) == false)
                                 {
                                     // IsNodeReachable fills two path lists toward the end portal,
                                     // one starting from this path's from-node and one from its
@@ -366,7 +366,7 @@ namespace QuateVia.playerselector
                 {
                     Debug.DrawLine(AvatarNavigator.Instance.transform.position, targetPos, Color.green, 1);
                     // Requires camera rendering because of the smoothed positioning
-                    if (CameraFrustumPlanes.IsPointVisibleInViewPort(AdventureMap.Instance.MapCamera, targetPos) && AvatarNavigator.Instance.NavigateTo(targetPos))
+                    if (CameraFrustumPlanes.IsPointVisibleInViewPort(AdventureMap.Instance.MapCamera, targetPos) && AvatarNavigator.Instance.NavigateTo(targetPos, null))
                     {
                         return true;
                     }
@@ -419,7 +419,7 @@ namespace QuateVia.playerselector
                     {
                         Debug.DrawLine(AvatarNavigator.Instance.transform.position, targetPos, Color.green, 1);
                         // Requires camera rendering because of the smoothed positioning
-                        if (CameraFrustumPlanes.IsPointVisibleInViewPort(AdventureMap.Instance.MapCamera, targetPos) && AvatarNavigator.Instance.NavigateTo(targetPos))
+                        if (CameraFrustumPlanes.IsPointVisibleInViewPort(AdventureMap.Instance.MapCamera, targetPos) && AvatarNavigator.Instance.NavigateTo(targetPos, null))
                         {
                             return true;
                         }
