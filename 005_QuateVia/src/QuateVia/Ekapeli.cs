@@ -114,6 +114,8 @@ namespace QuateVia {
         private static bool _cheatsEnabled;
 
         public static bool Lukimat => true;
+        // This build is the Lukimat edition, not the Elsano one.
+        public static bool Elsano => false;
 
         public static string deviceName { get; set; }
         private bool lowerScreenResolution;
