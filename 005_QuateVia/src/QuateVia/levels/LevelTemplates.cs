@@ -435,7 +435,7 @@ namespace QuateVia.levels
 
                 case "FlashingTextGameImages":
                     settings.SetBaseSettings(IngameModule.FlashingTextGame);
-                    settings.moduleSettings.AddModuleParam(FlashingTextGame.ModuleParams.TrialType, TrialType.ImageSelection);
+                    settings.moduleSettings.AddModuleParam(FlashingTextGame.ModuleParams.TrialType, TrialType.Classic);
                     settings.adaptationSettings.AddAdaptationParam(GroupedSetsAdaptation.AdaptationParams.fixedOrderItems, true);
 
                     settings.SetGameSettings(LaunchConfig.Instance.gameID);
