@@ -103,6 +103,7 @@ namespace UnityEngine.AI
     {
         public Vector3 size { get; set; } = new Vector3(10f, 10f, 10f);
         public Vector3 center { get; set; } = new Vector3(0f, 2f, 0f);
+        public void BuildNavMesh() { }
     }
 
     public class NavMeshModifier : MonoBehaviour

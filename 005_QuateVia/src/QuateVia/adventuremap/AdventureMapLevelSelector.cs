@@ -31,7 +31,6 @@ using QuateVia.game;
 using UnityEngine.SceneManagement;
 using QuateVia.adventuremap.conversation;
 using Graphogame.debug;
-using GraphoGame.Plugins.AnalyticsData.Data;
 
 namespace QuateVia.adventuremap
 {

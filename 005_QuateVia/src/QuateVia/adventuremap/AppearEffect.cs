@@ -10,9 +10,6 @@ using QuateVia.adventuremap.serialization;
 using QuateVia.sound;
 using Prime31.GoKitLite;
 using UnityEngine;
-using recharts.util;
-using UnityStandardAssets.ImageEffects;
-using Util;
 
 namespace QuateVia.adventuremap {
 [DisallowMultipleComponent]

@@ -7,7 +7,6 @@
  */
 using QuateVia.avatar;
 using UnityEngine;
-using UnityStandardAssets.ImageEffects;
 
 namespace QuateVia.adventuremap {
 public class AvatarFootstepEffects : MonoBehaviour {

@@ -6,8 +6,6 @@
  * pass the head then turns gradually toward the same target with a fading look-at weight.
  */
 using QuateVia.avatar;
-using QuateVia.core;
-using recharts.util;
 using UnityEngine;
 
 namespace QuateVia.adventuremap {

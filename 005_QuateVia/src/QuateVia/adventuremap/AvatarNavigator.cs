@@ -7,7 +7,6 @@
  * idle event fires once after the avatar stands still for secondsBeforeIdle and is re-armed by
  * each navigation.
  */
-using QuateVia.core;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;

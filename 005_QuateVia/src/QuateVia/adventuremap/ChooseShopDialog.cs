@@ -5,10 +5,8 @@
  * input. Both hide the dialog.
  */
 using UnityEngine;
-using QuateVia.core;
 using QuateVia.game;
 using QuateVia.treasure;
-using recharts.util;
 
 namespace QuateVia.adventuremap {
 public class ChooseShopDialog : MonoBehaviour {

@@ -14,7 +14,6 @@ using QuateVia.sound;
 using QuateVia.player;
 using QuateVia.ingame;
 using QuateVia.pets;
-using GraphoGame.TransitionController;
 using QuateVia.adventuremap.serialization;
 
 namespace QuateVia.adventuremap

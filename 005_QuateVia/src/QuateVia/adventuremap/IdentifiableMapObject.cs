@@ -9,7 +9,7 @@ namespace QuateVia.adventuremap
 {
   using player;
   using serialization;
-  using system;
+  using System;
 
   [Serializable]
   public struct IdentifiableObjectInfo

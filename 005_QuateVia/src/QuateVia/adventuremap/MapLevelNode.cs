@@ -18,7 +18,6 @@ using UnityEngine.Events;
 using UnityEngine.AI;
 using System.IO;
 using QuateVia.game;
-using GraphoGame.learning;
 using QuateVia.adventuremap.serialization;
 
 namespace QuateVia.adventuremap

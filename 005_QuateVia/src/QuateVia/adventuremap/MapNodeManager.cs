@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using UnityEngine;
 using System.Collections.Generic;
 using QuateVia.adventuremap.serialization;
-using GraphoGame.uiflow;
 using UnityEngine.Events;
 using UnityEngine.AI;
 

@@ -13,8 +13,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using QuateVia.adventuremap.serialization;
-using GraphoGame.uiflow;
-using Grapho;
 using UnityEngine.Events;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;

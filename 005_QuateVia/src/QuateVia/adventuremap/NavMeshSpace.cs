@@ -59,7 +59,7 @@ namespace QuateVia.adventuremap
 			if (makeNavMeshSpace)
 			{
 				if (navMeshDisc == null)
-					navMeshDisc = transform.FindApproximate("NavMeshDisc");
+					navMeshDisc = GameObjectExtensions.FindApproximate(transform, "NavMeshDisc");
 				if (navMeshDisc == null)
 					navMeshDisc = Instantiate(Resources.Load<GameObject>("NavMeshDisc"));
 				if (navMeshDisc != null)

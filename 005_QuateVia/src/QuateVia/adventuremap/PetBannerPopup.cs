@@ -6,7 +6,6 @@
  */
 namespace QuateVia.adventuremap
 {
-  using ui.inventory;
   using UnityEngine;
   using UnityEngine.UI;
 

@@ -322,7 +322,7 @@ namespace QuateVia.adventuremap {
                 overlayObject.SetActive( false );
             }
             else {
-                button.interactable = ( level.moduleSettings.gameModule != Game.State.None );
+                button.interactable = ( level.moduleSettings.gameModule != QuateVia.ingame.IngameModule.None );
 
                 // Pooled buttons are initialised again on every PresentLevels, so without clearing
                 // the listeners one click would select every level the button has ever held.

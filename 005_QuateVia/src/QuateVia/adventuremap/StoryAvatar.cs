@@ -10,7 +10,6 @@ namespace QuateVia.adventuremap
   using game;
   using pets;
   using player;
-  using ui.inventory;
   using UnityEngine;
 
   public class StoryAvatar : MonoBehaviour

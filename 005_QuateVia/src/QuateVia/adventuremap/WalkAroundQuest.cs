@@ -209,7 +209,7 @@ namespace QuateVia.adventuremap {
         /// matches.
         /// </summary>
         public void StartFollowing(string name) {
-            GameObject obj = name.FindApproximate();
+            GameObject obj = GameObjectExtensions.FindApproximate(name);
             if( obj == null ) {
                 Debug.LogError( "Didn't find GameObject '" + name + "' to follow!" );
                 return;

@@ -75,7 +75,7 @@ namespace QuateVia.levelchooser
 				return null;
 			}
 
-			if (level.settings.moduleSettings.gameModule == ModuleSettings.ModuleType.Instance)
+			if (level.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
 			{
 				// An Instance-module level is repeated as preferredCount separate deep copies,
 				// which ChooseGenericModules sets up together; for example, preferredCount 3 gives
@@ -117,7 +117,7 @@ namespace QuateVia.levelchooser
 			// get the first training level
 			foreach(GameLevel level in levels)
 			{
-				if (level.analysisSettings.levelIntention == AnalysisSettings.LevelIntention.Training)
+				if (level.analysisSettings.levelIntention == LevelIntention.LEVEL)
 				{
 					return level;
 				}
@@ -178,7 +178,7 @@ namespace QuateVia.levelchooser
 				// make the rest of the levels the same as the first one
 				GameLevel lvl = availableLevels[0];
 
-				if (lvl.settings.moduleSettings.gameModule == ModuleSettings.ModuleType.Instance)
+				if (lvl.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
 				{
 					// let's create a story of these instances
 					for (int i = 1; i < preferredCount; ++i)

@@ -38,6 +38,13 @@ namespace QuateVia.levelchooser
         }
 
         /// <summary>
+        /// The streams are copied from GameLevels on every call, so a new level set needs nothing here.
+        /// </summary>
+        public void OnLevelSetChanged()
+        {
+        }
+
+        /// <summary>
         /// Expects both named streams to exist and the letter stream to keep at least one level
         /// after restriction, since its first level is always taken.
         /// </summary>

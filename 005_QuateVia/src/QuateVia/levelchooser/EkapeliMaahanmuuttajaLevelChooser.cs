@@ -102,7 +102,7 @@ namespace QuateVia.levelchooser
 
 
 
-			if (level.settings.moduleSettings.gameModule == ModuleSettings.ModuleType.Instance)
+			if (level.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
 			{
 				if (preferredCount > 1)
 				{

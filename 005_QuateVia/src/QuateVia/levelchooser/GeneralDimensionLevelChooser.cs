@@ -13,7 +13,6 @@ using QuateVia.player;
 using QuateVia.levels;
 using QuateVia.stringutils;
 using UnityEngine;
-using GraphoGame.playing;
 using QuateVia.game;
 using QuateVia.adaptation;
 using QuateVia.ingame;
@@ -130,7 +129,7 @@ namespace QuateVia.levelchooser
 
 			// Same duplication rule as the stream path: an Instance level with preferredCount
 			// above 1 becomes that many deep copies.
-			if (level.settings.moduleSettings.gameModule == ModuleSettings.ModuleType.Instance)
+			if (level.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
 			{
 				if(preferredCount > 1)
 				{
@@ -255,7 +254,7 @@ namespace QuateVia.levelchooser
 				// make the rest of the levels the same as the first one
 				GameLevel lvl = availableLevels[0];
 
-				if (lvl.settings.moduleSettings.gameModule == ModuleSettings.ModuleType.Instance)
+				if (lvl.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
 				{
 					// let's create a story of these instances
 					for (int i = 1; i < preferredCount; ++i)

@@ -74,7 +74,7 @@ namespace QuateVia.levelchooser
 
             if (streamNames == null)
             {
-                streamNames = levels.GetStreamNamesList();
+                streamNames = new List<string>(levels.GetStreamNamesList());
             }
 
             GameLevel levelForGenericModule = null;

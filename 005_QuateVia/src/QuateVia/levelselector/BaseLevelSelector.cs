@@ -336,6 +336,15 @@ namespace QuateVia.levelselector
         }
 
         /// <summary>
+        /// Called when a setting that changes the choice (such as the reading level) changes while
+        /// the selector is open. Selectors that keep their chosen levels on screen override it;
+        /// the others choose again each time they show levels, so nothing is kept here.
+        /// </summary>
+        internal virtual void RecreateNextPlayLevels(bool forceRecreate = false)
+        {
+        }
+
+        /// <summary>
         /// Returns a deep copy of the queue's first level, flagged as queued, or null when the
         /// queue is missing or empty. Calling it also marks that level for removal, so merely
         /// asking commits the queue head unless LevelCanceled is called.

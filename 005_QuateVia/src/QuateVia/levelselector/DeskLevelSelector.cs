@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using QuateVia.GraphoTools.Localization;
+using QuateVia.ZalnenorTools.Localization;
 using TMPro;
 using QuateVia.levels;
 

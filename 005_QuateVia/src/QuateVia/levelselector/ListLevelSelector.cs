@@ -8,7 +8,6 @@
  */
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Video;
 using System;
 using TMPro;
 

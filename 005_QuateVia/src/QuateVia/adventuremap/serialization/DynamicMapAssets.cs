@@ -5,9 +5,6 @@
  * InstantiateDynamicPrefab applies the same override before cloning, so saved objects and newly
  * spawned ones resolve an ID to the same prefab.
  */
-using QuateVia.adventuremap.items;
-using InteractionEvents;
-using InteractionRegionShape;
 using System;
 using System.Collections.Generic;
 using System.Linq;

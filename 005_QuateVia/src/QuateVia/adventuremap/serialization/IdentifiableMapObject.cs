@@ -4,7 +4,6 @@
  * well, and the map may change mapObjectID through the ref argument. Destroying the object only
  * clears ParentMap, so the map keeps the ID across scene unloads and reloads.
  */
-using QuateVia.adventuremap.logic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -4,7 +4,6 @@
  * walkable on the current map's navmesh. Recoloring them is a separate call to ColorFinishedPaths.
  * Nothing is saved while the list is empty.
  */
-using QuateVia.adventuremap.logic;
 using System;
 using System.Collections.Generic;
 using System.IO;

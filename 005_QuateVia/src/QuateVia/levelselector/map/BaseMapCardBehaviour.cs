@@ -3,6 +3,7 @@
  * delay by default and finds the map screen lazily.
  */
 using UnityEngine;
+using QuateVia.ingame;
 
 namespace QuateVia.levelselector.map
 {

@@ -3,7 +3,6 @@
  * prefab one frame later from a coroutine.
  */
 using System.Collections;
-using SaveDataUtil;
 using UnityEngine;
 
 namespace QuateVia.levelselector.map {

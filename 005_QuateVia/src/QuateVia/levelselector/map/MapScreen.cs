@@ -11,12 +11,10 @@
  */
 namespace QuateVia.levelselector.map
 {
-    using Assets.ScriptsPacket.Ingame.Levels;
     using QuateVia.avatar;
     using QuateVia.avatar.items;
     using QuateVia.game;
     using QuateVia.player;
-    using QuateVia.levelselector.map.clickeffect;
     using QuateVia.treasure;
     using QuateVia.sound;
     using QuateVia.ui.menus;

@@ -6,10 +6,8 @@
  */
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 using QuateVia.ingame;
 using QuateVia.sound;
-using PrefabPreview;
 using UnityEngine;
 using UnityEngine.UI;
 using Screen = UnityEngine.Device.Screen;

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.sound;
