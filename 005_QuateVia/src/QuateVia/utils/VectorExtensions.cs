@@ -15,6 +15,11 @@ public static class VectorExtensions
         return new Vector3(v.x, y, v.z);
     }
 
+    public static Vector3 WithXY(this Vector3 v, float x, float y)
+    {
+        return new Vector3(x, y, v.z);
+    }
+
     public static Vector2 WithY(this Vector2 v, float y)
     {
         return new Vector2(v.x, y);
