@@ -54,7 +54,7 @@ public class Arrow : BaseProjectile
         arrowPool[arrowPoolIndex] = this;
         arrowPoolIndex = (arrowPoolIndex + 1) % arrowPoolCount;
 
-        ZalnenorGame.sound.SoundEngine.Instance.Play(bowFireSound);
+        QuateVia.sound.SoundEngine.Instance.Play(bowFireSound);
     }
 
     public override void ShootProjectile(Vector3 startPos, Vector3 endPos, float flightDuration, AnimationCurve trajectory, float trajectoryHeightMul, bool adjustForElevation)
@@ -68,7 +68,7 @@ public class Arrow : BaseProjectile
     void HandleArrowHit()
     {
         flamingEffect.Stop();
-        ZalnenorGame.sound.SoundEngine.Instance.Play(arrowHitSound);
+        QuateVia.sound.SoundEngine.Instance.Play(arrowHitSound);
         GetComponent<Animation>().Play(WIGGLE_ANIMATION_NAME);
     }
 

@@ -18,7 +18,7 @@ public abstract class BaseItemFactory : MonoBehaviour
     public abstract BaseTrialObject CreateItem(TrialItem item);
     public abstract void SetTrialItemsClickable(bool value);
     public abstract void ResetItemObject(BaseTrialObject trialObject);
-    public abstract void SetTrialItemParent(Transform item, bool activeParent, bool worldPositionStays = true);
+    public abstract void SetTrialItemParent(Transform item, bool activeParent = true, bool worldPositionStays = true);
 
     public abstract BaseTrialObject ItemPrefab { get; }
 }

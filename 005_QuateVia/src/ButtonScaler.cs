@@ -43,7 +43,7 @@ public class ButtonScaler : MonoBehaviour {
 
 		spriteHeight = spriteRenderer.sprite.bounds.extents.y * 2;
 
-		ResolutionChange.Instance.AttachListener(ResolutionChanged, listenInSubsequentScenes: true);
+		ResolutionChange.Instance.AttachListener(ResolutionChanged);
 	}
 
 	void OnDestroy()

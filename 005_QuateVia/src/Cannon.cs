@@ -237,7 +237,7 @@ public class Cannon : MonoBehaviour {
 
 		if (fail)
 		{
-			ZalnenorGame.sound.SoundEngine.Instance.Play(firingFailAudioClip);
+			QuateVia.sound.SoundEngine.Instance.Play(firingFailAudioClip);
 			firingFailParticleEffect.Play();
 		}
 		else
@@ -252,7 +252,7 @@ public class Cannon : MonoBehaviour {
 			var mainMod = dragDustCloud.main;
 			mainMod.startLifetime = 2f;
 			dragEffectTail.Emit(4);
-			ZalnenorGame.sound.SoundEngine.Instance.Play(firingSound);
+			QuateVia.sound.SoundEngine.Instance.Play(firingSound);
 
 			var cannonBall = shooter.Shoot(target);
 

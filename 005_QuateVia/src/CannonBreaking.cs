@@ -16,7 +16,7 @@ public class CannonBreaking : MonoBehaviour
     {
         rope.DetachFromCannon();
         GetComponent<Animation>().Play(cannonFallingApartAnimationName);
-        ZalnenorGame.sound.SoundEngine.Instance.Play(breakingSound);
+        QuateVia.sound.SoundEngine.Instance.Play(breakingSound);
         particleEffect.Play();
     }
 }

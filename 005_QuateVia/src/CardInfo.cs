@@ -41,7 +41,7 @@ public struct CardInfo
 
 	public bool IsPermanent()
 	{
-		return cardPermanentType != CardPermanentType.NO;
+		return cardPermanentType != CardPermanentType.NOT_PERMANENT;
 	}
 
 	/// <summary>

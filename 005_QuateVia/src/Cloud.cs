@@ -6,6 +6,7 @@
  * before InitCloud, because InitCloud draws the first height from them.
  */
 using QuateVia.game;
+using QuateVia.ingame;
 
 using UnityEngine;
 

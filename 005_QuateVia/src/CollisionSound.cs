@@ -11,7 +11,7 @@ public class CollisionSound : MonoBehaviour
     {
         if (sound != null)
         {
-            ZalnenorGame.sound.SoundEngine.Instance.Play(sound);
+            QuateVia.sound.SoundEngine.Instance.Play(sound);
         }
     }
 }

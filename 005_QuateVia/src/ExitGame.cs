@@ -35,7 +35,7 @@ public class ExitGame : MonoBehaviour
             }
 
             MenuManager.Instance.BackToPreviousMenu();
-            ingameGame.AbortLevel(forceEnd: true);
+            ingameGame.AbortLevel();
         }
         else
         {

@@ -46,6 +46,6 @@ public class GarravoCustomClassicTrialBehaviour : BaseTrialBehaviour {
 
 	private IEnumerator PlayTrialInstructionDelayed(float delay = 0.5f) {
 		yield return new WaitForSeconds(delay);
-		this.module.PlayTrialInstruction (autoReplay: false);
+		this.module.PlayTrialInstruction (automaticRepeat: false);
 	}
 }

@@ -190,7 +190,7 @@ public class HouseRoomRegion : MonoBehaviour, IDropHandler, IPointerEnterHandler
 	public void OnDrag(PointerEventData eventData) {
 		if (isDraggingFromSlot && house.DragPointerID == eventData.pointerId) {
             // Unlike a drag from the item list, no grab offset is passed here.
-            house.UpdateDraggedImpostor(eventData.position);
+            house.UpdateDraggedImpostor(eventData.position, Vector2.zero);
 		}
 	}
      

@@ -237,7 +237,7 @@ public abstract class ItemFactory : BaseItemFactory
         SetTrialItemParent(trialObject.transform, false);
     }
 
-    public override void SetTrialItemParent(Transform item, bool activeParent, bool worldPositionStays = true)
+    public override void SetTrialItemParent(Transform item, bool activeParent = true, bool worldPositionStays = true)
     {
         BaseTrialObject trialObject = item.GetComponent<BaseTrialObject>();
         if (activeParent)

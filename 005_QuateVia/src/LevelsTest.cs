@@ -55,12 +55,12 @@ public class LevelsTest : MonoBehaviour
                 // needs at least one.
                 if (Random.Range(0f, 1f) < correctPercentage)
                 {
-                    adaptation.PlayerSelectedAnswer(trial.firstTarget.RichText, true, 1, targets, distractors);
+                    adaptation.PlayerSelectedAnswer(trial.firstTarget.RichText, true, 1, targets, distractors, 1);
                     adaptation.TrialFinished(TrialResult.CorrectOnFirst, 1);
                 }
                 else
                 {
-                    adaptation.PlayerSelectedAnswer(distractors[0], false, 1, targets, distractors);
+                    adaptation.PlayerSelectedAnswer(distractors[0], false, 1, targets, distractors, 1);
                     adaptation.TrialFinished(TrialResult.Wrong, 1);
                 }
 

@@ -728,7 +728,7 @@ public class MenuManager : MonoBehaviour
             // without the menu; listeners get true to adjust for the capture and false afterwards.
             topMenu.SetActive(false);
         }
-        Game.SetPaused(false);
+        Game.SetPaused(false, PauseCause.MENU);
         GUIHandler.DisabledUIObjects = false;
         if (OnTakeFeedbackScreenshot != null)
         {
@@ -742,7 +742,7 @@ public class MenuManager : MonoBehaviour
         {
             OnTakeFeedbackScreenshot(false);
         }
-        Game.SetPaused(wasPaused);
+        Game.SetPaused(wasPaused, PauseCause.MENU);
         // Set to true whatever it was before; the SwitchMenu below sets it to true as well.
         GUIHandler.DisabledUIObjects = true;
         if (topMenu)

@@ -18,7 +18,7 @@ public class MeshItemHighlighter : ItemHighlighter {
 
     private void Start()
     {
-		gameObject.RegisterClickableItemComponent(this);
+		EventDispatcher.RegisterClickableItemComponent(gameObject, this);
         gameObject.AddEventListener<MouseEnterEvent>(HandleMouseEnter);
         gameObject.AddEventListener<MouseExitEvent>(HandleMouseExit);
     }

@@ -40,7 +40,7 @@ public class Parachute : MonoBehaviour
         }
 
         // The worn parachute starts at 1% scale, and Update grows it.
-        instantiatedParachuteObject = avatar.WearItem(parachuteItem.gameObject, destroyNegativeScale: true);
+        instantiatedParachuteObject = avatar.WearItem(parachuteItem.gameObject, saveToProfile: false);
         instantiatedParachuteObject.transform.localScale = Vector3.one * 0.01f;
 
         // start dropping down

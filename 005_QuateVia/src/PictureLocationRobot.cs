@@ -56,7 +56,7 @@ public class PictureLocationRobot : TestRobot {
 				}
 
 				if (movableToDropZone != null && matchingDropZone != null) {
-					PictureLocationModule.LocateItem(matchingDropZone, movableToDropZone.gameObject, toSpot: true);
+					PictureLocationModule.LocateItem(matchingDropZone, movableToDropZone.gameObject, checkCorrect: true);
 				}
 			}
 			yield return new WaitForSeconds(UnityEngine.Random.Range(0f, 0.5f));

@@ -221,9 +221,9 @@ public class PirateGame : BaseTrialGame
             itemBehaviour.DisableTrialItem(balloon.GetComponent<TrialObject>(), 0f);
         }
         else {
-            // The off-target shot is aimed to miss. The loop below then waits until the cannon
+            // The off-target shot misfires. The loop below then waits until the cannon
             // stops firing, giving up after 5 s.
-            cannon.FireAt(balloon.CenterArea(), balloon, aimTowardsTrialOffTarget: true);
+            cannon.FireAt(balloon.CenterArea(), balloon, fail: true);
             yield return new WaitForSeconds(1); // Wait for a little while, preferably while the cannon ball is midair.
 
             float timeout = Time.timeSinceLevelLoad + 5f;
@@ -248,9 +248,9 @@ public class PirateGame : BaseTrialGame
                 yield return new WaitForSeconds(1f);
             }
 
-            // The balloon shoots back with stunCannon set. With ForceCorrect feedback, the
+            // The balloon shoots back at the cannon. With ForceCorrect feedback, the
             // projectile's flight and the disappointment sound are not waited for.
-            Arrow projectile = balloon.Shoot(stunCannon: true);
+            Arrow projectile = balloon.Shoot(missTarget: false);
             if (projectile != null) {
                 if (trialBehaviour.feedback.wrong != TrialWrongFeedback.ForceCorrect) {
                     timeout = Time.timeSinceLevelLoad + 5f; // Come on physics, I believe in you!
@@ -380,7 +380,7 @@ public class PirateGame : BaseTrialGame
         for (int i = 0; i < balloons.Count; i++) {
             HotAirBalloon balloon = balloons[i];
             if (!balloon.isHit) {
-                balloon.StartFleeingAnimation(balloon.transform.position.x < 0f ? HotAirBalloon.Direction.Left : HotAirBalloon.Direction.Right);
+                balloon.StartFleeingAnimation(balloon.transform.position.x < 0f ? HotAirBalloon.Direction.LEFT : HotAirBalloon.Direction.RIGHT);
             }
         }
 
@@ -436,7 +436,7 @@ public class PirateGame : BaseTrialGame
         Animator avatarAnimator = avatar.GetComponentInChildren<Animator>();
         // The victory trigger fires here. As on the losing path, the avatar faces the targets
         // after it leaves the Winning state.
-        PlayVictorySequence(true, avatarAnimator, applyVictoryAnimTrigger: true);
+        PlayVictorySequence(true, avatarAnimator);
 
         yield return StartCoroutine(WaitForAnimatorStateChange(avatarAnimator, AVATAR_WINNING_STATE_ID));
         avatarAnimator.SetBool(AVATAR_FACE_TARGETS_FLAG_ID, true);

@@ -149,7 +149,7 @@ public class PirateGameItemFactory : ItemFactory
         for (int i = balloons.Count - 1; i >= 0; i--) {
             HotAirBalloon balloon = balloons[i];
             if (!balloon.IsFleeing && !balloon.IsDropping) {
-                balloon.StartFleeingAnimation(balloon.transform.position.x < 0 ? HotAirBalloon.Direction.Left : HotAirBalloon.Direction.Right);
+                balloon.StartFleeingAnimation(balloon.transform.position.x < 0 ? HotAirBalloon.Direction.LEFT : HotAirBalloon.Direction.RIGHT);
             }
             balloons.RemoveAt(i);
             SetTrialItemParent(balloon.transform, false);

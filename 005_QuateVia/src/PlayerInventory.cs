@@ -79,19 +79,19 @@ public class PlayerInventory : IGraphoSerializable
 		{
 			if( card.cardCategory == CardCategory.INGAME || card.cardCategory == CardCategory.INVENTORY || card.cardCategory == CardCategory.MAP)
 			{
-				PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstUsableAcquired);
+				PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstUsableAcquired, true);
 			}
 			else if( card.cardCategory == CardCategory.WEARABLE )
 			{
-				PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstWearableAcquired);
+				PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstWearableAcquired, true);
 			}
 			else if( card.cardCategory == CardCategory.PETS)
 			{
-				PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstPetAcquired);
+				PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstPetAcquired, true);
 			}
 			else if( card.cardCategory == CardCategory.COLORS)
 			{
-				PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstColorAcquired);
+				PlayerHandler.CurrentPlayer.progress.AddToList(ProgressID.playerTutorial, TutorialKey.FirstColorAcquired, true);
 			}
 		}
 	}

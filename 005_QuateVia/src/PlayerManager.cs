@@ -292,9 +292,9 @@ public class PlayerManager : GameModule
 		
 		// The optional sort headers appear only when a stats provider exists and supports that
 		// kind of data.
-		correctPercentageSortButton.SetActive(game.GameSettings.PlayerStatsProvider != null && game.GameSettings.PlayerStatsProvider.showCorrectPercentageSorting);
+		correctPercentageSortButton.SetActive(QuateVia.game.GameSettings.PlayerStatsProvider != null && QuateVia.game.GameSettings.PlayerStatsProvider.showCorrectPercentageSorting);
 
-		alertLevelSortButton.SetActive(game.GameSettings.PlayerStatsProvider != null && game.GameSettings.PlayerStatsProvider.SupportsAlerts());
+		alertLevelSortButton.SetActive(QuateVia.game.GameSettings.PlayerStatsProvider != null && QuateVia.game.GameSettings.PlayerStatsProvider.SupportsAlerts());
 
 		// Collected before the first tab is shown, because ShowTabContents ends in
 		// ChooseSortingField, which searches these sorters.
@@ -326,12 +326,12 @@ public class PlayerManager : GameModule
 
 		if(renamePlayerButton != null)
 		{
-			renamePlayerButton.SetActive(game.GameSettings.playerCreation.allowRenamingPlayers);
+			renamePlayerButton.SetActive(QuateVia.game.GameSettings.playerCreation.allowRenamingPlayers);
 		}
 
 		if(levelQueueButton != null)
 		{
-			levelQueueButton.SetActive(game.GameSettings.uiSettings.userEditableLevelQueue);
+			levelQueueButton.SetActive(QuateVia.game.GameSettings.uiSettings.userEditableLevelQueue);
 		}
 
 
@@ -549,11 +549,11 @@ public class PlayerManager : GameModule
 	/// </summary>
 	IEnumerator UpdatePlayerStatsRoutine(PlayerManagerElement card, Player player)
 	{
-		if(player == null || game.GameSettings.PlayerStatsProvider != null)
+		if(player == null || QuateVia.game.GameSettings.PlayerStatsProvider != null)
 		{
 			yield return null;
 			bool wasSuccess = false;
-			game.GameSettings.PlayerStatsProvider.UpdatePlayerStatsIfRequired(player, (bool success) =>
+			QuateVia.game.GameSettings.PlayerStatsProvider.UpdatePlayerStatsIfRequired(player, (bool success) =>
 			{
 				if(!success)
 				{
@@ -1419,7 +1419,7 @@ public class PlayerManager : GameModule
 	/// </summary>
 	public void RenamePlayer()
 	{
-		if(!game.GameSettings.playerCreation.allowRenamingPlayers || CountSelectedPlayers() != 1)
+		if(!QuateVia.game.GameSettings.playerCreation.allowRenamingPlayers || CountSelectedPlayers() != 1)
 		{
 			return;
 		}
@@ -1480,7 +1480,7 @@ public class PlayerManager : GameModule
 	/// </summary>
 	public void EditPlayerLevelQueue()
 	{
-		if(!game.GameSettings.uiSettings.userEditableLevelQueue)
+		if(!QuateVia.game.GameSettings.uiSettings.userEditableLevelQueue)
 		{
 			return;
 		}

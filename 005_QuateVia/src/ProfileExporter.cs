@@ -35,9 +35,9 @@ public static class ProfileExporter {
         if (silentExport) {
             DirectorySelected(defaultExportDir, true);
         } else {
-            FileBrowser.ShowFileBrowser("Choose folder for profile export", defaultExportDir, FileBrowser.FileListType.ONLY_DIRECTORIES, delegate(DirectoryInfo resultDir) {
+            FileBrowser.ShowFileBrowser("Choose folder for profile export", defaultExportDir, FileBrowser.FileListType.DirectoriesOnly, delegate(DirectoryInfo resultDir) {
                 DirectorySelected(resultDir);
-            });
+            }, null);
         }
 
     }

@@ -30,7 +30,7 @@ public class Robot : MonoBehaviour
 			{
 				watchdog.WatchdogTimeoutListeners += w =>
 				{
-					RobotBatchRunner.Exit();
+					RobotBatchRunner.Exit(false);
 				};
 			}
 		}

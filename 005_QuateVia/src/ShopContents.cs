@@ -106,7 +106,7 @@ public class ShopContents : MonoBehaviour {
 		newlyAddedCardIDs.Clear();
 		if( QuateVia.game.GameSettings.shopSettings.progressType == QuateVia.game.ShopSettings.ProgressType.Dynamic ) {
 			DynamicShop( sellableCards, hmm );
-		} else if( QuateVia.game.GameSettings.shopSettings.progressType == QuateVia.game.ShopSettings.ProgressType.Linear ||
+		} else if( QuateVia.game.GameSettings.shopSettings.progressType == QuateVia.game.ShopSettings.ProgressType.PassedLevelsPercentage ||
 				   QuateVia.game.GameSettings.shopSettings.progressType == QuateVia.game.ShopSettings.ProgressType.PassedLevelCountPercentage ) {
 			LinearShop( sellableCards, hmm );
 		} else if( QuateVia.game.GameSettings.shopSettings.progressType == QuateVia.game.ShopSettings.ProgressType.RandomAndFull ) {
@@ -236,7 +236,7 @@ public class ShopContents : MonoBehaviour {
 		ConvertCardPrices( sellableCards );
 
 		float passedPercantage = 0f;
-		if( QuateVia.game.GameSettings.shopSettings.progressType == QuateVia.game.ShopSettings.ProgressType.Linear ) {
+		if( QuateVia.game.GameSettings.shopSettings.progressType == QuateVia.game.ShopSettings.ProgressType.PassedLevelsPercentage ) {
 			passedPercantage = QuateVia.player.PlayerHandler.CurrentPlayer.playedLevels.GetPassedPercentage( QuateVia.levels.GameLevels.Instance );
 		} else if( QuateVia.game.GameSettings.shopSettings.progressType == QuateVia.game.ShopSettings.ProgressType.PassedLevelCountPercentage ) {
 			// Clamped so that passing more levels than the target still counts as 100%.
@@ -514,7 +514,7 @@ public class ShopContents : MonoBehaviour {
 	//  remain affordable. Buying set to true will include balance AdaptivePrice value calculations when
 	//  CashBalance is low.
 	public static int ConvertCardPrice( int originalPrice, string priceID, CardPriceCategory priceCategory, bool buying ) {
-		if( QuateVia.game.GameSettings.shopSettings.priceSystem == QuateVia.game.ShopSettings.ShopPriceType.VanillaPriceBased
+		if( QuateVia.game.GameSettings.shopSettings.priceSystem == QuateVia.game.ShopSettings.ShopPriceType.Fixed
 			|| priceCategory == CardPriceCategory.NONE ) {
 			return Math.Max( 1, ( int )Math.Round( ( double )( originalPrice * QuateVia.game.GameSettings.shopSettings.shopPriceMultiplier ), MidpointRounding.AwayFromZero ) );
 		} else if( QuateVia.game.GameSettings.shopSettings.priceSystem == QuateVia.game.ShopSettings.ShopPriceType.Adaptive ) {

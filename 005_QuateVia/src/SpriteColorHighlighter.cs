@@ -78,7 +78,7 @@ public class SpriteColorHighlighter : ItemHighlighter {
             gameObject.AddEventListener<MouseUpEvent>(HandleMouseUp);
         }
 
-        gameObject.RegisterClickableItemComponent(this);
+        EventDispatcher.RegisterClickableItemComponent(gameObject, this);
     }
 
     private void OnEnable()

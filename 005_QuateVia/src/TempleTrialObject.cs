@@ -237,9 +237,9 @@ public class TempleTrialObject : TrialObject
 	protected override void Activate()
 	{
 		base.gameObject.SetActive(value: true);
-		symbolBillboard.gameObject.SetClickable();
+		symbolBillboard.gameObject.SetClickable(true);
 		symbolBillboard.GetComponent<HoverPulse>().enabled = true;
-		text.gameObject.SetClickable();
+		text.gameObject.SetClickable(true);
 		text.GetComponent<HoverPulse>().enabled = true;
 		BillboardColor = activatedColor;
 		// Shows the sprite only when the object is not in text mode.

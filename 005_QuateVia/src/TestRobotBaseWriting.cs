@@ -119,7 +119,7 @@ public class TestRobotBaseWriting : TestRobot
 						}
 						if (WritingGameModule.AllowInteraction && wordFormingItem != null && wordFormingItem.gameObject.IsClickable())
 						{
-							WritingGameModule.MoveToAnswerSlot(wordFormingItem, k);
+							WritingGameModule.MoveToAnswerSlot(wordFormingItem, k, true, true);
 						}
 					}
 				}

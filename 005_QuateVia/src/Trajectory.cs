@@ -85,8 +85,8 @@ public class Trajectory
             cannonAngle2 = Mathf.Deg2Rad * 45f;
 
         float finalAngle;
-        // Up takes the steeper of the two arcs; any other value takes the flatter one.
-        if (preferredTrajectory == PreferredTrajectory.Up)
+        // HIGH takes the steeper of the two arcs; any other value takes the flatter one.
+        if (preferredTrajectory == PreferredTrajectory.HIGH)
             finalAngle = Mathf.Max(cannonAngle1, cannonAngle2);
         else
             finalAngle = Mathf.Min(cannonAngle1, cannonAngle2);

@@ -7,7 +7,6 @@ using QuateVia.adaptation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Location = Datalogging.Location;
 using QuateVia;
 
 public class TrialQuestionnaireObject : UITrialObject 

@@ -58,7 +58,7 @@ public class TutorialButton : MonoBehaviour {
 		locked = false;
 
 		// Lock if there is a prerequisite key that has not been done
-		if (prereqKey != TutorialKey.First && !progress.ListContains(ProgressID.playerTutorial, prereqKey)) {
+		if (prereqKey != TutorialKey.NONE && !progress.ListContains(ProgressID.playerTutorial, prereqKey)) {
 			locked = true;
 		}
 
@@ -71,7 +71,7 @@ public class TutorialButton : MonoBehaviour {
 
 	private void Start() {
 		// Track progress changes
-		if (prereqKey != TutorialKey.First && progress != null) {
+		if (prereqKey != TutorialKey.NONE && progress != null) {
 			// Subscribed in Start so it happens once, after the first OnEnable has set progress;
 			// without a player at that point it never subscribes.
 			progress.ProgressChangeEvent += ProgressChanged;
@@ -93,7 +93,7 @@ public class TutorialButton : MonoBehaviour {
 	}
 
 	private void OnDestroy() {
-		if (prereqKey != TutorialKey.First && !QuateVia.Game.Exited && progress != null) {
+		if (prereqKey != TutorialKey.NONE && !QuateVia.Game.Exited && progress != null) {
 			progress.ProgressChangeEvent -= ProgressChanged;
 		}
 	}

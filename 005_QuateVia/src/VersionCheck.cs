@@ -70,7 +70,7 @@ public class VersionCheck : MonoBehaviour
             // rest of the run.
             searched = true;
 
-            if (!string.IsNullOrEmpty(QuateVia.Game.game.GameSettings.onlineSettings.updateInfoURL)) {
+            if (!string.IsNullOrEmpty(QuateVia.game.GameSettings.onlineSettings.updateInfoURL)) {
                 StartCoroutine(Fetch());
             }
         }
@@ -78,7 +78,7 @@ public class VersionCheck : MonoBehaviour
 
     IEnumerator Fetch()
     {
-        UnityWebRequest www = new UnityWebRequest(QuateVia.Game.game.GameSettings.onlineSettings.updateInfoURL);
+        UnityWebRequest www = new UnityWebRequest(QuateVia.game.GameSettings.onlineSettings.updateInfoURL);
         www.downloadHandler = new DownloadHandlerBuffer();
         yield return www.SendWebRequest();
 

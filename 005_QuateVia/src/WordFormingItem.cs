@@ -108,7 +108,7 @@ public class WordFormingItem : SpriteTrialObject
 			joint2D.frequency = 0f;
 			isDragging = true;
 			prevPosition = rb2D.position;
-			baseWritingGame.IgnoreBlockCollisions(this, ignore: true, restorePos: true);
+			baseWritingGame.IgnoreBlockCollisions(this, ignoreAnswers: true, ignoreChoices: true);
 			SendToFront();
 			// The cursor in the block's local space becomes the joint anchor, so the block is held
 			// at the grabbed spot rather than its pivot.
@@ -138,7 +138,7 @@ public class WordFormingItem : SpriteTrialObject
 				if (internalData != null && internalData.Equals(true))
 				{
 					base.gameObject.layer = baseWritingGame.trialItemsLayer;
-					baseWritingGame.IgnoreBlockCollisions(this, ignore: true, restorePos: true);
+					baseWritingGame.IgnoreBlockCollisions(this, ignoreAnswers: true, ignoreChoices: true);
 					baseWritingGame.applyButton.interactable = false;
 				}
 			}
@@ -160,7 +160,7 @@ public class WordFormingItem : SpriteTrialObject
 		joint2D.anchor = Vector2.zero;
 		// Throw velocity: position change over the last physics step scaled by 25.
 		rb2D.velocity = (rb2D.position - prevPosition) * 25f;
-		baseWritingGame.IgnoreBlockCollisions(this, ignore: false, restorePos: false);
+		baseWritingGame.IgnoreBlockCollisions(this, ignoreAnswers: false, ignoreChoices: false);
 		RestoreSortingOrder();
 		object internalData = base.gameObject.GetInternalData("inslot");
 		// Short move, handled as a click.
@@ -171,7 +171,7 @@ public class WordFormingItem : SpriteTrialObject
 				int freeAnswerSlot = baseWritingGame.GetFreeAnswerSlot();
 				if (freeAnswerSlot != -1)
 				{
-					baseWritingGame.MoveToAnswerSlot(this, freeAnswerSlot);
+					baseWritingGame.MoveToAnswerSlot(this, freeAnswerSlot, true, true);
 				}
 			}
 			else
@@ -203,13 +203,13 @@ public class WordFormingItem : SpriteTrialObject
 				bool flag = !baseTrialObject || baseTrialObject.gameObject.IsClickable();
 				if (baseTrialObject == null)
 				{
-					baseWritingGame.MoveToAnswerSlot(this, i);
+					baseWritingGame.MoveToAnswerSlot(this, i, true, true);
 				}
 				else if (flag)
 				{
 					WordFormingItem component = baseTrialObject.GetComponent<WordFormingItem>();
 					component.StartCoroutine(component.RevertToHomeSlot());
-					baseWritingGame.MoveToAnswerSlot(this, i);
+					baseWritingGame.MoveToAnswerSlot(this, i, true, true);
 				}
 				break;
 			}
