@@ -1,11 +1,12 @@
 /*
- * A set of interchangeable sounds, set in the inspector; one of them is played at random.
+ * A set of interchangeable sounds, an asset set in the inspector (or made at run time with
+ * ScriptableObject.CreateInstance); one of them is played at random.
  */
 using System;
 using UnityEngine;
 
 [Serializable]
-public class SoundSet
+public class SoundSet : ScriptableObject
 {
 	public AudioClip[] sounds;
 
