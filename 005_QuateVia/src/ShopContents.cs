@@ -513,7 +513,7 @@ public class ShopContents : MonoBehaviour {
 	//  price to remain constant by cross-instance storing in persistent memory, such that items bought
 	//  remain affordable. Buying set to true will include balance AdaptivePrice value calculations when
 	//  CashBalance is low.
-	public static int ConvertCardPrice( int originalPrice, string priceID, CardPriceCategory priceCategory, bool buying ) {
+	public static int ConvertCardPrice( int originalPrice, string priceID = null, CardPriceCategory priceCategory = CardPriceCategory.NONE, bool buying = false ) {
 		if( QuateVia.game.GameSettings.shopSettings.priceSystem == QuateVia.game.ShopSettings.ShopPriceType.Fixed
 			|| priceCategory == CardPriceCategory.NONE ) {
 			return Math.Max( 1, ( int )Math.Round( ( double )( originalPrice * QuateVia.game.GameSettings.shopSettings.shopPriceMultiplier ), MidpointRounding.AwayFromZero ) );
