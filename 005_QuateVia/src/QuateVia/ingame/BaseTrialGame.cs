@@ -650,7 +650,7 @@ public abstract class BaseTrialGame : GameModule {
 			if (currentLevel.settings.passSettings.levelPauseTimeout > 0 || currentLevel.settings.passSettings.trialPauseTimeout > 0) {
 				Game.Instance.PauseEvent -= OnPause;
 			}
-			Game.SetPaused(false);
+			Game.SetPaused(false, PauseCause.game);
 		}
 	}
 
@@ -1445,7 +1445,7 @@ public abstract class BaseTrialGame : GameModule {
                 }
                 testRobotInstance = Instantiate(testRobotPrefab);
             }
-            Quatevia.debug.DebugCommands.ShowDimensionAdaptationState(true);
+            Graphogame.debug.DebugCommands.ShowDimensionAdaptationState(true);
         }
         if (testRobotInstance != null) {
             testRobotInstance.enabled = testRobotActive;
@@ -1479,7 +1479,7 @@ public abstract class BaseTrialGame : GameModule {
         Debug.Log("Skip level cheat");
         if (!levelWasSkipped) {
             superSkip = super;
-            Game.SetPaused(false);
+            Game.SetPaused(false, PauseCause.game);
             SoundEngine.Instance.SetPaused(false);
             SkipLevel(!super);
         }
@@ -1604,7 +1604,7 @@ public abstract class BaseTrialGame : GameModule {
         if (scoreBarObj != null) {
             DestroyScoreBar();
         }
-        Game.SetPaused(false);
+        Game.SetPaused(false, PauseCause.game);
         levelResult = LevelResult.Quit;
         levelResultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.LevelEndType, LevelResultParams.LevelEndType.Aborted));
         CallLevelEndedEvent();
@@ -2285,7 +2285,7 @@ public abstract class BaseTrialGame : GameModule {
         }
         if (!scoreMeterType.Equals(ScoreMeterType.NONE)) {
             scoreBarIgnoresPracticeTrials = GetModuleParam<bool>(BaseModuleParams.ScoreBarIgnoresPracticeTrials, scoreBarIgnoresPracticeTrials);
-            int totalRequiredCount = trialCountBehaviour.GetTrialsLeft(includePractiseTrials: false);
+            int totalRequiredCount = trialCountBehaviour.GetTrialsLeft(includePracticeTrials: false);
             ScoreBarSystem bar = BaseScoreBar.Create(scoreMeterType, totalRequiredCount, adaptation.ScoreMeterProgressType, rightLowerLayout);
             scoreBar = bar;
             scoreBarObj = ((MonoBehaviour)bar).transform.parent.gameObject;
@@ -2565,7 +2565,7 @@ public abstract class BaseTrialGame : GameModule {
         itemParticles.EmitParticles(position, r);
     }
 
-    public void HighlightPoint(GameObject gameObject, bool particleSpray, bool red) {
+    public void HighlightPoint(GameObject gameObject, bool particleSpray = true, bool red = false) {
         HighlightPoint(gameObject, particleSpray, red, Vector3.zero);
     }
 

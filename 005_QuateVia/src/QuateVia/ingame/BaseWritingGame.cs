@@ -606,7 +606,7 @@ namespace QuateVia.ingame {
                 pos += SLOT_WIDTH + 0.02f;
             }
 
-            ItemTextResizer.NormalizeTextSizeTMP (tmpList, normalizeOnlyWithinObject: true);
+            ItemTextResizer.NormalizeTextSizeTMP (tmpList);
             tmpList.Clear ();
 
             // postview items

@@ -9,21 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using static QuateVia.ingame.BaseTrialGame;
 
-/// <summary>
-/// Adds entries one at a time with Add, so a key that is already present throws and the entries
-/// added before it remain.
-/// </summary>
-static class DictionaryExtensions
-{
-    internal static void AddRange<K, V>(this IDictionary<K, V> orig, IDictionary<K, V> toAdd)
-    {
-        foreach (var entry in toAdd)
-        {
-            orig.Add(entry.Key, entry.Value);
-        }
-    }
-}
-
 namespace QuateVia.ingame
 {
     public class ModuleParamsMapper

@@ -1,6 +1,7 @@
 /*
  * The same phonology test as its base class, differing only in the level it builds for testing.
  */
+using QuateVia.game;
 using QuateVia.levels;
 
 namespace QuateVia.ingame

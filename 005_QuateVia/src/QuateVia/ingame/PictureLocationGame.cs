@@ -641,7 +641,7 @@ namespace QuateVia.ingame
                 StartCoroutine(MoveBlueCircle());
 
 
-                PlayVictorySequence(true, optionalVictoryTrigger: "Dance");
+                PlayVictorySequence(true, animationTriggerName: "Dance");
 
                 yield return new WaitForSeconds(4);
             }

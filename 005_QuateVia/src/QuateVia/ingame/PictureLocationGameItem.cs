@@ -95,7 +95,7 @@ namespace QuateVia.ingame
 
             Vector2 mouseOnCanvas = default(Vector2);
             RectTransform canvasRect = this.canvas.transform as RectTransform;
-            CameraExtensions.MouseToPointInRectangle(canvasRect, this.canvas.worldCamera, ref mouseOnCanvas);
+            CameraExtensions.MouseToPointInRectangle(canvasRect, this.canvas.worldCamera, out mouseOnCanvas);
 
             this.transform.position = this.canvas.transform.TransformPoint(mouseOnCanvas - dragOffset);
         }
@@ -184,7 +184,7 @@ namespace QuateVia.ingame
                 if (movable)
                 {
                     dragPointerID = eventData.pointerId;
-                    CameraExtensions.MouseToPointInRectangle(this.transform as RectTransform, this.canvas.worldCamera, ref dragOffset);
+                    CameraExtensions.MouseToPointInRectangle(this.transform as RectTransform, this.canvas.worldCamera, out dragOffset);
                 }
             }
         }

@@ -261,8 +261,8 @@ namespace QuateVia.ingame
         }
 
         /// <summary>
-        /// Resets the button's questionnaire object and gives it the item; a null item leaves it in
-        /// the Hidden state.
+        /// Resets the button's questionnaire object and gives it the item; a null item leaves it
+        /// deactivated.
         /// </summary>
         private void SetItem(GameObject button, TrialItem item)
         {
@@ -270,7 +270,7 @@ namespace QuateVia.ingame
 
             trialobject.ResetTrialObject();
             trialobject.Item = item;
-            trialobject.ItemState = (item != null ? BaseTrialObject.TrialItemState.Default : BaseTrialObject.TrialItemState.Hidden);
+            trialobject.ItemState = (item != null ? BaseTrialObject.TrialItemState.ACTIVE : BaseTrialObject.TrialItemState.DEACTIVATED);
         }
     }
 }

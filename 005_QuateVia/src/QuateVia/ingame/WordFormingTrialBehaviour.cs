@@ -48,7 +48,7 @@ namespace QuateVia.ingame
             // Ends up holding the y of the last answer slot, or 0 with no slots, and becomes the
             // row's target height.
             float dummy = 0;
-            if (feedback.correct)
+            if (feedback.HasCorrectTrialFeedback)
             {
                 // flatten letters out
                 for (int i = 0; i < game.answer.Count; i++)

@@ -433,7 +433,7 @@ namespace QuateVia.ingame.balloongame
         override public bool OnAvatarScale(ref Vector3 scaleMul, AvatarBodyPart bodyPart)
         {
             // Local method for resizing part of the avatar (in this case the head)
-            if (bodyPart == AvatarBodyPart.HEAD)
+            if (bodyPart == AvatarBodyPart.Head)
             {
                 scaleMul.x = Mathf.Min(scaleMul.x, 1.25f);
                 scaleMul.y = Mathf.Min(scaleMul.y, 1.25f);
@@ -735,7 +735,7 @@ namespace QuateVia.ingame.balloongame
         {
             // The balloon is tracked and made clickable through itemBehaviour.ItemClicked, but it
             // stays disabled with hidden text until GenerateTrial assigns an item.
-            BaseTrialObject ballonTrialObject = trialItemFactory.CreateItem();
+            BaseTrialObject ballonTrialObject = trialItemFactory.CreateItem(null);
             balloons.Add(ballonTrialObject.gameObject);
             ballonTrialObject.gameObject.AddEventListener<MouseClickedEvent>(itemBehaviour.ItemClicked);
             ballonTrialObject.ItemState = BaseTrialObject.TrialItemState.DISABLED;
@@ -1006,7 +1006,7 @@ namespace QuateVia.ingame.balloongame
         }
 
         // Basically we duplicate this method in ReproBalloon
-        internal void ClickCinematic(GameObject clickedBalloon, bool answerWasCorrect)
+        internal void ClickCinematic(GameObject clickedBalloon, bool answerWasCorrect = true)
         {
             StartCoroutine(ClickCinematicRoutine(clickedBalloon, answerWasCorrect));
         }

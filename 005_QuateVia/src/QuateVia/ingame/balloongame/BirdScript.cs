@@ -252,7 +252,7 @@ namespace QuateVia.ingame.balloongame {
     /// Update leaves facing alone. After duration it restores the face. It faces flipped when
     /// birdFacingEnd is zero or positive.
     /// </summary>
-    public IEnumerator EndDash(Vector3 position, float duration, int birdFacingEnd) {
+    public IEnumerator EndDash(Vector3 position, float duration, int birdFacingEnd = -1) {
       flying = false;
       StopAllCoroutines();
       face.SetActive(false);

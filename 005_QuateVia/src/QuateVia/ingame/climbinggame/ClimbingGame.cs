@@ -798,7 +798,7 @@ namespace QuateVia.ingame.climbinggame
             {
                 backgroundSegments.enabled = false;
                 Bounds lastSegmentBounds = default(Bounds);
-                var lastBgSegment = backgroundSegments.GetLastSegment(ref lastSegmentBounds);
+                var lastBgSegment = backgroundSegments.GetLastSegment(out lastSegmentBounds);
                 // Segment centre plus half its height puts the cliff at the segment's top edge.
                 var newCliffPos = cliffTop.transform.position.WithY(lastBgSegment.position.y + lastSegmentBounds.extents.y);
                 cliffTop.transform.position = newCliffPos;

@@ -160,11 +160,11 @@ namespace QuateVia.ingame.flowgame
 
         public override bool OnAvatarScale(ref Vector3 scaleMul, AvatarBodyPart bodyPart) {
             // Only growth is capped. The caps apply when at least one axis exceeds 1, and
-            // Mathf.Min leaves smaller axes unchanged, so a Body scale of (1.5, 0.8, 1.5) becomes
+            // Mathf.Min leaves smaller axes unchanged, so an Avatar scale of (1.5, 0.8, 1.5) becomes
             // (1.25, 0.8, 1.25). The head may reach 1.4, other parts are not limited, and the
             // method always returns true.
             if (scaleMul.x > 1 || scaleMul.y > 1 || scaleMul.z > 1) {
-                if (bodyPart == AvatarBodyPart.Body) {
+                if (bodyPart == AvatarBodyPart.Avatar) {
                     scaleMul.x = Mathf.Min(scaleMul.x, 1.25f);
                     scaleMul.y = Mathf.Min(scaleMul.y, 1.25f);
                     scaleMul.z = Mathf.Min(scaleMul.z, 1.25f);
@@ -218,7 +218,7 @@ namespace QuateVia.ingame.flowgame
         private void LateUpdate() {
             if (Game.Paused) return;
             // adjust camera position
-            var cameraX = mainCamera.gameObject.GetLogicalPositionX(), cameraY = mainCamera.gameObject.GetLogicalPositionY();
+            float cameraX = mainCamera.gameObject.GetLogicalPositionX(), cameraY = mainCamera.gameObject.GetLogicalPositionY();
             var distX = (worm.gameObject.GetLogicalPositionX() - cameraX) * mainCamera.aspect;
             var distY = worm.gameObject.GetLogicalPositionY() - cameraY;
             var distSqr = Mathf.Sqrt(distX * distX + distY * distY);
@@ -307,7 +307,7 @@ namespace QuateVia.ingame.flowgame
                 var target = eatingQueue.Dequeue();
                 worm.EatItem(target.target, target.isCorrect, target.wormProgressIncrement);
 
-                while (worm.State != Worm.WormState.NORMAL) {
+                while (worm.State != Worm.WormState.IDLE) {
                     yield return null;
                 }
             }

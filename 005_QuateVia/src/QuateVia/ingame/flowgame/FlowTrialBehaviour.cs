@@ -62,7 +62,7 @@ namespace QuateVia.ingame.flowgame
                 Destroy(burstPrefab, burst.main.startLifetime.constant);
 
                 baseModule.itemBehaviour.DisableTrialItem(eatingTarget, 0.25f, 0f);
-            } else if (stateFrom == Worm.WormState.EATEN && stateTo == Worm.WormState.NORMAL) {
+            } else if (stateFrom == Worm.WormState.EATEN && stateTo == Worm.WormState.IDLE) {
                 worm.EatingTarget = null;
             }
         }

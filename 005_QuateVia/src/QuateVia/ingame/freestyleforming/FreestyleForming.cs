@@ -25,6 +25,7 @@ using QuateVia.sound;
 using QuateVia.ingame.sentenceforming;
 using QuateVia.ingame;
 using QuateVia.game;
+using QuateVia.game.Reward;
 using QuateVia.levels;
 using QuateVia.user;
 using QuateVia.utils;
@@ -153,7 +154,7 @@ namespace QuateVia.ingame.freestyleforming
             sentencePanel.rightToLeft = GetModuleParam(SentenceForming.ModuleParams.RightToLeft, false);
             sentencePanel.freestyle = true;
             freestyleMatches = new Dictionary<string, HintWord>();
-            itemKnownChecker = (IFreestyleItemKnownCheck)adaptation.levelSettings.adaptationSettings.GetAdaptationParam(FreestyleFormingAdaptation.AdaptationParams.itemKnownChecker, null);
+            itemKnownChecker = (IFreestyleItemKnownCheck)adaptation.levelSettings.adaptationSettings.GetAdaptationParam<System.Object>(FreestyleFormingAdaptation.AdaptationParams.itemKnownChecker, null);
             
             LevelTimeOutEvent += LevelTimedOut;
         }

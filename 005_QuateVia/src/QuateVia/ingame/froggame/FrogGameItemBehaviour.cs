@@ -83,7 +83,7 @@ namespace QuateVia.ingame.froggame
     {
       base.CorrectItemClicked(gameItem);
       if (Answered != null) Answered(true);
-      baseModule.trialItemFactory.SetTrialItemParent(gameItem.transform, parentToInactive: false, alsoDisableAnimator: true); // no anims for flowers allowed
+      MoveToInactive(baseModule.trialItemFactory, gameItem.transform); // no anims for flowers allowed
       StartCoroutine(((FrogGame)baseModule).CorrectFlowerAnimRoutine(gameItem));
 
       // All other objects disappear too since the correct item has been found
@@ -97,10 +97,21 @@ namespace QuateVia.ingame.froggame
       }
     }
 
+    /// <summary>
+    /// Takes a flower out of the active trial items and stops its animator: no anims for flowers
+    /// allowed.
+    /// </summary>
+    internal static void MoveToInactive(BaseItemFactory factory, Transform flower)
+    {
+      factory.SetTrialItemParent(flower, false);
+      Animator animator = flower.GetComponentInChildren<Animator>();
+      if (animator != null) animator.enabled = false;
+    }
+
     private void FadeAndMoveToInactive(GameObject item)
     {
-      baseModule.trialItemFactory.SetTrialItemParent(item.transform, parentToInactive: false, alsoDisableAnimator: true);
-      baseModule.FadeItem(item, fadeIn: false, _animationDuration: 0.6f); // no anims for flowers allowed
+      MoveToInactive(baseModule.trialItemFactory, item.transform);
+      baseModule.FadeItem(item, false, 0.6f, 0f); // no anims for flowers allowed
     }
 
     /// <summary>
@@ -120,7 +131,7 @@ namespace QuateVia.ingame.froggame
       }
       else // no anims for flowers allowed
       {
-        baseModule.trialItemFactory.SetTrialItemParent(gameItem.transform, parentToInactive: false, alsoDisableAnimator: true);
+        MoveToInactive(baseModule.trialItemFactory, gameItem.transform);
         StartCoroutine(((FrogGame)baseModule).CorrectFlowerAnimRoutine(gameItem));
       }
 
@@ -148,7 +159,7 @@ namespace QuateVia.ingame.froggame
       {
         if (baseModule.trialBehaviour.feedback.repeatSoundAfterWrong)
         {// Play the sound right away if we have given wrong feedback
-          baseModule.PlayTrialInstruction(extraDelay: 0);
+          baseModule.PlayTrialInstruction(0);
         }
         baseModule.trialBehaviour.SetTrialItemsClickable(true);
       }

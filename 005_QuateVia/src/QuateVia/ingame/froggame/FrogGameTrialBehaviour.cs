@@ -30,7 +30,7 @@ namespace QuateVia.ingame.froggame
             // Double start the trial instruction here. Trial state is not yet active, as it is weeded by
             // start delay. Play delay is only a frame, so somewhere before or after StartTrial the first instruction
             // hasn't been played (it's still only on the play queue).
-            ((FrogGame)baseModule).PlayTrialInstruction(extraDelay: 0);
+            ((FrogGame)baseModule).PlayTrialInstruction(0);
         }
 
         private void ClearFlowers()
@@ -44,7 +44,7 @@ namespace QuateVia.ingame.froggame
             for (int i = 0; i < m.previousFlowers.Count; i++)
             {
                 var flower = m.previousFlowers[i];
-                baseModule.trialItemFactory.SetTrialItemParent(flower.transform, parentToInactive: false, alsoDisableAnimator: true);
+                FrogGameItemBehaviour.MoveToInactive(baseModule.trialItemFactory, flower.transform);
             }
         }
     }

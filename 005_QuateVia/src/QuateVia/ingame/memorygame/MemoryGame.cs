@@ -275,8 +275,8 @@ namespace QuateVia.ingame.memorygame
                 matchedPairs++;
 
                 CorrectClicked(card1.gameObject, 1);
-                HighlightPoint(card1.gameObject, faded: false);
-                HighlightPoint(card2.gameObject, faded: false);
+                HighlightPoint(card1.gameObject);
+                HighlightPoint(card2.gameObject);
                 
                 // Eight cards give four pairs, so the fourth match ends the round; otherwise
                 // picking resumes.

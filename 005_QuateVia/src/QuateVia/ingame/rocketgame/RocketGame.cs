@@ -477,7 +477,7 @@ namespace QuateVia.ingame.rocketgame
 
 
 			// Instantiate remote control item
-			remoteControlObj = playerAvatar.WearItem(remoteControlItem.gameObject);
+			remoteControlObj = playerAvatar.WearItem(remoteControlItem.gameObject, false);
 
 			var remoteRenderer = remoteControlObj.GetComponentInChildren<SkinnedMeshRenderer>();
 

@@ -244,7 +244,7 @@ namespace QuateVia.ingame.sentenceforming
         /// s. It waits for that tween, then empties every slot from last to first and calls
         /// completeListener.
         /// </summary>
-        internal IEnumerator RemoveAll(Color highlightColor, DefaultDelegate completeListener)
+        internal IEnumerator RemoveAll(Color highlightColor, DefaultDelegate completeListener = null)
         {
             Transform trans = sentenceLayout.transform;
             var line = layoutImage;

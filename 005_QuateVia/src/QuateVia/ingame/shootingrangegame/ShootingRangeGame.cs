@@ -455,7 +455,7 @@ namespace QuateVia.ingame.shootingrangegame
             {
                 initialAvatarPositionerValue = avatarPos.Position;
             }
-            // Limits only growth: legs to 1.25, the head to 1.4 and other body parts not at all.
+            // Limits only growth: the whole avatar to 1.25, the head to 1.4 and other body parts not at all.
             // Because the limit is applied to all three axes, a component below 1 is left
             // unchanged.
             if (scaleMul.x > 1 || scaleMul.y > 1 || scaleMul.z > 1)
@@ -463,7 +463,7 @@ namespace QuateVia.ingame.shootingrangegame
                 float maxMul = float.PositiveInfinity;
                 switch (bodyPart)
                 {
-                    case AvatarBodyPart.Leg:
+                    case AvatarBodyPart.Avatar:
                         maxMul = 1.25f;
                         break;
                     case AvatarBodyPart.Head:

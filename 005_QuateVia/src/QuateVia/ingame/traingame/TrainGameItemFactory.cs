@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace QuateVia.ingame.traingame
 {
-    public class TrainGameItemFactory : ItemFactory
+    public class TrainGameItemFactory : SimpleItemFactory
     {
         public bool UseShortTrainCarts { get; set; }
 
