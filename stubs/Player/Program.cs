@@ -1,0 +1,64 @@
+// Stand-in for the Unity player: plays Unity's part in starting the game and no more. It points the
+// engine stand-in at the game's Resources folder, lists a scene per SceneName as the build's
+// scenes, builds each loaded scene as one object carrying that scene's scripts (SponsorScreen and
+// the initializer in the first scene, the initializer alone in the others, whose own objects are
+// not written), loads SponsorScreen and runs the frame loop until Application.Quit or the number
+// of frames given as the first argument. The engine stand-in prints the Debug log.
+using System;
+using System.IO;
+using QuateVia;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+	public const string FIRST_SCENE = "SponsorScreen";
+
+	public static int Main(string[] args)
+	{
+		int frames = args.Length > 0 ? int.Parse(args[0]) : int.MaxValue;
+
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES")))
+		{
+			string resources = FindResources(Directory.GetCurrentDirectory());
+			if (resources == null)
+			{
+				Console.Error.WriteLine("005_QuateVia/Resources not found from " + Directory.GetCurrentDirectory() + "; set UNITY_STANDIN_RESOURCES");
+				return 2;
+			}
+			Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", resources);
+		}
+		Console.WriteLine("Data folder: " + Application.DataRoot);
+
+		SceneManager.buildScenes.AddRange(Enum.GetNames(typeof(SceneName)));
+		SceneManager.sceneBuilder = BuildScene;
+		SceneManager.LoadScene(FIRST_SCENE);
+
+		int run = EngineLoop.Run(frames);
+		Console.WriteLine(EngineLoop.QuitRequested ? "Quit after " + run + " frames" : "Stopped after " + run + " frames");
+		return 0;
+	}
+
+	private static void BuildScene(Scene scene)
+	{
+		GameObject root = new GameObject(scene.name);
+		if (scene.name == FIRST_SCENE)
+		{
+			root.AddComponent<SponsorScreen>();
+		}
+		root.AddComponent<EkapeliInitializer>();
+	}
+
+	private static string FindResources(string dir)
+	{
+		for (DirectoryInfo d = new DirectoryInfo(dir); d != null; d = d.Parent)
+		{
+			string candidate = Path.Combine(d.FullName, "005_QuateVia", "Resources");
+			if (Directory.Exists(candidate))
+			{
+				return candidate;
+			}
+		}
+		return null;
+	}
+}
