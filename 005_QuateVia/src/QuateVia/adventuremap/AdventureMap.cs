@@ -1009,7 +1009,7 @@ namespace QuateVia.adventuremap
                     IdentifiableMapObject startPortalPos = FindMapObjectByID(startPortalID, false);
                     if (startPortalPos != null)
                     {
-                        AvatarNavigator.Instance.Warp(startPortalPos.transform.position);
+                        AvatarNavigator.Instance.Warp(startPortalPos.transform.position, false);
                     }
                     else
                     {

@@ -490,7 +490,7 @@ namespace QuateVia.adventuremap
             }
 
             AvatarAnimationAudio.GiantMode =
-                bodyPart == AvatarBodyPart.WHOLE
+                bodyPart == AvatarBodyPart.Avatar
              && scaleMul.x > 1
              && scaleMul.y > 1
              && scaleMul.z > 1;

@@ -69,10 +69,10 @@ namespace QuateVia.adventuremap
 					if (spawner != null) {
 						int rewardGemsConverted = 0;
 
-						// Only the Static and Adaptive price systems convert the reward. Under any
+						// Only the Fixed and Adaptive price systems convert the reward. Under any
 						// other setting the converted amount stays 0, and SpawnRewardGems is still
 						// called with 0.
-						bool setting = game.GameSettings.shopSettings.priceSystem == game.ShopSettings.ShopPriceType.Static;
+						bool setting = game.GameSettings.shopSettings.priceSystem == game.ShopSettings.ShopPriceType.Fixed;
 
 						if (setting) {
 							rewardGemsConverted = BaseTrialGame.ConvertRewardCoins(rewardGems);

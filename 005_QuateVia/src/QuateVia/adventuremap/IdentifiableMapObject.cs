@@ -1,6 +1,6 @@
 /*
- * Pairs a map object with its type. IsDynamic depends on enum order: every type at or after
- * DYNAMIC_AREA_OBJECT_NODE counts as dynamic, so reordering MapObjectType changes the result.
+ * Pairs a map object with its type. IsDynamic is true only for Dynamic objects, never for the
+ * deleted markers.
  */
 using System;
 using UnityEngine;
@@ -17,7 +17,7 @@ namespace QuateVia.adventuremap
     public MapObjectType mapObjectType;
     public IdentifiableMapObject identifiableObject;
 
-    public bool IsDynamic => mapObjectType >= MapObjectType.DYNAMIC_AREA_OBJECT_NODE;
+    public bool IsDynamic => mapObjectType == MapObjectType.Dynamic;
 
     public IdentifiableObjectInfo(MapObjectType mapObjectType, IdentifiableMapObject identifiableObject)
     {

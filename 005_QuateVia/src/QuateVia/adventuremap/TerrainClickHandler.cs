@@ -54,7 +54,7 @@ namespace QuateVia.adventuremap
             {
                 if (hit.collider.gameObject.layer == this.terrainLayer)
                 {
-                    AvatarNavigator.Instance.NavigateTo(hit.point);
+                    AvatarNavigator.Instance.NavigateTo(hit.point, null);
                 }
             }
         }

@@ -229,7 +229,7 @@ namespace QuateVia.levelchooser
 			{
 				// DimensionLimit is a comma-separated list of ContentType|limit pairs, such as
 				// "Letters|60,Words|20", and every pair must hold for the level to be allowed.
-				string dimensionLimits = level.moduleSettings.GetModuleParam<string>(ingame.BaseTrialGame.BaseModuleParams.DimensionLimit);
+				string dimensionLimits = level.moduleSettings.GetModuleParam<string>(ingame.BaseTrialGame.BaseModuleParams.DimensionLimit, null);
 				if(dimensionLimits != null)
 				{
 					string [] checks = dimensionLimits.Split(',');

@@ -305,7 +305,7 @@ namespace QuateVia.levelchooser
 			{
 				// Each comma-separated entry is ContentType|limit, and all entries must be met by
 				// the newest dimension adaptation state.
-				string dimensionLimits = level.moduleSettings.GetModuleParam<string>(ingame.BaseTrialGame.BaseModuleParams.DimensionLimit);
+				string dimensionLimits = level.moduleSettings.GetModuleParam<string>(ingame.BaseTrialGame.BaseModuleParams.DimensionLimit, null);
 				if(dimensionLimits != null)
 				{
 					string [] checks = dimensionLimits.Split(',');

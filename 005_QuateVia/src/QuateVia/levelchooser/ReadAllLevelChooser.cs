@@ -119,13 +119,13 @@ namespace QuateVia.levelchooser
                 story = gameLevels.CopyStream(StoryStreamName).streamLevels[0];
                 if (story != null)
                 {
-                    // With preferredCount 4, the story leaves three slots, so a FULL_LEVEL level
+                    // With preferredCount 4, the story leaves three slots, so a Generic level
                     // becomes three copies plus the story.
                     preferredCount--; // we just made room for the story
                 }
             }
 
-            if (firstLevel.settings.moduleSettings.gameModule == GameModule.FULL_LEVEL)
+            if (firstLevel.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
             {
                 if (preferredCount > 1)
                 {

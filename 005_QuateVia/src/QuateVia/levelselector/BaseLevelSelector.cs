@@ -297,7 +297,7 @@ namespace QuateVia.levelselector
         {
             if (Game.Paused && Ekapeli.EkapeliInstance.ShouldExitAfterCurrentPause())
             {
-                Game.SetPaused(false);
+                Game.SetPaused(false, PauseCause.MODULE);
                 return true;
             }
 

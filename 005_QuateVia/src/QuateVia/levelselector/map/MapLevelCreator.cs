@@ -137,7 +137,7 @@ namespace QuateVia.levelselector.map {
                     }
 
                     if (GameSettings.shopSettings.shopSystem !=
-                        game.ShopSettings.ShopSystem.None) {
+                        game.ShopSettings.ShopSystemType.NoShops) {
                         int nextShopPawnLevelCount = player.progress.GetSetting(ProgressID.levelsPlayedBeforeShowingNextShopScreen, 0);
                         // A stored threshold four or more passes ahead is reset to 0, so the check
                         // below schedules a shop at once.

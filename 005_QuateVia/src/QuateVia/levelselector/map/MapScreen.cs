@@ -27,6 +27,7 @@ namespace QuateVia.levelselector.map
     using UnityEngine.Assertions;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
+    using TMPro;
 
     using Hash = System.Collections.Hashtable;
     using QuateVia.ingame;
@@ -304,11 +305,11 @@ namespace QuateVia.levelselector.map
             {
                 // Zero or negative initial coins are not applied; the chest prefab name is stored
                 // either way.
-                if (Game.GameSettings.newPlayerReward.initialCoins > 0)
+                if (GameSettings.newPlayerReward.initialCoins > 0)
                 {
-                    PlayerHandler.CurrentPlayer.progress.ChangeCoinCount(Game.GameSettings.newPlayerReward.initialCoins);
+                    PlayerHandler.CurrentPlayer.progress.ChangeCoinCount(GameSettings.newPlayerReward.initialCoins);
                 }
-                this.treasureChestName = Game.GameSettings.newPlayerReward.initialTreasureChestPrefab;
+                this.treasureChestName = GameSettings.newPlayerReward.initialTreasureChestPrefab;
             }
 
             // always start unpaused:
@@ -650,7 +651,7 @@ namespace QuateVia.levelselector.map
                 ErrorLog.LogInfo("OnAvatarScale: " + scaleMul + ", body part: " + bodyPart);
             }
 
-            GiantMode = bodyPart == AvatarBodyPart.head && scaleMul.x > 1f && scaleMul.y > 1f && scaleMul.z > 1f;
+            GiantMode = bodyPart == AvatarBodyPart.Head && scaleMul.x > 1f && scaleMul.y > 1f && scaleMul.z > 1f;
             // set scaler image according to scale multiplier and become visible:
             if (revertAvatarScaleButton != null)
             {

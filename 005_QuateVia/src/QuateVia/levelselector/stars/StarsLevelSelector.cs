@@ -210,7 +210,7 @@ namespace QuateVia.levelselector.stars
             inventoryActivator.InventoryClosedListeners += OnInventoryClosed;
 
             // Destroyed rather than hidden, so these buttons are gone for the life of this object.
-            if (GameSettings.shopSettings.shopSystem == ShopSettings.ShopSystem.None)
+            if (GameSettings.shopSettings.shopSystem == ShopSettings.ShopSystemType.NoShops)
             {
                 Destroy(shopButton);
             }
