@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Resources and ResourceRequest: reads from a "Resources" folder under Application.DataRoot
-// and from the folders listed in UNITY_STANDIN_RESOURCES; text files become TextAssets, other known files blank placeholders, else null.
+// and from the folders listed in UNITY_STANDIN_RESOURCES; text files become TextAssets, images, sounds and prefabs placeholders
+// (a prefab file may list the components it carries), other paths null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,9 +66,9 @@ namespace UnityEngine
             }
             else if (ext == ".prefab")
             {
-                if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(name, true);
-                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-                    o = new GameObject(name, true).AddComponent(type);
+                GameObject prefab = Prefab(file, name);
+                if (type.IsAssignableFrom(typeof(GameObject))) o = prefab;
+                else if (typeof(Component).IsAssignableFrom(type)) o = prefab.GetComponent(type);
             }
             else if (type != typeof(Object) && typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type))
             {
@@ -75,6 +76,56 @@ namespace UnityEngine
             }
             if (o != null) o.name = name;
             return o;
+        }
+
+        // A prefab file in its plainest form: each line "[child/path/]ComponentType" adds that component (full or
+        // simple type name) to the root or to the named child, made as needed; '#' starts a comment. An empty file
+        // (or a Unity YAML one, which can't be read here) gives a blank object.
+        static GameObject Prefab(string file, string name)
+        {
+            var root = new GameObject(name, true);
+            foreach (string raw in File.ReadAllLines(file))
+            {
+                string line = raw.Trim();
+                if (line.StartsWith("%YAML")) break;
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                int slash = line.LastIndexOf('/');
+                Transform t = root.transform;
+                foreach (string part in (slash < 0 ? "" : line.Substring(0, slash)).Split('/', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    Transform child = t.Find(part);
+                    if (child == null)
+                    {
+                        child = new GameObject(part, true).transform;
+                        child.SetParent(t, false);
+                    }
+                    t = child;
+                }
+                string typeName = line.Substring(slash + 1);
+                if (typeName.Length == 0) continue;
+                Type type = ComponentType(typeName);
+                if (type == null) Debug.LogWarning("Prefab " + file + ": no component type " + typeName);
+                else t.gameObject.AddComponent(type);
+            }
+            return root;
+        }
+
+        static Type ComponentType(string typeName)
+        {
+            Type byName = null;
+            foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try { types = a.GetTypes(); }
+                catch (System.Reflection.ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, t => t != null); }
+                foreach (Type t in types)
+                {
+                    if (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract) continue;
+                    if (t.FullName == typeName) return t;
+                    if (t.Name == typeName && byName == null) byName = t;
+                }
+            }
+            return byName;
         }
 
         public static Object Load(string path) => Load(path, typeof(Object));
