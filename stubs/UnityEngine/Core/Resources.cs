@@ -78,36 +78,84 @@ namespace UnityEngine
             return o;
         }
 
-        // A prefab file in its plainest form: each line "[child/path/]ComponentType" adds that component (full or
-        // simple type name) to the root or to the named child, made as needed; '#' starts a comment. An empty file
-        // (or a Unity YAML one, which can't be read here) gives a blank object.
+        // A prefab file in its plainest form: each line "[child/path/]ComponentType [field=value ...]" adds that
+        // component (full or simple type name) to the root or to the named child, made as needed, and sets serialized
+        // fields: a number, true/false, an enum name or text, or for an object field the "[child/path/]Type" of a
+        // component in the prefab (a path alone names a child object). '#' starts a comment. An empty file (or a Unity
+        // YAML one, which can't be read here) gives a blank object.
         static GameObject Prefab(string file, string name)
         {
             var root = new GameObject(name, true);
+            var assignments = new List<(Component target, string field, string value)>();
             foreach (string raw in File.ReadAllLines(file))
             {
                 string line = raw.Trim();
                 if (line.StartsWith("%YAML")) break;
                 if (line.Length == 0 || line.StartsWith("#")) continue;
-                int slash = line.LastIndexOf('/');
-                Transform t = root.transform;
-                foreach (string part in (slash < 0 ? "" : line.Substring(0, slash)).Split('/', StringSplitOptions.RemoveEmptyEntries))
-                {
-                    Transform child = t.Find(part);
-                    if (child == null)
-                    {
-                        child = new GameObject(part, true).transform;
-                        child.SetParent(t, false);
-                    }
-                    t = child;
-                }
-                string typeName = line.Substring(slash + 1);
+                string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                int slash = words[0].LastIndexOf('/');
+                Transform t = Child(root.transform, slash < 0 ? "" : words[0].Substring(0, slash), true);
+                string typeName = words[0].Substring(slash + 1);
                 if (typeName.Length == 0) continue;
                 Type type = ComponentType(typeName);
-                if (type == null) Debug.LogWarning("Prefab " + file + ": no component type " + typeName);
-                else t.gameObject.AddComponent(type);
+                if (type == null) { Debug.LogWarning("Prefab " + file + ": no component type " + typeName); continue; }
+                Component c = t.GetComponent(type) ?? t.gameObject.AddComponent(type);
+                for (int i = 1; i < words.Length; i++)
+                {
+                    int eq = words[i].IndexOf('=');
+                    if (eq > 0) assignments.Add((c, words[i].Substring(0, eq), words[i].Substring(eq + 1)));
+                }
             }
+            foreach (var (target, field, value) in assignments)
+                if (!SetField(root.transform, target, field, value)) Debug.LogWarning("Prefab " + file + ": can't set " + target.GetType().Name + "." + field + " to " + value);
             return root;
+        }
+
+        static Transform Child(Transform t, string path, bool make)
+        {
+            foreach (string part in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+            {
+                Transform child = t.Find(part);
+                if (child == null)
+                {
+                    if (!make) return null;
+                    child = new GameObject(part, true).transform;
+                    child.SetParent(t, false);
+                }
+                t = child;
+            }
+            return t;
+        }
+
+        static bool SetField(Transform root, Component target, string field, string value)
+        {
+            System.Reflection.FieldInfo f = null;
+            for (Type t = target.GetType(); t != null && f == null; t = t.BaseType)
+                f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f == null) return false;
+            Type ft = f.FieldType;
+            object v;
+            if (typeof(Object).IsAssignableFrom(ft))
+            {
+                int slash = value.LastIndexOf('/');
+                Transform at = Child(root, slash < 0 ? "" : value.Substring(0, slash), false);
+                Type ct = at == null ? null : ComponentType(value.Substring(slash + 1));
+                if (at == null || ct == null) at = Child(root, value, false);
+                if (at == null) return false;
+                if (ct != null) v = at.GetComponent(ct);
+                else if (ft == typeof(GameObject)) v = at.gameObject;
+                else v = at.GetComponent(ft);
+                if (v == null || !ft.IsInstanceOfType(v)) return false;
+            }
+            else if (ft.IsEnum) { if (!Enum.TryParse(ft, value, out v)) return false; }
+            else if (ft == typeof(string)) v = value;
+            else
+            {
+                try { v = Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture); }
+                catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException) { return false; }
+            }
+            f.SetValue(target, v);
+            return true;
         }
 
         static Type ComponentType(string typeName)
