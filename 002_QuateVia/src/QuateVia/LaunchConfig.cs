@@ -612,6 +612,14 @@ namespace QuateVia
 				break;
 
 			}
+			// dev_settings.ini may point the auth, game and log servers at the stand-in servers on
+			// this machine, for every edition, including those that have no servers.
+			int localServerPort = new DevSettingsManager().LocalServerPort();
+			if (localServerPort > 0) {
+				_authServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "authclient");
+				_gameServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "gameclient");
+				_logServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "logclient");
+			}
 		}
 
 	}

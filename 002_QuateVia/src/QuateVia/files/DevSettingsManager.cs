@@ -50,5 +50,13 @@ public class DevSettingsManager {
     public String DevName() {
         return iniFile.GetValue("DevSettings", "devName", String.Empty);
     }
+
+    /// <summary>
+    /// Port of the stand-in servers on 127.0.0.1 (stubs/Server) that LaunchConfig points the
+    /// auth, game and log servers at; 0, the default, keeps the edition's own servers.
+    /// </summary>
+    public int LocalServerPort() {
+        return iniFile.GetValue("DevSettings", "localServerPort", 0);
+    }
 }
 }
