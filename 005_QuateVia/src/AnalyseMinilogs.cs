@@ -9,6 +9,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using QuateVia;
 using System.Linq;
 using QuateVia.player;
 using QuateVia.connection;

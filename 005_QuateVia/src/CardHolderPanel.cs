@@ -21,6 +21,7 @@ using UnityEngine.EventSystems;
 using QuateVia;
 using QuateVia.ingame;
 using QuateVia.player;
+using QuateVia.levels;
 
 public class CardHolderPanel : MonoBehaviour
 {

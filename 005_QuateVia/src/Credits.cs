@@ -6,6 +6,7 @@
  */
 using System.Linq;
 using QuateVia.playerselector;
+using QuateVia.player;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using QuateVia;
 using QuateVia.Protobuf.Logging;
 using QuateVia.player;
 using UnityEngine;
@@ -87,7 +88,7 @@ public class LearningGraphBase
 	internal PlayedDate GetPlayDate(ProtoMiniLog log)
 	{
 		// Dropping the time of day makes all logs from one day share an entry.
-		DateTime date = log.startDate.CreateDateTimeFromUnixTimeStampMilliSecondsOrCSTimestamp().Date;
+		DateTime date = DateTimeExtensions.CreateDateTimeFromUnixTimeStampMilliSecondsOrCSTimestamp(log.startDate).Date;
 		PlayedDate playedDate;
 		if (!playDates.TryGetValue(date, out playedDate))
 		{

@@ -10,6 +10,7 @@
 using System;
 using QuateVia;
 using QuateVia.adaptation;
+using QuateVia.game;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -230,11 +230,11 @@ public class StickerShop : MonoBehaviour {
     private int GetStickerPrice(int id, int maxPrice) {
         int price =  QuateVia.game.StickersMap.Instance.GetStickerInfo(id).price;
         
-        // Normal converts the base price through ShopContents. Adaptive scales it by maxCoins =
+        // Fixed converts the base price through ShopContents. Adaptive scales it by maxCoins =
         // max(10, average*2): with an average of 8, price 50 and maxPrice 200, the cost is
         // (50/200)*16 = 4 after truncation. Any other setting uses the raw price.
         switch (QuateVia.game.GameSettings.shopSettings.priceSystem) {
-            case QuateVia.game.ShopSettings.ShopPriceType.Normal:
+            case QuateVia.game.ShopSettings.ShopPriceType.Fixed:
                 return ShopContents.ConvertCardPrice(price, null, CardPriceCategory.NONE, true);
             case QuateVia.game.ShopSettings.ShopPriceType.Adaptive:
                 float maxCoins = Mathf.Max(10f, averageCorrectAnswers * 2f);

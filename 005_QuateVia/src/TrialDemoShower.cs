@@ -11,6 +11,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using QuateVia.adaptation;
+using QuateVia;
 using QuateVia.ingame;
 using QuateVia.player;
 using QuateVia.sound;
