@@ -93,6 +93,27 @@ namespace StandIn.Server
 		}
 
 		/// <summary>
+		/// Adds each value with the overload of its own type.
+		/// </summary>
+		public static void AddParameters(GraphoRequestPacket packet, IEnumerable<object> values)
+		{
+			foreach (object value in values)
+			{
+				switch (value)
+				{
+				case int i: packet.AddParameter(i); break;
+				case long l: packet.AddParameter(l); break;
+				case string s: packet.AddParameter(s); break;
+				case byte[] b: packet.AddParameter(b); break;
+				case bool f: packet.AddParameter(f); break;
+				case byte b1: packet.AddParameter(b1); break;
+				case DateTime d: packet.AddParameter(d); break;
+				default: throw new ArgumentException("No wire type for " + (value ?? "null"));
+				}
+			}
+		}
+
+		/// <summary>
 		/// A request frame has the layout of a reply frame (version, flags, then the command byte
 		/// where a reply has its status), so 004's reply reader decodes it; the reply is written by
 		/// 004's request writer with the status in the command's place.
@@ -108,20 +129,7 @@ namespace StandIn.Server
 			lock (data)
 				status = data.Run(command, frame[0], request, reply);
 			var packet = new GraphoRequestPacket((GraphoServerCommands)(byte)status);
-			foreach (object value in reply)
-			{
-				switch (value)
-				{
-				case int i: packet.AddParameter(i); break;
-				case long l: packet.AddParameter(l); break;
-				case string s: packet.AddParameter(s); break;
-				case byte[] b: packet.AddParameter(b); break;
-				case bool f: packet.AddParameter(f); break;
-				case byte b1: packet.AddParameter(b1); break;
-				case DateTime d: packet.AddParameter(d); break;
-				default: throw new ArgumentException("No wire type for " + (value ?? "null"));
-				}
-			}
+			AddParameters(packet, reply);
 			return packet.GetPacket(frame[0]);
 		}
 	}

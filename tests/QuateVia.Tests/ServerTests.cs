@@ -75,19 +75,7 @@ namespace QuateVia.Tests
 		{
 			int version = to == config.AuthServerSettings ? 4 : to == config.GameServerSettings ? 11 : 2;
 			var packet = new GraphoRequestPacket(command);
-			foreach (object p in parameters)
-			{
-				switch (p)
-				{
-				case int i: packet.AddParameter(i); break;
-				case long l: packet.AddParameter(l); break;
-				case string s: packet.AddParameter(s); break;
-				case byte[] b: packet.AddParameter(b); break;
-				case bool f: packet.AddParameter(f); break;
-				case byte b1: packet.AddParameter(b1); break;
-				case DateTime d: packet.AddParameter(d); break;
-				}
-			}
+			StandInServer.AddParameters(packet, parameters);
 			HTTPResponse response = Request("post", to.ServerURL, packet.GetPacket(version));
 			Assert.Equal(200, response.status);
 			var reply = new GraphoResponsePacket(response.bytes, command, version);
