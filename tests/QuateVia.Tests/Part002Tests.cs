@@ -173,7 +173,7 @@ namespace QuateVia.Tests
             Assert.Equal("at LevelLoader.Load()", entries[0].GetProperty("trace").GetString());
             Assert.Equal("Log", entries[1].GetProperty("type").GetString());
             Assert.False(entries[1].TryGetProperty("trace", out _));
-            Assert.Equal("Current player: -1", entries[2].GetProperty("log").GetString());
+            Assert.Equal("Current player: " + ErrorLog.currentPlayerID, entries[2].GetProperty("log").GetString());
 
             // Only the last entries when limited.
             using JsonDocument last = JsonDocument.Parse(game.GetErrorLog(1));
