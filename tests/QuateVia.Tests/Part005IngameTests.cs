@@ -1,0 +1,212 @@
+// Part 005, the trial loop and the mini-games (005_QuateVia/src/QuateVia/ingame): each job through
+// the game's own code on the engine stand-in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using QuateVia.adaptation;
+using QuateVia.levels;
+using QuateVia.ingame;
+using QuateVia.ingame.demo;
+using QuateVia.ingame.lettertracing;
+using QuateVia.ingame.stargame;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+	[Collection("Engine")]
+	public class Part005IngameTests
+	{
+		static Part005IngameTests()
+		{
+			// The game's own Resources folder (level contents, star patterns) beside any the run already has.
+			string resources = FindResources(Path.GetDirectoryName(SourcePath())) ?? FindResources(AppContext.BaseDirectory);
+			string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
+			if (resources != null && (extra == null || !extra.Split(Path.PathSeparator).Contains(resources)))
+				Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", string.IsNullOrEmpty(extra) ? resources : extra + Path.PathSeparator + resources);
+		}
+
+		static string SourcePath([CallerFilePath] string path = null) => path;
+
+		static string FindResources(string dir)
+		{
+			for (; dir != null; dir = Path.GetDirectoryName(dir))
+				if (Directory.Exists(Path.Combine(dir, "005_QuateVia", "Resources")))
+					return Path.Combine(dir, "005_QuateVia", "Resources");
+			return null;
+		}
+
+		[Fact]
+		public void IngameModuleFinder_GivesEachModuleItsSceneAndGameClass()
+		{
+			foreach (IngameModule module in Enum.GetValues(typeof(IngameModule)))
+			{
+				if (module == IngameModule.Generic)
+				{
+					Assert.Throws<InvalidOperationException>(() => module.GetGameModuleScene());
+					Assert.Throws<InvalidOperationException>(() => module.GetGameModuleType());
+					continue;
+				}
+				SceneName scene = module.GetGameModuleScene();
+				Type type = module.GetGameModuleType();
+				if (module == IngameModule.AdventureMapLevelSelector)
+					continue;
+				Assert.True(typeof(BaseTrialGame).IsAssignableFrom(type), module + " runs " + type);
+				Assert.StartsWith("TrialScene", scene.ToString());
+			}
+			Assert.Equal(SceneName.TrialScene_PlainClassic, IngameModule.PlainClassicGame.GetGameModuleScene());
+			Assert.Equal(typeof(ClassicGame), IngameModule.PlainClassicGame.GetGameModuleType());
+			Assert.Equal(typeof(SelectionDemo), IngameModule.SelectionDemo.GetGameModuleType());
+			Assert.Equal(typeof(global::WordJoining), IngameModule.WordJoining.GetGameModuleType());
+			Assert.Equal(SceneName.TrialSceneWordJoining, IngameModule.WordJoining.GetGameModuleScene());
+			Assert.Equal(typeof(BlendingDemo), IngameModule.AnimationCutsceneDemo.GetGameModuleType());
+			Assert.Throws<NotImplementedException>(() => ((IngameModule)999).GetGameModuleScene());
+		}
+
+		[Fact]
+		public void WordForming_PiecesThatFormTheModelStay_OthersGiveWayToItsLetters()
+		{
+			var formed = new Trial();
+			var model = new TrialItem("talo", "talo") { itemType = ItemType.MODEL, isTarget = true };
+			formed.AddItem(model);
+			formed.AddItem(new TrialItem("lo", "lo"));
+			formed.AddItem(new TrialItem("ta", "ta"));
+			WordFormifyTool.WordFormifyTrial(formed);
+			Assert.Equal(new[] { "talo", "lo", "ta" }, formed.Items.Select(i => i.PlainText));
+
+			var unformed = new Trial();
+			unformed.AddItem(new TrialItem("talo", "talo") { itemType = ItemType.MODEL, isTarget = true });
+			unformed.AddItem(new TrialItem("ki", "ki"));
+			unformed.AddItem(new TrialItem("vi", "vi"));
+			WordFormifyTool.WordFormifyTrial(unformed);
+			Assert.Equal(new[] { "talo", "t", "a", "l", "o" }, unformed.Items.Select(i => i.PlainText));
+		}
+
+		[Fact]
+		public void WordForming_DashedModelSplitsAtItsDashes()
+		{
+			var trial = new Trial();
+			var model = new TrialItem("talo", "ta-lo") { isTarget = true };
+			trial.AddItem(model);
+			WordFormifyTool.WordFormifyTrial(trial);
+			Assert.Equal(ItemType.MODEL, model.itemType);
+			Assert.Equal("talo", model.RichText);
+			Assert.Equal(new[] { "talo", "ta", "lo" }, trial.Items.Select(i => i.PlainText));
+		}
+
+		[Fact]
+		public void StarGame_PatternAssetGivesAClosedConstellation()
+		{
+			TextAsset asset = Resources.Load<TextAsset>("stargame/triangle");
+			Assert.NotNull(asset);
+			var factory = new StarPatternPointFactory(new List<TextAsset> { asset });
+			StarPatternPoints pattern = factory.GetRandom();
+
+			Assert.Equal("triangle", pattern.Name);
+			List<StarPatternPoints.Point> roots = pattern.GetPatterns();
+			StarPatternPoints.Point root = Assert.Single(roots);
+			Assert.Equal(3, root.PatternSize);
+			Assert.Equal(new Vector2(0f, 1f), root.Position);
+			// Closed: the last point leads back to the root.
+			Assert.Same(root, root.Previous.Next);
+			Assert.Same(root, root.Next.Next.Next);
+		}
+
+		// Records the modules the game is asked to open.
+		private sealed class ModuleGame : Game
+		{
+			public readonly List<SceneName> opened = new List<SceneName>();
+			public override void ActivateModule(SceneName moduleType, bool force = false) { opened.Add(moduleType); }
+			void Awake() { _instance = this; }
+		}
+
+		[Fact]
+		public void GameHandler_StartsALevelInTheSceneOfItsModule()
+		{
+			EngineLoop.Reset();
+			ModuleGame game = new GameObject("game").AddComponent<ModuleGame>();
+			var level = new GameLevel("JoinDemo");
+			level.settings.SetBaseSettings(IngameModule.JoinDemo);
+			var handler = new GameHandler();
+
+			Assert.True(handler.StartLevelInternal(level));
+			Assert.Same(level, handler.CurrentLevel);
+			Assert.Equal(IngameModule.JoinDemo, handler.adaptation.GetLevelModule());
+			Assert.Equal(SceneName.TrialScene_Demo, game.opened.Last());
+		}
+
+		private static void Drag(TraceableObject letter, Camera cam, Vector3 from, Vector3 to)
+		{
+			var data = new PointerEventData(null) { position = cam.WorldToScreenPoint(from) };
+			letter.OnBeginDrag(data);
+			data.position = cam.WorldToScreenPoint(to);
+			letter.OnEndDrag(data);
+		}
+
+		[Fact]
+		public void LetterTracing_TracingAlongTheLetterCompletesIt_AShortStrokeDoesNot()
+		{
+			EngineLoop.Reset();
+			var cameraObject = new GameObject("camera") { tag = "MainCamera" };
+			Camera cam = cameraObject.AddComponent<Camera>();
+			cam.orthographic = true;
+			cameraObject.transform.position = new Vector3(0f, 0f, -10f);
+			LetterTracingGame game = new GameObject("game").AddComponent<LetterTracingGame>();
+			var letterObject = new GameObject("letter");
+			TextMeshPro text = new GameObject("text").AddComponent<TextMeshPro>();
+			text.fontSharedMaterial = new Material((Shader)null);
+			text.transform.SetParent(letterObject.transform);
+			TraceableObject letter = letterObject.AddComponent<TraceableObject>();
+			letter.Game = game;
+			letter.IsClickable = true;
+			letter.Points = new List<TracePoint>();
+			for (int i = 0; i < 5; i++)
+			{
+				var pointObject = new GameObject("point" + i);
+				pointObject.AddComponent<MeshRenderer>();
+				TracePoint point = pointObject.AddComponent<TracePoint>();
+				point.transform.position = new Vector3(i * 1.5f - 3f, 0f, 0f);
+				point.Radius = 1f;
+				letter.Points.Add(point);
+			}
+			TraceableObject completed = null;
+			letter.OnTraceCompleted = traced => completed = traced;
+			EngineLoop.Step();
+
+			// The first stroke covers two of the five points: not yet the letter.
+			Drag(letter, cam, new Vector3(-3f, 0f, 0f), new Vector3(-1.5f, 0f, 0f));
+			Assert.Equal(2, letter.Points.Count(p => p.Traced));
+			Assert.False(letter.FullyTraced);
+
+			// The rest of the line traces it; the fill runs and then the game hears of it.
+			Drag(letter, cam, new Vector3(-1.5f, 0f, 0f), new Vector3(3f, 0f, 0f));
+			Assert.True(letter.FullyTraced);
+			for (int frame = 0; frame < 60 && completed == null; frame++)
+				EngineLoop.Step();
+			Assert.Same(letter, completed);
+		}
+
+		[Fact]
+		public void CookingGame_TheShippedRecipeGivesOneTrialAStep()
+		{
+			if (LaunchConfig.Instance == null)
+				LaunchConfig.Instance = new LaunchConfig(GameID.UnitTestGame);
+			if (ResourceList.Instance == null)
+				ResourceList.ForceInit();
+			var level = new GameLevel("CookingGame");
+			var cooking = Assert.IsType<CookingGameAdaptation>(AdaptationBase.CreateAdaptationInstance(level));
+
+			Assert.Equal("pannukakku", cooking.CurrentRecipe.name);
+			Assert.Equal("pannukakkua", cooking.CurrentRecipe.partitiveName);
+			Assert.Equal(3, cooking.CurrentRecipe.maxTools);
+			Assert.Equal(5, cooking.GetTrialsLeft());
+			Assert.Equal(new[] { "Tänään tehdään RECIPE." }, cooking.IntroTexts);
+			// The first step's target is the milk; its tool, the bowl, is a target too.
+			Assert.Equal(new[] { "maito", "kulho" }, cooking.CurrentRecipe.steps[0].targets.Select(t => t.name));
+		}
+	}
+}
