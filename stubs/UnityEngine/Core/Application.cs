@@ -67,6 +67,7 @@ namespace UnityEngine
         {
             TextWriter w = type == LogType.Log ? Console.Out : Console.Error;
             w.WriteLine(type == LogType.Log ? condition : type + ": " + condition);
+            if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) w.WriteLine(stackTrace);
             foreach (LogCallback handler in new[] { logMessageReceivedThreaded, logMessageReceived })
             {
                 if (handler == null) continue;
