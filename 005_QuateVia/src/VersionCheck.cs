@@ -130,9 +130,10 @@ public class VersionCheck : MonoBehaviour
                                 if(gid == GameID.GoZenochi && VersionInfo.Instance.buildDate < date && device == ourPlatform) {
                                     link = url.Trim();
 
-                                    // Without buttontext, the button keeps its authored label.
+                                    // Without buttontext, the button keeps its authored label. The button is still hidden
+                                    // here, so the label is looked up among inactive children too.
                                     if(!string.IsNullOrEmpty(text)) {
-                                        TextMeshProUGUI tui = button.GetComponentInChildren<TextMeshProUGUI>();
+                                        TextMeshProUGUI tui = button.GetComponentInChildren<TextMeshProUGUI>(true);
 
                                         if(tui != null) {
                                             tui.text = text;

@@ -3,10 +3,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
 using QuateVia;
+using QuateVia.files;
+using QuateVia.game;
+using QuateVia.player;
+using QuateVia.user;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,7 +26,14 @@ namespace QuateVia.Tests
 		{
 			if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
 				Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
+			// The game's own Resources folder (version files, level contents) beside any the run already has.
+			string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourcePath()), "..", "..", "005_QuateVia", "Resources"));
+			string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
+			if (extra == null || !extra.Split(Path.PathSeparator).Contains(resources))
+				Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", string.IsNullOrEmpty(extra) ? resources : extra + Path.PathSeparator + resources);
 		}
+
+		static string SourcePath([System.Runtime.CompilerServices.CallerFilePath] string path = null) => path;
 
 		// Records the modules the game is asked to open.
 		private sealed class ModuleGame : Game
@@ -110,6 +122,68 @@ namespace QuateVia.Tests
 				LaunchConfig.Instance = previous;
 				InfoLookup.lookup = null;
 			}
+		}
+		[Fact]
+		public void VersionCheck_ShowsTheFirstNewerBuildForThisPlatform()
+		{
+			EngineLoop.Reset();
+			GameSettings.LoadSettings(GameID.UnitTestGame);
+			DateTime built = VersionInfo.Instance.buildDate;
+			string entry(string game, string device, int days, string text) => "<version><gameid>" + game + "</gameid><device>" + device
+				+ "</device><versionDate>" + built.AddDays(days).ToString("dd.MM.yyyy") + "</versionDate><link> http://downloads.test/" + text.Length + " </link><buttontext>" + text + "</buttontext></version>";
+			string xml = "<versions>"
+				+ entry("GoZenochi", "windows", 30, "For another platform")
+				+ entry("GoZenochi", "linux", -30, "Older than this build")
+				+ entry("NoSuchGame", "linux", 30, "Unknown game, skipped")
+				+ entry("GoZenochi", "linux", 30, "Update available")
+				+ entry("GoZenochi", "linux", 60, "Later match, not used")
+				+ "</versions>";
+			using HttpListener server = Serve(xml, out string url);
+			typeof(OnlineSettings).GetProperty("updateInfoURL").SetValue(GameSettings.onlineSettings, url);
+
+			var button = new GameObject("update");
+			var label = new GameObject("label").AddComponent<TextMeshProUGUI>();
+			label.transform.SetParent(button.transform);
+			new GameObject("check").AddComponent<VersionCheck>().button = button;
+			EngineLoop.Step();
+			Assert.False(button.activeSelf);
+			StepUntil(() => button.activeSelf);
+
+			Assert.True(button.activeSelf);
+			Assert.Equal("Update available", label.text);
+		}
+
+		[Fact]
+		public void ProfileExporter_ZipsTheDataFolderWithoutSettingsAndArchivedPlayers()
+		{
+			EngineLoop.Reset();
+			GameSettings.LoadSettings(GameID.UnitTestGame);
+			DataStorage.CreateInstance(LaunchConfig.Instance);
+			DirectoryInfo common = DataStorage.Instance.GetCommonDir();
+			void write(string path) { string f = Path.Combine(common.FullName, path); Directory.CreateDirectory(Path.GetDirectoryName(f)); File.WriteAllText(f, path); }
+			write("players/7/progress.bin");
+			write("players/7/logs/1.log");
+			write("players/42/progress.bin");
+			write("players/42/logs/1.log");
+			write("settings.ini");
+			write("users/settings.ini");
+			write("users/users.bin");
+			PlayerGroup archived = UserHandler.Instance.CurrentUser.LoadArchivedGroup();
+			archived.AddPlayer(new Player(42));
+
+			var target = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "quatevia-export-" + Guid.NewGuid().ToString("N")));
+			ProfileExporter.DirectorySelected(target, silentExport: true);
+
+			FileInfo zip = Assert.Single(target.GetFiles("profiles_*.zip"));
+			Assert.Equal(zip.FullName, PlayerPrefs.GetString("latestAutoExportFile"));
+			using var archive = System.IO.Compression.ZipFile.OpenRead(zip.FullName);
+			var names = new List<string>();
+			foreach (var e in archive.Entries) names.Add(e.FullName.Replace('\\', '/'));
+			Assert.Contains(names, n => n.EndsWith("players/7/progress.bin"));
+			Assert.Contains(names, n => n.EndsWith("players/7/logs/1.log"));
+			Assert.Contains(names, n => n.EndsWith("users/users.bin"));
+			Assert.DoesNotContain(names, n => n.Contains("players/42"));
+			Assert.DoesNotContain(names, n => n.EndsWith("settings.ini"));
 		}
 	}
 }
