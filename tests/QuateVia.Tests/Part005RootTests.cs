@@ -8,6 +8,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using QuateVia;
+using QuateVia.adaptation;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.player;
@@ -184,6 +185,53 @@ namespace QuateVia.Tests
 			Assert.Contains(names, n => n.EndsWith("users/users.bin"));
 			Assert.DoesNotContain(names, n => n.Contains("players/42"));
 			Assert.DoesNotContain(names, n => n.EndsWith("settings.ini"));
+		}
+		// The factory as a scene sets it up: its item prefab assigned.
+		private sealed class PrefabFactory : SimpleItemFactory
+		{
+			public BaseTrialObject Prefab { set { itemPrefab = value; } }
+		}
+
+		[Fact]
+		public void SimpleItemFactory_GeneratesOneObjectPerTrialItemAndReusesThePool()
+		{
+			EngineLoop.Reset();
+			new GameObject("game").AddComponent<ModuleGame>();
+			var prefab = new GameObject("item prefab");
+			new GameObject("Text").AddComponent<TextMeshPro>().transform.SetParent(prefab.transform);
+			var prefabObject = prefab.AddComponent<SimpleTrialObject>();
+			prefab.SetActive(false);
+			var factory = new GameObject("factory").AddComponent<PrefabFactory>();
+			factory.Prefab = prefabObject;
+			EngineLoop.Step();
+
+			var trial = new Trial();
+			trial.AddItem(new TrialItem("ka", "ka") { isTarget = true });
+			trial.AddItem(new TrialItem("ku", "ku"));
+			trial.AddItem(new TrialItem("ko", "ko") { canClick = false });
+			IList<BaseTrialObject> objects = factory.GenerateTrial(trial, e => { });
+
+			Assert.Equal(3, objects.Count);
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.Same(trial.Items[i], objects[i].Item);
+				Assert.Equal(BaseTrialObject.TrialItemState.ACTIVE, objects[i].ItemState);
+				Assert.True(objects[i].gameObject.activeSelf);
+				Assert.Same(factory.ActiveTrialItemsHolder, objects[i].transform.parent);
+				Assert.Equal(trial.Items[i].RichText, objects[i].GetComponentInChildren<TextMeshPro>(true).text);
+			}
+			Assert.Equal(objects, factory.activeTrialObjects);
+
+			// After a reset the next trial takes its objects from the pool instead of making new ones.
+			factory.ResetTrialItems();
+			Assert.Empty(factory.activeTrialObjects);
+			Assert.All(objects, o => Assert.False(o.gameObject.activeSelf));
+			var next = new Trial();
+			next.AddItem(new TrialItem("ki", "ki"));
+			next.AddItem(new TrialItem("ke", "ke"));
+			IList<BaseTrialObject> reused = factory.GenerateTrial(next, e => { });
+			Assert.All(reused, o => Assert.Contains(o, objects));
+			Assert.Equal(new[] { "ki", "ke" }, reused.Select(o => o.Item.RichText));
 		}
 	}
 }
