@@ -13,9 +13,6 @@ namespace UnityEngine
         Vector2 m_SizeDelta = new Vector2(100f, 100f);
         Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
-
         internal override void CopyFrom(Transform old)
         {
             Vector2 anchored = (Vector2)old.m_LocalPosition;
