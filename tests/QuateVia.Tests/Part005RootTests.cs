@@ -233,5 +233,43 @@ namespace QuateVia.Tests
 			Assert.All(reused, o => Assert.Contains(o, objects));
 			Assert.Equal(new[] { "ki", "ke" }, reused.Select(o => o.Item.RichText));
 		}
+		[Fact]
+		public void MenuManager_OpensMenusFromTheirPrefabPathAndGoesBack()
+		{
+			EngineLoop.Reset();
+			new GameObject("game").AddComponent<ModuleGame>();
+			string prefabs = Path.Combine(Application.DataRoot, "Resources", "GUI", "MenuPrefabs");
+			Directory.CreateDirectory(prefabs);
+			File.WriteAllText(Path.Combine(prefabs, "RootTestMenuA.prefab"), "RootTestMenu useGlobalBackButton=false\n");
+			File.WriteAllText(Path.Combine(prefabs, "RootTestMenuB.prefab"), "RootTestMenu useGlobalBackButton=false\n");
+			MenuManager menus = MenuManager.Instance;
+			var left = new List<GameObject>();
+			menus.OnLeavingMenusListener += m => left.Add(m);
+
+			GameObject a = menus.SwitchMenu("RootTestMenuA");
+			Assert.NotNull(a.GetComponent<RootTestMenu>());
+			Assert.True(a.activeSelf);
+			GameObject b = menus.SwitchMenu("RootTestMenuB");
+			Assert.Same(b, menus.GetTopmostMenu());
+			Assert.False(a.activeSelf);
+			Assert.True(b.activeSelf);
+			// A menu already in the stack is not opened twice.
+			Assert.Same(a, menus.SwitchMenu("RootTestMenuA"));
+			Assert.Same(b, menus.GetTopmostMenu());
+			Assert.Throws<IOException>(() => menus.SwitchMenu("NoSuchMenu"));
+
+			Assert.True(menus.BackToPreviousMenu());
+			Assert.Same(a, menus.GetTopmostMenu());
+			Assert.True(a.activeSelf);
+			Assert.False(b.activeSelf);
+			Assert.Empty(left);
+			Assert.False(menus.BackToPreviousMenu());
+			Assert.False(menus.InMenus());
+			Assert.False(a.activeSelf);
+			Assert.Equal(new[] { a }, left);
+		}
 	}
+
+	// A menu prefab's script, named in the test's prefab files.
+	public class RootTestMenu : QuateVia.ui.menus.BaseMenu { }
 }
