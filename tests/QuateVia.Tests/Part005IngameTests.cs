@@ -10,6 +10,7 @@ using QuateVia.levels;
 using QuateVia.ingame;
 using QuateVia.ingame.demo;
 using QuateVia.ingame.lettertracing;
+using QuateVia.ingame.quizgame;
 using QuateVia.ingame.stargame;
 using TMPro;
 using UnityEngine;
@@ -207,6 +208,67 @@ namespace QuateVia.Tests
 			Assert.Equal(new[] { "Tänään tehdään RECIPE." }, cooking.IntroTexts);
 			// The first step's target is the milk; its tool, the bowl, is a target too.
 			Assert.Equal(new[] { "maito", "kulho" }, cooking.CurrentRecipe.steps[0].targets.Select(t => t.name));
+		}
+
+		[Fact]
+		public void QuizGame_ShowsOneExtraCameraAtATime()
+		{
+			EngineLoop.Reset();
+			var cameras = new GameObject("extra cameras").AddComponent<ExtraCameras>();
+			Animator animator = cameras.gameObject.AddComponent<Animator>();
+			cameras.playerCamera = new GameObject("player");
+			cameras.hostCamera = new GameObject("host");
+			cameras.audienceCamera = new GameObject("audience");
+			cameras.audienceCameraPath = new GameObject("audience path").AddComponent<CameraPathAnimator>();
+
+			cameras.ShowCamera("host");
+			Assert.True(cameras.hostCamera.activeSelf);
+			Assert.False(cameras.playerCamera.activeSelf || cameras.audienceCamera.activeSelf);
+			Assert.True(animator.GetBool("CamVisible"));
+
+			cameras.ShowCamera(ExtraCamName.audience);
+			Assert.True(cameras.audienceCamera.activeSelf && cameras.audienceCameraPath.gameObject.activeSelf);
+			Assert.False(cameras.hostCamera.activeSelf);
+
+			cameras.ShowCamera("");
+			Assert.False(cameras.playerCamera.activeSelf || cameras.hostCamera.activeSelf || cameras.audienceCamera.activeSelf);
+			Assert.False(animator.GetBool("CamVisible"));
+			Assert.Throws<ArgumentException>(() => cameras.ShowCamera("judge"));
+		}
+
+		[Fact]
+		public void Digging_BlockMaskTurnsWithTheDigAndTheDugBlockHides()
+		{
+			EngineLoop.Reset();
+			string dir = Path.Combine(Path.GetTempPath(), "quatevia-ingame-" + Environment.ProcessId);
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "DirtBlock.prefab"),
+				"QuateVia.ingame.digging.DiggableBlock mask=mask/SpriteRenderer\nmask/SpriteRenderer\n");
+			string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
+			Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", extra + Path.PathSeparator + dir);
+			try
+			{
+				GameObject prefab = Resources.Load<GameObject>("DirtBlock");
+				var block = UnityEngine.Object.Instantiate(prefab).GetComponent<QuateVia.ingame.digging.DiggableBlock>();
+				SpriteRenderer mask = block.transform.Find("mask").GetComponent<SpriteRenderer>();
+
+				block.ResetBlock();
+				Assert.Equal(DigStep.Down, block.DiggingDirection);
+				Assert.Equal(90f, mask.transform.eulerAngles.z, 3);
+				block.DiggingDirection = DigStep.Right;
+				Assert.Equal(180f, mask.transform.eulerAngles.z, 3);
+
+				block.DiggingProgress = 0.25f;
+				Assert.Equal(0.75f, mask.color.a, 3);
+				Assert.True(block.CurrentRenderer.enabled);
+				block.DiggingProgress = 1.3f;
+				Assert.Equal(1f, block.DiggingProgress);
+				Assert.False(block.CurrentRenderer.enabled || mask.enabled);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", extra);
+			}
 		}
 	}
 }
