@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Resources and ResourceRequest: reads from a "Resources" folder under Application.DataRoot
 // and from the folders listed in UNITY_STANDIN_RESOURCES; text files become TextAssets, images, sounds and prefabs placeholders
-// (a prefab file may list the components it carries), other paths null.
+// (a prefab file may list the components it carries; a .mixer file is an audio mixer), other paths null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,6 +64,12 @@ namespace UnityEngine
             {
                 if (type.IsAssignableFrom(typeof(AudioClip))) o = AudioClip.Placeholder(file);
             }
+            else if (ext == ".mixer")
+            {
+                // An audio mixer: the file lists its snapshot names, one a line (the first is current).
+                if (type.IsAssignableFrom(typeof(Audio.AudioMixer)))
+                    o = new Audio.AudioMixer(Array.FindAll(File.ReadAllLines(file), l => l.Trim().Length > 0));
+            }
             else if (ext == ".prefab")
             {
                 GameObject prefab = Prefab(file, name);
@@ -81,7 +87,7 @@ namespace UnityEngine
         // A prefab file in its plainest form: each line "[child/path/]ComponentType [field=value ...]" adds that
         // component (full or simple type name) to the root or to the named child, made as needed, and sets serialized
         // fields: a number, true/false, an enum name or text, or for an object field the "[child/path/]Type" of a
-        // component in the prefab (a path alone names a child object). '#' starts a comment. An empty file (or a Unity
+        // component in the prefab (a path alone names a child object), or "@path" for an asset in Resources. '#' starts a comment. An empty file (or a Unity
         // YAML one, which can't be read here) gives a blank object.
         static GameObject Prefab(string file, string name)
         {
@@ -100,6 +106,11 @@ namespace UnityEngine
                 Type type = ComponentType(typeName);
                 if (type == null) { Debug.LogWarning("Prefab " + file + ": no component type " + typeName); continue; }
                 Component c = t.GetComponent(type) ?? t.gameObject.AddComponent(type);
+                // As in a saved prefab, the component's serialized events exist even when empty.
+                for (Type ct = type; ct != null && ct != typeof(Component); ct = ct.BaseType)
+                    foreach (var f in ct.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(c) == null)
+                            f.SetValue(c, Activator.CreateInstance(f.FieldType));
                 for (int i = 1; i < words.Length; i++)
                 {
                     int eq = words[i].IndexOf('=');
@@ -135,7 +146,13 @@ namespace UnityEngine
             if (f == null) return false;
             Type ft = f.FieldType;
             object v;
-            if (typeof(Object).IsAssignableFrom(ft))
+            if (value.StartsWith("@") && typeof(Object).IsAssignableFrom(ft))
+            {
+                // An asset from Resources; a mixer group field takes that mixer's first group.
+                v = ft == typeof(Audio.AudioMixerGroup) ? Load<Audio.AudioMixer>(value.Substring(1))?.FindMatchingGroups("")[0] : Load(value.Substring(1), ft);
+                if (v == null) return false;
+            }
+            else if (typeof(Object).IsAssignableFrom(ft))
             {
                 int slash = value.LastIndexOf('/');
                 Transform at = Child(root, slash < 0 ? "" : value.Substring(0, slash), false);
