@@ -28,6 +28,15 @@ public static class Program
 			}
 			Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", resources);
 		}
+		// The game keeps its common data in the user's configuration folder: here, one inside the
+		// data folder (the folder must exist, or the game falls back to the working directory).
+		string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+		if (string.IsNullOrEmpty(config))
+		{
+			config = Path.Combine(Application.DataRoot, "config");
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+		}
+		Directory.CreateDirectory(config);
 		Console.WriteLine("Data folder: " + Application.DataRoot);
 
 		SceneManager.buildScenes.AddRange(Enum.GetNames(typeof(SceneName)));
@@ -35,7 +44,7 @@ public static class Program
 		SceneManager.LoadScene(FIRST_SCENE);
 
 		int run = EngineLoop.Run(frames);
-		Console.WriteLine(EngineLoop.QuitRequested ? "Quit after " + run + " frames" : "Stopped after " + run + " frames");
+		Console.WriteLine((EngineLoop.QuitRequested ? "Quit after " : "Stopped after ") + run + " frames, in scene " + SceneManager.GetActiveScene().name);
 		return 0;
 	}
 
