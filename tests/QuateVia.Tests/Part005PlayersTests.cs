@@ -8,10 +8,12 @@ using QuateVia.avatar;
 using QuateVia.avatar.items;
 using QuateVia.game;
 using QuateVia.pets;
+using QuateVia.treasure;
 using QuateVia.player;
 using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -39,6 +41,32 @@ namespace QuateVia.Tests
 
         static void Call(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+
+        static void SetField(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+
+        // The menu object the game would load from its prefab, built here and handed to the menu manager.
+        static void ProvideMenu(string name, GameObject menu)
+        {
+            menu.SetActive(false);
+            var cache = (System.Collections.Generic.Dictionary<string, GameObject>)typeof(MenuManager)
+                .GetField("menuCache", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MenuManager.Instance);
+            cache[name] = menu;
+        }
+
+        static void StepFor(float seconds)
+        {
+            float end = Time.time + seconds;
+            for (int i = 0; i < 10000 && Time.time < end; i++)
+                EngineLoop.Step();
+        }
+
+        static T With<T>(GameObject parent, string name) where T : Component
+        {
+            var o = new GameObject(name);
+            o.transform.SetParent(parent.transform, false);
+            return o.AddComponent<T>();
+        }
 
         [Fact]
         public void PetCard_MakesItsPetTheCurrentOne_AndTheChoiceIsSaved()
@@ -128,6 +156,58 @@ namespace QuateVia.Tests
                 gate.ApplyText();
                 Assert.Equal(answerRight, result);
             }
+        }
+        [Fact]
+        public void TreasureChest_DealsItsCards_AndPutsThemInTheInventory()
+        {
+            Player player = NewCurrentPlayer();
+            var menuObject = new GameObject("TreasureCardsMenu");
+            var menu = menuObject.AddComponent<TreasureCardsMenu>();
+            var holder = With<HorizontalLayoutGroup>(menuObject, "cards");
+            holder.gameObject.AddComponent<ContentSizeFitter>();
+            menu.cardsHolder = holder.transform;
+            menu.closeButton = With<Button>(menuObject, "close");
+            ProvideMenu("TreasureCardsMenu", menuObject);
+
+            var cardTemplate = new GameObject("TreasureCard");
+            cardTemplate.SetActive(false);
+            var shown = cardTemplate.AddComponent<TreasureCard>();
+            With<Button>(cardTemplate, "button");
+            shown.cardBGImage = With<Image>(cardTemplate, "background");
+            SetField(shown, "picture", With<Image>(cardTemplate, "picture"));
+            SetField(shown, "title", With<TextMeshProUGUI>(cardTemplate, "title"));
+            SetField(shown, "description", With<TextMeshProUGUI>(cardTemplate, "description"));
+            SetField(shown, "cardRevealSound", cardTemplate.AddComponent<AudioSource>());
+            shown.animator = cardTemplate.AddComponent<Animator>();
+            shown.smokePuff = new GameObject("smoke");
+            shown.starParticles = new GameObject("stars");
+            shown.cardContent = new GameObject("content");
+            shown.cardAppearParticles = new GameObject("appear");
+            cardTemplate.SetActive(true);
+
+            Card Reward(int id)
+            {
+                var card = new GameObject("reward" + id).AddComponent<Card>();
+                card.prefabID = id;
+                return card;
+            }
+            var chest = new GameObject("chest").AddComponent<TreasureChest>();
+            chest.cardPrefab = cardTemplate;
+            chest.animator = chest.gameObject.AddComponent<Animator>();
+            SetField(chest, "treasureContents", new TreasureContents { predeterminedCards = new[] { Reward(5001), Reward(5002) }, totalCards = 2, moneyCardID = 0 });
+            bool closed = false;
+            chest.ClosedListeners += c => closed = true;
+
+            chest.GiveCards();
+            StepFor(1.5f);
+            Assert.Equal(2, holder.GetComponentsInChildren<TreasureCard>().Length);
+            Assert.Empty(player.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory()).GetCardList());
+
+            chest.Close();
+            StepFor(2.5f);
+            Assert.True(closed);
+            var owned = player.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList();
+            Assert.Equal(new[] { 5001, 5002 }, owned.Select(c => c.prefabID).ToArray());
         }
     }
 }
