@@ -2,6 +2,7 @@
 // trials built from content, the psi threshold model, distractors, through the game's own code on
 // the engine stand-in, with the content files of 005_QuateVia/Resources.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -173,6 +174,42 @@ namespace QuateVia.Tests
                 Assert.Contains(" " + target, file.Replace("-", ""));
                 Assert.NotEmpty(trial.GetDistractors());
             }
+        }
+
+        [Fact]
+        public void WordFormingGivesAWrongWordItsSecondTryThenMovesOn()
+        {
+            NewPlayer();
+            AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(Level("WordForming", "ta lo", "ka la"));
+            Assert.IsType<WordFormingAdaptation>(adaptation);
+
+            // The parts are joined into the word to form, and the words come in content order.
+            Assert.Equal("talo", adaptation.GetNextTrial().firstTarget.name);
+            Assert.Equal(1, adaptation.GetTrialsLeft());
+            adaptation.TrialFinished(TrialResult.Wrong, 1);
+            Assert.Equal(2, adaptation.GetTrialsLeft());
+            Trial again = adaptation.GetNextTrial();
+            Assert.Equal("talo", again.firstTarget.name);
+            Assert.Equal(1, again.tryCount);
+            adaptation.TrialFinished(TrialResult.Wrong, 1);
+            Assert.Equal("kala", adaptation.GetNextTrial().firstTarget.name);
+        }
+
+        [Fact]
+        public void DortaLixLevelAsksItsOwnLettersUntilTheGameEndsIt()
+        {
+            NewPlayer();
+            AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(Level("DortaLixDimension", "a b c d e"));
+            Assert.IsType<DortaLixAdaptation>(adaptation);
+            for (int i = 0; i < 5; i++)
+            {
+                Trial trial = adaptation.GetNextTrial();
+                Assert.Contains(trial.firstTarget.name, new[] { "a", "b", "c", "d", "e" });
+                Assert.DoesNotContain(trial.GetDistractors(), d => d.name == trial.firstTarget.name);
+                adaptation.PlayerSelectedAnswer(trial.firstTarget.name, true, 1, new List<string> { trial.firstTarget.name }, trial.GetDistractors().Select(d => d.name).ToList(), 1);
+                adaptation.TrialFinished(TrialResult.CorrectOnFirst, 1);
+            }
+            Assert.Equal(int.MaxValue, adaptation.GetTrialsLeft());
         }
 
         [Fact]
