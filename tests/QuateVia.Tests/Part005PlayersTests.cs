@@ -25,7 +25,14 @@ namespace QuateVia.Tests
         {
             if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
                 Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
+            // The game's own Resources folder (its build date among them) beside any the run already has.
+            string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourcePath()), "..", "..", "005_QuateVia", "Resources"));
+            string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
+            if (extra == null || !extra.Split(Path.PathSeparator).Contains(resources))
+                Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", string.IsNullOrEmpty(extra) ? resources : extra + Path.PathSeparator + resources);
         }
+
+        static string SourcePath([System.Runtime.CompilerServices.CallerFilePath] string path = null) => path;
 
         static int nextPlayerID = 910000;
 
@@ -59,6 +66,16 @@ namespace QuateVia.Tests
             float end = Time.time + seconds;
             for (int i = 0; i < 10000 && Time.time < end; i++)
                 EngineLoop.Step();
+        }
+
+        static MessageDialogUI ProvideDialog(string name)
+        {
+            var dialog = new GameObject(name).AddComponent<MessageDialogUI>();
+            dialog.useGlobalBackButton = false;
+            dialog.title = With<TextMeshProUGUI>(dialog.gameObject, "title");
+            dialog.message = With<TextMeshProUGUI>(dialog.gameObject, "message");
+            ProvideMenu(name, dialog.gameObject);
+            return dialog;
         }
 
         static T With<T>(GameObject parent, string name) where T : Component
@@ -208,6 +225,22 @@ namespace QuateVia.Tests
             Assert.True(closed);
             var owned = player.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList();
             Assert.Equal(new[] { 5001, 5002 }, owned.Select(c => c.prefabID).ToArray());
+        }
+        [Fact]
+        public void ExpiryCheck_RefusesABuildOlderThanItsLimit()
+        {
+            NewCurrentPlayer();
+            MessageDialogUI dialog = ProvideDialog(MenuManager.ERROR_DIALOG);
+            MethodInfo check = typeof(Ekapeli).GetMethod("CheckExpiration", BindingFlags.Static | BindingFlags.NonPublic);
+            double age = (DateTime.Now - VersionInfo.Instance.buildDate).TotalDays;
+            Assert.True(age > 0);
+
+            Assert.False((bool)check.Invoke(null, new object[] { TimeSpan.FromDays(Math.Ceiling(age) + 30) }));
+            Assert.False(dialog.gameObject.activeSelf);
+
+            Assert.True((bool)check.Invoke(null, new object[] { TimeSpan.FromDays(Math.Floor(age) - 1) }));
+            Assert.True(dialog.gameObject.activeSelf);
+            Assert.Equal("Game expired", dialog.title.text);
         }
     }
 }
