@@ -270,5 +270,16 @@ namespace QuateVia.Tests
 				Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", extra);
 			}
 		}
+
+		[Fact]
+		public void ReadingTime_FollowsTheShippedSpeedCurve()
+		{
+			var adjuster = new ReadingSpeedAjuster { FixedValue = 0.5f };
+			// Half speed: 900 characters a minute, so 30 characters take 2 s, and 5 words add 0.1 s each.
+			Assert.Equal(2.5f, adjuster.GetValue(30, 5), 3);
+			adjuster.FixedValue = 1f;
+			// Full speed, 1600 a minute, no word overhead; a short text still gets half a second.
+			Assert.Equal(0.5f, adjuster.GetValue(5, 1), 3);
+		}
 	}
 }
