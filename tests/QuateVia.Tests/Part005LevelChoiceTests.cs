@@ -1,0 +1,274 @@
+// Part 005, level choice (adventure map, level selectors, level choosers): each job through the
+// game's own code on the engine stand-in.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using QuateVia.Analysis;
+using QuateVia.adventuremap.conversation;
+using QuateVia.adventuremap.serialization;
+using QuateVia.game;
+using QuateVia.levelchooser;
+using QuateVia.levels;
+using QuateVia.levelselector;
+using QuateVia.player;
+using UnityEngine;
+using Xunit;
+
+namespace QuateVia.Tests
+{
+	[Collection("Engine")]
+	public class Part005LevelChoiceTests
+	{
+		static Part005LevelChoiceTests()
+		{
+			if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
+				Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
+		}
+
+		private const string Levels = "[DefaultSettings]\n\n"
+			+ "#Letters:a_o\ntemplate: ClassicGame-Grouped\ncontent:\na, o | e u\n\n"
+			+ "#Letters:e_u\ntemplate: ClassicGame-Grouped\ncontent:\ne, u | a o\n\n"
+			+ "#Letters:i_y\ntemplate: ClassicGame-Grouped\ncontent:\ni, y | a o\n";
+
+		// A selector that only hands out what its base class chooses.
+		private sealed class Selector : BaseLevelSelector
+		{
+			public List<GameLevel> Next(int count) { return FindNextPlayLevels(count); }
+		}
+
+		// A fresh player with the three letter levels loaded and the default chooser set.
+		private static List<GameLevel> Setup(long playerID, string levelsText = Levels)
+		{
+			EngineLoop.Reset();
+			GameSettings.LoadSettings(GameID.UnitTestGame);
+			GameSettings.levelSelection.levelChooser = new DefaultLevelChooser();
+			GameSettings.levelSelection.levelStreamName = null;
+			var levels = new GameLevels();
+			levels.Load(levelsText, "test-levels");
+			GameLevels.SetInstance(levels);
+			PlayerHandler.CurrentPlayer = new Player(playerID);
+			var list = new List<GameLevel>();
+			levels.GetLevelList(list);
+			return list;
+		}
+
+		[Fact]
+		public void BaseLevelSelector_ChoosesTheFirstUnpassedLevel_AndAnAdultsQueueFirst()
+		{
+			List<GameLevel> all = Setup(9101);
+			Selector selector = new GameObject("selector").AddComponent<Selector>();
+			PlayerHandler.CurrentPlayer.playedLevels.AddTimes(all[0].FullName, 1, 1);
+
+			Assert.Equal(all[1].FullName, selector.Next(1)[0].FullName);
+
+			PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.levelQueue, new List<string> { all[2].FullName, all[0].FullName });
+			List<GameLevel> next = selector.Next(3);
+
+			Assert.Single(next);
+			Assert.Equal(all[2].FullName, next[0].FullName);
+			Assert.True(next[0].IsFromLevelQueue);
+			Assert.Equal(all[2].FullName, PlayerHandler.CurrentPlayer.progress.GetSetting<string>(ProgressID.LevelToBeRemovedFromQueue, null));
+			// An unfinished queued level stays in the queue.
+			BaseLevelSelector.LevelCanceled();
+			Assert.Null(PlayerHandler.CurrentPlayer.progress.GetSetting<string>(ProgressID.LevelToBeRemovedFromQueue, null));
+		}
+
+		[Fact]
+		public void DefaultLevelChooser_StillGivesATrainingLevelWhenEveryLevelIsPassed()
+		{
+			List<GameLevel> all = Setup(9102);
+			foreach (GameLevel level in all)
+				PlayerHandler.CurrentPlayer.playedLevels.AddTimes(level.FullName, 1, 1);
+
+			List<GameLevel> next = new DefaultLevelChooser().FindNextPlayLevels(2, new DefaultGenericModuleChooser(), null);
+
+			Assert.Single(next);
+			Assert.Contains(all, l => l.FullName == next[0].FullName);
+			Assert.Throws<NotImplementedException>(() => new DefaultLevelChooser().FindNextPlayLevels(1, new DefaultGenericModuleChooser(), new[] { all[0].FullName }));
+		}
+
+		[Fact]
+		public void MonilukutaitoLevelChooser_ReplaysAPassedLevelOnlyAfterSixHoursOrAReset()
+		{
+			List<GameLevel> all = Setup(9106);
+			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			PlayedLevels results = PlayerHandler.CurrentPlayer.playedLevels;
+			results.AddTimes(all[0].FullName, 1, 1);
+			results.LevelPlayed(all[0].FullName, 5, 0, now - 3600 * 1000L);
+			results.AddTimes(all[1].FullName, 1, 1);
+			results.LevelPlayed(all[1].FullName, 5, 0, now - 7 * 3600 * 1000L);
+			var chooser = new MonilukutaitoLevelChooser();
+
+			Assert.Equal(all[1].FullName, chooser.FindNextPlayLevels(1, new DefaultGenericModuleChooser(), null)[0].FullName);
+
+			chooser.Reset();
+			Assert.Equal(all[0].FullName, chooser.FindNextPlayLevels(1, new DefaultGenericModuleChooser(), null)[0].FullName);
+		}
+
+		[Fact]
+		public void GarravoLevelChooser_IntroLevelAlone_ThenTheStreamsUnpassedLevels_ThenReview()
+		{
+			List<GameLevel> all = Setup(9107, "[DefaultSettings]\n\n"
+				+ "#Stream 1:intro\ntemplate: ClassicGame-Grouped\ncontent:\na, o | e u\n\n"
+				+ "#Stream 3:first\ntemplate: ClassicGame-Grouped\ncontent:\ne, u | a o\n\n"
+				+ "#Stream 3:second\ntemplate: ClassicGame-Grouped\ncontent:\ni, y | a o\n\n"
+				+ "#Stream 3:third\ntemplate: ClassicGame-Grouped\ncontent:\nu, o | a e\n");
+			var chooser = new GarravoLevelChooser();
+			PlayedLevels results = PlayerHandler.CurrentPlayer.playedLevels;
+			string[] Names(List<GameLevel> levels) => levels.ConvertAll(l => l.FullName).ToArray();
+
+			Assert.Equal(new[] { all[0].FullName }, Names(chooser.FindNextPlayLevels(3, null, null)));
+
+			results.AddTimes(all[0].FullName, 1, 1);
+			results.AddTimes(all[2].FullName, 1, 1);
+			Assert.Equal(new[] { all[1].FullName, all[3].FullName }, Names(chooser.FindNextPlayLevels(3, null, null)));
+
+			results.AddTimes(all[1].FullName, 1, 1);
+			results.AddTimes(all[3].FullName, 1, 1);
+			string[] review = Names(chooser.FindNextPlayLevels(5, null, null));
+			Assert.Equal(3, review.Length);
+			Assert.DoesNotContain(all[0].FullName, review);
+		}
+
+		[Fact]
+		public void AdventureState_IsSavedToProgressAndRestored()
+		{
+			Setup(9103);
+			AdventureState.LoadState();
+			AdventureState state = AdventureState.Instance;
+			state.Init();
+			state.AddMapToHistory("Forest");
+			state.AddMapToHistory("Beach");
+			state.AddMapToHistory("Forest");
+			state.AddPortalPair("Forest", 3, 7);
+			state.CurrentMapOverride = "Cave";
+			state.SaveState();
+
+			AdventureState.LoadState();
+			AdventureState loaded = AdventureState.Instance;
+
+			Assert.NotSame(state, loaded);
+			Assert.Equal("Cave", loaded.CurrentMap);
+			loaded.CurrentMapOverride = null;
+			Assert.Equal("Forest", loaded.CurrentMap);
+			Assert.Equal(2, loaded.GetMapVisits("Forest"));
+			Assert.Equal(1, loaded.GetMapVisits("Beach"));
+			var pair = loaded.GetLastUsedPortalPair("Forest");
+			Assert.Equal(3, pair.First);
+			Assert.Equal(7, pair.Second);
+		}
+
+		[Fact]
+		public void MapQuest_BeginsOnItsTriggerOnceQuestsMayStart_AndCompletes()
+		{
+			Setup(9104);
+			AdventureState.LoadState();
+			new GameObject("camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			var map = new GameObject("map").AddComponent<QuateVia.adventuremap.AdventureMap>();
+			new GameObject("avatar").AddComponent<QuateVia.adventuremap.AvatarNavigator>();
+			var questObject = new GameObject("Bridge");
+			questObject.AddComponent<SaveableMapObject>().mapObjectID = 41;
+			var quest = questObject.AddComponent<QuateVia.adventuremap.MapQuest>();
+			var trigger = questObject.AddComponent<QuateVia.adventuremap.MapQuestTrigger>();
+			bool ended = false;
+			void Ended(bool cutscene) { ended = true; }
+			QuateVia.adventuremap.MapQuest.OnQuestEnded += Ended;
+			EngineLoop.Step();
+
+			trigger.BeginQuest(quest);
+			EngineLoop.Step();
+			Assert.False(quest.QuestStarted);
+
+			QuateVia.adventuremap.MapQuestTrigger.CanTriggerQuests = true;
+			EngineLoop.Step();
+			Assert.True(quest.QuestStarted);
+			Assert.False(trigger.enabled);
+
+			quest.EndQuest();
+			Assert.True(quest.QuestCompleted);
+			Assert.True(ended);
+			Assert.Equal("true", QuateVia.adventuremap.GlobalQuestVariables.Instance.GetVar("G_Bridge_completed").value);
+			QuateVia.adventuremap.MapQuest.OnQuestEnded -= Ended;
+			QuateVia.adventuremap.MapQuestTrigger.CanTriggerQuests = false;
+			UnityEngine.Object.Destroy(map.gameObject);
+		}
+
+		private static T Part<T>(string name) where T : Component
+		{
+			return new GameObject(name).AddComponent<T>();
+		}
+
+		[Fact]
+		public void StarsStreamButton_StarsFollowThePlayedLevelsResults()
+		{
+			List<GameLevel> all = Setup(9105);
+			GameSettings.rewardSettings.maxStarsForLevel = 3;
+			PlayedLevels results = PlayerHandler.CurrentPlayer.playedLevels;
+			results.AddTimes(all[0].FullName, 1, 1);
+			results.LevelPlayed(all[0].FullName, 5, 0, 1000);
+			results.AddTimes(all[1].FullName, 1, 1);
+			results.LevelPlayed(all[1].FullName, 2, 1, 2000);
+			var button = Part<QuateVia.levelselector.stars.StarsStreamButton>("stream");
+			button.streamName = Part<TMPro.TextMeshProUGUI>("name");
+			button.streamDescription = Part<TMPro.TextMeshProUGUI>("description");
+			button.starsPanel = new GameObject("stars");
+			button.starCount = Part<TMPro.TextMeshProUGUI>("count");
+			button.progressBar = Part<UnityEngine.UI.Slider>("progress");
+			button.lockImage = new GameObject("lock");
+			button.button = Part<UnityEngine.UI.Button>("button");
+			button.streamStatsButton = Part<QuateVia.levelselector.stars.StreamStatsButton>("statistics");
+			button.perfectGlow = new GameObject("glow");
+			button.passedMark = new GameObject("passed");
+			button.star = Part<UnityEngine.UI.Image>("star");
+			button.starGlow = new GameObject("star glow");
+			GameLevelStream stream = GameLevels.Instance.GetStream("Letters");
+
+			button.SetStream(stream, false, null, out bool passed);
+			Assert.False(passed);
+			Assert.Equal("<color=#A8A8A8>5</color> / 9", button.starCount.text);
+			Assert.Equal(2f / 3f, button.progressBar.value, 3);
+			Assert.False(button.passedMark.activeSelf);
+
+			results.AddTimes(all[2].FullName, 1, 1);
+			results.LevelPlayed(all[2].FullName, 4, 0, 3000);
+			button.SetStream(stream, false, null, out passed);
+			Assert.True(passed);
+			Assert.Equal("<color=#A8A8A8>8</color> / 9", button.starCount.text);
+			Assert.True(button.passedMark.activeSelf);
+
+			button.SetStream(stream, true, null, out passed);
+			Assert.False(passed);
+			Assert.True(button.lockImage.activeSelf);
+		}
+
+		[Fact]
+		public void Conversation_LinesKeepTheirOrderAndRepliesLeadOn()
+		{
+			var conversation = new Conversation();
+			bool parsed = conversation.ParseConversation(
+				"# the owl greets\n$SOUNDFOLDER = voice/owl\n\n"
+				+ "@start\nHello there!\nWhere shall we go?\n.\n1: To the forest [forest]\n2: Nowhere\n\n"
+				+ "@forest\nThe forest is dark.\n.\n");
+
+			Assert.True(parsed);
+			ConversationSegment start = conversation.GetConversationSegment("start");
+			Assert.Equal(new[] { "Hello there!", "Where shall we go?" }, start.text.Split('\n', StringSplitOptions.TrimEntries));
+			Assert.Equal(2, start.replies.Count);
+			Assert.Equal("To the forest", start.replies[0].replyText);
+			ConversationSegment next = conversation.GetConversationSegment(start.replies[0].nextSegmentID);
+			Assert.Equal("The forest is dark.", next.text);
+			Assert.Null(start.replies[1].nextSegmentID);
+		}
+
+		[Fact]
+		public void Conversation_SegmentWithoutItsDotLineIsDropped()
+		{
+			var conversation = new Conversation();
+			bool parsed = conversation.ParseConversation("@broken\nNo end here\n@whole\nFine.\n.\n");
+
+			Assert.True(parsed);
+			Assert.Null(conversation.GetConversationSegment("broken"));
+			Assert.Equal("Fine.", conversation.GetConversationSegment("whole").text);
+		}
+	}
+}
