@@ -616,6 +616,8 @@ namespace QuateVia
 			// this machine, for every edition, including those that have no servers.
 			int localServerPort = new DevSettingsManager().LocalServerPort();
 			if (localServerPort > 0) {
+				// The data folder stays the one the edition's own servers gave.
+				_dataFolderName = DataFolderName;
 				_authServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "authclient");
 				_gameServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "gameclient");
 				_logServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "logclient");
