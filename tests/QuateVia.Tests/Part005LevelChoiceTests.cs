@@ -17,8 +17,16 @@ using Xunit;
 namespace QuateVia.Tests
 {
 	[Collection("Engine")]
-	public class Part005LevelChoiceTests
+	public class Part005LevelChoiceTests : IDisposable
 	{
+		// The levels the other tests find are given back after each test here.
+		private readonly GameLevels previousLevels = GameLevels.Instance;
+
+		public void Dispose()
+		{
+			GameLevels.SetInstance(previousLevels);
+		}
+
 		static Part005LevelChoiceTests()
 		{
 			if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
