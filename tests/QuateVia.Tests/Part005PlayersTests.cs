@@ -10,6 +10,7 @@ using QuateVia.game;
 using QuateVia.pets;
 using QuateVia.treasure;
 using QuateVia.player;
+using QuateVia.playerselector;
 using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
@@ -25,6 +26,9 @@ namespace QuateVia.Tests
         {
             if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
                 Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
+            // The game keeps its players under the user's config folder: one of the test run's own.
+            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "quatevia-tests-config-" + Environment.ProcessId));
             // The game's own Resources folder (its build date among them) beside any the run already has.
             string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourcePath()), "..", "..", "005_QuateVia", "Resources"));
             string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
@@ -76,6 +80,20 @@ namespace QuateVia.Tests
             dialog.message = With<TextMeshProUGUI>(dialog.gameObject, "message");
             ProvideMenu(name, dialog.gameObject);
             return dialog;
+        }
+
+        // The PIN pad of the PIN menu prefab: hands the code typed on it to the menu's listener.
+        sealed class TypedPinMenu : PINBaseMenu
+        {
+            public string typed;
+            protected override void RandomizeImages() { }
+            public override void Apply()
+            {
+                BackToPreviousMenu();
+                CodeAppliedDelegate listener = codeAppliedListener;
+                codeAppliedListener = null;
+                listener?.Invoke(typed);
+            }
         }
 
         static T With<T>(GameObject parent, string name) where T : Component
@@ -241,6 +259,58 @@ namespace QuateVia.Tests
             Assert.True((bool)check.Invoke(null, new object[] { TimeSpan.FromDays(Math.Floor(age) - 1) }));
             Assert.True(dialog.gameObject.activeSelf);
             Assert.Equal("Game expired", dialog.title.text);
+        }
+        [Fact]
+        public void PlayerSelector_AsksForThePin_RefusesAWrongOne_AndSelectsTheSavedPlayerWithTheRightOne()
+        {
+            NewCurrentPlayer();
+            var saved = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Aino", passCode = "1_3141" };
+            PlayerHandler.SavePlayerToDisk(saved);
+            PlayerHandler.ClearLoadedPlayerCache();
+            // A player not yet registered on a server is a local one (its ID is below zero).
+            Assert.Contains(saved.playerID, PlayerHandler.GetAllLocalPlayerIDs());
+            Player listed = saved;
+
+            var pin = new GameObject("PIN").AddComponent<TypedPinMenu>();
+            pin.useGlobalBackButton = false;
+            ProvideMenu(PINBaseMenu.GetMenuPrefabForPINType(PINBaseMenu.GetPINTypeForPassCode(listed.passCode)), pin.gameObject);
+            MessageDialogUI error = ProvideDialog(MenuManager.ERROR_DIALOG);
+
+            var selectorObject = new GameObject("PlayerSelector");
+            selectorObject.SetActive(false);
+            var selector = selectorObject.AddComponent<PlayerSelector>();
+            foreach (string panel in new[] { "playerGroupPanel", "loggedUserPanel", "searchField", "loadingIcon" })
+                SetField(selector, panel, new GameObject(panel));
+            SetField(selector, "cancelPlayerSelectionButton", new GameObject("cancel").AddComponent<RectTransform>());
+            var status = new GameObject("server").AddComponent<ServerAnimation>();
+            status.icon = status.gameObject.AddComponent<Image>();
+            SetField(selector, "serverAnimation", status);
+            With<Button>(new GameObject("ButtonsPanel"), "newPlayer");
+
+            var rowObject = new GameObject("Aino");
+            rowObject.AddComponent<RectTransform>();
+            var row = rowObject.AddComponent<SelectablePlayer>();
+            row.gameObject.AddComponent<Button>();
+            row.PlayerData = listed;
+            row.playerSelector = selector;
+            Player before = PlayerHandler.CurrentPlayer;
+
+            Call(selector, "PlayerSelected", row, false);
+            Assert.True(pin.gameObject.activeSelf);
+            Assert.Equal(PINBaseMenu.DialogPurpose.VerifyPassCode, pin.dialogPurpose);
+            pin.typed = "1_2718";
+            pin.Apply();
+            Assert.True(error.gameObject.activeSelf);
+            Assert.Same(before, PlayerHandler.CurrentPlayer);
+            error.CloseDialog();
+
+            Call(selector, "PlayerSelected", row, false);
+            pin.typed = "1_3141";
+            pin.Apply();
+            // The chosen player is read back from its saved file.
+            Assert.NotSame(saved, PlayerHandler.CurrentPlayer);
+            Assert.Equal(saved.playerID, PlayerHandler.CurrentPlayer.playerID);
+            Assert.Equal("Aino", PlayerHandler.CurrentPlayer.playerName);
         }
     }
 }
