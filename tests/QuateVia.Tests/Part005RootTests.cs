@@ -9,12 +9,14 @@ using System.Text;
 using System.Threading;
 using QuateVia;
 using QuateVia.adaptation;
+using QuateVia.Protobuf.Logging;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.player;
 using QuateVia.user;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -267,6 +269,77 @@ namespace QuateVia.Tests
 			Assert.False(menus.InMenus());
 			Assert.False(a.activeSelf);
 			Assert.Equal(new[] { a }, left);
+		}
+		private static ProtoMiniLog MiniLog(string level, params (string target, bool correct, float time)[] trials)
+		{
+			var log = new ProtoMiniLog { levelName = level };
+			foreach (var (target, correct, time) in trials)
+				log.trials.Add(new ProtoMiniLogTrial { target = target, answer = correct ? target : "x", answerWasCorrect = correct, trialSelectableTime = time });
+			return log;
+		}
+
+		private static RectTransform Rect(string name, Transform parent, float width, float height)
+		{
+			var rect = new GameObject(name).AddComponent<RectTransform>();
+			rect.sizeDelta = new Vector2(width, height);
+			if (parent != null) rect.SetParent(parent, false);
+			return rect;
+		}
+
+		[Fact]
+		public void SpeedFeedbackScreen_GraphsEachSyllablesReadingSpeeds()
+		{
+			EngineLoop.Reset();
+			new GameObject("game").AddComponent<ModuleGame>();
+			GameSettings.LoadSettings(GameID.UnitTestGame);
+			DataStorage.CreateInstance(LaunchConfig.Instance);
+			var player = new Player(9501);
+			PlayerHandler.CurrentPlayer = player;
+			List<ProtoMiniLog> logs = player.MiniLogs.miniLogs;
+			logs.Clear();
+			logs.Add(MiniLog("Fluency1", ("ka", true, 0.5f), ("ka", true, 1f), ("ka", false, 0.1f), ("ko", true, 0.1f), ("ko", true, 2f)));
+			logs.Add(MiniLog("Classic", ("ku", true, 1f), ("ku", true, 1f), ("ku", true, 1f), ("ku", true, 1f)));
+			Assert.False(SpeedFeedbackScreen.CanShow()); // ka has only two speeds so far
+			logs.Add(MiniLog("Fluency2", ("KA", true, 0.25f), ("ka", true, 4f), ("ko", true, 0.5f)));
+			Assert.True(SpeedFeedbackScreen.CanShow());
+
+			// A graph panel: its label, and the line drawn inside a 200 x 100 area.
+			RectTransform panel = Rect("panel", null, 100, 100);
+			panel.gameObject.AddComponent<LayoutElement>();
+			panel.gameObject.AddComponent<SpeedFeedbackGraph>();
+			new GameObject("label").AddComponent<TextMeshProUGUI>().transform.SetParent(panel, false);
+			Rect("Line", Rect("area", panel, 200, 100), 200, 100).gameObject.AddComponent<UnityEngine.UI.Extensions.UILineRenderer>();
+
+			var screenObject = new GameObject("screen");
+			screenObject.SetActive(false);
+			var screen = screenObject.AddComponent<SpeedFeedbackScreen>();
+			screen.panelPrefab = panel.gameObject;
+			RectTransform graphs = Rect("graphs", Rect("viewport", null, 700, 400), 700, 400);
+			graphs.gameObject.AddComponent<GridLayoutGroup>();
+			screen.graphs = graphs.gameObject;
+			screen.scrollRect = new GameObject("scroll").AddComponent<ScrollRect>();
+			screen.scrollRect.horizontalScrollbar = new GameObject("bar").AddComponent<Scrollbar>();
+			screenObject.SetActive(true);
+			EngineLoop.Step();
+			EngineLoop.Step();
+
+			// One panel per syllable with two or more speeds (the too fast and the wrong answers are left out),
+			// all on the scale of the fastest reading (1 / 0.25 s).
+			var drawn = new Dictionary<string, SpeedFeedbackGraph>();
+			foreach (Transform child in graphs) { var g = child.GetComponent<SpeedFeedbackGraph>(); drawn[g.word] = g; }
+			Assert.Equal(new[] { "ka", "ko" }, drawn.Keys.OrderBy(k => k));
+			Assert.All(drawn.Values, g => Assert.Equal(4f, g.maxValue));
+			Assert.False(screen.scrollRect.enabled); // six panels or fewer need no scrolling
+
+			// The line runs from the oldest speed to the newest: x over 30 slots of a 180 wide area, y over 90 high.
+			Vector2[] points = drawn["ka"].transform.Find("area/Line").GetComponent<UnityEngine.UI.Extensions.UILineRenderer>().Points;
+			float[] speeds = { 2f, 1f, 4f, 0.25f };
+			Assert.Equal(speeds.Length, points.Length);
+			for (int i = 0; i < speeds.Length; i++)
+			{
+				Assert.Equal(i / 29f * 180f, points[i].x, 3);
+				Assert.Equal(speeds[i] / 4f * 90f, points[i].y, 3);
+			}
 		}
 	}
 
