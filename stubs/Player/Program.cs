@@ -3,7 +3,8 @@
 // scenes, builds each loaded scene as one object carrying that scene's scripts (SponsorScreen and
 // the initializer in the first scene, the initializer alone in the others, whose own objects are
 // not written), loads SponsorScreen and runs the frame loop until Application.Quit or the number
-// of frames given as the first argument. The engine stand-in prints the Debug log.
+// of frames given as the first argument (the exit code is the one given to Application.Quit).
+// The engine stand-in prints the Debug log.
 using System;
 using System.IO;
 using QuateVia;
@@ -45,7 +46,7 @@ public static class Program
 
 		int run = EngineLoop.Run(frames);
 		Console.WriteLine((EngineLoop.QuitRequested ? "Quit after " : "Stopped after ") + run + " frames, in scene " + SceneManager.GetActiveScene().name);
-		return 0;
+		return EngineLoop.QuitRequested ? EngineLoop.ExitCode : 0;
 	}
 
 	private static void BuildScene(Scene scene)
