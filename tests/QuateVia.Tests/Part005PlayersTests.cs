@@ -5,12 +5,15 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using QuateVia.avatar;
+using QuateVia.avatar.customization;
 using QuateVia.avatar.items;
 using QuateVia.game;
 using QuateVia.pets;
 using QuateVia.treasure;
 using QuateVia.player;
+using QuateVia.playercreation;
 using QuateVia.playerselector;
+using QuateVia.user;
 using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
@@ -80,6 +83,14 @@ namespace QuateVia.Tests
             dialog.message = With<TextMeshProUGUI>(dialog.gameObject, "message");
             ProvideMenu(name, dialog.gameObject);
             return dialog;
+        }
+
+        // Records the modules the game is asked to open.
+        sealed class ModuleGame : Game
+        {
+            public readonly System.Collections.Generic.List<SceneName> opened = new System.Collections.Generic.List<SceneName>();
+            public override void ActivateModule(SceneName moduleType, bool force = false) { opened.Add(moduleType); }
+            void Awake() { _instance = this; }
         }
 
         // The PIN pad of the PIN menu prefab: hands the code typed on it to the menu's listener.
@@ -311,6 +322,35 @@ namespace QuateVia.Tests
             Assert.NotSame(saved, PlayerHandler.CurrentPlayer);
             Assert.Equal(saved.playerID, PlayerHandler.CurrentPlayer.playerID);
             Assert.Equal("Aino", PlayerHandler.CurrentPlayer.playerName);
+        }
+        [Fact]
+        public void NewPlayer_FromTheCreationForms_IsRegisteredInTheGroupAndSaved()
+        {
+            NewCurrentPlayer();
+            Loom.Initialize();
+            var game = new GameObject("game").AddComponent<ModuleGame>();
+            // What the name and gender form leaves for the avatar form: an unsaved player.
+            var created = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Eino", gender = Gender.girl, readOnly = true };
+            created.avatarSettings.Gender = Gender.girl;
+            created.avatarSettings.HairColorPrefabID = 31;
+            BasePlayerCreationForm.newPlayer = created;
+            BasePlayerCreationForm.SelectedGroupsForNewPlayer.Clear();
+            var formObject = new GameObject("AvatarCreation");
+            formObject.SetActive(false);
+            var avatarForm = formObject.AddComponent<PlayerAvatarCustomization>();
+
+            Call(avatarForm, "CreatePlayer");
+            for (int i = 0; i < 10 && game.opened.Count == 0; i++)
+                EngineLoop.Step();
+
+            Assert.Equal(new[] { SceneName.PlayerCreationScene }, game.opened);
+            Assert.Null(BasePlayerCreationForm.newPlayer);
+            Assert.False(created.readOnly);
+            Assert.True(UserHandler.Instance.CurrentUser.CurrentGroup.ContainsPlayerID(created.playerID));
+            Assert.Contains(created.playerID, PlayerHandler.GetAllLocalPlayerIDs());
+            PlayerAvatarSettings saved = PlayerAvatarSettings.LoadFromFile(created.playerID);
+            Assert.Equal(Gender.girl, saved.Gender);
+            Assert.Equal(31, saved.HairColorPrefabID);
         }
     }
 }
