@@ -164,15 +164,17 @@ namespace QuateVia.Tests
 			DataStorage.CreateInstance(LaunchConfig.Instance);
 			DirectoryInfo common = DataStorage.Instance.GetCommonDir();
 			void write(string path) { string f = Path.Combine(common.FullName, path); Directory.CreateDirectory(Path.GetDirectoryName(f)); File.WriteAllText(f, path); }
-			write("players/7/progress.bin");
-			write("players/7/logs/1.log");
-			write("players/42/progress.bin");
-			write("players/42/logs/1.log");
+			// Player folders of their own, as the data folder may hold other runs' players too.
+			long kept = 7000000 + Environment.ProcessId % 100000, archivedID = kept + 500000;
+			write("players/" + kept + "/progress.bin");
+			write("players/" + kept + "/logs/1.log");
+			write("players/" + archivedID + "/progress.bin");
+			write("players/" + archivedID + "/logs/1.log");
 			write("settings.ini");
 			write("users/settings.ini");
 			write("users/users.bin");
 			PlayerGroup archived = UserHandler.Instance.CurrentUser.LoadArchivedGroup();
-			archived.AddPlayer(new Player(42));
+			archived.AddPlayer(new Player(archivedID));
 
 			var target = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "quatevia-export-" + Guid.NewGuid().ToString("N")));
 			ProfileExporter.DirectorySelected(target, silentExport: true);
@@ -182,10 +184,10 @@ namespace QuateVia.Tests
 			using var archive = System.IO.Compression.ZipFile.OpenRead(zip.FullName);
 			var names = new List<string>();
 			foreach (var e in archive.Entries) names.Add(e.FullName.Replace('\\', '/'));
-			Assert.Contains(names, n => n.EndsWith("players/7/progress.bin"));
-			Assert.Contains(names, n => n.EndsWith("players/7/logs/1.log"));
+			Assert.Contains(names, n => n.EndsWith("players/" + kept + "/progress.bin"));
+			Assert.Contains(names, n => n.EndsWith("players/" + kept + "/logs/1.log"));
 			Assert.Contains(names, n => n.EndsWith("users/users.bin"));
-			Assert.DoesNotContain(names, n => n.Contains("players/42"));
+			Assert.DoesNotContain(names, n => n.Contains("players/" + archivedID + "/"));
 			Assert.DoesNotContain(names, n => n.EndsWith("settings.ini"));
 		}
 		// The factory as a scene sets it up: its item prefab assigned.
