@@ -352,5 +352,45 @@ namespace QuateVia.Tests
             Assert.Equal(Gender.girl, saved.Gender);
             Assert.Equal(31, saved.HairColorPrefabID);
         }
+        [Fact]
+        public void Shop_SellsACardForItsPrice_AndRefusesOneThatCostsMoreThanTheCoins()
+        {
+            Player player = NewCurrentPlayer();
+            player.progress.ChangeCoinCount(50);
+
+            ShopCard Tile(int id, int price)
+            {
+                var tile = new GameObject("tile" + id).AddComponent<ShopCard>();
+                tile.button = With<Button>(tile.gameObject, "button");
+                var tag = With<PriceTag>(tile.gameObject, "price");
+                tag.priceText = With<TextMeshProUGUI>(tag.gameObject, "text");
+                SetField(tile, "priceTag", tag);
+                var card = new GameObject("card" + id).AddComponent<Card>();
+                card.prefabID = id;
+                tile.Card = card;
+                tile.Price = price;
+                return tile;
+            }
+            ShopCard kite = Tile(6001, 30), boat = Tile(6002, 40);
+
+            var shopObject = new GameObject("ShopScreen");
+            shopObject.SetActive(false);
+            shopObject.AddComponent<AudioSource>();
+            var shop = shopObject.AddComponent<ShopScreen>();
+            shop.cardSelector = With<ShowCardSelector>(shopObject, "selector");
+            var contents = With<ShopContents>(shopObject, "contents");
+            typeof(ShopContents).GetProperty("currentCards").SetValue(contents, new System.Collections.Generic.List<ShopCard> { kite, boat });
+            shop.cardSelector.ShopCards = contents;
+
+            Call(shop, "CardInstaBuy", kite);
+            Assert.Equal(20, player.progress.CoinCount);
+            // The price tags follow the coins left.
+            Assert.True(boat.TooExpensive);
+
+            Call(shop, "CardInstaBuy", boat);
+            Assert.Equal(20, player.progress.CoinCount);
+            var owned = player.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList();
+            Assert.Equal(new[] { 6001 }, owned.Select(c => c.prefabID).ToArray());
+        }
     }
 }
