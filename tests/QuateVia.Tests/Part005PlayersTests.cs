@@ -8,7 +8,10 @@ using QuateVia.avatar;
 using QuateVia.avatar.customization;
 using QuateVia.avatar.items;
 using QuateVia.game;
+using QuateVia.levels;
 using QuateVia.pets;
+using QuateVia.Protobuf.Logging;
+using QuateVia.statistics;
 using QuateVia.treasure;
 using QuateVia.player;
 using QuateVia.playercreation;
@@ -18,6 +21,7 @@ using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -391,6 +395,82 @@ namespace QuateVia.Tests
             Assert.Equal(20, player.progress.CoinCount);
             var owned = player.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList();
             Assert.Equal(new[] { 6001 }, owned.Select(c => c.prefabID).ToArray());
+        }
+        [Fact]
+        public void StreamStats_ComputesEachLevelAndItemFromTheMiniLogs()
+        {
+            Player player = NewCurrentPlayer();
+            var stream = new GameLevelStream("letters");
+            foreach (string name in new[] { "a", "b" })
+                stream.streamLevels.Add(new GameLevel { settings = new LevelSettings(), FullName = "letters:" + name });
+            void Played(string level, long start, float seconds, params (string target, bool ok)[] trials)
+            {
+                var log = new ProtoMiniLog { levelName = level, startDate = start, levelTime = seconds };
+                foreach (var (target, ok) in trials)
+                    log.trials.Add(new ProtoMiniLogTrial { target = target, answerWasCorrect = ok });
+                player.MiniLogs.SaveMiniLog(log);
+                player.playedLevels.AddTimes(level, 1, 0);
+                player.playedLevels.LevelPlayed(level, (short)trials.Count(t => t.ok), (short)trials.Count(t => !t.ok), start);
+            }
+            Played("letters:a", 1000, 65f, ("s", true), ("a", false), ("s", true), ("a", true));
+            Played("letters:a", 2000, 125.4f, ("s", true), ("a", true), ("s", false), ("a", true));
+            Played("letters:b", 3000, 30f, ("s", false), ("i", true));
+
+            // The rows the screen's prefabs give: a level row with its try graph, an item row.
+            var levelRow = new GameObject("LevelRow", typeof(RectTransform));
+            levelRow.SetActive(false);
+            var levelStats = levelRow.AddComponent<LevelStats>();
+            levelRow.AddComponent<Image>();
+            levelStats.levelName = With<TextMeshProUGUI>(levelRow, "name");
+            levelStats.timesPlayed = With<TextMeshProUGUI>(levelRow, "times");
+            levelStats.levelTime = With<TextMeshProUGUI>(levelRow, "time");
+            levelStats.levelPercentage = With<TextMeshProUGUI>(levelRow, "percentage");
+            var graph = With<LevelGraph>(levelRow, "graph");
+            graph.levelStats = levelStats;
+            graph.graphPointPrefab = new GameObject("point", typeof(RectTransform));
+            graph.graphPointsHolder = With<RectTransform>(graph.gameObject, "points");
+            graph.lineRenderer = With<UILineRenderer>(graph.gameObject, "line");
+            graph.slider = With<Slider>(graph.gameObject, "slider");
+            SetField(graph, "tryNum", With<TextMeshProUGUI>(graph.gameObject, "try"));
+            levelStats.graph = graph;
+            levelRow.SetActive(true);
+
+            var itemRow = new GameObject("ItemRow", typeof(RectTransform));
+            itemRow.SetActive(false);
+            var itemStats = itemRow.AddComponent<ItemStats>();
+            itemStats.graph = With<RectTransform>(itemRow, "blocks");
+            var nameBox = With<Image>(itemRow, "nameBox");
+            itemStats.itemNameObj = With<TextMeshProUGUI>(nameBox.gameObject, "name");
+            itemStats.timesShownObj = With<TextMeshProUGUI>(itemRow, "times");
+            itemStats.correctPercentageObj = With<TextMeshProUGUI>(itemRow, "percentage");
+            itemRow.SetActive(true);
+
+            var screen = new GameObject("StreamStats").AddComponent<StreamStats>();
+            screen.levelRowPrefab = levelRow;
+            screen.itemRowPrefab = itemRow;
+            screen.levelStatsHolder = With<RectTransform>(screen.gameObject, "levels");
+            screen.itemStatsHolder = With<RectTransform>(screen.gameObject, "items");
+            screen.percentageGradient = new Gradient();
+            With<Scrollbar>(screen.gameObject, "scroll");
+
+            screen.SetStream(stream);
+
+            LevelStats[] levels = screen.levelStatsHolder.GetComponentsInChildren<LevelStats>();
+            Assert.Equal(2, levels.Length);
+            Assert.Equal("a", levels[0].levelName.text);
+            Assert.Equal("x2", levels[0].timesPlayed.text);
+            // The latest try is shown: its time from the mini log, its percentage from the result.
+            Assert.Equal("2m 5s", levels[0].levelTime.text);
+            Assert.Equal("75%", levels[0].levelPercentage.text);
+            Assert.Equal("0m 30s", levels[1].levelTime.text);
+            Assert.Equal("50%", levels[1].levelPercentage.text);
+
+            var items = screen.itemStatsHolder.GetComponentsInChildren<ItemStats>().ToDictionary(i => i.itemNameObj.text);
+            Assert.Equal(new[] { "a", "i", "s" }, items.Keys.OrderBy(k => k).ToArray());
+            Assert.Equal("x5", items["s"].timesShownObj.text);
+            Assert.Equal("60%", items["s"].correctPercentageObj.text);
+            Assert.Equal("75%", items["a"].correctPercentageObj.text);
+            Assert.Equal("100%", items["i"].correctPercentageObj.text);
         }
     }
 }
