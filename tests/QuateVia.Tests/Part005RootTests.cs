@@ -343,6 +343,35 @@ namespace QuateVia.Tests
 				Assert.Equal(speeds[i] / 4f * 90f, points[i].y, 3);
 			}
 		}
+		[Fact]
+		public void ShopInventory_OffersTheCardsOfItsFiltersInShopOrder()
+		{
+			CardInfo card(int id, CardCategory category, CardFeature features, string sorting, int price, bool locked = false) =>
+				new CardInfo(id, "card" + id, category, features, CardPermanentType.NOT_PERMANENT, sorting, price, CardPriceCategory.NONE) { locked = locked };
+			var cards = new List<CardInfo>
+			{
+				card(1, CardCategory.WEARABLE, CardFeature.AvatarClothingHead, "hats", 50),
+				card(2, CardCategory.WEARABLE, CardFeature.AvatarClothingHead, "hats", 20),
+				card(3, CardCategory.WEARABLE, CardFeature.AvatarClothingHead | CardFeature.NotForSale, "hats", 10),
+				card(4, CardCategory.PETS, CardFeature.CosmeticFluff, "pets", 5),
+				card(5, CardCategory.WEARABLE, 0, "hats", 5),
+				card(6, CardCategory.WEARABLE, CardFeature.AvatarClothingFeet, "shoes", 1, locked: true),
+				card(7, CardCategory.MAP, CardFeature.CosmeticFluff, "map", 30),
+			};
+
+			// Wearables of any feature: the not-for-sale card and the card with no features are left out.
+			List<CardInfo> wearables = ShopInventory.ApplyCardFilters(cards, CardCategory.WEARABLE, (CardFeature)~0);
+			Assert.Equal(new[] { 1, 2, 6 }, wearables.Select(c => c.prefabID));
+			// Two categories, one feature.
+			Assert.Equal(new[] { 4, 7 }, ShopInventory.ApplyCardFilters(cards, CardCategory.PETS | CardCategory.MAP, CardFeature.CosmeticFluff).Select(c => c.prefabID));
+
+			// Shop order: unlocked before locked, then category, sorting category and price.
+			wearables.Sort(ShopInventory.CARD_COMPARER);
+			Assert.Equal(new[] { 2, 1, 6 }, wearables.Select(c => c.prefabID));
+			var mixed = ShopInventory.ApplyCardFilters(cards, (CardCategory)~0, (CardFeature)~0);
+			mixed.Sort(ShopInventory.CARD_COMPARER);
+			Assert.Equal(new[] { 7, 2, 1, 4, 6 }, mixed.Select(c => c.prefabID));
+		}
 	}
 
 	// A menu prefab's script, named in the test's prefab files.
