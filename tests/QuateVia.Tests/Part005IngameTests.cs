@@ -7,6 +7,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using QuateVia.adaptation;
 using QuateVia.levels;
+using QuateVia.player;
+using QuateVia.Protobuf.Player;
+using UnityEngine.SceneManagement;
+using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.ingame.demo;
 using QuateVia.ingame.lettertracing;
@@ -269,6 +273,87 @@ namespace QuateVia.Tests
 			{
 				Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", extra);
 			}
+		}
+
+		// The classic game's scene in its plainest form: the level GUI holder with its right layout,
+		// and the game object with its sprite item factory, whose item prefab the scene sets.
+		private static void BuildClassicScene(UnityEngine.SceneManagement.Scene scene)
+		{
+			new GameObject(scene.name).AddComponent<EkapeliInitializer>();
+			if (scene.name != SceneName.TrialScene_Classic.ToString())
+				return;
+			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			var canvas = new GameObject("Canvas");
+			canvas.AddComponent<Canvas>();
+			canvas.transform.SetParent(new GameObject("Level uGUI Holder").transform, false);
+			new GameObject("rightlayout").transform.SetParent(canvas.transform, false);
+			var level = new GameObject("ClassicGame") { tag = "GameController" };
+			SpriteItemFactory factory = level.AddComponent<SpriteItemFactory>();
+			typeof(ItemFactory).GetField("itemPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.SetValue(factory, Resources.Load<SpriteTrialObject>("ItemObject"));
+			ClassicGame game = level.AddComponent<ClassicGame>();
+			// Serialized in the scene: the level's own sounds and card settings, left empty.
+			game.levelSounds = new LevelSounds();
+			game.levelCards = new BaseTrialGame.LevelCards();
+		}
+
+		[Fact]
+		public void ClassicGame_RunsItsTrialsToTheSummary_CountingRightAndWrongAnswers()
+		{
+			string root = Path.Combine(Path.GetTempPath(), "quatevia-ingame-level-" + Environment.ProcessId);
+			Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(root, "unity"));
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(root, "config")).FullName);
+			EngineLoop.Reset();
+			GameObjectExtensions.alwaysVisibleToPlayer = true;
+			UnityEngine.SceneManagement.SceneManager.buildScenes.AddRange(Enum.GetNames(typeof(SceneName)));
+			UnityEngine.SceneManagement.SceneManager.sceneBuilder = BuildClassicScene;
+			EkapeliInitializer.Initialize();
+			// The stand-in's clicks bypass Input, so the idle pause is put beyond the level's length.
+			GameSettings.generalSettings.autoPauseSeconds = 3600f;
+			PlayerHandler.CurrentPlayer = new Player(PlayerHandler.GetUniqueTempPlayerID());
+			GameLevel level = GameLevels.Instance.GetLevel("Letters:a_o", false);
+
+			// The level pays coins for answers right on the first try.
+			level.settings.rewardSettings.rewardType = QuateVia.game.Reward.RewardType.Coins;
+
+			Assert.True(GameHandler.Instance.StartLevel(level));
+			ClassicGame game = null;
+			var answeredWrong = new HashSet<List<TrialItem>>();
+			var trials = new HashSet<List<TrialItem>>();
+			LevelResult? result = null;
+			for (int frame = 0; frame < 20000 && (game == null || SceneManager.GetActiveScene().name == SceneName.TrialScene_Classic.ToString()); frame++)
+			{
+				EngineLoop.Step();
+				if (game == null && (game = UnityEngine.Object.FindObjectOfType<ClassicGame>()) != null)
+					game.LevelResultEvent += (levelResult, parameters) => result = levelResult;
+				if (game == null || game.levelEnded || game.trialBehaviour.trialState != BaseTrialBehaviour.TrialState.Active || game.trialBehaviour.trialAnimPlaying)
+					continue;
+				// Each trial is answered wrong first, then right.
+				List<TrialItem> trial = game.trialBehaviour.activeTrialItems;
+				trials.Add(trial);
+				bool wrongFirst = !answeredWrong.Contains(trial);
+				BaseTrialObject pick = game.trialItemFactory.activeTrialObjects.FirstOrDefault(o =>
+					o.Item != null && o.Item.canClick && o.gameObject.IsClickable() && o.Item.isTarget != wrongFirst);
+				if (pick == null)
+					continue;
+				if (wrongFirst)
+					answeredWrong.Add(trial);
+				pick.GetComponent<EventDispatcher>().OnMouseUpAsButton();
+			}
+
+			// The level's one trial (the group a, o among e, u) ran, and the level handed on to the
+			// game's level selector.
+			Assert.Equal(QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString(), SceneManager.GetActiveScene().name);
+			Assert.Single(trials);
+			Assert.Equal(LevelResult.Passed, result);
+			// A wrong first answer makes the trial wrong though it was then answered right.
+			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
+			Assert.Equal(0, played.correct);
+			Assert.Equal(1, played.wrong);
+			Assert.Equal(1, PlayerHandler.CurrentPlayer.playedLevels.GetTimesPassed(level.FullName));
+			// No first-try answer, no coin; the summary's stars: one for a pass without a right answer.
+			Assert.Equal(0, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
+			Assert.Equal(1, PlayerHandler.CurrentPlayer.playedLevels.GetLevelStars(level, true, played).stars);
 		}
 
 		[Fact]

@@ -191,9 +191,9 @@ namespace QuateVia.ingame
             }
             else
             {
-                // MainMenu means there is nothing to queue, since StartNextModule already maps an
-                // empty choice to the level selector.
-                if (nextModule != SceneName.MainMenu)
+                // MainMenu and None (a reward with no scene of its own) mean there is nothing to
+                // queue, since StartNextModule already maps an empty choice to the level selector.
+                if (nextModule != SceneName.MainMenu && nextModule != SceneName.None)
                     QueueModule(nextModule);
 
                 StartNextModule();
