@@ -311,7 +311,10 @@ namespace QuateVia.Tests
 			// The stand-in's clicks bypass Input, so the idle pause is put beyond the level's length.
 			GameSettings.generalSettings.autoPauseSeconds = 3600f;
 			PlayerHandler.CurrentPlayer = new Player(PlayerHandler.GetUniqueTempPlayerID());
-			GameLevel level = GameLevels.Instance.GetLevel("Letters:a_o", false);
+			// Three letter trials, each a target among two distractors.
+			var levels = new GameLevels();
+			levels.Load("#Letters:a_o_e\ntemplate: ClassicGame-Grouped\ncontent:\na | e u\no | e u\ne | a o\n", "test levels");
+			GameLevel level = levels.GetLevel("Letters:a_o_e");
 
 			// The level pays coins for answers right on the first try.
 			level.settings.rewardSettings.rewardType = QuateVia.game.Reward.RewardType.Coins;
@@ -328,10 +331,10 @@ namespace QuateVia.Tests
 					game.LevelResultEvent += (levelResult, parameters) => result = levelResult;
 				if (game == null || game.levelEnded || game.trialBehaviour.trialState != BaseTrialBehaviour.TrialState.Active || game.trialBehaviour.trialAnimPlaying)
 					continue;
-				// Each trial is answered wrong first, then right.
+				// The first trial is answered wrong first, then right; the others right at once.
 				List<TrialItem> trial = game.trialBehaviour.activeTrialItems;
 				trials.Add(trial);
-				bool wrongFirst = !answeredWrong.Contains(trial);
+				bool wrongFirst = answeredWrong.Count == 0;
 				BaseTrialObject pick = game.trialItemFactory.activeTrialObjects.FirstOrDefault(o =>
 					o.Item != null && o.Item.canClick && o.gameObject.IsClickable() && o.Item.isTarget != wrongFirst);
 				if (pick == null)
@@ -341,19 +344,18 @@ namespace QuateVia.Tests
 				pick.GetComponent<EventDispatcher>().OnMouseUpAsButton();
 			}
 
-			// The level's one trial (the group a, o among e, u) ran, and the level handed on to the
-			// game's level selector.
+			// The level's three trials ran, and the level handed on to the game's level selector.
 			Assert.Equal(QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString(), SceneManager.GetActiveScene().name);
-			Assert.Single(trials);
+			Assert.Equal(3, trials.Count);
 			Assert.Equal(LevelResult.Passed, result);
-			// A wrong first answer makes the trial wrong though it was then answered right.
+			// A wrong first answer makes its trial wrong though it was then answered right.
 			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
-			Assert.Equal(0, played.correct);
+			Assert.Equal(2, played.correct);
 			Assert.Equal(1, played.wrong);
 			Assert.Equal(1, PlayerHandler.CurrentPlayer.playedLevels.GetTimesPassed(level.FullName));
-			// No first-try answer, no coin; the summary's stars: one for a pass without a right answer.
-			Assert.Equal(0, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
-			Assert.Equal(1, PlayerHandler.CurrentPlayer.playedLevels.GetLevelStars(level, true, played).stars);
+			// A coin for each first-try answer; the summary's stars: two of three for one wrong of three.
+			Assert.Equal(2, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
+			Assert.Equal(2, PlayerHandler.CurrentPlayer.playedLevels.GetLevelStars(level, true, played).stars);
 		}
 
 		[Fact]
