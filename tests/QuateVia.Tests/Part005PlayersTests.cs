@@ -7,10 +7,12 @@ using System.Reflection;
 using QuateVia.avatar;
 using QuateVia.avatar.customization;
 using QuateVia.avatar.items;
+using QuateVia.files;
 using QuateVia.game;
 using QuateVia.levels;
 using QuateVia.pets;
 using QuateVia.Protobuf.Logging;
+using QuateVia.sound;
 using QuateVia.statistics;
 using QuateVia.treasure;
 using QuateVia.player;
@@ -20,6 +22,7 @@ using QuateVia.user;
 using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
@@ -471,6 +474,45 @@ namespace QuateVia.Tests
             Assert.Equal("60%", items["s"].correctPercentageObj.text);
             Assert.Equal("75%", items["a"].correctPercentageObj.text);
             Assert.Equal("100%", items["i"].correctPercentageObj.text);
+        }
+        [Fact]
+        public void SoundMenu_StoresTheVolumesInTheSettings_AndTheEnginesTakeThem()
+        {
+            NewCurrentPlayer();
+            new GameObject("game").AddComponent<ModuleGame>();
+            var mixer = new AudioMixer();
+            SoundVolumeSlider Slider(GameObject menu, string name, string property)
+            {
+                var slider = With<SoundVolumeSlider>(menu, name);
+                slider.slider = With<Slider>(slider.gameObject, "slider");
+                slider.disabledIcon = With<Image>(slider.gameObject, "muted");
+                slider.audioSource = slider.gameObject.AddComponent<AudioSource>();
+                slider.audioSource.outputAudioMixerGroup = mixer.FindMatchingGroups("Master")[0];
+                slider.audioPropertyName = property;
+                return slider;
+            }
+            var menuObject = new GameObject("Sound Menu");
+            var menu = menuObject.AddComponent<SoundMenu>();
+            menu.music = Slider(menuObject, "music", "SongsVolume");
+            menu.effects = Slider(menuObject, "effects", "EffectsVolume");
+
+            Call(menu, "OnShowMenu");
+            Assert.Equal(LocalSettingsManager.Instance.MusicVolume, menu.music.volume, 3);
+            Assert.False(MusicEngine.Instance.enabled); // music waits while the menu is open
+
+            menu.music.volume = 0.25f;
+            menu.effects.volume = 0f;
+            Assert.True(menu.effects.disabledIcon.gameObject.activeSelf);
+            Call(menu, "OnHideMenu");
+
+            Assert.True(MusicEngine.Instance.enabled);
+            Assert.Equal(0.25f, LocalSettingsManager.Instance.MusicVolume, 3);
+            Assert.Equal(0f, LocalSettingsManager.Instance.EffectsVolume, 3);
+            var saved = new STA.Settings.INIFile(DataStorage.Instance.GetCommonFile("settings.ini"));
+            Assert.Equal(0.25, saved.GetValue("VolumeSettings", "musicVolume", 1.0), 3);
+            Assert.Equal(0.0, saved.GetValue("VolumeSettings", "effectsVolume", 1.0), 3);
+            Assert.True(MusicEngine.Instance.audioMixer.audioMixer.GetFloat("musicGain", out float gain));
+            Assert.Equal(BaseSoundEngine.VolumeToGain(0.25f), gain, 3);
         }
     }
 }
