@@ -10,6 +10,7 @@ using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.Protobuf.Player;
 using UnityEngine.SceneManagement;
+using Scene = UnityEngine.SceneManagement.Scene;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.ingame.demo;
@@ -275,77 +276,92 @@ namespace QuateVia.Tests
 			}
 		}
 
-		// The classic game's scene in its plainest form: the level GUI holder with its right layout,
-		// and the game object with its sprite item factory, whose item prefab the scene sets.
-		private static void BuildClassicScene(UnityEngine.SceneManagement.Scene scene)
+		// A trial scene in its plainest form: a main camera, the level GUI holder with its right
+		// layout, and the game object with its sprite item factory, whose item prefab the scene sets.
+		private static Action<Scene> TrialScene<T>(SceneName sceneName) where T : BaseTrialGame => scene =>
 		{
 			new GameObject(scene.name).AddComponent<EkapeliInitializer>();
-			if (scene.name != SceneName.TrialScene_Classic.ToString())
+			if (scene.name != sceneName.ToString())
 				return;
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 			var canvas = new GameObject("Canvas");
 			canvas.AddComponent<Canvas>();
 			canvas.transform.SetParent(new GameObject("Level uGUI Holder").transform, false);
 			new GameObject("rightlayout").transform.SetParent(canvas.transform, false);
-			var level = new GameObject("ClassicGame") { tag = "GameController" };
+			var level = new GameObject(typeof(T).Name) { tag = "GameController" };
 			SpriteItemFactory factory = level.AddComponent<SpriteItemFactory>();
 			typeof(ItemFactory).GetField("itemPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
 				.SetValue(factory, Resources.Load<SpriteTrialObject>("ItemObject"));
-			ClassicGame game = level.AddComponent<ClassicGame>();
+			T game = level.AddComponent<T>();
 			// Serialized in the scene: the level's own sounds and card settings, left empty.
 			game.levelSounds = new LevelSounds();
 			game.levelCards = new BaseTrialGame.LevelCards();
-		}
+		};
 
-		[Fact]
-		public void ClassicGame_RunsItsTrialsToTheSummary_CountingRightAndWrongAnswers()
+		// Boots the game with the scene builder, makes a player and reads the level from its text.
+		private static GameLevel BootWithLevel(Action<Scene> sceneBuilder, string levelText, string levelName)
 		{
 			string root = Path.Combine(Path.GetTempPath(), "quatevia-ingame-level-" + Environment.ProcessId);
 			Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(root, "unity"));
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(root, "config")).FullName);
 			EngineLoop.Reset();
 			GameObjectExtensions.alwaysVisibleToPlayer = true;
-			UnityEngine.SceneManagement.SceneManager.buildScenes.AddRange(Enum.GetNames(typeof(SceneName)));
-			UnityEngine.SceneManagement.SceneManager.sceneBuilder = BuildClassicScene;
+			SceneManager.buildScenes.AddRange(Enum.GetNames(typeof(SceneName)));
+			SceneManager.sceneBuilder = sceneBuilder;
 			EkapeliInitializer.Initialize();
 			// The stand-in's clicks bypass Input, so the idle pause is put beyond the level's length.
 			GameSettings.generalSettings.autoPauseSeconds = 3600f;
 			PlayerHandler.CurrentPlayer = new Player(PlayerHandler.GetUniqueTempPlayerID());
-			// Three letter trials, each a target among two distractors.
 			var levels = new GameLevels();
-			levels.Load("#Letters:a_o_e\ntemplate: ClassicGame-Grouped\ncontent:\na | e u\no | e u\ne | a o\n", "test levels");
-			GameLevel level = levels.GetLevel("Letters:a_o_e");
+			levels.Load(levelText, "test levels");
+			return levels.GetLevel(levelName);
+		}
 
-			// The level pays coins for answers right on the first try.
-			level.settings.rewardSettings.rewardType = QuateVia.game.Reward.RewardType.Coins;
-
+		// Starts the level through GameHandler and steps frames until its scene is left; while a trial
+		// is active and still, answer picks an item to click (null: none this frame). Gives the result.
+		private static LevelResult? PlayLevel<T>(GameLevel level, SceneName sceneName, Func<T, BaseTrialObject> answer) where T : BaseTrialGame
+		{
 			Assert.True(GameHandler.Instance.StartLevel(level));
-			ClassicGame game = null;
-			var answeredWrong = new HashSet<List<TrialItem>>();
-			var trials = new HashSet<List<TrialItem>>();
+			T game = null;
 			LevelResult? result = null;
-			for (int frame = 0; frame < 20000 && (game == null || SceneManager.GetActiveScene().name == SceneName.TrialScene_Classic.ToString()); frame++)
+			for (int frame = 0; frame < 20000 && (game == null || SceneManager.GetActiveScene().name == sceneName.ToString()); frame++)
 			{
 				EngineLoop.Step();
-				if (game == null && (game = UnityEngine.Object.FindObjectOfType<ClassicGame>()) != null)
+				if (game == null && (game = UnityEngine.Object.FindObjectOfType<T>()) != null)
 					game.LevelResultEvent += (levelResult, parameters) => result = levelResult;
 				if (game == null || game.levelEnded || game.trialBehaviour.trialState != BaseTrialBehaviour.TrialState.Active || game.trialBehaviour.trialAnimPlaying)
 					continue;
-				// The first trial is answered wrong first, then right; the others right at once.
-				List<TrialItem> trial = game.trialBehaviour.activeTrialItems;
-				trials.Add(trial);
-				bool wrongFirst = answeredWrong.Count == 0;
-				BaseTrialObject pick = game.trialItemFactory.activeTrialObjects.FirstOrDefault(o =>
-					o.Item != null && o.Item.canClick && o.gameObject.IsClickable() && o.Item.isTarget != wrongFirst);
-				if (pick == null)
-					continue;
-				if (wrongFirst)
-					answeredWrong.Add(trial);
-				pick.GetComponent<EventDispatcher>().OnMouseUpAsButton();
+				answer(game)?.GetComponent<EventDispatcher>().OnMouseUpAsButton();
 			}
-
-			// The level's three trials ran, and the level handed on to the game's level selector.
+			// The level handed on to the game's level selector.
 			Assert.Equal(QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString(), SceneManager.GetActiveScene().name);
+			return result;
+		}
+
+		private static BaseTrialObject Clickable(BaseTrialGame game, Func<TrialItem, bool> which) =>
+			game.trialItemFactory.activeTrialObjects.FirstOrDefault(o => o.Item != null && o.Item.canClick && o.gameObject.IsClickable() && which(o.Item));
+
+		[Fact]
+		public void ClassicGame_RunsItsTrialsToTheSummary_CountingRightAndWrongAnswers()
+		{
+			// Three letter trials, each a target among two distractors.
+			GameLevel level = BootWithLevel(TrialScene<ClassicGame>(SceneName.TrialScene_Classic),
+				"#Letters:a_o_e\ntemplate: ClassicGame-Grouped\ncontent:\na | e u\no | e u\ne | a o\n", "Letters:a_o_e");
+			// The level pays coins for answers right on the first try.
+			level.settings.rewardSettings.rewardType = QuateVia.game.Reward.RewardType.Coins;
+
+			// The first trial is answered wrong first, then right; the others right at once.
+			var trials = new HashSet<List<TrialItem>>();
+			bool answeredWrong = false;
+			LevelResult? result = PlayLevel<ClassicGame>(level, SceneName.TrialScene_Classic, game =>
+			{
+				trials.Add(game.trialBehaviour.activeTrialItems);
+				bool wrongFirst = !answeredWrong;
+				BaseTrialObject pick = Clickable(game, item => item.isTarget != wrongFirst);
+				answeredWrong |= pick != null;
+				return pick;
+			});
+
 			Assert.Equal(3, trials.Count);
 			Assert.Equal(LevelResult.Passed, result);
 			// A wrong first answer makes its trial wrong though it was then answered right.
@@ -356,6 +372,43 @@ namespace QuateVia.Tests
 			// A coin for each first-try answer; the summary's stars: two of three for one wrong of three.
 			Assert.Equal(2, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
 			Assert.Equal(2, PlayerHandler.CurrentPlayer.playedLevels.GetLevelStars(level, true, played).stars);
+		}
+
+		[Fact]
+		public void WordJoining_ARightPairIsJoined_AWrongSecondWordMakesTheTrialWrong()
+		{
+			// Two trials, each of the two word pairs.
+			GameLevel level = BootWithLevel(TrialScene<global::WordJoining>(SceneName.TrialSceneWordJoining),
+				"#Synonyms:1\ntemplate: EkapeliSynonyms\ncontent:\niso, suuri\npieni, vähäinen\n", "Synonyms:1");
+			var pairs = new Dictionary<string, string> { ["iso"] = "suuri", ["suuri"] = "iso", ["pieni"] = "vähäinen", ["vähäinen"] = "pieni" };
+
+			// In the first trial "iso" is first joined with "pieni" (wrong), then each word with its pair.
+			var joinedWords = new List<string>();
+			string first = null;
+			bool triedWrong = false;
+			LevelResult? result = PlayLevel<global::WordJoining>(level, SceneName.TrialSceneWordJoining, game =>
+			{
+				if (first == null)
+				{
+					BaseTrialObject pick = Clickable(game, item => triedWrong || item.PlainText == "iso");
+					first = pick?.Item.PlainText;
+					return pick;
+				}
+				string want = !triedWrong ? "pieni" : pairs[first];
+				triedWrong = true;
+				BaseTrialObject second = Clickable(game, item => item.PlainText == want);
+				if (want == pairs[first])
+					joinedWords.Add(first + "-" + want);
+				first = null;
+				return second;
+			});
+
+			Assert.Equal(LevelResult.Passed, result);
+			// Joined words fade out of play: every pair is joined once a trial, and both trials ran.
+			Assert.Equal(4, joinedWords.Count);
+			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
+			Assert.Equal(1, played.correct);
+			Assert.Equal(1, played.wrong);
 		}
 
 		[Fact]
