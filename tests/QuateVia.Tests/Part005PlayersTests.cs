@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using QuateVia.avatar;
+using QuateVia.connection;
 using QuateVia.avatar.customization;
 using QuateVia.avatar.items;
 using QuateVia.files;
@@ -513,6 +514,102 @@ namespace QuateVia.Tests
             Assert.Equal(0.0, saved.GetValue("VolumeSettings", "effectsVolume", 1.0), 3);
             Assert.True(MusicEngine.Instance.audioMixer.audioMixer.GetFloat("musicGain", out float gain));
             Assert.Equal(BaseSoundEngine.VolumeToGain(0.25f), gain, 3);
+        }
+        [Fact]
+        public void PlayerGroups_AreCreatedRenamedAndRemoved_OnTheServer()
+        {
+            using var server = new StandIn.Server.StandInServer(FreePort());
+            server.Start();
+            EngineLoop.Reset();
+            string ini = Path.Combine(Application.dataPath, "dev_settings.ini");
+            Directory.CreateDirectory(Application.dataPath);
+            File.WriteAllText(ini, "[DevSettings]\nlocalServerPort=" + server.Port + "\n");
+            try
+            {
+                GameSettings.LoadSettings(GameID.Ekapeli_NEWADVENT);
+                GraphoServerConnection.InitServers(GameID.Ekapeli_NEWADVENT);
+            }
+            finally
+            {
+                File.Delete(ini);
+            }
+            Loom.Initialize();
+            try
+            {
+                string email = "groups-" + Guid.NewGuid().ToString("N") + "@test.invalid";
+                AuthServer.RegisterUserResult? registered = null;
+                AuthServer.Instance.RegisterUser(email, "secret-1", r => registered = r);
+                StepUntil(() => registered != null);
+                GraphoStatusCode? login = null;
+                AuthServer.Instance.LoginWithPassword(email, "secret-1", "test device", false, (r, st) => login = r);
+                StepUntil(() => login != null);
+                Assert.Equal(GraphoStatusCode.Success, login);
+
+                new GameObject("progress").AddComponent<CanvasGroup>().gameObject.AddComponent<ProgressDialogUI>();
+                var dialogObject = new GameObject("NewPlayerGroupDialog");
+                dialogObject.SetActive(false);
+                var dialog = dialogObject.AddComponent<CreatePlayerGroup>();
+                var field = With<TMP_InputField>(dialogObject, "name");
+                SetField(dialog, "nameField", field);
+                SetField(dialog, "inputFieldValidator", field.gameObject.AddComponent<TMPInputFieldValidator>());
+                SetField(dialog, "submitButton", With<Button>(dialogObject, "create"));
+                SetField(dialog, "renameButton", With<Button>(dialogObject, "rename"));
+                SetField(dialog, "titleText", new GameObject("title"));
+                dialogObject.SetActive(true);
+                System.Collections.Generic.List<string> Groups() =>
+                    UserHandler.Instance.CurrentUser.GetAllPlayerGroups().Select(g => g.groupName).ToList();
+
+                int updates = 0;
+                dialog.dialogPurpose = CreatePlayerGroup.DialogPurpose.CreateNewGroup;
+                dialog.OnGroupUpdated = () => updates++;
+                field.text = "Bears";
+                dialog.CreateGroup();
+                StepUntil(() => updates == 1);
+                Assert.Contains("Bears", Groups());
+
+                PlayerGroup bears = UserHandler.Instance.CurrentUser.GetAllPlayerGroups().First(g => g.groupName == "Bears");
+                dialog.dialogPurpose = CreatePlayerGroup.DialogPurpose.RenameGroup;
+                dialog.GroupToRename = bears;
+                dialog.OnGroupUpdated = () => updates++;
+                field.text = "Wolves";
+                dialog.RenameGroup();
+                StepUntil(() => updates == 2);
+                Assert.Contains("Wolves", Groups());
+                Assert.DoesNotContain("Bears", Groups());
+
+                GraphoStatusCode? removed = null;
+                GameServer.Instance.RemovePlayerGroup(bears, (r, g) => removed = r);
+                StepUntil(() => removed != null);
+                Assert.Equal(GraphoStatusCode.Succeeded, removed);
+                Assert.DoesNotContain("Wolves", Groups());
+            }
+            finally
+            {
+                AuthServer.Instance.ShutDownAndWaitToFinish();
+                GameServer.Instance.ShutDownAndWaitToFinish();
+                if (LogServer.hasInstance)
+                    LogServer.Instance.ShutDownAndWaitToFinish();
+            }
+        }
+
+        static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        static void StepUntil(Func<bool> done)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(20);
+            while (!done())
+            {
+                Assert.True(DateTime.UtcNow < end, "no answer in time");
+                EngineLoop.Step();
+                System.Threading.Thread.Sleep(5);
+            }
         }
     }
 }
