@@ -319,7 +319,7 @@ namespace QuateVia.Tests
 
 		// Starts the level through GameHandler and steps frames until its scene is left; while a trial
 		// is active and still, answer picks an item to click (null: none this frame). Gives the result.
-		private static LevelResult? PlayLevel<T>(GameLevel level, SceneName sceneName, Func<T, BaseTrialObject> answer) where T : BaseTrialGame
+		private static LevelResult? PlayLevel<T>(GameLevel level, SceneName sceneName, Func<T, BaseTrialObject> answer, Action everyFrame = null) where T : BaseTrialGame
 		{
 			Assert.True(GameHandler.Instance.StartLevel(level));
 			T game = null;
@@ -327,6 +327,7 @@ namespace QuateVia.Tests
 			for (int frame = 0; frame < 20000 && (game == null || SceneManager.GetActiveScene().name == sceneName.ToString()); frame++)
 			{
 				EngineLoop.Step();
+				everyFrame?.Invoke();
 				if (game == null && (game = UnityEngine.Object.FindObjectOfType<T>()) != null)
 					game.LevelResultEvent += (levelResult, parameters) => result = levelResult;
 				if (game == null || game.levelEnded || game.trialBehaviour.trialState != BaseTrialBehaviour.TrialState.Active || game.trialBehaviour.trialAnimPlaying)
@@ -347,8 +348,15 @@ namespace QuateVia.Tests
 			// Three letter trials, each a target among two distractors.
 			GameLevel level = BootWithLevel(TrialScene<ClassicGame>(SceneName.TrialScene_Classic),
 				"#Letters:a_o_e\ntemplate: ClassicGame-Grouped\ncontent:\na | e u\no | e u\ne | a o\n", "Letters:a_o_e");
-			// The level pays coins for answers right on the first try.
+			// The level pays coins for answers right on the first try, and the game ends levels with
+			// the summary with stars (set as the game's settings would).
 			level.settings.rewardSettings.rewardType = QuateVia.game.Reward.RewardType.Coins;
+			var levelSummary = typeof(QuateVia.game.Reward.RewardSettings).GetProperty("levelSummary");
+			object summaryBefore = levelSummary.GetValue(GameSettings.rewardSettings);
+			levelSummary.SetValue(GameSettings.rewardSettings, QuateVia.game.Reward.LevelSummaryType.Stars);
+			bool summaryShown = false;
+			string percentage = null, coins = null;
+			float chimePitch = 0f;
 
 			// The first trial is answered wrong first, then right; the others right at once.
 			var trials = new HashSet<List<TrialItem>>();
@@ -360,7 +368,18 @@ namespace QuateVia.Tests
 				BaseTrialObject pick = Clickable(game, item => item.isTarget != wrongFirst);
 				answeredWrong |= pick != null;
 				return pick;
+			}, () =>
+			{
+				// What the summary shows, read each frame until it closes.
+				var summary = UnityEngine.Object.FindObjectOfType<QuateVia.ingame.levelsummary.LevelSummary>();
+				if (summary == null)
+					return;
+				summaryShown = true;
+				percentage = summary.transform.Find("Percentage").GetComponent<TMP_Text>().text;
+				coins = summary.transform.Find("CoinsHolder/Count").GetComponent<TMP_Text>().text;
+				chimePitch = summary.transform.Find("StarsHolder").GetComponent<AudioSource>().pitch;
 			});
+			levelSummary.SetValue(GameSettings.rewardSettings, summaryBefore);
 
 			Assert.Equal(3, trials.Count);
 			Assert.Equal(LevelResult.Passed, result);
@@ -372,6 +391,12 @@ namespace QuateVia.Tests
 			// A coin for each first-try answer; the summary's stars: two of three for one wrong of three.
 			Assert.Equal(2, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
 			Assert.Equal(2, PlayerHandler.CurrentPlayer.playedLevels.GetLevelStars(level, true, played).stars);
+			// The summary showed them: 2 of 3 right, the coins counted up to 2, two stars chimed
+			// (the second at pitch 1.1).
+			Assert.True(summaryShown);
+			Assert.Equal("67%", percentage);
+			Assert.Equal("2", coins);
+			Assert.Equal(1.1f, chimePitch, 3);
 		}
 
 		[Fact]

@@ -87,7 +87,7 @@ namespace UnityEngine
         // A prefab file in its plainest form: each line "[child/path/]ComponentType [field=value ...]" adds that
         // component (full or simple type name) to the root or to the named child, made as needed, and sets serialized
         // fields: a number, true/false, an enum name or text, or for an object field the "[child/path/]Type" of a
-        // component in the prefab (a path alone names a child object), or "@path" for an asset in Resources. '#' starts a comment. An empty file (or a Unity
+        // component in the prefab (a path alone names a child object; an array field takes such names comma-separated), or "@path" for an asset in Resources. '#' starts a comment. An empty file (or a Unity
         // YAML one, which can't be read here) gives a blank object.
         static GameObject Prefab(string file, string name)
         {
@@ -106,10 +106,10 @@ namespace UnityEngine
                 Type type = ComponentType(typeName);
                 if (type == null) { Debug.LogWarning("Prefab " + file + ": no component type " + typeName); continue; }
                 Component c = t.GetComponent(type) ?? t.gameObject.AddComponent(type);
-                // As in a saved prefab, the component's serialized events exist even when empty.
+                // As in a saved prefab, the component's serialized events, gradients and curves exist even when empty.
                 for (Type ct = type; ct != null && ct != typeof(Component); ct = ct.BaseType)
                     foreach (var f in ct.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(c) == null)
+                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Gradient) || f.FieldType == typeof(AnimationCurve)) && !f.FieldType.IsAbstract && f.GetValue(c) == null)
                             f.SetValue(c, Activator.CreateInstance(f.FieldType));
                 for (int i = 1; i < words.Length; i++)
                 {
@@ -152,17 +152,23 @@ namespace UnityEngine
                 v = ft == typeof(Audio.AudioMixerGroup) ? Load<Audio.AudioMixer>(value.Substring(1))?.FindMatchingGroups("")[0] : Load(value.Substring(1), ft);
                 if (v == null) return false;
             }
+            else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType()))
+            {
+                // A comma-separated list of the prefab's own objects.
+                string[] parts = value.Split(',');
+                Array list = Array.CreateInstance(ft.GetElementType(), parts.Length);
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    Object o = PrefabObject(root, ft.GetElementType(), parts[i]);
+                    if (o == null) return false;
+                    list.SetValue(o, i);
+                }
+                v = list;
+            }
             else if (typeof(Object).IsAssignableFrom(ft))
             {
-                int slash = value.LastIndexOf('/');
-                Transform at = Child(root, slash < 0 ? "" : value.Substring(0, slash), false);
-                Type ct = at == null ? null : ComponentType(value.Substring(slash + 1));
-                if (at == null || ct == null) at = Child(root, value, false);
-                if (at == null) return false;
-                if (ct != null) v = at.GetComponent(ct);
-                else if (ft == typeof(GameObject)) v = at.gameObject;
-                else v = at.GetComponent(ft);
-                if (v == null || !ft.IsInstanceOfType(v)) return false;
+                v = PrefabObject(root, ft, value);
+                if (v == null) return false;
             }
             else if (ft.IsEnum) { if (!Enum.TryParse(ft, value, out v)) return false; }
             else if (ft == typeof(string)) v = value;
@@ -173,6 +179,21 @@ namespace UnityEngine
             }
             f.SetValue(target, v);
             return true;
+        }
+
+        // "[child/path/]Type" names a component in the prefab; a path alone names a child object (or its component of type ft).
+        static Object PrefabObject(Transform root, Type ft, string value)
+        {
+            int slash = value.LastIndexOf('/');
+            Transform at = Child(root, slash < 0 ? "" : value.Substring(0, slash), false);
+            Type ct = at == null ? null : ComponentType(value.Substring(slash + 1));
+            if (at == null || ct == null) at = Child(root, value, false);
+            if (at == null) return null;
+            Object v;
+            if (ct != null) v = at.GetComponent(ct);
+            else if (ft == typeof(GameObject)) v = at.gameObject;
+            else v = at.GetComponent(ft);
+            return v != null && ft.IsInstanceOfType(v) ? v : null;
         }
 
         static Type ComponentType(string typeName)
