@@ -437,6 +437,30 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
+		public void LetterSoundTest_LaysTheItemsOutInTheTemplatesGrid()
+		{
+			// One trial: the letter a among three others; the template asks for one row of four, at half size.
+			GameLevel level = BootWithLevel(TrialScene<LetterSoundTest>(SceneName.TrialScene_Basic),
+				"#Recognition:1\ntemplate: RecognitionTest_Monilukutaito\ncontent:\na | e u o\n", "Recognition:1");
+
+			var rows = new List<float>();
+			SpriteItemFactory factory = null;
+			LevelResult? result = PlayLevel<LetterSoundTest>(level, SceneName.TrialScene_Basic, game =>
+			{
+				factory = (SpriteItemFactory)game.trialItemFactory;
+				rows.AddRange(game.trialItemFactory.activeTrialObjects.Select(o => o.Item.logicalPosition.y));
+				return Clickable(game, item => item.isTarget);
+			});
+
+			Assert.Equal(LevelResult.Passed, result);
+			Assert.Equal(4, factory.overridingColumnCount);
+			Assert.Equal(1, factory.overridingRowCount);
+			Assert.Equal(0.5f, factory.overridingItemSize);
+			Assert.Equal(4, rows.Count);
+			Assert.Single(rows.Distinct());
+		}
+
+		[Fact]
 		public void ReadingTime_FollowsTheShippedSpeedCurve()
 		{
 			var adjuster = new ReadingSpeedAjuster { FixedValue = 0.5f };
