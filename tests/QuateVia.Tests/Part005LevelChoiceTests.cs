@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using QuateVia.Analysis;
 using QuateVia.adventuremap.conversation;
 using QuateVia.adventuremap.serialization;
@@ -10,6 +11,7 @@ using QuateVia.game;
 using QuateVia.levelchooser;
 using QuateVia.levels;
 using QuateVia.levelselector;
+using QuateVia.levelselector.map;
 using QuateVia.player;
 using UnityEngine;
 using Xunit;
@@ -247,6 +249,81 @@ namespace QuateVia.Tests
 			button.SetStream(stream, true, null, out passed);
 			Assert.False(passed);
 			Assert.True(button.lockImage.activeSelf);
+		}
+
+		// A factory that makes the given pawn for its id.
+		private static MapCustomPawnFactory Factory(string id, MapPawn prefab)
+		{
+			var factory = Part<MapCustomPawnFactory>(id + " factory");
+			factory.customPawns = new List<MapCustomPawnFactory.CustomPawn> { new MapCustomPawnFactory.CustomPawn { id = id, prefab = prefab } };
+			return factory;
+		}
+
+		private static MapPawnContainer Container(string name, params MapPawnFactory[] factories)
+		{
+			var container = Part<MapPawnContainer>(name);
+			container.factories = factories;
+			return container;
+		}
+
+		private static T Pawn<T>(string name) where T : MapPawn
+		{
+			var pawn = Part<T>(name);
+			pawn.gameObject.AddComponent<SpriteRenderer>();
+			pawn.gameObject.AddComponent<MapPawnBounds>();
+			return pawn;
+		}
+
+		[Fact]
+		public void MapLevelCreator_LaysTheNextPlayLevelsOutInBatchesOfTenColumns_AShopOnceALevelIsPassed()
+		{
+			List<GameLevel> all = Setup(9108);
+			if (QuateVia.ResourceList.Instance == null)
+				QuateVia.ResourceList.ForceInit();
+			MapLevelCreator.ResetShopQueue();
+			// The screen's Awake needs its coin counter, so the live screen is a copy of one given it.
+			var screen = Part<MapScreen>("map screen");
+			screen.coinCounter = Part<CoinCounterNew>("coins");
+			screen = UnityEngine.Object.Instantiate(screen);
+			Assert.Same(screen, MapScreen.Instance);
+
+			var levelFactory = Part<MapLevelPawnFactory>("level factory");
+			levelFactory.pawnPrefab = Pawn<MapLevelPawn>("level pawn");
+			MapCustomPawnFactory shops = Factory("Shop Pawn - Hats", Pawn<MapShopPawn>("shop"));
+			var batch = Part<MapLevelBatch>("batch");
+			batch.levelPawnContainerPrefab = Container("levels", levelFactory, shops);
+			batch.decoratorPawnContainerPrefab = Container("decorators", Factory("Stone", Pawn<MapSpritePawn>("Stone")));
+			batch.miscPawnContainerPrefab = Container("misc");
+			batch.pathCreatorPrefab = Part<PathCreator>("paths");
+			var creator = Part<MapLevelCreator>("creator");
+			creator.grid = Part<MapScreenGrid>("grid");
+			creator.grid.rows = 7;
+			creator.mapLevelBatchPrefab = batch;
+			creator.shopPawnFactory = shops;
+			creator.positionRandomizer = Part<MapPositionRandomizer>("randomizer");
+			creator.positionRandomizer.levelCreator = creator;
+			Selector selector = Part<Selector>("selector");
+
+			MapLevelBatch first = creator.AddNewLevel(selector.Next(3));
+			PlayerHandler.CurrentPlayer.playedLevels.AddTimes(all[0].FullName, 1, 1);
+			MapLevelBatch second = creator.AddNewLevel(selector.Next(3));
+
+			List<MapLevelProgress> saved = creator.GetProgress();
+			Assert.Equal(new[] { 0, 1 }, saved.ConvertAll(p => p.index));
+			Assert.Equal((2, 11), (first.firstColumn, first.lastColumn));
+			Assert.Equal((12, 21), (second.firstColumn, second.lastColumn));
+			Assert.Equal(new[] { all[0].FullName }, Sorted(saved[0].levelPawns));
+			Assert.Equal(new[] { all[1].FullName, "Shop Pawn - Hats" }.OrderBy(n => n), Sorted(saved[1].levelPawns));
+			// Levels keep to the middle of their batch, each on a cell of its own; decorators fill the rest.
+			Assert.All(saved[1].levelPawns, p => Assert.InRange(p.column, 15, 18));
+			Assert.Equal(3, saved[0].levelPawns.Concat(saved[1].levelPawns).Select(p => (p.row, p.column)).Distinct().Count());
+			Assert.InRange(second.decorators.Count, 8, 12);
+			Assert.All(second.decorators.Pawns, p => Assert.InRange(p.Positioner.GetPosition().Column, 12, 21));
+		}
+
+		private static string[] Sorted(MapLevelProgress.Pawn[] pawns)
+		{
+			return pawns.Select(p => p.id).OrderBy(id => id).ToArray();
 		}
 
 		[Fact]
