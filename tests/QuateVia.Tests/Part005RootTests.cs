@@ -13,6 +13,7 @@ using QuateVia.Protobuf.Logging;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.player;
+using QuateVia.player.alerts;
 using QuateVia.user;
 using TMPro;
 using UnityEngine;
@@ -29,6 +30,9 @@ namespace QuateVia.Tests
 		{
 			if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
 				Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
+			// The game keeps its players under the user's config folder: one of the test run's own.
+			if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "quatevia-tests-config-" + Environment.ProcessId));
 			// The game's own Resources folder (version files, level contents) beside any the run already has.
 			string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourcePath()), "..", "..", "005_QuateVia", "Resources"));
 			string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
@@ -371,6 +375,205 @@ namespace QuateVia.Tests
 			var mixed = ShopInventory.ApplyCardFilters(cards, (CardCategory)~0, (CardFeature)~0);
 			mixed.Sort(ShopInventory.CARD_COMPARER);
 			Assert.Equal(new[] { 7, 2, 1, 4, 6 }, mixed.Select(c => c.prefabID));
+		}
+		private static T Child<T>(GameObject parent, string name) where T : Component
+		{
+			var o = new GameObject(name);
+			o.transform.SetParent(parent.transform, false);
+			return o.AddComponent<T>();
+		}
+
+		private static void SetField(object target, string field, object value) =>
+			target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+
+		[Fact]
+		public void LearnedLettersScreen_MarksKnownLettersAndWarnsOfLettersAnsweredWrongInTheMiniLogs()
+		{
+			EngineLoop.Reset();
+			EkapeliInitializer.Initialize(); // the letters' sounds are looked up in the game's resource list
+			GameSettings.LoadSettings(GameID.Ekapeli_alku);
+			var player = new Player(9502);
+			PlayerHandler.CurrentPlayer = player;
+			player.progress.SetSetting(ProgressID.letterCase, ItemCase.UPPERCASE);
+			List<ProtoMiniLog> logs = player.MiniLogs.miniLogs;
+			logs.Clear();
+			var aTrials = new List<(string, bool, float)>();
+			for (int i = 0; i < 10; i++) aTrials.Add(("A", i % 2 == 0, 1f)); // half of the A's wrong
+			logs.Add(MiniLog("Letters1", aTrials.ToArray()));
+			logs.Add(MiniLog("Letters2", ("E", true, 1f), ("E", true, 1f), ("E", true, 1f), ("E", true, 1f), ("E", false, 1f),
+				("S", true, 1f), ("S", true, 1f), ("s", false, 1f), ("s", false, 1f), ("talo", false, 1f)));
+			foreach (var t in logs[0].trials) if (!t.answerWasCorrect) t.answer = "O";
+			logs[1].trials[4].answer = "I";
+			// K is known; A only in lowercase, which doesn't count on the uppercase screen.
+			PlayerKnowledge.IncreaseItemKnowledge("K", LearnedLettersScreen.LETTER_KNOWN_THRESHOLD + 0.5f);
+			PlayerKnowledge.IncreaseItemKnowledge("a", LearnedLettersScreen.LETTER_KNOWN_THRESHOLD + 0.5f);
+
+			// The letter prefab: its button, label, highlight, warning sign and potion.
+			var prefab = new GameObject("letter");
+			prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(100, 100);
+			prefab.AddComponent<Button>();
+			Child<TextMeshProUGUI>(prefab, "label");
+			var letterPrefab = prefab.AddComponent<LearnedLetter>();
+			letterPrefab.background = prefab.AddComponent<Image>();
+			letterPrefab.knownHighlight = Child<Image>(prefab, "known");
+			letterPrefab.warningSign = Child<Transform>(prefab, "warning").gameObject;
+			letterPrefab.potion = Child<Transform>(prefab, "potion").gameObject;
+
+			var screenObject = new GameObject("screen");
+			screenObject.SetActive(false);
+			var screen = screenObject.AddComponent<LearnedLettersScreen>();
+			screen.letterPrefab = prefab;
+			screen.LettersList = Rect("letters", null, 600, 400).gameObject;
+			screen.backgroundButton = new GameObject("background").AddComponent<Button>().gameObject;
+			screenObject.SetActive(true);
+			EngineLoop.Step();
+
+			var shown = new Dictionary<string, LearnedLetter>();
+			foreach (Transform child in screen.LettersList.transform) { var l = child.GetComponent<LearnedLetter>(); shown[l.item.RichText] = l; }
+			Assert.Equal(GameSettings.generalSettings.letterScreenLetters.Length, shown.Count);
+			// A: 5 of 10 wrong, the worst letter, with full confidence; E: 1 of 5 wrong; S: the lowercase s's
+			// don't count in uppercase, so no warning; a letter without trials has none either.
+			Assert.True(shown["A"].warningSign.activeSelf);
+			Assert.Equal((1f + 0.3f) * 0.8f, shown["A"].warningSign.transform.localScale.x, 3);
+			Assert.True(shown["E"].warningSign.activeSelf);
+			Assert.Equal((0.5f * 0.4f + 0.3f) * 0.8f, shown["E"].warningSign.transform.localScale.x, 3);
+			Assert.False(shown["S"].warningSign.activeSelf);
+			Assert.False(shown["D"].warningSign.activeSelf);
+			Assert.Equal(new[] { "K" }, shown.Where(l => l.Value.knownHighlight.gameObject.activeSelf).Select(l => l.Key));
+
+			// Clicking A tints the letter it was mistaken for (O) full red, and leaves the others grey.
+			screen.LetterClicked(shown["A"]);
+			Assert.True(LearnedLetter.warningColor == shown["O"].targetColor);
+			Assert.True(LearnedLetter.normalColor == shown["I"].targetColor);
+			screen.BackgroundClicked();
+			Assert.True(LearnedLetter.highlightedColorStatic == shown["O"].targetColor);
+		}
+		// A learner of the alku edition with 750 word trials, `correct` of the latest 50 read right, run through
+		// the edition's own data processors and saved with its overview.
+		private static Player Learner(long id, string name, int correct)
+		{
+			var player = new Player(id) { playerName = name };
+			var log = new ProtoMiniLog { levelName = "Words1" };
+			for (int i = 0; i < 750; i++)
+			{
+				bool right = i < 700 || i - 700 < correct;
+				log.trials.Add(new ProtoMiniLogTrial { target = "talo", answer = right ? "talo" : "xyz", answerWasCorrect = right, trialSelectableTime = 2f });
+			}
+			player.MiniLogs.miniLogs.Clear();
+			player.MiniLogs.miniLogs.Add(log);
+			GameSettings.PlayerDataProcessor.ProcessPlayerData(player);
+			player.progressOverview.SaveToDisk(player.playerID);
+			PlayerHandler.SavePlayerToDisk(player);
+			return player;
+		}
+
+		private static PlayerManagerSort Sorter(PlayerManager manager, PlayerManagerSort.SortField field, int direction)
+		{
+			var sorter = new GameObject(field + " sort").AddComponent<PlayerManagerSort>();
+			sorter.sortField = field;
+			sorter.defaultSortDirection = direction;
+			sorter.manager = manager;
+			sorter.up = Child<Image>(sorter.gameObject, "up");
+			sorter.down = Child<Image>(sorter.gameObject, "down");
+			sorter.buttonText = Child<TextMeshProUGUI>(sorter.gameObject, "label");
+			return sorter;
+		}
+
+		[Fact]
+		public void PlayerManager_ShowsEachPlayersAlertAndSortsByAlertLevel()
+		{
+			EngineLoop.Reset();
+			EkapeliInitializer.Initialize();
+			GameSettings.LoadSettings(GameID.Ekapeli_alku); // the edition with a stats provider of its own
+			long id = 7200000 + Environment.ProcessId % 100000 * 3;
+			Player high = Learner(id, "Cecilia", 20), medium = Learner(id + 1, "Aada", 30), none = Learner(id + 2, "Bertta", 50);
+			PlayerGroup group = UserHandler.Instance.CurrentUser.CurrentGroup;
+			foreach (Player p in new[] { high, medium, none }) group.AddPlayer(p);
+			try
+			{
+
+				// The card prefab: its texts, selection toggle, progress bar, stats button and alert icon.
+				var card = new GameObject("card");
+				card.AddComponent<Button>();
+				var element = card.AddComponent<PlayerManagerElement>();
+				element.icon = Child<RawImage>(card, "icon");
+				element.nameText = Child<TextMeshProUGUI>(card, "name");
+				element.idText = Child<TextMeshProUGUI>(card, "id");
+				element.levelPlayTime = Child<TextMeshProUGUI>(card, "time");
+				element.lastPlayedTime = Child<TextMeshProUGUI>(card, "last");
+				element.contentLanguageText = Child<TextMeshProUGUI>(card, "language");
+				element.selectionToggle = Child<Toggle>(card, "toggle");
+				SetField(element, "progressBar", Child<Slider>(card, "progress"));
+				SetField(element, "statsButton", Child<Button>(card, "stats"));
+				SetField(element, "alertIcon", Child<Image>(card, "alert"));
+				var icons = new AlertIconsCollection();
+				icons.mediumAlert.color = Color.yellow;
+				icons.highAlert.color = Color.red;
+				SetField(element, "alertIcons", icons);
+
+				var managerObject = new GameObject("PlayerManager");
+				managerObject.SetActive(false);
+				var manager = managerObject.AddComponent<PlayerManager>();
+				GameObject plain(string name) => new GameObject(name);
+				GameObject button(string name) => new GameObject(name).AddComponent<Button>().gameObject;
+				manager.playerCardPrefab = card;
+				manager.PlayersList = Rect("list", null, 800, 600);
+				manager.sortingPanel = plain("sorting");
+				manager.actionPanel = plain("actions");
+				manager.archiveViewActionPanel = plain("archive actions");
+				manager.groupActionPanel = plain("group actions");
+				manager.archiveViewActionButtons = plain("archive buttons").transform;
+				manager.sortingButton = plain("sort");
+				manager.selectAllButton = plain("select all");
+				manager.archiveButton = button("archive");
+				manager.unarchiveButton = button("unarchive");
+				manager.groupSelectorButton = button("groups");
+				manager.playersTabHighlight = plain("players tab");
+				manager.groupsTabHighlight = plain("groups tab");
+				manager.archiveTabHighlight = plain("archive tab");
+				manager.playersTabObjects = manager.groupsTabObjects = manager.archiveTabObjects = new GameObject[0];
+				manager.mainCamera = plain("camera").AddComponent<Camera>();
+				manager.scrollRect = plain("scroll").AddComponent<ScrollRect>();
+				GameObject alertSortButton = plain("alert sort button");
+				SetField(manager, "alertLevelSortButton", alertSortButton);
+				SetField(manager, "correctPercentageSortButton", plain("percentage sort button"));
+				SetField(manager, "progressIndicator", plain("progress"));
+				var info = plain("info card");
+				Child<TextMeshProUGUI>(info, "text");
+				SetField(manager, "infoCardPrefab", info);
+				manager.firstSort = Sorter(manager, PlayerManagerSort.SortField.PlayerName, 1);
+				PlayerManagerSort alertSort = Sorter(manager, PlayerManagerSort.SortField.AlertLevel, -1);
+				managerObject.SetActive(true);
+				EngineLoop.Step();
+
+				// The provider supports alerts, so their sort button shows; each card shows its player's alert.
+				Assert.True(alertSortButton.activeSelf);
+				var cards = new Dictionary<long, PlayerManagerElement>();
+				foreach (Transform child in manager.PlayersList) { var e = child.GetComponent<PlayerManagerElement>(); if (e != null) cards[e.playerID] = e; }
+				PlayerManagerElement highCard = cards[high.playerID], mediumCard = cards[medium.playerID], noneCard = cards[none.playerID];
+				Assert.Equal(PlayerAlertLevel.HighAlert, highCard.AlertLevel);
+				Assert.Equal(PlayerAlertLevel.MediumAlert, mediumCard.AlertLevel);
+				Assert.Equal(PlayerAlertLevel.NoAlert, noneCard.AlertLevel);
+				Image alertIcon(PlayerManagerElement e) => e.transform.Find("alert").GetComponent<Image>();
+				Assert.True(alertIcon(highCard).gameObject.activeSelf);
+				Assert.Equal(Color.red, alertIcon(highCard).color);
+				Assert.Equal(Color.yellow, alertIcon(mediumCard).color);
+				Assert.False(alertIcon(noneCard).gameObject.activeSelf);
+				Assert.Equal("Cecilia", highCard.nameText.text);
+
+				int at(PlayerManagerElement e) => e.transform.GetSiblingIndex();
+				// First by name, then by alert level, highest first, and the other way round on a second click.
+				Assert.True(at(mediumCard) < at(noneCard) && at(noneCard) < at(highCard));
+				alertSort.Clicked();
+				Assert.True(at(highCard) < at(mediumCard) && at(mediumCard) < at(noneCard));
+				alertSort.Clicked();
+				Assert.True(at(noneCard) < at(mediumCard) && at(mediumCard) < at(highCard));
+			}
+			finally
+			{
+				// The group is the run's shared default group: other tests count its players.
+				foreach (Player p in new[] { high, medium, none }) group.RemovePlayer(p.playerID);
+			}
 		}
 	}
 
