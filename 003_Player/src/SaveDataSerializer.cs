@@ -16,7 +16,13 @@ using QuateVia.Protobuf.GameObject;
 using QuateVia.Protobuf.Analysis;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.User;
+using System.Collections;
+using System.ComponentModel;
+using System;
+using ProtoBuf.Meta;
+using Player=QuateVia.Protobuf.Player;
 
+#pragma warning disable CS1591, CS0612, CS3021, IDE1006
 public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 {
 	/// <summary>
@@ -1235,4 +1241,2391 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 			}
 		return new KeyValuePair<string, ProtoModuleTime>(key, value);
 	}
+
+	/*
+	* Converts the game's save objects to and from the protobuf wire format by giving each saved type
+	* a paired Write overload and Read overload on a protobuf-net TypeModel. Write emits numbered
+	* fields in a fixed order, and nested records go into length-delimited sub-items that
+	* ProtoWriter.StartSubItem opens and EndSubItem closes. Write on a progress record calls the
+	* per-entry overload for field 4 and the overload for playedLevels' type for field 5, and Read
+	* mirrors that recursion between ProtoReader.StartSubItem and EndSubItem. Every Read loops over
+	* field headers until the current message or sub-item ends. It creates the target object the first
+	* time it is needed and otherwise updates the instance passed in, so a caller can merge new data
+	* into an existing object.
+	*/
+        /// <summary>
+        /// Writes one progress record. Fields 1 to 3 are always written, even when zero, so a
+        /// reader always receives them. Field 6 is written only when non-zero, and each list
+        /// element gets its own field-4 header.
+        /// </summary>
+        private static void Write(global::QuateVia.Protobuf.Player.ProtoPlayerProgress obj, global::ProtoBuf.ProtoWriter writer)
+        {
+            var typedObj = (global::QuateVia.Protobuf.Player.ProtoPlayerProgress)obj;
+            // Only the exact type may be written, because no fields of a derived type would be
+            // emitted; any subclass throws here before a byte is written.
+            if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgress)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgress), obj.GetType());
+            // Each field starts with a header equal to field number times 8 plus the wire type.
+            // For example, playerID 300 is written as 0x08 followed by the varint bytes 0xAC 0x02.
+            ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
+        	var bytesData = typedObj.playerID;
+        	ProtoWriter.WriteInt64(bytesData, writer);
+            ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
+        	var bytesData0 = typedObj.coinCount;
+        	ProtoWriter.WriteInt32(bytesData0, writer);
+            ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, writer);
+        	var bytesData1 = typedObj.timeStamp;
+        	ProtoWriter.WriteInt64(bytesData1, writer);
+            {
+            	// A null list and an empty list produce identical output: no field-4 bytes at all.
+            	var list = typedObj.progressData;
+            	if (list != null)
+                {
+            		foreach (var subValue in list)
+            		{
+                        // The list is stored unpacked, with one header per entry, which is the
+                        // form the field-4 branch of Read collects with its do/while loop.
+                        ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.String, writer);
+                        // StartSubItem reserves the length prefix and EndSubItem fills it in, so
+                        // the nested Write must run between these two calls and each token must be
+                        // closed in order.
+                        var token = ProtoWriter.StartSubItem(subValue , writer);
+                        
+                         // Overload resolution on the element's static type picks the
+                         // ProtoPlayerProgressData writer below.
+                         Write(subValue, writer);
+                         ProtoWriter.EndSubItem(token, writer);
+            		}
+            	}
+            }
+            // When playedLevels is null, field 5 is left out entirely, and Read then keeps
+            // whatever value the target object already had.
+            if (typedObj.playedLevels != null)
+            {
+                ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.String, writer);
+                var subValue0 = typedObj.playedLevels;
+                var token0 = ProtoWriter.StartSubItem(subValue0 , writer);
+                
+                 Write(subValue0, writer);
+                 ProtoWriter.EndSubItem(token0, writer);
+            }
+            var bytesData2 = typedObj.graphoPoints;
+            // A zero graphoPoints produces no bytes, so reading such data leaves graphoPoints
+            // unchanged on the target object, unlike fields 1 to 3.
+            if(bytesData2 != default(long)) 
+            {
+                ProtoWriter.WriteFieldHeader(6, global::ProtoBuf.WireType.Variant, writer);
+            	ProtoWriter.WriteInt64(bytesData2, writer);
+            }
+
+        }
+        /// <summary>
+        /// Fills obj, or a new instance if obj is null, from the fields of the current message.
+        /// ReadFieldHeader returns 0 at the end of the message or sub-item, which ends the loop.
+        /// When a scalar field appears more than once, the last value read wins.
+        /// </summary>
+        private static global::QuateVia.Protobuf.Player.ProtoPlayerProgress Read(global::QuateVia.Protobuf.Player.ProtoPlayerProgress obj, global::ProtoBuf.ProtoReader reader)
+        {
+            int num;
+            while ((num = reader.ReadFieldHeader()) > 0)
+            if (num != 1)
+            {
+                if (num != 2)
+                {
+                    if (num != 3)
+                    {
+                        if (num != 4)
+                        {
+                            if (num != 5)
+                            {
+                                if (num != 6)
+                                {
+                                    // Unknown field numbers are skipped, not rejected, so data
+                                    // that carries extra fields still loads.
+                                    if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
+                                    reader.SkipField();                                }
+                                else
+                                {
+                                    if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
+                                    var scalar = reader.ReadInt64();
+                                    obj.graphoPoints = scalar;
+                                    
+                                }
+                            }
+                            else
+                            {
+                                if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
+                                // The existing playedLevels is passed into the nested Read so that
+                                // its fields are updated in place. The field is reassigned only
+                                // when a non-null result comes back.
+                                SubItemToken token0 = ProtoReader.StartSubItem(reader);
+                                var oldValue0 = obj.playedLevels;
+                                var subValue0 = Read(oldValue0, reader);
+                                ProtoReader.EndSubItem(token0, reader);
+                                if (subValue0 != null) obj.playedLevels = subValue0;
+                            }
+                        }
+                        else
+                        {
+                            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
+                            global::System.Collections.Generic.List<global::QuateVia.Protobuf.Player.ProtoPlayerProgressData> oldValue;
+                            // Entries are appended to any list already on the object. Reading into
+                            // a record that already holds entries therefore adds to them and does
+                            // not replace them.
+                            var list = oldValue = obj.progressData;
+                            if (oldValue == null)
+                            {
+                                list = new global::System.Collections.Generic.List<global::QuateVia.Protobuf.Player.ProtoPlayerProgressData>();
+                            }
+                            var field = reader.FieldNumber;
+                            // Consecutive field-4 entries are read in one pass. TryReadFieldHeader
+                            // continues only when the next header is also field 4. For headers 4,
+                            // 4, 6, two entries are added and field 6 goes back to the outer loop.
+                            do {
+                                var item0 = list;
+                                SubItemToken token = ProtoReader.StartSubItem(reader);
+                                // Each entry is read into a default (null) value, so every list
+                                // element is a new instance.
+                                var listValue0 = Read(default(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData), reader);
+                                ProtoReader.EndSubItem(token, reader);
+                                item0.Add(listValue0);
+                            } while (reader.TryReadFieldHeader(field));
+                            // Assigns the list only when a new one was created; otherwise the
+                            // existing list has already been filled in place.
+                            if (oldValue != list) obj.progressData = list;
+                        }
+                    }
+                    else
+                    {
+                        if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
+                        var scalar0 = reader.ReadInt64();
+                        obj.timeStamp = scalar0;
+                        
+                    }
+                }
+                else
+                {
+                    if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
+                    var scalar1 = reader.ReadInt32();
+                    obj.coinCount = scalar1;
+                    
+                }
+            }
+            else
+            {
+                if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
+                var scalar2 = reader.ReadInt64();
+                obj.playerID = scalar2;
+                
+            }
+            // An empty message still yields a new default instance, so Read never returns null.
+            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
+            return obj;
+        }
+    
+        /// <summary>
+        /// Writes one progress entry. progressID (a 16-bit value) and dataType (a byte) are both
+        /// encoded as varints and are always present. For example, progressID 5 and dataType 2
+        /// become 0x08 0x05 0x10 0x02.
+        /// </summary>
+        private static void Write(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData obj, global::ProtoBuf.ProtoWriter writer)
+        {
+            var typedObj = (global::QuateVia.Protobuf.Player.ProtoPlayerProgressData)obj;
+            if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData), obj.GetType());
+            ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
+        	var bytesData = typedObj.progressID;
+        	ProtoWriter.WriteUInt16(bytesData, writer);
+            ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
+        	var bytesData0 = typedObj.dataType;
+        	ProtoWriter.WriteByte(bytesData0, writer);
+            // A null payload omits field 3; an empty array is still written as a zero-length
+            // field.
+            if (typedObj.bytes != null)
+            {
+                ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.String, writer);
+            	ProtoWriter.WriteBytes(typedObj.bytes, writer);
+            }
+
+        }
+        /// <summary>
+        /// Reads one progress entry. Missing fields keep the values the target object already had.
+        /// </summary>
+        private static global::QuateVia.Protobuf.Player.ProtoPlayerProgressData Read(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData obj, global::ProtoBuf.ProtoReader reader)
+        {
+            int num;
+            while ((num = reader.ReadFieldHeader()) > 0)
+            if (num != 1)
+            {
+                if (num != 2)
+                {
+                    if (num != 3)
+                    {
+                        if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
+                        reader.SkipField();                    }
+                    else
+                    {
+                        if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
+                        // AppendBytes concatenates onto any bytes already present. If obj.bytes is
+                        // {1,2} and the field holds {3}, the result is {1,2,3}. Repeated field-3
+                        // occurrences likewise join together.
+                        var appended = ProtoReader.AppendBytes(obj.bytes, reader);
+                        if (appended != null) obj.bytes = appended;
+                    }
+                }
+                else
+                {
+                    if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
+                    // The varint is narrowed to a byte by the reader.
+                    var scalar = reader.ReadByte();
+                    obj.dataType = scalar;
+                    
+                }
+            }
+            else
+            {
+                if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
+                var scalar0 = reader.ReadUInt16();
+                obj.progressID = scalar0;
+                
+            }
+            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
+            return obj;
+        }
+    
+        /// <summary>
+        /// Writes a summary holding only totalPlayTime, which is always written, even as zero.
+        /// </summary>
+        private static void Write(global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary obj, global::ProtoBuf.ProtoWriter writer)
+        {
+            var typedObj = (global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary)obj;
+            if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary), obj.GetType());
+            ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
+        	var bytesData = typedObj.totalPlayTime;
+        	ProtoWriter.WriteInt64(bytesData, writer);
+
+        }
+        /// <summary>
+        /// Reads a summary. Every field other than 1 is skipped.
+        /// </summary>
+        private static global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary Read(global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary obj, global::ProtoBuf.ProtoReader reader)
+        {
+            int num;
+            while ((num = reader.ReadFieldHeader()) > 0)
+            if (num != 1)
+            {
+                if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary(); ProtoReader.NoteObject(obj, reader);}
+                reader.SkipField();            }
+            else
+            {
+                if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary(); ProtoReader.NoteObject(obj, reader);}
+                var scalar = reader.ReadInt64();
+                obj.totalPlayTime = scalar;
+                
+            }
+            // An empty message still returns a new instance, never null.
+            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary(); ProtoReader.NoteObject(obj, reader);}
+            return obj;
+        }
+    
+        /// <summary>
+        /// Writes a player group. groupName is omitted when null. Player IDs are written unpacked,
+        /// groupID is always written, and isShared is written only when true.
+        /// </summary>
+        private static void Write(global::QuateVia.Protobuf.Player.ProtoPlayerGroup obj, global::ProtoBuf.ProtoWriter writer)
+        {
+            var typedObj = (global::QuateVia.Protobuf.Player.ProtoPlayerGroup)obj;
+            if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoPlayerGroup)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoPlayerGroup), obj.GetType());
+            if (typedObj.groupName != null)
+            {
+                ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, writer);
+            	ProtoWriter.WriteString(typedObj.groupName, writer);
+            }
+            {
+            	var list = typedObj.playerIDs;
+            	if (list != null)
+                {
+            		foreach (var subValue in list)
+            		{
+                        // Each ID carries its own header. For example, the IDs 7 and 9 are written
+                        // as 0x10 0x07 0x10 0x09.
+                        ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
+                        ProtoWriter.WriteInt64(subValue, writer);
+            		}
+            	}
+            }
+            ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, writer);
+        	var bytesData = typedObj.groupID;
+        	ProtoWriter.WriteInt64(bytesData, writer);
+            var boolData = typedObj.isShared;
+            // A false isShared writes nothing, so on reading it keeps whatever value the target
+            // object held before.
+            if(boolData == true) 
+            {
+                ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.Variant, writer);
+            	ProtoWriter.WriteBoolean(boolData, writer);
+            }
+
+        }
+        /// <summary>
+        /// Reads a player group. Field 2 accepts both the unpacked and the packed encoding of the
+        /// ID list.
+        /// </summary>
+        private static global::QuateVia.Protobuf.Player.ProtoPlayerGroup Read(global::QuateVia.Protobuf.Player.ProtoPlayerGroup obj, global::ProtoBuf.ProtoReader reader)
+        {
+            int num;
+            while ((num = reader.ReadFieldHeader()) > 0)
+            if (num != 1)
+            {
+                if (num != 2)
+                {
+                    if (num != 3)
+                    {
+                        if (num != 4)
+                        {
+                            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
+                            reader.SkipField();                        }
+                        else
+                        {
+                            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
+                            var scalar = reader.ReadBoolean();
+                            obj.isShared = scalar;
+                            
+                        }
+                    }
+                    else
+                    {
+                        if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
+                        var scalar0 = reader.ReadInt64();
+                        obj.groupID = scalar0;
+                        
+                    }
+                }
+                else
+                {
+                    if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
+                    global::System.Collections.Generic.List<long> oldValue;
+                    var list = oldValue = obj.playerIDs;
+                    // IDs are appended to any existing list, so reading into a group that is
+                    // already filled adds its IDs again.
+                    if (oldValue == null)
+                    {
+                        list = new global::System.Collections.Generic.List<long>();
+                    }
+                    // A varint wire type means one ID per header, and the do/while gathers
+                    // adjacent ones. A length-delimited wire type means a packed block. For
+                    // example, 0x12 0x02 0x07 0x09 yields the IDs 7 and 9 from one header.
+                    if (reader.WireType != WireType.String)
+                    {
+                        var field = reader.FieldNumber;
+                        do {
+                            list.Add(reader.ReadInt64());
+                        } while (reader.TryReadFieldHeader(field));
+                    }
+                    else
+                    {
+                        SubItemToken token = ProtoReader.StartSubItem(reader);
+                        // HasSubValue returns true until the packed block's length is used up, so
+                        // the loop reads exactly the IDs inside it.
+                        while(ProtoReader.HasSubValue(WireType.Variant, reader))
+                        {
+                            list.Add(reader.ReadInt64());
+                        }
+                        ProtoReader.EndSubItem(token, reader);
+                    }
+                    // Assigns the list only when a new one was created.
+                    if (oldValue != list) obj.playerIDs = list;
+                }
+            }
+            else
+            {
+                if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
+                var scalar1 = reader.ReadString();
+                // A null result leaves the current groupName in place.
+                if (scalar1 != null) obj.groupName = scalar1;
+                
+            }
+            // An empty message yields a new group instead of null.
+            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
+            return obj;
+        }
+    
+        /// <summary>
+        /// Writes a progress overview. Every scalar is left out when it equals its default, the
+        /// picture is left out when null, and each map entry becomes its own length-delimited
+        /// sub-item. An overview whose values are all default therefore writes no bytes.
+        /// </summary>
+        private static void Write(global::QuateVia.Protobuf.Player.ProtoProgressOverview obj, global::ProtoBuf.ProtoWriter writer)
+        {
+            var typedObj = (global::QuateVia.Protobuf.Player.ProtoProgressOverview)obj;
+            if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoProgressOverview)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoProgressOverview), obj.GetType());
+            if (typedObj.playerPicture != null)
+            {
+                ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, writer);
+            	ProtoWriter.WriteBytes(typedObj.playerPicture, writer);
+            }
+        	var bytesData = typedObj.totalPlayTime;
+            // A zero totalPlayTime is omitted, so a reader keeps its existing value for it.
+            if(bytesData != default(long)) 
+            {
+                ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
+            	ProtoWriter.WriteInt64(bytesData, writer);
+            }
+        	var bytesData0 = typedObj.totalLevelTime;
+            if(bytesData0 != default(long)) 
+            {
+                ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, writer);
+            	ProtoWriter.WriteInt64(bytesData0, writer);
+            }
+        	var bytesData1 = typedObj.totalCorrectPercentage;
+            if(bytesData1 != default(float)) 
+            {
+                // A float uses the fixed 32-bit wire type. It is always four bytes after the
+                // header 0x25, whatever its value.
+                ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.Fixed32, writer);
+            	ProtoWriter.WriteSingle(bytesData1, writer);
+            }
+        	var bytesData2 = typedObj.timeStamp;
+            if(bytesData2 != default(long)) 
+            {
+                ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.Variant, writer);
+            	ProtoWriter.WriteInt64(bytesData2, writer);
+            }
+            {
+            	// Each key/value pair is written as one field-6 sub-item through the KeyValuePair
+            	// overload of Write. The order of the output follows the dictionary's enumeration
+            	// order.
+            	var dict = typedObj.stringsMap;
+            	if (dict != null)
+                {
+            		foreach (var subValue in dict)
+            		{
+                        ProtoWriter.WriteFieldHeader(6, global::ProtoBuf.WireType.String, writer);
+                        // The sub-item is opened with null instead of the pair; the pair's own
+                        // fields are written by the nested call.
+                        var token = ProtoWriter.StartSubItem(null , writer);
+                        
+                         Write(subValue, writer);
+                         ProtoWriter.EndSubItem(token, writer);
+            		}
+            	}
+            }
+            var intData = typedObj.playerStatsDataVersion;
+            // A playerStatsDataVersion of 0 is not written.
+            if(intData != default(int)) 
+            {
+                ProtoWriter.WriteFieldHeader(7, global::ProtoBuf.WireType.Variant, writer);
+            	ProtoWriter.WriteInt32(intData, writer);
+            }
+            {
+            	// varyingData is stored the same way as stringsMap, with one field-8 sub-item per
+            	// entry.
+            	var dict = typedObj.varyingData;
+            	if (dict != null)
+                {
+            		foreach (var subValue in dict)
+            		{
+                        ProtoWriter.WriteFieldHeader(8, global::ProtoBuf.WireType.String, writer);
+                        var token = ProtoWriter.StartSubItem(null , writer);
+                        
+                         Write(subValue, writer);
+                         ProtoWriter.EndSubItem(token, writer);
+            		}
+            	}
+            }
+
+        }
+        /// <summary>
+        /// Reads a progress overview. Scalars overwrite existing values, the picture bytes are
+        /// appended, and map entries are added to any dictionaries already present.
+        /// </summary>
+        private static global::QuateVia.Protobuf.Player.ProtoProgressOverview Read(global::QuateVia.Protobuf.Player.ProtoProgressOverview obj, global::ProtoBuf.ProtoReader reader)
+        {
+            int num;
+            while ((num = reader.ReadFieldHeader()) > 0)
+            if (num != 1)
+            {
+                if (num != 2)
+                {
+                    if (num != 3)
+                    {
+                        if (num != 4)
+                        {
+                            if (num != 5)
+                            {
+                                if (num != 6)
+                                {
+                                    if (num != 7)
+                                    {
+                                        if (num != 8)
+                                        {
+                                            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                                            reader.SkipField();                                        }
+                                        else
+                                        {
+                                            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                                            global::System.Collections.Generic.Dictionary<string, byte[]> oldValue3;
+                                            // Creates a dictionary only when the object has none;
+                                            // otherwise the pairs are added to the existing one.
+                                            var dict = oldValue3 = obj.varyingData;
+                                            if (oldValue3 == null)
+                                            {
+                                                dict = new global::System.Collections.Generic.Dictionary<string, byte[]>();
+                                            }
+                                            var field = reader.FieldNumber;
+                                            // Reads consecutive field-8 pairs in one pass.
+                                            // Dictionary's ICollection Add throws on a key that is
+                                            // already present, whether the repeat comes from the
+                                            // data or from reading into a filled object.
+                                            do {
+                                                var item3 = dict;
+                                                global::System.Collections.Generic.KeyValuePair<string, byte[]> tmpItem3;
+                                                // Each pair starts from a default value before its
+                                                // sub-item is read.
+                                                tmpItem3 = default(global::System.Collections.Generic.KeyValuePair<string, byte[]>);
+                                                SubItemToken token = ProtoReader.StartSubItem(reader);
+                                                var pair3 = Read(tmpItem3, reader);
+                                                ProtoReader.EndSubItem(token, reader);
+                                                ((global::System.Collections.Generic.ICollection<global::System.Collections.Generic.KeyValuePair<string, byte[]>>)item3).Add(pair3);
+                                            } while (reader.TryReadFieldHeader(field));
+                                            // Assigns the dictionary only when a new one was
+                                            // created.
+                                            if (oldValue3 != dict) obj.varyingData = dict;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                                        // A version number that is absent from the data leaves the
+                                        // current value unchanged.
+                                        var scalar = reader.ReadInt32();
+                                        obj.playerStatsDataVersion = scalar;
+                                        
+                                    }
+                                }
+                                else
+                                {
+                                    if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                                    global::System.Collections.Generic.Dictionary<string, string> oldValue;
+                                    // stringsMap follows the same rules as varyingData: entries
+                                    // are added to an existing map, and a repeated key throws.
+                                    var dict0 = oldValue = obj.stringsMap;
+                                    if (oldValue == null)
+                                    {
+                                        dict0 = new global::System.Collections.Generic.Dictionary<string, string>();
+                                    }
+                                    var field0 = reader.FieldNumber;
+                                    // Stops when the next header is not field 6, leaving that
+                                    // header to the outer loop.
+                                    do {
+                                        var item = dict0;
+                                        global::System.Collections.Generic.KeyValuePair<string, string> tmpItem;
+                                        tmpItem = default(global::System.Collections.Generic.KeyValuePair<string, string>);
+                                        SubItemToken token0 = ProtoReader.StartSubItem(reader);
+                                        var pair = Read(tmpItem, reader);
+                                        ProtoReader.EndSubItem(token0, reader);
+                                        ((global::System.Collections.Generic.ICollection<global::System.Collections.Generic.KeyValuePair<string, string>>)item).Add(pair);
+                                    } while (reader.TryReadFieldHeader(field0));
+                                    // Assigns the map only when a new one was created.
+                                    if (oldValue != dict0) obj.stringsMap = dict0;
+                                }
+                            }
+                            else
+                            {
+                                if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                                var scalar0 = reader.ReadInt64();
+                                obj.timeStamp = scalar0;
+                                
+                            }
+                        }
+                        else
+                        {
+                            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                            // Reads the four-byte float written under the fixed 32-bit wire type.
+                            var scalar1 = reader.ReadSingle();
+                            obj.totalCorrectPercentage = scalar1;
+                            
+                        }
+                    }
+                    else
+                    {
+                        if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                        var scalar2 = reader.ReadInt64();
+                        obj.totalLevelTime = scalar2;
+                        
+                    }
+                }
+                else
+                {
+                    if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                    var scalar3 = reader.ReadInt64();
+                    obj.totalPlayTime = scalar3;
+                    
+                }
+            }
+            else
+            {
+                if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+                // AppendBytes joins any new bytes to an existing picture, so reading into an
+                // overview that already holds a picture lengthens it and does not replace it.
+                var scalar4 = ProtoReader.AppendBytes(obj.playerPicture, reader);
+                if (scalar4 != null) obj.playerPicture = scalar4;
+                
+            }
+            // An empty message yields a new overview instead of null.
+            if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
+            return obj;
+        }
+
+	/*
+	* Encodes and decodes saved user records as protocol buffer messages using protobuf-net's
+	* low-level writer and reader, with one Write and one Read overload per record type. A save holds
+	* users both in a list and in a dictionary keyed by a long, and each user nests a list of
+	* group-rights records. Writing and reading therefore descend from save to user to rights through
+	* nested, length-prefixed sub-items. Writers emit fields in ascending number order. Readers loop
+	* over field headers in any order, create the target object on the first field seen, and skip
+	* numbers they do not know.
+	*/
+  /// <summary>
+  /// Writes one user as fields 1 to 15. Fields 1, 5 and 8 are always written, even when zero.
+  /// Strings and lists are written only when non-null. Fields 12, 14 and 15 are written only when
+  /// non-zero. When called from the save writer, the user is wrapped in a field-3 sub-item.
+  /// </summary>
+  private static void Write(ProtoUser protoUser, ProtoWriter writer)
+  {
+    // A null protoUser throws here at GetType. A derived type is rejected because only ProtoUser's
+    // own fields would be written.
+    if (((object) protoUser).GetType() != typeof (ProtoUser))
+      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUser), ((object) protoUser).GetType());
+    long userId = protoUser.userID;
+    // A field header is the tag (field << 3) | wire type, so a user id of 5 becomes the bytes 0x08
+    // 0x05.
+    ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
+    ProtoWriter.WriteInt64(userId, writer);
+    string userName = protoUser.userName;
+    if (userName != null)
+    {
+      ProtoWriter.WriteFieldHeader(2, WireType.String, writer);
+      ProtoWriter.WriteString(userName, writer);
+    }
+    string passwordHash = protoUser.passwordHash;
+    if (passwordHash != null)
+    {
+      ProtoWriter.WriteFieldHeader(3, WireType.String, writer);
+      ProtoWriter.WriteString(passwordHash, writer);
+    }
+    string refreshToken = protoUser.refreshToken;
+    if (refreshToken != null)
+    {
+      ProtoWriter.WriteFieldHeader(4, WireType.String, writer);
+      ProtoWriter.WriteString(refreshToken, writer);
+    }
+    byte userType = protoUser.userType;
+    ProtoWriter.WriteFieldHeader(5, WireType.Variant, writer);
+    ProtoWriter.WriteByte(userType, writer);
+    // Each id is written unpacked, as its own varint with a repeated field-6 header. An empty list
+    // writes nothing and reads back as no change.
+    List<long> playerIds = protoUser.playerIDs;
+    if (playerIds != null)
+    {
+      foreach (long num6 in playerIds)
+      {
+        ProtoWriter.WriteFieldHeader(6, WireType.Variant, writer);
+        ProtoWriter.WriteInt64(num6, writer);
+      }
+    }
+    List<long> gameIds = protoUser.gameIDs;
+    if (gameIds != null)
+    {
+      foreach (long num6 in gameIds)
+      {
+        ProtoWriter.WriteFieldHeader(7, WireType.Variant, writer);
+        ProtoWriter.WriteInt64(num6, writer);
+      }
+    }
+    long timeStamp = protoUser.timeStamp;
+    ProtoWriter.WriteFieldHeader(8, WireType.Variant, writer);
+    ProtoWriter.WriteInt64(timeStamp, writer);
+    List<string> playerGroupNames = protoUser.playerGroupNames;
+    if (playerGroupNames != null)
+    {
+      foreach (string str in playerGroupNames)
+      {
+        ProtoWriter.WriteFieldHeader(9, WireType.String, writer);
+        ProtoWriter.WriteString(str, writer);
+      }
+    }
+    string deviceName = protoUser.deviceName;
+    if (deviceName != null)
+    {
+      ProtoWriter.WriteFieldHeader(10, WireType.String, writer);
+      ProtoWriter.WriteString(deviceName, writer);
+    }
+    string groupName = protoUser.currentPlayerGroupName;
+    if (groupName != null)
+    {
+      ProtoWriter.WriteFieldHeader(11, WireType.String, writer);
+      ProtoWriter.WriteString(groupName, writer);
+    }
+    // Zero is treated as absent for fields 12, 14 and 15. For example, a current group id of 0
+    // writes no bytes, and the reader then leaves whatever the new object was constructed with.
+    long currentPlayerGroupId = protoUser.currentPlayerGroupID;
+    if (currentPlayerGroupId != 0L)
+    {
+      ProtoWriter.WriteFieldHeader(12, WireType.Variant, writer);
+      ProtoWriter.WriteInt64(currentPlayerGroupId, writer);
+    }
+    List<ProtoPlayerGroupRights> groupUserRights = protoUser.playerGroupRights;
+    if (groupUserRights != null)
+    {
+      foreach (ProtoPlayerGroupRights value in groupUserRights)
+      {
+        // Each rights record is length-prefixed: first the header 0x6A, which is (13 << 3) | 2,
+        // then a sub-item whose length StartSubItem and EndSubItem fill in around the nested
+        // Write.
+        ProtoWriter.WriteFieldHeader(13, WireType.String, writer);
+        SubItemToken token = ProtoWriter.StartSubItem(value, writer);
+        Write(value, writer);
+        ProtoWriter.EndSubItem(token, writer);
+      }
+    }
+    long defaultGroupId = protoUser.defaultGroupID;
+    if (defaultGroupId != 0L)
+    {
+      ProtoWriter.WriteFieldHeader(14, WireType.Variant, writer);
+      ProtoWriter.WriteInt64(defaultGroupId, writer);
+    }
+    // The early return only skips a zero archived group id. Because this is the last field,
+    // nothing after it is lost.
+    long archivedGroupId = protoUser.archivedGroupID;
+    if (archivedGroupId == 0L)
+      return;
+    ProtoWriter.WriteFieldHeader(15, WireType.Variant, writer);
+    ProtoWriter.WriteInt64(archivedGroupId, writer);
+  }
+
+  /// <summary>
+  /// Reads fields until ReadFieldHeader returns 0 at the end of the current message or sub-item.
+  /// Passing a non-null instance merges into it: scalars are overwritten and list entries are
+  /// appended to the existing lists.
+  /// </summary>
+  private static ProtoUser Read(ProtoUser instance, ProtoReader reader)
+  {
+    int num;
+    // Field order in the input does not matter. If a scalar field occurs more than once, each
+    // occurrence overwrites the last, so the final one wins.
+    while ((num = reader.ReadFieldHeader()) > 0)
+    {
+      switch (num)
+      {
+        case 1:
+          // The object is created lazily on the first field and registered with NoteObject so the
+          // reader's reference tracking sees it. Every case repeats this because any field can
+          // arrive first.
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.userID = reader.ReadInt64();
+          continue;
+        case 2:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          string str1 = reader.ReadString();
+          // A null string leaves the existing value untouched rather than clearing it.
+          if (str1 == null)
+            continue;
+          instance.userName = str1;
+          continue;
+        case 3:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          string str2 = reader.ReadString();
+          if (str2 == null)
+            continue;
+          instance.passwordHash = str2;
+          continue;
+        case 4:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          string str3 = reader.ReadString();
+          if (str3 == null)
+            continue;
+          instance.refreshToken = str3;
+          continue;
+        case 5:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.userType = reader.ReadByte();
+          continue;
+        case 6:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          // The original list reference is kept so the code can tell afterwards whether a new list
+          // was created and must be assigned back.
+          List<long> playerIds1 = instance.playerIDs;
+          List<long> playerIds2 = playerIds1;
+          if (playerIds1 == null)
+            playerIds1 = new List<long>();
+          // Both encodings are accepted. In the unpacked form each id has its own header, and
+          // TryReadFieldHeader keeps consuming field-6 headers that follow directly. In the packed
+          // form (wire type String, header 0x32), one length-delimited block holds varints until
+          // HasSubValue reports that the block has ended.
+          if (reader.WireType != WireType.String)
+          {
+            int field = reader.FieldNumber;
+            do
+            {
+              playerIds1.Add(reader.ReadInt64());
+            }
+            while (reader.TryReadFieldHeader(field));
+          }
+          else
+          {
+            SubItemToken token = ProtoReader.StartSubItem(reader);
+            while (ProtoReader.HasSubValue(WireType.Variant, reader))
+              playerIds1.Add(reader.ReadInt64());
+            ProtoReader.EndSubItem(token, reader);
+          }
+          // Only a freshly created list is assigned back. If the existing list was appended to in
+          // place, the property already holds it.
+          List<long> list1 = playerIds2 == playerIds1 ? (List<long>) null : playerIds1;
+          if (list1 == null)
+            continue;
+          instance.playerIDs = list1;
+          continue;
+        case 7:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          List<long> gameIds1 = instance.gameIDs;
+          List<long> gameIds2 = gameIds1;
+          if (gameIds1 == null)
+            gameIds1 = new List<long>();
+          if (reader.WireType != WireType.String)
+          {
+            int field = reader.FieldNumber;
+            do
+            {
+              gameIds1.Add(reader.ReadInt64());
+            }
+            while (reader.TryReadFieldHeader(field));
+          }
+          else
+          {
+            SubItemToken token = ProtoReader.StartSubItem(reader);
+            while (ProtoReader.HasSubValue(WireType.Variant, reader))
+              gameIds1.Add(reader.ReadInt64());
+            ProtoReader.EndSubItem(token, reader);
+          }
+          List<long> list2 = gameIds2 == gameIds1 ? (List<long>) null : gameIds1;
+          if (list2 == null)
+            continue;
+          instance.gameIDs = list2;
+          continue;
+        case 8:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.timeStamp = reader.ReadInt64();
+          continue;
+        case 9:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          List<string> groupNames1 = instance.playerGroupNames;
+          List<string> groupNames2 = groupNames1;
+          if (groupNames1 == null)
+            groupNames1 = new List<string>();
+          // Strings cannot be packed, so only the repeated-header form is read. A field-9 entry
+          // that appears later, after other fields, is appended on a later pass through this case.
+          int field1 = reader.FieldNumber;
+          do
+          {
+            groupNames1.Add(reader.ReadString());
+          }
+          while (reader.TryReadFieldHeader(field1));
+          List<string> list3 = groupNames2 == groupNames1 ? (List<string>) null : groupNames1;
+          if (list3 == null)
+            continue;
+          instance.playerGroupNames = list3;
+          continue;
+        case 10:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          string str4 = reader.ReadString();
+          if (str4 == null)
+            continue;
+          instance.deviceName = str4;
+          continue;
+        case 11:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          string str5 = reader.ReadString();
+          if (str5 == null)
+            continue;
+          instance.currentPlayerGroupName = str5;
+          continue;
+        case 12:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.currentPlayerGroupID = reader.ReadInt64();
+          continue;
+        case 13:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          List<ProtoPlayerGroupRights> groupUserRights1 = instance.playerGroupRights;
+          List<ProtoPlayerGroupRights> groupUserRights2 = groupUserRights1;
+          if (groupUserRights1 == null)
+            groupUserRights1 = new List<ProtoPlayerGroupRights>();
+          int field2 = reader.FieldNumber;
+          do
+          {
+            List<ProtoPlayerGroupRights> protoPlayerGroupRightsList = groupUserRights1;
+            SubItemToken token = ProtoReader.StartSubItem(reader);
+            // Each rights record starts from null, so a new object is made for every entry even if
+            // the list already held records.
+            ProtoPlayerGroupRights playerGroupRights = Read((ProtoPlayerGroupRights) null, reader);
+            ProtoReader.EndSubItem(token, reader);
+            protoPlayerGroupRightsList.Add(playerGroupRights);
+          }
+          while (reader.TryReadFieldHeader(field2));
+          List<ProtoPlayerGroupRights> list4 = groupUserRights2 == groupUserRights1 ? (List<ProtoPlayerGroupRights>) null : groupUserRights1;
+          if (list4 == null)
+            continue;
+          instance.playerGroupRights = list4;
+          continue;
+        case 14:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.defaultGroupID = reader.ReadInt64();
+          continue;
+        case 15:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.archivedGroupID = reader.ReadInt64();
+          continue;
+        default:
+          if (instance == null)
+          {
+            instance = new ProtoUser();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          // Unknown field numbers are skipped, so their data is dropped if the user is written
+          // back.
+          reader.SkipField();
+          continue;
+      }
+    }
+    // An empty message still yields a new ProtoUser with its constructor defaults, so the result
+    // is never null.
+    if (instance == null)
+    {
+      instance = new ProtoUser();
+      ProtoReader.NoteObject((object) instance, reader);
+    }
+    return instance;
+  }
+
+  /// <summary>
+  /// Writes the save. Field 1 holds the saved user id and is written only when non-zero. Field 2
+  /// holds one nested item per dictionary entry, and field 3 one nested item per user in the list.
+  /// The two collections are written independently of each other.
+  /// </summary>
+  private static void Write(ProtoUsersSave protoUsersSave, ProtoWriter writer)
+  {
+    if (((object) protoUsersSave).GetType() != typeof (ProtoUsersSave))
+      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUsersSave), ((object) protoUsersSave).GetType());
+    long savedUserId = protoUsersSave.savedUserID;
+    if (savedUserId != 0L)
+    {
+      ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
+      ProtoWriter.WriteInt64(savedUserId, writer);
+    }
+    Dictionary<long, ProtoUser> usersOld = protoUsersSave.usersOld;
+    if (usersOld != null)
+    {
+      foreach (KeyValuePair<long, ProtoUser> keyValuePair in usersOld)
+      {
+        ProtoWriter.WriteFieldHeader(2, WireType.String, writer);
+        // Each dictionary entry is passed to the key/value overload inside its own length-prefixed
+        // field-2 sub-item.
+        SubItemToken token = ProtoWriter.StartSubItem((object) null, writer);
+        Write(keyValuePair, writer);
+        ProtoWriter.EndSubItem(token, writer);
+      }
+    }
+    List<ProtoUser> users = protoUsersSave.users;
+    if (users == null)
+      return;
+    foreach (ProtoUser protoUser in users)
+    {
+      ProtoWriter.WriteFieldHeader(3, WireType.String, writer);
+      SubItemToken token = ProtoWriter.StartSubItem((object) protoUser, writer);
+      Write(protoUser, writer);
+      ProtoWriter.EndSubItem(token, writer);
+    }
+  }
+
+  /// <summary>
+  /// Reads a save. Like the user reader, it merges into a given instance and returns a new object
+  /// for empty input.
+  /// </summary>
+  private static ProtoUsersSave Read(ProtoUsersSave instance, ProtoReader reader)
+  {
+    int num;
+    while ((num = reader.ReadFieldHeader()) > 0)
+    {
+      switch (num)
+      {
+        case 1:
+          if (instance == null)
+          {
+            instance = new ProtoUsersSave();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.savedUserID = reader.ReadInt64();
+          continue;
+        case 2:
+          if (instance == null)
+          {
+            instance = new ProtoUsersSave();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          // Entries are added to the instance's existing dictionary if it has one. Otherwise a new
+          // dictionary is built and assigned only after the run of consecutive field-2 entries
+          // ends.
+          Dictionary<long, ProtoUser> usersOld1 = instance.usersOld;
+          Dictionary<long, ProtoUser> usersOld2 = usersOld1;
+          if (usersOld1 == null)
+            usersOld1 = new Dictionary<long, ProtoUser>();
+          int field1 = reader.FieldNumber;
+          do
+          {
+            Dictionary<long, ProtoUser> dictionary = usersOld1;
+            KeyValuePair<long, ProtoUser> instance1 = new KeyValuePair<long, ProtoUser>();
+            KeyValuePair<long, ProtoUser> keyValuePair1 = instance1;
+            SubItemToken token = ProtoReader.StartSubItem(reader);
+            KeyValuePair<long, ProtoUser> keyValuePair2 = Read(keyValuePair1, reader);
+            ProtoReader.EndSubItem(token, reader);
+            // Dictionary.Add throws ArgumentException if two entries share a key, or if the key
+            // already exists in a dictionary being merged into. A duplicate key therefore aborts
+            // the whole read.
+            dictionary.Add(keyValuePair2.Key, keyValuePair2.Value);
+          }
+          while (reader.TryReadFieldHeader(field1));
+          Dictionary<long, ProtoUser> dictionary1 = usersOld2 == usersOld1 ? (Dictionary<long, ProtoUser>) null : usersOld1;
+          if (dictionary1 == null)
+            continue;
+          instance.usersOld = dictionary1;
+          continue;
+        case 3:
+          if (instance == null)
+          {
+            instance = new ProtoUsersSave();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          List<ProtoUser> users1 = instance.users;
+          List<ProtoUser> users2 = users1;
+          if (users1 == null)
+            users1 = new List<ProtoUser>();
+          // Each user is read into a fresh object within its own sub-item, so consecutive field-3
+          // entries become separate list elements.
+          int field2 = reader.FieldNumber;
+          do
+          {
+            List<ProtoUser> protoUserList = users1;
+            SubItemToken token = ProtoReader.StartSubItem(reader);
+            ProtoUser protoUser = Read((ProtoUser) null, reader);
+            ProtoReader.EndSubItem(token, reader);
+            protoUserList.Add(protoUser);
+          }
+          while (reader.TryReadFieldHeader(field2));
+          List<ProtoUser> list = users2 == users1 ? (List<ProtoUser>) null : users1;
+          if (list == null)
+            continue;
+          instance.users = list;
+          continue;
+        default:
+          if (instance == null)
+          {
+            instance = new ProtoUsersSave();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          reader.SkipField();
+          continue;
+      }
+    }
+    if (instance == null)
+    {
+      instance = new ProtoUsersSave();
+      ProtoReader.NoteObject((object) instance, reader);
+    }
+    return instance;
+  }
+
+  /// <summary>
+  /// Both ids are written unconditionally, so zero values still appear in the output.
+  /// </summary>
+  private static void Write(ProtoUserAutoLogin protoUserAutoLogin, ProtoWriter writer)
+  {
+    if (((object) protoUserAutoLogin).GetType() != typeof (ProtoUserAutoLogin))
+      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUserAutoLogin), ((object) protoUserAutoLogin).GetType());
+    long gameId = protoUserAutoLogin.gameID;
+    ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
+    ProtoWriter.WriteInt64(gameId, writer);
+    long userId = protoUserAutoLogin.userID;
+    ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
+    ProtoWriter.WriteInt64(userId, writer);
+  }
+
+  /// <summary>
+  /// Reads the two ids by field number. Any other field number is skipped, and an empty message
+  /// yields a new object.
+  /// </summary>
+  private static ProtoUserAutoLogin Read(ProtoUserAutoLogin instance, ProtoReader reader)
+  {
+    int num;
+    while ((num = reader.ReadFieldHeader()) > 0)
+    {
+      switch (num)
+      {
+        case 1:
+          if (instance == null)
+          {
+            instance = new ProtoUserAutoLogin();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.gameID = reader.ReadInt64();
+          continue;
+        case 2:
+          if (instance == null)
+          {
+            instance = new ProtoUserAutoLogin();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.userID = reader.ReadInt64();
+          continue;
+        default:
+          if (instance == null)
+          {
+            instance = new ProtoUserAutoLogin();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          reader.SkipField();
+          continue;
+      }
+    }
+    if (instance == null)
+    {
+      instance = new ProtoUserAutoLogin();
+      ProtoReader.NoteObject((object) instance, reader);
+    }
+    return instance;
+  }
+
+  /// <summary>
+  /// All three rights fields are written unconditionally. Here this is called only from inside a
+  /// user's field-13 sub-item.
+  /// </summary>
+  private static void Write(ProtoPlayerGroupRights groupUserRights, ProtoWriter writer)
+  {
+    if (((object) groupUserRights).GetType() != typeof (ProtoPlayerGroupRights))
+      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoPlayerGroupRights), ((object) groupUserRights).GetType());
+    long userId = groupUserRights.userID;
+    ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
+    ProtoWriter.WriteInt64(userId, writer);
+    long groupId = groupUserRights.groupID;
+    ProtoWriter.WriteFieldHeader(2, WireType.Variant, writer);
+    ProtoWriter.WriteInt64(groupId, writer);
+    // rightsType is an int written as a plain varint rather than zigzag-encoded, so a negative
+    // value takes ten bytes on the wire.
+    int rightsType = groupUserRights.rightsType;
+    ProtoWriter.WriteFieldHeader(3, WireType.Variant, writer);
+    ProtoWriter.WriteInt32(rightsType, writer);
+  }
+
+  /// <summary>
+  /// Reads a rights record up to the end of its enclosing sub-item, where ReadFieldHeader returns
+  /// 0.
+  /// </summary>
+  private static ProtoPlayerGroupRights Read(ProtoPlayerGroupRights instance, ProtoReader reader)
+  {
+    int num;
+    while ((num = reader.ReadFieldHeader()) > 0)
+    {
+      switch (num)
+      {
+        case 1:
+          if (instance == null)
+          {
+            instance = new ProtoPlayerGroupRights();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.userID = reader.ReadInt64();
+          continue;
+        case 2:
+          if (instance == null)
+          {
+            instance = new ProtoPlayerGroupRights();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.groupID = reader.ReadInt64();
+          continue;
+        case 3:
+          if (instance == null)
+          {
+            instance = new ProtoPlayerGroupRights();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          instance.rightsType = reader.ReadInt32();
+          continue;
+        default:
+          if (instance == null)
+          {
+            instance = new ProtoPlayerGroupRights();
+            ProtoReader.NoteObject((object) instance, reader);
+          }
+          reader.SkipField();
+          continue;
+      }
+    }
+    if (instance == null)
+    {
+      instance = new ProtoPlayerGroupRights();
+      ProtoReader.NoteObject((object) instance, reader);
+    }
+    return instance;
+  }
+
+	/*
+	* Hand-written protobuf-net serializer that turns a player's analysis record and its nested item,
+	* distractor, adaptation and log entries into tagged binary fields and back. Each type has a
+	* Write/Read overload pair, and a parent calls the child's pair inside a length-delimited
+	* sub-item, so one top-level call walks the whole object graph. Writers leave out zero and null
+	* values, and readers tolerate any field order, repeated fields and unknown tags. Because of this,
+	* a reader that fills an existing object keeps that object's value for any field the stream leaves
+	* out.
+	*/
+	private static void Write(QuateVia.Protobuf.Analysis.ProtoAnalysisData a, ProtoWriter b) {
+		// Only the exact type is accepted; a subclass instance throws rather than silently losing
+		// its extra members.
+		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData),a.GetType());
+		{ // playerID
+			long x = a.playerID;
+			ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
+			ProtoWriter.WriteInt64(x, b);
+		}
+		{ // totalTrialTime
+			long x = a.totalTrialTime;
+			// Zero totals are skipped to save space; the reader then leaves the field at whatever
+			// the target object already holds, which is 0 for a freshly constructed one.
+			if(x != default(long)) {
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
+				ProtoWriter.WriteInt64(x, b);
+			}
+		}
+		{ // totalLevelTime
+			long x = a.totalLevelTime;
+			if(x != default(long)) {
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
+				ProtoWriter.WriteInt64(x, b);
+			}
+		}
+		{ // totalGameTime
+			long x = a.totalGameTime;
+			if(x != default(long)) {
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
+				ProtoWriter.WriteInt64(x, b);
+			}
+		}
+		// Each dictionary entry becomes its own occurrence of field 5, wrapped as a sub-item and
+		// encoded by the key/value pair overload; a null or empty dictionary writes nothing.
+		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoModuleTime> x0 = a.moduleTimes;
+		if(x0!=null)
+		foreach(var y in x0) {
+			ProtoWriter.WriteFieldHeader(5, WireType.String, b);
+			// The pair is a value type, so no instance is handed to StartSubItem here, unlike the
+			// list items below.
+			var t = ProtoWriter.StartSubItem(null, b);
+			Write(y, b);
+			ProtoWriter.EndSubItem(t, b);
+		}
+		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge> x1 = a.itemKnowledge;
+		if(x1!=null)
+		foreach(var y in x1) {
+			ProtoWriter.WriteFieldHeader(6, WireType.String, b);
+			var t = ProtoWriter.StartSubItem(null, b);
+			Write(y, b);
+			ProtoWriter.EndSubItem(t, b);
+		}
+		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge> x2 = a.itemDistractorKnowledge;
+		if(x2!=null)
+		foreach(var y in x2) {
+			ProtoWriter.WriteFieldHeader(7, WireType.String, b);
+			var t = ProtoWriter.StartSubItem(null, b);
+			Write(y, b);
+			ProtoWriter.EndSubItem(t, b);
+		}
+		// List items keep their order on the wire, and the reader appends them in that same order.
+		List<QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState> x3 = a.dimensionAdaptationStates;
+		if(x3!=null)
+		foreach(var y in x3) {
+			ProtoWriter.WriteFieldHeader(8, WireType.String, b);
+			var t = ProtoWriter.StartSubItem(y, b);
+			Write(y, b);
+			ProtoWriter.EndSubItem(t, b);
+		}
+		List<QuateVia.Protobuf.Logging.ProtoMiniLog> x4 = a.miniLogs;
+		if(x4!=null)
+		foreach(var y in x4) {
+			ProtoWriter.WriteFieldHeader(9, WireType.String, b);
+			var t = ProtoWriter.StartSubItem(y, b);
+			Write(y, b);
+			ProtoWriter.EndSubItem(t, b);
+		}
+		{ // totalTrialSelectableTime
+			// Field 10 is written after field 9, so tags are not in ascending order; the reader's
+			// switch does not depend on order.
+			long x = a.totalTrialSelectableTime;
+			if(x != default(long)) {
+				ProtoWriter.WriteFieldHeader(10, WireType.Variant, b);
+				ProtoWriter.WriteInt64(x, b);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Decodes fields until ReadFieldHeader returns 0, the end of this message or sub-item, filling
+	/// a if one was passed in, or a new instance otherwise. A scalar that appears twice keeps its
+	/// last value.
+	/// </summary>
+	private static QuateVia.Protobuf.Analysis.ProtoAnalysisData Read(QuateVia.Protobuf.Analysis.ProtoAnalysisData a, ProtoReader b) {
+		int i;
+		while((i = b.ReadFieldHeader())>0)
+		switch(i) {
+			case 1: {
+				// The object is created lazily on the first field and registered with the reader
+				// through NoteObject before its members are filled.
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = b.ReadInt64();
+				a.playerID = x;
+				break;
+			}
+			case 2: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = b.ReadInt64();
+				a.totalTrialTime = x;
+				break;
+			}
+			case 3: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = b.ReadInt64();
+				a.totalLevelTime = x;
+				break;
+			}
+			case 4: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = b.ReadInt64();
+				a.totalGameTime = x;
+				break;
+			}
+			case 5: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				// Entries are added to the existing dictionary when there is one, so decoding into
+				// a populated object merges rather than replaces.
+				var x = a.moduleTimes;
+				var y0 = x;
+				if(x==null)x=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>();
+				int f = b.FieldNumber;
+				// The do/while consumes every consecutive field-5 entry in one pass; if another
+				// tag splits the entries, case 5 runs again and reuses the now-assigned
+				// dictionary.
+				do {
+					var y = x;
+					KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoModuleTime> z = default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>);
+					var t = ProtoReader.StartSubItem(b);
+					// An empty pair goes into the pair overload, which returns the decoded key and
+					// value.
+					var d = Read(z, b);
+					ProtoReader.EndSubItem(t, b);
+					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>>)y).Add(d);
+				} while(b.TryReadFieldHeader(f));
+				// The property is written back only when a new collection was created here. For
+				// example, if a.moduleTimes was null, y0 is null and x is new, so x gets assigned;
+				// if it already existed, y0 and x are the same and nothing is reassigned.
+				y0 = ((object)y0==(object)x) ? null : x;
+				if(y0!=null)a.moduleTimes = y0;
+				break;
+			}
+			case 6: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = a.itemKnowledge;
+				var y0 = x;
+				if(x==null)x=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>();
+				int f = b.FieldNumber;
+				do {
+					var y = x;
+					KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge> z = default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>);
+					var t = ProtoReader.StartSubItem(b);
+					var d = Read(z, b);
+					ProtoReader.EndSubItem(t, b);
+					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>>)y).Add(d);
+				} while(b.TryReadFieldHeader(f));
+				y0 = ((object)y0==(object)x) ? null : x;
+				if(y0!=null)a.itemKnowledge = y0;
+				break;
+			}
+			case 7: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = a.itemDistractorKnowledge;
+				var y0 = x;
+				if(x==null)x=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>();
+				int f = b.FieldNumber;
+				do {
+					var y = x;
+					KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge> z = default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>);
+					var t = ProtoReader.StartSubItem(b);
+					var d = Read(z, b);
+					ProtoReader.EndSubItem(t, b);
+					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>>)y).Add(d);
+				} while(b.TryReadFieldHeader(f));
+				y0 = ((object)y0==(object)x) ? null : x;
+				if(y0!=null)a.itemDistractorKnowledge = y0;
+				break;
+			}
+			case 8: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = a.dimensionAdaptationStates;
+				var y0 = x;
+				if(x==null)x=new List<QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState>();
+				int f = b.FieldNumber;
+				do {
+					var y = x;
+					var t = ProtoReader.StartSubItem(b);
+					// A null target makes the nested reader build a fresh adaptation state for
+					// every entry.
+					var d = Read((QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState)null, b);
+					ProtoReader.EndSubItem(t, b);
+					y.Add(d);
+				} while(b.TryReadFieldHeader(f));
+				y0 = ((object)y0==(object)x) ? null : x;
+				if(y0!=null)a.dimensionAdaptationStates = y0;
+				break;
+			}
+			case 9: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = a.miniLogs;
+				var y0 = x;
+				if(x==null)x=new List<QuateVia.Protobuf.Logging.ProtoMiniLog>();
+				int f = b.FieldNumber;
+				do {
+					var y = x;
+					var t = ProtoReader.StartSubItem(b);
+					var d = Read((QuateVia.Protobuf.Logging.ProtoMiniLog)null, b);
+					ProtoReader.EndSubItem(t, b);
+					y.Add(d);
+				} while(b.TryReadFieldHeader(f));
+				y0 = ((object)y0==(object)x) ? null : x;
+				if(y0!=null)a.miniLogs = y0;
+				break;
+			}
+			case 10: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				var x = b.ReadInt64();
+				a.totalTrialSelectableTime = x;
+				break;
+			}
+			// Unknown tags are skipped, so data written with extra fields still loads, and those
+			// fields are lost on the next save.
+			default:
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				b.SkipField();
+				break;
+		}
+		// An empty message, with no fields at all, still yields a default instance rather than
+		// null.
+		if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+		return a;
+	}
+
+	/// <summary>
+	/// Writes one item's knowledge record; every member is optional on the wire.
+	/// </summary>
+	private static void Write(QuateVia.Protobuf.Analysis.ProtoItemKnowledge a, ProtoWriter b) {
+		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoItemKnowledge))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoItemKnowledge),a.GetType());
+		{ // itemName
+			var x = a.itemName;
+			// A null name is left out, and the reader assigns only non-null strings, so a missing
+			// name keeps the target's existing value.
+			if(x != null) {
+				ProtoWriter.WriteFieldHeader(1, WireType.String, b);
+				ProtoWriter.WriteString(x, b);
+			}
+		}
+		{ // itemKnowledge
+			float x = a.itemKnowledge;
+			// The float travels as a fixed 4-byte value. Since -0.0f equals 0f, negative zero is
+			// skipped as well, while NaN is not equal to zero and is written.
+			if(x != default(float)) {
+				ProtoWriter.WriteFieldHeader(2, WireType.Fixed32, b);
+				ProtoWriter.WriteSingle(x, b);
+			}
+		}
+		{ // shownCount
+			int x = a.shownCount;
+			// Counts are Int32 varints; a negative count would take ten bytes because it is
+			// sign-extended to 64 bits.
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		{ // distractorsCount
+			int x = a.distractorsCount;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		{ // learnedTimeStamp
+			long x = a.learnedTimeStamp;
+			if(x != default(long)) {
+				ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
+				ProtoWriter.WriteInt64(x, b);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Mirrors the writer: tags 1 to 5 fill the matching members, and an absent tag leaves the
+	/// member untouched.
+	/// </summary>
+	private static QuateVia.Protobuf.Analysis.ProtoItemKnowledge Read(QuateVia.Protobuf.Analysis.ProtoItemKnowledge a, ProtoReader b) {
+		int i;
+		while((i = b.ReadFieldHeader())>0)
+		switch(i) {
+			case 1: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
+				var x = b.ReadString();
+				if(x!=null)a.itemName = x;
+				break;
+			}
+			case 2: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
+				// ReadSingle reads the 4-byte fixed value that the writer stored.
+				var x = b.ReadSingle();
+				a.itemKnowledge = x;
+				break;
+			}
+			case 3: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
+				var x = b.ReadInt32();
+				a.shownCount = x;
+				break;
+			}
+			case 4: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
+				var x = b.ReadInt32();
+				a.distractorsCount = x;
+				break;
+			}
+			case 5: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
+				var x = b.ReadInt64();
+				a.learnedTimeStamp = x;
+				break;
+			}
+			default:
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
+				b.SkipField();
+				break;
+		}
+		if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
+		return a;
+	}
+
+	/// <summary>
+	/// All three counters are skipped when zero, so an all-zero distractor record encodes as an
+	/// empty sub-item and reads back as a default instance.
+	/// </summary>
+	private static void Write(QuateVia.Protobuf.Analysis.ProtoDistractorData a, ProtoWriter b) {
+		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoDistractorData))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoDistractorData),a.GetType());
+		{ // timesWronglySelected
+			int x = a.timesWronglySelected;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		{ // timesAppearedInAllTrials
+			int x = a.timesAppearedInAllTrials;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		{ // timesAppearedInCorrectTrial
+			int x = a.timesAppearedInCorrectTrial;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Uses the same lazy-create, skip-unknown loop as the other readers; a later repeat of a tag
+	/// overwrites the earlier value.
+	/// </summary>
+	private static QuateVia.Protobuf.Analysis.ProtoDistractorData Read(QuateVia.Protobuf.Analysis.ProtoDistractorData a, ProtoReader b) {
+		int i;
+		while((i = b.ReadFieldHeader())>0)
+		switch(i) {
+			case 1: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
+				var x = b.ReadInt32();
+				a.timesWronglySelected = x;
+				break;
+			}
+			case 2: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
+				var x = b.ReadInt32();
+				a.timesAppearedInAllTrials = x;
+				break;
+			}
+			case 3: {
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
+				var x = b.ReadInt32();
+				a.timesAppearedInCorrectTrial = x;
+				break;
+			}
+			default:
+				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
+				b.SkipField();
+				break;
+		}
+		// An empty sub-item still returns a new default record, so dictionary values built from it
+		// are never null.
+		if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
+		return a;
+	}
+
+	/// <summary>
+	/// Writes the per-item distractor summary, with scalar counters first and then the
+	/// per-distractor map as repeated field 7.
+	/// </summary>
+	private static void Write(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge a, ProtoWriter b) {
+		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge),a.GetType());
+		{ // itemName
+			var x = a.itemName;
+			if(x != null) {
+				ProtoWriter.WriteFieldHeader(1, WireType.String, b);
+				ProtoWriter.WriteString(x, b);
+			}
+		}
+		{ // timesAppearedAsTarget
+			int x = a.timesAppearedAsTarget;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		{ // timesCorrectAsTarget
+			int x = a.timesCorrectAsTarget;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		{ // timesAppearedAsDistractorInAllTrials
+			int x = a.timesAppearedAsDistractorInAllTrials;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		{ // timesWronglySelectedAsDistractor
+			int x = a.timesWronglySelectedAsDistractor;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		{ // timesAppearedAsDistractorInCorrectTrial
+			int x = a.timesAppearedAsDistractorInCorrectTrial;
+			if(x != default(int)) {
+				ProtoWriter.WriteFieldHeader(6, WireType.Variant, b);
+				ProtoWriter.WriteInt32(x, b);
+			}
+		}
+		// Each entry of the nested map is its own field-7 sub-item, encoded by the pair overload;
+		// the order follows the dictionary's enumeration order.
+		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoDistractorData> x0 = a.distractorData;
+		if(x0!=null)
+		foreach(var y in x0) {
+			ProtoWriter.WriteFieldHeader(7, WireType.String, b);
+			var t = ProtoWriter.StartSubItem(null, b);
+			Write(y, b);
+			ProtoWriter.EndSubItem(t, b);
+		}
+	}
+
+	/*
+	* Encodes and decodes the save records in the protobuf wire format through a protobuf-net
+	* TypeModel that uses explicit per-type readers and writers. GetKeyImpl maps each supported
+	* runtime type to an integer key through knownTypes. Serialize and Deserialize switch on that key
+	* and pass the object to the matching static Write or Read overload. Nested messages are framed
+	* with StartSubItem/EndSubItem tokens. Each Read overload merges into the instance it is given, or
+	* creates and registers one with NoteObject when given null. A key/value pair is written as a
+	* small message of its own, with the key as field 1 and the value as field 2.
+	*/
+    /// <summary>
+    /// Returns the key that protobuf-net later passes to Serialize and Deserialize for this type,
+    /// or -1 when knownTypes has no entry for it. Each key stored in knownTypes must equal the case
+    /// number of the same type in both switches below. If the two disagree, the cast in the chosen
+    /// case throws an InvalidCastException, or the wrong reader is picked.
+    /// </summary>
+    protected override int GetKeyImpl(global::System.Type type)
+    {
+        if (knownTypes.TryGetValue(type, out var key)) return key;
+        return -1;
+    }
+
+    /// <summary>
+    /// Casts the boxed value to the type bound to the key and hands it to that type's Write
+    /// overload. A key outside 0 to 38 matches no case, so nothing is written for it.
+    /// </summary>
+    protected override void Serialize(int key, object value, global::ProtoBuf.ProtoWriter dest)
+    {
+        switch (key)
+        {
+            // Cases 0 to 28 and 37 to 38 are message types, and cases 29 to 36 are KeyValuePair
+            // structs. The cast for a struct unboxes, so the boxed value must be that exact pair
+            // type.
+            case 0: Write((global::QuateVia.Protobuf.GameObject.ProtoVector3) value, dest); break;
+            case 1: Write((global::QuateVia.Protobuf.GameObject.ProtoQuaternion) value, dest); break;
+            case 2: Write((global::QuateVia.Protobuf.Player.ProtoAvatarSettings) value, dest); break;
+            case 3: Write((global::QuateVia.Protobuf.Player.ProtoPlayer) value, dest); break;
+            case 4: Write((global::QuateVia.Protobuf.Player.ProtoPlayerProgress) value, dest); break;
+            case 5: Write((global::QuateVia.Protobuf.Player.ProtoPlayerProgressData) value, dest); break;
+            case 6: Write((global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary) value, dest); break;
+            case 7: Write((global::QuateVia.Protobuf.Player.ProtoPlayerGroup) value, dest); break;
+            case 8: Write((global::QuateVia.Protobuf.Player.ProtoProgressOverview) value, dest); break;
+            case 9: Write((global::QuateVia.Protobuf.User.ProtoUser) value, dest); break;
+            case 10: Write((global::QuateVia.Protobuf.User.ProtoUsersSave) value, dest); break;
+            case 11: Write((global::QuateVia.Protobuf.User.ProtoUserAutoLogin) value, dest); break;
+            case 12: Write((global::QuateVia.Protobuf.User.ProtoPlayerGroupRights) value, dest); break;
+            case 13: Write((global::QuateVia.Protobuf.Analysis.ProtoAnalysisData) value, dest); break;
+            case 14: Write((global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge) value, dest); break;
+            case 15: Write((global::QuateVia.Protobuf.Analysis.ProtoDistractorData) value, dest); break;
+            case 16: Write((global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge) value, dest); break;
+            case 17: Write((global::QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState) value, dest); break;
+            case 18: Write((global::QuateVia.Protobuf.Analysis.ProtoModuleTime) value, dest); break;
+            case 19: Write((global::QuateVia.Protobuf.Analysis.ProtoKnowledgeData) value, dest); break;
+            case 20: Write((global::QuateVia.Protobuf.Player.ProtoPlayedLevels) value, dest); break;
+            case 21: Write((global::QuateVia.Protobuf.Player.ProtoPlayedLevel) value, dest); break;
+            case 22: Write((global::QuateVia.Protobuf.Player.ProtoPlayedLevelResult) value, dest); break;
+            case 23: Write((global::QuateVia.Protobuf.Logging.ProtoMiniLogArchive) value, dest); break;
+            case 24: Write((global::QuateVia.Protobuf.Logging.ProtoMiniLog) value, dest); break;
+            case 25: Write((global::QuateVia.Protobuf.Logging.ProtoMiniLogTrial) value, dest); break;
+            case 26: Write((global::QuateVia.Protobuf.ProtoTimedAvatarScaler) value, dest); break;
+            case 27: Write((global::QuateVia.Protobuf.ProtoShopProgress) value, dest); break;
+            case 28: Write((global::QuateVia.Protobuf.Player.ProtoStickerBook) value, dest); break;
+            // Pairs are written by value, so the caller's boxed pair is never changed by writing
+            // it.
+            case 29: Write((global::System.Collections.Generic.KeyValuePair<string, string>) value, dest); break;
+            case 30: Write((global::System.Collections.Generic.KeyValuePair<string, byte[]>) value, dest); break;
+            case 31: Write((global::System.Collections.Generic.KeyValuePair<long, global::QuateVia.Protobuf.User.ProtoUser>) value, dest); break;
+            case 32: Write((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoModuleTime>) value, dest); break;
+            case 33: Write((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge>) value, dest); break;
+            case 34: Write((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>) value, dest); break;
+            case 35: Write((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData>) value, dest); break;
+            case 36: Write((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel>) value, dest); break;
+            case 37: Write((global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage) value, dest); break;
+            case 38: Write((global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker) value, dest); break;
+        }
+    }
+    /// <summary>
+    /// Returns the object that was read, which may be a new instance rather than the one passed in,
+    /// so callers must use the returned value. An unrecognised key returns null without consuming
+    /// any input.
+    /// </summary>
+    protected override object Deserialize(int key, object value, global::ProtoBuf.ProtoReader source)
+    {
+        switch (key)
+        {
+            case 0: return Read((global::QuateVia.Protobuf.GameObject.ProtoVector3)value, source);
+            case 1: return Read((global::QuateVia.Protobuf.GameObject.ProtoQuaternion)value, source);
+            case 2: return Read((global::QuateVia.Protobuf.Player.ProtoAvatarSettings)value, source);
+            case 3: return Read((global::QuateVia.Protobuf.Player.ProtoPlayer)value, source);
+            case 4: return Read((global::QuateVia.Protobuf.Player.ProtoPlayerProgress)value, source);
+            case 5: return Read((global::QuateVia.Protobuf.Player.ProtoPlayerProgressData)value, source);
+            case 6: return Read((global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary)value, source);
+            case 7: return Read((global::QuateVia.Protobuf.Player.ProtoPlayerGroup)value, source);
+            case 8: return Read((global::QuateVia.Protobuf.Player.ProtoProgressOverview)value, source);
+            case 9: return Read((global::QuateVia.Protobuf.User.ProtoUser)value, source);
+            case 10: return Read((global::QuateVia.Protobuf.User.ProtoUsersSave)value, source);
+            case 11: return Read((global::QuateVia.Protobuf.User.ProtoUserAutoLogin)value, source);
+            case 12: return Read((global::QuateVia.Protobuf.User.ProtoPlayerGroupRights)value, source);
+            case 13: return Read((global::QuateVia.Protobuf.Analysis.ProtoAnalysisData)value, source);
+            case 14: return Read((global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge)value, source);
+            case 15: return Read((global::QuateVia.Protobuf.Analysis.ProtoDistractorData)value, source);
+            case 16: return Read((global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge)value, source);
+            case 17: return Read((global::QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState)value, source);
+            // The null test exists because casting a null object to a value type throws
+            // NullReferenceException on unboxing. With no existing value, the reader starts from
+            // default instead.
+            case 18: return value == null ? Read((global::QuateVia.Protobuf.Analysis.ProtoModuleTime)default, source)
+                : Read((global::QuateVia.Protobuf.Analysis.ProtoModuleTime)value, source);
+            case 19: return Read((global::QuateVia.Protobuf.Analysis.ProtoKnowledgeData)value, source);
+            case 20: return Read((global::QuateVia.Protobuf.Player.ProtoPlayedLevels)value, source);
+            case 21: return Read((global::QuateVia.Protobuf.Player.ProtoPlayedLevel)value, source);
+            case 22: return Read((global::QuateVia.Protobuf.Player.ProtoPlayedLevelResult)value, source);
+            case 23: return Read((global::QuateVia.Protobuf.Logging.ProtoMiniLogArchive)value, source);
+            case 24: return Read((global::QuateVia.Protobuf.Logging.ProtoMiniLog)value, source);
+            case 25: return Read((global::QuateVia.Protobuf.Logging.ProtoMiniLogTrial)value, source);
+            case 26: return Read((global::QuateVia.Protobuf.ProtoTimedAvatarScaler)value, source);
+            case 27: return Read((global::QuateVia.Protobuf.ProtoShopProgress)value, source);
+            case 28: return Read((global::QuateVia.Protobuf.Player.ProtoStickerBook)value, source);
+            // Pairs 29 to 36 are structs, so each is guarded the same way. A null input reads into
+            // default(KeyValuePair), whose key and value both start as their defaults.
+            case 29: return value == null ? Read((global::System.Collections.Generic.KeyValuePair<string, string>)default, source)
+                : Read((global::System.Collections.Generic.KeyValuePair<string, string>)value, source);
+            case 30: return value == null ? Read((global::System.Collections.Generic.KeyValuePair<string, byte[]>)default, source)
+                : Read((global::System.Collections.Generic.KeyValuePair<string, byte[]>)value, source);
+            case 31: return value == null ? Read((global::System.Collections.Generic.KeyValuePair<long, global::QuateVia.Protobuf.User.ProtoUser>)default, source)
+                : Read((global::System.Collections.Generic.KeyValuePair<long, global::QuateVia.Protobuf.User.ProtoUser>)value, source);
+            case 32: return value == null ? Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoModuleTime>)default, source)
+                : Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoModuleTime>)value, source);
+            case 33: return value == null ? Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge>)default, source)
+                : Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge>)value, source);
+            case 34: return value == null ? Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>)default, source)
+                : Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>)value, source);
+            case 35: return value == null ? Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData>)default, source)
+                : Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData>)value, source);
+            case 36: return value == null ? Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel>)default, source)
+                : Read((global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel>)value, source);
+            case 37: return Read((global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage)value, source);
+            case 38: return Read((global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker)value, source);
+            // Any key not listed returns null. A caller that expects an object back has to handle
+            // that case.
+            default: return null;
+        }
+    }
+
+    /// <summary>
+    /// A null key or value is simply omitted from the output. For example, a pair ("a", null)
+    /// writes only field 1: tag byte 10, length 1, then 'a'. A pair with both parts null writes
+    /// zero bytes, and it reads back with the defaults that Read started from.
+    /// </summary>
+    private static void Write(global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge> obj, global::ProtoBuf.ProtoWriter dest)
+    {
+        var key = obj.Key;
+        if (key != default)
+        {
+            // Wire type String marks the field as length-delimited, which here is a UTF-8 string.
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, dest);
+            global::ProtoBuf.ProtoWriter.WriteString(key, dest);
+        }
+        var value = obj.Value;
+        if (value != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.String, dest);
+            // The token from StartSubItem must be passed to the matching EndSubItem so the writer
+            // can close the value's length-prefixed frame. Without that pairing, later fields
+            // would be framed wrongly.
+            var token = global::ProtoBuf.ProtoWriter.StartSubItem(value, dest);
+            Write(value, dest);
+            global::ProtoBuf.ProtoWriter.EndSubItem(token, dest);
+        }
+    }
+
+
+    /// <summary>
+    /// A KeyValuePair cannot be changed after it is built. The reader therefore gathers the key and
+    /// value into locals, then builds a new pair at the end. Fields arrive in any order, and if a
+    /// field number repeats, the last occurrence wins.
+    /// </summary>
+    private static global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge> Read(global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge> obj, global::ProtoBuf.ProtoReader source)
+    {
+        string _key = obj.Key;
+        global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge _value = obj.Value;
+        int field;
+        // The loop stops when ReadFieldHeader returns 0 or less. Inside a sub-item, that means the
+        // end of the pair's frame has been reached.
+        while ((field = source.ReadFieldHeader()) > 0) switch (field)
+            {
+                case 1:
+                    {
+                        var tmp = source.ReadString();
+                        // A string that reads as null leaves the earlier key unchanged.
+                        if (tmp != default) _key = tmp;
+                        break;
+                    }
+                case 2:
+                    {
+                        var tmp = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        // The current value is passed in, so the nested reader merges into it
+                        // rather than starting fresh. Fields missing from the stream keep the
+                        // values they already had.
+                        var sub = Read(_value, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(tmp, source);
+                        // The merged result replaces _value only when it is non-null.
+                        if (sub != default) _value = sub;
+                        break;
+                    }
+                // Unknown field numbers are skipped rather than rejected. Data written with extra
+                // fields can still be read, and those fields are dropped.
+                default:
+                    source.SkipField();
+                    break;
+            }
+        // The pair is rebuilt even when no field was read. An empty frame therefore returns a pair
+        // equal to the input.
+        obj = new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge>(_key, _value);
+        return obj;
+    }
+    /// <summary>
+    /// Same layout as the ProtoItemKnowledge pair: the key is field 1 and the value is a
+    /// length-delimited field 2. Each part is written only when it is not null.
+    /// </summary>
+    private static void Write(global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge> obj, global::ProtoBuf.ProtoWriter dest)
+    {
+        var key = obj.Key;
+        if (key != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, dest);
+            global::ProtoBuf.ProtoWriter.WriteString(key, dest);
+        }
+        var value = obj.Value;
+        if (value != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.String, dest);
+            var token = global::ProtoBuf.ProtoWriter.StartSubItem(value, dest);
+            Write(value, dest);
+            global::ProtoBuf.ProtoWriter.EndSubItem(token, dest);
+        }
+    }
+
+
+    /// <summary>
+    /// Reads like the ProtoItemKnowledge pair. The last key wins, the value is merged into the
+    /// incoming one, and unknown fields are skipped.
+    /// </summary>
+    private static global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge> Read(global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge> obj, global::ProtoBuf.ProtoReader source)
+    {
+        string _key = obj.Key;
+        global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge _value = obj.Value;
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0) switch (field)
+            {
+                case 1:
+                    {
+                        var tmp = source.ReadString();
+                        if (tmp != default) _key = tmp;
+                        break;
+                    }
+                case 2:
+                    {
+                        var tmp = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        var sub = Read(_value, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(tmp, source);
+                        if (sub != default) _value = sub;
+                        break;
+                    }
+                default:
+                    source.SkipField();
+                    break;
+            }
+        obj = new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>(_key, _value);
+        return obj;
+    }
+    /// <summary>
+    /// Writes the pair whose value is a ProtoDistractorData, using the same two-field layout and
+    /// the same rule of skipping null parts.
+    /// </summary>
+    private static void Write(global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData> obj, global::ProtoBuf.ProtoWriter dest)
+    {
+        var key = obj.Key;
+        if (key != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, dest);
+            global::ProtoBuf.ProtoWriter.WriteString(key, dest);
+        }
+        var value = obj.Value;
+        if (value != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.String, dest);
+            var token = global::ProtoBuf.ProtoWriter.StartSubItem(value, dest);
+            Write(value, dest);
+            global::ProtoBuf.ProtoWriter.EndSubItem(token, dest);
+        }
+    }
+
+
+    /// <summary>
+    /// Rebuilds the ProtoDistractorData pair from locals. A missing field keeps what the incoming
+    /// pair held.
+    /// </summary>
+    private static global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData> Read(global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData> obj, global::ProtoBuf.ProtoReader source)
+    {
+        string _key = obj.Key;
+        global::QuateVia.Protobuf.Analysis.ProtoDistractorData _value = obj.Value;
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0) switch (field)
+            {
+                case 1:
+                    {
+                        var tmp = source.ReadString();
+                        if (tmp != default) _key = tmp;
+                        break;
+                    }
+                case 2:
+                    {
+                        var tmp = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        var sub = Read(_value, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(tmp, source);
+                        if (sub != default) _value = sub;
+                        break;
+                    }
+                default:
+                    source.SkipField();
+                    break;
+            }
+        obj = new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData>(_key, _value);
+        return obj;
+    }
+    /// <summary>
+    /// Writes the pair whose value is a ProtoPlayedLevel. The key is field 1 and the nested level
+    /// is field 2.
+    /// </summary>
+    private static void Write(global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel> obj, global::ProtoBuf.ProtoWriter dest)
+    {
+        var key = obj.Key;
+        if (key != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, dest);
+            global::ProtoBuf.ProtoWriter.WriteString(key, dest);
+        }
+        var value = obj.Value;
+        if (value != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.String, dest);
+            var token = global::ProtoBuf.ProtoWriter.StartSubItem(value, dest);
+            Write(value, dest);
+            global::ProtoBuf.ProtoWriter.EndSubItem(token, dest);
+        }
+    }
+
+
+    /// <summary>
+    /// Reads the ProtoPlayedLevel pair. The nested level is merged into the incoming value, and a
+    /// new pair is returned.
+    /// </summary>
+    private static global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel> Read(global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel> obj, global::ProtoBuf.ProtoReader source)
+    {
+        string _key = obj.Key;
+        global::QuateVia.Protobuf.Player.ProtoPlayedLevel _value = obj.Value;
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0) switch (field)
+            {
+                case 1:
+                    {
+                        var tmp = source.ReadString();
+                        if (tmp != default) _key = tmp;
+                        break;
+                    }
+                case 2:
+                    {
+                        var tmp = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        var sub = Read(_value, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(tmp, source);
+                        if (sub != default) _value = sub;
+                        break;
+                    }
+                default:
+                    source.SkipField();
+                    break;
+            }
+        obj = new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel>(_key, _value);
+        return obj;
+    }
+    /// <summary>
+    /// The page must not be null, because GetType on a null reference throws before anything is
+    /// written.
+    /// </summary>
+    private static void Write(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage obj, global::ProtoBuf.ProtoWriter dest)
+    {
+        // Only the exact page type is accepted. A derived instance is passed to
+        // ThrowUnexpectedSubtype instead of being written as if it were the base type, because the
+        // writer knows only the base type's fields.
+        if (obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage)) ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage), obj.GetType());
+        global::System.String pageBackground = obj.pageBackground;
+        // A null background writes nothing. On reading, it leaves the page's existing background
+        // as it was.
+        if (pageBackground != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, dest);
+            global::ProtoBuf.ProtoWriter.WriteString(pageBackground, dest);
+        }
+        global::System.Collections.Generic.List<global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker> stickers = obj.stickers;
+        // Each sticker becomes its own field 2 entry, each with its own length prefix; none is
+        // packed. A null list writes no entries, and so does an empty one. Both read back without
+        // touching obj.stickers.
+        if (stickers != default)
+        {
+            var items = stickers;
+            foreach (var item in items)
+            {
+                global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.String, dest);
+                var token = global::ProtoBuf.ProtoWriter.StartSubItem(item, dest);
+                Write(item, dest);
+                global::ProtoBuf.ProtoWriter.EndSubItem(token, dest);
+            }
+        }
+    }
+
+
+    /// <summary>
+    /// Creates the page only once the first field header is seen, or at the end if there are none.
+    /// NoteObject registers the new instance with the reader. An empty message still returns a new,
+    /// non-null page.
+    /// </summary>
+    private static global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage Read(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage obj, global::ProtoBuf.ProtoReader source)
+    {
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0) switch (field)
+            {
+                case 1:
+                    // Field 1 repeated means the last background string read is kept.
+                    if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage(), source);
+                    {
+                        string text = source.ReadString();
+                        if (text != default) obj.pageBackground = text;
+                    }
+                    break;
+                case 2:
+                    if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage(), source);
+                    {
+                        // Adds to the page's existing sticker list instead of replacing it. For
+                        // example, a page that already holds 1 sticker and reads 2 encoded
+                        // stickers ends with 3.
+                        var list = obj.stickers;
+                        var assigned = list;
+                        // A new list is made only when the page has none.
+                        if (list is null) list = new global::System.Collections.Generic.List<global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker>();
+                        int fieldNumber = source.FieldNumber;
+                        // Reads one whole run of consecutive field 2 entries in a single pass.
+                        // TryReadFieldHeader consumes the next header only when it carries the
+                        // same field number. Otherwise the loop ends with that header left for the
+                        // outer loop.
+                        do
+                        {
+                            var target = list;
+                            var token = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                            // Each sticker is read from default, so every entry becomes a new
+                            // object rather than a merge into an earlier one.
+                            var sticker = Read(default(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker), source);
+                            global::ProtoBuf.ProtoReader.EndSubItem(token, source);
+                            target.Add(sticker);
+                        } while (source.TryReadFieldHeader(fieldNumber));
+                        // When the existing list was reused, the stickers were added in place and
+                        // no assignment is needed. Only a newly made list is stored back on the
+                        // page. If field 2 entries come again after another field, this case runs
+                        // again and adds to that same list.
+                        assigned = ReferenceEquals(assigned, list) ? default : list;
+                        if (assigned != default) obj.stickers = assigned;
+                    }
+                    break;
+                default:
+                    // Unknown fields are skipped. The page is still created first, so a message
+                    // that has only unknown fields still returns an instance.
+                    if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage(), source);
+                    source.SkipField();
+                    break;
+            }
+        // Covers the input that has no fields at all, so the method never returns null.
+        if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage(), source);
+        return obj;
+    }
+    /// <summary>
+    /// The sticker must be non-null and of the exact ProtoSticker type. A derived instance is
+    /// passed to ThrowUnexpectedSubtype, as with the page.
+    /// </summary>
+    private static void Write(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker obj, global::ProtoBuf.ProtoWriter dest)
+    {
+        if (obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker)) ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker), obj.GetType());
+        global::System.String stickerName = obj.stickerName;
+        if (stickerName != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, dest);
+            global::ProtoBuf.ProtoWriter.WriteString(stickerName, dest);
+        }
+        global::QuateVia.Protobuf.GameObject.ProtoVector3 position = obj.position;
+        // A null position is omitted. When present, the position is written as a nested message
+        // framed by a sub-item token, through the ProtoVector3 Write overload.
+        if (position != default)
+        {
+            global::ProtoBuf.ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.String, dest);
+            var token = global::ProtoBuf.ProtoWriter.StartSubItem(position, dest);
+            Write(position, dest);
+            global::ProtoBuf.ProtoWriter.EndSubItem(token, dest);
+        }
+        // Unlike the name and position, stickerID is always written, even when it is 0. For
+        // example, an ID of 5 is written as the tag byte 24 followed by 5. A negative ID written
+        // with WriteInt32 as a varint takes ten bytes.
+        int stickerID = obj.stickerID;
+        global::ProtoBuf.ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, dest);
+        global::ProtoBuf.ProtoWriter.WriteInt32(stickerID, dest);
+    }
+
+
+    /// <summary>
+    /// Merges into the given sticker, or creates one lazily the same way the page reader does. A
+    /// missing field keeps the sticker's current value, which for a new sticker is the type's
+    /// default.
+    /// </summary>
+    private static global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker Read(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker obj, global::ProtoBuf.ProtoReader source)
+    {
+        int field;
+        while ((field = source.ReadFieldHeader()) > 0) switch (field)
+            {
+                case 1:
+                    if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker(), source);
+                    {
+                        global::System.String text = source.ReadString();
+                        if (text != default) obj.stickerName = text;
+                    }
+                    break;
+                case 2:
+                    if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker(), source);
+                    {
+                        var current = obj.position;
+                        var token = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        // The existing position is passed in so that nested fields missing from
+                        // the stream keep their values. The result is assigned only when it is
+                        // non-null.
+                        var read = Read(current, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(token, source);
+                        var position = read;
+                        if (position != default) obj.position = position;
+                    }
+                    break;
+                case 3:
+                    if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker(), source);
+                    {
+                        int stickerId = source.ReadInt32();
+                        // The ID is assigned on every occurrence, so with repeated field 3 entries
+                        // the last one read is kept.
+                        obj.stickerID = stickerId;
+                    }
+                    break;
+                default:
+                    if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker(), source);
+                    source.SkipField();
+                    break;
+            }
+        // Ensures a sticker with no fields still comes back as a new instance rather than null.
+        if (obj is null) global::ProtoBuf.ProtoReader.NoteObject(obj = new global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker(), source);
+        return obj;
+    }
+
+	/*
+	* Sets up a fixed table that gives each stored record type, plus the closed KeyValuePair types
+	* that hold dictionary entries, its own integer index from 0 to 38. The table lives in a sealed
+	* partial class deriving from protobuf-net's TypeModel. It is static and read-only, so it is built
+	* once per process when the class is first used and is shared by every instance.
+	*/
+    /// <summary>
+    /// The capacity of 39 equals the number of entries, so the dictionary is filled without
+    /// resizing. Indices must stay unique and contiguous. A repeated type in the initializer makes
+    /// Add throw ArgumentException while the class initializes, and the class then fails with
+    /// TypeInitializationException. Lookups match the exact Type: typeof(ProtoUser) yields 9, while
+    /// KeyValuePair&lt;long, ProtoUser&gt; is a separate closed type and yields 31. A derived or
+    /// unlisted type has no entry. The nested sticker book page and sticker types sit at 37 and 38,
+    /// after the pair types.
+    /// </summary>
+    private static readonly Dictionary<Type, int> knownTypes = new Dictionary<Type, int>(39)
+    {
+        { typeof(QuateVia.Protobuf.GameObject.ProtoVector3), 0 },
+        { typeof(QuateVia.Protobuf.GameObject.ProtoQuaternion), 1 },
+        { typeof(QuateVia.Protobuf.Player.ProtoAvatarSettings), 2 },
+        { typeof(QuateVia.Protobuf.Player.ProtoPlayer), 3 },
+        { typeof(QuateVia.Protobuf.Player.ProtoPlayerProgress), 4 },
+        { typeof(QuateVia.Protobuf.Player.ProtoPlayerProgressData), 5 },
+        { typeof(QuateVia.Protobuf.Player.ProtoPlayerProgressSummary), 6 },
+        { typeof(QuateVia.Protobuf.Player.ProtoPlayerGroup), 7 },
+        { typeof(QuateVia.Protobuf.Player.ProtoProgressOverview), 8 },
+        { typeof(QuateVia.Protobuf.User.ProtoUser), 9 },
+        { typeof(QuateVia.Protobuf.User.ProtoUsersSave), 10 },
+        { typeof(QuateVia.Protobuf.User.ProtoUserAutoLogin), 11 },
+        { typeof(QuateVia.Protobuf.User.ProtoPlayerGroupRights), 12 },
+        { typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData), 13 },
+        { typeof(QuateVia.Protobuf.Analysis.ProtoItemKnowledge), 14 },
+        { typeof(QuateVia.Protobuf.Analysis.ProtoDistractorData), 15 },
+        { typeof(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge), 16 },
+        { typeof(QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState), 17 },
+        { typeof(QuateVia.Protobuf.Analysis.ProtoModuleTime), 18 },
+        { typeof(QuateVia.Protobuf.Analysis.ProtoKnowledgeData), 19 },
+        { typeof(QuateVia.Protobuf.Player.ProtoPlayedLevels), 20 },
+        { typeof(QuateVia.Protobuf.Player.ProtoPlayedLevel), 21 },
+        { typeof(QuateVia.Protobuf.Player.ProtoPlayedLevelResult), 22 },
+        { typeof(QuateVia.Protobuf.Logging.ProtoMiniLogArchive), 23 },
+        { typeof(QuateVia.Protobuf.Logging.ProtoMiniLog), 24 },
+        { typeof(QuateVia.Protobuf.Logging.ProtoMiniLogTrial), 25 },
+        { typeof(QuateVia.Protobuf.ProtoTimedAvatarScaler), 26 },
+        { typeof(QuateVia.Protobuf.ProtoShopProgress), 27 },
+        { typeof(QuateVia.Protobuf.Player.ProtoStickerBook), 28 },
+        { typeof(System.Collections.Generic.KeyValuePair<string, string>), 29 },
+        { typeof(System.Collections.Generic.KeyValuePair<string, byte[]>), 30 },
+        { typeof(System.Collections.Generic.KeyValuePair<long, QuateVia.Protobuf.User.ProtoUser>), 31 },
+        { typeof(System.Collections.Generic.KeyValuePair<string, QuateVia.Protobuf.Analysis.ProtoModuleTime>), 32 },
+        { typeof(System.Collections.Generic.KeyValuePair<string, QuateVia.Protobuf.Analysis.ProtoItemKnowledge>), 33 },
+        { typeof(System.Collections.Generic.KeyValuePair<string, QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>), 34 },
+        { typeof(System.Collections.Generic.KeyValuePair<string, QuateVia.Protobuf.Analysis.ProtoDistractorData>), 35 },
+        { typeof(System.Collections.Generic.KeyValuePair<string, QuateVia.Protobuf.Player.ProtoPlayedLevel>), 36 },
+        { typeof(QuateVia.Protobuf.Player.ProtoStickerBook.ProtoStickerBookPage), 37 },
+        { typeof(QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker), 38 },
+    };
+
 }
+#pragma warning restore CS1591, CS0612, CS3021, IDE1006
