@@ -461,6 +461,39 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
+		public void TrialSkipButton_ShowsAfterItsTime_AndSkipsTheTrialAsWrong()
+		{
+			// Two trials; the level shows a skip button 3 s into an unanswered trial.
+			GameLevel level = BootWithLevel(TrialScene<ClassicGame>(SceneName.TrialScene_Classic),
+				"#Letters:a_o\ntemplate: ClassicGame-Grouped\ncontent:\na | e u\no | e u\n", "Letters:a_o");
+			level.settings.moduleSettings.AddModuleParam(BaseTrialGame.BaseModuleParams.TrialSkipButtonTime, 3);
+
+			// The first trial is left unanswered until the skip button is pressed; the second is answered.
+			List<TrialItem> firstTrial = null;
+			float firstActive = -1f, shown = -1f;
+			LevelResult? result = PlayLevel<ClassicGame>(level, SceneName.TrialScene_Classic, game =>
+			{
+				firstTrial ??= game.trialBehaviour.activeTrialItems;
+				if (firstActive < 0f)
+					firstActive = Time.time;
+				return firstTrial == game.trialBehaviour.activeTrialItems ? null : Clickable(game, item => item.isTarget);
+			}, () =>
+			{
+				UnityEngine.UI.Button skip = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.name.StartsWith("SkipButton"));
+				if (skip == null || shown >= 0f)
+					return;
+				shown = Time.time;
+				skip.onClick.Invoke();
+			});
+
+			Assert.Equal(LevelResult.Passed, result);
+			Assert.InRange(shown - firstActive, 3f, 3.5f);
+			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
+			Assert.Equal(1, played.correct);
+			Assert.Equal(1, played.wrong);
+		}
+
+		[Fact]
 		public void ReadingTime_FollowsTheShippedSpeedCurve()
 		{
 			var adjuster = new ReadingSpeedAjuster { FixedValue = 0.5f };
