@@ -14,6 +14,7 @@ using QuateVia.levelselector;
 using QuateVia.levelselector.map;
 using QuateVia.player;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -33,6 +34,15 @@ namespace QuateVia.Tests
 		{
 			if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
 				Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
+			// The game's own Resources (its resource list) beside any the run already has.
+			string resources = ContentFolder(), extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
+			if (string.IsNullOrEmpty(extra) || !extra.Split(Path.PathSeparator).Contains(resources))
+				Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", string.IsNullOrEmpty(extra) ? resources : extra + Path.PathSeparator + resources);
+		}
+
+		private static string ContentFolder([System.Runtime.CompilerServices.CallerFilePath] string here = null)
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "005_QuateVia", "Resources"));
 		}
 
 		private const string Levels = "[DefaultSettings]\n\n"
@@ -281,10 +291,12 @@ namespace QuateVia.Tests
 			if (QuateVia.ResourceList.Instance == null)
 				QuateVia.ResourceList.ForceInit();
 			MapLevelCreator.ResetShopQueue();
-			// The screen's Awake needs its coin counter, so the live screen is a copy of one given it.
-			var screen = Part<MapScreen>("map screen");
+			// The screen's Awake needs its coin counter: it wakes when its object is switched on.
+			var screenObject = new GameObject("map screen");
+			screenObject.SetActive(false);
+			var screen = screenObject.AddComponent<MapScreen>();
 			screen.coinCounter = Part<CoinCounterNew>("coins");
-			screen = UnityEngine.Object.Instantiate(screen);
+			screenObject.SetActive(true);
 			Assert.Same(screen, MapScreen.Instance);
 
 			var levelFactory = Part<MapLevelPawnFactory>("level factory");
@@ -343,6 +355,57 @@ namespace QuateVia.Tests
 			ConversationSegment next = conversation.GetConversationSegment(start.replies[0].nextSegmentID);
 			Assert.Equal("The forest is dark.", next.text);
 			Assert.Null(start.replies[1].nextSegmentID);
+		}
+
+		// The conversation view as the map scene holds it: panel, text box with its row and word
+		// models, speech bubble, portraits with arrows, reply button model and navigation buttons.
+		private const string ConversationView = "EmptyBlockingGraphic\nCanvasGroup\nAudioSource\n"
+			+ "Contents/Image\nContents/Bubble/Image\nTitle/TextMeshProUGUI\n"
+			+ "Contents/Text/Rows/Row/FlowLayoutGroup\nContents/Text/Word/TextMeshProUGUI\nContents/Text/Img/Image\n"
+			+ "Contents/Text/TextWithImages rowLayout=Contents/Text/Rows rowModel=Contents/Text/Rows/Row textModel=Contents/Text/Word spriteModel=Contents/Text/Img\n"
+			+ "LeftPortrait/\nRightPortrait/\nLeftArrow/Image\nRightArrow/Image\nLeftSpacer/\nRightSpacer/\nPrevious/\nNext/\nExit/\n"
+			+ "Reply/Image\nReply/Button\nReply/Text/TextMeshProUGUI\nReply/SoundButtonArea/Button\n"
+			+ "QuateVia.adventuremap.conversation.ConversationSystem textBox=Contents/Text/TextWithImages contents=Contents bubbleImage=Contents/Bubble/Image "
+			+ "title=Title replyButtonPrefab=Reply audioSource=AudioSource leftPortrait=LeftPortrait rightPortrait=RightPortrait leftPortraitArrow=LeftArrow "
+			+ "rightPortraitArrow=RightArrow leftSpacer=LeftSpacer rightSpacer=RightSpacer previousDialogButton=Previous nextDialogButton=Next exitButton=Exit\n";
+
+		[Fact]
+		public void ConversationSystem_ShowsTheLinesInOrder_ThenTheChosenRepliesSegment()
+		{
+			Setup(9109);
+			QuateVia.ResourceList.ForceInit();
+			string resources = Path.Combine(Application.DataRoot, "Resources");
+			Directory.CreateDirectory(resources);
+			File.WriteAllText(Path.Combine(resources, "TestConversationView.prefab"), ConversationView);
+			var system = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("TestConversationView")).GetComponent<ConversationSystem>();
+			var conversation = new Conversation();
+			Assert.True(conversation.ParseConversation("@start\n[R]Hello there!\n[L]Hello, owl.\n[R]Where shall we go?\n.\n"
+				+ "1: To the forest [forest]\n2: Nowhere\n\n@forest\n[R]The forest is dark.\n.\n"));
+			var text = system.GetComponentInChildren<TextWithImages>(true);
+			bool ended = false;
+
+			Assert.True(system.BeginConversation(conversation, "start", () => ended = true));
+			var shown = new List<(ConversationSystem.TalkingSide, string)>();
+			while (system.CanGoForward)
+			{
+				shown.Add((system.TalkingPortraitSide, text.text));
+				system.GoForward();
+			}
+			Assert.Equal(new[] { (ConversationSystem.TalkingSide.Right, "Hello there!"), (ConversationSystem.TalkingSide.Left, "Hello, owl."),
+				(ConversationSystem.TalkingSide.Right, "Where shall we go?") }, shown);
+			// The last line holds the two replies and waits for one.
+			Button[] replies = text.GetRowLayout().GetComponentsInChildren<Button>(true).Where(b => b.name.StartsWith("Reply")).ToArray();
+			Assert.Equal(2, replies.Length);
+			replies[0].onClick.Invoke();
+			Assert.Equal("1", system.LastPlayerReplyID);
+
+			system.GoForward();
+			Assert.Equal("The forest is dark.", text.text);
+			Assert.False(system.CanGoForward);
+			Assert.False(ended);
+			system.CloseConversation();
+			Assert.True(ended);
+			Assert.Equal(0, system.DialogueCount);
 		}
 
 		[Fact]
