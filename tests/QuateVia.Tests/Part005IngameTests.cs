@@ -494,6 +494,26 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
+		public void PhonologyTest_TakesTheModelOutOfTheItemsItLaysOut()
+		{
+			// One trial: the target a with a model sound, among e and u.
+			GameLevel level = BootWithLevel(TrialScene<PhonologyTest>(SceneName.TrialScene_PhonologyTest),
+				"#Phonology:1\ntemplate: PhonologyTest\ncontent:\na, model | e u\n", "Phonology:1");
+			level.settings.adaptationSettings.adaptation = AdaptationType.GroupedSetsAdaptation;
+
+			var laidOut = new List<string>();
+			LevelResult? result = PlayLevel<PhonologyTest>(level, SceneName.TrialScene_PhonologyTest, game =>
+			{
+				if (laidOut.Count == 0)
+					laidOut.AddRange(game.trialItemFactory.activeTrialObjects.Select(o => o.Item.PlainText).OrderBy(t => t));
+				return Clickable(game, item => item.isTarget);
+			});
+
+			Assert.Equal(LevelResult.Passed, result);
+			Assert.Equal(new[] { "a", "e", "u" }, laidOut);
+		}
+
+		[Fact]
 		public void ReadingTime_FollowsTheShippedSpeedCurve()
 		{
 			var adjuster = new ReadingSpeedAjuster { FixedValue = 0.5f };
