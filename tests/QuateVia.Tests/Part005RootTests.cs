@@ -575,6 +575,74 @@ namespace QuateVia.Tests
 				foreach (Player p in new[] { high, medium, none }) group.RemovePlayer(p.playerID);
 			}
 		}
+		[Fact]
+		public void ShopContents_ListsTheCardsForSaleWithTheirPricesAndRecoloursThemWhenCoinsChange()
+		{
+			EngineLoop.Reset();
+			EkapeliInitializer.Initialize();
+			var player = new Player(9503);
+			PlayerHandler.CurrentPlayer = player;
+			var inventory = new GameObject("TestShop").AddComponent<ShopInventory>();
+			inventory.categories = CardCategory.ALL;
+			inventory.features = CardFeature.ALL;
+			List<CardInfo> forSale = inventory.FilteredCards;
+			Assert.Contains(forSale, c => c.cardCategory == CardCategory.COLORS); // the edition's combo colours
+
+			// The tile prefab: its button, picture and price tag.
+			var tile = new GameObject("tile");
+			var shopCard = tile.AddComponent<ShopCard>();
+			shopCard.button = Child<Button>(tile, "button");
+			SetField(shopCard, "picture", Child<Image>(tile, "picture"));
+			var priceTag = Child<PriceTag>(tile, "price");
+			priceTag.priceText = Child<TextMeshProUGUI>(priceTag.gameObject, "text");
+			SetField(shopCard, "priceTag", priceTag);
+
+			// The scrolling strip the avatar follows (its objects kept still).
+			var still = new GameObject("still");
+			still.SetActive(false);
+			var gui = new GameObject("gui camera") { tag = "GUICamera" }.AddComponent<Camera>();
+			gui.orthographic = true;
+			var sync = Child<AvatarSyncWithScrollBar>(still, "sync");
+			sync.avatar = Child<AvatarAnimationAdjuster>(still, "avatar");
+			sync.perspectiveCamera = Child<Camera>(still, "camera");
+			RectTransform viewport = Rect("viewport", null, 800, 300);
+			RectTransform strip = Rect("strip", viewport, 800, 300);
+			sync.itemsPanel = strip;
+			sync.scrollRect = viewport.gameObject.AddComponent<ScrollRect>();
+			sync.scrollRect.content = strip;
+			sync.scrollButtons = Child<ShopButtonScroll>(still, "buttons");
+			sync.scrollButtons.avatarSync = sync;
+			sync.scrollButtons.scrollRect = sync.scrollRect;
+			sync.scrollButtons.leftButton = new GameObject("left");
+			sync.scrollButtons.rightButton = new GameObject("right");
+
+			strip.gameObject.SetActive(false);
+			strip.gameObject.AddComponent<GridLayoutGroup>();
+			strip.gameObject.AddComponent<ContentSizeFitter>();
+			var contents = strip.gameObject.AddComponent<ShopContents>();
+			SetField(contents, "m_cardPrefab", shopCard);
+			GameObject loading = new GameObject("loading");
+			SetField(contents, "loadingAnim", loading);
+			contents.avatarSync = sync;
+			contents.nonVisibleCardsParent = new GameObject("hidden");
+			contents.inventoryPrefab = inventory;
+			List<ShopCard> announced = null;
+			contents.ShopCardsChangedListeners += cards => announced = new List<ShopCard>(cards);
+			strip.gameObject.SetActive(true);
+
+			contents.Reload();
+			StepUntil(() => announced != null);
+
+			// One tile per card for sale, in shop order, with the card, its price and, with no coins, a too-expensive tag.
+			Assert.False(loading.activeSelf);
+			Assert.Equal(forSale.Select(c => c.name), announced.Select(c => c.name));
+			Assert.Equal(forSale.Select(c => c.prefabID), announced.Select(c => c.Card.prefabID));
+			Assert.Equal(forSale.Select(c => ShopContents.ConvertCardPrice(c.price, null, c.priceCategory)), announced.Select(c => c.Price));
+			Assert.All(announced, c => Assert.Same(strip.transform, c.transform.parent));
+			Assert.All(announced, c => Assert.True(c.TooExpensive));
+			player.progress.ChangeCoinCount(announced.Max(c => c.Price));
+			Assert.All(announced, c => Assert.False(c.TooExpensive));
+		}
 	}
 
 	// A menu prefab's script, named in the test's prefab files.
