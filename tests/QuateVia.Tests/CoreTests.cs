@@ -184,6 +184,25 @@ e u
             Assert.Contains("Passed", levelJson);
         }
 
+        [Fact]
+        public void MenuManager_OpensTheShippedConfirmDialog_AndAnswersWhenItCloses()
+        {
+            Boot();
+            var answers = new List<bool>();
+            MenuManager.Instance.ShowConfirmDialog("Quit", "Quit the game?", answers.Add);
+            var dialog = MenuManager.Instance.GetTopmostMenu().GetComponent<QuateVia.ui.menus.ConfirmDialog>();
+            Assert.Equal("Quit the game?", dialog.question.text);
+            dialog.Accept();
+            Assert.False(MenuManager.Instance.InMenus());
+
+            // The same dialog comes back for the next question; cancelling answers no.
+            MenuManager.Instance.ShowConfirmDialog("Delete", "Delete the player?", answers.Add);
+            Assert.Same(dialog, MenuManager.Instance.GetTopmostMenu().GetComponent<QuateVia.ui.menus.ConfirmDialog>());
+            dialog.Cancel();
+            Assert.Equal(new[] { true, false }, answers);
+            Assert.False(dialog.gameObject.activeSelf);
+        }
+
         static string ReadLog(long playerID, string name)
         {
             string zip = Path.Combine(DataStorage.Instance.GetUnsynchedLogsDir(playerID).FullName, name + ".zip");

@@ -86,7 +86,7 @@ namespace UnityEngine
 
         // A prefab file in its plainest form: each line "[child/path/]ComponentType [field=value ...]" adds that
         // component (full or simple type name) to the root or to the named child, made as needed, and sets serialized
-        // fields: a number, true/false, an enum name or text, or for an object field the "[child/path/]Type" of a
+        // fields (or public properties): a number, true/false, an enum name or text, or for an object field the "[child/path/]Type" of a
         // component in the prefab (a path alone names a child object; an array field takes such names comma-separated), or "@path" for an asset in Resources. '#' starts a comment. An empty file (or a Unity
         // YAML one, which can't be read here) gives a blank object.
         static GameObject Prefab(string file, string name)
@@ -143,8 +143,10 @@ namespace UnityEngine
             System.Reflection.FieldInfo f = null;
             for (Type t = target.GetType(); t != null && f == null; t = t.BaseType)
                 f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-            if (f == null) return false;
-            Type ft = f.FieldType;
+            // A property the engine serializes through a field of its own (AudioSource.outputAudioMixerGroup ...).
+            System.Reflection.PropertyInfo prop = f != null ? null : target.GetType().GetProperty(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+            if (f == null && (prop == null || !prop.CanWrite)) return false;
+            Type ft = f != null ? f.FieldType : prop.PropertyType;
             object v;
             if (value.StartsWith("@") && typeof(Object).IsAssignableFrom(ft))
             {
@@ -177,7 +179,8 @@ namespace UnityEngine
                 try { v = Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture); }
                 catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException) { return false; }
             }
-            f.SetValue(target, v);
+            if (f != null) f.SetValue(target, v);
+            else prop.SetValue(target, v);
             return true;
         }
 
