@@ -57,11 +57,13 @@ namespace QuateVia.Tests
 		}
 
 		// A fresh player with the three letter levels loaded and the default chooser set.
-		private static List<GameLevel> Setup(long playerID, string levelsText = Levels)
+		// An edition other than the unit test game keeps the level chooser its settings create.
+		private static List<GameLevel> Setup(long playerID, string levelsText = Levels, GameID game = GameID.UnitTestGame)
 		{
 			EngineLoop.Reset();
-			GameSettings.LoadSettings(GameID.UnitTestGame);
-			GameSettings.levelSelection.levelChooser = new DefaultLevelChooser();
+			GameSettings.LoadSettings(game);
+			if (game == GameID.UnitTestGame)
+				GameSettings.levelSelection.levelChooser = new DefaultLevelChooser();
 			GameSettings.levelSelection.levelStreamName = null;
 			var levels = new GameLevels();
 			levels.Load(levelsText, "test-levels");
@@ -148,6 +150,51 @@ namespace QuateVia.Tests
 			string[] review = Names(chooser.FindNextPlayLevels(5, null, null));
 			Assert.Equal(3, review.Length);
 			Assert.DoesNotContain(all[0].FullName, review);
+		}
+
+		private static string Level(string stream, string name, string content, string template = "ClassicGame-Grouped")
+		{
+			return "#" + stream + ":" + name + "\ntemplate: " + template + "\ncontent:\n" + content + "\n\n";
+		}
+
+		private static string StreamOf(GameLevel level)
+		{
+			return level.FullName.Substring(0, level.FullName.IndexOf(':'));
+		}
+
+		[Fact]
+		public void DortaLixChooser_OneLetterLevelFirst_WordLevelsOnlyOnceMostLettersAreKnown()
+		{
+			// The round keeps one level a game module, so every level here has a module of its own.
+			Setup(9110, "[DefaultSettings]\n\n" + Level("letters", "a", "a | o") + Level("letters", "o", "o | a", "BubbleGame-Grouped")
+				+ Level("letters", "i", "i | a", "TrainGame-Grouped") + Level("letters", "e", "e | a", "RocketGame-Grouped")
+				+ Level("words", "talo", "talo | tuli", "HurdlingGame-Grouped") + Level("words", "kala", "kala | kuu", "ClimbingGame"), GameID.DortaLix);
+			Selector selector = Part<Selector>("selector");
+
+			Assert.All(selector.Next(3), l => Assert.Equal("letters", StreamOf(l)));
+
+			foreach (string letter in GameSettings.generalSettings.letterScreenLetters)
+				QuateVia.adaptation.PlayerKnowledge.IncreaseItemKnowledge(letter.ToLowerInvariant(), 4);
+			List<GameLevel> next = selector.Next(3);
+			Assert.Equal(new[] { "letters", "words", "words" }, next.Select(StreamOf).OrderBy(n => n));
+		}
+
+		[Fact]
+		public void EkapeliAlkuChooser_LettersFirst_AWordLevelForAFluentReader_DurationLevelsAloneWhenChosen()
+		{
+			Setup(9111, "[DefaultSettings]\n\n" + Level("Practice", "a", "a | o") + Level("Practice", "o", "o | a")
+				+ Level("Practice", "i", "i | a") + Level("Words", "talo", "talo | tuli") + Level("Fluency", "kala", "kala | kuu")
+				+ Level("DurationPractice", "tuuli", "tuuli | tuli") + Level("DurationPractice", "kuusi", "kuusi | kusi"), GameID.Ekapeli_alku);
+			Selector selector = Part<Selector>("selector");
+			PlayerProgress progress = PlayerHandler.CurrentPlayer.progress;
+
+			Assert.All(selector.Next(3), l => Assert.Equal("Practice", StreamOf(l)));
+
+			progress.SetSetting(ProgressID.EkapeliAlkuWordAdaptationIndex, new Dictionary<string, int> { { "Words", 600 } });
+			Assert.Equal("Words", StreamOf(Assert.Single(selector.Next(1))));
+
+			progress.SetSetting(ProgressID.readingLevelSetting, Graphogame.levels.ReadingLevelSetting.AuditoryDuration);
+			Assert.Equal(new[] { "DurationPractice", "DurationPractice" }, selector.Next(3).Select(StreamOf));
 		}
 
 		[Fact]
