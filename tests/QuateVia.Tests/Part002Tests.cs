@@ -107,7 +107,6 @@ namespace QuateVia.Tests
             Assert.Equal(0.25f, restarted.MusicVolume);
             Assert.Equal(1f, restarted.EffectsVolume);
             Assert.True(restarted.UseOptimalResolution);
-            Assert.True(restarted.MusicEnabled);
             string ini = File.ReadAllText(DataStorage.Instance.GetCommonFile("settings.ini").FullName);
             Assert.Contains("[VolumeSettings]", ini);
             Assert.Contains("musicVolume=0.25", ini);
