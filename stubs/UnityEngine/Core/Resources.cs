@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Resources and ResourceRequest: reads from a "Resources" folder under Application.DataRoot
 // and from the folders listed in UNITY_STANDIN_RESOURCES; text files become TextAssets, images, sounds and prefabs placeholders
-// (a prefab file may list the components it carries; a .mixer file is an audio mixer), other paths null.
+// (a prefab file may list the components it carries, an .asset file a ScriptableObject's fields; a .mixer file is an audio mixer), other paths null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -79,6 +79,15 @@ namespace UnityEngine
             else if (type != typeof(Object) && typeof(Object).IsAssignableFrom(type) && !type.IsAbstract && !typeof(Component).IsAssignableFrom(type))
             {
                 o = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+                // A ScriptableObject's .asset file may list serialized fields, "field=value" a line, valued as in a prefab.
+                if (o is ScriptableObject && ext == ".asset")
+                    foreach (string raw in File.ReadAllLines(file))
+                    {
+                        string line = raw.Trim();
+                        int eq = line.IndexOf('=');
+                        if (line.StartsWith("#") || eq <= 0) continue;
+                        if (!SetField(null, o, line.Substring(0, eq), line.Substring(eq + 1))) Debug.LogWarning("Asset " + file + ": can't set " + line);
+                    }
             }
             if (o != null) o.name = name;
             return o;
@@ -138,7 +147,7 @@ namespace UnityEngine
             return t;
         }
 
-        static bool SetField(Transform root, Component target, string field, string value)
+        static bool SetField(Transform root, Object target, string field, string value)
         {
             System.Reflection.FieldInfo f = null;
             for (Type t = target.GetType(); t != null && f == null; t = t.BaseType)
@@ -154,6 +163,20 @@ namespace UnityEngine
                 v = ft == typeof(Audio.AudioMixerGroup) ? Load<Audio.AudioMixer>(value.Substring(1))?.FindMatchingGroups("")[0] : Load(value.Substring(1), ft);
                 if (v == null) return false;
             }
+            else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(ft.GetGenericArguments()[0]))
+            {
+                // A list field takes comma-separated "@path" assets.
+                Type et = ft.GetGenericArguments()[0];
+                var list = (System.Collections.IList)Activator.CreateInstance(ft);
+                foreach (string part in value.Split(','))
+                {
+                    Object o = part.StartsWith("@") ? Load(part.Substring(1), et) : null;
+                    if (o == null) return false;
+                    list.Add(o);
+                }
+                v = list;
+            }
+            else if (root == null && typeof(Object).IsAssignableFrom(ft)) return false;
             else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType()))
             {
                 // A comma-separated list of the prefab's own objects.
