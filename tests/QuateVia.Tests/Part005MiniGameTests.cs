@@ -2,9 +2,13 @@
 // own components on the engine stand-in.
 using System.Collections.Generic;
 using System.Reflection;
+using QuateVia.adaptation;
 using QuateVia.ingame.segmentation;
+using QuateVia.ingame.sentenceforming;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -12,6 +16,9 @@ namespace QuateVia.Tests
 	[Collection("Engine")]
 	public class Part005MiniGameTests
 	{
+		private static object Call(object target, string method, params object[] args) =>
+			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+
 		[Fact]
 		public void Segmentation_PinsInTheGapsSplitTheSentence_APinInAWordSplitsTheWord()
 		{
@@ -24,7 +31,6 @@ namespace QuateVia.Tests
 			task.trialText.text = "Kissa istuu puussa";
 			typeof(SegmentationTask).GetField("pins", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(task, new List<Pin>());
 			var pins = (List<Pin>)typeof(SegmentationTask).GetField("pins", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(task);
-			MethodInfo formed = typeof(SegmentationTask).GetMethod("GetFormedSentence", BindingFlags.Instance | BindingFlags.NonPublic);
 
 			// A pin dropped at the left edge of a gap snaps into it: the index of the character before the gap.
 			TMP_TextInfo info = task.trialText.textInfo;
@@ -42,7 +48,7 @@ namespace QuateVia.Tests
 			string Formed()
 			{
 				pins.Sort();
-				return (string)formed.Invoke(task, null);
+				return (string)Call(task, "GetFormedSentence");
 			}
 
 			Assert.Equal(11, PinAt(11));
@@ -56,6 +62,81 @@ namespace QuateVia.Tests
 			task.RemoveUsedPin(pins.Find(p => p.pinIndex == 11));
 			Assert.Equal(2, PinAt(3));
 			Assert.Equal("Kis sa istuupuussa", Formed());
+		}
+
+		[Fact]
+		public void SentenceForming_TappedWordsFillTheFirstFreeSlots_CheckingTakesOutTheWrongOnes()
+		{
+			EngineLoop.Reset();
+			// The sentence line with three slots, each with its placeholder image, and the panel,
+			// kept inactive: only its slot rules run.
+			var layout = new GameObject("SentenceLayout", typeof(RectTransform)).AddComponent<FlowLayoutGroup>();
+			var itemsHolder = (RectTransform)new GameObject("Items", typeof(RectTransform)).transform;
+			var panelObject = new GameObject("SentencePanel");
+			panelObject.SetActive(false);
+			SentencePanel panel = panelObject.AddComponent<SentencePanel>();
+			panel.sentenceLayout = layout;
+			for (int i = 0; i < 3; i++)
+			{
+				var slot = new GameObject("WordHolder", typeof(RectTransform));
+				slot.SetActive(false);
+				WordPosition position = slot.AddComponent<WordPosition>();
+				Image placeholder = new GameObject("Placeholder", typeof(RectTransform)).AddComponent<Image>();
+				placeholder.transform.SetParent(slot.transform, false);
+				typeof(WordPosition).GetField("tempHolderImage", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(position, placeholder);
+				slot.transform.SetParent(layout.transform, false);
+				slot.SetActive(true);
+			}
+			panel.SetupWordHolders();
+			var tiles = new Dictionary<string, SentenceTrialObject>();
+			foreach (string word in new[] { "Kissa", "istuu", "puussa" })
+			{
+				var tile = new GameObject(word, typeof(RectTransform));
+				tile.transform.SetParent(itemsHolder, false);
+				tile.AddComponent<DraggableText>();
+				SentenceTrialObject trialObject = tile.AddComponent<SentenceTrialObject>();
+				trialObject.Item = new TrialItem(word, word);
+				trialObject.draggableText.Init(panel, itemsHolder, null);
+				tiles[word] = trialObject;
+			}
+			const string model = "Kissa|istuu|puussa";
+			// The panel's internal calls, as the word tiles and the game make them.
+			void Tap(string word) => Call(panel, "ToggleObject", tiles[word]);
+			string Sentence(out bool filled)
+			{
+				var args = new object[] { false };
+				string sentence = (string)Call(panel, "GetCurrentSentence", args);
+				filled = (bool)args[0];
+				return sentence;
+			}
+
+			// Tapped words go into the first free slot, in tapping order.
+			Tap("istuu");
+			Tap("Kissa");
+			Assert.False(panel.SentenceReady());
+			Tap("puussa");
+			Assert.True(panel.SentenceReady());
+			Assert.Equal("istuu|Kissa|puussa", Sentence(out bool full));
+			Assert.True(full);
+
+			// Checking against the model takes the misplaced words out and leaves the right one.
+			bool done = false;
+			var check = (System.Collections.IEnumerator)Call(panel, "RemoveIncorrect", model, (DefaultDelegate)(() => done = true));
+			while (check.MoveNext()) { }
+			Assert.True(done);
+			// (Empty leading slots leave no separator.)
+			Assert.Equal("puussa", Sentence(out full));
+			Assert.False(full);
+			Assert.Same(itemsHolder, tiles["Kissa"].transform.parent);
+
+			// Tapped again in the right order, the words form the model.
+			Tap("Kissa");
+			Tap("istuu");
+			Assert.Equal(model, Sentence(out full));
+			// A placed word tapped leaves its slot free for the next one.
+			Tap("Kissa");
+			Assert.Equal(WordPosition.WordPositionStatus.Free, panel.wordHolders[0].status);
+			Assert.Equal(0, panel.GetFirstFreePosIndex());
 		}
 	}
 }
