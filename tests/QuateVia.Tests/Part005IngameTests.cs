@@ -277,8 +277,9 @@ namespace QuateVia.Tests
 		}
 
 		// A trial scene in its plainest form: a main camera, the level GUI holder with its right
-		// layout, and the game object with its sprite item factory, whose item prefab the scene sets.
-		private static Action<Scene> TrialScene<T>(SceneName sceneName) where T : BaseTrialGame => scene =>
+		// layout, and the game object with its sprite item factory, whose item prefab the scene sets
+		// (or what setup adds and sets, as the scene would before the game object wakes).
+		internal static Action<Scene> TrialScene<T>(SceneName sceneName, Action<T> setup = null) where T : BaseTrialGame => scene =>
 		{
 			new GameObject(scene.name).AddComponent<EkapeliInitializer>();
 			if (scene.name != sceneName.ToString())
@@ -289,17 +290,26 @@ namespace QuateVia.Tests
 			canvas.transform.SetParent(new GameObject("Level uGUI Holder").transform, false);
 			new GameObject("rightlayout").transform.SetParent(canvas.transform, false);
 			var level = new GameObject(typeof(T).Name) { tag = "GameController" };
-			SpriteItemFactory factory = level.AddComponent<SpriteItemFactory>();
-			typeof(ItemFactory).GetField("itemPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-				.SetValue(factory, Resources.Load<SpriteTrialObject>("ItemObject"));
+			if (setup != null)
+				level.SetActive(false);
+			else
+				SetItemPrefab(level.AddComponent<SpriteItemFactory>(), Resources.Load<SpriteTrialObject>("ItemObject"));
 			T game = level.AddComponent<T>();
 			// Serialized in the scene: the level's own sounds and card settings, left empty.
 			game.levelSounds = new LevelSounds();
 			game.levelCards = new BaseTrialGame.LevelCards();
+			if (setup != null)
+			{
+				setup(game);
+				level.SetActive(true);
+			}
 		};
 
+		internal static void SetItemPrefab(ItemFactory factory, BaseTrialObject prefab) =>
+			typeof(ItemFactory).GetField("itemPrefab", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(factory, prefab);
+
 		// Boots the game with the scene builder, makes a player and reads the level from its text.
-		private static GameLevel BootWithLevel(Action<Scene> sceneBuilder, string levelText, string levelName)
+		internal static GameLevel BootWithLevel(Action<Scene> sceneBuilder, string levelText, string levelName)
 		{
 			string root = Path.Combine(Path.GetTempPath(), "quatevia-ingame-level-" + Environment.ProcessId);
 			Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(root, "unity"));
@@ -319,7 +329,7 @@ namespace QuateVia.Tests
 
 		// Starts the level through GameHandler and steps frames until its scene is left; while a trial
 		// is active and still, answer picks an item to click (null: none this frame). Gives the result.
-		private static LevelResult? PlayLevel<T>(GameLevel level, SceneName sceneName, Func<T, BaseTrialObject> answer, Action everyFrame = null) where T : BaseTrialGame
+		internal static LevelResult? PlayLevel<T>(GameLevel level, SceneName sceneName, Func<T, BaseTrialObject> answer, Action everyFrame = null) where T : BaseTrialGame
 		{
 			Assert.True(GameHandler.Instance.StartLevel(level));
 			T game = null;

@@ -2,7 +2,14 @@
 // own components on the engine stand-in.
 using System.Collections.Generic;
 using System.Reflection;
+using System.Linq;
 using QuateVia.adaptation;
+using QuateVia.game;
+using QuateVia.ingame;
+using QuateVia.ingame.memorygame;
+using QuateVia.levels;
+using QuateVia.player;
+using QuateVia.Protobuf.Player;
 using QuateVia.ingame.segmentation;
 using QuateVia.ingame.sentenceforming;
 using TMPro;
@@ -137,6 +144,65 @@ namespace QuateVia.Tests
 			Tap("Kissa");
 			Assert.Equal(WordPosition.WordPositionStatus.Free, panel.wordHolders[0].status);
 			Assert.Equal(0, panel.GetFirstFreePosIndex());
+		}
+
+		// The memory game's scene: its trial and item behaviours, a UI item factory making face-down
+		// cards (a background image with the button, and the text), the grid, canvas and done button.
+		private static void MemoryScene(MemoryGame game)
+		{
+			GameObject level = game.gameObject;
+			level.AddComponent<MemoryGameTrialBehaviour>();
+			level.AddComponent<MemoryGameItemBehaviour>();
+			var card = new GameObject("MemoryCard", typeof(RectTransform));
+			card.SetActive(false);
+			var visuals = new GameObject("Visuals", typeof(RectTransform));
+			visuals.transform.SetParent(card.transform, false);
+			MemoryGameItemObject cardObject = card.AddComponent<MemoryGameItemObject>();
+			cardObject.itemBackground = visuals.AddComponent<Image>();
+			cardObject.selectable = visuals.AddComponent<Button>();
+			cardObject.text = new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+			cardObject.text.transform.SetParent(visuals.transform, false);
+			typeof(MemoryGameItemObject).GetField("flipAnimCurve", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(cardObject, AnimationCurve.Linear(0f, 1f, 1f, 1f));
+			Part005IngameTests.SetItemPrefab(level.AddComponent<UIItemFactory>(), cardObject);
+			game.contentGrid = (RectTransform)new GameObject("ContentGrid", typeof(RectTransform)).transform;
+			typeof(MemoryGame).GetField("levelCanvas", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, new GameObject("LevelCanvas"));
+			typeof(MemoryGame).GetField("doneButton", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, new GameObject("DoneButton"));
+		}
+
+		[Fact]
+		public void MemoryGame_AWordCardMatchesThePictureOfItsWord_OtherPairsTurnBack()
+		{
+			// One trial of two pairs: the pictures of kala and susi and their word cards.
+			GameLevel level = Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<MemoryGame>(SceneName.TrialSceneMemoryGame, MemoryScene),
+				"#Memory:1\ntemplate: MemoryGame\ncontent:\nkala\nsusi\n", "Memory:1");
+			level.settings.adaptationSettings.AddAdaptationParam(MemoryGameAdaptation.AdaptationParams.lastTrialPairs, 2);
+
+			// The two pictures are turned first (no pair), then, once they are face down again, each
+			// picture with its word.
+			List<MemoryGameItemObject> cards = null;
+			MemoryGameItemObject Card(string name) => cards.Single(c => c.Item.name == name);
+			var clicks = new Queue<string>(new[] { "kala", "susi", "kala", "txt_kala", "susi", "txt_susi" });
+			bool turnedBack = false, matchedStayed = false;
+			LevelResult? result = Part005IngameTests.PlayLevel<MemoryGame>(level, SceneName.TrialSceneMemoryGame, game =>
+			{
+				cards ??= game.trialItemFactory.activeTrialObjects.Cast<MemoryGameItemObject>().ToList();
+				if (clicks.Count == 4 && Card("kala").Exposed)
+					return null;
+				turnedBack |= clicks.Count == 4 && !Card("susi").Exposed;
+				if (clicks.Count == 2)
+					matchedStayed = Card("kala").Exposed && Card("txt_kala").Exposed && !Card("kala").selectable.interactable;
+				if (clicks.Count > 0)
+					Card(clicks.Dequeue()).GetComponentInChildren<Button>().onClick.Invoke();
+				return null;
+			});
+
+			Assert.Equal(LevelResult.Passed, result);
+			Assert.Equal(4, cards.Count);
+			Assert.Empty(clicks);
+			Assert.True(turnedBack);
+			Assert.True(matchedStayed);
+			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
+			Assert.Equal(1, played.correct);
 		}
 	}
 }
