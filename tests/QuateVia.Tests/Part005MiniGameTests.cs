@@ -7,6 +7,7 @@ using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.ingame.memorygame;
+using QuateVia.ingame.pictureidentification;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.Protobuf.Player;
@@ -203,6 +204,68 @@ namespace QuateVia.Tests
 			Assert.True(matchedStayed);
 			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
 			Assert.Equal(1, played.correct);
+		}
+
+		[Fact]
+		public void PictureIdentification_TheModelIsThePicture_TheOtherItemsAreTheAnswers()
+		{
+			// Two trials: a picture of a worm with the answers worm, bee and bird; a tree with tree and true.
+			GameLevel level = Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<PictureIdentificationGame>(SceneName.TrialScene_PictureIdentification, game =>
+			{
+				// The scene: a UI item factory making answer buttons, the picture panel and the answer
+				// panel with its layout.
+				var answer = new GameObject("Answer", typeof(RectTransform));
+				answer.SetActive(false);
+				answer.AddComponent<CanvasGroup>();
+				UITrialObject answerObject = answer.AddComponent<UITrialObject>();
+				answerObject.selectable = answer.AddComponent<Button>();
+				answerObject.text = new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+				answerObject.text.transform.SetParent(answer.transform, false);
+				UIItemFactory factory = game.gameObject.AddComponent<UIItemFactory>();
+				Part005IngameTests.SetItemPrefab(factory, answerObject);
+				var picturePanel = new GameObject("PicturePanel", typeof(RectTransform));
+				var answerPanel = new GameObject("AnswerPanel", typeof(RectTransform));
+				typeof(UIItemFactory).GetField("itemsGroup", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(factory, answerPanel.AddComponent<CanvasGroup>());
+				new GameObject("Layout", typeof(RectTransform)).AddComponent<HorizontalLayoutGroup>().transform.SetParent(answerPanel.transform, false);
+				typeof(PictureIdentificationGame).GetField("picturePanel", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, picturePanel);
+				typeof(PictureIdentificationGame).GetField("picture", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, picturePanel.AddComponent<Image>());
+				typeof(PictureIdentificationGame).GetField("answerPanel", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, answerPanel.transform);
+			}), "#Pictures:1\ntemplate: PictureIdentification\ncontent:\ngroup:\nmodel image=\"worm\" itemType=\"MODEL\"\nworm target=\"true\"\nbee\nbird\n" +
+				"group:\nmodel image=\"tree\" itemType=\"MODEL\"\ntree target=\"true\"\ntrue\n", "Pictures:1");
+
+			// The first trial is answered wrong first, then right; the other right at once.
+			var answers = new List<string>();
+			bool pictureShown = true;
+			bool triedWrong = false, started = false;
+			LevelResult? result = Part005IngameTests.PlayLevel<PictureIdentificationGame>(level, SceneName.TrialScene_PictureIdentification, game =>
+			{
+				List<BaseTrialObject> laidOut = game.trialItemFactory.activeTrialObjects.Where(o => o.Item != null && o.gameObject.activeInHierarchy).ToList();
+				if (!laidOut.Any(o => o.Item.isTarget && o.GetComponent<Button>().interactable))
+					return null;
+				answers.Add(string.Join(" ", laidOut.Select(o => o.Item.PlainText).OrderBy(t => t)));
+				pictureShown &= GameObject.Find("PicturePanel") != null;
+				bool wrong = !triedWrong;
+				triedWrong = true;
+				laidOut.First(o => o.Item.isTarget != wrong).GetComponent<Button>().onClick.Invoke();
+				return null;
+			}, () =>
+			{
+				// The scene has no background scene, whose loading would start the first trial.
+				var game = UnityEngine.Object.FindObjectOfType<PictureIdentificationGame>();
+				if (!started && game != null && game.enabled)
+					started = Call(game, "BackgroundSceneLoaded") == null;
+			});
+
+			Assert.Equal(LevelResult.Passed, result);
+			// The model never becomes an answer button; after the wrong answer (in the trial that came
+			// first) only the right one is left to tap.
+			Assert.Equal(3, answers.Count);
+			Assert.Equal(new[] { "bee bird worm", "tree true" }, new[] { answers[0], answers[2] }.OrderBy(a => a));
+			Assert.Equal(answers[0] == "tree true" ? "tree" : "worm", answers[1]);
+			Assert.True(pictureShown);
+			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
+			Assert.Equal(1, played.correct);
+			Assert.Equal(1, played.wrong);
 		}
 	}
 }
