@@ -1,5 +1,6 @@
 // Part 005, the rule each mini-game adds (005_QuateVia/src/QuateVia/ingame/*), through the game's
 // own components on the engine stand-in.
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Linq;
@@ -8,6 +9,7 @@ using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.ingame.memorygame;
 using QuateVia.ingame.pictureidentification;
+using QuateVia.ingame.sectionpicking;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.Protobuf.Player;
@@ -236,7 +238,7 @@ namespace QuateVia.Tests
 			// The first trial is answered wrong first, then right; the other right at once.
 			var answers = new List<string>();
 			bool pictureShown = true;
-			bool triedWrong = false, started = false;
+			bool triedWrong = false;
 			LevelResult? result = Part005IngameTests.PlayLevel<PictureIdentificationGame>(level, SceneName.TrialScene_PictureIdentification, game =>
 			{
 				List<BaseTrialObject> laidOut = game.trialItemFactory.activeTrialObjects.Where(o => o.Item != null && o.gameObject.activeInHierarchy).ToList();
@@ -248,13 +250,7 @@ namespace QuateVia.Tests
 				triedWrong = true;
 				laidOut.First(o => o.Item.isTarget != wrong).GetComponent<Button>().onClick.Invoke();
 				return null;
-			}, () =>
-			{
-				// The scene has no background scene, whose loading would start the first trial.
-				var game = UnityEngine.Object.FindObjectOfType<PictureIdentificationGame>();
-				if (!started && game != null && game.enabled)
-					started = Call(game, "BackgroundSceneLoaded") == null;
-			});
+			}, StartTrialsWithoutBackground<PictureIdentificationGame>());
 
 			Assert.Equal(LevelResult.Passed, result);
 			// The model never becomes an answer button; after the wrong answer (in the trial that came
@@ -266,6 +262,87 @@ namespace QuateVia.Tests
 			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
 			Assert.Equal(1, played.correct);
 			Assert.Equal(1, played.wrong);
+		}
+
+		// For games whose first trial starts when their background scene has loaded: a scene without
+		// one has the game start it once the level runs.
+		private static Action StartTrialsWithoutBackground<T>() where T : BaseTrialGame
+		{
+			bool started = false;
+			return () =>
+			{
+				var game = UnityEngine.Object.FindObjectOfType<T>();
+				if (!started && game != null && game.enabled)
+					started = Call(game, "BackgroundSceneLoaded") == null;
+			};
+		}
+
+		[Fact]
+		public void SectionPicking_OnlyTheStarredWordsRemoved_AnswerTheTrial()
+		{
+			// One sentence, its extra word starred.
+			Button continueButton = null;
+			SectionPickHandler handler = null;
+			GameLevel level = Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<SectionPicking>(SceneName.TrialScene_SectionPicking, game =>
+			{
+				// The scene: the GUI camera, the level canvas with the sentence, the buttons, the
+				// particles, the word tap handler and the cross image.
+				Camera guiCamera = new GameObject("GUI Camera") { tag = "GUICamera" }.AddComponent<Camera>();
+				guiCamera.orthographic = true;
+				guiCamera.transform.position = new Vector3(0f, 0f, -10f);
+				game.gameObject.AddComponent<SentenceItemBehaviour>();
+				Part005IngameTests.SetItemPrefab(game.gameObject.AddComponent<SpriteItemFactory>(), Resources.Load<SpriteTrialObject>("ItemObject"));
+				game.levelCanvas = new GameObject("LevelCanvas", typeof(RectTransform)).AddComponent<Canvas>();
+				game.trialText = new GameObject("TrialText", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
+				game.trialText.transform.SetParent(game.levelCanvas.transform, false);
+				game.applyButton = new GameObject("ApplyButton", typeof(RectTransform)).AddComponent<Button>();
+				continueButton = new GameObject("ContinueButton", typeof(RectTransform)).AddComponent<Button>();
+				handler = game.levelCanvas.gameObject.AddComponent<SectionPickHandler>();
+				handler.clickEvent.AddListener(game.OnClick);
+				game.highlightParticles = new GameObject("Highlight").AddComponent<ParticleSystem>();
+				var cross = new GameObject("Cross", typeof(RectTransform));
+				cross.SetActive(false);
+				game.wordCrossPrefab = cross.AddComponent<Image>();
+				foreach (var (field, value) in new (string, object)[] { ("smoke", new GameObject("Smoke").AddComponent<ParticleSystem>()), ("continueFinishingButton", continueButton), ("sectionPickHandler", handler) })
+					typeof(SectionPicking).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, value);
+			}), "#Sections:1\ntemplate: SectionPicking\ncontent:\nKissa istuu* puussa.\n", "Sections:1");
+
+			// The first answer picks a wrong word, the second the starred one.
+			void Tap(SectionPicking game, string word)
+			{
+				TMP_TextInfo info = game.trialText.textInfo;
+				TMP_WordInfo w = info.wordInfo.First(i => i.GetWord() == word);
+				Vector3 middle = (info.characterInfo[w.firstCharacterIndex].bottomLeft + info.characterInfo[w.lastCharacterIndex].topRight) * 0.5f;
+				handler.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null) { position = Game.GetGUICamera().WorldToScreenPoint(game.trialText.transform.TransformPoint(middle)) });
+			}
+			var shown = new List<string>();
+			string corrected = null;
+			bool applyAfterTap = false;
+			Action start = StartTrialsWithoutBackground<SectionPicking>();
+			LevelResult? result = Part005IngameTests.PlayLevel<SectionPicking>(level, SceneName.TrialScene_SectionPicking, game =>
+			{
+				shown.Add(game.trialText.text);
+				Tap(game, shown.Count == 1 ? "Kissa" : "istuu");
+				applyAfterTap = game.applyButton.interactable;
+				game.ApplySentence();
+				return null;
+			}, () =>
+			{
+				start();
+				// The corrected sentence shows until the continue button is pressed.
+				if (continueButton != null && continueButton.gameObject.activeSelf)
+				{
+					corrected = UnityEngine.Object.FindObjectOfType<SectionPicking>().trialText.text;
+					UnityEngine.Object.FindObjectOfType<SectionPicking>().ContinueFinishingTrial();
+				}
+			});
+
+			// The sentence shows without its stars; the wrong pick left the trial on, the right one ended it.
+			Assert.Equal(new[] { "Kissa istuu puussa.", "Kissa istuu puussa." }, shown);
+			Assert.True(applyAfterTap);
+			Assert.Equal("Kissa puussa.", corrected);
+			// No mistakes allowed: the wrong first answer fails the level.
+			Assert.Equal(LevelResult.Failed, result);
 		}
 	}
 }
