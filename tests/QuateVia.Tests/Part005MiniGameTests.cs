@@ -10,6 +10,7 @@ using QuateVia.ingame;
 using QuateVia.ingame.memorygame;
 using QuateVia.ingame.pictureidentification;
 using QuateVia.ingame.sectionpicking;
+using QuateVia.ingame.soundassembly;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.Protobuf.Player;
@@ -26,6 +27,9 @@ namespace QuateVia.Tests
 	[Collection("Engine")]
 	public class Part005MiniGameTests
 	{
+		// The game's own Resources folder, as the ingame tests set it.
+		static Part005MiniGameTests() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Part005IngameTests).TypeHandle);
+
 		private static object Call(object target, string method, params object[] args) =>
 			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
 
@@ -343,6 +347,49 @@ namespace QuateVia.Tests
 			Assert.Equal("Kissa puussa.", corrected);
 			// No mistakes allowed: the wrong first answer fails the level.
 			Assert.Equal(LevelResult.Failed, result);
+		}
+
+		[Fact]
+		public void SoundAssembly_FiveRightInARowInALevelSplitWordsIntoSyllables_ThenEveryThreeLengthenThePause()
+		{
+			EngineLoop.Reset();
+			string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "quatevia-minigames-" + Environment.ProcessId);
+			foreach (var (name, folder) in new[] { ("UNITY_STANDIN_DATA", "unity"), ("XDG_CONFIG_HOME", "config") })
+				if (Environment.GetEnvironmentVariable(name) == null)
+					Environment.SetEnvironmentVariable(name, System.IO.Path.Combine(root, folder));
+			GameSettings.LoadSettings(GameID.Ekapeli_alku);
+			ResourceList.ForceInit();
+			PlayerHandler.CurrentPlayer = new Player(9901);
+			var level = new GameLevel("SoundAssembly");
+			level.contentRawData.Add("ka-la | ka-ru");
+			SoundAssemblyProgress Saved(LevelResult result, params TrialResult[] trials)
+			{
+				// A level of the game: the player's progress read at its start, each trial's result
+				// handed on, the progress stored at its end.
+				var adaptation = (SoundAssemblyAdaptation)AdaptationBase.CreateAdaptationInstance(level);
+				foreach (TrialResult trial in trials)
+					adaptation.TrialFinished(trial, 1);
+				adaptation.EndAdaptation(null, result);
+				var progress = new SoundAssemblyProgress();
+				progress.DeserializeFromBytes(PlayerHandler.CurrentPlayer.progress.GetSetting<byte[]>(ProgressID.SoundAssemblyProgress, null));
+				return progress;
+			}
+			TrialResult right = TrialResult.CorrectOnFirst, wrong = TrialResult.Wrong;
+
+			// Four right, a wrong one, four right: still whole words; nor do four more in the next
+			// level, whose streak starts anew.
+			SoundAssemblyProgress progress = Saved(LevelResult.Passed, right, right, right, right, wrong, right, right, right, right);
+			Assert.Equal(SoundAssemblyAdaptation.AdaptationPhase.WholeWords, progress.currentPhase);
+			progress = Saved(LevelResult.Passed, right, right, right, right);
+			Assert.Equal(SoundAssemblyAdaptation.AdaptationPhase.WholeWords, progress.currentPhase);
+			// Five in a row move on to syllables, played 100 ms apart.
+			progress = Saved(LevelResult.Passed, right, right, right, right, right);
+			Assert.Equal(SoundAssemblyAdaptation.AdaptationPhase.Syllables, progress.currentPhase);
+			Assert.Equal(100, progress.pauseMilliseconds);
+			// Three right in a row add 100 ms; two more do not.
+			progress = Saved(LevelResult.Passed, right, right, right, right, right);
+			Assert.Equal(200, progress.pauseMilliseconds);
+			Assert.Equal(SoundAssemblyAdaptation.AdaptationPhase.Syllables, progress.currentPhase);
 		}
 	}
 }
