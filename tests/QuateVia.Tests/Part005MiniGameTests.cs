@@ -349,8 +349,8 @@ namespace QuateVia.Tests
 			Assert.Equal(LevelResult.Failed, result);
 		}
 
-		[Fact]
-		public void SoundAssembly_FiveRightInARowInALevelSplitWordsIntoSyllables_ThenEveryThreeLengthenThePause()
+		// The game's settings and resource list, and a fresh player for an adaptation's progress.
+		private static void NewPlayer(long id)
 		{
 			EngineLoop.Reset();
 			string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "quatevia-minigames-" + Environment.ProcessId);
@@ -359,7 +359,13 @@ namespace QuateVia.Tests
 					Environment.SetEnvironmentVariable(name, System.IO.Path.Combine(root, folder));
 			GameSettings.LoadSettings(GameID.Ekapeli_alku);
 			ResourceList.ForceInit();
-			PlayerHandler.CurrentPlayer = new Player(9901);
+			PlayerHandler.CurrentPlayer = new Player(id);
+		}
+
+		[Fact]
+		public void SoundAssembly_FiveRightInARowInALevelSplitWordsIntoSyllables_ThenEveryThreeLengthenThePause()
+		{
+			NewPlayer(9901);
 			var level = new GameLevel("SoundAssembly");
 			level.contentRawData.Add("ka-la | ka-ru");
 			SoundAssemblyProgress Saved(LevelResult result, params TrialResult[] trials)
@@ -390,6 +396,42 @@ namespace QuateVia.Tests
 			progress = Saved(LevelResult.Passed, right, right, right, right, right);
 			Assert.Equal(200, progress.pauseMilliseconds);
 			Assert.Equal(SoundAssemblyAdaptation.AdaptationPhase.Syllables, progress.currentPhase);
+		}
+
+		[Fact]
+		public void FlashingWords_TheWordFlashesShorterAfterTwoRightAnswers_LongerAfterTwoWrong()
+		{
+			NewPlayer(9902);
+			var level = new GameLevel("FlashingWords");
+			level.settings.adaptationSettings.AddAdaptationParam(FlashingWordsAdaptation.AdaptationParams.forceInitialPresentationTime, 400f);
+			var adaptation = (FlashingWordsAdaptation)AdaptationBase.CreateAdaptationInstance(level);
+			void Play(params TrialResult[] results)
+			{
+				foreach (TrialResult result in results)
+				{
+					Trial trial = adaptation.GetNextTrial();
+					// The shortest words of the shipped content first; the word flashes, and the
+					// answers are the categories, the word's own the right one.
+					TrialItem word = trial.Items[0];
+					Assert.Equal(ItemType.MODEL, word.itemType);
+					Assert.Contains(word.PlainText, new[] { "talo", "auto" });
+					Assert.Equal(new[] { "animals", "things" }, trial.Items.Skip(1).Select(i => i.name));
+					Assert.Equal("things", trial.Items.Single(i => i.isTarget).name);
+					adaptation.TrialFinished(result, 1);
+				}
+			}
+			TrialResult right = TrialResult.CorrectOnFirst, wrong = TrialResult.Wrong;
+
+			Play();
+			Assert.Equal(0.4f, adaptation.WordPresentationTimeSeconds, 4);
+			// Two right: a tenth shorter.
+			Play(right, right);
+			Assert.Equal(0.36f, adaptation.WordPresentationTimeSeconds, 4);
+			// One of two right keeps the pace; two wrong add 25 ms.
+			Play(right, wrong);
+			Assert.Equal(0.36f, adaptation.WordPresentationTimeSeconds, 4);
+			Play(wrong, wrong);
+			Assert.Equal(0.385f, adaptation.WordPresentationTimeSeconds, 4);
 		}
 	}
 }
