@@ -78,19 +78,18 @@ namespace QuateVia.Tests
 			Assert.Equal("Kis sa istuupuussa", Formed());
 		}
 
-		[Fact]
-		public void SentenceForming_TappedWordsFillTheFirstFreeSlots_CheckingTakesOutTheWrongOnes()
+		// The sentence line with its slots, each with its placeholder image, and the panel, kept
+		// inactive: only its slot rules run. The word tiles wait in the items holder.
+		private static SentencePanel SentenceLine(int slots, Dictionary<string, SentenceTrialObject> tiles, params string[] words)
 		{
 			EngineLoop.Reset();
-			// The sentence line with three slots, each with its placeholder image, and the panel,
-			// kept inactive: only its slot rules run.
 			var layout = new GameObject("SentenceLayout", typeof(RectTransform)).AddComponent<FlowLayoutGroup>();
 			var itemsHolder = (RectTransform)new GameObject("Items", typeof(RectTransform)).transform;
 			var panelObject = new GameObject("SentencePanel");
 			panelObject.SetActive(false);
 			SentencePanel panel = panelObject.AddComponent<SentencePanel>();
 			panel.sentenceLayout = layout;
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < slots; i++)
 			{
 				var slot = new GameObject("WordHolder", typeof(RectTransform));
 				slot.SetActive(false);
@@ -102,8 +101,7 @@ namespace QuateVia.Tests
 				slot.SetActive(true);
 			}
 			panel.SetupWordHolders();
-			var tiles = new Dictionary<string, SentenceTrialObject>();
-			foreach (string word in new[] { "Kissa", "istuu", "puussa" })
+			foreach (string word in words)
 			{
 				var tile = new GameObject(word, typeof(RectTransform));
 				tile.transform.SetParent(itemsHolder, false);
@@ -113,16 +111,26 @@ namespace QuateVia.Tests
 				trialObject.draggableText.Init(panel, itemsHolder, null);
 				tiles[word] = trialObject;
 			}
+			return panel;
+		}
+
+		// The panel's internal calls, as the word tiles and the game make them.
+		private static string Sentence(SentencePanel panel, out bool filled)
+		{
+			var args = new object[] { false };
+			string sentence = (string)Call(panel, "GetCurrentSentence", args);
+			filled = (bool)args[0];
+			return sentence;
+		}
+
+		[Fact]
+		public void SentenceForming_TappedWordsFillTheFirstFreeSlots_CheckingTakesOutTheWrongOnes()
+		{
+			var tiles = new Dictionary<string, SentenceTrialObject>();
+			SentencePanel panel = SentenceLine(3, tiles, "Kissa", "istuu", "puussa");
+			Transform itemsHolder = tiles["Kissa"].transform.parent;
 			const string model = "Kissa|istuu|puussa";
-			// The panel's internal calls, as the word tiles and the game make them.
 			void Tap(string word) => Call(panel, "ToggleObject", tiles[word]);
-			string Sentence(out bool filled)
-			{
-				var args = new object[] { false };
-				string sentence = (string)Call(panel, "GetCurrentSentence", args);
-				filled = (bool)args[0];
-				return sentence;
-			}
 
 			// Tapped words go into the first free slot, in tapping order.
 			Tap("istuu");
@@ -130,7 +138,7 @@ namespace QuateVia.Tests
 			Assert.False(panel.SentenceReady());
 			Tap("puussa");
 			Assert.True(panel.SentenceReady());
-			Assert.Equal("istuu|Kissa|puussa", Sentence(out bool full));
+			Assert.Equal("istuu|Kissa|puussa", Sentence(panel, out bool full));
 			Assert.True(full);
 
 			// Checking against the model takes the misplaced words out and leaves the right one.
@@ -139,14 +147,14 @@ namespace QuateVia.Tests
 			while (check.MoveNext()) { }
 			Assert.True(done);
 			// (Empty leading slots leave no separator.)
-			Assert.Equal("puussa", Sentence(out full));
+			Assert.Equal("puussa", Sentence(panel, out full));
 			Assert.False(full);
 			Assert.Same(itemsHolder, tiles["Kissa"].transform.parent);
 
 			// Tapped again in the right order, the words form the model.
 			Tap("Kissa");
 			Tap("istuu");
-			Assert.Equal(model, Sentence(out full));
+			Assert.Equal(model, Sentence(panel, out full));
 			// A placed word tapped leaves its slot free for the next one.
 			Tap("Kissa");
 			Assert.Equal(WordPosition.WordPositionStatus.Free, panel.wordHolders[0].status);
@@ -432,6 +440,28 @@ namespace QuateVia.Tests
 			Assert.Equal(0.36f, adaptation.WordPresentationTimeSeconds, 4);
 			Play(wrong, wrong);
 			Assert.Equal(0.385f, adaptation.WordPresentationTimeSeconds, 4);
+		}
+
+		[Fact]
+		public void FreestyleForming_TwoWordsMakeASentence_ATakenOutWordsSlotMovesToTheEnd()
+		{
+			var tiles = new Dictionary<string, SentenceTrialObject>();
+			SentencePanel panel = SentenceLine(4, tiles, "Kissa", "istuu", "puussa");
+			typeof(SentencePanel).GetField("freestyle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, true);
+			void Tap(string word) => Call(panel, "ToggleObject", tiles[word]);
+
+			// One word is not yet a sentence; two are, though slots are left.
+			Tap("Kissa");
+			Assert.False(panel.SentenceReady());
+			Tap("istuu");
+			Assert.True(panel.SentenceReady());
+			// The first word taken out, the rest close up at the front and the next word follows them.
+			Tap("Kissa");
+			Assert.Equal("istuu|||", Sentence(panel, out _));
+			Assert.False(panel.SentenceReady());
+			Tap("puussa");
+			Assert.Equal("istuu|puussa||", Sentence(panel, out _));
+			Assert.True(panel.SentenceReady());
 		}
 	}
 }
