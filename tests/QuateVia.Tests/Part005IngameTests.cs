@@ -407,6 +407,10 @@ namespace QuateVia.Tests
 			Assert.Equal("67%", percentage);
 			Assert.Equal("2", coins);
 			Assert.Equal(1.1f, chimePitch, 3);
+			// The game's mini logger kept the level for the player: its three trials, two right.
+			var miniLog = Assert.Single(new QuateVia.Analysis.MiniLogs(PlayerHandler.CurrentPlayer.playerID).miniLogs, l => l.levelName == level.FullName);
+			Assert.Equal(3, miniLog.trials.Count);
+			Assert.Equal(2, miniLog.GetCorrectTrialCount());
 		}
 
 		[Fact]
