@@ -198,6 +198,25 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
+		public void ReadAllChooser_SetsALevelFailedFiveTimesAside_ReturnsToItAtTheStreamsEnd_DropsItAfterTen()
+		{
+			// Level a passes only on its score; the others pass on any finished try.
+			List<GameLevel> all = Setup(9112, "[DefaultSettings]\n\n" + Level("Stream 0", "a", "a | o", "FlashlightGameClassic")
+				+ Level("Stream 0", "o", "o | a") + Level("Stream 1", "i", "i | a"), GameID.GraphoLearn_Minecraft);
+			Assert.IsType<ReadAllLevelChooser>(GameSettings.levelSelection.levelChooser);
+			Selector selector = Part<Selector>("selector");
+			PlayedLevels results = PlayerHandler.CurrentPlayer.playedLevels;
+
+			Assert.Equal(all[0].FullName, Assert.Single(selector.Next(1)).FullName);
+			results.AddTimes(all[0].FullName, 5, 0);
+			Assert.Equal(all[1].FullName, Assert.Single(selector.Next(1)).FullName);
+			results.AddTimes(all[1].FullName, 1, 1);
+			Assert.Equal(all[0].FullName, Assert.Single(selector.Next(1)).FullName);
+			results.AddTimes(all[0].FullName, 5, 0);
+			Assert.Equal(all[2].FullName, Assert.Single(selector.Next(1)).FullName);
+		}
+
+		[Fact]
 		public void AdventureState_IsSavedToProgressAndRestored()
 		{
 			Setup(9103);
