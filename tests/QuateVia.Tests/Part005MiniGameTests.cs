@@ -7,6 +7,7 @@ using System.Linq;
 using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.ingame;
+using QuateVia.ingame.balloongame;
 using QuateVia.ingame.memorygame;
 using QuateVia.ingame.pictureidentification;
 using QuateVia.ingame.sectionpicking;
@@ -462,6 +463,51 @@ namespace QuateVia.Tests
 			Tap("puussa");
 			Assert.Equal("istuu|puussa||", Sentence(panel, out _));
 			Assert.True(panel.SentenceReady());
+		}
+			[Fact]
+		public void BalloonGame_APickedMatchingBalloonTurnsGreen_AnotherGoesBackToABlankBalloon()
+		{
+			EngineLoop.Reset();
+			// The game with its item factory and the balloons' item behaviour, kept inactive: only the
+			// marking rule runs.
+			var level = new GameObject("BalloonGame");
+			level.SetActive(false);
+			BalloonGame game = level.AddComponent<BalloonGame>();
+			game.trialItemFactory = level.AddComponent<SpriteItemFactory>();
+			BalloonGameItemBehaviour behaviour = level.AddComponent<BalloonGameItemBehaviour>();
+			typeof(BaseBehaviour).GetField("baseModule", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(behaviour, game);
+			BalloonTrialObject Balloon(string word, bool target)
+			{
+				// The balloon's sprite with its highlighter, awake; the balloon itself kept inactive.
+				SpriteRenderer sprite = new GameObject("Sprite").AddComponent<SpriteRenderer>();
+				var balloonObject = new GameObject(word);
+				balloonObject.SetActive(false);
+				Balloon balloon = balloonObject.AddComponent<Balloon>();
+				balloon.hilighter = sprite.gameObject.AddComponent<SpriteColorHighlighter>();
+				BalloonTrialObject trialObject = balloonObject.AddComponent<BalloonTrialObject>();
+				trialObject.text = new GameObject("Text").AddComponent<TextMeshPro>();
+				trialObject.Item = new TrialItem(word, word) { isTarget = target };
+				return trialObject;
+			}
+			BalloonTrialObject match = Balloon("talo", true), other = Balloon("auto", false);
+			// Both in the trial, as the game lays them out.
+			typeof(ItemFactory).GetProperty("activeTrialObjects").SetValue(game.trialItemFactory, new List<BaseTrialObject>());
+			game.trialItemFactory.SetTrialItemParent(match.transform, true, true);
+			game.trialItemFactory.SetTrialItemParent(other.transform, true, true);
+
+			// The matching balloon is tinted green and keeps its word.
+			Call(behaviour, "MarkSelectedItem", match);
+			Assert.Equal(Color.green, match.Balloon.hilighter.GetComponent<SpriteRenderer>().color);
+			Assert.Equal("talo", match.Item.name);
+			// Another goes back to the pool as a blank balloon of its own colour, its word hidden.
+			Call(behaviour, "MarkSelectedItem", other);
+			Assert.Null(other.Item);
+			Assert.Equal("Balloon", other.name);
+			Assert.Equal(other.Balloon.OriginalColor, other.Balloon.hilighter.GetComponent<SpriteRenderer>().color);
+			Assert.NotEqual(Color.green, other.Balloon.OriginalColor);
+			Assert.False(other.TextEnabled);
+			Assert.Equal(((ItemFactory)game.trialItemFactory).ItemsPoolHolder, other.transform.parent);
+			Assert.Equal(new BaseTrialObject[] { match }, game.trialItemFactory.activeTrialObjects);
 		}
 	}
 }
