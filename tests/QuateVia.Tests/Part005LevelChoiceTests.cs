@@ -217,6 +217,26 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
+		public void SwissGermanChooser_OpensTheSupportLevelsAfterFiveFailedTries_AndPlaysThemAll()
+		{
+			List<GameLevel> all = Setup(9113, "[DefaultSettings]\n\n" + Level("Stream 0", "a", "a | o", "FlashlightGameClassic")
+				+ Level("Stream 0", "a1", "a | e", "SupportLevel") + Level("Stream 0", "a2", "a | i", "SupportLevel")
+				+ Level("Stream 0", "o", "o | a"), GameID.GraphogameSwissGermanEducational);
+			Assert.IsType<SwissGermanLevelChooser>(GameSettings.levelSelection.levelChooser);
+			Selector selector = Part<Selector>("selector");
+			PlayedLevels results = PlayerHandler.CurrentPlayer.playedLevels;
+
+			Assert.Equal(all[0].FullName, Assert.Single(selector.Next(1)).FullName);
+			results.AddTimes(all[0].FullName, 5, 0);
+			Assert.Equal(all[1].FullName, Assert.Single(selector.Next(1)).FullName);
+			// A passed support level keeps the search among the support levels.
+			results.AddTimes(all[1].FullName, 1, 1);
+			Assert.Equal(all[2].FullName, Assert.Single(selector.Next(1)).FullName);
+			results.AddTimes(all[2].FullName, 1, 1);
+			Assert.Equal(all[3].FullName, Assert.Single(selector.Next(1)).FullName);
+		}
+
+		[Fact]
 		public void AdventureState_IsSavedToProgressAndRestored()
 		{
 			Setup(9103);
