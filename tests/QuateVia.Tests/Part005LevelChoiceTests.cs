@@ -237,6 +237,25 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
+		public void GeneralDimensionChooser_PreAssessmentLevelsOneAtATimeInOrder_ThenPracticeLevels()
+		{
+			List<GameLevel> all = Setup(9114, "[DefaultSettings]\n\n" + Level("Pre-Assessment", "a", "a | o") + Level("Pre-Assessment", "o", "o | a")
+				+ Level("Practice", "i", "i | a") + Level("Practice", "e", "e | a", "BubbleGame-Grouped"), GameID.GraphoLearn_NoSyllable);
+			Assert.IsType<GeneralDimensionLevelChooser>(GameSettings.levelSelection.levelChooser);
+			// The stream the edition names, which Setup clears.
+			GameSettings.levelSelection.levelStreamName = "Practice";
+			Selector selector = Part<Selector>("selector");
+			PlayedLevels results = PlayerHandler.CurrentPlayer.playedLevels;
+
+			Assert.Equal(all[0].FullName, Assert.Single(selector.Next(3)).FullName);
+			results.AddTimes(all[0].FullName, 1, 1);
+			Assert.Equal(all[1].FullName, Assert.Single(selector.Next(3)).FullName);
+			results.AddTimes(all[1].FullName, 1, 1);
+			// The round keeps one level a game module, so the two practice levels have modules of their own.
+			Assert.Equal(new[] { all[2].FullName, all[3].FullName }, selector.Next(3).Select(l => l.FullName).OrderBy(n => n == all[3].FullName));
+		}
+
+		[Fact]
 		public void AdventureState_IsSavedToProgressAndRestored()
 		{
 			Setup(9103);
