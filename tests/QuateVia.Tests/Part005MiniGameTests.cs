@@ -8,6 +8,9 @@ using QuateVia.adaptation;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.ingame.balloongame;
+using QuateVia.ingame.bubblegame;
+using QuateVia.ingame.scorebar;
+using QuateVia.sound;
 using QuateVia.ingame.memorygame;
 using QuateVia.ingame.pictureidentification;
 using QuateVia.ingame.sectionpicking;
@@ -508,6 +511,63 @@ namespace QuateVia.Tests
 			Assert.False(other.TextEnabled);
 			Assert.Equal(((ItemFactory)game.trialItemFactory).ItemsPoolHolder, other.transform.parent);
 			Assert.Equal(new BaseTrialObject[] { match }, game.trialItemFactory.activeTrialObjects);
+		}
+			[Fact]
+		public void BubbleGame_SeventyPercentOfClicksAndMissedTargetsRightPassTheTrial_AndSpeedUpTheFlowATenth()
+		{
+			EngineLoop.Reset();
+			// The game with its trial and item behaviours, score bar and sound engine, kept inactive:
+			// only the trial's scoring runs, with no trial of the base class to end.
+			var level = new GameObject("BubbleGame");
+			level.SetActive(false);
+			BubbleGame game = level.AddComponent<BubbleGame>();
+			BubbleGameItemBehaviour clicks = level.AddComponent<BubbleGameItemBehaviour>();
+			BubbleGameTrialBehaviour trials = level.AddComponent<BubbleGameTrialBehaviour>();
+			FieldInfo baseModule = typeof(BaseBehaviour).GetField("baseModule", BindingFlags.Instance | BindingFlags.NonPublic);
+			baseModule.SetValue(clicks, game);
+			baseModule.SetValue(trials, game);
+			typeof(BubbleGameTrialBehaviour).GetField("bubbleItemBehaviour", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(trials, clicks);
+			const BindingFlags member = BindingFlags.Instance | BindingFlags.NonPublic;
+			typeof(BaseTrialGame).GetField("currentLevel", member).SetValue(game, new GameLevel("BubbleGame"));
+			ScoreBarRadial bar = level.AddComponent<ScoreBarRadial>();
+			bar.starAnimator = level.AddComponent<Animator>();
+			bar.radialAnimator = level.AddComponent<Animator>();
+			typeof(BaseTrialGame).GetField("scoreBar", member).SetValue(game, bar);
+			typeof(BaseTrialGame).GetProperty("trialSoundEngine").SetValue(game, level.AddComponent<SoundEngine>());
+			PropertyInfo lastTrialGravity = typeof(BubbleGameTrialBehaviour).GetProperty("LastTrialGravity", member);
+			float LastTrialGravity() => ((Vector2)lastTrialGravity.GetValue(trials)).y;
+			Vector2 gravity = Physics2D.gravity;
+			Physics2D.gravity = new Vector2(0f, 0.2f);
+			lastTrialGravity.SetValue(trials, Physics2D.gravity);
+			TrialResult Scored(int correct, int wrong, int missed)
+			{
+				clicks.CorrectClicks = correct;
+				clicks.WrongClicks = wrong;
+				clicks.MissedTargets = missed;
+				Call(trials, "EndTrial");
+				Assert.Equal(0, clicks.CorrectClicks + clicks.WrongClicks + clicks.MissedTargets);
+				return game.trialResult;
+			}
+			try
+			{
+				// Seven right of ten, a missed target counting as an attempt: passed, the bubbles
+				// rise a tenth faster.
+				Assert.Equal(TrialResult.CorrectOnFirst, Scored(7, 2, 1));
+				Assert.Equal(0.22f, Physics2D.gravity.y, 4);
+				Assert.Equal(0.22f, LastTrialGravity(), 4);
+				// Six of ten, or no clicks at all: failed, the flow kept.
+				Assert.Equal(TrialResult.Wrong, Scored(6, 3, 1));
+				Assert.Equal(TrialResult.Wrong, Scored(0, 0, 0));
+				Assert.Equal(0.22f, LastTrialGravity(), 4);
+				// The speed-up stops at the top speed.
+				lastTrialGravity.SetValue(trials, new Vector2(0f, 0.39f));
+				Assert.Equal(TrialResult.CorrectOnFirst, Scored(1, 0, 0));
+				Assert.Equal(0.4f, LastTrialGravity(), 4);
+			}
+			finally
+			{
+				Physics2D.gravity = gravity;
+			}
 		}
 	}
 }
