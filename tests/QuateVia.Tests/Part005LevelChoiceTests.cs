@@ -256,6 +256,34 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
+		public void EkapeliMaahanmuuttajaChooser_LoadsItsOwnLevels_FirstUnpassedPracticeLevel_AStoryEveryThirdRound()
+		{
+			Setup(9115, game: GameID.Ekapeli_maahanmuuttaja);
+			Assert.IsType<EkapeliMaahanmuuttajaLevelChooser>(GameSettings.levelSelection.levelChooser);
+			if (QuateVia.ResourceList.Instance == null)
+				QuateVia.ResourceList.ForceInit();
+			string folder = Path.Combine(Application.DataRoot, "Resources", "levels");
+			Directory.CreateDirectory(folder);
+			// The level set the chooser loads for itself; practice level o passes only on its score.
+			File.WriteAllText(Path.Combine(folder, "levels-ru.txt"), "[DefaultSettings]\n\n" + Level("Practice", "a", "a | o")
+				+ Level("Practice", "o", "o | a", "FlashlightGameClassic") + Level("StoryRewards", "story", "a, o | e"));
+			Selector selector = Part<Selector>("selector");
+			PlayedLevels results = PlayerHandler.CurrentPlayer.playedLevels;
+			try
+			{
+				Assert.Equal("Practice:a", Assert.Single(selector.Next(3)).FullName);
+				results.AddTimes("Practice:a", 1, 1);
+				Assert.Equal("Practice:o", Assert.Single(selector.Next(3)).FullName);
+				results.AddTimes("Practice:o", 1, 0);
+				Assert.Equal(new[] { "Practice:o", "StoryRewards:story" }, selector.Next(3).Select(l => l.FullName));
+			}
+			finally
+			{
+				GameLevels.LevelsResourcePath = "levels/levels.txt";
+			}
+		}
+
+		[Fact]
 		public void AdventureState_IsSavedToProgressAndRestored()
 		{
 			Setup(9103);
