@@ -9,6 +9,7 @@ using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.ingame.balloongame;
 using QuateVia.ingame.bubblegame;
+using QuateVia.ingame.laddergame;
 using QuateVia.ingame.scorebar;
 using QuateVia.sound;
 using QuateVia.ingame.memorygame;
@@ -568,6 +569,39 @@ namespace QuateVia.Tests
 			{
 				Physics2D.gravity = gravity;
 			}
+		}
+			[Fact]
+		public void LadderGame_TheGhostMakesForTheLadderNearestTheClickedItemOnItsOwnFloor_AtItsOwnHeight()
+		{
+			EngineLoop.Reset();
+			// The game with two floors and the ghost, kept inactive: only the way to the ladder is found.
+			var level = new GameObject("LadderGame");
+			level.SetActive(false);
+			LadderGame game = level.AddComponent<LadderGame>();
+			var floors = new List<Floor>();
+			typeof(LadderGame).GetField("floors", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, floors);
+			void AddFloor(int id, params float[] ladderXs)
+			{
+				var floorObject = new GameObject("Floor" + id);
+				floorObject.SetActive(false);
+				Floor floor = floorObject.AddComponent<Floor>();
+				floor.FloorId = id;
+				floor.ladders = ladderXs.Select(x => new GameObject("Ladder") { transform = { position = new Vector3(x, id * 3f, 0f) } }).ToList();
+				floors.Add(floor);
+			}
+			AddFloor(0, -3f, 2f);
+			AddFloor(1, -1f);
+			var ghostObject = new GameObject("Ghost");
+			ghostObject.SetActive(false);
+			ghostObject.transform.position = new Vector3(0f, 1.5f, -1f);
+			game.ghost = ghostObject.AddComponent<Ghost>();
+
+			// The ladder nearest the item along the floor, reached at the ghost's own height.
+			Assert.Equal(new Vector3(2f, 1.5f, -1f), game.FindClosestLadder(new Vector3(1f, 5f, 0f)));
+			Assert.Equal(new Vector3(-3f, 1.5f, -1f), game.FindClosestLadder(new Vector3(-0.6f, 0f, 0f)));
+			// One floor up, only that floor's ladders count.
+			typeof(LadderGame).GetProperty("CurrentFloorId").SetValue(game, 1);
+			Assert.Equal(new Vector3(-1f, 1.5f, -1f), game.FindClosestLadder(new Vector3(1f, 5f, 0f)));
 		}
 	}
 }
