@@ -16,6 +16,7 @@ using QuateVia.ingame.memorygame;
 using QuateVia.ingame.pictureidentification;
 using QuateVia.ingame.sectionpicking;
 using QuateVia.ingame.soundassembly;
+using QuateVia.ingame.traingame;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.Protobuf.Player;
@@ -602,6 +603,64 @@ namespace QuateVia.Tests
 			// One floor up, only that floor's ladders count.
 			typeof(LadderGame).GetProperty("CurrentFloorId").SetValue(game, 1);
 			Assert.Equal(new Vector3(-1f, 1.5f, -1f), game.FindClosestLadder(new Vector3(1f, 5f, 0f)));
+		}
+			[Fact]
+		public void TrainGame_AWrongCartEmptiesAFilledMarker_AFullRowEndsTheTrial_FirstTryDespiteOneWrongCart()
+		{
+			EngineLoop.Reset();
+			const BindingFlags member = BindingFlags.Instance | BindingFlags.NonPublic;
+			Sprite filled = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), empty = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+			// The game, its trial behaviour and the row of three answer markers, kept inactive: only the
+			// carts' answers are counted, with no feedback, no sound repeated and no trial of the base
+			// class to end.
+			TrainGame Game(out Transform markers)
+			{
+				var level = new GameObject("TrainGame");
+				level.SetActive(false);
+				TrainGame game = level.AddComponent<TrainGame>();
+				game.levelSounds = new LevelSounds();
+				var gameLevel = new GameLevel("TrainGame-Grouped");
+				gameLevel.contentRawData.Add("a | e u");
+				typeof(BaseTrialGame).GetProperty("adaptation").SetValue(game, AdaptationBase.CreateAdaptationInstance(gameLevel));
+				BaseTrialBehaviour trials = level.AddComponent<BaseTrialBehaviour>();
+				typeof(BaseBehaviour).GetField("baseModule", member).SetValue(trials, game);
+				typeof(BaseTrialBehaviour).GetProperty("feedback").SetValue(trials, new BaseTrialBehaviour.Feedback { wrong = TrialWrongFeedback.None, correct = TrialCorrectFeedback.None });
+				typeof(BaseTrialGame).GetField("_trialBehaviour", member).SetValue(game, trials);
+				markers = new GameObject("Markers").transform;
+				for (int i = 0; i <= 3; i++)
+					new GameObject("Marker", typeof(RectTransform)).AddComponent<Image>().transform.SetParent(markers, false);
+				typeof(TrainGame).GetField("correctAnswerMarkersLayout", member).SetValue(game, markers);
+				typeof(TrainGame).GetField("filledSprite", member).SetValue(game, filled);
+				typeof(TrainGame).GetField("emptySprite", member).SetValue(game, empty);
+				typeof(TrainGame).GetField("correctAnswersRequired", member).SetValue(game, 3);
+				typeof(TrainGame).GetField("repeatTargetSoundAfterWrong", member).SetValue(game, false);
+				return game;
+			}
+			var cart = new GameObject("TrainCart");
+			void Answer(TrainGame game, params bool[] answers)
+			{
+				foreach (bool correct in answers)
+					Call(game, "ItemClicked", cart, correct);
+			}
+
+			// Two right carts fill two markers; a wrong one empties the second again.
+			TrainGame train = Game(out Transform row);
+			Answer(train, true, true);
+			Assert.Equal(filled, row.GetChild(2).GetComponent<Image>().sprite);
+			Answer(train, false);
+			Assert.Equal(empty, row.GetChild(2).GetComponent<Image>().sprite);
+			Assert.Equal(TrialResult.Wrong, train.trialResult);
+			Assert.False(train.trialBehaviour.trialAnimPlaying);
+			// Two more fill the row of three: the trial ends, first try all the same after one wrong cart.
+			Answer(train, true, true);
+			Assert.Equal(filled, row.GetChild(3).GetComponent<Image>().sprite);
+			Assert.True(train.trialBehaviour.trialAnimPlaying);
+			Assert.Equal(TrialResult.CorrectOnFirst, train.trialResult);
+			// After two wrong carts, a full row stays wrong.
+			train = Game(out _);
+			Answer(train, false, true, false, true, true, true);
+			Assert.True(train.trialBehaviour.trialAnimPlaying);
+			Assert.Equal(TrialResult.Wrong, train.trialResult);
 		}
 	}
 }
