@@ -19,12 +19,6 @@ namespace QuateVia.Tests
 	[Collection("Engine")]
 	public class Part004Tests
 	{
-		static Part004Tests()
-		{
-			if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
-				Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
-		}
-
 		// Game.Paused holds while no game instance exists; clicks need a running game.
 		private sealed class RunningGame : Game
 		{

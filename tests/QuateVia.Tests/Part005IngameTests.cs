@@ -27,25 +27,6 @@ namespace QuateVia.Tests
 	[Collection("Engine")]
 	public class Part005IngameTests
 	{
-		static Part005IngameTests()
-		{
-			// The game's own Resources folder (level contents, star patterns) beside any the run already has.
-			string resources = FindResources(Path.GetDirectoryName(SourcePath())) ?? FindResources(AppContext.BaseDirectory);
-			string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
-			if (resources != null && (extra == null || !extra.Split(Path.PathSeparator).Contains(resources)))
-				Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", string.IsNullOrEmpty(extra) ? resources : extra + Path.PathSeparator + resources);
-		}
-
-		static string SourcePath([CallerFilePath] string path = null) => path;
-
-		static string FindResources(string dir)
-		{
-			for (; dir != null; dir = Path.GetDirectoryName(dir))
-				if (Directory.Exists(Path.Combine(dir, "005_QuateVia", "Resources")))
-					return Path.Combine(dir, "005_QuateVia", "Resources");
-			return null;
-		}
-
 		[Fact]
 		public void IngameModuleFinder_GivesEachModuleItsSceneAndGameClass()
 		{

@@ -30,21 +30,6 @@ namespace QuateVia.Tests
 			GameLevels.SetInstance(previousLevels);
 		}
 
-		static Part005LevelChoiceTests()
-		{
-			if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
-				Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
-			// The game's own Resources (its resource list) beside any the run already has.
-			string resources = ContentFolder(), extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
-			if (string.IsNullOrEmpty(extra) || !extra.Split(Path.PathSeparator).Contains(resources))
-				Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", string.IsNullOrEmpty(extra) ? resources : extra + Path.PathSeparator + resources);
-		}
-
-		private static string ContentFolder([System.Runtime.CompilerServices.CallerFilePath] string here = null)
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "005_QuateVia", "Resources"));
-		}
-
 		private const string Levels = "[DefaultSettings]\n\n"
 			+ "#Letters:a_o\ntemplate: ClassicGame-Grouped\ncontent:\na, o | e u\n\n"
 			+ "#Letters:e_u\ntemplate: ClassicGame-Grouped\ncontent:\ne, u | a o\n\n"

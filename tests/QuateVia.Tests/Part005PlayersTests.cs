@@ -33,22 +33,6 @@ namespace QuateVia.Tests
     [Collection("Engine")]
     public class Part005PlayersTests
     {
-        static Part005PlayersTests()
-        {
-            if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
-                Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
-            // The game keeps its players under the user's config folder: one of the test run's own.
-            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "quatevia-tests-config-" + Environment.ProcessId));
-            // The game's own Resources folder (its build date among them) beside any the run already has.
-            string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourcePath()), "..", "..", "005_QuateVia", "Resources"));
-            string extra = Environment.GetEnvironmentVariable("UNITY_STANDIN_RESOURCES");
-            if (extra == null || !extra.Split(Path.PathSeparator).Contains(resources))
-                Environment.SetEnvironmentVariable("UNITY_STANDIN_RESOURCES", string.IsNullOrEmpty(extra) ? resources : extra + Path.PathSeparator + resources);
-        }
-
-        static string SourcePath([System.Runtime.CompilerServices.CallerFilePath] string path = null) => path;
-
         static int nextPlayerID = 910000;
 
         // A fresh player of the unit test edition, made the current one.

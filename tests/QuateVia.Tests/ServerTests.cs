@@ -25,8 +25,6 @@ namespace QuateVia.Tests
 
 		static ServerTests()
 		{
-			if (Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA") == null)
-				Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(Path.GetTempPath(), "quatevia-tests-" + Environment.ProcessId));
 			server = new StandInServer(FreePort());
 			server.Start();
 		}
