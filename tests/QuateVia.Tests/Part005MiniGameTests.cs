@@ -31,7 +31,7 @@ using Xunit;
 namespace QuateVia.Tests
 {
 	[Collection("Engine")]
-	public class Part005MiniGameTests
+	public partial class Part005MiniGameTests
 	{
 		// The game's own Resources folder, as the ingame tests set it.
 		static Part005MiniGameTests() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Part005IngameTests).TypeHandle);
