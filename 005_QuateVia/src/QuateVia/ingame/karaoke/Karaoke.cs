@@ -189,8 +189,8 @@ namespace QuateVia.ingame.karaoke
             if (activeTrial != null && activeTrial.HasInstructions())
             {
                 SoundListener wrappedListener = null;
-                // With full logging, the listener is wrapped to log start and end. The wrapper
-                // calls HideText after the caller's listener.
+                // The listener is wrapped to call HideText after the caller's listener; with full
+                // logging the wrapper also logs start and end.
                 if (GameSettings.logging.fullLogs)
                 {
                     if (automaticRepeat)
@@ -213,7 +213,7 @@ namespace QuateVia.ingame.karaoke
                 }
                 else
                 {
-                    wrappedListener = soundListener;
+                    wrappedListener = (queuedSound) => { soundListener?.Invoke(queuedSound); HideText(); };
                 }
                 
                 // Only the first instruction is loaded; a different count is logged but playback
@@ -288,8 +288,8 @@ namespace QuateVia.ingame.karaoke
             trialText.gameObject.SetActive(true);
 
             ResetTrial();
-            // Passes no listener, so under full logging the wrapper set up in PlayTrialInstruction
-            // is what calls HideText.
+            // Passes no listener, so the wrapper set up in PlayTrialInstruction is what calls
+            // HideText.
             PlayTrialInstruction(0.5f, null);
             return items;
         }
