@@ -21,7 +21,7 @@ namespace QuateVia.adaptation
 		public string SoundFolder;
 		public ItemType itemType;
 		public ItemCase ItemCase;
-		public bool isTarget;
+		public virtual bool isTarget { get; set; }
 		public bool canClick = true;
 		public int originalIndex = -1;
 		public int indexInWordFormingTarget = -1;

@@ -2,7 +2,7 @@
  * A trial item of the memory span task that knows its place in the sequence the player must tap
  * back: correctOrder counts from 0, and -1 marks an item that is not in the sequence. globalOrder
  * is the place the next tap fills; the trial behaviour resets it at trial start and the item
- * behaviour moves it on each tap.
+ * behaviour moves it on each tap. So an item is the target only while its place is the next.
  */
 namespace QuateVia.adaptation
 {
@@ -11,6 +11,8 @@ namespace QuateVia.adaptation
         public static int globalOrder;
 
         public int correctOrder = -1;
+
+        public override bool isTarget => correctOrder == globalOrder;
 
         /// <summary>
         /// Copies the item's text, image, sound and flags; its sounds are looked up again on use.

@@ -2356,7 +2356,7 @@ public abstract class BaseTrialGame : GameModule {
             if (speedClicking > 1f) {
                 Debug.LogWarning("Speedclicking");
                 LogEventParameter logValue = new LogEventParameter("probability", speedClicking);
-                GameLogger.instance.LogLevelEvent(GameLogEventType.ClickThrough, logValue);
+                GameLogger.instance?.LogLevelEvent(GameLogEventType.ClickThrough, logValue);
             }
         }
 
@@ -2429,7 +2429,7 @@ public abstract class BaseTrialGame : GameModule {
                     extraTrialsForSpeedClickersGiven += 2;
                 }
                 LogEventParameter logValue = new LogEventParameter("probability", speedClicking);
-                GameLogger.instance.LogLevelEvent(GameLogEventType.ClickThrough, logValue);
+                GameLogger.instance?.LogLevelEvent(GameLogEventType.ClickThrough, logValue);
             }
             if (highlight) {
                 HighlightPoint(gameObject, false, true, highlightOffset);
