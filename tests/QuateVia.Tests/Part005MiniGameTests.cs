@@ -520,6 +520,7 @@ namespace QuateVia.Tests
 			EngineLoop.Reset();
 			// The game with its trial and item behaviours, score bar and sound engine, kept inactive:
 			// only the trial's scoring runs, with no trial of the base class to end.
+			LaunchConfig.Instance ??= new LaunchConfig(GameID.UnitTestGame);
 			var level = new GameObject("BubbleGame");
 			level.SetActive(false);
 			BubbleGame game = level.AddComponent<BubbleGame>();
@@ -613,6 +614,8 @@ namespace QuateVia.Tests
 			// The game, its trial behaviour and the row of three answer markers, kept inactive: only the
 			// carts' answers are counted, with no feedback, no sound repeated and no trial of the base
 			// class to end.
+			LaunchConfig.Instance ??= new LaunchConfig(GameID.UnitTestGame);
+			NewPlayer(9903);
 			TrainGame Game(out Transform markers)
 			{
 				var level = new GameObject("TrainGame");
