@@ -384,7 +384,7 @@ namespace QuateVia.ingame.flashlight
 
 			// A positive ConstantLightSpeed overrides the adaptive duration: e.g. a path from -5
 			// to 8 at speed 2 gives a moveTime of 13 / 2 = 6.5 s.
-			var constLightSpeed = GetModuleParam(ModuleParams.ConstantLightSpeed, 0);
+			var constLightSpeed = GetModuleParam(ModuleParams.ConstantLightSpeed, 0f);
 			if (constLightSpeed > 0)
 			{
 				print("Using constant light target velocity " + constLightSpeed);
