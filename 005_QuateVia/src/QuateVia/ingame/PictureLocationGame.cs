@@ -451,9 +451,10 @@ namespace QuateVia.ingame
                 {
                     expressions.SetRandomHappyExpression(2f);
                     PlayAvatarReaction(true);
-                    // The tile is marked usedUp and the item is locked and marked done, so later
-                    // swaps and unlocks leave this pair alone.
-                    back.model.usedUp = true;
+                    // The target's tile (after a swap, the one it was swapped onto) is marked usedUp
+                    // and the item is locked and marked done, so later swaps and unlocks leave this
+                    // pair alone.
+                    item.slot.model.usedUp = true;
                     UpdateTrialResult(true);
                     CorrectClicked(item.gameObject, 1, true, new Vector3(), true);
                     trialBehaviour.EndTrial();
