@@ -43,9 +43,10 @@ namespace QuateVia.ingame.demo {
     }
 
     public void OnContinueConversation() {
-      // Index -1 means no conversation is open, so the next segment is started. Otherwise the
-      // conversation steps forward, and it closes after the last line.
-      if (conversationSystem.CurrentDialogueIndex == -1) {
+      // No lines means no conversation is open (none yet, or the last one closed), so the next
+      // segment is started. Otherwise the conversation steps forward, and it closes after the
+      // last line.
+      if (conversationSystem.DialogueCount == 0) {
         demoController.BeginConversation();
       } else if (conversationSystem.CanGoForward) {
         conversationSystem.GoForward();
