@@ -64,6 +64,16 @@ namespace QuateVia.Tests
 		private static object Call(object target, string method, params object[] args) =>
 			target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
 
+		// What the level's start gives a game whose own loading (Awake) is left out: the level's
+		// sounds, the level with its adaptation, and a trial counter on the game's object.
+		private static void LoadLevel(BaseTrialGame game, GameLevel gameLevel)
+		{
+			game.levelSounds = new LevelSounds();
+			typeof(BaseTrialGame).GetField("currentLevel", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, gameLevel);
+			typeof(BaseTrialGame).GetProperty("adaptation").SetValue(game, AdaptationBase.CreateAdaptationInstance(gameLevel));
+			typeof(BaseTrialGame).GetProperty("trialCountBehaviour").SetValue(game, game.gameObject.AddComponent<TrialCountBehaviour>());
+		}
+
 		[Fact]
 		public void Segmentation_PinsInTheGapsSplitTheSentence_APinInAWordSplitsTheWord()
 		{
@@ -1463,11 +1473,8 @@ namespace QuateVia.Tests
 				level.SetActive(false);
 				FlowGame game = level.AddComponent<FlowGameLoaded>();
 				game.enabled = false;
-				game.levelSounds = new LevelSounds();
-				typeof(BaseTrialGame).GetField("currentLevel", member).SetValue(game, gameLevel);
-				typeof(BaseTrialGame).GetProperty("adaptation").SetValue(game, AdaptationBase.CreateAdaptationInstance(gameLevel));
+				LoadLevel(game, gameLevel);
 				typeof(BaseTrialGame).GetField("highlightPool", member).SetValue(game, UnityEngine.Object.Instantiate(Resources.Load<GameObject>("highlight/HighlightPool")).GetComponent<HighlightPool>());
-				typeof(BaseTrialGame).GetProperty("trialCountBehaviour").SetValue(game, level.AddComponent<TrialCountBehaviour>());
 				var factoryHolder = new GameObject("Items");
 				factoryHolder.SetActive(false);
 				game.trialItemFactory = factoryHolder.AddComponent<SpriteItemFactory>();
@@ -1565,12 +1572,9 @@ namespace QuateVia.Tests
 			level.SetActive(false);
 			PictureMatchingGame game = level.AddComponent<PictureMatchingGameLoaded>();
 			game.enabled = false;
-			game.levelSounds = new LevelSounds();
-			typeof(BaseTrialGame).GetField("currentLevel", member).SetValue(game, gameLevel);
-			typeof(BaseTrialGame).GetProperty("adaptation").SetValue(game, AdaptationBase.CreateAdaptationInstance(gameLevel));
+			LoadLevel(game, gameLevel);
 			typeof(BaseTrialGame).GetField("highlightPool", member).SetValue(game, UnityEngine.Object.Instantiate(Resources.Load<GameObject>("highlight/HighlightPool")).GetComponent<HighlightPool>());
 			game.itemParticles = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("ItemParticles")).GetComponent<ItemParticles>();
-			typeof(BaseTrialGame).GetProperty("trialCountBehaviour").SetValue(game, level.AddComponent<TrialCountBehaviour>());
 			game.contentGrid = new GameObject("Grid", typeof(RectTransform)).GetComponent<RectTransform>();
 			GridLayoutGroup grid = game.contentGrid.gameObject.AddComponent<GridLayoutGroup>();
 			(grid.constraintCount, grid.cellSize) = (2, new Vector2(300f, 300f));
@@ -1649,10 +1653,7 @@ namespace QuateVia.Tests
 			level.SetActive(false);
 			FrogGame game = level.AddComponent<FrogGameLoaded>();
 			game.enabled = false;
-			game.levelSounds = new LevelSounds();
-			typeof(BaseTrialGame).GetField("currentLevel", member).SetValue(game, gameLevel);
-			typeof(BaseTrialGame).GetProperty("adaptation").SetValue(game, AdaptationBase.CreateAdaptationInstance(gameLevel));
-			typeof(BaseTrialGame).GetProperty("trialCountBehaviour").SetValue(game, level.AddComponent<TrialCountBehaviour>());
+			LoadLevel(game, gameLevel);
 			FrogGameTrialBehaviour trials = level.AddComponent<FrogGameTrialBehaviour>();
 			typeof(BaseTrialBehaviour).GetProperty("trialEvents").SetValue(trials, new TrialEvents());
 			typeof(BaseTrialBehaviour).GetProperty("feedback").SetValue(trials, new BaseTrialBehaviour.Feedback { wrong = TrialWrongFeedback.None, correct = TrialCorrectFeedback.None });
@@ -1966,10 +1967,7 @@ namespace QuateVia.Tests
 			const BindingFlags member = BindingFlags.Instance | BindingFlags.NonPublic;
 			var level = new GameObject("PictureLocationGame");
 			PictureLocationGame game = level.AddComponent<PictureLocationGameAtRest>();
-			game.levelSounds = new LevelSounds();
-			typeof(BaseTrialGame).GetField("currentLevel", member).SetValue(game, gameLevel);
-			typeof(BaseTrialGame).GetProperty("adaptation").SetValue(game, AdaptationBase.CreateAdaptationInstance(gameLevel));
-			typeof(BaseTrialGame).GetProperty("trialCountBehaviour").SetValue(game, level.AddComponent<TrialCountBehaviour>());
+			LoadLevel(game, gameLevel);
 			typeof(BaseTrialGame).GetField("_itemBehaviour", member).SetValue(game, level.AddComponent<BaseItemBehaviour>());
 			BaseTrialBehaviour trials = level.AddComponent<BaseTrialBehaviour>();
 			typeof(BaseBehaviour).GetField("baseModule", member).SetValue(trials, game);
