@@ -682,11 +682,12 @@ namespace QuateVia.game
             // blocks diverge. The braces give each block its own scope, which lets several cases
             // declare a local named levelChooser.
             switch (gameID) {
-                // Seven IDs share this block. Common Ekapeli setup comes first, then per-ID
+                // Eight IDs share this block. Common Ekapeli setup comes first, then per-ID
                 // branches for selector, letter case, sound folder and letter list. The shared
                 // progress listeners follow, and last come the overrides for the three learner
                 // IDs.
                 case GameID.Ekapeli_alku:
+                case GameID.Ekapeli_NEWADVENT:
                 case GameID.Ekapeli_maahanmuuttaja:
                 case GameID.DortaLix:
                 case GameID.EkapeliEnglantiOppijalla:
@@ -717,7 +718,7 @@ namespace QuateVia.game
                         shopSettings.progressType = ShopSettings.ProgressType.RandomAndFull;
 
                         // MultipleShops here makes the post-switch step add the "multiple shops"
-                        // random spawn for all seven IDs of this group.
+                        // random spawn for all eight IDs of this group.
                         shopSettings.shopSystem = ShopSettings.ShopSystemType.MultipleShops;
                         shopSettings.showLockedItems = false;
                         onlineSettings.AllowLocalMode = true;
@@ -773,7 +774,7 @@ namespace QuateVia.game
                             playerCreation.validatePlayerCode = false;
                             onlineSettings.AllowLocalMode = false;
                         } else {
-                            // Ekapeli_alku and the three learner IDs reach this branch. The
+                            // Ekapeli_alku, Ekapeli_NEWADVENT and the three learner IDs reach this branch. The
                             // chooser receives four stream names, and the selector receives
                             // "Practice" and "Assessment". For the learner IDs, this selection is
                             // rebuilt further down with ADVENTURE_MAP.
