@@ -68,13 +68,16 @@ public static class ProfileExporter {
         var archivedGroup = UserHandler.Instance.CurrentUser.LoadArchivedGroup();
         int skippedPlayers = 0;
         // Each callback returns whether to include an item; false is returned for settings.ini
-        // files and for archived players' folders.
+        // files, for the folder the archive is written to and for archived players' folders.
         ZipFileCreator.CreateZip(fileName, dir.FullName, delegate (FileInfo file) {
             if (file.Name.Equals("settings.ini")) {
                 return false;
             }
             return true;
         }, delegate(string folder) {
+            if (folder == resultsDir.FullName) {
+                return false;
+            }
             if (archivedGroup != null) {
                 // Only a folder directly named players/<id> can be excluded, and deeper folders
                 // return true: …/players/42 is skipped when player 42 is archived, while
