@@ -63,7 +63,7 @@ e u
             Assert.Equal(GameID.Ekapeli_NEWADVENT, LaunchConfig.Instance.gameID);
             Assert.NotNull(GameSettings.generalSettings);
             Assert.NotNull(saver);
-            Assert.NotNull(GameLevels.Instance.GetLevel("Letters:a_o", false));
+            Assert.NotNull(GameLevels.Instance.GetLevel("Practice:classic", false));
 
             EkapeliInitializer.Initialize();
             Assert.Same(game, Game.Instance);
@@ -138,7 +138,7 @@ e u
             Boot();
             var player = new Player(PlayerHandler.GetUniqueTempPlayerID());
             PlayerHandler.CurrentPlayer = player;
-            GameLevel level = GameLevels.Instance.GetLevel("Letters:a_o");
+            GameLevel level = GameLevels.Instance.GetLevel("Practice:classic");
             var cat = new TrialItem("cat", "cat") { isTarget = true };
             var trial = new Trial();
             trial.AddItems(new[] { cat, new TrialItem("dog", "dog") });
@@ -173,14 +173,14 @@ e u
             session.EndLog();
 
             GameLog levelLog = GameLog.StartLog(GameLogType.Level, GameID.Ekapeli_NEWADVENT, 0, playerID, null);
-            levelLog.StartLevel(GameLevels.Instance.GetLevel("Letters:a_o"));
+            levelLog.StartLevel(GameLevels.Instance.GetLevel("Practice:classic"));
             levelLog.EndLevel(new List<LogEventParameter> { new LogEventParameter("result", LevelResult.Passed.ToString()) });
             levelLog.EndLog();
 
             Assert.Contains("SceneStart", ReadLog(playerID, session.GetLogFileName()));
             string levelJson = ReadLog(playerID, levelLog.GetLogFileName());
             Assert.Contains("LevelStart", levelJson);
-            Assert.Contains("Letters:a_o", levelJson);
+            Assert.Contains("Practice:classic", levelJson);
             Assert.Contains("Passed", levelJson);
         }
 

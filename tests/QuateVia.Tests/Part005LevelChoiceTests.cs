@@ -7,7 +7,9 @@ using System.Linq;
 using QuateVia.Analysis;
 using QuateVia.adventuremap.conversation;
 using QuateVia.adventuremap.serialization;
+using QuateVia.adaptation;
 using QuateVia.game;
+using QuateVia.ingame;
 using QuateVia.levelchooser;
 using QuateVia.levels;
 using QuateVia.levelselector;
@@ -266,6 +268,45 @@ namespace QuateVia.Tests
 			{
 				GameLevels.LevelsResourcePath = "levels/levels.txt";
 			}
+		}
+
+		[Fact]
+		public void ShippedLevels_TheEditionsChooserOffersANewPlayerALevelOfEveryMiniGame_EachAdaptationTakesItsContent()
+		{
+			// The start under the forced edition loads the shipped list; a new player knows no letters.
+			Part005IngameTests.BootWithLevel(scene => new GameObject(scene.name).AddComponent<EkapeliInitializer>(), "", null);
+			List<GameLevel> offered = GameSettings.levelSelection.levelChooser.FindNextPlayLevels(100, new DefaultGenericModuleChooser(), null);
+
+			// Each module as a template's settings hold it (the story demo plays as the story game).
+			foreach (IngameModule module in Enum.GetValues(typeof(IngameModule)))
+			{
+				if (module == IngameModule.Generic || module == IngameModule.AdventureMapLevelSelector)
+					continue;
+				var settings = new LevelSettings(module.ToString());
+				settings.SetBaseSettings(module);
+				Assert.Contains(offered, l => l.settings.moduleSettings.gameModule == settings.moduleSettings.gameModule);
+			}
+			// Each adaptation takes its level's content: it counts trials to play or gives the first.
+			foreach (GameLevel level in offered)
+			{
+				AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(level);
+				Assert.True(adaptation.GetTrialsLeft() > 0 || adaptation.GetNextTrial() != null, level.FullName);
+			}
+		}
+
+		[Fact]
+		public void ShippedLevel_OfATemplateThatKeepsAGenericAdaptation_PlaysToItsEndOnTheAdaptationItsTextNames()
+		{
+			Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<ClassicGame>(SceneName.TrialScene_PlainClassic), "", null);
+			GameLevel level = GameLevels.Instance.GetLevel("Practice:plain classic");
+
+			// Every trial answered right at once; the edition's level summary closed once it shows.
+			LevelResult? result = Part005IngameTests.PlayLevel<ClassicGame>(level, SceneName.TrialScene_PlainClassic, game =>
+				game.trialItemFactory.activeTrialObjects.FirstOrDefault(o => o.Item != null && o.Item.isTarget && o.gameObject.IsClickable()),
+				() => UnityEngine.Object.FindObjectOfType<QuateVia.ingame.levelsummary.LevelSummaryCorrectAndWrong>()?.ClosePressed());
+
+			Assert.Equal(LevelResult.Passed, result);
+			Assert.Equal(1, PlayerHandler.CurrentPlayer.playedLevels.GetTimesPassed(level.FullName));
 		}
 
 		[Fact]
