@@ -82,7 +82,7 @@ namespace QuateVia.Tests
         {
             public readonly System.Collections.Generic.List<SceneName> opened = new System.Collections.Generic.List<SceneName>();
             public override void ActivateModule(SceneName moduleType, bool force = false) { opened.Add(moduleType); }
-            void Awake() { _instance = this; }
+            void Awake() { _instance = this; errorLogger = gameObject.AddComponent<ErrorLog>(); }
         }
 
         // The PIN pad of the PIN menu prefab: hands the code typed on it to the menu's listener.
@@ -194,6 +194,33 @@ namespace QuateVia.Tests
                 gate.ApplyText();
                 Assert.Equal(answerRight, result);
             }
+        }
+        static void Click(GameObject control) => control.GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+
+        [Fact]
+        public void TextFieldDialog_HandsTheTypedText_ToItsCaller_WhenOkIsClicked()
+        {
+            NewCurrentPlayer();
+            string given = null;
+            Call(MenuManager.Instance, "ShowTextFieldDialog", "Name", "Your name", (TextFieldDialog.TextFieldDialogResult)((canceled, text) => given = canceled ? "canceled" : text), "");
+            var dialog = MenuManager.Instance.GetTopmostMenu().GetComponent<TextFieldDialog>();
+            Assert.False(dialog.okButton.interactable);
+            dialog.inputField.text = "Aino";
+            Assert.True(dialog.okButton.interactable);
+            dialog.okButton.onClick.Invoke();
+            Assert.Equal("Aino", given);
+            Assert.False(MenuManager.Instance.InMenus());
+        }
+        [Fact]
+        public void PauseMenu_OpensTheSettings_WhenItsSettingsButtonIsClicked()
+        {
+            NewCurrentPlayer();
+            new GameObject("game").AddComponent<ModuleGame>();
+            new GameObject("menu key").AddComponent<OpenMenu>().PauseMenu();
+            GameObject pause = MenuManager.Instance.GetTopmostMenu();
+            EngineLoop.Step();
+            Click(pause.transform.Find("Buttons/SettingsButton").gameObject);
+            Assert.NotNull(MenuManager.Instance.GetTopmostMenu().GetComponent<SettingsMenu>());
         }
         [Fact]
         public void TreasureChest_DealsItsCards_AndPutsThemInTheInventory()

@@ -96,6 +96,8 @@ namespace UnityEngine
             if (type.FullName.StartsWith("UnityEngine.Events.UnityEvent", StringComparison.Ordinal) || IsUnityEvent(type))
             {
                 copy = Activator.CreateInstance(type, true);
+                // Its persistent calls are serialized, pointed at the copies as other references are.
+                if (copy is Events.UnityEventBase ev) ev.CopyPersistentCalls((Events.UnityEventBase)value, t => t is not null && map.TryGetValue(t, out Object m) ? m : t);
                 return true;
             }
             if (value is Array arr)

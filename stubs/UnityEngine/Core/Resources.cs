@@ -96,12 +96,12 @@ namespace UnityEngine
         // A prefab file in its plainest form: each line "[child/path/]ComponentType [field=value ...]" adds that
         // component (full or simple type name) to the root or to the named child, made as needed, and sets serialized
         // fields (or public properties): a number, true/false, an enum name or text, or for an object field the "[child/path/]Type" of a
-        // component in the prefab (a path alone names a child object; an array field takes such names comma-separated), or "@path" for an asset in Resources. '#' starts a comment. An empty file (or a Unity
+        // component in the prefab (a path alone names a child object; an array field takes such names comma-separated), or "@path" for an asset in Resources; an event field takes persistent calls (see AddCalls). '#' starts a comment. An empty file (or a Unity
         // YAML one, which can't be read here) gives a blank object.
         static GameObject Prefab(string file, string name)
         {
             var root = new GameObject(name, true);
-            var assignments = new List<(Component target, string field, string value)>();
+            var assignments = new List<(Object target, string field, string value)>();
             foreach (string raw in File.ReadAllLines(file))
             {
                 string line = raw.Trim();
@@ -112,13 +112,20 @@ namespace UnityEngine
                 Transform t = Child(root.transform, slash < 0 ? "" : words[0].Substring(0, slash), true);
                 string typeName = words[0].Substring(slash + 1);
                 if (typeName.Length == 0) continue;
+                // "[child/path/]GameObject active=false" sets that object's own properties: a child inactive in the prefab.
+                if (typeName == "GameObject")
+                {
+                    foreach (string w in words)
+                        if (w.IndexOf('=') > 0) assignments.Add((t.gameObject, w.Substring(0, w.IndexOf('=')), w.Substring(w.IndexOf('=') + 1)));
+                    continue;
+                }
                 Type type = ComponentType(typeName);
                 if (type == null) { Debug.LogWarning("Prefab " + file + ": no component type " + typeName); continue; }
                 Component c = t.GetComponent(type) ?? t.gameObject.AddComponent(type);
-                // As in a saved prefab, the component's serialized events, gradients and curves exist even when empty.
+                // As in a saved prefab, the component's serialized events, gradients, curves and [Serializable] objects exist even when empty.
                 for (Type ct = type; ct != null && ct != typeof(Component); ct = ct.BaseType)
                     foreach (var f in ct.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Gradient) || f.FieldType == typeof(AnimationCurve)) && !f.FieldType.IsAbstract && f.GetValue(c) == null)
+                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Gradient) || f.FieldType == typeof(AnimationCurve) || IsSerializedObject(f.FieldType)) && !f.FieldType.IsAbstract && f.GetValue(c) == null)
                             f.SetValue(c, Activator.CreateInstance(f.FieldType));
                 for (int i = 1; i < words.Length; i++)
                 {
@@ -130,6 +137,11 @@ namespace UnityEngine
                 if (!SetField(root.transform, target, field, value)) Debug.LogWarning("Prefab " + file + ": can't set " + target.GetType().Name + "." + field + " to " + value);
             return root;
         }
+
+        // A plain [Serializable] class of the game's own (not an engine object, collection or system type).
+        static bool IsSerializedObject(Type t)
+            => t.IsClass && !t.IsGenericType && !t.IsArray && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t)
+               && t.Assembly != typeof(object).Assembly && t.Assembly != typeof(Object).Assembly && t.GetConstructor(Type.EmptyTypes) != null;
 
         static Transform Child(Transform t, string path, bool make)
         {
@@ -147,16 +159,31 @@ namespace UnityEngine
             return t;
         }
 
-        static bool SetField(Transform root, Object target, string field, string value)
+        static bool SetField(Transform root, object target, string field, string value)
         {
             System.Reflection.FieldInfo f = null;
+            int dot = field.IndexOf('.');
             for (Type t = target.GetType(); t != null && f == null; t = t.BaseType)
-                f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                f = t.GetField(dot > 0 ? field.Substring(0, dot) : field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
             // A property the engine serializes through a field of its own (AudioSource.outputAudioMixerGroup ...).
             System.Reflection.PropertyInfo prop = f != null ? null : target.GetType().GetProperty(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
             if (f == null && (prop == null || !prop.CanWrite)) return false;
+            // "field.inner=value" sets a field of a nested [Serializable] object.
+            if (dot > 0)
+                return f != null && f.GetValue(target) is object inner && !(inner is Object) && SetField(root, inner, field.Substring(dot + 1), value);
             Type ft = f != null ? f.FieldType : prop.PropertyType;
-            object v;
+            if (typeof(Events.UnityEventBase).IsAssignableFrom(ft))
+                return AddCalls(root, (Events.UnityEventBase)(f != null ? f.GetValue(target) : prop.GetValue(target)), value);
+            if (!Value(root, ft, value, out object v)) return false;
+            if (f != null) f.SetValue(target, v);
+            else prop.SetValue(target, v);
+            return true;
+        }
+
+        // A value of type ft in the prefab's value forms.
+        static bool Value(Transform root, Type ft, string value, out object v)
+        {
+            v = null;
             if (value.StartsWith("@") && typeof(Object).IsAssignableFrom(ft))
             {
                 // An asset from Resources; a mixer group field takes that mixer's first group.
@@ -165,12 +192,12 @@ namespace UnityEngine
             }
             else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(ft.GetGenericArguments()[0]))
             {
-                // A list field takes comma-separated "@path" assets.
+                // A list field takes comma-separated "@path" assets or the prefab's own objects.
                 Type et = ft.GetGenericArguments()[0];
                 var list = (System.Collections.IList)Activator.CreateInstance(ft);
                 foreach (string part in value.Split(','))
                 {
-                    Object o = part.StartsWith("@") ? Load(part.Substring(1), et) : null;
+                    Object o = part.StartsWith("@") ? Load(part.Substring(1), et) : root == null ? null : PrefabObject(root, et, part);
                     if (o == null) return false;
                     list.Add(o);
                 }
@@ -179,14 +206,26 @@ namespace UnityEngine
             else if (root == null && typeof(Object).IsAssignableFrom(ft)) return false;
             else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType()))
             {
-                // A comma-separated list of the prefab's own objects.
+                // A comma-separated list of the prefab's own objects or "@path" assets.
                 string[] parts = value.Split(',');
                 Array list = Array.CreateInstance(ft.GetElementType(), parts.Length);
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    Object o = PrefabObject(root, ft.GetElementType(), parts[i]);
+                    Object o = parts[i].StartsWith("@") ? Load(parts[i].Substring(1), ft.GetElementType()) : PrefabObject(root, ft.GetElementType(), parts[i]);
                     if (o == null) return false;
                     list.SetValue(o, i);
+                }
+                v = list;
+            }
+            else if (ft.IsArray)
+            {
+                // A comma-separated list of plain values.
+                string[] parts = value.Split(',');
+                Array list = Array.CreateInstance(ft.GetElementType(), parts.Length);
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    if (!Value(root, ft.GetElementType(), parts[i], out object e)) return false;
+                    list.SetValue(e, i);
                 }
                 v = list;
             }
@@ -202,8 +241,37 @@ namespace UnityEngine
                 try { v = Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture); }
                 catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException) { return false; }
             }
-            if (f != null) f.SetValue(target, v);
-            else prop.SetValue(target, v);
+            return true;
+        }
+
+        // An event field takes persistent calls, comma-separated: "[child/path/]Type:Method" calls that component's public
+        // method with the event's own values (or with none), "[child/path/]Type:Method(argument)" with that one argument.
+        static bool AddCalls(Transform root, Events.UnityEventBase ev, string value)
+        {
+            if (root == null || ev == null) return false;
+            Type[] eventTypes = Array.ConvertAll(ev.GetType().GetMethod("Invoke").GetParameters(), p => p.ParameterType);
+            foreach (string call in value.Split(','))
+            {
+                int colon = call.IndexOf(':'), paren = call.IndexOf('(');
+                Object target = colon > 0 ? PrefabObject(root, typeof(Component), call.Substring(0, colon)) : null;
+                if (target == null || (paren >= 0 && !call.EndsWith(")"))) return false;
+                string name = call.Substring(colon + 1, (paren < 0 ? call.Length : paren) - colon - 1);
+                string argument = paren < 0 ? null : call.Substring(paren + 1, call.Length - paren - 2);
+                System.Reflection.MethodInfo method = null;
+                object[] arguments = null;
+                foreach (System.Reflection.MethodInfo m in target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+                {
+                    Type[] ps = Array.ConvertAll(m.GetParameters(), p => p.ParameterType);
+                    if (m.Name != name || method != null) continue;
+                    bool dynamic = argument == null && ps.Length == eventTypes.Length && ps.Length > 0;
+                    for (int i = 0; dynamic && i < ps.Length; i++) dynamic = ps[i].IsAssignableFrom(eventTypes[i]);
+                    if (ps.Length == 0 && string.IsNullOrEmpty(argument)) { method = m; arguments = new object[0]; }
+                    else if (dynamic) method = m;
+                    else if (argument != null && ps.Length == 1 && Value(root, ps[0], argument, out object a)) { method = m; arguments = new[] { a }; }
+                }
+                if (method == null) return false;
+                ev.AddPersistentCall(target, method, arguments);
+            }
             return true;
         }
 
