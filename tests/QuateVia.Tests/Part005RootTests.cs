@@ -617,15 +617,66 @@ namespace QuateVia.Tests
 			contents.Reload();
 			StepUntil(() => announced != null);
 
-			// One tile per card for sale, in shop order, with the card, its price and, with no coins, a too-expensive tag.
+			// One tile per card for sale, in shop order, with the card, its price (the edition's adaptive price, kept
+			// for the player once seen) and, with no coins, a too-expensive tag.
 			Assert.False(loading.activeSelf);
 			Assert.Equal(forSale.Select(c => c.name), announced.Select(c => c.name));
 			Assert.Equal(forSale.Select(c => c.prefabID), announced.Select(c => c.Card.prefabID));
-			Assert.Equal(forSale.Select(c => ShopContents.ConvertCardPrice(c.price, null, c.priceCategory)), announced.Select(c => c.Price));
+			Assert.Equal(forSale.Select(c => ShopContents.ConvertCardPrice(c.price, "card_" + c.prefabID, c.priceCategory, true)), announced.Select(c => c.Price));
 			Assert.All(announced, c => Assert.Same(strip.transform, c.transform.parent));
 			Assert.All(announced, c => Assert.True(c.TooExpensive));
 			player.progress.ChangeCoinCount(announced.Max(c => c.Price));
 			Assert.All(announced, c => Assert.False(c.TooExpensive));
+		}
+		[Fact]
+		public void Start_LoadsTheForcedEditionsSettings_ItsMapSelectorChooserLettersAndCoinReward()
+		{
+			EngineLoop.Reset();
+			// The start as the player program plays it: the first scene, then the game's own module.
+			SceneManager.buildScenes.AddRange(Enum.GetNames(typeof(SceneName)));
+			SceneManager.sceneBuilder = scene =>
+			{
+				var root = new GameObject(scene.name);
+				if (scene.name == "SponsorScreen") root.AddComponent<SponsorScreen>();
+				root.AddComponent<EkapeliInitializer>();
+			};
+			SceneManager.LoadScene("SponsorScreen");
+			StepUntil(() => SceneManager.GetActiveScene().name == SceneName.SelectPlayerModule.ToString());
+
+			Assert.Equal(SceneName.SelectPlayerModule.ToString(), SceneManager.GetActiveScene().name);
+			Assert.Equal(LevelSelectorType.MAP, GameSettings.levelSelection.levelSelector);
+			Assert.Equal("EkapeliAlkuLevelChooser", GameSettings.levelSelection.levelChooser.GetType().Name);
+			Assert.Equal(23, GameSettings.generalSettings.letterScreenLetters.Length);
+			Assert.Equal(QuateVia.game.Reward.RewardType.CollectCoins, GameSettings.rewardSettings.defaultReward);
+		}
+		[Fact]
+		public void CollectCoins_TheEditionsLevelPaysACoinForAFirstTryAnswer()
+		{
+			// Two letter trials under the forced edition's own reward, CollectCoins.
+			QuateVia.levels.GameLevel level = Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<QuateVia.ingame.ClassicGame>(SceneName.TrialScene_Classic),
+				"#Letters:a_o\ntemplate: ClassicGame-Grouped\ncontent:\na | e u\no | e u\n", "Letters:a_o");
+			string layout = null, collected = null;
+			bool answeredWrong = false;
+			// The first trial is answered wrong first, then right; the second right at once.
+			Part005IngameTests.PlayLevel<QuateVia.ingame.ClassicGame>(level, SceneName.TrialScene_Classic, game =>
+			{
+				bool wrongFirst = !answeredWrong;
+				BaseTrialObject pick = game.trialItemFactory.activeTrialObjects.FirstOrDefault(o => o.Item != null && o.Item.isTarget != wrongFirst && o.gameObject.IsClickable());
+				answeredWrong |= pick != null;
+				return pick;
+			}, () =>
+			{
+				// The collector's place and count, read each frame while the level runs.
+				var collector = UnityEngine.Object.FindObjectOfType<CoinCollector>();
+				if (collector != null)
+					(layout, collected) = (collector.transform.parent.name, collector.GetComponentInChildren<TMP_Text>().text);
+			});
+
+			// The shipped collector sat in the level's right layout; one coin, for the only first-try answer, flew
+			// in to its count and was paid at the level's end.
+			Assert.Equal("rightlayout", layout);
+			Assert.Equal("1", collected);
+			Assert.Equal(1, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
 		}
 	}
 
