@@ -44,6 +44,8 @@ namespace UnityEngine
         readonly HashSet<string> m_Keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
+        // A material asset read from Resources (a .mat file), as saved with no shader of its own.
+        Material() : this((Shader)null) { }
         public Material(Material source)
         {
             shader = source.shader; name = source.name; renderQueue = source.renderQueue;
