@@ -161,7 +161,11 @@ namespace StandIn.Server
 				return CreateShare(command, user, req, reply);
 			case GraphoServerCommands.LIST_PENDING_SHARES:
 				string authCode = req.GetNextParameter<string>();
-				return ListShares(user, shares.Where(s => string.IsNullOrEmpty(authCode) ? string.Equals(s.target, user.email, StringComparison.OrdinalIgnoreCase) : s.code == authCode), reply);
+				List<Share> pending = shares.Where(s => string.IsNullOrEmpty(authCode) ? string.Equals(s.target, user.email, StringComparison.OrdinalIgnoreCase) : s.code == authCode).ToList();
+				// A code that names no share is answered as the client's code dialog expects.
+				if (!string.IsNullOrEmpty(authCode) && pending.Count == 0)
+					return S.ERR_NO_RELATIONSHIP;
+				return ListShares(user, pending, reply);
 			case GraphoServerCommands.LIST_CREATED_SHARES:
 				return ListShares(user, shares.Where(s => s.sharer == user.id), reply);
 			case GraphoServerCommands.CONFIRM_SHARE: return ConfirmShare(user, req);

@@ -1,6 +1,7 @@
 /*
- * Stand-in for the game's servers: starts StandInServer on 127.0.0.1 at the port given as the only
- * argument (default 5180) and runs until the process is stopped (Ctrl+C).
+ * Stand-in for the game's servers: starts StandInServer on 127.0.0.1 at the port given (default
+ * 5180), serving the files given after --notices and --updateinfo, and runs until the process is
+ * stopped (Ctrl+C).
  */
 using System;
 using System.Threading;
@@ -11,8 +12,18 @@ namespace StandIn.Server
 	{
 		public static int Main(string[] args)
 		{
-			int port = args.Length > 0 ? int.Parse(args[0]) : 5180;
-			using (var server = new StandInServer(port))
+			int port = 5180;
+			string notices = null, updateInfo = null;
+			for (int i = 0; i < args.Length; i++)
+			{
+				if (args[i] == "--notices")
+					notices = args[++i];
+				else if (args[i] == "--updateinfo")
+					updateInfo = args[++i];
+				else
+					port = int.Parse(args[i]);
+			}
+			using (var server = new StandInServer(port) { NoticesFile = notices, UpdateInfoFile = updateInfo })
 			{
 				server.Start();
 				Console.WriteLine("Stand-in servers listening on " + server.BaseURL);

@@ -39,6 +39,11 @@ namespace StandIn.Server
 		private readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
 		private readonly Dictionary<string, Account> authTokens = new Dictionary<string, Account>();
 		private readonly Dictionary<string, Account> refreshTokens = new Dictionary<string, Account>();
+		/// <summary>
+		/// Refresh tokens a password change logged out: the client asks for the password again
+		/// (BadAuthentication), while an unknown token logs the user out (INVALIDREFRESHTOKEN).
+		/// </summary>
+		private readonly HashSet<string> expiredRefreshTokens = new HashSet<string>();
 		private readonly Dictionary<string, PlayerToken> playerTokens = new Dictionary<string, PlayerToken>();
 		private readonly Dictionary<long, PlayerRecord> players = new Dictionary<long, PlayerRecord>();
 		private readonly Dictionary<long, Group> groups = new Dictionary<long, Group>();
@@ -135,7 +140,7 @@ namespace StandIn.Server
 			string email = req.GetNextParameter<string>();
 			string password = req.GetNextParameter<string>();
 			if (email == null || !accounts.TryGetValue(email, out account) || account.password != password)
-				return S.BadAuthentication;
+				return S.AUTHDENIED;
 			string refresh = NewToken(), auth = NewToken();
 			refreshTokens[refresh] = account;
 			authTokens[auth] = account;
@@ -148,8 +153,9 @@ namespace StandIn.Server
 		private S Refresh(R req, List<object> reply)
 		{
 			Account account;
-			if (!refreshTokens.TryGetValue(req.GetNextParameter<string>() ?? "", out account))
-				return S.BadAuthentication;
+			string token = req.GetNextParameter<string>() ?? "";
+			if (!refreshTokens.TryGetValue(token, out account))
+				return expiredRefreshTokens.Contains(token) ? S.BadAuthentication : S.INVALIDREFRESHTOKEN;
 			string auth = NewToken();
 			authTokens[auth] = account;
 			reply.Add(auth);
@@ -165,7 +171,10 @@ namespace StandIn.Server
 				return S.PasswordNotComplexEnough;
 			user.password = newPassword;
 			if (req.GetNextParameter<bool>())
+			{
+				expiredRefreshTokens.UnionWith(refreshTokens.Where(t => t.Value == user).Select(t => t.Key));
 				DropTokens(refreshTokens, user);
+			}
 			return S.OK;
 		}
 

@@ -3,7 +3,8 @@
  * posts a request frame (GraphoRequestPacket) to its server's path; the answer is a reply frame
  * (GraphoResponsePacket) with the same protocol version. Commands are told apart by their command
  * byte, so one listener serves all three paths. Log files listed by GetPlayerLogs and GET_MINILOGS
- * are fetched back with GET from /files/N. Everything lives in memory (ServerData).
+ * are fetched back with GET from /files/N. Everything lives in memory (ServerData). The same
+ * listener takes error reports and feedback and serves the notices and update info files (Reports).
  */
 using System;
 using System.Collections.Generic;
@@ -22,6 +23,16 @@ namespace StandIn.Server
 
 		public int Port { get; private set; }
 		public string BaseURL { get { return "http://127.0.0.1:" + Port + "/"; } }
+		/// <summary>
+		/// The notices XML served at /notices.xml and the update info XML at /updateinfo.xml.
+		/// </summary>
+		public string NoticesFile { get; set; }
+		public string UpdateInfoFile { get; set; }
+		/// <summary>
+		/// The error reports and feedback received, each a form's fields by name.
+		/// </summary>
+		public List<Dictionary<string, byte[]>> ErrorReports { get { return data.errorReports; } }
+		public List<Dictionary<string, byte[]>> Feedback { get { return data.feedback; } }
 
 		public StandInServer(int port)
 		{
@@ -60,9 +71,10 @@ namespace StandIn.Server
 			byte[] body;
 			try
 			{
+				string path = context.Request.Url.AbsolutePath;
 				if (context.Request.HttpMethod == "GET")
 				{
-					body = data.GetFile(context.Request.Url.AbsolutePath);
+					body = ServerData.GetXML(path, NoticesFile, UpdateInfoFile) ?? data.GetFile(path);
 					context.Response.StatusCode = body == null ? 404 : 200;
 				}
 				else
@@ -70,7 +82,7 @@ namespace StandIn.Server
 					using (var ms = new MemoryStream())
 					{
 						context.Request.InputStream.CopyTo(ms);
-						body = Handle(ms.ToArray());
+						body = data.TakeReport(path, context.Request.ContentType, ms.ToArray()) ? new byte[0] : Handle(ms.ToArray());
 					}
 				}
 			}

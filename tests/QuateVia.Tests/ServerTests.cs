@@ -6,13 +6,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using QuateVia.connection;
 using QuateVia.files;
+using QuateVia.login;
 using QuateVia.player;
+using QuateVia.ui.menus;
 using QuateVia.user;
 using StandIn.Server;
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -131,17 +137,12 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
-		public void RegisteredUserLogsInAndAWrongPasswordIsRefused()
+		public void RegisteredUserLogsInAndCannotRegisterTwice()
 		{
 			Connect(server.Port);
 			User user = NewUser();
 			Assert.False(string.IsNullOrEmpty(user.AuthToken));
 			Assert.False(string.IsNullOrEmpty(user.RefreshToken));
-
-			GraphoStatusCode? wrong = null;
-			AuthServer.Instance.LoginWithPassword(user.UserName, "not-the-password", "test device", false, (r, s) => wrong = r);
-			StepUntil(() => wrong != null);
-			Assert.Equal(GraphoStatusCode.BadAuthentication, wrong);
 
 			AuthServer.RegisterUserResult? again = null;
 			AuthServer.Instance.RegisterUser(user.UserName, "other-pass", r => again = r);
@@ -285,6 +286,104 @@ namespace QuateVia.Tests
 			}
 			Assert.True(GameServer.Instance.ServerUnReachable());
 			Assert.True(GameServer.Instance.PoorConnection);
+		}
+
+		[Fact]
+		public void WrongPasswordOpensTheLoginErrorDialog()
+		{
+			Connect(server.Port);
+			User user = NewUser();
+			InputField Field(string text)
+			{
+				var field = new GameObject("field").AddComponent<InputField>();
+				field.gameObject.AddComponent<InputFieldValidator>();
+				field.text = text;
+				return field;
+			}
+			var form = new GameObject("login").AddComponent<UserLogin>();
+			form.loginEmailInput = Field(user.UserName);
+			form.loginPasswordInput = Field("not-the-password");
+			form.stayLoggedToggle = new GameObject("stay").AddComponent<Toggle>();
+			form.LoginButtonPressed();
+
+			LoginFailDialog dialog = null;
+			StepUntil(() => (dialog = MenuManager.Instance.GetTopmostMenu()?.GetComponent<LoginFailDialog>()) != null);
+			Assert.Equal(Language.Get("loginscreen_usernameOrPasswordFailed", "Servers"), dialog.message.text);
+			Assert.NotNull(dialog.forgotPasswordListener);
+		}
+
+		/// <summary>
+		/// A file of the run's own for the stand-in to serve.
+		/// </summary>
+		private static string ServedFile(string name, string content)
+		{
+			string file = Path.Combine(Path.GetTempPath(), "quatevia-" + Environment.ProcessId + "-" + name);
+			File.WriteAllText(file, content);
+			return file;
+		}
+
+		[Fact]
+		public void NoticeInDateIsShownByInfoScreenAndOneOutOfDateIsNot()
+		{
+			string Day(int offset) => DateTime.UtcNow.AddDays(offset).ToString("dd.MM.yyyy");
+			string Entry(int from, int to, string text) => "<entry><startDate>" + Day(from) + "</startDate><endDate>" + Day(to) + "</endDate><content>" + text + "</content></entry>";
+			server.NoticesFile = ServedFile("notices.xml", "<notices>" + Entry(-9, -2, "Old news") + Entry(-1, 1, "Servers down on Friday") + "</notices>");
+			Connect(server.Port);
+			SceneManager.LoadScene("SponsorScreen");
+			Ekapeli.CreateInstance();
+			InfoLookup.lookup = null;
+			InfoLookup.FindInfo();
+			StepUntil(() => Game.Instance.CurrentSceneName == SceneName.INFO_SCREEN);
+
+			// The info screen scene's script.
+			var screen = new GameObject("info screen").AddComponent<InfoScreen>();
+			screen.readMoreButton = new GameObject("read more");
+			screen.text = new GameObject("text").AddComponent<TextMeshProUGUI>();
+			EngineLoop.Step();
+			Assert.Equal("Servers down on Friday", screen.text.text);
+		}
+
+		[Fact]
+		public void VersionCheckOffersANewerVersionAndNotTheSameOne()
+		{
+			Connect(server.Port);
+			DateTime built = VersionInfo.Instance.buildDate;
+			string Version(int days, string text) => "<version><gameid>GoZenochi</gameid><device>linux</device><versionDate>" + built.AddDays(days).ToString("dd.MM.yyyy")
+				+ "</versionDate><link>http://downloads.test/</link><buttontext>" + text + "</buttontext></version>";
+			server.UpdateInfoFile = ServedFile("updateinfo.xml", "<versions>" + Version(0, "This version") + Version(30, "Newer version") + "</versions>");
+			// VersionCheck looks once a run.
+			FieldInfo searched = typeof(VersionCheck).GetField("searched", BindingFlags.NonPublic | BindingFlags.Static);
+			searched.SetValue(null, false);
+			try
+			{
+				var button = new GameObject("update");
+				var label = new GameObject("label").AddComponent<TextMeshProUGUI>();
+				label.transform.SetParent(button.transform);
+				new GameObject("check").AddComponent<VersionCheck>().button = button;
+				EngineLoop.Step();
+				StepUntil(() => button.activeSelf);
+				Assert.Equal("Newer version", label.text);
+			}
+			finally
+			{
+				searched.SetValue(null, false);
+			}
+		}
+
+		[Fact]
+		public void FeedbackSentFromTheFeedbackFormReachesTheServer()
+		{
+			Connect(server.Port);
+			Ekapeli.CreateInstance();
+			var form = MenuManager.Instance.SwitchMenu("Feedback Form").GetComponent<FeedbackScreen>();
+			string text = "The frog game is fun " + Interlocked.Increment(ref counter);
+			form.feedbackInput.text = text;
+			form.SendFeedback();
+
+			StepUntil(() => MenuManager.Instance.GetTopmostMenu()?.GetComponent<MessageDialogUI>() != null);
+			Assert.Contains(server.Feedback, f => System.Text.Encoding.UTF8.GetString(f["feedback"]) == text);
+			// Sent: the form stays locked under the success message.
+			Assert.False(form.feedbackInput.interactable);
 		}
 	}
 }

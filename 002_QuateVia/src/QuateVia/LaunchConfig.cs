@@ -83,7 +83,8 @@ namespace QuateVia
 			get;set;
 		}
 		/// <summary>
-		/// Only three of the Finnish and Swedish cases set this; all others leave it null.
+		/// Only three of the Finnish and Swedish cases and the localServerPort redirect set this; all
+		/// others leave it null.
 		/// </summary>
 		public string infoURL
         {
@@ -612,8 +613,9 @@ namespace QuateVia
 				break;
 
 			}
-			// dev_settings.ini may point the auth, game and log servers at the stand-in servers on
-			// this machine, for every edition, including those that have no servers.
+			// dev_settings.ini may point the auth, game, log, error and feedback servers and the
+			// notices address at the stand-in servers on this machine, for every edition, including
+			// those that have no servers.
 			int localServerPort = new DevSettingsManager().LocalServerPort();
 			if (localServerPort > 0) {
 				// The data folder stays the one the edition's own servers gave.
@@ -621,6 +623,9 @@ namespace QuateVia
 				_authServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "authclient");
 				_gameServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "gameclient");
 				_logServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "logclient");
+				_errorServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "error");
+				_feedbackServerSettings = new ServerSettings("http", "127.0.0.1", localServerPort, "feedback");
+				infoURL = "http://127.0.0.1:" + localServerPort + "/notices.xml";
 			}
 		}
 

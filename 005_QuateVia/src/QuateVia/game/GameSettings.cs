@@ -706,8 +706,8 @@ namespace QuateVia.game
                         textSettings.showPlayerLetterCaseSetting = true;
                         playerCreation.allowRenamingPlayers = true;
 
-                        // This is the only place an update info address is assigned, so only this
-                        // group of editions carries one.
+                        // Only this group of editions carries an update info address of its own;
+                        // the localServerPort redirect after the switch gives every edition one.
                         onlineSettings.updateInfoURL = "http://updates.example/updateInfoEkapeli.xml";
 
                         // Adaptive prices, a gem multiplier of 1 and RandomAndFull progress form
@@ -2087,6 +2087,13 @@ namespace QuateVia.game
                 default:
                     Debug.LogError("No settings for GameID " + gameID);
                 break;
+            }
+
+            // As LaunchConfig's servers, dev_settings.ini's localServerPort points the update info
+            // address at the stand-in servers on this machine.
+            int localServerPort = new DevSettingsManager().LocalServerPort();
+            if (localServerPort > 0) {
+                onlineSettings.updateInfoURL = "http://127.0.0.1:" + localServerPort + "/updateinfo.xml";
             }
 
             // These spawns are derived after the switch so that they match each edition's final
