@@ -51,30 +51,11 @@ namespace QuateVia.Tests
         static void SetField(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
-        // The menu object the game would load from its prefab, built here and handed to the menu manager.
-        static void ProvideMenu(string name, GameObject menu)
-        {
-            menu.SetActive(false);
-            var cache = (System.Collections.Generic.Dictionary<string, GameObject>)typeof(MenuManager)
-                .GetField("menuCache", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MenuManager.Instance);
-            cache[name] = menu;
-        }
-
         static void StepFor(float seconds)
         {
             float end = Time.time + seconds;
             for (int i = 0; i < 10000 && Time.time < end; i++)
                 EngineLoop.Step();
-        }
-
-        static MessageDialogUI ProvideDialog(string name)
-        {
-            var dialog = new GameObject(name).AddComponent<MessageDialogUI>();
-            dialog.useGlobalBackButton = false;
-            dialog.title = With<TextMeshProUGUI>(dialog.gameObject, "title");
-            dialog.message = With<TextMeshProUGUI>(dialog.gameObject, "message");
-            ProvideMenu(name, dialog.gameObject);
-            return dialog;
         }
 
         // Records the modules the game is asked to open.
@@ -83,20 +64,6 @@ namespace QuateVia.Tests
             public readonly System.Collections.Generic.List<SceneName> opened = new System.Collections.Generic.List<SceneName>();
             public override void ActivateModule(SceneName moduleType, bool force = false) { opened.Add(moduleType); }
             void Awake() { _instance = this; errorLogger = gameObject.AddComponent<ErrorLog>(); }
-        }
-
-        // The PIN pad of the PIN menu prefab: hands the code typed on it to the menu's listener.
-        sealed class TypedPinMenu : PINBaseMenu
-        {
-            public string typed;
-            protected override void RandomizeImages() { }
-            public override void Apply()
-            {
-                BackToPreviousMenu();
-                CodeAppliedDelegate listener = codeAppliedListener;
-                codeAppliedListener = null;
-                listener?.Invoke(typed);
-            }
         }
 
         static T With<T>(GameObject parent, string name) where T : Component
@@ -226,14 +193,6 @@ namespace QuateVia.Tests
         public void TreasureChest_DealsItsCards_AndPutsThemInTheInventory()
         {
             Player player = NewCurrentPlayer();
-            var menuObject = new GameObject("TreasureCardsMenu");
-            var menu = menuObject.AddComponent<TreasureCardsMenu>();
-            var holder = With<HorizontalLayoutGroup>(menuObject, "cards");
-            holder.gameObject.AddComponent<ContentSizeFitter>();
-            menu.cardsHolder = holder.transform;
-            menu.closeButton = With<Button>(menuObject, "close");
-            ProvideMenu("TreasureCardsMenu", menuObject);
-
             var cardTemplate = new GameObject("TreasureCard");
             cardTemplate.SetActive(false);
             var shown = cardTemplate.AddComponent<TreasureCard>();
@@ -265,6 +224,7 @@ namespace QuateVia.Tests
 
             chest.GiveCards();
             StepFor(1.5f);
+            Transform holder = MenuManager.Instance.GetTopmostMenu().GetComponent<TreasureCardsMenu>().cardsHolder;
             Assert.Equal(2, holder.GetComponentsInChildren<TreasureCard>().Length);
             Assert.Empty(player.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory()).GetCardList());
 
@@ -278,33 +238,30 @@ namespace QuateVia.Tests
         public void ExpiryCheck_RefusesABuildOlderThanItsLimit()
         {
             NewCurrentPlayer();
-            MessageDialogUI dialog = ProvideDialog(MenuManager.ERROR_DIALOG);
             MethodInfo check = typeof(Ekapeli).GetMethod("CheckExpiration", BindingFlags.Static | BindingFlags.NonPublic);
             double age = (DateTime.Now - VersionInfo.Instance.buildDate).TotalDays;
             Assert.True(age > 0);
 
             Assert.False((bool)check.Invoke(null, new object[] { TimeSpan.FromDays(Math.Ceiling(age) + 30) }));
-            Assert.False(dialog.gameObject.activeSelf);
+            Assert.False(MenuManager.Instance.InMenus());
 
             Assert.True((bool)check.Invoke(null, new object[] { TimeSpan.FromDays(Math.Floor(age) - 1) }));
-            Assert.True(dialog.gameObject.activeSelf);
-            Assert.Equal("Game expired", dialog.title.text);
+            Assert.Equal("Game expired", MenuManager.Instance.GetTopmostMenu().GetComponent<MessageDialogUI>().title.text);
         }
         [Fact]
         public void PlayerSelector_AsksForThePin_RefusesAWrongOne_AndSelectsTheSavedPlayerWithTheRightOne()
         {
             NewCurrentPlayer();
+            new GameObject("game").AddComponent<ModuleGame>();
+            ResourceList.ForceInit();
             var saved = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Aino", passCode = "1_3141" };
             PlayerHandler.SavePlayerToDisk(saved);
+            // The house pass code: the side bar item in each of the six rooms (0 for none).
+            var housed = new Player(PlayerHandler.GetUniqueTempPlayerID()) { playerName = "Eino", passCode = "2_300100" };
+            PlayerHandler.SavePlayerToDisk(housed);
             PlayerHandler.ClearLoadedPlayerCache();
             // A player not yet registered on a server is a local one (its ID is below zero).
             Assert.Contains(saved.playerID, PlayerHandler.GetAllLocalPlayerIDs());
-            Player listed = saved;
-
-            var pin = new GameObject("PIN").AddComponent<TypedPinMenu>();
-            pin.useGlobalBackButton = false;
-            ProvideMenu(PINBaseMenu.GetMenuPrefabForPINType(PINBaseMenu.GetPINTypeForPassCode(listed.passCode)), pin.gameObject);
-            MessageDialogUI error = ProvideDialog(MenuManager.ERROR_DIALOG);
 
             var selectorObject = new GameObject("PlayerSelector");
             selectorObject.SetActive(false);
@@ -316,31 +273,44 @@ namespace QuateVia.Tests
             status.icon = status.gameObject.AddComponent<Image>();
             SetField(selector, "serverAnimation", status);
             With<Button>(new GameObject("ButtonsPanel"), "newPlayer");
-
-            var rowObject = new GameObject("Aino");
-            rowObject.AddComponent<RectTransform>();
-            var row = rowObject.AddComponent<SelectablePlayer>();
-            row.gameObject.AddComponent<Button>();
-            row.PlayerData = listed;
-            row.playerSelector = selector;
+            Transform Select(Player listed)
+            {
+                var row = new GameObject(listed.playerName).AddComponent<RectTransform>().gameObject.AddComponent<SelectablePlayer>();
+                row.gameObject.AddComponent<Button>();
+                row.PlayerData = listed;
+                row.playerSelector = selector;
+                Call(selector, "PlayerSelected", row, false);
+                return MenuManager.Instance.GetTopmostMenu().transform;
+            }
             Player before = PlayerHandler.CurrentPlayer;
 
-            Call(selector, "PlayerSelected", row, false);
-            Assert.True(pin.gameObject.activeSelf);
-            Assert.Equal(PINBaseMenu.DialogPurpose.VerifyPassCode, pin.dialogPurpose);
-            pin.typed = "1_2718";
-            pin.Apply();
-            Assert.True(error.gameObject.activeSelf);
+            // The PIN is hidden as it is picked on the grid.
+            void Pick(Transform pin, string code)
+            {
+                foreach (char n in code + "D")
+                    Click(pin.Find(n == 'D' ? "Done" : "Grid/" + n).gameObject);
+            }
+            Pick(Select(saved), "2718");
+            Assert.Equal(MenuManager.ERROR_DIALOG + "(Clone)", MenuManager.Instance.GetTopmostMenu().name);
             Assert.Same(before, PlayerHandler.CurrentPlayer);
-            error.CloseDialog();
+            MenuManager.Instance.CloseAllMenus();
 
-            Call(selector, "PlayerSelected", row, false);
-            pin.typed = "1_3141";
-            pin.Apply();
+            Pick(Select(saved), "3141");
             // The chosen player is read back from its saved file.
             Assert.NotSame(saved, PlayerHandler.CurrentPlayer);
             Assert.Equal(saved.playerID, PlayerHandler.CurrentPlayer.playerID);
             Assert.Equal("Aino", PlayerHandler.CurrentPlayer.playerName);
+
+            // The house: a click on a side bar item, then on a room, puts the item there; the right code selects the player.
+            Transform house = Select(housed);
+            EngineLoop.Step();
+            foreach (var (item, room) in new[] { (3, 1), (1, 4) })
+            {
+                Click(house.Find("SideBar").GetChild(item).gameObject);
+                house.Find("Rooms/" + room).GetComponent<HouseRoomRegion>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            }
+            StepFor(1.5f);
+            Assert.Equal("Eino", PlayerHandler.CurrentPlayer.playerName);
         }
         [Fact]
         public void NewPlayer_FromTheCreationForms_IsRegisteredInTheGroupAndSaved()

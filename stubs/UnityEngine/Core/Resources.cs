@@ -184,6 +184,7 @@ namespace UnityEngine
         static bool Value(Transform root, Type ft, string value, out object v)
         {
             v = null;
+            Type pt = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
             if (value.StartsWith("@") && typeof(Object).IsAssignableFrom(ft))
             {
                 // An asset from Resources; a mixer group field takes that mixer's first group.
@@ -216,6 +217,20 @@ namespace UnityEngine
                     list.SetValue(o, i);
                 }
                 v = list;
+            }
+            else if (value.StartsWith("{") && value.EndsWith("}") && pt != null && pt.IsDefined(typeof(SerializableAttribute), false))
+            {
+                // A list or array of plain [Serializable] objects: "{field=value;field=value},{...}", each value in these forms.
+                string[] parts = value.Substring(1, value.Length - 2).Split("},{");
+                Array list = Array.CreateInstance(pt, parts.Length);
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    object o = Activator.CreateInstance(pt, true);
+                    foreach (string pair in parts[i].Split(';', StringSplitOptions.RemoveEmptyEntries))
+                        if (pair.IndexOf('=') <= 0 || !SetField(root, o, pair.Substring(0, pair.IndexOf('=')), pair.Substring(pair.IndexOf('=') + 1))) return false;
+                    list.SetValue(o, i);
+                }
+                v = ft.IsArray ? list : Activator.CreateInstance(ft, list);
             }
             else if (ft.IsArray)
             {
