@@ -424,6 +424,8 @@ namespace QuateVia.Tests
 			Assert.False(shown["S"].warningSign.activeSelf);
 			Assert.False(shown["D"].warningSign.activeSelf);
 			Assert.Equal(new[] { "K" }, shown.Where(l => l.Value.knownHighlight.gameObject.activeSelf).Select(l => l.Key));
+			// Each letter sounds from the edition's letter sound folder.
+			Assert.All(shown, l => Assert.Equal("sound/kirjainaanet/" + l.Key.ToLowerInvariant() + ".ogg", l.Value.item.FirstItemSound.GetRandomSound()));
 
 			// Clicking A tints the letter it was mistaken for (O) full red, and leaves the others grey.
 			screen.LetterClicked(shown["A"]);
