@@ -97,7 +97,8 @@ namespace QuateVia.Tests
         [Fact]
         public void LocalSettingsManager_SettingsSurviveARestart()
         {
-            LocalSettingsManager settings = LocalSettingsManager.Instance;
+            // A manager of this data folder (the common one may have moved since Instance was made).
+            var settings = (LocalSettingsManager)Activator.CreateInstance(typeof(LocalSettingsManager), true);
             settings.MusicVolume = 0.25f;
             settings.EffectsVolume = 3f; // clamped to 1
             settings.UseOptimalResolution = true;
