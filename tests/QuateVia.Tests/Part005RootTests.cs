@@ -375,7 +375,7 @@ namespace QuateVia.Tests
 		{
 			EngineLoop.Reset();
 			EkapeliInitializer.Initialize(); // the letters' sounds are looked up in the game's resource list
-			GameSettings.LoadSettings(GameID.Ekapeli_alku);
+			GameSettings.LoadSettings(GameID.Ekapeli_NEWADVENT); // the forced edition's letters and sound folder
 			var player = new Player(9502);
 			PlayerHandler.CurrentPlayer = player;
 			player.progress.SetSetting(ProgressID.letterCase, ItemCase.UPPERCASE);
@@ -434,7 +434,7 @@ namespace QuateVia.Tests
 			screen.BackgroundClicked();
 			Assert.True(LearnedLetter.highlightedColorStatic == shown["O"].targetColor);
 		}
-		// A learner of the alku edition with 750 word trials, `correct` of the latest 50 read right, run through
+		// A learner of the forced edition with 750 word trials, `correct` of the latest 50 read right, run through
 		// the edition's own data processors and saved with its overview.
 		private static Player Learner(long id, string name, int correct)
 		{
@@ -470,7 +470,7 @@ namespace QuateVia.Tests
 		{
 			EngineLoop.Reset();
 			EkapeliInitializer.Initialize();
-			GameSettings.LoadSettings(GameID.Ekapeli_alku); // the edition with a stats provider of its own
+			GameSettings.LoadSettings(GameID.Ekapeli_NEWADVENT); // the forced edition, with a stats provider of its own
 			long id = 7200000 + Environment.ProcessId % 100000 * 3;
 			Player high = Learner(id, "Cecilia", 20), medium = Learner(id + 1, "Aada", 30), none = Learner(id + 2, "Bertta", 50);
 			PlayerGroup group = UserHandler.Instance.CurrentUser.CurrentGroup;
@@ -679,6 +679,14 @@ namespace QuateVia.Tests
 			Assert.Equal("rightlayout", layout);
 			Assert.Equal("1", collected);
 			Assert.Equal(1, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
+		}
+		[Fact]
+		public void SessionPlayTimes_AnHourOfLevelPlayCompletesNoBlockInTheForcedEdition_WhichHasNone()
+		{
+			GameSettings.LoadSettings(GameID.Ekapeli_NEWADVENT);
+			var times = new SessionPlayTimes();
+			times.IncreaseSessionLevelPlayTime(3600000);
+			Assert.Equal(0, times.timesFinished);
 		}
 	}
 

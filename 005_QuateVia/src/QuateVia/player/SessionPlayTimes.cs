@@ -60,8 +60,8 @@ public class SessionPlayTimes {
     public int timesFinished {
         get {
             // Completed level blocks, rounded down: with SessionLevelTimeSeconds 600 and 1500 s
-            // played, this gives 2.
-            return (int)(sessionLevelPlayTimeSeconds / GameSettings.generalSettings.SessionLevelTimeSeconds);
+            // played, this gives 2. An edition without blocks (-1, the default) completes none.
+            return GameSettings.generalSettings.SessionLevelTimeSeconds > 0 ? (int)(sessionLevelPlayTimeSeconds / GameSettings.generalSettings.SessionLevelTimeSeconds) : 0;
         }
     }
 
