@@ -23,7 +23,6 @@ using QuateVia.user;
 using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
@@ -141,24 +140,18 @@ namespace QuateVia.Tests
         public void ParentalGate_AcceptsTheNextNumber_AndRefusesAnyOther()
         {
             NewCurrentPlayer();
-            var gateObject = new GameObject("ParentalGate");
-            gateObject.SetActive(false);
-            var gate = gateObject.AddComponent<ParentalGate>();
-            gate.inputField = new GameObject("answer").AddComponent<TMP_InputField>();
-            gate.question = new GameObject("question").AddComponent<TextMeshProUGUI>();
-            gateObject.SetActive(true);
+            GameSettings.uiSettings.askForParentalGate = true;
 
             foreach (bool answerRight in new[] { true, false })
             {
                 bool? result = null;
-                typeof(ParentalGate).GetField("listener", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .SetValue(gate, (BoolDelegate)(ok => result = ok));
-                Call(gate, "OnShowMenu");
+                ParentalGate.ShowParentalGate(ok => result = ok);
+                var gate = MenuManager.Instance.GetTopmostMenu().GetComponent<ParentalGate>();
                 int[] shown = gate.question.text.TrimEnd('-').Split('-').Select(int.Parse).ToArray();
                 Assert.Equal(new[] { shown[0], shown[0] + 2, shown[0] + 4 }, shown);
 
                 gate.inputField.text = (shown[2] + (answerRight ? 2 : 3)).ToString();
-                gate.ApplyText();
+                Click(gate.transform.Find("Apply").gameObject);
                 Assert.Equal(answerRight, result);
             }
         }
@@ -462,30 +455,14 @@ namespace QuateVia.Tests
         {
             NewCurrentPlayer();
             new GameObject("game").AddComponent<ModuleGame>();
-            var mixer = new AudioMixer();
-            SoundVolumeSlider Slider(GameObject menu, string name, string property)
-            {
-                var slider = With<SoundVolumeSlider>(menu, name);
-                slider.slider = With<Slider>(slider.gameObject, "slider");
-                slider.disabledIcon = With<Image>(slider.gameObject, "muted");
-                slider.audioSource = slider.gameObject.AddComponent<AudioSource>();
-                slider.audioSource.outputAudioMixerGroup = mixer.FindMatchingGroups("Master")[0];
-                slider.audioPropertyName = property;
-                return slider;
-            }
-            var menuObject = new GameObject("Sound Menu");
-            var menu = menuObject.AddComponent<SoundMenu>();
-            menu.music = Slider(menuObject, "music", "SongsVolume");
-            menu.effects = Slider(menuObject, "effects", "EffectsVolume");
-
-            Call(menu, "OnShowMenu");
+            var menu = MenuManager.Instance.SwitchMenu(MenuManager.SOUND_MENU).GetComponent<SoundMenu>();
             Assert.Equal(LocalSettingsManager.Instance.MusicVolume, menu.music.volume, 3);
             Assert.False(MusicEngine.Instance.enabled); // music waits while the menu is open
 
-            menu.music.volume = 0.25f;
-            menu.effects.volume = 0f;
+            menu.music.slider.value = 0.25f;
+            menu.effects.slider.value = 0f;
             Assert.True(menu.effects.disabledIcon.gameObject.activeSelf);
-            Call(menu, "OnHideMenu");
+            MenuManager.Instance.BackToPreviousMenu();
 
             Assert.True(MusicEngine.Instance.enabled);
             Assert.Equal(0.25f, LocalSettingsManager.Instance.MusicVolume, 3);
@@ -526,34 +503,29 @@ namespace QuateVia.Tests
                 StepUntil(() => login != null);
                 Assert.Equal(GraphoStatusCode.Success, login);
 
-                new GameObject("progress").AddComponent<CanvasGroup>().gameObject.AddComponent<ProgressDialogUI>();
-                var dialogObject = new GameObject("NewPlayerGroupDialog");
-                dialogObject.SetActive(false);
-                var dialog = dialogObject.AddComponent<CreatePlayerGroup>();
-                var field = With<TMP_InputField>(dialogObject, "name");
-                SetField(dialog, "nameField", field);
-                SetField(dialog, "inputFieldValidator", field.gameObject.AddComponent<TMPInputFieldValidator>());
-                SetField(dialog, "submitButton", With<Button>(dialogObject, "create"));
-                SetField(dialog, "renameButton", With<Button>(dialogObject, "rename"));
-                SetField(dialog, "titleText", new GameObject("title"));
-                dialogObject.SetActive(true);
                 System.Collections.Generic.List<string> Groups() =>
                     UserHandler.Instance.CurrentUser.GetAllPlayerGroups().Select(g => g.groupName).ToList();
 
+                // As the player manager opens the dialog; its name typed and the dialog's button clicked.
                 int updates = 0;
-                dialog.dialogPurpose = CreatePlayerGroup.DialogPurpose.CreateNewGroup;
-                dialog.OnGroupUpdated = () => updates++;
-                field.text = "Bears";
-                dialog.CreateGroup();
+                void Submit(CreatePlayerGroup.DialogPurpose purpose, PlayerGroup group, string name, string button)
+                {
+                    GameObject dialog = MenuManager.Instance.SwitchMenu(MenuManager.NEW_PLAYERGROUP_DIALOG, menu =>
+                    {
+                        var createGroup = menu.GetComponent<CreatePlayerGroup>();
+                        createGroup.dialogPurpose = purpose;
+                        createGroup.GroupToRename = group;
+                        createGroup.OnGroupUpdated = () => updates++;
+                    });
+                    dialog.transform.Find("Name").GetComponent<TMP_InputField>().text = name;
+                    Click(dialog.transform.Find(button).gameObject);
+                }
+                Submit(CreatePlayerGroup.DialogPurpose.CreateNewGroup, null, "Bears", "Submit");
                 StepUntil(() => updates == 1);
                 Assert.Contains("Bears", Groups());
 
                 PlayerGroup bears = UserHandler.Instance.CurrentUser.GetAllPlayerGroups().First(g => g.groupName == "Bears");
-                dialog.dialogPurpose = CreatePlayerGroup.DialogPurpose.RenameGroup;
-                dialog.GroupToRename = bears;
-                dialog.OnGroupUpdated = () => updates++;
-                field.text = "Wolves";
-                dialog.RenameGroup();
+                Submit(CreatePlayerGroup.DialogPurpose.RenameGroup, bears, "Wolves", "Rename");
                 StepUntil(() => updates == 2);
                 Assert.Contains("Wolves", Groups());
                 Assert.DoesNotContain("Bears", Groups());
