@@ -196,6 +196,7 @@ namespace QuateVia.Tests
 		[Fact]
 		public void EulaTextComesFromTheLanguageTableInTheChosenLanguage()
 		{
+			EngineLoop.Reset();
 			string table = Path.Combine(Directory.CreateDirectory(Path.Combine(Application.DataRoot, "Resources", "Language")).FullName, "Servers.txt");
 			File.WriteAllText(table, "key\tEnglish_UK\tFinnish\nnewuser_eula\tTerms\\nof use\tEhdot\n");
 			try {

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using QuateVia.connection;
 using QuateVia.ui.menus;
+using QuateVia.user;
 using StandIn.Server;
 using TMPro;
 using UnityEngine;
@@ -61,7 +62,8 @@ namespace QuateVia.Tests
 
 				// The server's success closes the progress dialog and the name dialog.
 				StepUntil(() => !ProgressDialogUI.progressDialogVisible);
-				Assert.False(MenuManager.Instance.InMenus());
+				Assert.False(menu.activeSelf);
+				Assert.Contains(UserHandler.Instance.CurrentUser.GetAllPlayerGroups(), g => g.groupName == "Class 1B");
 			}
 			finally
 			{

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.UI.InputField: the text (cut to characterLimit) raises onValueChanged
-// and shows in the text component; ActivateInputField focuses it.
+// and shows in the text component; ActivateInputField focuses it. There is no keyboard: onEndEdit is raised
+// by whoever ends the edit.
 using System;
 using UnityEngine.Events;
 
@@ -9,10 +10,13 @@ namespace UnityEngine.UI
     {
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
 
         string m_Text = "";
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public Text textComponent { get; set; }
         public int characterLimit { get; set; }
         public bool isFocused { get; private set; }
