@@ -275,7 +275,7 @@ namespace QuateVia.Tests
 		{
 			// The start under the forced edition loads the shipped list; a new player knows no letters.
 			Part005IngameTests.BootWithLevel(scene => new GameObject(scene.name).AddComponent<EkapeliInitializer>(), "", null);
-			List<GameLevel> offered = GameSettings.levelSelection.levelChooser.FindNextPlayLevels(100, new DefaultGenericModuleChooser(), null);
+			List<GameLevel> offered = Part<Selector>("selector").Next(100);
 
 			// Each module as a template's settings hold it (the story demo plays as the story game).
 			foreach (IngameModule module in Enum.GetValues(typeof(IngameModule)))
