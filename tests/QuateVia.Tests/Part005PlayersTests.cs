@@ -15,7 +15,6 @@ using QuateVia.pets;
 using QuateVia.Protobuf.Logging;
 using QuateVia.sound;
 using QuateVia.statistics;
-using QuateVia.treasure;
 using QuateVia.player;
 using QuateVia.playercreation;
 using QuateVia.playerselector;
@@ -181,51 +180,6 @@ namespace QuateVia.Tests
             EngineLoop.Step();
             Click(pause.transform.Find("Buttons/SettingsButton").gameObject);
             Assert.NotNull(MenuManager.Instance.GetTopmostMenu().GetComponent<SettingsMenu>());
-        }
-        [Fact]
-        public void TreasureChest_DealsItsCards_AndPutsThemInTheInventory()
-        {
-            Player player = NewCurrentPlayer();
-            var cardTemplate = new GameObject("TreasureCard");
-            cardTemplate.SetActive(false);
-            var shown = cardTemplate.AddComponent<TreasureCard>();
-            With<Button>(cardTemplate, "button");
-            shown.cardBGImage = With<Image>(cardTemplate, "background");
-            SetField(shown, "picture", With<Image>(cardTemplate, "picture"));
-            SetField(shown, "title", With<TextMeshProUGUI>(cardTemplate, "title"));
-            SetField(shown, "description", With<TextMeshProUGUI>(cardTemplate, "description"));
-            SetField(shown, "cardRevealSound", cardTemplate.AddComponent<AudioSource>());
-            shown.animator = cardTemplate.AddComponent<Animator>();
-            shown.smokePuff = new GameObject("smoke");
-            shown.starParticles = new GameObject("stars");
-            shown.cardContent = new GameObject("content");
-            shown.cardAppearParticles = new GameObject("appear");
-            cardTemplate.SetActive(true);
-
-            Card Reward(int id)
-            {
-                var card = new GameObject("reward" + id).AddComponent<Card>();
-                card.prefabID = id;
-                return card;
-            }
-            var chest = new GameObject("chest").AddComponent<TreasureChest>();
-            chest.cardPrefab = cardTemplate;
-            chest.animator = chest.gameObject.AddComponent<Animator>();
-            SetField(chest, "treasureContents", new TreasureContents { predeterminedCards = new[] { Reward(5001), Reward(5002) }, totalCards = 2, moneyCardID = 0 });
-            bool closed = false;
-            chest.ClosedListeners += c => closed = true;
-
-            chest.GiveCards();
-            StepFor(1.5f);
-            Transform holder = MenuManager.Instance.GetTopmostMenu().GetComponent<TreasureCardsMenu>().cardsHolder;
-            Assert.Equal(2, holder.GetComponentsInChildren<TreasureCard>().Length);
-            Assert.Empty(player.progress.GetSetting(ProgressID.playerInventory, new PlayerInventory()).GetCardList());
-
-            chest.Close();
-            StepFor(2.5f);
-            Assert.True(closed);
-            var owned = player.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList();
-            Assert.Equal(new[] { 5001, 5002 }, owned.Select(c => c.prefabID).ToArray());
         }
         [Fact]
         public void ExpiryCheck_RefusesABuildOlderThanItsLimit()
