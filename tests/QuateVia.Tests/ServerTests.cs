@@ -378,7 +378,7 @@ namespace QuateVia.Tests
 			var form = MenuManager.Instance.SwitchMenu("Feedback Form").GetComponent<FeedbackScreen>();
 			string text = "The frog game is fun " + Interlocked.Increment(ref counter);
 			form.feedbackInput.text = text;
-			form.SendFeedback();
+			form.submitButton.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 
 			StepUntil(() => MenuManager.Instance.GetTopmostMenu()?.GetComponent<MessageDialogUI>() != null);
 			Assert.Contains(server.Feedback, f => System.Text.Encoding.UTF8.GetString(f["feedback"]) == text);
