@@ -277,7 +277,8 @@ namespace QuateVia.Tests
 			Part005IngameTests.BootWithLevel(scene => new GameObject(scene.name).AddComponent<EkapeliInitializer>(), "", null);
 			List<GameLevel> offered = Part<Selector>("selector").Next(100);
 
-			// Each module as a template's settings hold it (the story demo plays as the story game).
+			// Each module as a template's settings hold it (the story demo and the word forming game play as
+			// the story and writing games).
 			foreach (IngameModule module in Enum.GetValues(typeof(IngameModule)))
 			{
 				if (module == IngameModule.Generic || module == IngameModule.AdventureMapLevelSelector)
