@@ -319,6 +319,8 @@ namespace QuateVia.Tests
 			{
 				EngineLoop.Step();
 				everyFrame?.Invoke();
+				// The edition's summary waits for its close button, which the player clicks once it shows.
+				UnityEngine.Object.FindObjectOfType<QuateVia.ingame.levelsummary.LevelSummaryCorrectAndWrong>()?.ClosePressed();
 				if (game == null && (game = UnityEngine.Object.FindObjectOfType<T>()) != null)
 					game.LevelResultEvent += (levelResult, parameters) => result = levelResult;
 				if (game == null || game.levelEnded || game.trialBehaviour.trialState != BaseTrialBehaviour.TrialState.Active || game.trialBehaviour.trialAnimPlaying)

@@ -654,11 +654,11 @@ namespace QuateVia.Tests
 		[Fact]
 		public void CollectCoins_TheEditionsLevelPaysACoinForAFirstTryAnswer()
 		{
-			// Two letter trials under the forced edition's own reward, CollectCoins.
+			// Two letter trials under the forced edition's own reward (CollectCoins) and summary (right and wrong).
 			QuateVia.levels.GameLevel level = Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<QuateVia.ingame.ClassicGame>(SceneName.TrialScene_Classic),
 				"#Letters:a_o\ntemplate: ClassicGame-Grouped\ncontent:\na | e u\no | e u\n", "Letters:a_o");
-			string layout = null, collected = null;
-			bool answeredWrong = false;
+			string layout = null, collected = null, right = null, wrong = null, counted = null;
+			bool answeredWrong = false, replayShown = false;
 			// The first trial is answered wrong first, then right; the second right at once.
 			Part005IngameTests.PlayLevel<QuateVia.ingame.ClassicGame>(level, SceneName.TrialScene_Classic, game =>
 			{
@@ -668,10 +668,19 @@ namespace QuateVia.Tests
 				return pick;
 			}, () =>
 			{
-				// The collector's place and count, read each frame while the level runs.
+				// The collector's place and count, and what the summary counts, read each frame; the summary's
+				// close button is clicked once it shows.
 				var collector = UnityEngine.Object.FindObjectOfType<CoinCollector>();
 				if (collector != null)
 					(layout, collected) = (collector.transform.parent.name, collector.GetComponentInChildren<TMP_Text>().text);
+				var summary = UnityEngine.Object.FindObjectOfType<QuateVia.ingame.levelsummary.LevelSummaryCorrectAndWrong>();
+				if (summary == null)
+					return;
+				Transform shown(string path) => summary.transform.Find(path);
+				(right, wrong, counted) = (shown("Correct/Count").GetComponent<TMP_Text>().text, shown("Wrong/Count").GetComponent<TMP_Text>().text, shown("CoinsHolder/Count").GetComponent<TMP_Text>().text);
+				replayShown |= shown("Replay").gameObject.activeSelf;
+				if (shown("End").gameObject.activeInHierarchy)
+					shown("End").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 			});
 
 			// The shipped collector sat in the level's right layout; one coin, for the only first-try answer, flew
@@ -679,6 +688,10 @@ namespace QuateVia.Tests
 			Assert.Equal("rightlayout", layout);
 			Assert.Equal("1", collected);
 			Assert.Equal(1, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
+			// The summary counted one right and one wrong trial and the coin, and offered its feedback's replay
+			// once the feedback was read out.
+			Assert.Equal(("1", "1", "1"), (right, wrong, counted));
+			Assert.True(replayShown);
 		}
 		[Fact]
 		public void SessionPlayTimes_AnHourOfLevelPlayCompletesNoBlockInTheForcedEdition_WhichHasNone()

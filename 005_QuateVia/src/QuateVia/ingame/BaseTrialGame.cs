@@ -2929,7 +2929,8 @@ public abstract class BaseTrialGame : GameModule {
             levelSummaryError = true;
             yield break;
         }
-        levelSummaryObj = Instantiate(levelSummaryAsyncLoad.asset as GameObject);
+        // On the level's canvas, whose height the summaries slide in from.
+        levelSummaryObj = Instantiate(levelSummaryAsyncLoad.asset as GameObject, rightLowerLayout.GetComponentInParent<Canvas>().transform);
         if (levelSummaryObj == null) {
             Debug.LogError("Failed to instantiate level summary!");
             levelSummaryError = true;
