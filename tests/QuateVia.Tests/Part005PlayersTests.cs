@@ -408,6 +408,8 @@ namespace QuateVia.Tests
         public void SoundMenu_StoresTheVolumesInTheSettings_AndTheEnginesTakeThem()
         {
             NewCurrentPlayer();
+            // The game makes its settings manager once, after the settings; an earlier test's may keep another data folder.
+            typeof(LocalSettingsManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             new GameObject("game").AddComponent<ModuleGame>();
             var menu = MenuManager.Instance.SwitchMenu(MenuManager.SOUND_MENU).GetComponent<SoundMenu>();
             Assert.Equal(LocalSettingsManager.Instance.MusicVolume, menu.music.volume, 3);
