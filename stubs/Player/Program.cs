@@ -2,7 +2,7 @@
 // engine stand-in at the game's Resources folder, lists a scene per SceneName as the build's
 // scenes, builds each loaded scene as one object carrying that scene's scripts (SponsorScreen and
 // the initializer in the first scene, the initializer alone in the others, whose own objects are
-// not written), loads SponsorScreen and runs the frame loop until Application.Quit or the number
+// not written), loads SponsorScreen and runs the frame loop, a frame each 1/60 s, until Application.Quit or the number
 // of frames given as the first argument (the exit code is the one given to Application.Quit).
 // The engine stand-in prints the Debug log.
 using System;
@@ -44,9 +44,20 @@ public static class Program
 		SceneManager.sceneBuilder = BuildScene;
 		SceneManager.LoadScene(FIRST_SCENE);
 
-		int run = EngineLoop.Run(frames);
+		// As in Unity's player, a frame lasts its time, so that what servers send arrives in the frames it would.
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		int run = 0;
+		while (run < frames && !EngineLoop.QuitRequested)
+		{
+			EngineLoop.Step();
+			run++;
+			int ahead = (int)(run * EngineLoop.FrameTime * 1000 - clock.ElapsedMilliseconds);
+			if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+		}
 		Console.WriteLine((EngineLoop.QuitRequested ? "Quit after " : "Stopped after ") + run + " frames, in scene " + SceneManager.GetActiveScene().name);
-		return EngineLoop.QuitRequested ? EngineLoop.ExitCode : 0;
+		// The game's connection threads would keep the process alive: the player ends with its loop.
+		Environment.Exit(EngineLoop.QuitRequested ? EngineLoop.ExitCode : 0);
+		return 0;
 	}
 
 	private static void BuildScene(Scene scene)
