@@ -182,6 +182,20 @@ namespace QuateVia.Tests
             Assert.NotNull(MenuManager.Instance.GetTopmostMenu().GetComponent<SettingsMenu>());
         }
         [Fact]
+        public void FolderBrowser_NewFolderButton_ShowsItsPanel_WhoseCreateButtonMakesTheFolder()
+        {
+            EngineLoop.Reset();
+            DirectoryInfo folder = Directory.CreateTempSubdirectory("browse");
+            FileBrowser.ShowFileBrowser("Export", folder, FileBrowser.FileListType.DirectoriesOnly, null, null);
+            FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+            Click(browser.newFolderButton.gameObject);
+            Assert.True(browser.newFolderCanvas.activeInHierarchy);
+            browser.newFolderName.text = "Aino";
+            Click(browser.newFolderCanvas.transform.Find("Create").gameObject);
+            Assert.True(Directory.Exists(Path.Combine(folder.FullName, "Aino")));
+            folder.Delete(true);
+        }
+        [Fact]
         public void ExpiryCheck_RefusesABuildOlderThanItsLimit()
         {
             NewCurrentPlayer();
@@ -477,7 +491,13 @@ namespace QuateVia.Tests
                     Click(dialog.transform.Find(button).gameObject);
                 }
                 Submit(CreatePlayerGroup.DialogPurpose.CreateNewGroup, null, "Bears", "Submit");
+                // The shipped progress dialog shows while the server creates the group; its answer closes it.
+                EngineLoop.Step();
+                Assert.True(ProgressDialogUI.progressDialogVisible);
+                Assert.Equal("Creating the group...", UnityEngine.Object.FindObjectOfType<ProgressBarUI>().title.text);
                 StepUntil(() => updates == 1);
+                for (int i = 0; i < 100; i++) EngineLoop.Step();
+                Assert.Equal("x", updates + " " + ProgressDialogUI.progressDialogVisible);
                 Assert.Contains("Bears", Groups());
 
                 PlayerGroup bears = UserHandler.Instance.CurrentUser.GetAllPlayerGroups().First(g => g.groupName == "Bears");

@@ -260,7 +260,8 @@ namespace UnityEngine
         }
 
         // An event field takes persistent calls, comma-separated: "[child/path/]Type:Method" calls that component's public
-        // method with the event's own values (or with none), "[child/path/]Type:Method(argument)" with that one argument.
+        // method with the event's own values (or with none), "[child/path/]Type:Method(argument)" with that one argument;
+        // Type GameObject names the object itself.
         static bool AddCalls(Transform root, Events.UnityEventBase ev, string value)
         {
             if (root == null || ev == null) return false;
@@ -268,7 +269,8 @@ namespace UnityEngine
             foreach (string call in value.Split(','))
             {
                 int colon = call.IndexOf(':'), paren = call.IndexOf('(');
-                Object target = colon > 0 ? PrefabObject(root, typeof(Component), call.Substring(0, colon)) : null;
+                bool go = colon > 0 && ("/" + call.Substring(0, colon)).EndsWith("/GameObject");
+                Object target = colon > 0 ? PrefabObject(root, go ? typeof(GameObject) : typeof(Component), go ? call.Substring(0, colon - 10) : call.Substring(0, colon)) : null;
                 if (target == null || (paren >= 0 && !call.EndsWith(")"))) return false;
                 string name = call.Substring(colon + 1, (paren < 0 ? call.Length : paren) - colon - 1);
                 string argument = paren < 0 ? null : call.Substring(paren + 1, call.Length - paren - 2);
