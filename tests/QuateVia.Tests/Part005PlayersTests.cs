@@ -488,6 +488,7 @@ namespace QuateVia.Tests
                         createGroup.OnGroupUpdated = () => updates++;
                     });
                     dialog.transform.Find("Name").GetComponent<TMP_InputField>().text = name;
+                    EngineLoop.Step(); // the dialog checks the typed name each frame before its button takes a click
                     Click(dialog.transform.Find(button).gameObject);
                 }
                 Submit(CreatePlayerGroup.DialogPurpose.CreateNewGroup, null, "Bears", "Submit");
@@ -495,9 +496,7 @@ namespace QuateVia.Tests
                 EngineLoop.Step();
                 Assert.True(ProgressDialogUI.progressDialogVisible);
                 Assert.Equal("Creating the group...", UnityEngine.Object.FindObjectOfType<ProgressBarUI>().title.text);
-                StepUntil(() => updates == 1);
-                for (int i = 0; i < 100; i++) EngineLoop.Step();
-                Assert.Equal("x", updates + " " + ProgressDialogUI.progressDialogVisible);
+                StepUntil(() => updates == 1 && !ProgressDialogUI.progressDialogVisible);
                 Assert.Contains("Bears", Groups());
 
                 PlayerGroup bears = UserHandler.Instance.CurrentUser.GetAllPlayerGroups().First(g => g.groupName == "Bears");
