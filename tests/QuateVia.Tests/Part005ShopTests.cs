@@ -4,6 +4,8 @@ using System.Linq;
 using QuateVia.avatar;
 using QuateVia.avatar.items;
 using QuateVia.game;
+using QuateVia.ingame;
+using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.treasure;
 using QuateVia.ui.menus;
@@ -32,17 +34,21 @@ namespace QuateVia.Tests
                 EngineLoop.Step();
         }
 
+        // The shipped chest with its default contents, opened with the seed given: its cards menu, once dealt.
+        static TreasureCardsMenu OpenChest(int seed)
+        {
+            UnityEngine.Random.InitState(seed);
+            ((GameObject)Object.Instantiate(Resources.Load("TreasureChest"))).GetComponent<TreasureChest>().GiveCards();
+            StepFor(2.2f);
+            return MenuManager.Instance.GetTopmostMenu().GetComponent<TreasureCardsMenu>();
+        }
+
         [Fact]
         public void TreasureChest_WithItsDefaultContents_DealsTheMoneyCard_ShowsCloseOnlyOnceRevealed_AndStoresIt()
         {
             Player player = NewCurrentPlayer(930001);
             // This seed rolls no item card and then the money card (the 30% roll) for the one card of a default chest.
-            UnityEngine.Random.InitState(11);
-            var chest = ((GameObject)Object.Instantiate(Resources.Load("TreasureChest"))).GetComponent<TreasureChest>();
-
-            chest.GiveCards();
-            StepFor(2.2f);
-            var menu = MenuManager.Instance.GetTopmostMenu().GetComponent<TreasureCardsMenu>();
+            TreasureCardsMenu menu = OpenChest(11);
             TreasureCard dealt = menu.cardsHolder.GetComponentsInChildren<TreasureCard>().Single();
             Assert.False(menu.closeButton.gameObject.activeSelf);
 
@@ -58,6 +64,41 @@ namespace QuateVia.Tests
             Assert.True(CardsMap.Instance.GetCard(900802926).Use());
             Assert.True(player.progress.CoinCount > coins);
             Assert.Empty(player.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList());
+        }
+
+        [Fact]
+        public void StickerCardOfAChest_PutsItsStickerInTheBook_ProphecyCardFromTheInGamePanel_LastsItsTrials()
+        {
+            Player player = NewCurrentPlayer(930003);
+            // This seed rolls no item card, no money card and then a sticker for the chest's one card.
+            OpenChest(0).cardsHolder.GetComponentInChildren<TreasureCard>().transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(new[] { 1437829461 }, player.progress.GetSetting<StickerBook>(ProgressID.stickerBook).PendingStickers);
+
+            // The wisp card in a level: the level's card panel offers it, and used, its wisp loses a
+            // star each trial until the card ends after the third.
+            GameLevel level = Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<ClassicGame>(SceneName.TrialScene_Classic),
+                "#Letters:a_o_e\ntemplate: ClassicGame-Grouped\ncontent:\na | e u\no | e u\ne | a o\na | e u\n", "Letters:a_o_e");
+            var scene = UnityEngine.SceneManagement.SceneManager.sceneBuilder;
+            // The scene's card lists, serialized empty.
+            UnityEngine.SceneManagement.SceneManager.sceneBuilder = s => { scene(s); var game = Object.FindObjectOfType<ClassicGame>(); if (game != null) game.levelCards = new BaseTrialGame.LevelCards { blacklistedCardIDs = new(), whitelistedCardIDs = new() }; };
+            TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(1694072301));
+            CardIconHolder holder = null;
+            var stars = new System.Collections.Generic.List<int>();
+            Part005IngameTests.PlayLevel<ClassicGame>(level, SceneName.TrialScene_Classic, game =>
+            {
+                if (holder == null)
+                {
+                    holder = Object.FindObjectOfType<CardHolderPanel>().GetComponentInChildren<CardIconHolder>();
+                    holder.GetComponent<Button>().onClick.Invoke();
+                }
+                var wisp = GameObject.Find("WispFromCard")?.GetComponent<Wisp>();
+                if (wisp != null && (stars.Count == 0 || stars[^1] != wisp.ActiveStars))
+                    stars.Add(wisp.ActiveStars);
+                return game.trialItemFactory.activeTrialObjects.FirstOrDefault(o => o.Item != null && o.Item.isTarget && o.gameObject.IsClickable());
+            });
+            Assert.Equal(new[] { 3, 2, 1, 0 }, stars);
+            Assert.True(holder.IsUsed);
+            Assert.Empty(PlayerHandler.CurrentPlayer.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList());
         }
 
         [Theory]

@@ -1,6 +1,7 @@
 /*
- * What a level is for. A plain level (the default) is also called NONE, DEFAULT_INTENTION and
- * PROGRESS by its readers.
+ * What a level is for. A plain level (the default) is also called NONE, DEFAULT_INTENTION,
+ * PROGRESS and PRACTICE_LEVEL by its readers (the in-game card panel is made for a PRACTICE_LEVEL
+ * and shown for a PROGRESS level whose cards AllowCards lets, all one plain level).
  */
 namespace QuateVia.levels
 {
@@ -12,7 +13,7 @@ namespace QuateVia.levels
 		PROGRESS = LEVEL,
 		ASSESSMENT_LEVEL = 1,
 		DEMO = 2,
-		PRACTICE_LEVEL = 3,
+		PRACTICE_LEVEL = LEVEL,
 		Red = 4,
 	}
 }
