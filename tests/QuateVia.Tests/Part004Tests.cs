@@ -213,44 +213,37 @@ namespace QuateVia.Tests
 			}
 		}
 
-		private class FolderBrowser : FileBrowser
-		{
-			public void Open(DirectoryInfo directory) { ShowDirectory(directory); }
-		}
-
 		[Fact]
-		public void FileBrowserListsTheFilesOfAFolder()
+		public void FileBrowserListsAFolder_MakesANewFolderInIt_AndHandsItBackOnOk()
 		{
+			// The shipped browser, as ShowFileBrowser opens it.
 			EngineLoop.Reset();
 			DirectoryInfo folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "browse-" + Guid.NewGuid().ToString("N")));
 			File.WriteAllText(Path.Combine(folder.FullName, "b.txt"), "b");
 			File.WriteAllText(Path.Combine(folder.FullName, "a.txt"), "a");
 			File.WriteAllText(Path.Combine(folder.FullName, ".hidden"), "h");
 			folder.CreateSubdirectory("sub");
-
-			GameObject row = new GameObject("row");
-			row.AddComponent<Button>();
-			new GameObject("icon").AddComponent<Image>().transform.SetParent(row.transform);
-			new GameObject("text").AddComponent<TextMeshProUGUI>().transform.SetParent(row.transform);
-			GameObject go = new GameObject("browser");
-			go.SetActive(false);
-			FolderBrowser browser = go.AddComponent<FolderBrowser>();
-			browser.folderButtonPrefab = row;
-			browser.contentPanel = new GameObject("content").AddComponent<RectTransform>();
-			browser.okButton = new GameObject("ok").AddComponent<Button>();
-			browser.newFolderButton = new GameObject("new").AddComponent<Button>();
-			browser.currentDirText = new GameObject("dir").AddComponent<TextMeshProUGUI>();
-			go.SetActive(true);
-
-			browser.Open(folder);
+			DirectoryInfo chosen = null;
+			FileBrowser.ShowFileBrowser("Export", folder, FileBrowser.FileListType.FilesAndDirectories, d => chosen = d, null);
+			FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+			void Click(Button button) => button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
 
 			List<string> names = new List<string>();
-			foreach (Transform child in browser.contentPanel)
-				names.Add(child.GetChild(1).GetComponent<TextMeshProUGUI>().text);
-			names.Sort();
-			Assert.Equal(new[] { "a.txt", "b.txt" }, names);
+			foreach (Transform row in browser.contentPanel)
+				if (row.gameObject.activeSelf) names.Add(row.GetComponentInChildren<TextMeshProUGUI>().text);
+			names.Sort(2, names.Count - 2, null); // the up row, then folders, then files in the folder's order
+			Assert.Equal(new[] { "...", "sub", "a.txt", "b.txt" }, names);
 			Assert.Equal(folder.FullName, browser.currentDirText.text);
-			Assert.True(browser.okButton.interactable);
+
+			// New folder shows its panel, whose Create button makes the folder typed.
+			Click(browser.newFolderButton);
+			Assert.True(browser.newFolderCanvas.activeInHierarchy);
+			browser.newFolderName.text = "Aino";
+			Click(browser.newFolderCanvas.transform.Find("Create").GetComponent<Button>());
+			Assert.True(Directory.Exists(Path.Combine(folder.FullName, "Aino")));
+
+			Click(browser.okButton);
+			Assert.Equal(folder.FullName, chosen.FullName);
 			folder.Delete(true);
 		}
 

@@ -182,20 +182,6 @@ namespace QuateVia.Tests
             Assert.NotNull(MenuManager.Instance.GetTopmostMenu().GetComponent<SettingsMenu>());
         }
         [Fact]
-        public void FolderBrowser_NewFolderButton_ShowsItsPanel_WhoseCreateButtonMakesTheFolder()
-        {
-            EngineLoop.Reset();
-            DirectoryInfo folder = Directory.CreateTempSubdirectory("browse");
-            FileBrowser.ShowFileBrowser("Export", folder, FileBrowser.FileListType.DirectoriesOnly, null, null);
-            FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
-            Click(browser.newFolderButton.gameObject);
-            Assert.True(browser.newFolderCanvas.activeInHierarchy);
-            browser.newFolderName.text = "Aino";
-            Click(browser.newFolderCanvas.transform.Find("Create").gameObject);
-            Assert.True(Directory.Exists(Path.Combine(folder.FullName, "Aino")));
-            folder.Delete(true);
-        }
-        [Fact]
         public void ExpiryCheck_RefusesABuildOlderThanItsLimit()
         {
             NewCurrentPlayer();
