@@ -432,32 +432,10 @@ namespace QuateVia.Tests
         [Fact]
         public void PlayerGroups_AreCreatedRenamedAndRemoved_OnTheServer()
         {
-            using var server = new StandIn.Server.StandInServer(FreePort());
-            server.Start();
-            EngineLoop.Reset();
-            string ini = Path.Combine(Application.dataPath, "dev_settings.ini");
-            Directory.CreateDirectory(Application.dataPath);
-            File.WriteAllText(ini, "[DevSettings]\nlocalServerPort=" + server.Port + "\n");
+            ServerTests.Connect(ServerTests.server.Port);
             try
             {
-                GameSettings.LoadSettings(GameID.Ekapeli_NEWADVENT);
-                GraphoServerConnection.InitServers(GameID.Ekapeli_NEWADVENT);
-            }
-            finally
-            {
-                File.Delete(ini);
-            }
-            Loom.Initialize();
-            try
-            {
-                string email = "groups-" + Guid.NewGuid().ToString("N") + "@test.invalid";
-                AuthServer.RegisterUserResult? registered = null;
-                AuthServer.Instance.RegisterUser(email, "secret-1", r => registered = r);
-                StepUntil(() => registered != null);
-                GraphoStatusCode? login = null;
-                AuthServer.Instance.LoginWithPassword(email, "secret-1", "test device", false, (r, st) => login = r);
-                StepUntil(() => login != null);
-                Assert.Equal(GraphoStatusCode.Success, login);
+                ServerTests.NewUser();
 
                 System.Collections.Generic.List<string> Groups() =>
                     UserHandler.Instance.CurrentUser.GetAllPlayerGroups().Select(g => g.groupName).ToList();
@@ -482,47 +460,24 @@ namespace QuateVia.Tests
                 EngineLoop.Step();
                 Assert.True(ProgressDialogUI.progressDialogVisible);
                 Assert.Equal("Creating the group...", UnityEngine.Object.FindObjectOfType<ProgressBarUI>().title.text);
-                StepUntil(() => updates == 1 && !ProgressDialogUI.progressDialogVisible);
+                ServerTests.StepUntil(() => updates == 1 && !ProgressDialogUI.progressDialogVisible);
                 Assert.Contains("Bears", Groups());
 
                 PlayerGroup bears = UserHandler.Instance.CurrentUser.GetAllPlayerGroups().First(g => g.groupName == "Bears");
                 Submit(CreatePlayerGroup.DialogPurpose.RenameGroup, bears, "Wolves", "Rename");
-                StepUntil(() => updates == 2);
+                ServerTests.StepUntil(() => updates == 2);
                 Assert.Contains("Wolves", Groups());
                 Assert.DoesNotContain("Bears", Groups());
 
                 GraphoStatusCode? removed = null;
                 GameServer.Instance.RemovePlayerGroup(bears, (r, g) => removed = r);
-                StepUntil(() => removed != null);
+                ServerTests.StepUntil(() => removed != null);
                 Assert.Equal(GraphoStatusCode.Succeeded, removed);
                 Assert.DoesNotContain("Wolves", Groups());
             }
             finally
             {
-                AuthServer.Instance.ShutDownAndWaitToFinish();
-                GameServer.Instance.ShutDownAndWaitToFinish();
-                if (LogServer.hasInstance)
-                    LogServer.Instance.ShutDownAndWaitToFinish();
-            }
-        }
-
-        static int FreePort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
-        static void StepUntil(Func<bool> done)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(20);
-            while (!done())
-            {
-                Assert.True(DateTime.UtcNow < end, "no answer in time");
-                EngineLoop.Step();
-                System.Threading.Thread.Sleep(5);
+                ServerTests.Disconnect();
             }
         }
     }

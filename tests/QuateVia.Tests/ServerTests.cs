@@ -26,7 +26,7 @@ namespace QuateVia.Tests
 	[Collection("Engine")]
 	public class ServerTests : IDisposable
 	{
-		private static readonly StandInServer server;
+		internal static readonly StandInServer server;
 		private static int counter;
 
 		static ServerTests()
@@ -48,7 +48,7 @@ namespace QuateVia.Tests
 		/// Points the client's servers at the given port through dev_settings.ini and starts its
 		/// connections as the game does.
 		/// </summary>
-		private static void Connect(int port)
+		internal static void Connect(int port)
 		{
 			EngineLoop.Reset();
 			string ini = Path.Combine(Application.dataPath, "dev_settings.ini");
@@ -71,7 +71,9 @@ namespace QuateVia.Tests
 		/// <summary>
 		/// Stops the connections' worker threads, so later tests find the game offline as shipped.
 		/// </summary>
-		public void Dispose()
+		public void Dispose() => Disconnect();
+
+		internal static void Disconnect()
 		{
 			if (AuthServer.hasInstance)
 				AuthServer.Instance.ShutDownAndWaitToFinish();
@@ -84,7 +86,7 @@ namespace QuateVia.Tests
 		/// <summary>
 		/// Runs frames (Loom hands the replies to the main thread there) until done says so.
 		/// </summary>
-		private static void StepUntil(Func<bool> done)
+		internal static void StepUntil(Func<bool> done)
 		{
 			DateTime end = DateTime.UtcNow.AddSeconds(20);
 			while (!done())
@@ -98,7 +100,7 @@ namespace QuateVia.Tests
 		/// <summary>
 		/// Registers a new account and logs it in; returns the logged-in user.
 		/// </summary>
-		private static User NewUser()
+		internal static User NewUser()
 		{
 			string email = "parent" + Interlocked.Increment(ref counter) + "-" + Environment.ProcessId + "@test.invalid";
 			AuthServer.RegisterUserResult? registered = null;
