@@ -113,24 +113,23 @@ namespace UnityEngine
                 string typeName = words[0].Substring(slash + 1);
                 if (typeName.Length == 0) continue;
                 // "[child/path/]GameObject active=false" sets that object's own properties: a child inactive in the prefab.
-                if (typeName == "GameObject")
+                Object target = t.gameObject;
+                if (typeName != "GameObject")
                 {
-                    foreach (string w in words)
-                        if (w.IndexOf('=') > 0) assignments.Add((t.gameObject, w.Substring(0, w.IndexOf('=')), w.Substring(w.IndexOf('=') + 1)));
-                    continue;
+                    Type type = ComponentType(typeName);
+                    if (type == null) { Debug.LogWarning("Prefab " + file + ": no component type " + typeName); continue; }
+                    Component c = t.GetComponent(type) ?? t.gameObject.AddComponent(type);
+                    // As in a saved prefab, the component's serialized events, gradients, curves and [Serializable] objects exist even when empty.
+                    for (Type ct = type; ct != null && ct != typeof(Component); ct = ct.BaseType)
+                        foreach (var f in ct.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                            if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Gradient) || f.FieldType == typeof(AnimationCurve) || IsSerializedObject(f.FieldType)) && !f.FieldType.IsAbstract && f.GetValue(c) == null)
+                                f.SetValue(c, Activator.CreateInstance(f.FieldType));
+                    target = c;
                 }
-                Type type = ComponentType(typeName);
-                if (type == null) { Debug.LogWarning("Prefab " + file + ": no component type " + typeName); continue; }
-                Component c = t.GetComponent(type) ?? t.gameObject.AddComponent(type);
-                // As in a saved prefab, the component's serialized events, gradients, curves and [Serializable] objects exist even when empty.
-                for (Type ct = type; ct != null && ct != typeof(Component); ct = ct.BaseType)
-                    foreach (var f in ct.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                        if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Gradient) || f.FieldType == typeof(AnimationCurve) || IsSerializedObject(f.FieldType)) && !f.FieldType.IsAbstract && f.GetValue(c) == null)
-                            f.SetValue(c, Activator.CreateInstance(f.FieldType));
                 for (int i = 1; i < words.Length; i++)
                 {
                     int eq = words[i].IndexOf('=');
-                    if (eq > 0) assignments.Add((c, words[i].Substring(0, eq), words[i].Substring(eq + 1)));
+                    if (eq > 0) assignments.Add((target, words[i].Substring(0, eq), words[i].Substring(eq + 1)));
                 }
             }
             foreach (var (target, field, value) in assignments)
@@ -191,33 +190,6 @@ namespace UnityEngine
                 v = ft == typeof(Audio.AudioMixerGroup) ? Load<Audio.AudioMixer>(value.Substring(1))?.FindMatchingGroups("")[0] : Load(value.Substring(1), ft);
                 if (v == null) return false;
             }
-            else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(ft.GetGenericArguments()[0]))
-            {
-                // A list field takes comma-separated "@path" assets or the prefab's own objects.
-                Type et = ft.GetGenericArguments()[0];
-                var list = (System.Collections.IList)Activator.CreateInstance(ft);
-                foreach (string part in value.Split(','))
-                {
-                    Object o = part.StartsWith("@") ? Load(part.Substring(1), et) : root == null ? null : PrefabObject(root, et, part);
-                    if (o == null) return false;
-                    list.Add(o);
-                }
-                v = list;
-            }
-            else if (root == null && typeof(Object).IsAssignableFrom(ft)) return false;
-            else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType()))
-            {
-                // A comma-separated list of the prefab's own objects or "@path" assets.
-                string[] parts = value.Split(',');
-                Array list = Array.CreateInstance(ft.GetElementType(), parts.Length);
-                for (int i = 0; i < parts.Length; i++)
-                {
-                    Object o = parts[i].StartsWith("@") ? Load(parts[i].Substring(1), ft.GetElementType()) : PrefabObject(root, ft.GetElementType(), parts[i]);
-                    if (o == null) return false;
-                    list.SetValue(o, i);
-                }
-                v = list;
-            }
             else if (value.StartsWith("{") && value.EndsWith("}") && pt != null && pt.IsDefined(typeof(SerializableAttribute), false))
             {
                 // A list or array of plain [Serializable] objects: "{field=value;field=value},{...}", each value in these forms.
@@ -232,18 +204,20 @@ namespace UnityEngine
                 }
                 v = ft.IsArray ? list : Activator.CreateInstance(ft, list);
             }
-            else if (ft.IsArray)
+            else if (pt != null && (ft.IsArray || typeof(Object).IsAssignableFrom(pt)))
             {
-                // A comma-separated list of plain values.
+                // An array, or a list of objects, takes a comma-separated list of values in these forms:
+                // "@path" assets, the prefab's own objects or plain values.
                 string[] parts = value.Split(',');
-                Array list = Array.CreateInstance(ft.GetElementType(), parts.Length);
+                Array list = Array.CreateInstance(pt, parts.Length);
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    if (!Value(root, ft.GetElementType(), parts[i], out object e)) return false;
+                    if (!Value(root, pt, parts[i], out object e)) return false;
                     list.SetValue(e, i);
                 }
-                v = list;
+                v = ft.IsArray ? list : Activator.CreateInstance(ft, list);
             }
+            else if (root == null && typeof(Object).IsAssignableFrom(ft)) return false;
             else if (typeof(Object).IsAssignableFrom(ft))
             {
                 v = PrefabObject(root, ft, value);
@@ -270,7 +244,7 @@ namespace UnityEngine
             {
                 int colon = call.IndexOf(':'), paren = call.IndexOf('(');
                 bool go = colon > 0 && ("/" + call.Substring(0, colon)).EndsWith("/GameObject");
-                Object target = colon > 0 ? PrefabObject(root, go ? typeof(GameObject) : typeof(Component), go ? call.Substring(0, colon - 10) : call.Substring(0, colon)) : null;
+                Object target = colon > 0 ? PrefabObject(root, go ? typeof(GameObject) : typeof(Component), go ? call.Substring(0, colon - "GameObject".Length) : call.Substring(0, colon)) : null;
                 if (target == null || (paren >= 0 && !call.EndsWith(")"))) return false;
                 string name = call.Substring(colon + 1, (paren < 0 ? call.Length : paren) - colon - 1);
                 string argument = paren < 0 ? null : call.Substring(paren + 1, call.Length - paren - 2);
@@ -278,8 +252,8 @@ namespace UnityEngine
                 object[] arguments = null;
                 foreach (System.Reflection.MethodInfo m in target.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
                 {
-                    Type[] ps = Array.ConvertAll(m.GetParameters(), p => p.ParameterType);
                     if (m.Name != name || method != null) continue;
+                    Type[] ps = Array.ConvertAll(m.GetParameters(), p => p.ParameterType);
                     bool dynamic = argument == null && ps.Length == eventTypes.Length && ps.Length > 0;
                     for (int i = 0; dynamic && i < ps.Length; i++) dynamic = ps[i].IsAssignableFrom(eventTypes[i]);
                     if (ps.Length == 0 && string.IsNullOrEmpty(argument)) { method = m; arguments = new object[0]; }
