@@ -503,6 +503,20 @@ namespace QuateVia.Tests
 			Tap("puussa");
 			Assert.Equal("istuu|puussa||", Sentence(panel, out _));
 			Assert.True(panel.SentenceReady());
+
+			// The thought bubbles fade in one after another, then the sentence line; the trial goes on
+			// once they have finished.
+			new GameObject("Game").AddComponent<GameHost>();
+			GameObject[] bubbles = { new GameObject("Bubble", typeof(Image)), new GameObject("Bubble", typeof(Image)) };
+			typeof(SentencePanel).GetField("thoughtBubbles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, bubbles);
+			bool finished = false;
+			panel.ShowThoughtBubbles(() => finished = true);
+			EngineLoop.Run(Mathf.CeilToInt(0.9f / EngineLoop.FrameTime));
+			Assert.Equal(Color.white, bubbles[1].GetComponent<Image>().color);
+			Assert.False(finished);
+			EngineLoop.Run(Mathf.CeilToInt(0.2f / EngineLoop.FrameTime));
+			Assert.True(finished);
+			Assert.Equal(1f, panel.sentenceLayout.GetComponent<CanvasGroup>().alpha);
 		}
 			[Fact]
 		public void BalloonGame_APickedMatchingBalloonTurnsGreen_AnotherGoesBackToABlankBalloon()
@@ -2084,8 +2098,8 @@ namespace QuateVia.Tests
 		// Part 005, the rule of the rocket game (the boost a first-try answer pumps in, draining while a
 		// trial runs) and of the shooting range game (the throw at a clicked item), through the game's
 		// own components on the engine stand-in.
-		// The running game whose state the trial games' Update reads first.
-		private sealed class RocketGameHost : Game
+		// The running game, whose state the trial games' Update and the UI fades read.
+		private sealed class GameHost : Game
 		{
 			public override void ActivateModule(SceneName moduleType, bool force = false) { }
 			void Awake() { _instance = this; }
@@ -2095,7 +2109,7 @@ namespace QuateVia.Tests
 		public void RocketGame_AFirstTryAnswerStopsTheDrainAndPumpsInAFifth_UpToTwoBars_OtherAnswersLeaveItDraining()
 		{
 			EngineLoop.Reset();
-			new GameObject("Game").AddComponent<RocketGameHost>();
+			new GameObject("Game").AddComponent<GameHost>();
 			const BindingFlags member = BindingFlags.Instance | BindingFlags.NonPublic;
 			// The game with its two boost bars and their patterns, kept inactive, its level marked as
 			// ending so that only the game's own frame work runs, the pump animation left out; the
@@ -2640,6 +2654,37 @@ namespace QuateVia.Tests
 			Assert.Equal(Vector3.zero, shot.transform.position);
 			Assert.False(wrong.isHit);
 			Assert.Contains(wrong.GetComponent<TrialObject>(), game.trialItemFactory.activeTrialObjects);
+
+			// Had the level ended on that wrong answer (no more right answers than wrong), its losing
+			// scene: the balloon shoots again, the barrel nearest where the arrow lands burns its fuse,
+			// the rope comes off the avatar and the avatar loses.
+			Barrel Barrel(float x)
+			{
+				var barrelObject = new GameObject("Barrel", typeof(Animation));
+				barrelObject.SetActive(false);
+				barrelObject.transform.position = new Vector3(x, 0f, 0f);
+				Part(barrelObject.transform, "Spark Effect", typeof(ParticleSystem));
+				barrelObject.GetComponent<Animation>().clip = new AnimationClip { length = 1f };
+				Barrel barrel = barrelObject.AddComponent<Barrel>();
+				barrelObject.SetActive(true);
+				return barrel;
+			}
+			Barrel near = Barrel(1f), far = Barrel(6f);
+			typeof(CannonFiringRope).GetField("ropeJointToAvatar", member).SetValue(game.cannon.rope, parts.AddComponent<FixedJoint>());
+			Animator loser = new GameObject("Avatar", typeof(Animator)).GetComponent<Animator>();
+			(game.rope, game.avatar, game.pirateCaptain) = (game.cannon.rope, loser.transform, new GameObject("Pirate Captain", typeof(HotAirBalloon)).GetComponent<HotAirBalloon>());
+			game.fuseBurningSound = AudioClip.Create("Fuse", 44100, 1, 44100, false);
+			game.StartCoroutine((System.Collections.IEnumerator)Call(game, "PlayEndingAnimationRoutine"));
+			Steps(2.2f);
+			Assert.True(LevelAnim());
+			Assert.True(near.sparkEffect.isPlaying && near.GetComponent<Animation>().isPlaying);
+			Assert.False(far.sparkEffect.isPlaying);
+			Steps(1f);
+			Assert.False(near.sparkEffect.isPlaying);
+			Assert.Null(game.cannon.rope.GetComponent<Joint>());
+			Steps(3f);
+			Assert.True(loser.GetBool(Animator.StringToHash("Lose")));
+			Assert.False(LevelAnim());
 
 			// The right balloon, which ended the trial: the other balloons leave it at once, the
 			// cannon fires and its ball brings the balloon down.

@@ -91,10 +91,40 @@ namespace UnityEngine
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_GameObject = this;
+            CreateSerializedFields(c, 0);
             m_Components.Add(c);
             if (!m_IsAsset && activeInHierarchy) EngineLoop.ComponentAdded(c);
             return c;
         }
+
+        // As the engine's serializer makes a new component: each serialized field (public or [SerializeField], not static,
+        // readonly or [NonSerialized]) left null gets "" as text, an empty array or list of a serialized type, or a new event,
+        // gradient, curve or [Serializable] object of the game's own, whose fields are made so in turn (10 levels deep at most).
+        static void CreateSerializedFields(object o, int depth)
+        {
+            if (depth > 10) return;
+            for (Type t = o.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.IsNotSerialized || f.GetValue(o) != null) continue;
+                    Type ft = f.FieldType;
+                    Type e = ft.IsSZArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                    if (ft == typeof(string)) f.SetValue(o, "");
+                    else if (e != null && (e.IsValueType || e == typeof(string) || typeof(Object).IsAssignableFrom(e) || SerializedObject(e)))
+                        f.SetValue(o, ft.IsArray ? Array.CreateInstance(e, 0) : Activator.CreateInstance(ft));
+                    else if (SerializedObject(ft))
+                    {
+                        f.SetValue(o, Activator.CreateInstance(ft));
+                        CreateSerializedFields(f.GetValue(o), depth + 1);
+                    }
+                }
+        }
+
+        // An event, gradient or curve, or a plain [Serializable] class of the game's own (not an engine object, collection or system type).
+        static bool SerializedObject(Type t)
+            => !t.IsAbstract && (typeof(Events.UnityEventBase).IsAssignableFrom(t) || t == typeof(Gradient) || t == typeof(AnimationCurve)
+               || t.IsClass && !t.IsGenericType && !t.IsArray && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t)
+                  && t.Assembly != typeof(object).Assembly && t.Assembly != typeof(Object).Assembly && t.GetConstructor(Type.EmptyTypes) != null);
 
         Transform ReplaceTransform(Type type)
         {

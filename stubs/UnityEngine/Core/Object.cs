@@ -108,7 +108,9 @@ namespace UnityEngine
         {
             var list = new List<Object>();
             foreach (Object o in EngineLoop.AllObjects(type, includeInactive)) list.Add(o);
-            return list.ToArray();
+            Array found = Array.CreateInstance(type, list.Count);
+            for (int i = 0; i < list.Count; i++) found.SetValue(list[i], i);
+            return (Object[])found;
         }
     }
 }

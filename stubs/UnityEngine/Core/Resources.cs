@@ -118,13 +118,7 @@ namespace UnityEngine
                 {
                     Type type = ComponentType(typeName);
                     if (type == null) { Debug.LogWarning("Prefab " + file + ": no component type " + typeName); continue; }
-                    Component c = t.GetComponent(type) ?? t.gameObject.AddComponent(type);
-                    // As in a saved prefab, the component's serialized events, gradients, curves and [Serializable] objects exist even when empty.
-                    for (Type ct = type; ct != null && ct != typeof(Component); ct = ct.BaseType)
-                        foreach (var f in ct.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                            if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Gradient) || f.FieldType == typeof(AnimationCurve) || IsSerializedObject(f.FieldType)) && !f.FieldType.IsAbstract && f.GetValue(c) == null)
-                                f.SetValue(c, Activator.CreateInstance(f.FieldType));
-                    target = c;
+                    target = t.GetComponent(type) ?? t.gameObject.AddComponent(type);
                 }
                 for (int i = 1; i < words.Length; i++)
                 {
@@ -136,11 +130,6 @@ namespace UnityEngine
                 if (!SetField(root.transform, target, field, value)) Debug.LogWarning("Prefab " + file + ": can't set " + target.GetType().Name + "." + field + " to " + value);
             return root;
         }
-
-        // A plain [Serializable] class of the game's own (not an engine object, collection or system type).
-        static bool IsSerializedObject(Type t)
-            => t.IsClass && !t.IsGenericType && !t.IsArray && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t)
-               && t.Assembly != typeof(object).Assembly && t.Assembly != typeof(Object).Assembly && t.GetConstructor(Type.EmptyTypes) != null;
 
         static Transform Child(Transform t, string path, bool make)
         {
