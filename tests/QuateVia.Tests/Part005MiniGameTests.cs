@@ -47,7 +47,6 @@ using QuateVia.ingame.memorytaskcolours;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using QuateVia.game.Logging;
-using static QuateVia.adaptation.PictureLocationGameAdaptation;
 using QuateVia.ingame.rocketgame;
 using QuateVia.ingame.shootingrangegame;
 using QuateVia.ingame.phonologytask;
@@ -1962,88 +1961,106 @@ namespace QuateVia.Tests
 			}
 		}
 
-		// Part 005, the rule of the picture location game (PictureLocationGame, PictureLocationGameItem)
-		// and of the microphone recorder game (MicrophoneRecorderGame), through the game's own components
+		// Part 005, the picture location game (PictureLocationGame, PictureLocationGameItem) and the rule
+		// of the microphone recorder game (MicrophoneRecorderGame), through the game's own components
 		// on the engine stand-in.
-		// The picture location game without the level start of its Awake, and disabled, so that its
-		// Start never runs while its coroutines (the locks after a drop) do.
-		private sealed class PictureLocationGameAtRest : PictureLocationGame
-		{
-			protected override void Awake() => enabled = false;
-		}
-
 		[Fact]
-		public void PictureLocationGame_AWrongDropLocksThePicturesForTwoSeconds_ASwapThatBringsTheTargetPictureOntoItsBackgroundEndsTheTrial()
+		public void PictureLocationGame_EachTrialsPictureIsDraggedOntoItsPlace_OneDroppedOnAnotherPlaceLocksThePicturesForTwoSeconds()
 		{
-			// A booted game with a player, who has never tried the level.
-			GameLevel gameLevel = Part005IngameTests.BootWithLevel(scene => new GameObject(scene.name).AddComponent<EkapeliInitializer>(),
-				"#Paikat:kala_meri\ntemplate: PictureLocationGame\nadaptation: GroupedSetsAdaptation\ncontent:\nkala | meri\n", "Paikat:kala_meri");
-			const BindingFlags member = BindingFlags.Instance | BindingFlags.NonPublic;
-			var level = new GameObject("PictureLocationGame");
-			PictureLocationGame game = level.AddComponent<PictureLocationGameAtRest>();
-			LoadLevel(game, gameLevel);
-			typeof(BaseTrialGame).GetField("_itemBehaviour", member).SetValue(game, level.AddComponent<BaseItemBehaviour>());
-			BaseTrialBehaviour trials = level.AddComponent<BaseTrialBehaviour>();
-			typeof(BaseBehaviour).GetField("baseModule", member).SetValue(trials, game);
-			typeof(BaseTrialBehaviour).GetProperty("trialEvents").SetValue(trials, new TrialEvents());
-			typeof(BaseTrialBehaviour).GetProperty("feedback").SetValue(trials, new BaseTrialBehaviour.Feedback { wrong = TrialWrongFeedback.None, correct = TrialCorrectFeedback.None });
-			typeof(BaseTrialGame).GetField("_trialBehaviour", member).SetValue(game, trials);
-			typeof(BaseTrialBehaviour).GetField("_trialState", member).SetValue(trials, BaseTrialBehaviour.TrialState.Active);
-			game.hostAvatar = new GameObject("Host");
-			game.hostAvatar.SetActive(false);
-			new GameObject("Body", typeof(Animator)).transform.SetParent(game.hostAvatar.transform, false);
-			typeof(PictureLocationGame).GetField("expressions", member).SetValue(game, game.hostAvatar.AddComponent<AvatarExpressions>());
-			game.tutorialArrow = new GameObject("Arrow");
-			// Three tiles, each with a picture, placed as the level start places them (unscored).
-			PictureLocationGame.PictureLocationGameBackground Back(string name)
+			// The shipped level in its scene's plainest form: the level canvas filling the screen, with
+			// the exit button, the grid of places (three in a row), the dragging layer and the
+			// instruction; the place and picture templates, the intro, the arrow and the host avatar.
+			Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<PictureLocationGame>(SceneName.TrialScene_PictureLocationGame, game =>
 			{
-				game.backs.Add(new() { model = new LocationBackground(name), o = new GameObject(name) });
-				return game.backs[^1];
-			}
-			PictureLocationGameItem Picture(string name, PictureLocationGame.PictureLocationGameBackground back)
-			{
-				var o = new GameObject(name, typeof(RectTransform), typeof(Animator));
-				PictureLocationGameItem item = o.AddComponent<PictureLocationGameItem>();
-				item.enabled = false;
-				(item.itemImage, item.shadowImage) = (new GameObject("Image").AddComponent<Image>(), new GameObject("Shadow").AddComponent<Image>());
-				(item.gameModule, item.itemModel, item.movable) = (game, new LocationItem(name), true);
-				game.LocateItem(back, o, false);
-				return item;
-			}
-			var (forest, sea, house) = (Back("metsä"), Back("meri"), Back("talo"));
-			PictureLocationGameItem bear = Picture("karhu", forest), fish = Picture("kala", house), dog = Picture("koira", sea);
-			// The trial: the fish to the sea.
-			game.activeTrial = new Trial();
-			game.activeTrial.Items.AddRange(new[] { new TrialItem("kala", "kala") { isTarget = true }, new TrialItem("meri", "meri") { isTarget = true } });
-			game.trialResult = TrialResult.Undetermined;
+				var screen = (RectTransform)new GameObject("LevelCanvas", typeof(Canvas)).transform;
+				(screen.sizeDelta, screen.position) = (new Vector2(Screen.width, Screen.height), new Vector3(Screen.width / 2f, Screen.height / 2f));
+				GameObject UI(string name, Transform parent, params System.Type[] components)
+				{
+					var o = new GameObject(name, components.Prepend(typeof(RectTransform)).ToArray());
+					o.transform.SetParent(parent, false);
+					return o;
+				}
+				game.levelCanvas = screen.GetComponent<Canvas>();
+				UI("LevelExitButton", screen);
+				UI("DraggingLayer", screen);
+				game.contentGrid = (RectTransform)UI("Places", screen, typeof(PictureLocationContents)).transform;
+				game.contentGrid.sizeDelta = new Vector2(900f, 300f);
+				game.contentFitter = game.contentGrid.GetComponent<PictureLocationContents>();
+				typeof(PictureLocationContents).GetField("grid", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game.contentFitter, game.contentGrid.GetComponent<GridLayoutGroup>());
+				game.trialInstructionBack = UI("InstructionBack", screen);
+				game.trialInstruction = UI("Instruction", game.trialInstructionBack.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+				game.intro = UI("Intro", screen);
+				game.introText = UI("IntroText", game.intro.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+				game.BackgroundElement = UI("Place", screen);
+				UI("Picture", game.BackgroundElement.transform, typeof(Image));
+				game.ItemElement = UI("Item", screen, typeof(Animator), typeof(PictureLocationGameItem));
+				var item = game.ItemElement.GetComponent<PictureLocationGameItem>();
+				(item.gameModule, item.itemImage, item.shadowImage) = (game, UI("Picture", item.transform, typeof(Image)).GetComponent<Image>(), UI("Shadow", item.transform, typeof(Image)).GetComponent<Image>());
+				(game.tutorialArrow, game.SpeechBubble, game.blueCircle) = (new GameObject("Arrow"), new GameObject("SpeechBubble"), UI("BlueCircle", screen));
+				game.hostAvatar = UI("Host", screen, typeof(AvatarExpressions));
+				new GameObject("Body", typeof(Animator)).transform.SetParent(game.hostAvatar.transform, false);
+				new GameObject("HeadModel", typeof(SkinnedMeshRenderer)).transform.SetParent(game.hostAvatar.transform, false);
+				var eyes = new GameObject("Eyes");
+				eyes.SetActive(false);
+				game.eyes = eyes.AddComponent<QuateVia.avatar.EyeFollower>();
+			}), "", null);
+			GameLevel level = GameLevels.Instance.GetLevel("Practice:picture location");
 
-			// The bear onto the house swaps it with the fish: a mistake, every picture greyed and
-			// locked, and on the level's first trial the arrow shows the way.
-			game.LocateItem(house, bear.gameObject, true);
-			Assert.Same(forest, fish.slot);
-			Assert.Same(bear, house.itemInSlot);
-			Assert.Equal(TrialResult.Wrong, game.trialResult);
-			Assert.All(new[] { bear, fish, dog }, p => Assert.False(p.movable));
-			Assert.True(game.tutorialArrow.activeSelf);
-			EngineLoop.Run(Mathf.CeilToInt(1.9f / EngineLoop.FrameTime));
-			Assert.False(dog.movable);
-			EngineLoop.Run(Mathf.CeilToInt(0.2f / EngineLoop.FrameTime));
-			Assert.All(new[] { bear, fish, dog }, p => Assert.True(p.movable));
-			// The dog taken from the sea onto the fish's tile puts the fish on the sea: the trial ends,
-			// not right on the first try; the sea, not the dog's new tile, is used up, and the fish locked for
-			// good.
-			game.LocateItem(forest, dog.gameObject, true);
-			Assert.Same(sea, fish.slot);
-			Assert.False(game.tutorialArrow.activeSelf);
-			Assert.Equal(BaseTrialBehaviour.TrialState.Ending, trials.trialState);
-			Assert.Equal(TrialResult.Wrong, game.trialResult);
-			FieldInfo usedUp = typeof(LocationBackground).GetField("usedUp", member);
-			Assert.True((bool)usedUp.GetValue(sea.model));
-			Assert.False((bool)usedUp.GetValue(forest.model));
-			EngineLoop.Run(Mathf.CeilToInt(1.1f / EngineLoop.FrameTime));
-			Assert.True(dog.movable);
-			Assert.False(fish.movable);
-			Assert.False(fish.shadowImage.gameObject.activeSelf);
+			// Continue once the intro shows; then each trial's picture, shown with its own picture, is
+			// dragged onto its place, the first one first clicked up and put down on another place.
+			var instructions = new List<string>();
+			float? lockedSince = null, lockedFor = null;
+			LevelResult? result = Part005IngameTests.PlayLevel<PictureLocationGame>(level, SceneName.TrialScene_PictureLocationGame, game =>
+			{
+				// The press of a frame before is let go: the picked-up picture drops where the mouse is.
+				if (Input.GetMouseButton(0))
+				{
+					Input.SetMouseButton(0, false);
+					return null;
+				}
+				List<string> targets = game.activeTrial.Items.Where(i => i.isTarget).Select(i => i.name).ToList();
+				PictureLocationGameItem picture = UnityEngine.Object.FindObjectsOfType<PictureLocationGameItem>().Single(p => targets.Contains(p.itemModel.name));
+				PictureLocationGame.PictureLocationGameBackground place = game.backs.Single(b => targets.Contains(b.model.name));
+				if (!picture.movable)
+				{
+					lockedSince ??= Time.time;
+					return null;
+				}
+				var pointer = new PointerEventData(EventSystem.current);
+				Input.mousePosition = picture.transform.position;
+				picture.OnPointerDown(pointer);
+				if (lockedSince == null)
+				{
+					picture.OnPointerUp(pointer);
+					picture.OnPointerClick(pointer);
+					Input.mousePosition = game.backs.First(b => b != place && b != picture.slot).o.transform.position;
+					Input.SetMouseButton(0, true);
+					return null;
+				}
+				lockedFor ??= Time.time - lockedSince;
+				Assert.Equal(picture.itemModel.name, picture.itemImage.sprite.name);
+				instructions.Add(game.trialInstruction.text);
+				((IBeginDragHandler)picture).OnBeginDrag(pointer);
+				pointer.dragging = true;
+				Input.mousePosition = place.o.transform.position;
+				((IDragHandler)picture).OnDrag(pointer);
+				((IEndDragHandler)picture).OnEndDrag(pointer);
+				return null;
+			}, () =>
+			{
+				var game = UnityEngine.Object.FindObjectOfType<PictureLocationGame>();
+				if (game != null && game.intro.activeSelf && game.introText.text.Length > 0)
+					game.ContinueClicked();
+			});
+
+			// Two trials, each the easy hint of a place for the picture; the wrong drop locked the
+			// pictures for two seconds and made its trial wrong.
+			Assert.Equal(2, instructions.Count);
+			Assert.All(instructions, i => Assert.StartsWith("Vie k", i));
+			Assert.InRange(lockedFor.Value, 1.9f, 2.1f);
+			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
+			Assert.Equal(1, played.correct);
+			Assert.Equal(1, played.wrong);
 		}
 
 		[Fact]

@@ -73,7 +73,7 @@ namespace UnityEngine
             return run;
         }
 
-        /// <summary>Destroys every object; clears scenes (with sceneBuilder and buildScenes), time, cached resources and the quit flag.</summary>
+        /// <summary>Destroys every object; clears scenes (with sceneBuilder and buildScenes), time, the mouse, cached resources and the quit flag.</summary>
         public static void Reset()
         {
             foreach (GameObject go in s_GameObjects.ToArray())
@@ -88,6 +88,7 @@ namespace UnityEngine
             Resources.ClearCache();
             SceneManager.ResetScenes();
             Time.ResetClock();
+            Input.ResetMouse();
             QuitRequested = false;
             ExitCode = 0;
         }

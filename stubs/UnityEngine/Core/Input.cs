@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Input and Touch: a player with nothing pressed and no touches.
+// Stand-in for Unity's UnityEngine.Input and Touch: no keys pressed and no touches; the mouse is where the host (the start, a test)
+// puts it and its buttons are pressed as the host sets them, read from the next frame on.
 namespace UnityEngine
 {
     public struct Touch
@@ -10,7 +11,10 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        static readonly bool[] s_MouseHeld = new bool[3];
+        static readonly int[] s_MouseChangedFrame = new int[3];
+
+        public static Vector3 mousePosition { get; set; }
         public static bool mousePresent => true;
         public static bool anyKey => false;
         public static string inputString => "";
@@ -26,9 +30,23 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetKeyUp(string name) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        // The host presses or releases a mouse button (0 left, 1 right, 2 middle): GetMouseButton reads it from the next frame on,
+        // GetMouseButtonDown or Up is true for that frame.
+        public static void SetMouseButton(int button, bool down)
+        {
+            if (s_MouseHeld[button] == down) return;
+            s_MouseHeld[button] = down;
+            s_MouseChangedFrame[button] = Time.frameCount + 1;
+        }
+        internal static void ResetMouse()
+        {
+            mousePosition = Vector3.zero;
+            System.Array.Clear(s_MouseHeld);
+            System.Array.Clear(s_MouseChangedFrame);
+        }
+        public static bool GetMouseButton(int button) => s_MouseHeld[button] == (Time.frameCount >= s_MouseChangedFrame[button]);
+        public static bool GetMouseButtonDown(int button) => s_MouseHeld[button] && Time.frameCount == s_MouseChangedFrame[button];
+        public static bool GetMouseButtonUp(int button) => !s_MouseHeld[button] && Time.frameCount == s_MouseChangedFrame[button];
         public static bool GetButtonDown(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
         public static void ResetInputAxes() { }
