@@ -19,6 +19,30 @@ namespace StandIn.Server
 			return groups.Values.Where(g => g.rights.ContainsKey(user.id));
 		}
 
+		private Group OwnGroup(Account user, string name)
+		{
+			var group = new Group { id = nextID++, owner = user.id, name = name };
+			group.rights[user.id] = 1;
+			groups[group.id] = group;
+			return group;
+		}
+
+		/// <summary>
+		/// -1 and -2 name the user's own default and archived groups.
+		/// </summary>
+		private Group FindGroup(Account user, long id)
+		{
+			Group group;
+			if (id == -1 || id == -2)
+				return id == -1 ? user.defaultGroup : user.archivedGroup;
+			return groups.TryGetValue(id, out group) ? group : null;
+		}
+
+		private static long WireID(Account user, Group group)
+		{
+			return group == user.defaultGroup ? -1 : group == user.archivedGroup ? -2 : group.id;
+		}
+
 		private PlayerRecord Reachable(Account user, long playerID)
 		{
 			PlayerRecord player;
@@ -42,15 +66,13 @@ namespace StandIn.Server
 				string groupName = req.GetNextParameter<string>();
 				if (string.IsNullOrWhiteSpace(groupName))
 					return S.ERR_INVALID_NAME;
-				group = new Group { id = nextID++, owner = user.id, name = groupName };
-				group.rights[user.id] = 1;
-				groups[group.id] = group;
-				reply.Add(group.id);
+				reply.Add(OwnGroup(user, groupName).id);
 				return S.OK;
 			case GraphoServerCommands.UPDATE_GROUP:
 			case GraphoServerCommands.CHANGE_GROUP_NAME:
 			case GraphoServerCommands.REMOVE_GROUP:
-				if (!groups.TryGetValue(req.GetNextParameter<long>(), out group))
+				group = FindGroup(user, req.GetNextParameter<long>());
+				if (group == null)
 					return S.NotFound;
 				if (!group.rights.ContainsKey(user.id))
 					return S.NotAuthorized;
@@ -72,7 +94,7 @@ namespace StandIn.Server
 				reply.Add(mine.Count);
 				foreach (Group g in mine)
 				{
-					reply.Add(g.id);
+					reply.Add(WireID(user, g));
 					reply.Add(g.name);
 					reply.Add(g.rights[user.id]);
 					if (version >= 9)
@@ -161,7 +183,7 @@ namespace StandIn.Server
 				return CreateShare(command, user, req, reply);
 			case GraphoServerCommands.LIST_PENDING_SHARES:
 				string authCode = req.GetNextParameter<string>();
-				List<Share> pending = shares.Where(s => string.IsNullOrEmpty(authCode) ? string.Equals(s.target, user.email, StringComparison.OrdinalIgnoreCase) : s.code == authCode).ToList();
+				List<Share> pending = shares.Where(s => string.IsNullOrEmpty(authCode) ? string.Equals(s.target, user.email, StringComparison.OrdinalIgnoreCase) : SameCode(s.code, authCode)).ToList();
 				// A code that names no share is answered as the client's code dialog expects.
 				if (!string.IsNullOrEmpty(authCode) && pending.Count == 0)
 					return S.ERR_NO_RELATIONSHIP;
@@ -218,8 +240,8 @@ namespace StandIn.Server
 			int count = req.GetNextParameter<byte>();
 			for (int i = 0; i < count; i++)
 			{
-				Group group;
-				if (!groups.TryGetValue(req.GetNextParameter<long>(), out group) || !group.rights.ContainsKey(user.id))
+				Group group = FindGroup(user, req.GetNextParameter<long>());
+				if (group == null || !group.rights.ContainsKey(user.id))
 					return S.NotAuthorized;
 				toGroups.Add(group);
 			}
@@ -227,7 +249,8 @@ namespace StandIn.Server
 				return S.ERR_INVALID_NAME;
 			player.id = nextID++;
 			players[player.id] = player;
-			foreach (Group group in toGroups)
+			// The player is in its user's default group too, as the client keeps it.
+			foreach (Group group in toGroups.Append(user.defaultGroup).Distinct())
 				group.players.Add(player.id);
 			reply.Add(player.id);
 			return S.OK;
@@ -308,13 +331,22 @@ namespace StandIn.Server
 			}
 			if (!string.IsNullOrEmpty(share.target) && share.target.IndexOf('@') <= 0)
 				return S.InvalidEmail;
+			// Three groups of four, as the client's code dialog takes them (with or without the dashes).
 			const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
 			do
-				share.code = new string(Enumerable.Range(0, 8).Select(_ => letters[random.Next(letters.Length)]).ToArray());
+				share.code = string.Join("-", Enumerable.Range(0, 3).Select(_ => new string(Enumerable.Range(0, 4).Select(__ => letters[random.Next(letters.Length)]).ToArray())));
 			while (shares.Any(s => s.code == share.code));
 			shares.Add(share);
 			reply.Add(share.code);
 			return S.OK;
+		}
+
+		/// <summary>
+		/// A code as the user typed it, with or without its dashes.
+		/// </summary>
+		private static bool SameCode(string code, string typed)
+		{
+			return typed != null && code.Replace("-", "") == typed.Trim().Replace("-", "");
 		}
 
 		private S ListShares(Account user, IEnumerable<Share> found, List<object> reply)
@@ -341,7 +373,7 @@ namespace StandIn.Server
 		private S ConfirmShare(Account user, R req)
 		{
 			string code = req.GetNextParameter<string>();
-			Share share = shares.FirstOrDefault(s => s.code == code);
+			Share share = shares.FirstOrDefault(s => SameCode(s.code, code));
 			if (share == null)
 				return S.NotFound;
 			if (share.sharer == user.id || (!string.IsNullOrEmpty(share.target) && !string.Equals(share.target, user.email, StringComparison.OrdinalIgnoreCase)))
@@ -363,9 +395,9 @@ namespace StandIn.Server
 			}
 			else
 			{
-				var group = new Group { id = nextID++, owner = user.id, name = share.sharerName, shared = true, players = share.ids.ToList() };
-				group.rights[user.id] = 1;
-				groups[group.id] = group;
+				Group group = OwnGroup(user, share.sharerName);
+				group.shared = true;
+				group.players = share.ids.ToList();
 			}
 			return S.OK;
 		}

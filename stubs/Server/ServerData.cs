@@ -19,7 +19,13 @@ namespace StandIn.Server
 {
 	public partial class ServerData
 	{
-		private class Account { public long id; public string email, password; public byte[] settings = new byte[0]; }
+		/// <summary>
+		/// Each account has its own default group (the players it registers) and archived group,
+		/// named "ID_default" and "ID_archived" as the client names them; to their owner they go
+		/// by the IDs -1 and -2, as the client knows them (PlayerGroup.DEFAULT_GROUP_ID and
+		/// ARCHIVED_GROUP_ID).
+		/// </summary>
+		private class Account { public long id; public string email, password; public byte[] settings = new byte[0]; public Group defaultGroup, archivedGroup; }
 		private class LogFile { public string name; public byte[] content; public DateTime stamp; }
 		private class GameState { public int version; public DateTime modified; public long points; public byte[] progress, analysis; }
 		private class PlayerRecord
@@ -129,6 +135,8 @@ namespace StandIn.Server
 			if (password == null || password.Length < 6)
 				return S.PasswordNotComplexEnough;
 			var account = new Account { id = nextID++, email = email, password = password };
+			account.defaultGroup = OwnGroup(account, account.id + "_default");
+			account.archivedGroup = OwnGroup(account, account.id + "_archived");
 			accounts[email] = account;
 			reply.Add(account.id);
 			return S.OK;

@@ -436,44 +436,48 @@ namespace QuateVia.Tests
             try
             {
                 ServerTests.NewUser();
+                ServerTests.FetchGroups(); // the user's own default and archived groups
+                PlayerManager manager = Part005RootTests.PlayerManagerScene();
+                manager.gameObject.SetActive(true);
+                EngineLoop.Step();
+                manager.SwitchToGroupsTab();
+                PlayerManagerElement[] Cards() => manager.PlayersList.GetComponentsInChildren<PlayerManagerElement>();
+                bool Listed(string name) => Cards().Any(card => card.playerName == name);
 
-                System.Collections.Generic.List<string> Groups() =>
-                    UserHandler.Instance.CurrentUser.GetAllPlayerGroups().Select(g => g.groupName).ToList();
-
-                // As the player manager opens the dialog; its name typed and the dialog's button clicked.
-                int updates = 0;
-                void Submit(CreatePlayerGroup.DialogPurpose purpose, PlayerGroup group, string name, string button)
+                // The manager opens the dialog; its name typed and the dialog's button clicked.
+                void Submit(string name, string button)
                 {
-                    GameObject dialog = MenuManager.Instance.SwitchMenu(MenuManager.NEW_PLAYERGROUP_DIALOG, menu =>
-                    {
-                        var createGroup = menu.GetComponent<CreatePlayerGroup>();
-                        createGroup.dialogPurpose = purpose;
-                        createGroup.GroupToRename = group;
-                        createGroup.OnGroupUpdated = () => updates++;
-                    });
+                    GameObject dialog = MenuManager.Instance.GetTopmostMenu();
                     dialog.transform.Find("Name").GetComponent<TMP_InputField>().text = name;
                     EngineLoop.Step(); // the dialog checks the typed name each frame before its button takes a click
                     Click(dialog.transform.Find(button).gameObject);
                 }
-                Submit(CreatePlayerGroup.DialogPurpose.CreateNewGroup, null, "Bears", "Submit");
-                // The shipped progress dialog shows while the server creates the group; its answer closes it.
-                EngineLoop.Step();
-                Assert.True(ProgressDialogUI.progressDialogVisible);
-                Assert.Equal("Creating the group...", UnityEngine.Object.FindObjectOfType<ProgressBarUI>().title.text);
-                ServerTests.StepUntil(() => updates == 1 && !ProgressDialogUI.progressDialogVisible);
-                Assert.Contains("Bears", Groups());
+                foreach (string name in new[] { "Ants", "Bees", "Bears" })
+                {
+                    manager.CreateNewPlayerGroup();
+                    Submit(name, "Submit");
+                    // The shipped progress dialog shows while the server creates the group; its answer closes it.
+                    EngineLoop.Step();
+                    Assert.True(ProgressDialogUI.progressDialogVisible);
+                    Assert.Equal("Creating the group...", UnityEngine.Object.FindObjectOfType<ProgressBarUI>().title.text);
+                    ServerTests.StepUntil(() => Listed(name) && !ProgressDialogUI.progressDialogVisible);
+                }
 
-                PlayerGroup bears = UserHandler.Instance.CurrentUser.GetAllPlayerGroups().First(g => g.groupName == "Bears");
-                Submit(CreatePlayerGroup.DialogPurpose.RenameGroup, bears, "Wolves", "Rename");
-                ServerTests.StepUntil(() => updates == 2);
-                Assert.Contains("Wolves", Groups());
-                Assert.DoesNotContain("Bears", Groups());
+                PlayerManagerElement bearsCard = Cards().First(card => card.playerName == "Bears");
+                PlayerGroup bears = bearsCard.groupRef;
+                bearsCard.selectionToggle.isOn = true;
+                manager.RenamePlayerGroup();
+                Submit("Wolves", "Rename");
+                ServerTests.StepUntil(() => Listed("Wolves"));
+                Assert.False(Listed("Bears"));
+                // The group list offers the default group first, then the user's own groups.
+                Assert.Equal(new[] { Language.Get("playerGroups_defaultGroupName"), "Ants", "Bees", "Wolves" }, manager.playerGroupList.groupsDropdown.options.Select(o => o.text));
 
                 GraphoStatusCode? removed = null;
                 GameServer.Instance.RemovePlayerGroup(bears, (r, g) => removed = r);
                 ServerTests.StepUntil(() => removed != null);
                 Assert.Equal(GraphoStatusCode.Succeeded, removed);
-                Assert.DoesNotContain("Wolves", Groups());
+                Assert.DoesNotContain(UserHandler.Instance.CurrentUser.GetAllPlayerGroups(), g => g.groupName == "Wolves");
             }
             finally
             {

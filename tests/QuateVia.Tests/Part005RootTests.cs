@@ -465,6 +465,72 @@ namespace QuateVia.Tests
 			return sorter;
 		}
 
+		/// <summary>
+		/// The Player Manager scene in its plainest form, its object inactive for the caller to start:
+		/// the card prefab of players and groups (its texts, selection toggle, progress bar, stats
+		/// button and alert icon), the list, panels, tabs, buttons, group dropdown and a name sorter.
+		/// </summary>
+		internal static PlayerManager PlayerManagerScene()
+		{
+			Ekapeli.CreateInstance();
+			var card = new GameObject("card");
+			card.AddComponent<Button>();
+			var element = card.AddComponent<PlayerManagerElement>();
+			element.icon = Child<RawImage>(card, "icon");
+			element.nameText = Child<TextMeshProUGUI>(card, "name");
+			element.idText = Child<TextMeshProUGUI>(card, "id");
+			element.levelPlayTime = Child<TextMeshProUGUI>(card, "time");
+			element.lastPlayedTime = Child<TextMeshProUGUI>(card, "last");
+			element.contentLanguageText = Child<TextMeshProUGUI>(card, "language");
+			element.selectionToggle = Child<Toggle>(card, "toggle");
+			element.dynamicFieldValue = Child<TextMeshProUGUI>(card, "count");
+			SetField(element, "progressBar", Child<Slider>(card, "progress"));
+			SetField(element, "statsButton", Child<Button>(card, "stats"));
+			SetField(element, "alertIcon", Child<Image>(card, "alert"));
+			var icons = new AlertIconsCollection();
+			icons.mediumAlert.color = Color.yellow;
+			icons.highAlert.color = Color.red;
+			SetField(element, "alertIcons", icons);
+
+			var managerObject = new GameObject("PlayerManager");
+			managerObject.SetActive(false);
+			var manager = managerObject.AddComponent<PlayerManager>();
+			GameObject plain(string name) => new GameObject(name);
+			GameObject button(string name) => new GameObject(name).AddComponent<Button>().gameObject;
+			manager.playerCardPrefab = manager.groupCardPrefab = card;
+			manager.PlayersList = Rect("list", null, 800, 600);
+			manager.sortingPanel = plain("sorting");
+			manager.actionPanel = plain("actions");
+			manager.archiveViewActionPanel = plain("archive actions");
+			manager.groupActionPanel = plain("group actions");
+			manager.archiveViewActionButtons = plain("archive buttons").transform;
+			manager.sortingButton = plain("sort");
+			manager.selectAllButton = plain("select all");
+			manager.archiveButton = button("archive");
+			manager.unarchiveButton = button("unarchive");
+			manager.groupSelectorButton = button("groups");
+			manager.playersTabHighlight = plain("players tab");
+			manager.groupsTabHighlight = plain("groups tab");
+			manager.archiveTabHighlight = plain("archive tab");
+			manager.playersTabObjects = manager.groupsTabObjects = manager.archiveTabObjects = new GameObject[0];
+			manager.mainCamera = plain("camera").AddComponent<Camera>();
+			manager.scrollRect = plain("scroll").AddComponent<ScrollRect>();
+			SetField(manager, "alertLevelSortButton", plain("alert sort button"));
+			SetField(manager, "correctPercentageSortButton", plain("percentage sort button"));
+			SetField(manager, "progressIndicator", plain("progress"));
+			var info = plain("info card");
+			Child<TextMeshProUGUI>(info, "text");
+			SetField(manager, "infoCardPrefab", info);
+			manager.firstSort = Sorter(manager, PlayerManagerSort.SortField.PlayerName, 1);
+			// The sort an earlier screen stored for the user is dropped (its sorters' Start unsorts them before it is left).
+			foreach (string key in new[] { "playerManagerSorting", "playerManagerSortingDir" })
+				PlayerPrefs.DeleteKey(PlayerManager.GetUserSettingsKey(key));
+			manager.playerGroupList = Child<QuateVia.playerselector.PlayerGroupList>(managerObject, "groups");
+			manager.playerGroupList.groupsDropdown = Child<TMP_Dropdown>(managerObject, "dropdown");
+			manager.playerGroupList.groupsDropdown.captionText = Child<TextMeshProUGUI>(managerObject, "caption");
+			return manager;
+		}
+
 		[Fact]
 		public void PlayerManager_ShowsEachPlayersAlertAndSortsByAlertLevel()
 		{
@@ -477,57 +543,8 @@ namespace QuateVia.Tests
 			foreach (Player p in new[] { high, medium, none }) group.AddPlayer(p);
 			try
 			{
-
-				// The card prefab: its texts, selection toggle, progress bar, stats button and alert icon.
-				var card = new GameObject("card");
-				card.AddComponent<Button>();
-				var element = card.AddComponent<PlayerManagerElement>();
-				element.icon = Child<RawImage>(card, "icon");
-				element.nameText = Child<TextMeshProUGUI>(card, "name");
-				element.idText = Child<TextMeshProUGUI>(card, "id");
-				element.levelPlayTime = Child<TextMeshProUGUI>(card, "time");
-				element.lastPlayedTime = Child<TextMeshProUGUI>(card, "last");
-				element.contentLanguageText = Child<TextMeshProUGUI>(card, "language");
-				element.selectionToggle = Child<Toggle>(card, "toggle");
-				SetField(element, "progressBar", Child<Slider>(card, "progress"));
-				SetField(element, "statsButton", Child<Button>(card, "stats"));
-				SetField(element, "alertIcon", Child<Image>(card, "alert"));
-				var icons = new AlertIconsCollection();
-				icons.mediumAlert.color = Color.yellow;
-				icons.highAlert.color = Color.red;
-				SetField(element, "alertIcons", icons);
-
-				var managerObject = new GameObject("PlayerManager");
-				managerObject.SetActive(false);
-				var manager = managerObject.AddComponent<PlayerManager>();
-				GameObject plain(string name) => new GameObject(name);
-				GameObject button(string name) => new GameObject(name).AddComponent<Button>().gameObject;
-				manager.playerCardPrefab = card;
-				manager.PlayersList = Rect("list", null, 800, 600);
-				manager.sortingPanel = plain("sorting");
-				manager.actionPanel = plain("actions");
-				manager.archiveViewActionPanel = plain("archive actions");
-				manager.groupActionPanel = plain("group actions");
-				manager.archiveViewActionButtons = plain("archive buttons").transform;
-				manager.sortingButton = plain("sort");
-				manager.selectAllButton = plain("select all");
-				manager.archiveButton = button("archive");
-				manager.unarchiveButton = button("unarchive");
-				manager.groupSelectorButton = button("groups");
-				manager.playersTabHighlight = plain("players tab");
-				manager.groupsTabHighlight = plain("groups tab");
-				manager.archiveTabHighlight = plain("archive tab");
-				manager.playersTabObjects = manager.groupsTabObjects = manager.archiveTabObjects = new GameObject[0];
-				manager.mainCamera = plain("camera").AddComponent<Camera>();
-				manager.scrollRect = plain("scroll").AddComponent<ScrollRect>();
-				GameObject alertSortButton = plain("alert sort button");
-				SetField(manager, "alertLevelSortButton", alertSortButton);
-				SetField(manager, "correctPercentageSortButton", plain("percentage sort button"));
-				SetField(manager, "progressIndicator", plain("progress"));
-				var info = plain("info card");
-				Child<TextMeshProUGUI>(info, "text");
-				SetField(manager, "infoCardPrefab", info);
-				manager.firstSort = Sorter(manager, PlayerManagerSort.SortField.PlayerName, 1);
+				PlayerManager manager = PlayerManagerScene();
+				GameObject managerObject = manager.gameObject, alertSortButton = GameObject.Find("alert sort button");
 				PlayerManagerSort alertSort = Sorter(manager, PlayerManagerSort.SortField.AlertLevel, -1);
 				managerObject.SetActive(true);
 				EngineLoop.Step();

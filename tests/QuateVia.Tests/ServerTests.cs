@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -115,10 +116,22 @@ namespace QuateVia.Tests
 		}
 
 		/// <summary>
+		/// The user's groups and their players fetched from the server, as the player selector does
+		/// after the login; returns the players.
+		/// </summary>
+		internal static List<Player> FetchGroups()
+		{
+			List<Player> players = null;
+			GameServer.Instance.GetGroupsAndPlayers((r, b, list, rights) => players = list ?? new List<Player>());
+			StepUntil(() => players != null);
+			return players;
+		}
+
+		/// <summary>
 		/// A group and a player in it on the server, then the user's groups fetched back so the
 		/// local group lists the player; returns the player under its server ID.
 		/// </summary>
-		private static Player NewPlayer(User user)
+		internal static Player NewPlayer(User user)
 		{
 			long groupID = 0;
 			GameServer.Instance.AddPlayerGroup("Class", (r, n, id) => groupID = id);
@@ -127,10 +140,7 @@ namespace QuateVia.Tests
 			GameServer.Instance.RegisterPlayer(new Player(-1) { playerName = "Anna" }, new List<long> { groupID }, (r, p, oldID, id) => newID = id);
 			StepUntil(() => newID != 0);
 			Assert.True(newID > 0);
-			List<Player> players = null;
-			GameServer.Instance.GetGroupsAndPlayers((r, b, list, rights) => players = list ?? new List<Player>());
-			StepUntil(() => players != null);
-			Assert.Contains(players, p => p.playerID == newID);
+			Assert.Contains(FetchGroups(), p => p.playerID == newID);
 			// No files of an earlier run's player under the same ID.
 			DirectoryInfo dir = DataStorage.Instance.GetPlayerGameDir(newID);
 			if (dir.Exists)
@@ -386,6 +396,37 @@ namespace QuateVia.Tests
 			Assert.Contains(server.Feedback, f => System.Text.Encoding.UTF8.GetString(f["feedback"]) == text);
 			// Sent: the form stays locked under the success message.
 			Assert.False(form.feedbackInput.interactable);
+		}
+
+		[Fact]
+		public void PlayerSharedByCodeIsTakenByThatCodeInTheSharedCodeDialog()
+		{
+			Connect(server.Port);
+			User sharer = NewUser();
+			long shared = NewPlayer(sharer).playerID;
+			string code = null;
+			GameServer.Instance.SharePlayers(sharer, "Mrs Smith", new List<long> { shared }, null, (r, c) => code = c ?? r.ToString());
+			StepUntil(() => code != null);
+
+			// Another parent types the code, without its dashes, into the shipped dialog over the Player Manager's groups tab.
+			NewUser();
+			FetchGroups();
+			PlayerManager manager = Part005RootTests.PlayerManagerScene();
+			manager.gameObject.SetActive(true);
+			EngineLoop.Step();
+			manager.SwitchToGroupsTab();
+			GameObject dialog = MenuManager.Instance.SwitchMenu(MenuManager.ENTER_SHARED_CODE_DIALOG);
+			var accept = dialog.transform.Find("Accept").GetComponent<Button>();
+			dialog.transform.Find("Code").GetComponent<TMP_InputField>().text = code.Replace("-", "");
+			Assert.True(accept.interactable);
+			accept.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+
+			ConfirmShareDialog confirm = null;
+			StepUntil(() => (confirm = MenuManager.Instance.GetTopmostMenu()?.GetComponent<ConfirmShareDialog>()) != null);
+			Assert.Equal("Anna", confirm.transform.Find("Names").GetComponent<TMP_Text>().text);
+			confirm.transform.Find("Accept").GetComponent<Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+			// The Player Manager fetches the groups and profiles again: the player comes in a group named after the sharer.
+			StepUntil(() => manager.PlayersList.GetComponentsInChildren<PlayerManagerElement>().Any(card => card.groupRef.groupName == "Mrs Smith" && card.groupRef.ContainsPlayerID(shared)));
 		}
 	}
 }
