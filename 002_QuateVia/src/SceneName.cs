@@ -165,7 +165,6 @@ public enum SceneName
 	AvatarCreation,
 	AvatarExpressionCustomization,
 	PlayerListMenu,
-	SelectPlayerModule,
 	LogInModule,
 	language_select,
 	LOGIN,

@@ -182,6 +182,16 @@ e u
             Assert.Contains("LevelStart", levelJson);
             Assert.Contains("Practice:classic", levelJson);
             Assert.Contains("Passed", levelJson);
+
+            // The session a player's choice opens mid-scene (StartSession) saw no scene start: the scene's end
+            // (as a level is started) is logged without an error.
+            var errors = new List<string>();
+            Application.LogCallback listen = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
+            Application.logMessageReceived += listen;
+            GameLogger.instance.CreateSession(0, playerID + 1);
+            GameLogger.instance.EndScene();
+            Application.logMessageReceived -= listen;
+            Assert.Empty(errors);
         }
 
         [Fact]

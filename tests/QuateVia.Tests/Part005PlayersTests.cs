@@ -260,6 +260,49 @@ namespace QuateVia.Tests
             Assert.Equal("Eino", PlayerHandler.CurrentPlayer.playerName);
         }
         [Fact]
+        public void PlayerManagerExit_ReturnsToTheSelector_WhoseConsoleDeletesAPlayerWhoHasPlayed_AndStartsTheTestPlayer()
+        {
+            // The selector's scene in its plainest form: its selector (still loading its players) on the scene's controller.
+            Part005IngameTests.BootWithLevel(scene =>
+            {
+                new GameObject(scene.name).AddComponent<EkapeliInitializer>();
+                if (scene.name != SceneName.PlayerSelector.ToString())
+                    return;
+                var controller = new GameObject("PlayerSelector") { tag = "GameController" };
+                controller.SetActive(false);
+                var selector = controller.AddComponent<PlayerSelector>();
+                SetField(selector, "eulaScreen", new GameObject("eula"));
+                selector.enabled = false;
+                controller.SetActive(true);
+            }, "", null);
+            // A player of the group, saved, who has played: its session's log saved in its folder.
+            UserHandler.CreateInstance(); // the users of this data folder, as the start reads them
+            Player played = PlayerHandler.CurrentPlayer;
+            UserHandler.Instance.CurrentUser.CurrentGroup.AddPlayer(played);
+            PlayerHandler.SavePlayerToDisk(played);
+            QuateVia.game.Logging.GameLog session = QuateVia.game.Logging.GameLog.StartLog(QuateVia.game.Logging.GameLogType.Session, GameID.Ekapeli_NEWADVENT, 0, played.playerID, null);
+            session.StartScene("MapLevelSelection");
+            session.EndScene();
+            session.EndLog();
+            DirectoryInfo playerDir = DataStorage.Instance.GetPlayerDir(played.playerID);
+
+            // Leaving the Player Manager opens the selector.
+            Click(MenuManager.Instance.SwitchMenu(MenuManager.PLAYERMANAGER_EXIT_MENU).transform.Find("Exit").gameObject);
+            ServerTests.StepUntil(() => GameModule.FindModule<PlayerSelector>() != null);
+
+            // There the console deletes the player in one go: its folder and its place in the group.
+            var console = new Graphogame.debug.ConsoleCommands(null);
+            Assert.StartsWith("Deleted player " + played.playerID, console.ParseCommand("deletePlayer " + played.playerID));
+            Assert.False(Directory.Exists(playerDir.FullName));
+            Assert.False(UserHandler.Instance.CurrentUser.CurrentGroup.ContainsPlayerID(played.playerID));
+
+            // And starts the test player, once confirmed, on the level selector.
+            Assert.Equal("Playing with test player", console.ParseCommand("testPlayer"));
+            MenuManager.Instance.GetTopmostMenu().GetComponent<ConfirmDialog>().Accept();
+            Assert.True(PlayerHandler.IsTestPlayerSelected);
+            ServerTests.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == QuateVia.levelselector.BaseLevelSelector.DefaultLevelSelectorType.ToString());
+        }
+        [Fact]
         public void NewPlayer_FromTheCreationForms_IsRegisteredInTheGroupAndSaved()
         {
             NewCurrentPlayer();

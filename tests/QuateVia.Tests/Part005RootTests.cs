@@ -660,9 +660,9 @@ namespace QuateVia.Tests
 				root.AddComponent<EkapeliInitializer>();
 			};
 			SceneManager.LoadScene("SponsorScreen");
-			StepUntil(() => SceneManager.GetActiveScene().name == SceneName.SelectPlayerModule.ToString());
+			StepUntil(() => SceneManager.GetActiveScene().name == SceneName.PlayerSelector.ToString());
 
-			Assert.Equal(SceneName.SelectPlayerModule.ToString(), SceneManager.GetActiveScene().name);
+			Assert.Equal(SceneName.PlayerSelector.ToString(), SceneManager.GetActiveScene().name);
 			Assert.Equal(LevelSelectorType.MAP, GameSettings.levelSelection.levelSelector);
 			Assert.Equal("EkapeliAlkuLevelChooser", GameSettings.levelSelection.levelChooser.GetType().Name);
 			Assert.Equal(23, GameSettings.generalSettings.letterScreenLetters.Length);

@@ -335,7 +335,9 @@ namespace QuateVia.files
         {
             foreach (var dir in dirs)
             {
-                if (dir.Exists)
+                // Asked of the disk, not of the entry: a nested folder listed below may already be
+                // gone with its parent.
+                if (Directory.Exists(dir.FullName))
                 {
                     // Files
                     foreach (var file in dir.GetFiles("*", SearchOption.AllDirectories))

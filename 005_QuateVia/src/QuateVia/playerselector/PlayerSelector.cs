@@ -273,7 +273,7 @@ namespace QuateVia.playerselector {
 				((Ekapeli)Ekapeli.Instance).SetTestRobotActive(false);
 			}
 
-			Game.Instance.ActivateModule(SceneName.SelectPlayerModule);
+			Game.Instance.ActivateModule(SceneName.PlayerSelector);
 		}
 
 		// DataLoading

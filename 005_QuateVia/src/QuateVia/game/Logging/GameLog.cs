@@ -260,8 +260,9 @@ namespace QuateVia.game.Logging {
         /// stack and pushes; TrialStart needs LevelStart and pushes; TrialEnd replaces TrialStart;
         /// TrialFinished pops TrialEnd; LevelEnd pops LevelStart, must leave the stack empty and
         /// pushes LevelEnd; Quit pops it. In a session log, SceneStart and Quit need an empty stack
-        /// and push, SceneEnd pops a SceneStart, and LevelStart only needs SceneStart on top. Event
-        /// types not listed are never checked.
+        /// and push, SceneEnd pops a SceneStart (or finds the stack empty, as in a session opened
+        /// mid-scene), and LevelStart only needs SceneStart on top. Event types not listed are
+        /// never checked.
         /// </summary>
         private void CheckExpectedEventType(GameLogEventType eventType) {
             try {
@@ -274,7 +275,9 @@ namespace QuateVia.game.Logging {
 
                         case GameLogEventType.SceneEnd:
                             ConfirmExpectedEventType(GameLogEventType.SceneEnd, GameLogEventType.SceneStart, true);
-                            eventStack.Pop();
+                            if (eventStack.Count > 0) {
+                                eventStack.Pop();
+                            }
                             break;
 
                         case GameLogEventType.Quit:
