@@ -13,6 +13,7 @@ using UnityEngine.SceneManagement;
 using Scene = UnityEngine.SceneManagement.Scene;
 using QuateVia.game;
 using QuateVia.ingame;
+using QuateVia.ingame.cookinggame;
 using QuateVia.ingame.demo;
 using QuateVia.ingame.lettertracing;
 using QuateVia.ingame.quizgame;
@@ -178,22 +179,92 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
-		public void CookingGame_TheShippedRecipeGivesOneTrialAStep()
+		public void CookingGame_TheShippedRecipeIsCookedAStepATrial_EachStepsIngredientsAndToolChosen()
 		{
-			if (LaunchConfig.Instance == null)
-				LaunchConfig.Instance = new LaunchConfig(GameID.UnitTestGame);
-			if (ResourceList.Instance == null)
-				ResourceList.ForceInit();
-			var level = new GameLevel("CookingGame");
-			var cooking = Assert.IsType<CookingGameAdaptation>(AdaptationBase.CreateAdaptationInstance(level));
+			// The kitchen in its plainest form: the step dots, the ingredient and tool panels (the tools in one
+			// toggle group) with their button models, the banner, the Done button, the pot, the chef, the
+			// player's avatar with its director, the scene's tool set (the shipped tools' ids) and empty timelines.
+			UnityEngine.UI.Button done = null;
+			Sprite whisk = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+			BootWithLevel(TrialScene<CookingGame>(SceneName.TrialSceneCooking, game =>
+			{
+				void SetIn(object target, Type type, string field, object value) => type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+				void Set(string field, object value) => SetIn(game, typeof(CookingGame), field, value);
+				GameObject Part(string name, params Type[] components)
+				{
+					var part = new GameObject(name, components);
+					part.transform.SetParent(game.transform);
+					return part;
+				}
+				GameObject models = Part("models");
+				models.SetActive(false);
+				GameObject ButtonModel(string name)
+				{
+					GameObject model = Part(name, typeof(PulseAnimation));
+					model.transform.SetParent(models.transform);
+					var button = model.AddComponent<CookingTrialObject>();
+					SetIn(button, typeof(CookingTrialObject), "icon", model.AddComponent<UnityEngine.UI.Image>());
+					button.toggle = model.AddComponent<UnityEngine.UI.Toggle>();
+					button.text = Part("Text").AddComponent<TextMeshPro>();
+					button.text.transform.SetParent(model.transform);
+					return model;
+				}
+				Set("levelCanvasGroup", game.gameObject.AddComponent<CanvasGroup>());
+				Set("banner", Part("banner", typeof(CanvasGroup)));
+				Set("bannerText", Part("text").AddComponent<TextMeshProUGUI>());
+				foreach (string panel in new[] { "itemsPanel", "ingredientsPanel", "thoughtBubblesPanel", "ingredientPlaceholder", "chefAvatar" })
+					Set(panel, Part(panel));
+				Set("toolsPanel", Part("tools", typeof(UnityEngine.UI.ToggleGroup)));
+				Set("doneButton", done = Part("done").AddComponent<UnityEngine.UI.Button>());
+				Set("recipeStepDotModel", Part("dot", typeof(UnityEngine.UI.Image)));
+				Set("recipeSteps", Part("steps").transform);
+				Part("dot").transform.SetParent(game.transform.Find("steps"));
+				Set("ingredientButtonPrefab", ButtonModel("ingredient"));
+				Set("toolButtonPrefab", ButtonModel("tool"));
+				var toolSet = ScriptableObject.CreateInstance<CookingTools>();
+				toolSet.tools = new[] { "bowl", "whisk", "pan" }.Select(id => new CookingTool { id = id, buttonSprite = id == "whisk" ? whisk : null }).ToList();
+				Set("cookingTools", toolSet);
+				Set("stirThePotPlayable", ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>());
+				Set("correctAnimations", new[] { ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>() });
+				Set("endingAnimations", Enumerable.Range(0, 3).Select(i => ScriptableObject.CreateInstance<UnityEngine.Timeline.TimelineAsset>()).ToArray());
+				Set("wrongEffects", new UnityEngine.Playables.PlayableDirector[0]);
+				Set("spoonItem", Part("spoon").AddComponent<QuateVia.avatar.items.WearableItem>());
+				Set("soupLevelTransform", Part("soup").transform);
+				var splat = Part("splat").AddComponent<Projector>();
+				splat.material = new Material((Shader)null);
+				Set("splatProjector", splat);
+				var avatar = new GameObject("avatar") { tag = "Player" };
+				avatar.SetActive(false);
+				var playerAvatar = avatar.AddComponent<QuateVia.avatar.PlayerAvatar>();
+				playerAvatar.itemsToWear = new List<GameObject>();
+				SetIn(playerAvatar, typeof(QuateVia.avatar.BaseAvatar), "avatarModelType", QuateVia.avatar.BaseAvatar.AvatarModelType.NewAvatar);
+				avatar.AddComponent<QuateVia.avatar.NewAvatarExpressions>();
+				new GameObject("director", typeof(UnityEngine.Playables.PlayableDirector)).transform.SetParent(avatar.transform);
+				avatar.SetActive(true);
+			}), "", null);
+			GameLevel level = GameLevels.Instance.GetLevel("Practice:cooking");
 
-			Assert.Equal("pannukakku", cooking.CurrentRecipe.name);
-			Assert.Equal("pannukakkua", cooking.CurrentRecipe.partitiveName);
-			Assert.Equal(3, cooking.CurrentRecipe.maxTools);
-			Assert.Equal(5, cooking.GetTrialsLeft());
-			Assert.Equal(new[] { "Tänään tehdään RECIPE." }, cooking.IntroTexts);
-			// The first step's target is the milk; its tool, the bowl, is a target too.
-			Assert.Equal(new[] { "maito", "kulho" }, cooking.CurrentRecipe.steps[0].targets.Select(t => t.name));
+			// Each step: its target ingredients and tool toggled on, then Done.
+			var chosenTools = new List<string>();
+			var whiskShown = new List<bool>();
+			bool summaryShown = false;
+			LevelResult? result = PlayLevel<CookingGame>(level, SceneName.TrialSceneCooking, game =>
+			{
+				foreach (CookingTrialObject button in UnityEngine.Object.FindObjectsOfType<CookingTrialObject>().Where(b => b.Item != null && b.Item.isTarget))
+					button.toggle.OnPointerClick(new PointerEventData(null));
+				chosenTools.Add(string.Join(",", UnityEngine.Object.FindObjectsOfType<CookingTrialObject>().Where(b => b.IsSelected && b.Item.itemType == ItemType.MODEL).Select(b => b.name)));
+				whiskShown.Add(UnityEngine.Object.FindObjectsOfType<CookingTrialObject>().Single(b => b.name == "vispilä").GetIcon() == whisk);
+				done.OnPointerClick(new PointerEventData(null));
+				return null;
+			}, () => summaryShown |= UnityEngine.Object.FindObjectOfType<QuateVia.ingame.levelsummary.LevelSummaryCorrectAndWrong>() != null);
+
+			// The five steps of the recipe, each right, the tools chosen where a step names one, each tool with
+			// its icon from the scene's tool set; the summary showed.
+			Assert.Equal(LevelResult.Passed, result);
+			Assert.Equal(new[] { "kulho", "", "", "vispilä", "paistinpannu" }, chosenTools);
+			Assert.All(whiskShown, Assert.True);
+			Assert.Equal(5, PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true).correct);
+			Assert.True(summaryShown);
 		}
 
 		[Fact]
@@ -397,16 +468,16 @@ namespace QuateVia.Tests
 		}
 
 		[Fact]
-		public void WordJoining_ARightPairIsJoined_AWrongSecondWordMakesTheTrialWrong()
+		public void WordJoining_ARightPairIsJoined_AWrongSecondWordMakesTheTrialWrong_ARightTrialPaysItsCoin()
 		{
-			// Two trials, each of the two word pairs.
-			GameLevel level = BootWithLevel(TrialScene<global::WordJoining>(SceneName.TrialSceneWordJoining),
-				"#Synonyms:1\ntemplate: EkapeliSynonyms\ncontent:\niso, suuri\npieni, vähäinen\n", "Synonyms:1");
+			// The shipped level: two trials, each of the two word pairs.
+			BootWithLevel(TrialScene<global::WordJoining>(SceneName.TrialSceneWordJoining), "", null);
+			GameLevel level = GameLevels.Instance.GetLevel("Practice:synonyms");
 			var pairs = new Dictionary<string, string> { ["iso"] = "suuri", ["suuri"] = "iso", ["pieni"] = "vähäinen", ["vähäinen"] = "pieni" };
 
 			// In the first trial "iso" is first joined with "pieni" (wrong), then each word with its pair.
 			var joinedWords = new List<string>();
-			string first = null;
+			string first = null, collected = null, counted = null;
 			bool triedWrong = false;
 			LevelResult? result = PlayLevel<global::WordJoining>(level, SceneName.TrialSceneWordJoining, game =>
 			{
@@ -423,6 +494,11 @@ namespace QuateVia.Tests
 					joinedWords.Add(first + "-" + want);
 				first = null;
 				return second;
+			}, () =>
+			{
+				// The edition's coin collector and summary, read each frame.
+				collected = UnityEngine.Object.FindObjectOfType<CoinCollector>()?.GetComponentInChildren<TMP_Text>().text ?? collected;
+				counted = UnityEngine.Object.FindObjectOfType<QuateVia.ingame.levelsummary.LevelSummaryCorrectAndWrong>()?.transform.Find("CoinsHolder/Count").GetComponent<TMP_Text>().text ?? counted;
 			});
 
 			Assert.Equal(LevelResult.Passed, result);
@@ -431,6 +507,9 @@ namespace QuateVia.Tests
 			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
 			Assert.Equal(1, played.correct);
 			Assert.Equal(1, played.wrong);
+			// The trial of right pairs paid a coin: the collector, the summary and the player's pending coins agree.
+			Assert.Equal(("1", "1"), (collected, counted));
+			Assert.Equal(1, PlayerHandler.CurrentPlayer.progress.GetSetting<int>(ProgressID.pendingCoins, 0));
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.UI Toggle and ToggleGroup: isOn raises onValueChanged, a group keeps
-// one toggle on (unless it allows switching off) and turns the others off.
+// one toggle on (unless it allows switching off) and turns the others off; a toggle is in its group
+// only while it is active and enabled (it leaves when disabled or destroyed), as in Unity.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -21,14 +22,28 @@ namespace UnityEngine.UI
         public ToggleGroup group
         {
             get => m_Group;
-            set
-            {
-                if (m_Group != null) m_Group.UnregisterToggle(this);
-                m_Group = value;
-                if (m_Group == null) return;
-                m_Group.RegisterToggle(this);
-                if (m_IsOn && IsActive()) m_Group.NotifyToggleOn(this);
-            }
+            set => SetToggleGroup(value, true);
+        }
+
+        void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
+        {
+            if (m_Group != null) m_Group.UnregisterToggle(this);
+            if (setMemberValue) m_Group = newGroup;
+            if (newGroup == null || !IsActive()) return;
+            newGroup.RegisterToggle(this);
+            if (m_IsOn) newGroup.NotifyToggleOn(this);
+        }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            SetToggleGroup(m_Group, false);
+        }
+
+        protected override void OnDisable()
+        {
+            SetToggleGroup(null, false);
+            base.OnDisable();
         }
 
         internal void Set(bool value, bool sendCallback)

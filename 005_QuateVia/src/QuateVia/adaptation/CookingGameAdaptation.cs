@@ -285,14 +285,14 @@ namespace QuateVia.adaptation {
 
         /// <summary>
         /// The item name becomes the text and the image comes from the item; ingredients become
-        /// SELECTION items and all other types INSTRUCTION items.
+        /// TEXT items and all other types MODEL items, as CookingGame builds their buttons.
         /// </summary>
         private TrialItem RecipeItemToTrialItem(RecipeItem item, bool isTarget) {
             TrialItem ti = new TrialItem(item.name, null, item.image);
             ti.presetSoundName = null;
             ti.FindImage(this.levelSettings.trialSettings.imageFolder);
             ti.isTarget = isTarget;
-            ti.itemType = (item.type == RecipeItemType.Ingredient ? ItemType.SELECTION : ItemType.INSTRUCTION);
+            ti.itemType = (item.type == RecipeItemType.Ingredient ? ItemType.TEXT : ItemType.MODEL);
 
             return ti;
         }

@@ -1,10 +1,10 @@
 /*
  * Word joining: a trial holds word pairs, two items for each content line (a word and its
  * synonym, from the synonym adaptation), one pair after the other. All words are laid out in a
- * line; the learner selects a word and then the word that belongs with it. A right pair is
- * joined and both words fade; a wrong second word makes the trial wrong and clears the selection.
- * The trial ends when every pair has been joined. Level start and test level are the classic
- * game's.
+ * line; the learner selects a word and then the word that belongs with it. Each pair is an answer
+ * (its feedback and coins as in the other games): a right pair is joined and both words fade; a
+ * wrong second word makes the trial wrong and clears the selection. The trial ends when every
+ * pair has been joined. Level start and test level are the classic game's.
  */
 using System.Collections.Generic;
 using QuateVia;
@@ -50,9 +50,14 @@ public class WordJoining : ClassicGame
         UpdateTrialResult(joined);
         if (joined)
         {
+            CorrectClicked(clicked.gameObject);
             itemBehaviour.DisableTrialItem(selected);
             itemBehaviour.DisableTrialItem(clicked);
             pairsLeft--;
+        }
+        else
+        {
+            WrongClicked(clicked.gameObject);
         }
         selected = null;
         if (pairsLeft <= 0)
