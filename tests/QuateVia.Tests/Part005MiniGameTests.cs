@@ -318,7 +318,7 @@ namespace QuateVia.Tests
 
 		// For games whose first trial starts when their background scene has loaded: a scene without
 		// one has the game start it once the level runs.
-		private static Action StartTrialsWithoutBackground<T>() where T : BaseTrialGame
+		internal static Action StartTrialsWithoutBackground<T>() where T : BaseTrialGame
 		{
 			bool started = false;
 			return () =>
@@ -1579,8 +1579,9 @@ namespace QuateVia.Tests
 				"#Words:kala\ntemplate: PictureMatchingGame\nadaptation: GroupedSetsAdaptation\ncontent:\nkala | kuu kana\n", "Words:kala");
 			const BindingFlags member = BindingFlags.Instance | BindingFlags.NonPublic;
 			// The game with its grid, the UI item factory and its cell (a button with a picture and a
-			// word), the trial and item behaviours, the game disabled as its loading leaves it; a
-			// wrong pick takes out only that cell, a right one is shown.
+			// word), the trial and item behaviours, the trial sound engine (the word's sound ships), the
+			// game disabled as its loading leaves it; a wrong pick takes out only that cell, a right one
+			// is shown.
 			var level = new GameObject("PictureMatchingGame");
 			level.SetActive(false);
 			PictureMatchingGame game = level.AddComponent<PictureMatchingGameLoaded>();
@@ -1613,6 +1614,7 @@ namespace QuateVia.Tests
 			PictureMatchingItemBehaviour clicks = level.AddComponent<PictureMatchingItemBehaviour>();
 			typeof(PictureMatchingItemBehaviour).GetField("itemGrid", member).SetValue(clicks, grid);
 			typeof(BaseTrialGame).GetField("_itemBehaviour", member).SetValue(game, clicks);
+			typeof(BaseTrialGame).GetProperty("trialSoundEngine").SetValue(game, level.AddComponent<SoundEngine>());
 			level.SetActive(true);
 			// A trial laid out: the word's picture and two others.
 			Dictionary<string, UITrialObject> NewTrial()
