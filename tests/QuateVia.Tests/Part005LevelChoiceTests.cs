@@ -461,7 +461,10 @@ namespace QuateVia.Tests
 
 			var levelFactory = Part<MapLevelPawnFactory>("level factory");
 			levelFactory.pawnPrefab = Pawn<MapLevelPawn>("level pawn");
-			MapCustomPawnFactory shops = Factory("Shop Pawn - Hats", Pawn<MapShopPawn>("shop"));
+			// The map's shops are the pawn prefabs shipped under Map/Shop Pawns.
+			MapCustomPawnFactory shops = Part<MapCustomPawnFactory>("shop factory");
+			shops.customPawns = new List<MapCustomPawnFactory.CustomPawn>();
+			shops.customPawnResoucePath = "Map/Shop Pawns";
 			var batch = Part<MapLevelBatch>("batch");
 			batch.levelPawnContainerPrefab = Container("levels", levelFactory, shops);
 			batch.decoratorPawnContainerPrefab = Container("decorators", Factory("Stone", Pawn<MapSpritePawn>("Stone")));
@@ -485,12 +488,20 @@ namespace QuateVia.Tests
 			Assert.Equal((2, 11), (first.firstColumn, first.lastColumn));
 			Assert.Equal((12, 21), (second.firstColumn, second.lastColumn));
 			Assert.Equal(new[] { all[0].FullName }, Sorted(saved[0].levelPawns));
-			Assert.Equal(new[] { all[1].FullName, "Shop Pawn - Hats" }.OrderBy(n => n), Sorted(saved[1].levelPawns));
+			var shop = (MapShopPawn)second.levels.Pawns.Single(p => p is MapShopPawn);
+			Assert.StartsWith("Shop Pawn - ", shop.name);
+			Assert.Equal(new[] { all[1].FullName, shop.name }.OrderBy(n => n), Sorted(saved[1].levelPawns));
 			// Levels keep to the middle of their batch, each on a cell of its own; decorators fill the rest.
 			Assert.All(saved[1].levelPawns, p => Assert.InRange(p.column, 15, 18));
 			Assert.Equal(3, saved[0].levelPawns.Concat(saved[1].levelPawns).Select(p => (p.row, p.column)).Distinct().Count());
 			Assert.InRange(second.decorators.Count, 8, 12);
 			Assert.All(second.decorators.Pawns, p => Assert.InRange(p.Positioner.GetPosition().Column, 12, 21));
+
+			// The shop pawn opens the shop screen with its shop's stock.
+			var game = new GameObject("game").AddComponent<Part005RootTests.ModuleGame>();
+			shop.Activate();
+			Assert.Same(shop.shopInventoryPrefab, ShopScreen.shopInventory);
+			Assert.Equal(new[] { SceneName.ShopScreen }, game.opened);
 		}
 
 		private static string[] Sorted(MapLevelProgress.Pawn[] pawns)

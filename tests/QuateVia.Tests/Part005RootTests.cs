@@ -9,11 +9,14 @@ using System.Text;
 using System.Threading;
 using QuateVia;
 using QuateVia.adaptation;
+using QuateVia.adventuremap;
 using QuateVia.Protobuf.Logging;
 using QuateVia.files;
 using QuateVia.game;
+using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.player.alerts;
+using QuateVia.ui.menus;
 using QuateVia.user;
 using TMPro;
 using UnityEngine;
@@ -27,7 +30,7 @@ namespace QuateVia.Tests
 	public class Part005RootTests
 	{
 		// Records the modules the game is asked to open.
-		private sealed class ModuleGame : Game
+		internal sealed class ModuleGame : Game
 		{
 			public readonly List<SceneName> opened = new List<SceneName>();
 			public override void ActivateModule(SceneName moduleType, bool force = false) { opened.Add(moduleType); }
@@ -259,6 +262,56 @@ namespace QuateVia.Tests
 			Assert.False(menus.InMenus());
 			Assert.False(a.activeSelf);
 			Assert.Equal(new[] { a }, left);
+		}
+		[Fact]
+		public void LevelPickerMenu_HandsThePickedLevelOn_AndReopensWithNoneChosen()
+		{
+			EngineLoop.Reset();
+			EkapeliInitializer.Initialize();
+			GameLevel picked = null;
+			GameObject menu = MenuManager.Instance.SwitchMenu(MenuManager.LEVEL_PICKER_MENU, m => m.GetComponent<LevelPickerMenu>().OnLevelSelected = l => picked = l);
+			EngineLoop.Step(); // its Start lists the first stream's levels
+			Toggle level = menu.transform.Find("Levels").GetComponentsInChildren<Toggle>()[0];
+			Button apply = menu.transform.Find("Apply").GetComponent<Button>();
+			Assert.False(apply.interactable);
+
+			level.isOn = true;
+			Assert.True(apply.interactable);
+			apply.onClick.Invoke();
+			Assert.Equal(GameLevels.Instance.GetStreamsReference()[0].streamLevels[0].FullName, picked.FullName);
+			Assert.False(MenuManager.Instance.InMenus());
+
+			Assert.Same(menu, MenuManager.Instance.SwitchMenu(MenuManager.LEVEL_PICKER_MENU));
+			Assert.False(level.isOn);
+			Assert.False(apply.interactable);
+		}
+		[Fact]
+		public void JukeboxMenu_PlaysTheClickedSong_ASecondClickStopsIt_ClosingStopsItAndGivesTheMapItsInputs()
+		{
+			EngineLoop.Reset();
+			EkapeliInitializer.Initialize();
+			// The adventure map as the jukebox reads it, its menu button and buttons holder (its Awake would load a whole map).
+			var map = new GameObject("map");
+			map.SetActive(false);
+			var selector = map.AddComponent<AdventureMapLevelSelector>();
+			SetField(selector, "menuButton", new GameObject("menu button", typeof(OpenMenu), typeof(ClickOnEsc)));
+			SetField(selector, "buttonsHolder", new GameObject("buttons", typeof(CanvasGroup)));
+			typeof(AdventureMapLevelSelector).GetField("_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, selector);
+
+			GameObject menu = MenuManager.Instance.SwitchMenu(MenuManager.JUKEBOX_MENU);
+			Assert.False(selector.EnableInputs);
+			EngineLoop.Step(); // its Start lists the songs
+			Button song = menu.GetComponentsInChildren<Button>().Single();
+			AudioSource player = menu.GetComponent<AudioSource>();
+			song.onClick.Invoke();
+			Assert.True(player.isPlaying);
+			song.onClick.Invoke();
+			Assert.False(player.isPlaying);
+
+			song.onClick.Invoke();
+			MenuManager.Instance.BackToPreviousMenu();
+			Assert.False(player.isPlaying);
+			Assert.True(selector.EnableInputs);
 		}
 		private static ProtoMiniLog MiniLog(string level, params (string target, bool correct, float time)[] trials)
 		{
