@@ -46,7 +46,7 @@ namespace QuateVia.Tests
         static void Call(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
 
-        static void SetField(object target, string field, object value) =>
+        internal static void SetField(object target, string field, object value) =>
             target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
         static void StepFor(float seconds)

@@ -420,8 +420,7 @@ namespace QuateVia.Tests
 			return o.AddComponent<T>();
 		}
 
-		private static void SetField(object target, string field, object value) =>
-			target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+		private static void SetField(object target, string field, object value) => Part005PlayersTests.SetField(target, field, value);
 
 		[Fact]
 		public void LearnedLettersScreen_MarksKnownLettersAndWarnsOfLettersAnsweredWrongInTheMiniLogs()

@@ -32,8 +32,7 @@ namespace QuateVia.Tests
 	[Collection("Engine")]
 	public class Part005ShippedLevelTests
 	{
-		private static void Set(object target, string field, object value) =>
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+		private static void Set(object target, string field, object value) => Part005PlayersTests.SetField(target, field, value);
 
 		private static GameObject Child(string name, GameObject parent, params Type[] components)
 		{
