@@ -15,8 +15,10 @@ using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.levelselector.map;
 using QuateVia.player;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 using Xunit;
 
 namespace QuateVia.Tests
@@ -540,6 +542,12 @@ namespace QuateVia.Tests
 			+ "title=Title replyButtonPrefab=Reply audioSource=AudioSource leftPortrait=LeftPortrait rightPortrait=RightPortrait leftPortraitArrow=LeftArrow "
 			+ "rightPortraitArrow=RightArrow leftSpacer=LeftSpacer rightSpacer=RightSpacer previousDialogButton=Previous nextDialogButton=Next exitButton=Exit\n";
 
+		// The words a text box shows: the text pieces of the rows cloned under its row layout (not
+		// the row model, kept off, nor the reply buttons), joined by spaces.
+		internal static string LaidOut(TextWithImages text) => string.Join(" ", text.GetRowLayout().Cast<Transform>()
+			.Where(row => row.gameObject.activeSelf && row.GetComponent<FlowLayoutGroup>() != null)
+			.SelectMany(row => row.GetComponentsInChildren<TMP_Text>(true)).Select(piece => piece.text));
+
 		[Fact]
 		public void ConversationSystem_ShowsTheLinesInOrder_ThenTheChosenRepliesSegment()
 		{
@@ -554,12 +562,15 @@ namespace QuateVia.Tests
 				+ "1: To the forest [forest]\n2: Nowhere\n\n@forest\n[R]The forest is dark.\n.\n"));
 			var text = system.GetComponentInChildren<TextWithImages>(true);
 			bool ended = false;
+			var errors = new List<string>();
+			Application.LogCallback listen = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
+			Application.logMessageReceived += listen;
 
 			Assert.True(system.BeginConversation(conversation, "start", () => ended = true));
 			var shown = new List<(ConversationSystem.TalkingSide, string)>();
 			while (system.CanGoForward)
 			{
-				shown.Add((system.TalkingPortraitSide, text.text));
+				shown.Add((system.TalkingPortraitSide, LaidOut(text)));
 				system.GoForward();
 			}
 			Assert.Equal(new[] { (ConversationSystem.TalkingSide.Right, "Hello there!"), (ConversationSystem.TalkingSide.Left, "Hello, owl."),
@@ -571,12 +582,14 @@ namespace QuateVia.Tests
 			Assert.Equal("1", system.LastPlayerReplyID);
 
 			system.GoForward();
-			Assert.Equal("The forest is dark.", text.text);
+			Assert.Equal("The forest is dark.", LaidOut(text));
 			Assert.False(system.CanGoForward);
 			Assert.False(ended);
 			system.CloseConversation();
+			Application.logMessageReceived -= listen;
 			Assert.True(ended);
 			Assert.Equal(0, system.DialogueCount);
+			Assert.Empty(errors);
 		}
 
 		[Fact]

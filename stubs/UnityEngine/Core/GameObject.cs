@@ -168,14 +168,12 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
-            if (includeInactive || ActiveChain)
-            {
-                Component c = GetComponent(type);
-                if (c != null) return c;
-            }
+            Component c = GetComponent(type);
+            if (c != null) return c;
             foreach (Transform child in m_Transform.m_Children)
             {
-                Component c = child.m_GameObject.GetComponentInChildren(type, includeInactive);
+                if (!includeInactive && !child.m_GameObject.ActiveChain) continue;
+                c = child.m_GameObject.GetComponentInChildren(type, includeInactive);
                 if (c != null) return c;
             }
             return null;
