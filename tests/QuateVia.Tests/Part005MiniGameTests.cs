@@ -1975,8 +1975,9 @@ namespace QuateVia.Tests
 		public void PictureLocationGame_EachTrialsPictureIsDraggedOntoItsPlace_OneDroppedOnAnotherPlaceLocksThePicturesForTwoSeconds()
 		{
 			// The shipped level in its scene's plainest form: the level canvas filling the screen, with
-			// the exit button, the grid of places (three in a row), the dragging layer and the
-			// instruction; the place and picture templates, the intro, the arrow and the host avatar.
+			// the exit button, the grid of places (two rows of two: the three places and a filler), the
+			// dragging layer and the instruction; the place and picture templates, the intro, the arrow
+			// and the host avatar.
 			Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene<PictureLocationGame>(SceneName.TrialScene_PictureLocationGame, game =>
 			{
 				var screen = (RectTransform)new GameObject("LevelCanvas", typeof(Canvas)).transform;
@@ -1991,7 +1992,7 @@ namespace QuateVia.Tests
 				UI("LevelExitButton", screen);
 				UI("DraggingLayer", screen);
 				game.contentGrid = (RectTransform)UI("Places", screen, typeof(PictureLocationContents)).transform;
-				game.contentGrid.sizeDelta = new Vector2(900f, 300f);
+				game.contentGrid.sizeDelta = new Vector2(800f, 600f);
 				game.contentFitter = game.contentGrid.GetComponent<PictureLocationContents>();
 				typeof(PictureLocationContents).GetField("grid", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game.contentFitter, game.contentGrid.GetComponent<GridLayoutGroup>());
 				game.trialInstructionBack = UI("InstructionBack", screen);
