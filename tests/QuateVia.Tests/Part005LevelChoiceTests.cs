@@ -4,10 +4,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using QuateVia.Analysis;
 using QuateVia.adventuremap.conversation;
 using QuateVia.adventuremap.serialization;
 using QuateVia.adaptation;
+using QuateVia.avatar;
+using QuateVia.avatar.items;
 using QuateVia.game;
 using QuateVia.ingame;
 using QuateVia.levelchooser;
@@ -15,6 +18,8 @@ using QuateVia.levels;
 using QuateVia.levelselector;
 using QuateVia.levelselector.map;
 using QuateVia.player;
+using QuateVia.treasure;
+using QuateVia.ui.menus;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -446,6 +451,31 @@ namespace QuateVia.Tests
 			return pawn;
 		}
 
+		// The map scene's level creator: batches of level pawns, the shipped shop pawns (under
+		// Map/Shop Pawns) and stone decorators on a grid of seven rows.
+		private static MapLevelCreator Creator()
+		{
+			var levelFactory = Part<MapLevelPawnFactory>("level factory");
+			levelFactory.pawnPrefab = Pawn<MapLevelPawn>("level pawn");
+			MapCustomPawnFactory shops = Part<MapCustomPawnFactory>("shop factory");
+			shops.customPawns = new List<MapCustomPawnFactory.CustomPawn>();
+			shops.customPawnResoucePath = "Map/Shop Pawns";
+			var batch = Part<MapLevelBatch>("batch");
+			batch.levelPawnContainerPrefab = Container("levels", levelFactory, shops);
+			batch.decoratorPawnContainerPrefab = Container("decorators", Factory("Stone", Pawn<MapSpritePawn>("Stone")));
+			batch.miscPawnContainerPrefab = Container("misc");
+			batch.pathCreatorPrefab = Part<PathCreator>("paths");
+			var creator = Part<MapLevelCreator>("creator");
+			creator.grid = Part<MapScreenGrid>("grid");
+			creator.grid.rows = 7;
+			creator.grid.margins = MapScreenGrid.MarginValues.zero;
+			creator.mapLevelBatchPrefab = batch;
+			creator.shopPawnFactory = shops;
+			creator.positionRandomizer = Part<MapPositionRandomizer>("randomizer");
+			creator.positionRandomizer.levelCreator = creator;
+			return creator;
+		}
+
 		[Fact]
 		public void MapLevelCreator_LaysTheNextPlayLevelsOutInBatchesOfTenColumns_AShopOnceALevelIsPassed()
 		{
@@ -461,24 +491,7 @@ namespace QuateVia.Tests
 			screenObject.SetActive(true);
 			Assert.Same(screen, MapScreen.Instance);
 
-			var levelFactory = Part<MapLevelPawnFactory>("level factory");
-			levelFactory.pawnPrefab = Pawn<MapLevelPawn>("level pawn");
-			// The map's shops are the pawn prefabs shipped under Map/Shop Pawns.
-			MapCustomPawnFactory shops = Part<MapCustomPawnFactory>("shop factory");
-			shops.customPawns = new List<MapCustomPawnFactory.CustomPawn>();
-			shops.customPawnResoucePath = "Map/Shop Pawns";
-			var batch = Part<MapLevelBatch>("batch");
-			batch.levelPawnContainerPrefab = Container("levels", levelFactory, shops);
-			batch.decoratorPawnContainerPrefab = Container("decorators", Factory("Stone", Pawn<MapSpritePawn>("Stone")));
-			batch.miscPawnContainerPrefab = Container("misc");
-			batch.pathCreatorPrefab = Part<PathCreator>("paths");
-			var creator = Part<MapLevelCreator>("creator");
-			creator.grid = Part<MapScreenGrid>("grid");
-			creator.grid.rows = 7;
-			creator.mapLevelBatchPrefab = batch;
-			creator.shopPawnFactory = shops;
-			creator.positionRandomizer = Part<MapPositionRandomizer>("randomizer");
-			creator.positionRandomizer.levelCreator = creator;
+			MapLevelCreator creator = Creator();
 			Selector selector = Part<Selector>("selector");
 
 			MapLevelBatch first = creator.AddNewLevel(selector.Next(3));
@@ -504,6 +517,103 @@ namespace QuateVia.Tests
 			shop.Activate();
 			Assert.Same(shop.shopInventoryPrefab, ShopScreen.shopInventory);
 			Assert.Equal(new[] { SceneName.ShopScreen }, game.opened);
+		}
+
+		// A child of the parent carrying the parts given, added once it is in place (so that under an
+		// inactive parent they wake with it).
+		private static GameObject Child(GameObject parent, string name, params Type[] parts)
+		{
+			var child = new GameObject(name);
+			child.transform.SetParent(parent.transform, false);
+			foreach (Type part in parts)
+				child.AddComponent(part);
+			return child;
+		}
+
+		// Each named field of the part set as a scene sets it: to a child carrying the field's type (a
+		// bare child for an object field).
+		private static void Fill(Component part, params string[] fields)
+		{
+			foreach (string field in fields)
+			{
+				FieldInfo info = part.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+				GameObject child = Child(part.gameObject, field);
+				info.SetValue(part, info.FieldType == typeof(GameObject) ? child : child.AddComponent(info.FieldType));
+			}
+		}
+
+		[Fact]
+		public void InstantLevelCard_UsedFromTheMapsInventory_IsUsedOnceByTheMap_ItsLevelFadesIn()
+		{
+			// The shipped edition and levels; the player has played and owns the shipped card.
+			Part005IngameTests.BootWithLevel(scene => new GameObject(scene.name).AddComponent<EkapeliInitializer>(), "", null);
+			PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.hasPlayed, true);
+			TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(371354957));
+			var errors = new List<string>();
+			Application.LogCallback log = (message, trace, type) => { if (type == LogType.Error) errors.Add(message); };
+			Application.logMessageReceived += log;
+
+			// The map scene, woken once its parts are set: its buttons, the inventory the inventory
+			// button opens, and the map screen with its scroll, avatar pawn and spinning card.
+			var buttons = new GameObject("Buttons");
+			var map = new GameObject("map screen");
+			var inventoryObject = new GameObject("inventory");
+			foreach (GameObject part in new[] { buttons, map, inventoryObject })
+				part.SetActive(false);
+			Child(buttons, "MenuButton", typeof(Button), typeof(OpenMenu), typeof(ClickOnEsc));
+			Child(buttons, "AvatarButton", typeof(CanvasGroup));
+			Child(buttons, "ColorsButton", typeof(CanvasGroup));
+			var activator = Child(buttons, "InventoryButton", typeof(CanvasGroup), typeof(InventoryActivator)).GetComponent<InventoryActivator>();
+			var exit = Child(buttons, "ExitButton", typeof(Button), typeof(ExitModule), typeof(ExitInventoryNotifier)).GetComponent<ExitInventoryNotifier>();
+			var inventory = inventoryObject.AddComponent<InventoryHandler>();
+			Fill(inventory, "contents", "selectedCard");
+			inventory.contents.itemPrefab = Child(inventoryObject, "item", typeof(Button), typeof(InventoryItem));
+			Fill(inventory.contents.itemPrefab.GetComponent<InventoryItem>(), "cardPicture", "colorableTag", "cardBackground", "cardEquippedObj");
+			Fill(inventory.selectedCard, "cardPicture", "cardBackground", "_useButton", "header", "description");
+			inventory.selectedCard.UseButton.AddComponent<Button>();
+			(activator.inventory, activator.module, activator.exitButton) = (inventory, map, exit.gameObject);
+			(exit.inventory, exit.exitButton) = (inventory, exit.GetComponent<Button>());
+
+			var screen = map.AddComponent<MapScreen>();
+			(screen.inventory, screen.levelCreator) = (inventory, Creator());
+			screen.grid = screen.levelCreator.grid;
+			new GameObject("pathfinder").AddComponent<AstarPath>();
+			Fill(screen, "coinCounter", "scrollCamera", "scroll", "playerPawn", "footstepParticlePrefab", "revertAvatarScaleButton", "spinningMapCard");
+			screen.revertAvatarScaleButton.AddComponent<Button>();
+			Fill(screen.spinningMapCard, "cardPicture", "cardTitle", "cardDescription");
+			screen.spinningMapCard.gameObject.AddComponent<Animation>().gameObject.AddComponent<CanvasGroup>();
+			Fill(screen.scroll, "scrollSegmentPrefab", "scrollBarObject");
+			screen.scroll.rollingSpeed = 10;
+			screen.scroll.scrollSegmentPrefab.centerMaterial = screen.scroll.scrollSegmentPrefab.leftEndMaterial = new Material((Shader)null) { mainTexture = new Texture2D(2, 1) };
+			Child(screen.scroll.scrollBarObject, "Scroll Tube", typeof(MeshFilter)).GetComponent<MeshFilter>().mesh = new Mesh { bounds = new Bounds(Vector3.zero, Vector3.one * 7) };
+			screen.playerPawn.gameObject.AddComponent<GridPositioner>();
+			var avatar = Child(screen.playerPawn.gameObject, "PlayerMapAvatar", typeof(PlayerAvatar), typeof(AvatarMovementMonitor));
+			avatar.tag = "Player";
+			avatar.GetComponent<PlayerAvatar>().itemsToWear = new List<GameObject>();
+			buttons.SetActive(true);
+			map.SetActive(true);
+			ServerTests.StepUntil(() => screen.levelCreator.LastLevel != null && screen.EnableInputs);
+
+			// The inventory button opens the cards tab; the card is chosen and its use button clicked.
+			activator.OpenInventory("Cards");
+			inventory.contents.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
+			inventory.selectedCard.UseButton.GetComponent<Button>().onClick.Invoke();
+			var alphas = new List<float>();
+			for (int frame = 0; frame < 300; frame++)
+			{
+				EngineLoop.Step();
+				MapPawn star = screen.levelCreator.LastLevel.levels.Pawns.SingleOrDefault(p => p.name == "Practice:star");
+				if (star != null)
+					alphas.Add(star.Alpha);
+			}
+			Application.logMessageReceived -= log;
+
+			// Used once, by the map: it left the inventory and its level fades in from transparent.
+			Assert.Empty(PlayerHandler.CurrentPlayer.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList());
+			Assert.Single(screen.levelCreator.LastLevel.levels.Pawns, p => p.name == "Practice:star");
+			Assert.InRange(alphas[0], 0f, 0.02f);
+			Assert.Equal(1f, alphas[^1]);
+			Assert.DoesNotContain(errors, e => e.StartsWith("Coroutine couldn't be started"));
 		}
 
 		private static string[] Sorted(MapLevelProgress.Pawn[] pawns)

@@ -1,9 +1,10 @@
 /*
  * The player's inventory panel: shows the owned cards of the current tab (cards, wearables, pets or
  * colours) in its contents grid. A clicked card of the cards tab is shown on the selected-card panel
- * and used with its use button; a clicked wearable or pet is used at once (worn or taken out); a
- * clicked colour opens the colouring popup on the panel's avatar. Listeners hear each card shown
- * (CardChangedListeners) and each card used (CardActivatedListeners).
+ * and used with its use button (a map card is left to the listeners, the map uses it); a clicked
+ * wearable or pet is used at once (worn or taken out); a clicked colour opens the colouring popup on
+ * the panel's avatar. Listeners hear each card shown (CardChangedListeners) and each card used
+ * (CardActivatedListeners).
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -118,7 +119,7 @@ namespace QuateVia.avatar.items
 
         /// <summary>
         /// The use button of the selected card: plays the card's use animation (which uses it)
-        /// and tells the listeners.
+        /// and tells the listeners; a MAP card goes to the listeners unused, as the map uses it.
         /// </summary>
         public void UseSelectedCard()
         {
@@ -130,7 +131,8 @@ namespace QuateVia.avatar.items
         private IEnumerator UseCardRoutine(Card card)
         {
             usingCard = true;
-            yield return StartCoroutine(selectedCard.PlayCardEffect());
+            if (card.Category != CardCategory.MAP)
+                yield return StartCoroutine(selectedCard.PlayCardEffect());
             usingCard = false;
             OnCardActivated(card);
             Refresh();
