@@ -159,7 +159,7 @@ public class AnalyseMinilogs : MonoBehaviour {
         Application.runInBackground = true;
         // Raising the log filter to Error hides the per-player Debug.Log lines during the run.
         Debug.unityLogger.filterLogType = LogType.Error;
-        playerIDsToAnalyse = PlayerHandler.GetAllPlayerIDs(true);
+        playerIDsToAnalyse = PlayerHandler.GetAllPlayerIDs(false);
         // Starts an empty stats dictionary, mapping string keys to maps of long to float, which
         // the per-player analysis fills for the histogram step.
         BaseWordAlertProcessor.stats = new Dictionary<string, Dictionary<long, float>>();

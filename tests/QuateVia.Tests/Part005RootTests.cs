@@ -10,6 +10,7 @@ using System.Threading;
 using QuateVia;
 using QuateVia.adaptation;
 using QuateVia.adventuremap;
+using QuateVia.connection;
 using QuateVia.Protobuf.Logging;
 using QuateVia.files;
 using QuateVia.game;
@@ -769,6 +770,58 @@ namespace QuateVia.Tests
 			var times = new SessionPlayTimes();
 			times.IncreaseSessionLevelPlayTime(3600000);
 			Assert.Equal(0, times.timesFinished);
+		}
+
+		[Fact]
+		public void AnalyseMinilogs_RunLogsAnalysesEachPlayerOfTheLoggedInUserAndWritesAHistogramForEachWordAlert()
+		{
+			ServerTests.Connect(ServerTests.server.Port);
+			string workingDirectory = Directory.GetCurrentDirectory();
+			LogType filter = Debug.unityLogger.filterLogType;
+			try
+			{
+				User user = ServerTests.NewUser();
+				// The user's two players, their profiles kept on the device as the player selector takes them after the login.
+				List<Player> players = null;
+				GameServer.Instance.UpdatePlayerProfiles(new List<Player> { ServerTests.NewPlayer(user), ServerTests.NewPlayer(user) }, (r, list) => players = list);
+				ServerTests.StepUntil(() => players != null);
+				// Both have played a word level: of 20 wrong answers, 10 and 5 read the word backwards.
+				for (int p = 0; p < 2; p++)
+				{
+					PlayerHandler.CurrentPlayer = players[p];
+					var log = new ProtoMiniLog { levelName = "Words1", startDate = 1000, levelTime = 60f };
+					for (int i = 0; i < 20; i++)
+						log.trials.Add(new ProtoMiniLogTrial { target = "talo", answer = i < 10 / (p + 1) ? "olat" : "xyz" });
+					players[p].MiniLogs.SaveMiniLog(log);
+					players[p].UpdateProgressOverviewTimes(); // as a finished level does: a minute of level time
+				}
+				// The tool writes to c:/temp, here a folder under the working directory.
+				Directory.SetCurrentDirectory(Application.temporaryCachePath);
+				Directory.CreateDirectory("c:/temp");
+
+				// The AnalysisTools scene's tool and its two labels.
+				var tool = new GameObject("AnalysisTools").AddComponent<AnalyseMinilogs>();
+				tool.label = new GameObject("label").AddComponent<Text>();
+				tool.label2 = new GameObject("label2").AddComponent<Text>();
+				tool.RunLogs();
+				Dictionary<long, float> shares = null;
+				ServerTests.StepUntil(() => BaseWordAlertProcessor.stats.TryGetValue(ReverseReadingAlertProcessor.ALERT_REVERSE_READING, out shares)
+					&& players.All(p => shares.ContainsKey(p.playerID)));
+				EngineLoop.Step();
+
+				Assert.Equal(new[] { 0.5f, 0.25f }, players.Select(p => shares[p.playerID]));
+				foreach (string alert in BaseWordAlertProcessor.stats.Keys)
+					Assert.Equal(101, File.ReadAllLines("c:/temp/" + alert + ".txt").Length);
+				string[] bins = File.ReadAllLines("c:/temp/" + ReverseReadingAlertProcessor.ALERT_REVERSE_READING + ".txt");
+				Assert.NotEqual("25,0", bins[25]);
+				Assert.NotEqual("50,0", bins[50]);
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(workingDirectory);
+				Debug.unityLogger.filterLogType = filter;
+				ServerTests.Disconnect();
+			}
 		}
 	}
 

@@ -167,6 +167,9 @@ namespace QuateVia.player.alerts
             // This local shadows the mistakes list field, which is why the field is reached
             // through this.
             float mistakes = data.GetMistakePercentage();
+            if (!stats.ContainsKey(AlertName))
+                stats[AlertName] = new Dictionary<long, float>();
+            stats[AlertName][player.playerID] = mistakes;
 
             if (mistakes > MistakePercentageThreshold)
             {
