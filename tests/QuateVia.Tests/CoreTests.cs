@@ -185,13 +185,10 @@ e u
 
             // The session a player's choice opens mid-scene (StartSession) saw no scene start: the scene's end
             // (as a level is started) is logged without an error.
-            var errors = new List<string>();
-            Application.LogCallback listen = (text, stack, type) => { if (type == LogType.Exception) errors.Add(text); };
-            Application.logMessageReceived += listen;
+            using var exceptions = new LoggedMessages(LogType.Exception);
             GameLogger.instance.CreateSession(0, playerID + 1);
             GameLogger.instance.EndScene();
-            Application.logMessageReceived -= listen;
-            Assert.Empty(errors);
+            Assert.Empty(exceptions.messages);
         }
 
         [Fact]

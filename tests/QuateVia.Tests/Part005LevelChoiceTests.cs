@@ -521,7 +521,7 @@ namespace QuateVia.Tests
 
 		// A child of the parent carrying the parts given, added once it is in place (so that under an
 		// inactive parent they wake with it).
-		private static GameObject Child(GameObject parent, string name, params Type[] parts)
+		internal static GameObject Child(GameObject parent, string name, params Type[] parts)
 		{
 			var child = new GameObject(name);
 			child.transform.SetParent(parent.transform, false);
@@ -549,9 +549,7 @@ namespace QuateVia.Tests
 			Part005IngameTests.BootWithLevel(scene => new GameObject(scene.name).AddComponent<EkapeliInitializer>(), "", null);
 			PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.hasPlayed, true);
 			TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(371354957));
-			var errors = new List<string>();
-			Application.LogCallback log = (message, trace, type) => { if (type == LogType.Error) errors.Add(message); };
-			Application.logMessageReceived += log;
+			using var errors = new LoggedMessages(LogType.Error);
 
 			// The map scene, woken once its parts are set: its buttons, the inventory the inventory
 			// button opens, and the map screen with its scroll, avatar pawn and spinning card.
@@ -606,14 +604,13 @@ namespace QuateVia.Tests
 				if (star != null)
 					alphas.Add(star.Alpha);
 			}
-			Application.logMessageReceived -= log;
 
 			// Used once, by the map: it left the inventory and its level fades in from transparent.
 			Assert.Empty(PlayerHandler.CurrentPlayer.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList());
 			Assert.Single(screen.levelCreator.LastLevel.levels.Pawns, p => p.name == "Practice:star");
 			Assert.InRange(alphas[0], 0f, 0.02f);
 			Assert.Equal(1f, alphas[^1]);
-			Assert.DoesNotContain(errors, e => e.StartsWith("Coroutine couldn't be started"));
+			Assert.DoesNotContain(errors.messages, e => e.StartsWith("Coroutine couldn't be started"));
 		}
 
 		private static string[] Sorted(MapLevelProgress.Pawn[] pawns)
@@ -672,9 +669,7 @@ namespace QuateVia.Tests
 				+ "1: To the forest [forest]\n2: Nowhere\n\n@forest\n[R]The forest is dark.\n.\n"));
 			var text = system.GetComponentInChildren<TextWithImages>(true);
 			bool ended = false;
-			var errors = new List<string>();
-			Application.LogCallback listen = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
-			Application.logMessageReceived += listen;
+			using var errors = new LoggedMessages(LogType.Error);
 
 			Assert.True(system.BeginConversation(conversation, "start", () => ended = true));
 			var shown = new List<(ConversationSystem.TalkingSide, string)>();
@@ -696,10 +691,9 @@ namespace QuateVia.Tests
 			Assert.False(system.CanGoForward);
 			Assert.False(ended);
 			system.CloseConversation();
-			Application.logMessageReceived -= listen;
 			Assert.True(ended);
 			Assert.Equal(0, system.DialogueCount);
-			Assert.Empty(errors);
+			Assert.Empty(errors.messages);
 		}
 
 		[Fact]

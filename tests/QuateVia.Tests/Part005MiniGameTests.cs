@@ -1278,9 +1278,7 @@ namespace QuateVia.Tests
 
 				// A continue clip of the timeline starts every 0.25 s; after each, what the view shows.
 				var shown = new List<string>();
-				var errors = new List<string>();
-				Application.LogCallback listen = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
-				Application.logMessageReceived += listen;
+				using var errors = new LoggedMessages(LogType.Error);
 				var clip = ScriptableObject.CreateInstance<TimeLineContinueConversationControl>();
 				Part005IngameTests.PlayLevel<AnimationCutsceneDemo>(level, SceneName.TrialScene_AnimationCutsceneDemo, game => null, () =>
 				{
@@ -1292,7 +1290,6 @@ namespace QuateVia.Tests
 					started.GetBehaviour().OnBehaviourPlay(started, default);
 					shown.Add(conversation.enabled ? Part005LevelChoiceTests.LaidOut(conversation.GetComponentInChildren<TextWithImages>(true)) : "closed");
 				});
-				Application.logMessageReceived -= listen;
 
 				// The first segment's background came beside the cutscene. The first clip opens the
 				// conversation at the first segment, the next steps on, the one at its end closes
@@ -1301,7 +1298,7 @@ namespace QuateVia.Tests
 				Assert.Equal(new[] { "The forest is dark.", "Let us go on.", "closed", "The lake is still.", "closed" }, shown);
 				// The level ended as the timeline did, and went on to the level selector.
 				Assert.InRange(ended - played, 1.99f, 2.05f);
-				Assert.Empty(errors);
+				Assert.Empty(errors.messages);
 			}
 			finally
 			{

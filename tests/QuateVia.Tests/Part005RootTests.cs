@@ -414,12 +414,7 @@ namespace QuateVia.Tests
 			mixed.Sort(ShopInventory.CARD_COMPARER);
 			Assert.Equal(new[] { 7, 2, 1, 4, 6 }, mixed.Select(c => c.prefabID));
 		}
-		private static T Child<T>(GameObject parent, string name) where T : Component
-		{
-			var o = new GameObject(name);
-			o.transform.SetParent(parent.transform, false);
-			return o.AddComponent<T>();
-		}
+		private static T Child<T>(GameObject parent, string name) where T : Component => Part005LevelChoiceTests.Child(parent, name, typeof(T)).GetComponent<T>();
 
 		private static void SetField(object target, string field, object value) => Part005PlayersTests.SetField(target, field, value);
 

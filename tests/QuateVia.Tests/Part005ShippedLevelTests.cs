@@ -50,9 +50,7 @@ namespace QuateVia.Tests
 			Action everyFrame = null, ISet<string> heard = null, ISet<string> screens = null, string levelText = null) where T : BaseTrialGame
 		{
 			GameLevel level = Part005IngameTests.BootWithLevel(Part005IngameTests.TrialScene(scene, setup), levelText ?? "", levelText == null ? null : levelName) ?? GameLevels.Instance.GetLevel(levelName);
-			var exceptions = new List<string>();
-			Application.LogCallback listen = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
-			Application.logMessageReceived += listen;
+			using var exceptions = new LoggedMessages(LogType.Exception);
 			try
 			{
 				return Part005IngameTests.PlayLevel(level, scene, answer, () =>
@@ -70,8 +68,7 @@ namespace QuateVia.Tests
 			}
 			finally
 			{
-				Application.logMessageReceived -= listen;
-				Assert.Empty(exceptions);
+				Assert.Empty(exceptions.messages);
 			}
 		}
 

@@ -5,6 +5,7 @@
 namespace QuateVia.Tests
 {
 	using System;
+	using System.Collections.Generic;
 	using System.IO;
 	using System.Linq;
 	using System.Runtime.CompilerServices;
@@ -29,5 +30,20 @@ namespace QuateVia.Tests
 		}
 
 		private static string SourcePath([CallerFilePath] string path = null) => path;
+	}
+
+	// The messages of one type that the engine logs from now until disposed.
+	internal sealed class LoggedMessages : IDisposable
+	{
+		internal readonly List<string> messages = new List<string>();
+		private readonly UnityEngine.Application.LogCallback listen;
+
+		internal LoggedMessages(UnityEngine.LogType type)
+		{
+			listen = (message, stack, logged) => { if (logged == type) messages.Add(message); };
+			UnityEngine.Application.logMessageReceived += listen;
+		}
+
+		public void Dispose() => UnityEngine.Application.logMessageReceived -= listen;
 	}
 }
