@@ -21,6 +21,7 @@ public class CameraMove2D : MonoBehaviour
 	private void Awake()
 	{
 		cameraTransform = GetComponent<Camera>().transform;
+		targetPos = cameraTransform.position;
 	}
 
 	public void MoveTo(Vector3 targetPos, float moveTime)
