@@ -98,9 +98,14 @@ public class CameraShake : MonoBehaviour
 			angleY += Time.deltaTime * shakeSpeed;
 			rotation += Time.deltaTime * shakeSpeed * 0.5f;
 			ShakeTimer -= Time.deltaTime;
-			if (ShakeTimer < 0f)
+			if (ShakeTimer <= 0f)
 			{
 				ShakeTimer = 0f;
+				if (rotateCamera)
+				{
+					base.transform.localEulerAngles = originalRotation;
+				}
+				base.transform.localPosition = originalPos;
 			}
 		}
 	}
