@@ -103,7 +103,7 @@ public static class CollectionExtensions
         StringBuilder stringBuilder = new StringBuilder();
         for (int i = 0; i < array.Length; i++)
         {
-            if (stringBuilder.Length > 0)
+            if (i > 0)
                 stringBuilder.Append(separator);
 
             stringBuilder.Append(array.GetValue(i));
@@ -119,7 +119,7 @@ public static class CollectionExtensions
         StringBuilder stringBuilder = new StringBuilder();
         for (int i = 0; i < array.Length; i++)
         {
-            if (stringBuilder.Length > 0)
+            if (i > 0)
                 stringBuilder.Append(separator);
 
             stringBuilder.Append(array[i]);
