@@ -1,7 +1,7 @@
 /*
  * Triggers a scale refresh on every GraphoResolution in the scene whenever forceTestingDPI differs
- * from the last value handled. Awake destroys the component and clears the static instance
- * reference, so Instance returns null.
+ * from the last value handled. Awake stores the component as the static instance
+ * reference, which Instance returns.
  */
 using UnityEngine;
 using QuateVia;
@@ -40,8 +40,7 @@ public class DPISimulator : MonoBehaviour
 
 	void Awake()
 	{
-		Destroy(this);
-		instance = null;
+		instance = this;
 	}
 
 	void LateUpdate()
