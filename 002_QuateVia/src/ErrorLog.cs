@@ -263,6 +263,7 @@ public class ErrorLog : MonoBehaviour
                 if (Game.Exited) return;
                 Thread.Sleep(1);
             }
+            www.webRequest.Dispose();
             UnityEngine.Debug.Log("Error log sent");
         }
 
@@ -286,9 +287,12 @@ public class ErrorLog : MonoBehaviour
         {
             yield return null;
         }
-        sendingToServerRightNow = SendErrors(LaunchConfig.Instance);
+        UnityWebRequestAsyncOperation www = SendErrors(LaunchConfig.Instance);
+        sendingToServerRightNow = www;
         // Waits for the request to finish, or for one frame if SendErrors returned null.
-        yield return sendingToServerRightNow;
+        yield return www;
+        if (www != null)
+            www.webRequest.Dispose();
         sendingToServerRightNow = null;
     }
     
