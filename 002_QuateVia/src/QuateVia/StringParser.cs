@@ -85,9 +85,13 @@ namespace QuateVia{
 					return defaultValue;
 				}
 
-				// Accepts only true or false in any letter case; other text throws
-				// FormatException.
-				return Boolean.Parse(str.Trim());
+				// Accepts only true or false in any letter case; other text returns the
+				// default value.
+				try {
+					return Boolean.Parse(str.Trim());
+				} catch (FormatException) {
+					return defaultValue;
+				}
 			}
 
 			public static string[] SplitString(string arrStr) {
