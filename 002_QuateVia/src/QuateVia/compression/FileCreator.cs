@@ -47,6 +47,8 @@ namespace QuateVia.compression
 			
 			Running = true;
 			
+			try
+			{
 			this.progressListener = progressMethod;		
 			
 			FastZip fz = null;
@@ -138,9 +140,12 @@ namespace QuateVia.compression
 				throw new OperationCanceledException( "Zip creation canceled" );
 			}
 			
-			Running = false;
-			
 			return ProcessDoneResult.OK;
+			}
+			finally
+			{
+				Running = false;
+			}
 		}
 		
 		//this gets called when processing each file
