@@ -37,6 +37,8 @@ namespace QuateVia.compression
 			}
 			
 			Running = true;
+			try
+			{
 			
 			totalFiles = 0;
 			processedFiles = 0;
@@ -57,6 +59,7 @@ namespace QuateVia.compression
 					ZipFile zip = new ZipFile( extractInfo.archiveFile );
 					
 					totalFiles += zip.Count;
+					zip.Close();
 				}
 			}
 			else
@@ -83,6 +86,12 @@ namespace QuateVia.compression
 			}
 			
 			Running = false;
+			}
+			catch
+			{
+				Running = false;
+				throw;
+			}
 		}
 		
 		//this gets called when processing each individual zip entry
