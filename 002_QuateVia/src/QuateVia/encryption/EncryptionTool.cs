@@ -124,9 +124,11 @@ namespace QuateVia.encryption
 		{
 			try
 			{
-				var encryptor = aes.CreateEncryptor();
-				var xBuff = encryptor.TransformFinalBlock(bytes, 0, bytes.Length);
-				return xBuff;
+				using (var encryptor = aes.CreateEncryptor())
+				{
+					var xBuff = encryptor.TransformFinalBlock(bytes, 0, bytes.Length);
+					return xBuff;
+				}
 			}
 			catch (Exception e)
 			{
@@ -157,9 +159,11 @@ namespace QuateVia.encryption
 		{
 			try
 			{
-				var decryptor = aes.CreateDecryptor();
-				var ret = decryptor.TransformFinalBlock(cipheredBytes, 0, cipheredBytes.Length);
-				return ret;
+				using (var decryptor = aes.CreateDecryptor())
+				{
+					var ret = decryptor.TransformFinalBlock(cipheredBytes, 0, cipheredBytes.Length);
+					return ret;
+				}
 			}
 			catch (Exception e)
 			{
@@ -215,7 +219,7 @@ namespace QuateVia.encryption
 		{
 			using (var cryptoTransformSHA1 = new SHA1Managed())
 			{
-				using (var stream = new FileStream(file.FullName, FileMode.Open))
+				using (var stream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
 					return Convert.ToBase64String(cryptoTransformSHA1.ComputeHash(stream)).Replace("-", string.Empty);
 				}

@@ -339,7 +339,7 @@ namespace QuateVia.http
 					{ 
 					    using (SHA1Managed mgr = new SHA1Managed())
 					    {
-					        using (FileStream stream = new FileStream(file.FullName, FileMode.Open))
+					        using (FileStream stream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
 					        {
 					            string hash = Convert.ToBase64String(mgr.ComputeHash(stream)).Replace("-", String.Empty);
 					            if (fd.downloadInfo.fileCheckSum != hash)
