@@ -29,10 +29,12 @@ namespace QuateVia.encryption
 		{
 			byte[] hash = EncryptionTool.CalculateSHA1Hash(stringRepresentation);
 			
-			RSACryptoServiceProvider publicRsa = GetPublicRSA();
-			// Throws FormatException when the stored signature is not valid Base64.
-			byte[] storedHash = System.Convert.FromBase64String(storedHashStr);
-			return publicRsa.VerifyHash(hash, CryptoConfig.MapNameToOID("SHA1"), storedHash);
+			using (RSACryptoServiceProvider publicRsa = GetPublicRSA())
+			{
+				// Throws FormatException when the stored signature is not valid Base64.
+				byte[] storedHash = System.Convert.FromBase64String(storedHashStr);
+				return publicRsa.VerifyHash(hash, CryptoConfig.MapNameToOID("SHA1"), storedHash);
+			}
 		}
 	}
 }
