@@ -40,7 +40,7 @@ public class DevSettingsManager {
     }
 
     public String GetUpdatesPath() {
-        return iniFile.GetValue("DevSettings", "buildPath", "C:/unity_updates/");
+        return iniFile.GetValue("DevSettings", "updatesPath", "C:/unity_updates/");
     }
 
     public String TestBuildDir() {
