@@ -335,8 +335,6 @@ namespace QuateVia.files
         {
             foreach (var dir in dirs)
             {
-                // Asked of the disk, not of the entry: a nested folder listed below may already be
-                // gone with its parent.
                 if (Directory.Exists(dir.FullName))
                 {
                     // Files
@@ -346,7 +344,7 @@ namespace QuateVia.files
                     }
 
                     // Sub directories
-                    DirectoryInfo[] subDirs = dir.GetDirectories("*", SearchOption.AllDirectories);
+                    DirectoryInfo[] subDirs = dir.GetDirectories("*", SearchOption.TopDirectoryOnly);
                     DelTree(true, subDirs);
 
                     if (deleteRoot)
