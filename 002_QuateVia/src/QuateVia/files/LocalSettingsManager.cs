@@ -105,9 +105,10 @@ namespace QuateVia.files
 
         public float MasterVolume
         {
-            get { return (float) iniFile.GetValue("VolumeSettings", "masterVolume", (double) DefaultMasterVolume); }
+            get { return iniFile == null ? DefaultMasterVolume : (float) iniFile.GetValue("VolumeSettings", "masterVolume", (double) DefaultMasterVolume); }
             set
             {
+                if (iniFile == null) return;
                 iniFile.SetValue("VolumeSettings", "masterVolume", (double) value.Clamp(0f, 1f));
                 SaveChanges();
             }
@@ -115,9 +116,10 @@ namespace QuateVia.files
 
         public float MusicVolume
         {
-            get { return (float) iniFile.GetValue("VolumeSettings", "musicVolume", (double) DefaultMusicVolume); }
+            get { return iniFile == null ? DefaultMusicVolume : (float) iniFile.GetValue("VolumeSettings", "musicVolume", (double) DefaultMusicVolume); }
             set
             {
+                if (iniFile == null) return;
                 iniFile.SetValue("VolumeSettings", "musicVolume", (double) value.Clamp(0f, 1f));
                 SaveChanges();
             }
@@ -125,9 +127,10 @@ namespace QuateVia.files
 
         public float EffectsVolume
         {
-            get { return (float) iniFile.GetValue("VolumeSettings", "effectsVolume", (double) DefaultEffectsVolume); }
+            get { return iniFile == null ? DefaultEffectsVolume : (float) iniFile.GetValue("VolumeSettings", "effectsVolume", (double) DefaultEffectsVolume); }
             set
             {
+                if (iniFile == null) return;
                 iniFile.SetValue("VolumeSettings", "effectsVolume", (double) value.Clamp(0f, 1f));
                 SaveChanges();
             }
@@ -142,7 +145,7 @@ namespace QuateVia.files
         {
             get
             {
-                var values = iniFile.GetValue<string>("UpdateSettings", "UpdateChannel", default(string));
+                var values = iniFile == null ? null : iniFile.GetValue<string>("UpdateSettings", "UpdateChannel", default(string));
                 var ret = UpdateChannel.stable;
                 if (values != null)
                     ret = (UpdateChannel)System.Enum.Parse(typeof(UpdateChannel), values);
@@ -150,6 +153,7 @@ namespace QuateVia.files
             }
             set
             {
+                if (iniFile == null) return;
                 iniFile.SetValue("UpdateSettings", "UpdateChannel", value.ToString());
                 SaveChanges();
             }
@@ -165,10 +169,11 @@ namespace QuateVia.files
                 {
                     optimalRes = true;
                 }
-                return iniFile.GetValue("GraphicsSettings", "optimalRes", optimalRes);
+                return iniFile == null ? optimalRes : iniFile.GetValue("GraphicsSettings", "optimalRes", optimalRes);
             }
             set
             {
+                if (iniFile == null) return;
                 iniFile.SetValue("GraphicsSettings", "optimalRes", value);
                 SaveChanges();
             }
@@ -180,10 +185,11 @@ namespace QuateVia.files
             get
             {
                 bool vSync = QualitySettings.vSyncCount > 0;
-                return iniFile.GetValue("GraphicsSettings", "vSync", vSync);
+                return iniFile == null ? vSync : iniFile.GetValue("GraphicsSettings", "vSync", vSync);
             }
             set
             {
+                if (iniFile == null) return;
                 iniFile.SetValue("GraphicsSettings", "vSync", value);
                 SaveChanges();
             }
