@@ -38,7 +38,7 @@ namespace QuateVia.files
                 string line = x.Trim();
                 if (line.Length > 0 && !line.StartsWith("//") && line.Contains(VALUE_DELIMITER))
                 {
-                    string[] pair = line.Split(new[] {'='});
+                    string[] pair = line.Split(new[] {'='}, 2);
                     dict[pair[0]] = pair[1];
                 }
             }
