@@ -129,20 +129,15 @@ namespace QuateVia.http
             }
             catch (Exception e)
             {
-                // While running, the file goes back to the end of the queue and this worker
-                // immediately runs again on the next queued file. After a stop, the file is
-                // dropped.
+                // While running, the file is counted as failed and the next worker starts. After
+                // a stop, the file is dropped.
                 Debug.LogException(e);
                 
-                //failed for some reason, try again
+                //failed for some reason, count it and move on
 
                 if (running)
                 {
-                    lock (downloadQueue)
-                    {
-                        downloadQueue.Enqueue(download);
-                    }
-					ThreadPoolCallback(state);
+                    FileDownloadFinished(false);
                 }
             }
 		}
@@ -234,6 +229,7 @@ namespace QuateVia.http
                 return;
             }
             FileDownload fd = new FileDownload();
+            HttpWebResponse webResponse = null;
             try
 			{
 			    AyncDownloadRequestState state = (AyncDownloadRequestState) asyncResult.AsyncState;
@@ -244,7 +240,7 @@ namespace QuateVia.http
                 FileInfo destFile = new FileInfo(fd.destinationFilePath);
                 int length = -1;
 
-			    HttpWebResponse webResponse = webRequest.EndGetResponse(asyncResult) as HttpWebResponse;
+			    webResponse = webRequest.EndGetResponse(asyncResult) as HttpWebResponse;
 
                 // The header is required. A missing or unparseable value throws into the error
                 // branch, and the parsed length later detects a partial file after cancellation.
@@ -280,9 +276,14 @@ namespace QuateVia.http
                     }
                     catch (IOException e)
                     {
-                        // If this returns, the partial file is kept and is reported as finished
-                        // below.
+                        // While running, the partial file is deleted and the error goes on to the
+                        // ErrorType handling; after a stop the size check below handles it.
                         FileOperations.CheckDiskFullException(e);
+                        if (running)
+                        {
+                            destFile.Delete();
+                            throw;
+                        }
                     }
                 }
 
@@ -305,9 +306,17 @@ namespace QuateVia.http
 			}
 			catch (Exception e)
 			{
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
                 switch (errorType)
 			    {
                         case ErrorType.RETRY:
+			                lock (downloadQueue)
+			                {
+			                    downloadQueue.Enqueue(fd);
+			                }
 			                currentDownloading--;
 			                QueueNextDownload();
 			                break;
@@ -335,10 +344,10 @@ namespace QuateVia.http
         {
             if (success)
             {
-                downloaded++;
+                Interlocked.Increment(ref downloaded);
             }
 
-            currentDownloading--;
+            Interlocked.Decrement(ref currentDownloading);
 
             if (updateListener != null)
             {
@@ -351,10 +360,10 @@ namespace QuateVia.http
                 return;
             }
 
-			_filesToDownload--;
+			int remaining = Interlocked.Decrement(ref _filesToDownload);
             // Example: with 5 files, the fifth call brings the count to 0 and reports success,
             // while each earlier call starts one more worker.
-            if (_filesToDownload <= 0)
+            if (remaining <= 0)
             {
                 DoCallback(true);
                 return;
