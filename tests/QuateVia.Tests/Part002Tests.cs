@@ -261,6 +261,13 @@ namespace QuateVia.Tests
             new FileDownloader().DownloadFile(null, download);
             Assert.Empty(requests);
 
+            // A file of the full size but corrupt is fetched anew, not resumed past its end.
+            File.WriteAllBytes(target.FullName, new byte[body.Length]);
+            requests.Clear();
+            new FileDownloader().DownloadFile(null, download);
+            Assert.Equal(body, File.ReadAllBytes(target.FullName));
+            Assert.Equal(new[] { "HEAD", "GET" }, requests);
+
             // A checksum that never matches: retried, then given up.
             FileInfo other = NewFile("other.pack");
             var wrong = new FileDownload(url, other.FullName, 0, "0000");

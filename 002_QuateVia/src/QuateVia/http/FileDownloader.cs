@@ -40,7 +40,7 @@ namespace QuateVia.http
                 return running; 
             }
             set { 
-                running = false; 
+                running = value; 
             }
 		}
 
@@ -97,6 +97,7 @@ namespace QuateVia.http
 						{
 							Debug.Log("File " + destFile.FullName + " already exists");
 						}
+						progressMade += destFile.Length;
 						continue;
 					}
 					else
@@ -170,13 +171,14 @@ namespace QuateVia.http
 
 							progressListener(progressMade + length, totalProgress);
 						}
+						progressMade += length;
 						continue;
 					}
-					else if (written > length)
+					else if (written >= length)
 					{
 						Debug.LogWarning(destFile.FullName+" size exceeds server file size");
 						// Resetting to 0 selects FileMode.Create below, which truncates the
-						// oversized file.
+						// existing file.
 						written = 0;
 					}
 				}
@@ -329,7 +331,7 @@ namespace QuateVia.http
 				}
 
 				//Check with checksums
-				if (fd.downloadInfo.fileCheckSum != null)
+				if (!string.IsNullOrEmpty(fd.downloadInfo.fileCheckSum))
 				{
 					
 					
