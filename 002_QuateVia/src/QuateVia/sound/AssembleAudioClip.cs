@@ -37,8 +37,8 @@ namespace QuateVia.sound
 			}
 
 			// For example, two stereo clips at 44100 Hz with a 0.5 s delay give RoundToInt(0.5 *
-			// 44100 * 2) = 44100 floats per gap.
-			var delaySamples = Mathf.RoundToInt(delayInSeconds * sampleRate * channels);
+			// 44100) * 2 = 44100 floats per gap.
+			var delaySamples = Mathf.RoundToInt(delayInSeconds * sampleRate) * channels;
 			// Continuing the example with 1000 frames per clip, the total is 2 * 2000 + 1 * 44100
 			// = 48100 floats.
 			var delaySamplesCount = delaySamples * (parts.Length - 1); // Delay samples are added between all clips, so not before first or after last. So number of clips -1
@@ -85,7 +85,7 @@ namespace QuateVia.sound
 				if (i < parts.Length - 1) consolidatedName.Append('-');
 			}
 
-			var clip = AudioClip.Create(consolidatedName.ToString(), totalSamplesCount, channels,
+			var clip = AudioClip.Create(consolidatedName.ToString(), totalSamplesCount / channels, channels,
 				parts[0].frequency, false);
 			if (clip == null)
 			{
