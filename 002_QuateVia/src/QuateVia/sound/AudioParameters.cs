@@ -126,11 +126,12 @@ namespace QuateVia.sound
 		public AudioParameters clone()
 		{
 			// Builds a new value from volume and pitch, then copies delay, looping, pan, start
-			// position and priority onto it.
+			// position, priority, independence and target volume onto it.
 			return new AudioParameters(volume, FreqFactor){
 				delay = delay, Looping = Looping,
 				Pan = Pan, startPosition = startPosition,
-				priority = priority
+				priority = priority,
+				independent = independent, targetVolume = targetVolume
 			};
 		}
 	}
