@@ -64,8 +64,9 @@ namespace QuateVia.sound
 		protected void LoadMasterVolume()
 		{
 			LocalSettingsManager settings = LocalSettingsManager.Instance;
-			// Requires defaultAudioMixerGroup to be assigned.
-			defaultAudioMixerGroup.audioMixer.SetFloat("masterGain", VolumeToGain(settings.MasterVolume));
+			// Does nothing when no defaultAudioMixerGroup is assigned.
+			if (defaultAudioMixerGroup != null)
+				defaultAudioMixerGroup.audioMixer.SetFloat("masterGain", VolumeToGain(settings.MasterVolume));
 		}
 
 		// Use this for initialization
@@ -140,6 +141,7 @@ namespace QuateVia.sound
 				// Independent channels, such as those started by PlayIndependent, keep playing.
 				if(!chan.parameters.Independent){
 					chan.source.Stop();
+					chan.Paused = false;
 					chan.source.clip = null;
 				}
 			}
@@ -783,6 +785,11 @@ namespace QuateVia.sound
 			// Takes the first group whose name matches. Master gain is then reapplied, and every
 			// existing channel is rerouted to the new group.
 			defaultAudioMixerGroup = mix.FindMatchingGroups (groupName)[0];
+			AudioMixer groupMixer = defaultAudioMixerGroup.audioMixer;
+			AudioMixerSnapshot silent = groupMixer.FindSnapshot("Silent");
+			snapShots = silent != null
+				? new AudioMixerSnapshot[] { groupMixer.FindSnapshot("Default"), silent }
+				: new AudioMixerSnapshot[] { groupMixer.FindSnapshot("Default") };
 			LocalSettingsManager settings = LocalSettingsManager.Instance;
 			defaultAudioMixerGroup.audioMixer.SetFloat("masterGain", VolumeToGain(settings.MasterVolume));
 			for (int i = 0; i < channels.Count; ++i)
