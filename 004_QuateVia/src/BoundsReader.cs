@@ -210,7 +210,7 @@ public class BoundsReader : MonoBehaviour
         m_lastCameraBounds = GetCameraBounds();
         this.old_position = transform.position;
         this.old_scale = transform.lossyScale;
-        this.old_cameraAspect = RenderingCamera.aspect;
+        this.old_cameraAspect = RenderingCamera != null ? RenderingCamera.aspect : this.old_cameraAspect;
         this.old_rotation = transform.rotation;
         if (m_spriteRenderer != null)
             this.old_sprite = m_spriteRenderer.sprite;
