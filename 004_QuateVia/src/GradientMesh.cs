@@ -21,6 +21,7 @@ public class GradientMesh : MonoBehaviour
 	[Tooltip("If you use custom material you probably want to enable this.")]
 	public bool generateUVs = false;
 
+	private Mesh generatedMesh;
 
 	protected void OnEnable()
 	{
@@ -31,9 +32,9 @@ public class GradientMesh : MonoBehaviour
 	public void SetupGradient()
 	{
 		// Boiler plate code to give us same functionality as Image component
-		Mesh mesh = GenerateMesh(meshWidth * 0.5f, meshHeight * 0.5f);
+		generatedMesh = GenerateMesh(meshWidth * 0.5f, meshHeight * 0.5f, generatedMesh);
 		MeshFilter filter = gameObject.AddOrGetComponent<MeshFilter>();
-		filter.sharedMesh = mesh;
+		filter.sharedMesh = generatedMesh;
 		MeshRenderer renderer = gameObject.AddOrGetComponent<MeshRenderer>();
 		renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 		renderer.receiveShadows = false;
@@ -50,6 +51,7 @@ public class GradientMesh : MonoBehaviour
 		{
 			mesh = new Mesh();
 		}
+		mesh.Clear();
 		mesh.name = meshName;
 
 		GradientColorKey[] keys = gradient.colorKeys;
