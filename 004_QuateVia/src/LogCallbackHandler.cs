@@ -18,22 +18,33 @@ public static class LogCallbackHandler
     
     public static void RegisterLogCallback(Application.LogCallback logCallback)
     {
-        if(!callbacks.Contains(logCallback))
+        lock(callbacks)
         {
-            callbacks.Add(logCallback);
+            if(!callbacks.Contains(logCallback))
+            {
+                callbacks.Add(logCallback);
+            }
         }
     }
 
     public static bool UnregisterLogCallback(Application.LogCallback logCallback)
     {
-        return callbacks.Remove(logCallback);
+        lock(callbacks)
+        {
+            return callbacks.Remove(logCallback);
+        }
     }
 
     private static void HandleLog(string condition, string stackTrace, LogType type)
     {
-        for(int i = 0; i < callbacks.Count; ++i)
+        Application.LogCallback[] snapshot;
+        lock(callbacks)
         {
-            callbacks[i](condition, stackTrace, type);
+            snapshot = callbacks.ToArray();
+        }
+        for(int i = 0; i < snapshot.Length; ++i)
+        {
+            snapshot[i](condition, stackTrace, type);
         }
     }
 }
