@@ -58,7 +58,7 @@ public class ParticleScaler : MonoBehaviour
 	{
 		float scaleX = transform.lossyScale.x;
 
-		if(Mathf.Abs(scaleX - prevXScale) > 0.01f)
+		if(Mathf.Abs(scaleX - prevXScale) > 0.01f && !Mathf.Approximately(scaleX, 0f))
 		{
 			// Example: scale going 1 to 2 gives factor 2, then 2 to 3 gives 1.5, for a total of 3.
 			float scale = scaleX / prevXScale;
