@@ -117,6 +117,7 @@ namespace QuateVia.connection {
 			default:
 				Debug.LogError("Unknown parameter type in server response: " + type + " - parameters: " + parameters.Count + " serverResult: " + serverResult + " command: " + command);
 				dataHasNoErrors = false;
+				parameterData.BaseStream.Position = parameterData.BaseStream.Length;
 				break;
 			}
 		}
