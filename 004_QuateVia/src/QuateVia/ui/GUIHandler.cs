@@ -102,11 +102,10 @@ namespace QuateVia.ui
 				{
 					GUIHandler.StoredRayCaster storedRayCaster = GUIHandler.raycasters[i];
 					// Only raycasters that are enabled now are switched off and marked wasEnabled
-					// true. Ones already off keep the wasEnabled value they had from registration
-					// or an earlier modal.
-					if (storedRayCaster.rayCaster != null && storedRayCaster.rayCaster.enabled)
+					// true. Ones already off are marked wasEnabled false.
+					storedRayCaster.wasEnabled = storedRayCaster.rayCaster != null && storedRayCaster.rayCaster.enabled;
+					if (storedRayCaster.wasEnabled)
 					{
-						storedRayCaster.wasEnabled = storedRayCaster.rayCaster.enabled;
 						storedRayCaster.rayCaster.enabled = false;
 					}
 				}
