@@ -15,6 +15,7 @@ public abstract class RelativeTransformerBase : MonoBehaviour
 
 	private BoundsReader m_ownBounds;
 	private int m_frameId = 0;
+	private bool m_started = false;
 
 	public ChangedHandler ChangedListeners;
 
@@ -38,6 +39,11 @@ public abstract class RelativeTransformerBase : MonoBehaviour
 
 			if(m_parentTransform != value)
 			{
+				if(m_started && m_parentBounds != null)
+				{
+					m_parentBounds.ChangedListener -= HandleBoundsChanged;
+				}
+
 				m_parentTransform = value;
 
 				if(value != null)
@@ -54,6 +60,11 @@ public abstract class RelativeTransformerBase : MonoBehaviour
 				{
 					m_parentBounds = null;
 					m_parentUpdater = null;
+				}
+
+				if(m_started && m_parentBounds != null)
+				{
+					m_parentBounds.ChangedListener += HandleBoundsChanged;
 				}
 			}
 		}
@@ -121,6 +132,19 @@ public abstract class RelativeTransformerBase : MonoBehaviour
 		}
 
 		RelativeTransformerUpdater.Instance.Register(this);
+		m_started = true;
+	}
+
+	private void OnDestroy()
+	{
+		if(m_ownBounds != null)
+		{
+			m_ownBounds.ChangedListener -= HandleBoundsChanged;
+		}
+		if(m_parentBounds != null)
+		{
+			m_parentBounds.ChangedListener -= HandleBoundsChanged;
+		}
 	}
 
 	private void HandleBoundsChanged(BoundsReader sender)
@@ -143,7 +167,8 @@ public abstract class RelativeTransformerBase : MonoBehaviour
 	internal void OrderedBaseUpdate()
 	{
 		// We can assume that our parent does not require an update if:
-		//  parent is null OR parents frameId is less than ours ie. it has already been updated
+		//  parent is null OR parents frameId is not less than ours ie. it has already been updated
+		m_frameId = Time.frameCount;
 
 		// Otherwise update parent first
 		if(m_parentUpdater != null && m_frameId > m_parentUpdater.m_frameId)
