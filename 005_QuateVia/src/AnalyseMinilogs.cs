@@ -111,7 +111,7 @@ public class AnalyseMinilogs : MonoBehaviour {
                         result[scaled] += 1;
                     }
                   
-                    using (var w = new StreamWriter(File.OpenWrite("c:/temp/" + player.Key +".txt"))) {
+                    using (var w = new StreamWriter(File.Create("c:/temp/" + player.Key +".txt"))) {
                         for (var i = 0; i <= 100; ++i) {
                             w.WriteLine(i + "," + result[i]);
                         }
