@@ -78,7 +78,7 @@ public class AnimalAI : MonoBehaviour
     {
         Vector2 dir2D = Random.insideUnitCircle;
         // Picks a random direction for a wander target.
-        Vector3 dir = new Vector3(dir2D.x, transform.position.y, dir2D.y).normalized;
+        Vector3 dir = new Vector3(dir2D.x, 0f, dir2D.y).normalized;
         // The integer overload gives a distance from 5 to 9 units.
         float length = Random.Range(5, 10);
         // Snaps the point to the nearest navigation mesh position within that distance across all
@@ -172,7 +172,7 @@ public class AnimalAI : MonoBehaviour
 
                     if (navMeshAgent.remainingDistance <= navMeshAgent.stoppingDistance && (!navMeshAgent.hasPath || speed <= 0))
                     {
-                        if (currentState == walkHash || currentState == runHash)
+                        if (currentState == locomotionHash || currentState == walkHash || currentState == runHash)
                         {
                             if (actionTimer <= 0)
                             {
