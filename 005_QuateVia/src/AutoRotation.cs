@@ -48,7 +48,7 @@ public class AutoRotation : MonoBehaviour
         }
         else
         {
-            transform.Rotate(autoRotationSpeed*Time.unscaledDeltaTime);
+            transform.Rotate(autoRotationSpeed*Time.unscaledDeltaTime, Space.World);
         }
     }
 }
