@@ -62,7 +62,7 @@ public abstract class BaseProjectile : MonoBehaviour
 
         // This also runs after the finishing branch, so the last frame lands exactly on endPos.
         // The listener has already run by then and sees the previous frame's position.
-        var percent = time / flightDuration;
+        var percent = flightDuration > 0f ? time / flightDuration : 1f;
         var forward = (startPos + (endPos - startPos) * percent);
         if (trajectory != null)
         {
