@@ -49,6 +49,10 @@ public class BezierCurve : MonoBehaviour
                 // before that, whose end handle aims at its next segment's end, which is this
                 // start.
                 Invalidate();
+                if(m_next != null)
+                {
+                    m_next.Invalidate();
+                }
                 if(m_previous != null)
                 {
                     m_previous.Invalidate();
@@ -119,6 +123,8 @@ public class BezierCurve : MonoBehaviour
 
                 m_next = value;
                 Invalidate();
+                if (m_previous != null)
+                    m_previous.Invalidate();
             }
         }
 
@@ -144,6 +150,8 @@ public class BezierCurve : MonoBehaviour
                     }
                     value.m_next = this;
                     value.Invalidate();
+                    if (value.m_previous != null)
+                        value.m_previous.Invalidate();
                 }
 
                 m_previous = value;
