@@ -76,6 +76,8 @@ public class ButtonScaler : MonoBehaviour {
 
 			float scale = targetHeightInInch / spriteHeightInInches;
 			transform.localScale = new Vector3(scale, scale, 1);
+		} else {
+			transform.localScale = Vector3.one;
 		}
 	}
 }
