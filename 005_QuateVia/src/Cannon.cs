@@ -40,6 +40,11 @@ public class Cannon : MonoBehaviour {
 	Coroutine firingRoutine;
 	Coroutine aimingRoutine;
 
+	int tubeTweenId = -1;
+	int carriageTweenId = -1;
+	int wheelLeftTweenId = -1;
+	int wheelRightTweenId = -1;
+
 	public float ShootingVelocity {
 		get {
 			return shooter.shootingVelocity;
@@ -125,8 +130,8 @@ public class Cannon : MonoBehaviour {
 	
 	void OnDestroy()
 	{
-		// Nothing is stopped during game exit. Otherwise this stops every tween on the shared
-		// GoKitLite instance, not only this cannon's.
+		// Nothing is stopped during game exit. Otherwise this stops this cannon's own aiming
+		// tweens on the shared GoKitLite instance.
 		if (Game.Exited)
 		{
 			return;
@@ -134,7 +139,10 @@ public class Cannon : MonoBehaviour {
 
 		if (GoKitLite.HasInstance)
 		{
-			GoKitLite.instance.stopAllTweens();
+			GoKitLite.instance.stopTween(tubeTweenId, false);
+			GoKitLite.instance.stopTween(carriageTweenId, false);
+			GoKitLite.instance.stopTween(wheelLeftTweenId, false);
+			GoKitLite.instance.stopTween(wheelRightTweenId, false);
 		}
 	}
 
@@ -162,15 +170,18 @@ public class Cannon : MonoBehaviour {
 		if (shootingAngle < float.PositiveInfinity && shootingAngle > float.NegativeInfinity) {
 			// Reached only for a finite angle, because NaN and infinities fail both comparisons.
 			// The tube tween is not waited on below.
-			GoKitLite.instance.propertyTween(
+			tubeTweenId = GoKitLite.instance.propertyTween(
 				new FloatTweenProperty(this, nameof(VerticalAimingAngle), shootingAngle * Mathf.Rad2Deg, false), rotationDuration)
-					.setEaseFunction(GoKitLiteEasing.Linear.EaseNone);
+					.setEaseFunction(GoKitLiteEasing.Linear.EaseNone).getId();
 			// cannon tube rotation is always smooth
 		}
 
 		var tweenCarriage = GoKitLite.instance.localRotationTo (carriage.transform, rotationDuration, new Vector3 (0, clampedVertAngle, 0), false).setEaseFunction (GoKitLiteEasing.Cubic.EaseInOut).getId ();
 		var tweenWheelLeft = GoKitLite.instance.localRotationTo (wheelLeft.transform, rotationDuration, new Vector3 (clampedVertAngle, 0, 0), false).setEaseFunction (GoKitLiteEasing.Cubic.EaseInOut).getId ();
 		var tweenWheelRight = GoKitLite.instance.localRotationTo (wheelRight.transform, rotationDuration, new Vector3 (-clampedVertAngle, 0, 0), false).setEaseFunction (GoKitLiteEasing.Cubic.EaseInOut).getId ();
+		carriageTweenId = tweenCarriage;
+		wheelLeftTweenId = tweenWheelLeft;
+		wheelRightTweenId = tweenWheelRight;
 
 		dragEffectTail.Play ();
 		dragEffectRightWheel.Play ();
