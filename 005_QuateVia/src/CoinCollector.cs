@@ -3,8 +3,8 @@
  * right away and spawns a coin at the pointer. Update then steers each gained coin toward
  * coinTarget with growing speed in fixed substeps, leaving a particle trail. On arrival the coin
  * is destroyed, the text refreshes and the correct timeline plays, so the shown count lags the
- * real one. A wrong click subtracts coins and plays the wrong timeline. After one second it clamps
- * the count at zero and spawns a lost coin at the target, which rises and vanishes after two
+ * real one. A wrong click subtracts coins, clamps the count at zero and plays the wrong timeline.
+ * After one second it spawns a lost coin at the target, which rises and vanishes after two
  * seconds.
  */
 using System.Collections.Generic;
@@ -98,8 +98,12 @@ public class CoinCollector : MonoBehaviour
 
 	public void WrongClick()
 	{
-		// The count can go below zero for up to one second, until WrongAnimation clamps it.
+		// The count is clamped at zero right away, so a later correct click counts in full.
 		resultStats.rewardCoins -= coinsPerAnswer;
+		if (resultStats.rewardCoins < 0)
+		{
+			resultStats.rewardCoins = 0;
+		}
 		StartCoroutine(WrongAnimation());
 	}
 
@@ -108,10 +112,6 @@ public class CoinCollector : MonoBehaviour
 		// Needs a PlayableDirector on this object, as does the arrival step in Update.
 		GetComponent<PlayableDirector>().Play(wrongAnim);
 		yield return new WaitForSeconds(1.0f);
-		if (resultStats.rewardCoins < 0)
-		{
-			resultStats.rewardCoins = 0;
-		}
 		//Make a new coin.
 		GameObject coin = Instantiate(lostCoinModel);
 		coin.transform.SetParent(transform.parent.parent, true);
