@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using QuateVia.player;
 using TMPro;
 using UnityEngine;
@@ -29,6 +30,7 @@ using UnityEngine.Serialization;
 		public bool showChangeIndicator;
 		[SerializeField]
 		private TextMeshProUGUI changeIndicatorPrefab;
+		private readonly List<GameObject> activeIndicators = new List<GameObject>();
 
 
 		private float accumulated;
@@ -68,6 +70,12 @@ using UnityEngine.Serialization;
 				PlayerHandler.CurrentPlayer.progress.CoinCountChangeListener += ChangeCounter;
 			}
 			firstFrameDone = false;
+			// Indicators cut short by a disable play again and are removed when they end.
+			foreach (var activeIndicator in activeIndicators.ToArray())
+			{
+				activeIndicator.GetComponent<Animation>().Play();
+				StartCoroutine(RemoveIndicatorWhenDone(activeIndicator));
+			}
 		}
 
 		private void OnDisable()
@@ -136,14 +144,21 @@ using UnityEngine.Serialization;
 				indicator.transform.SetParent(targetText.transform);
 				indicator.transform.localPosition = Vector3.zero;
 				indicator.text = indicatorText;
+				activeIndicators.Add(indicator.gameObject);
 
 				indicator.GetComponent<Animation>().Play();
-				while (indicator.GetComponent<Animation>().isPlaying)
-				{
-					yield return null;
-				}
-				Destroy(indicator.gameObject);
+				yield return RemoveIndicatorWhenDone(indicator.gameObject);
 			}
+		}
+
+		private IEnumerator RemoveIndicatorWhenDone(GameObject indicator)
+		{
+			while (indicator.GetComponent<Animation>().isPlaying)
+			{
+				yield return null;
+			}
+			activeIndicators.Remove(indicator);
+			Destroy(indicator);
 		}
 
 		private void Update()
