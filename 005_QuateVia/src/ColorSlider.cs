@@ -77,7 +77,7 @@ public class ColorSlider : MonoBehaviour
     public void HandleMouseDrag(BaseEventData eventData)
     {
         PointerEventData pe = (PointerEventData)eventData;
-        PickColor(pe.position, pe.enterEventCamera);
+        PickColor(pe.position, pe.pressEventCamera);
     }
 
     private void PickColor(Vector2 cursorScreenPos, Camera cam)

@@ -25,5 +25,7 @@ namespace UnityEngine.EventSystems
         public GameObject rawPointerPress { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public Camera enterEventCamera => pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera;
+        public RaycastResult pointerPressRaycast { get; set; }
+        public Camera pressEventCamera => pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera;
     }
 }
