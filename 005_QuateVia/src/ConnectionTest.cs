@@ -72,7 +72,8 @@ public class ConnectionTest : MonoBehaviour
 		canvasGroup.interactable = true;
 		Debug.Log("register user result: " + result);
 		User user = UserHandler.Instance.FindUser(emailField.text);
-		Debug.Log("Username " + user.UserName + ", ID " + user.UserID);
+		if (user != null)
+			Debug.Log("Username " + user.UserName + ", ID " + user.UserID);
 	}
 
 	public void LoginUser()
