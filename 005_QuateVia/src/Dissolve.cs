@@ -45,6 +45,7 @@ public class Dissolve : MonoBehaviour
             if (value >= 1f)
             {
                 dissolving = false;
+                SetDissolveValue(1f);
             }
             else
             {
