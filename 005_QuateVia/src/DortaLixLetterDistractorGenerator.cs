@@ -113,10 +113,12 @@ public class DortaLixLetterDistractorGenerator : DortaLixDistractorGenerator {
         }
 
         if (distractorsCount > 0) {
-            // Stays 0 when the displayed text is not itself an entry, as with a #M instance.
-            int indexOfTarget = 0;
+            // Falls back to the target's own content entry when the displayed text is not itself an
+            // entry, as with a #M instance, and stays -1 if neither is found.
+            int indexOfTarget = -1;
             for (int i = 0; i < adjustedContentDimension.Count; i++) {
-                if (adjustedContentDimension[i].content.EqualsIgnoreCase(target.RichText)) {
+                if (adjustedContentDimension[i].content.EqualsIgnoreCase(target.RichText)
+                        || adjustedContentDimension[i].content.EqualsIgnoreCase(content.content)) {
                     indexOfTarget = i;
                     break;
                 }
@@ -153,6 +155,7 @@ public class DortaLixLetterDistractorGenerator : DortaLixDistractorGenerator {
                 }
             }
             for (int distCount = 0; distCount < distractorsCount; distCount++) {
+                if (dataCandidates.Count == 0) break;
                 int index = dataCandidates[RandRange.RandInt(0, dataCandidates.Count)];
 
                 string randomDistractorContent = adjustedContentDimension[index].content;

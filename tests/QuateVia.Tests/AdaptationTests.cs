@@ -210,6 +210,16 @@ namespace QuateVia.Tests
                 adaptation.TrialFinished(TrialResult.CorrectOnFirst, 1);
             }
             Assert.Equal(int.MaxValue, adaptation.GetTrialsLeft());
+
+            // Two letters give one distractor, however many the right answers have earned.
+            adaptation = AdaptationBase.CreateAdaptationInstance(Level("DortaLixDimension", "f g"));
+            for (int i = 0; i < 4; i++)
+            {
+                Trial trial = adaptation.GetNextTrial();
+                Assert.Equal(new[] { trial.firstTarget.name == "f" ? "g" : "f" }, trial.GetDistractors().Select(d => d.name));
+                adaptation.PlayerSelectedAnswer(trial.firstTarget.name, true, 1, new List<string> { trial.firstTarget.name }, trial.GetDistractors().Select(d => d.name).ToList(), 1);
+                adaptation.TrialFinished(TrialResult.CorrectOnFirst, 1);
+            }
         }
 
         [Fact]
