@@ -121,13 +121,14 @@ public class EventScheduler : MonoBehaviour
         // callback appends land beyond the current index and are first checked next frame.
         for (int i = scheduledEvents.Count - 1; i >= 0; i--)
         {
+            if (i >= scheduledEvents.Count) continue;
             ScheduledEvent ev = scheduledEvents[i];
             if (timer >= ev.TimeToCall)
             {
-                // The callback runs before its entry is removed, so index i must still point at it
-                // when RemoveAt runs; appending new events keeps that true.
-                ev.eventMethod();
+                // The entry is removed before its callback runs, so changes the callback makes to
+                // the list cannot shift index i before RemoveAt.
                 scheduledEvents.RemoveAt(i);
+                ev.eventMethod();
             }
         }
     }
