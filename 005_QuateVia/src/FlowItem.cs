@@ -50,7 +50,7 @@ public class FlowItem : MonoBehaviour
 		}
 	}
 
-	private bool clickable; // Is the item clickable?
+	private bool clickable = true; // Is the item clickable?
 	private Color clickableColor; // Text color that the text is set to when the item is clickable.
 
 	[Serializable]
