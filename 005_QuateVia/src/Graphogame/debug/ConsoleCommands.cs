@@ -107,7 +107,8 @@ namespace Graphogame.debug
 			// Example: "addCoins 50" gives the name "addCoins" and the parameters "50". Everything
 			// after the first space, spaces included, goes to the command, and a line with no
 			// space passes null parameters.
-			int spaceIndex = commandLine.Trim ().IndexOf (' ');
+			commandLine = commandLine.Trim ();
+			int spaceIndex = commandLine.IndexOf (' ');
 			String command = null;
 			String commandParams = null;
 
