@@ -124,7 +124,7 @@ public class GridColumnResizer : UIBehaviour
             && Mathf.Max(cellWidth, cellWidth / cellAspect) * parentCanvas.scaleFactor > cellMaxWidthPercentage * screenSize.x)
         {
             layout.constraintCount++;
-            cellWidth = parentTrWidth / layout.constraintCount;
+            cellWidth = (parentTrWidth - layout.spacing.x) / layout.constraintCount;
         }
 
         Vector2 cellSize = new Vector2(cellWidth, cellWidth / cellAspect);
