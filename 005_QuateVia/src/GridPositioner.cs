@@ -78,6 +78,8 @@ public class GridPositioner : MonoBehaviour, IObserver
                 grid.Register(this);
 
             old_grid = grid;
+
+            UpdatePosition();
         }
 
         if (old_row != row || old_column != column)
