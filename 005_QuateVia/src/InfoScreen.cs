@@ -115,6 +115,7 @@ public class InfoLookup : MonoBehaviour {
             Debug.Log(www.error);
 
         }
+        www.Dispose();
     }
 }
 
