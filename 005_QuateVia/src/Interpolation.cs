@@ -65,7 +65,9 @@ public class Interpolation : MonoBehaviour {
     private bool rotationSmoothStep;
 
     private void Start() {
-        gameObjectOffset = Vector3.zero;
+        if (targetObject == null) {
+            gameObjectOffset = Vector3.zero;
+        }
     }
 
     // Update is called once per frame
@@ -164,6 +166,7 @@ public class Interpolation : MonoBehaviour {
     /// smoothly from the current point.
     /// </summary>
     public void Lerp(Vector3 target, float duration) {
+        targetObject = null;
         moved = true;
         lerp = true;
         smoothstep = false;
@@ -175,6 +178,7 @@ public class Interpolation : MonoBehaviour {
     }
 
     public void SmoothStep(Vector3 target, float duration) {
+        targetObject = null;
         moved = true;
         smoothstep = true;
         slerp = false;
@@ -190,17 +194,18 @@ public class Interpolation : MonoBehaviour {
     /// target's current position each frame.
     /// </summary>
     public void SmoothStep(GameObject target, float duration) {
-        targetObject = target;
         SmoothStep(target.transform.position, duration);
+        targetObject = target;
+        gameObjectOffset = Vector3.zero;
     }
 
     /// <summary>
     /// Like the overload above, with a fixed world offset added to the followed position.
     /// </summary>
     public void SmoothStep(GameObject target, float duration, Vector3 offset) {
+        SmoothStep(target.transform.position + offset, duration);
         targetObject = target;
         gameObjectOffset = offset;
-        SmoothStep(target.transform.position + offset, duration);
     }
 
     /// <summary>
