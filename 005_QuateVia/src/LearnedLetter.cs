@@ -97,6 +97,7 @@ public class LearnedLetter : MonoBehaviour
     public void ReturnToNormal()
     {
         targetScale = 1.0f;
+        currentScale = 1.0f;
         // The scale snaps back at once instead of easing.
         transform.localScale = originalScale;
         highlightAlpha = 1.0f;
