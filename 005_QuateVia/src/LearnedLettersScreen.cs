@@ -92,9 +92,9 @@ public class LearnedLettersScreen : GameModule
         int num = 0;
         for (int i = 0; i < letterScreenLetters.Length; i++)
         {
-            // A letter counts if either its uppercase or its lowercase form has knowledge above
-            // the threshold, whatever case is on screen.
-            if (PlayerKnowledge.GetItemKnowledge(letterScreenLetters[i].ToUpperInvariant()) > LETTER_KNOWN_THRESHOLD || PlayerKnowledge.GetItemKnowledge(letterScreenLetters[i].ToLowerInvariant()) > LETTER_KNOWN_THRESHOLD)
+            // A letter counts if either its uppercase or its lowercase form has knowledge at or
+            // above the threshold, whatever case is on screen.
+            if (PlayerKnowledge.GetItemKnowledge(letterScreenLetters[i].ToUpperInvariant()) >= LETTER_KNOWN_THRESHOLD || PlayerKnowledge.GetItemKnowledge(letterScreenLetters[i].ToLowerInvariant()) >= LETTER_KNOWN_THRESHOLD)
             {
                 ++num;
             }
