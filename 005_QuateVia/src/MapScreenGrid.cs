@@ -410,7 +410,7 @@ public class MapScreenGrid : MonoBehaviour
             int row = (int)(localY / cellSize.y);
             int col = (int)(localX / cellSize.x);
 
-            return new Coordinate(row, Mathf.Min(columns - 1, col));
+            return new Coordinate(Mathf.Min(rows - 1, row), Mathf.Min(columns - 1, col));
         }
         else
         {
