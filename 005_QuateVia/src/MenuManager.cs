@@ -437,6 +437,7 @@ public class MenuManager : MonoBehaviour
         GameObject topMenu = GetTopmostMenu();
         if (menu == null)
         {
+            CloseAllMenus();
             return topMenu != null;
         }
 
@@ -474,7 +475,7 @@ public class MenuManager : MonoBehaviour
             activeMenuStack.RemoveAt(idx);
             GUIHandler.DisabledUIObjects = false;
             CallListeners(menu);
-            return false;
+            return true;
         }
     }
 
