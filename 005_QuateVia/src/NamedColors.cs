@@ -83,14 +83,19 @@ public class NamedColors : ScriptableObject
 		int spaceIndex = colorDescriptor.IndexOf( ' ' );
 
         // No space, or a leading space, means the whole trimmed descriptor is the colour name.
-        // Otherwise the first word is the modifier and everything after it is the name, so "dark
-        // sea green" looks up "sea green" with "dark".
+        // Otherwise a first word of bright, light, dark or dim is the modifier and everything after
+        // it is the name, so "dark sea green" looks up "sea green" with "dark".
         if ( spaceIndex <= 0 ) {
             return GetColor( colorDescriptor.Trim(), null );
         }
         else
         {
             string modifier = colorDescriptor.Substring( 0, spaceIndex ).Trim();
+            string lowerModifier = modifier.ToLowerInvariant();
+            if( lowerModifier != "bright" && lowerModifier != "light" && lowerModifier != "dark" && lowerModifier != "dim" )
+            {
+                return GetColor( colorDescriptor.Trim(), null );
+            }
             string color = colorDescriptor.Substring( spaceIndex + 1 ).Trim();
 
             return GetColor( color, modifier );
