@@ -25,10 +25,12 @@ public class Parachute : MonoBehaviour
 
 	private Animator animator;
 	private GameObject instantiatedParachuteObject;
+	private bool parachuteTransitionStarted;
 
     public void Deploy()
     {
         animator = avatar.GetAnimator();
+        parachuteTransitionStarted = false;
         animator.SetTrigger(AVATAR_PARACHUTE_TRIGGER_ID);
 
         // make the avatar angry!
@@ -57,12 +59,18 @@ public class Parachute : MonoBehaviour
         {
             if (animator.IsInTransition(0))
             {
+                parachuteTransitionStarted = true;
                 AnimatorTransitionInfo transitionInfo = animator.GetAnimatorTransitionInfo(0);
 
                 // The clamp keeps the scale between 1% and full size while the transition plays.
                 float transitionProgressNormalized = Mathf.Clamp(transitionInfo.normalizedTime, 0.01f, 1f);
 
                 instantiatedParachuteObject.transform.localScale = Vector3.one * transitionProgressNormalized;
+            }
+            else if (parachuteTransitionStarted)
+            {
+                instantiatedParachuteObject.transform.localScale = Vector3.one;
+                animator = null;
             }
         }
     }
