@@ -35,6 +35,7 @@ public class PerspectiveCameraCloud : MonoBehaviour {
     private CloudSystem.WindDirection windDirection;
     private float cloudSize;
     private float verticalOffset;
+    private float? baseAlpha;
 
     private float RandomYPos() {
         // Viewport height: 0 is the bottom of the view and 1 the top.
@@ -57,7 +58,8 @@ public class PerspectiveCameraCloud : MonoBehaviour {
         float randAlpha = Random.Range(0.9f, 1f);
         r = GetComponent<SpriteRenderer>();
         Color color = r.color;
-        color.a *= randAlpha;
+        if (!baseAlpha.HasValue) baseAlpha = color.a;
+        color.a = baseAlpha.Value * randAlpha;
         r.color = color;
 
         Speed = Random.Range(0.01f, 0.05f) * scale;
