@@ -54,4 +54,11 @@ public class Pirate : MonoBehaviour
             animationRoutine = StartCoroutine(Animate());
         }
     }
+
+    protected void OnDisable()
+    {
+        // Deactivation stops the coroutine, so clear the handle to let FixedUpdate start a new pass.
+        animationRoutine = null;
+        SetTexture(idleTexture);
+    }
 }
