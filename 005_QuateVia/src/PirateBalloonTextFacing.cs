@@ -20,8 +20,8 @@ public class PirateBalloonTextFacing : MonoBehaviour
 
 	void Update()
     {
-        // The resting spot is the parent's position plus the local offset saved in Awake.
-        Vector3 globalInitialPos = transform.parent.position + initialLocalPosition;
+        // The resting spot is the local offset saved in Awake, taken through the parent's transform.
+        Vector3 globalInitialPos = transform.parent.TransformPoint(initialLocalPosition);
         Plane p = new Plane(-Vector3.forward, globalInitialPos + new Vector3(0f, 0f, -3.15f));
 		Ray r = new Ray(globalInitialPos, mainCam.transform.position - globalInitialPos);
 
@@ -29,7 +29,7 @@ public class PirateBalloonTextFacing : MonoBehaviour
         // The position only changes when the ray meets the plane.
         if (p.Raycast(r, out enter))
         {
-            tmp.transform.localPosition = initialLocalPosition + (r.direction.normalized * enter);
+            tmp.transform.position = globalInitialPos + (r.direction.normalized * enter);
         }
 	}
 }
