@@ -96,10 +96,18 @@ public class PirateGame : BaseTrialGame
 
         ParticleTintColor = Color.white;
 
-        LightmapManager.OnLightingChanged += (LightmapManager lm) => {
-            
-            ParticleTintColor = lm.globalTint;
-        };
+        LightmapManager.OnLightingChanged += HandleLightingChanged;
+    }
+
+    private void HandleLightingChanged(LightmapManager lm)
+    {
+        ParticleTintColor = lm.globalTint;
+    }
+
+    protected override void OnDestroy()
+    {
+        LightmapManager.OnLightingChanged -= HandleLightingChanged;
+        base.OnDestroy();
     }
     protected override void Start()
     {
