@@ -362,9 +362,7 @@ public class PlayerManagerElement : MonoBehaviour {
         }
 
         // A missing thumbnail disables the RawImage rather than showing an empty texture.
-        if (icon.texture == null) {
-            icon.enabled = false;
-        }
+        icon.enabled = icon.texture != null;
 
         if (playerSettingsButton != null) {
             // The settings button appears only when PlayerSettingsMenu has settings for this
