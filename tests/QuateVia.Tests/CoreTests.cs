@@ -160,6 +160,18 @@ e u
             Assert.Equal("dog", readTrial.answer);
             Assert.False(readTrial.answerWasCorrect);
             Assert.Equal(3f, readTrial.trialTime);
+
+            // An older version's archive, met while no player is selected, stays until its log is written.
+            PlayerHandler.ExitPlayer();
+            FileInfo archive = DataStorage.Instance.GetPlayerGameFile(player.playerID, MiniLogs.UNSYNCHED_MINILOGS_DIR + "/old.mla");
+            var older = new ProtoMiniLog { startDate = start - 60000, levelName = level.FullName };
+            FileOperations.WriteBinaryFileAuto(QuateVia.GraphoTools.serialization.ProtoSerializer.SerializeProtoObject(
+                new ProtoMiniLogArchive { playerID = player.playerID, miniLogs = new List<ProtoMiniLog> { older } }), archive, FileFlags.CreateDirectory);
+            new MiniLogs(player.playerID);
+            archive.Refresh();
+            Assert.True(archive.Exists);
+            PlayerHandler.CurrentPlayer = player;
+            Assert.Equal(2, new MiniLogs(player.playerID).miniLogs.Count);
         }
 
         [Fact]

@@ -96,6 +96,11 @@ namespace QuateVia.Analysis
         bool initialLoadComplete;
 
         /// <summary>
+        /// Set by SaveMiniLog when writing the last log's file failed.
+        /// </summary>
+        private bool lastSaveFailed;
+
+        /// <summary>
         /// Loaded minilogs
         /// </summary>
         private List<ProtoMiniLog> _miniLogs = new List<ProtoMiniLog>();
@@ -163,7 +168,7 @@ namespace QuateVia.Analysis
 
             // Each archive has its own try block, so a broken archive is logged and skipped while
             // the rest are still converted; an archive is deleted only after all its logs were
-            // passed to SaveMiniLog.
+            // written by SaveMiniLog.
             FileInfo[] files = dir.GetFiles("*" + MINILOG_ARCHIVE_EXTENSION);
             for (int i = 0; i < files.Length; i++)
             {
@@ -172,6 +177,7 @@ namespace QuateVia.Analysis
                     FileInfo file = files[i];
 
                     List<ProtoMiniLog> logs = LoadMiniLogArchive(file);
+                    bool allSaved = logs != null && PlayerHandler.IsPlayerSelected;
                     if (logs != null)
                     {
                         for (int j = 0; j < logs.Count; j++)
@@ -180,10 +186,17 @@ namespace QuateVia.Analysis
                             // addToLogsList is false because the list is filled from disk later by
                             // the lazy load.
                             SaveMiniLog(log, false);
+                            if (lastSaveFailed)
+                            {
+                                allSaved = false;
+                            }
                         }
                     }
 
-                    file.Delete();
+                    if (allSaved)
+                    {
+                        file.Delete();
+                    }
                 }
                 catch (Exception e)
                 {
@@ -294,6 +307,7 @@ namespace QuateVia.Analysis
                 return;
             }
 
+            lastSaveFailed = false;
             try
             {
                 byte[] data = ProtoSerializer.SerializeProtoObject(miniLog);
@@ -310,6 +324,7 @@ namespace QuateVia.Analysis
             }
             catch (DiskFullException e)
             {
+                lastSaveFailed = true;
                 // A DiskFullException already marked handled only logs a warning; otherwise it is
                 // logged and the game's disk space warning is shown. Either way the log stays in
                 // memory and the method returns normally.
@@ -325,6 +340,7 @@ namespace QuateVia.Analysis
             }
             catch (Exception e)
             {
+                lastSaveFailed = true;
                 Debug.LogException(e);
             }
         }
