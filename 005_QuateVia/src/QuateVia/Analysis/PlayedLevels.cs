@@ -425,7 +425,7 @@ namespace QuateVia.Analysis
             // One star is given when the level is passed, and always for AfterTries and NeverPass
             // levels even without a pass. Only a three-star setting refines this; any other
             // maxStars keeps 1 or 0.
-            if (passed || level.settings.passSettings.levelPassType == LevelPassType.AfterTries || level.settings.passSettings.levelPassType == LevelPassType.NeverPass)
+            if (passed || (level.settings != null && (level.settings.passSettings.levelPassType == LevelPassType.AfterTries || level.settings.passSettings.levelPassType == LevelPassType.NeverPass)))
             {
                 stars.stars = 1;
 
