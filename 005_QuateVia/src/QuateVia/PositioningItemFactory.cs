@@ -171,6 +171,8 @@ namespace QuateVia
                 // The scale is set outright, not multiplied, so calling this again with the same
                 // size gives the same result.
                 tempItem.transform.localScale = new Vector3(scaleBy, scaleBy, scaleBy);
+
+                tempItem.SetLogicalPosition(position.x, position.y);
             }
             else
             {
