@@ -108,7 +108,8 @@ namespace QuateVia.ZalnenorTools.Localization
             if (translation.Length > 0)
                 translation = FirstCharToUpper(translation);
 
-            setText(translation);
+            if (setText != null)
+                setText(translation);
         }
 
         #endregion
