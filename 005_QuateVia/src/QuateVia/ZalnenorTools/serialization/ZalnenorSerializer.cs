@@ -565,6 +565,9 @@ namespace QuateVia.ZalnenorTools.serialization
 					if (bytesEnum != null)
 						length2 = bytesEnum.Length;
 
+					if (length2 > byte.MaxValue)
+						throw new IOException("Serialized enum too long: " + length2 + " bytes");
+
 					writer.Write((byte)length2);
 
 					if (length2 > 0)
