@@ -118,9 +118,12 @@ namespace QuateVia.adaptation
 				// sound name "pick_fruit"; a bracket at the very start is not taken as a sound.
 				if (ind1 > 0)
 				{
-					int ind2 = category.instructionText.IndexOf(']');
-					category.instructionSoundName = category.instructionText.Substring(ind1 + 1, ind2 - ind1 - 1).Trim();
-					category.instructionText = category.instructionText.Substring(0, ind1).Trim();
+					int ind2 = category.instructionText.IndexOf(']', ind1);
+					if (ind2 > ind1)
+					{
+						category.instructionSoundName = category.instructionText.Substring(ind1 + 1, ind2 - ind1 - 1).Trim();
+						category.instructionText = category.instructionText.Substring(0, ind1).Trim();
+					}
 				}
 
 			}
@@ -240,6 +243,10 @@ namespace QuateVia.adaptation
 			foreach (string catName in category.distractorCategories)
 			{
 				Category distrCat = GetCategory(catName);
+				if (distrCat == null)
+				{
+					continue;
+				}
 				for (int i = 0; i < distrCat.targets.Count; i++)
 				{
 					var item = distrCat.targets[i].Clone();
