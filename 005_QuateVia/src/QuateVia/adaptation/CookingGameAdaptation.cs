@@ -115,7 +115,10 @@ namespace QuateVia.adaptation {
                     this.ParseName(line.Substring(1, line.IndexOf('|') - 1));
                     string val = CookingGameAdaptation.GetParameterValue("maxtools=", line);
                     if (!string.IsNullOrEmpty(val)) {
-                        int.TryParse(val, out maxTools);
+                        int parsed;
+                        if (int.TryParse(val, out parsed)) {
+                            maxTools = parsed;
+                        }
                     }
                 }
                 else {
