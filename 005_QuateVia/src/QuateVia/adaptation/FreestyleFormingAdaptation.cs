@@ -244,8 +244,8 @@ namespace QuateVia.adaptation
 					}
 				}
 
-				// Sets with two or fewer targets are dropped the same way.
-				if (targetCount <= 2)
+				// Sets with no targets are dropped the same way.
+				if (targetCount < 1)
 				{
 					Debug.LogError("Not enough target items in group in level " + level.FullName);
 					itemSets.RemoveAt(t);
