@@ -73,6 +73,13 @@ namespace QuateVia.adaptation
                                 // trial, with no item and no text in the joined word.
                                 if (newItemText.StartsWith("$"))
                                 {
+                                    // In a comma-separated word the marker takes the rest of the
+                                    // word, so "$a,b" lists "a" and "b" as alternative sounds.
+                                    if (finalWord.Contains(","))
+                                    {
+                                        newItemText = string.Join(",", eventNames, i, eventNames.Length - i).Trim();
+                                        i = eventNames.Length;
+                                    }
                                     newItemText = newItemText.Substring(1); // "$a" -> "a"
 
 
