@@ -258,6 +258,14 @@ namespace QuateVia.Tests
 			Assert.True(matchedStayed);
 			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
 			Assert.Equal(1, played.correct);
+
+			// The two words with the default pair counts: the second trial's three pairs take the two words there are.
+			var twoWords = new GameLevel("MemoryGame");
+			twoWords.contentRawData.AddRange(new[] { "kala", "susi" });
+			AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(twoWords);
+			adaptation.GetNextTrial();
+			adaptation.TrialFinished(TrialResult.CorrectOnFirst, 1);
+			Assert.Equal(4, adaptation.GetNextTrial().Items.Count);
 		}
 
 		[Fact]

@@ -73,7 +73,7 @@ namespace QuateVia.adaptation
             List<TrialItem> temporaryPool = new List<TrialItem>(itemPool);
             // Items are drawn without replacement from a copy of the pool, so no item appears
             // twice in one trial while itemPool stays whole.
-            for (int i = 0; i < currentPairs; i++)
+            for (int i = 0; i < currentPairs && temporaryPool.Count > 0; i++)
             {
 
                 int itemIndex = UnityEngine.Random.Range(0, temporaryPool.Count);
