@@ -126,6 +126,7 @@ namespace QuateVia.adaptation {
             } else {
                 endIndex = s.IndexOf(' ');
                 var tI = s.IndexOf('\t');
+                if (endIndex < 0) endIndex = tI;
                 if (tI <endIndex && tI >=0) 
                     endIndex = tI;
             }
