@@ -149,16 +149,16 @@ internal class PsiModel
             for (int j = 0; j < marg.GetLength(0); j++)
             {
                 array[0] += marg[j];
-                if (array[0] + marg[j + 1] > (1.0 - itv) / 2.0)
+                if (j + 1 >= marg.GetLength(0) || array[0] + marg[j + 1] > (1.0 - itv) / 2.0)
                 {
                     array[0] = a[j];
                     break;
                 }
             }
-            for (int k = marg.GetLength(0) - 1; k > 0; k--)
+            for (int k = marg.GetLength(0) - 1; k >= 0; k--)
             {
                 array[1] += marg[k];
-                if (array[1] + marg[k - 1] > (1.0 - itv) / 2.0)
+                if (k == 0 || array[1] + marg[k - 1] > (1.0 - itv) / 2.0)
                 {
                     array[1] = a[k];
                     break;
@@ -176,16 +176,16 @@ internal class PsiModel
             for (int j = 0; j < marg.GetLength(0); j++)
             {
                 array[0] += marg[j];
-                if (array[0] + marg[j + 1] > (1.0 - itv) / 2.0)
+                if (j + 1 >= marg.GetLength(0) || array[0] + marg[j + 1] > (1.0 - itv) / 2.0)
                 {
                     array[0] = b[j];
                     break;
                 }
             }
-            for (int k = marg.GetLength(0) - 1; k > 0; k--)
+            for (int k = marg.GetLength(0) - 1; k >= 0; k--)
             {
                 array[1] += marg[k];
-                if (array[1] + marg[k - 1] > (1.0 - itv) / 2.0)
+                if (k == 0 || array[1] + marg[k - 1] > (1.0 - itv) / 2.0)
                 {
                     array[1] = b[k];
                     break;
