@@ -89,6 +89,10 @@ namespace QuateVia.adaptation
                     // Hides everything before the first separator: "ka-la" gives index 2, so the
                     // hidden "ka" sits at 0 and the shown "la" starts at 2.
                     int index = target.RichText.IndexOf(dashType);
+                    if (index < 0)
+                    {
+                        index = target.RichText.Length;
+                    }
                     target.RichText = target.RichText.Replace(dashType, "");
                     missingPart = target.RichText.Substring(0, index);
                     textPart = target.RichText.Substring(index);
@@ -109,7 +113,7 @@ namespace QuateVia.adaptation
                     missingPartIndex = 0;
 
 
-                    textPartIndex = target.RichText.IndexOf(missingPart);
+                    textPartIndex = textPart.Length;
                 }
 
 
