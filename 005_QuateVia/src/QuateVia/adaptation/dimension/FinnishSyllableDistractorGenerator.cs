@@ -39,10 +39,10 @@ namespace QuateVia.adaptation.dimension
 					num2++;
 					flag = false;
 					// allowSame is true, so the static overload returns its first draw without its
-					// own retry. The checks below take the place of that retry, and IsAllowed is
-					// not consulted on this path.
+					// own retry. The checks below take the place of that retry, including the
+					// IsAllowed check.
 					text = GetRandomDistractor(target, structure, true, distractorSetting);
-					if (text.EqualsIgnoreCase(target))
+					if (text.EqualsIgnoreCase(target) || !IsAllowed(text))
 					{
 						flag = true;
 					}
@@ -251,8 +251,8 @@ namespace QuateVia.adaptation.dimension
 		}
 
 		/// <summary>
-		/// Filled once by the static constructor and read by IsAllowed. Only the allowSame-false
-		/// path of the public GetRandomDistractor checks it.
+		/// Filled once by the static constructor and read by IsAllowed. The allowSame-false path
+		/// of the public GetRandomDistractor and the instance overload check it.
 		/// </summary>
 		internal static readonly HashSet<string> forbiddenWords = new HashSet<string>();
 
