@@ -115,7 +115,7 @@ namespace QuateVia.adaptation.dimension
 				}
 				// Each draw removes every copy of the chosen index, so later draws pick other
 				// items.
-				for (int n = 0; n < distractorsCount; n++)
+				for (int n = 0; n < distractorsCount && choosable.Count > 0; n++)
 				{
 					int i = choosable[RandRange.RandInt(0, choosable.Count)];
 					string text = adjustedContentDimension[i].content;
@@ -226,6 +226,7 @@ namespace QuateVia.adaptation.dimension
                 return distractors;
             }
 
+            int hardCount = indexList.Count;
             int ptr = 0;
             for (int i = 0; i < adjustedContentDimension.Count; i++)
             {
@@ -279,9 +280,9 @@ namespace QuateVia.adaptation.dimension
             }
             // Stops when enough distractors are held, when the pool is empty, or after
             // distractorsCount draws. Each draw removes every copy of its index from indexList.
-            for (int n = 0; n < distractorsCount && distractors.Count < distractorsCount && indexList.Count > 0; n++)
+            for (int n = 0; n < distractorsCount && distractors.Count < distractorsCount && indexList.Count > hardCount; n++)
             {
-                int i = indexList[RandRange.RandInt(0, indexList.Count)];
+                int i = indexList[RandRange.RandInt(hardCount, indexList.Count)];
                 string text = adjustedContentDimension[i].content;
                 var t = new TrialItem(text, text, "");
                 distractors.Add(t);
