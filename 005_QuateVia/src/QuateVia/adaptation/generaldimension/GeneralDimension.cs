@@ -571,7 +571,7 @@ namespace QuateVia.adaptation.generaldimension
 
 			// Fallbacks: wanting easy with nothing easy returns the first entry; hard content
 			// blocked by dependencies returns the furthest askable easy entry, or index 0 if there
-			// was none; otherwise an entry is drawn at random from the whole list.
+			// was none; otherwise an entry is drawn at random from the allowed entries.
 			if (acceptedIndexes.Count <= 0)
 			{
 				if (wantEasyContent)
@@ -584,7 +584,7 @@ namespace QuateVia.adaptation.generaldimension
 					return difficultyAdjustedContent[lastAcceptedEasyIndex];
 				}
 				// We want a hard content, but weren't blocked
-				return difficultyAdjustedContent[rand.Next(difficultyAdjustedContent.Count)];
+				return difficultyAdjustedContent[rand.Next(latestValidDimension >= 0 ? Math.Max(1, Math.Min(latestValidDimension, difficultyAdjustedContent.Count)) : difficultyAdjustedContent.Count)];
 			}
 			else
 			{
@@ -638,7 +638,7 @@ namespace QuateVia.adaptation.generaldimension
 					return difficultyAdjustedContent[0];
 				}
 				// we don't want easy content, but there's nothing unknown
-				return difficultyAdjustedContent[rand.Next(difficultyAdjustedContent.Count)];
+				return difficultyAdjustedContent[rand.Next(latestValidDimension >= 0 ? Math.Max(1, Math.Min(latestValidDimension, difficultyAdjustedContent.Count)) : difficultyAdjustedContent.Count)];
 			}
 
 			// Easy case: the least-shown known letter gets two extra copies; with known indexes 0,
