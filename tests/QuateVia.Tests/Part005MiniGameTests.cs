@@ -2074,6 +2074,17 @@ namespace QuateVia.Tests
 			ProtoPlayedLevelResult played = PlayerHandler.CurrentPlayer.playedLevels.GetBestResult(level.FullName, true);
 			Assert.Equal(1, played.correct);
 			Assert.Equal(1, played.wrong);
+
+			// Started again, past its first play, the intro shows the shipped START's one line.
+			Assert.Equal(1f, PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.PictureLocationGameIndex, 0f));
+			Assert.True(GameHandler.Instance.StartLevel(level));
+			PictureLocationGame again = null;
+			for (int frame = 0; frame < 600 && (again == null || again.introText.text.Length == 0); frame++)
+			{
+				EngineLoop.Step();
+				again = UnityEngine.Object.FindObjectOfType<PictureLocationGame>();
+			}
+			Assert.Equal("Vie eläimet paikoilleen.", again.introText.text);
 		}
 
 		[Fact]

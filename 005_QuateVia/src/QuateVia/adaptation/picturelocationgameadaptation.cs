@@ -117,7 +117,7 @@ namespace QuateVia.adaptation {
 
                 // At progress 1 or below, unless the item is marked DONT_ALLOW_EASY, a random easy
                 // hint is used with OBJECT replaced by the item's nominative text.
-                if (ProgressIndex<=1 && !CurrentItem.dontAllowEasy) {
+                if (ProgressIndex<=1 && !CurrentItem.dontAllowEasy && possibleBack.easyhints.Count > 0) {
                     possibleBack.easyhints.Shuffle();
                     var hintStrippedIt = ProcessItemText(CurrentItem, possibleBack.easyhints[0], "OBJECT");
                     var hintText = possibleBack.easyhints[0].Replace("OBJECT", hintStrippedIt);
@@ -136,8 +136,8 @@ namespace QuateVia.adaptation {
                     // character past "CATEGORY_" and stops at the space, giving cat =
                     // "CATEGORY_FRUIT".
                     var catIx = line.IndexOf("CATEGORY_");
-                    var catEnd = catIx + 10;
-                    for (var rIx = catEnd; rIx < line.Length; rIx++) {
+                    var catEnd = line.Length;
+                    for (var rIx = catIx + 10; rIx < line.Length; rIx++) {
                         if (!Char.IsLetterOrDigit(line[rIx])) {
                             catEnd = rIx;
                             break;
@@ -233,7 +233,7 @@ namespace QuateVia.adaptation {
         /// </summary>
         internal string GetIntroText() {
             string hint;
-            if (ProgressIndex == 0) {
+            if (ProgressIndex == 0 || start.hintLines.Count < 2) {
                 hint = start.hintLines[0];
             } else {
                 hint = start.hintLines[UnityEngine.Random.Range(1, start.hintLines.Count)];
