@@ -1174,7 +1174,7 @@ namespace QuateVia.adventuremap
                 options.Add(scene);
             }
 
-            if (!string.IsNullOrEmpty(currentSceneName))
+            if (!string.IsNullOrEmpty(currentSceneName) && options.Count > 1)
             {
                 options.Remove(currentSceneName); //Decrease chance of going to the same map as before (unless there's just one map)
             }
