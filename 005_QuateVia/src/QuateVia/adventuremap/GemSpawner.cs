@@ -41,7 +41,10 @@ namespace QuateVia.adventuremap
 
                 // The point the gems land around; they always take off from spawnTransform.
                 Vector3 avatarPos = spawnAroundAvatar ? AvatarNavigator.Instance.transform.position : spawnTransform.position;
-                AdventureMapLevelSelector.Instance.collectibleRewards.SpawnCollectibles(player.PlayerHandler.CurrentPlayer.progress.CoinCount, rewardAmount, spawnTransform.position, avatarPos, spawnDelay);
+                if (player.PlayerHandler.CurrentPlayer != null)
+                {
+                    AdventureMapLevelSelector.Instance.collectibleRewards.SpawnCollectibles(player.PlayerHandler.CurrentPlayer.progress.CoinCount, rewardAmount, spawnTransform.position, avatarPos, spawnDelay);
+                }
             }
 
             // Coins are credited even when there is no map animation to show them.
