@@ -380,7 +380,7 @@ namespace QuateVia.adventuremap
                 
                 // The first SpriteRenderer in the arrow's hierarchy is the only one AnimateArrows
                 // fades.
-                spriteRenderer = arrow.GetComponentInChildren<SpriteRenderer>();
+                spriteRenderer = arrow.GetComponentInChildren<SpriteRenderer>(true);
             }
         }
     }
