@@ -294,7 +294,7 @@ namespace QuateVia.adventuremap {
 					Vector3 dirToTgt = avatarNav.transform.position - transform.position;
 					dirToTgt.y = 0;
 					Quaternion angleToTgt = Quaternion.LookRotation(dirToTgt);
-					if (Mathf.Abs(Mathf.DeltaAngle(angleToTgt.eulerAngles.y, avatarNav.transform.rotation.eulerAngles.y)) < 10) {
+					if (Mathf.Abs(Mathf.DeltaAngle(angleToTgt.eulerAngles.y, transform.rotation.eulerAngles.y)) < 10) {
 						yield break;
 					} else {
 						transform.rotation = Quaternion.Lerp(transform.rotation, angleToTgt, Time.deltaTime * 8);
