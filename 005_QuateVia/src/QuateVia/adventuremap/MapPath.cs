@@ -161,7 +161,7 @@ namespace QuateVia.adventuremap
             float totalLength = 0;
             // The length is the sum of straight segments between samples taken every 1/128 of t. A
             // straight 10-unit path gives about 10.
-            while (t <= 1f)
+            while (t < 1f)
             {
                 t += 0.0078125f; // 1/128
                 Vector3 target = BezierUtil.GetBezierPoint(p0, p1, p2, p3, t);
@@ -179,7 +179,7 @@ namespace QuateVia.adventuremap
         /// </summary>
         /// <param name="T">T should be from 0 to 1.</param>
         /// <param name="lengthsLookup">Lengths lookup table, will be filled automatically if it doesn't match with subdivision sample rate.</param>
-        /// <param name="curveLength">Curve approximated length, will be filled in automatically when the lookup table is rebuilt.</param>
+        /// <param name="curveLength">Curve approximated length, taken from the lookup table when rebuilt or when zero is passed.</param>
         /// <param name="realT">The actual found t value (very close to one given by caller).</param>
         /// <param name="subdivisions">How many lookups per path to make (if using lengthsLookup), about 256-512 should be sufficient, must be at least 64.</param>
         public Vector3 ComputePathPointEvenly(float T, ref float[] lengthsLookup, float curveLength, out float realT
@@ -221,6 +221,10 @@ namespace QuateVia.adventuremap
             }
             // Example: T = 0.5 with a curveLength of 20 looks for the entry nearest a length of
             // 10.
+            if (curveLength <= 0f)
+            {
+                curveLength = lengthsLookup[lengthsLookup.Length - 1];
+            }
             desiredLength = T * curveLength;
 
             // Binary search for best lookup index
