@@ -128,9 +128,9 @@ namespace QuateVia.adventuremap
                 spawnRequirements.Add(new SpawnRequirement(r));
 
                 // If the max spawns are 0, the requirement should never trigger, which means spawning is disabled
-                if(r.enforceMax && r.maxSpawns <= 0) {
+                if(r.enforceMax && r.maxSpawns <= 0 && spawnStates.TryGetValue(r.spawnType, out SpawnState disabledState)) {
                     // Turns the type off before any node is chosen.
-                    spawnStates[r.spawnType].CanSpawn = false;
+                    disabledState.CanSpawn = false;
                 }
             }
 
@@ -142,7 +142,7 @@ namespace QuateVia.adventuremap
                     var req = spawnRequirements.Find(r => r.spawnType == spawns.spawnType);
                     if(req != null) {
                         // Take the smaller of the existing requirement and the spawnable list
-                        req.maxSpawns = Mathf.Min(spawns.maxSpawnCount, req.maxSpawns);
+                        req.maxSpawns = req.enforceMax ? Mathf.Min(spawns.maxSpawnCount, req.maxSpawns) : spawns.maxSpawnCount;
                     }
                     else {
                         // Create a new requirement
@@ -222,8 +222,11 @@ namespace QuateVia.adventuremap
             // If only one allowed type, no need to check for spawns
             if(typeCount != 1) {
                 // Drops types with no spawn list or whose limit is reached; a node that allows
-                // exactly one type skips this, so that type is kept even if its CanSpawn is false.
+                // exactly one type only drops it when it has no prefabs, so a type at its limit is kept.
                 allowedTypeList.RemoveAll((type) => { return (!spawnStates.TryGetValue(type, out SpawnState state)) || !spawnStates[type].CanSpawn; });
+            }
+            else {
+                allowedTypeList.RemoveAll((type) => { return (!spawnStates.TryGetValue(type, out SpawnState state)) || state.spawnables.Count == 0; });
             }
 
             typeCount = allowedTypeList.Count;
@@ -268,8 +271,8 @@ namespace QuateVia.adventuremap
                         }
                     }
 
-                    // Shop is passed as the fallback when the draw passes every tally.
-                    spawnType = PickRandomType(allowedTypeList, spawnType);
+                    // The last allowed type is passed as the fallback when the draw passes every tally.
+                    spawnType = PickRandomType(allowedTypeList, allowedTypeList[typeCount - 1]);
 
                     foreach(var type in allowedTypeList) {
                         var state = spawnStates[type];
@@ -321,7 +324,7 @@ namespace QuateVia.adventuremap
             }
 
             foreach(var type in allowedTypes) {
-                probabilities[type] = spawnStates[type].SpawnProbability / total;
+                probabilities[type] = total > 0f ? spawnStates[type].SpawnProbability / total : 1f / allowedTypes.Count;
             }
 
             // The sum of probabilities should be 1
