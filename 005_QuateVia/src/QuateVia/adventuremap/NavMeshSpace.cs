@@ -88,8 +88,7 @@ namespace QuateVia.adventuremap
 
 		void OnDestroy()
 		{
-			if (makeNavMeshSpace)
-				MapPathManager.OnNavMeshCollectSurfaces -= ToggleNavMeshDisc;
+			MapPathManager.OnNavMeshCollectSurfaces -= ToggleNavMeshDisc;
 		}
 
 		void ToggleNavMeshDisc(bool visible)
