@@ -39,6 +39,11 @@ namespace QuateVia.adventuremap
                 var op = Resources.LoadAsync<GameObject>("QuestCompletionBanner");
                 op.completed += (prefab) =>
                 {
+                    if (_instance != null)
+                    {
+                        _instance.Open(bannerDelay, onBannerClosedListener);
+                        return;
+                    }
                     // When the prefab is active, instantiating it runs Awake, which sets
                     // _instance; the banner is opened only if the object exists and an instance
                     // registered.
