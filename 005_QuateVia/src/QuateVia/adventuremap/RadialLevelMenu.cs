@@ -100,10 +100,11 @@ namespace QuateVia.adventuremap {
         /// </summary>
         private void OnDestroy() {
             // just to be sure..
-            Close( false );
             if( tweenID != 0 && GoKitLite.HasInstance ) {
                 GoKitLite.instance.stopTween( tweenID, false );
             }
+            tweenID = 0;
+            Close( false );
         }
 
         /// <summary>
@@ -393,7 +394,7 @@ namespace QuateVia.adventuremap {
                 if( Game.IsDebugBuild ) {
                     // The tooltip shows FullName, plus the description in brackets on a new line
                     // when one is set.
-                    TouchTooltipTrigger tooltip = levelButton.AddComponent<TouchTooltipTrigger>();
+                    TouchTooltipTrigger tooltip = levelButton.AddOrGetComponent<TouchTooltipTrigger>();
                     tooltip.tooltipText = level.FullName;
                     tooltip.anchor = Tooltip.TooltipAnchor.BelowTargetCenter;
                     if( !string.IsNullOrEmpty( level.description ) ) {
