@@ -142,7 +142,7 @@ namespace QuateVia.adventuremap {
             if( AvatarNavigator.HasInstance ) {
                 Collider avCol = AvatarNavigator.Instance.GetComponent<Collider>();
                 if( avCol == null ) return;
-                foreach( GameObject obj in terrainChunks ) {
+                foreach( Transform obj in holder.transform ) {
                     Physics.IgnoreCollision( avCol, obj.GetComponentInChildren<Collider>(), true );
                     if( Game.IsDebugBuild ) {
                         print( " - Ignoring avatar collisions with " + obj );
