@@ -233,7 +233,7 @@ namespace QuateVia.adventuremap.conversation
             StringBuilder str = new StringBuilder();
             str.Append("Sound folder: ");
             str.AppendLine(SoundFolder);
-            foreach (var kvp in segments)
+            foreach (var kvp in segments ?? new Dictionary<string, ConversationSegment>())
             {
                 str.Append(" - ");
                 str.AppendLine(kvp.Value.ToString());
