@@ -709,6 +709,13 @@ namespace QuateVia.adventuremap.conversation
 		{
 			if(soundFile != currentLineSoundFile)
 			{
+				if(currentLineSoundClip != null)
+				{
+					audioSource.Stop();
+					audioSource.clip = null;
+					Destroy(currentLineSoundClip);
+					currentLineSoundFile = null;
+				}
 				currentLineSoundClip = BaseSoundEngine.LoadClip(soundFile);
 				if(currentLineSoundClip == null)
 				{
