@@ -210,7 +210,16 @@ namespace QuateVia.adventuremap.serialization
                     dObj = dynamicObj.AddComponent<DynamicMapObject>();
                 }
 
-                initializer.Invoke(dObj, data);
+                try
+                {
+                    initializer.Invoke(dObj, data);
+                }
+                catch
+                {
+                    prefab.SetActive(wasActive);
+                    GameObject.Destroy(dynamicObj);
+                    throw;
+                }
                 // LoadData sets the active state from the save, so the state after initializing is
                 // the one the clone should end up with.
                 instantiateActive = dynamicObj.activeSelf;
@@ -231,7 +240,7 @@ namespace QuateVia.adventuremap.serialization
         internal static GameObject Instantiate(string prefabAssetPath, AdventureMap map = null)
         {
             GameObject prefab = null;
-            if (map != null)
+            if (map != null && map.dynamicMapAssets != null)
             {
                 prefab = map.dynamicMapAssets.GetAsset(prefabAssetPath);
             }
