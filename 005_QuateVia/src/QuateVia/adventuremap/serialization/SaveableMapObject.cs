@@ -165,7 +165,7 @@ namespace QuateVia.adventuremap.serialization
         /// </summary>
         public void ApplyChildLocalTransform()
         {
-            if (parentMapObjectID != 0)
+            if (parentMapObjectID != 0 && !isStationary)
             {
                 transform.localPosition = localPos;
                 transform.localRotation = localRot;
