@@ -86,7 +86,7 @@ namespace QuateVia.avatar
 				else
 				{
 					// scale footstep sound effect volume based on movement speed
-					var volume = footStepVolume;
+					var volume = giantFootStepVolume;
 					if (avatarAnimator != null)
 					{
 						var speed = avatarAnimator.GetFloat(AVATAR_ANIMATION_SPEED_FLOAT_ID);
