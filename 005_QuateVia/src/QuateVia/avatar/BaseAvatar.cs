@@ -1755,39 +1755,38 @@ namespace QuateVia.avatar
 
 		/// <summary>
 		/// Union of the first renderer's bounds under the head, hands, feet and body parts. Parts
-		/// that do not exist on this model type are null, and GetBounds returns a default bounds
-		/// for them.
+		/// that do not exist on this model type are null, and they are skipped along with parts
+		/// that have no renderer.
 		/// </summary>
 		internal Bounds GetMinimalBounds()
 		{
 			Bounds b = default(Bounds);
-			b.Encapsulate(GetBounds(headBone));
-			b.Encapsulate(GetBounds(GetHeadModel()));
-			b.Encapsulate(GetBounds(leftFootBone));
-			b.Encapsulate(GetBounds(rightFootBone));
-			b.Encapsulate(GetBounds(leftHandBone));
-			b.Encapsulate(GetBounds(rightHandBone));
-			b.Encapsulate(GetBounds(feetModel)); //legacy avatar
-			b.Encapsulate(GetBounds(handsModel)); //legacy avatar
-			b.Encapsulate(GetBounds(bodyModel)); //new avatar
+			bool hasBounds = false;
+			EncapsulateBounds(ref b, ref hasBounds, headBone);
+			EncapsulateBounds(ref b, ref hasBounds, GetHeadModel());
+			EncapsulateBounds(ref b, ref hasBounds, leftFootBone);
+			EncapsulateBounds(ref b, ref hasBounds, rightFootBone);
+			EncapsulateBounds(ref b, ref hasBounds, leftHandBone);
+			EncapsulateBounds(ref b, ref hasBounds, rightHandBone);
+			EncapsulateBounds(ref b, ref hasBounds, feetModel); //legacy avatar
+			EncapsulateBounds(ref b, ref hasBounds, handsModel); //legacy avatar
+			EncapsulateBounds(ref b, ref hasBounds, bodyModel); //new avatar
 			return b;
 		}
 
-		private static Bounds GetBounds(GameObject gameObject)
+		private static void EncapsulateBounds(ref Bounds b, ref bool hasBounds, GameObject gameObject)
 		{
-			if (gameObject == null)
-			{
-				return default(Bounds);
-			}
-
+			if (gameObject == null) return;
 			Renderer renderer = gameObject.GetComponentInChildren<Renderer>();
-			if (renderer != null)
+			if (renderer == null) return;
+			if (hasBounds)
 			{
-				return renderer.bounds;
+				b.Encapsulate(renderer.bounds);
 			}
 			else
 			{
-				return default(Bounds);
+				b = renderer.bounds;
+				hasBounds = true;
 			}
 		}
 
