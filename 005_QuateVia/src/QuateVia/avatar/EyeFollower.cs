@@ -113,7 +113,7 @@ namespace QuateVia.avatar
             // stay null.
             if (!isNewAvatar)
             {
-                skin = headModel.GetComponent<SkinnedMeshRenderer>();
+                skin = headModel != null ? headModel.GetComponent<SkinnedMeshRenderer>() : null;
 
                 // Each avatar draws its own first delay, so several avatars started together blink
                 // at different times.
@@ -225,7 +225,9 @@ namespace QuateVia.avatar
                 
                 // The eye renderers stay visible only while closure is under 0.1, so they vanish
                 // as soon as the lids begin to close.
-                leftEyeRenderer.enabled = rightEyeRenderer.enabled = eyesClosedFactor < 0.1f;
+                bool eyesOpen = eyesClosedFactor < 0.1f;
+                if (leftEyeRenderer != null) leftEyeRenderer.enabled = eyesOpen;
+                if (rightEyeRenderer != null) rightEyeRenderer.enabled = eyesOpen;
                 
                 // The timer runs from 0 down to -0.2 while the eyes are closed, holding them shut
                 // for about 0.2 seconds. Then a new interval is drawn and the lids reopen.
@@ -238,7 +240,7 @@ namespace QuateVia.avatar
                 // closed for many frames.
                 eyesClosedFactor = Math.Min(1.0f, Math.Max(0.0f, eyesClosedFactor));
 
-                skin.SetBlendShapeWeight(0, eyesClosedFactor * 100.0f);
+                if (skin != null) skin.SetBlendShapeWeight(0, eyesClosedFactor * 100.0f);
             }
 
             {
