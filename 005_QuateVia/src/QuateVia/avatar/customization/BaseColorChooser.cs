@@ -113,7 +113,7 @@ namespace QuateVia.avatar.customization
             if (selected == null)
             {
                 Debug.LogWarning("Could not find current color ID " + currentColorId);
-                selected = colorsHolder.GetChild(0);
+                selected = colorsHolder.GetChild(colorsHolder.childCount - colors.Count);
             }
 
             SetSelected(selected);
