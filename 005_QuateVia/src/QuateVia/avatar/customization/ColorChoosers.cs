@@ -19,9 +19,9 @@ namespace QuateVia.avatar.customization
         {
             // This runs in Awake so the choosers already hold the avatar when their own Start
             // builds the buttons. GetComponentsInChildren skips inactive children by default.
-            GetComponentInChildren<LegacySkinColorChooser>().avatar = avatar;
+            GetComponentInChildren<LegacySkinColorChooser>(true).avatar = avatar;
 
-            var colorChoosers = GetComponentsInChildren<BaseColorChooser>();
+            var colorChoosers = GetComponentsInChildren<BaseColorChooser>(true);
             foreach (var choosers in colorChoosers)
             {
                 choosers.avatar = avatar;
