@@ -120,8 +120,8 @@ namespace QuateVia.avatar.customization
 
         protected override void OnCullingChanged(bool culled)
         {
-            // Each branch below clears the opposite flag. A culled slot with no texture, or a
-            // visible slot that already has one, changes neither flag.
+            // Each branch below clears the opposite flag. A culled slot with no texture changes
+            // neither flag; a visible slot that already has one only cancels a pending release.
             isCulled = culled;
 
             // Destroy the render texture when not visible
@@ -134,6 +134,10 @@ namespace QuateVia.avatar.customization
             else if (!culled && rt == null)
             {
                 needToRender = true;
+                needToRelease = false;
+            }
+            else if (!culled)
+            {
                 needToRelease = false;
             }
         }
