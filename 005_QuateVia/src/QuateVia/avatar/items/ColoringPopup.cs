@@ -129,6 +129,7 @@ namespace QuateVia.avatar.items
             RestorePreviousColors();
 
             onColorizeAction = null;
+            GInput.OnEscapePressedEvent -= OnESCPressed;
         }
 
         void OnDestroy()
@@ -284,6 +285,10 @@ namespace QuateVia.avatar.items
 
         public void ApplyColors()
         {
+            if (isAnimating)
+            {
+                return;
+            }
             // Without a populated popup and a callback nothing is spent, but the sound and the
             // hide below still run.
             if (currentColorItem != null && onColorizeAction != null)
@@ -350,7 +355,7 @@ namespace QuateVia.avatar.items
 
             gameObject.SetActive(true);
             
-            // This subscription is paired with the unsubscribe in HidePopup and OnDestroy.
+            // This subscription is paired with the unsubscribe in HidePopup, OnDisable and OnDestroy.
             GInput.OnEscapePressedEvent += OnESCPressed;
             isAnimating = true;
 
