@@ -402,6 +402,7 @@ namespace QuateVia.connection
             if (!ServerConnectionAvailable)
             {
                 listener.Invoke(GraphoStatusCode.ServerNotFound);
+                return;
             }
 
             if (Game.IsDebugBuild) { UnityEngine.Debug.Log("Get auth token"); }
@@ -459,7 +460,7 @@ namespace QuateVia.connection
         /// </summary>
         private void HandleRelog(User user, AuthListener listener)
         {
-            if (user.isLocal) { return; }
+            if (user.isLocal) { listener.Invoke(GraphoStatusCode.BadAuthentication); return; }
 
             UnityEngine.Debug.Log("User " + user.UserName + " needs to relog with password");
 
