@@ -225,6 +225,14 @@ namespace QuateVia.Tests
 			GameServer.Instance.SetGameState(player, (r, p, lv, lt, lp, sv, st, sp) => stale = r);
 			StepUntil(() => stale != null);
 			Assert.Equal(GraphoStatusCode.DataClaimedOlderThanServerData, stale);
+
+			// Another parent's upload of it is refused, and told once.
+			NewUser();
+			var refused = new List<GraphoStatusCode>();
+			GameServer.Instance.SetGameState(player, (r, p, lv, lt, lp, sv, st, sp) => refused.Add(r));
+			StepUntil(() => refused.Count > 0);
+			EngineLoop.Step();
+			Assert.Equal(new[] { GraphoStatusCode.NotAuthorized }, refused);
 		}
 
 		[Fact]

@@ -983,7 +983,11 @@ namespace QuateVia.connection
 						// The player is marked read-only, so later SetGameState calls stop at the
 						// first local check without contacting the server.
 						player.readOnly = true;
-						callback.Invoke(GraphoStatusCode.Succeeded, player, 4, player.LoadedServerDataTimeStamp, player.LocalGraphoPoints, 4, DateTime.MinValue, 0);
+						Loom.QueueOnMainThread(delegate
+						{
+							callback.Invoke(serverResult, player, 4, player.LoadedServerDataTimeStamp, player.LocalGraphoPoints, 0, DateTime.MinValue, 0);
+						});
+						return;
 					}
 					if (serverResult != GraphoStatusCode.Succeeded)
 					{
@@ -1896,6 +1900,14 @@ namespace QuateVia.connection
 					});
 				}
 				else if (serverResult == GraphoStatusCode.NotFound)
+				{
+					Debug.LogWarning("Could not change player PIN: " + serverResult);
+					Loom.QueueOnMainThread(delegate
+					{
+						callback.Invoke(serverResult);
+					});
+				}
+				else
 				{
 					Debug.LogWarning("Could not change player PIN: " + serverResult);
 					Loom.QueueOnMainThread(delegate
