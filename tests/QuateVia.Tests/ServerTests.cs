@@ -253,6 +253,14 @@ namespace QuateVia.Tests
 			Assert.False(File.Exists(file));
 			Assert.True(File.Exists(Path.Combine(DataStorage.Instance.GetPlayerGameDir(player.playerID, "minilogs_synched").FullName, "session1.minilog")));
 			Assert.True(player.LatestMinilogOnServer > DateTime.UnixEpoch);
+
+			// Shutting down while a queued call runs waits for that call and then returns.
+			var running = new ManualResetEventSlim();
+			GameServer.Instance.QueueNetworkCall(() => { running.Set(); Thread.Sleep(200); });
+			running.Wait();
+			var shutDown = new Thread(GameServer.Instance.ShutDownAndWaitToFinish) { IsBackground = true };
+			shutDown.Start();
+			Assert.True(shutDown.Join(5000), "shutdown hangs");
 		}
 
 		[Fact]

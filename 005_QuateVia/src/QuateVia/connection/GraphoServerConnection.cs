@@ -73,8 +73,8 @@ public abstract class GraphoServerConnection {
     /// </summary>
     public volatile bool shouldRun = true;
     /// <summary>
-    /// Set true before each action runs. Set false only when the worker finds the queue empty and
-    /// is about to wait.
+    /// Set true before each action runs. Set false when the worker finds the queue empty and is
+    /// about to wait, and when it ends.
     /// </summary>
     private bool processingNetwork = false;
 
@@ -512,6 +512,7 @@ public abstract class GraphoServerConnection {
             }
         }
 
+        processingNetwork = false;
         ErrorLog.LogWithoutConsole("<color=olive>Network thread ended " + GetType() + "</color>");
     }
 
