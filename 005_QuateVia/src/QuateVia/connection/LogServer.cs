@@ -160,6 +160,7 @@ namespace QuateVia.connection
                     // callback.
                     if (result == GraphoStatusCode.NO_ACCESS || result == GraphoStatusCode.TOKEN_NAME_WRONG)
                     {
+                        user.playerToken = null;
                         SendLogs(user, player, callback, includeSessionLogs);
                     }
                     else if (callback != null)
