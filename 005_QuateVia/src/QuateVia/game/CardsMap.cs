@@ -65,7 +65,7 @@ namespace QuateVia.game
                 int idDelim = line.IndexOf('|');
                 int catDelim = line.IndexOf('|', idDelim + 1);
                 if (catDelim < 0)
-                    catDelim = line.Length - 1;
+                    catDelim = line.Length;
 
                 // int.Parse throws on a malformed ID, which stops the whole load.
                 int id = int.Parse(line.Substring(0, idDelim));
@@ -79,7 +79,7 @@ namespace QuateVia.game
                 int resNameIdx = path.LastIndexOf('/');
                 string resName = path.Substring(resNameIdx + 1);
 
-                CardInfo ci = CardInfo.Parse(id, resName, line.Substring(catDelim + 1));
+                CardInfo ci = CardInfo.Parse(id, resName, catDelim < line.Length ? line.Substring(catDelim + 1) : string.Empty);
 
                 // Sort on categories
                 if (((ci.cardCategory & GameSettings.cardSettings.availableCardCategories) == 0) ||
@@ -271,12 +271,13 @@ namespace QuateVia.game
             }
 
             CardsMap.WaitWhileLoading wait = new CardsMap.WaitWhileLoading();
-            // ready is set only after the callback has received the card, so a coroutine yielding
-            // on the returned object resumes once the card has been delivered.
+            // ready is set after the callback has received the card, or before the error is thrown
+            // when no prefab was loaded, so a coroutine yielding on the returned object resumes.
             GetPrefabAsync(cardInfo.prefabID, (prefab) =>
             {
                 if (prefab == null)
                 {
+                    wait.ready = true;
                     throw new System.InvalidOperationException(string.Format("Could not find prefab by ID {0}, name {1}",
                     cardInfo.prefabID, cardInfo.name));
                 }
