@@ -732,8 +732,11 @@ namespace QuateVia.game.Logging {
                     try {
                         var fs = new FileStream(logFile.FullName, FileMode.Open);
                         using (Stream memStream = new MemoryStream()) {
-                            StreamUtils.Copy(fs, memStream, buffer);
-                            fs.Close();
+                            try {
+                                StreamUtils.Copy(fs, memStream, buffer);
+                            } finally {
+                                fs.Close();
+                            }
 
                             // Opened over the memory copy, so the update never touches the file on
                             // disk directly.
