@@ -432,7 +432,7 @@ namespace QuateVia.ingame {
                     itemBehaviour.ItemClicked, true);
 
             // correct items with preview type may need switching places in the order
-            for (int i = 0; i < correctPartsOrder.Count; i++) {
+            for (int i = 0; correctPartsOrder != null && i < correctPartsOrder.Count; i++) {
                 // Moves each preview part back to its own index. For example, a preview entry at
                 // index 2 with originalIndex 0 swaps entries 0 and 2, so the preview lands in slot
                 // 0.
@@ -570,7 +570,7 @@ namespace QuateVia.ingame {
                 // Passing false for checkAnswer means the preview triggers no check and is not
                 // pushed on the undo stack; the block and slot are then disabled and the
                 // background hidden.
-                if (correctPartsOrder[itemIndex].itemType == ItemType.PREVIEW) {
+                if (correctPartsOrder != null && correctPartsOrder[itemIndex].itemType == ItemType.PREVIEW) {
                     
                     // Find item in choices and place it in correct slot
                     var blockItem = FindBlock(correctPartsOrder[itemIndex]);
