@@ -61,7 +61,8 @@ namespace QuateVia.ingame
                             // ends the loop.
                             if (sbBlend.Length > 0)
                             {
-	                            leftOverIndex = i;
+	                            if (sbInstructionSounds.Length == 0)
+		                            leftOverIndex = i;
 	                            gotDemoData = true;
 	                            break;
                             }
@@ -106,7 +107,8 @@ namespace QuateVia.ingame
                             // and is left for the next call.
                             if (sbJoin.Length > 0)
                             {
-	                            leftOverIndex = i;
+	                            if (sbInstructionSounds.Length == 0)
+		                            leftOverIndex = i;
 	                            gotDemoData = true;
 	                            break;
                             }
