@@ -100,7 +100,7 @@ public class HourGlass
 
 		slider = hourGlassObj.GetComponent<Slider>();
         // Before StartHourglass runs, position is 1, so the bar starts empty.
-        slider.value = position;
+        slider.value = 1 - position;
 
 		// The object needs a child at this path carrying an Image, or the next line throws
 		// NullReferenceException and the color property cannot work.
