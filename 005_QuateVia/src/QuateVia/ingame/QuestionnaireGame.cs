@@ -159,6 +159,11 @@ namespace QuateVia.ingame
                 Game.Instance.PauseEvent -= HandlePauseEvent;
             }
 
+            if (MenuManager.Instance != null)
+            {
+                MenuManager.Instance.OnEnteringMenusListener -= AddKeyInputToLevelInstructions;
+            }
+
             base.OnDestroy();
         }
 
