@@ -55,7 +55,7 @@ namespace QuateVia.ingame
                 float val01 = Mathf.InverseLerp(minValue, maxValue, value);
 
                 Colorize(val01);
-                SetTextualValue(value);
+                SetTextualValue(_value);
             }
         }
 
