@@ -2585,7 +2585,7 @@ namespace QuateVia.Tests
 			Steps(0.3f);
 			Assert.False(wrongTile.Usable);
 			Assert.True(wrongTile.TargetY <= wrongTile.TileHeight - 3f);
-			Assert.Equal(new Vector3(-1f, 0f, 1f), adjuster.targetPosition);
+			Assert.Equal(new Vector3(-1f, wrapper.position.y, 1f), adjuster.targetPosition);
 			Assert.Equal((1, 3), (Get("currentPlayerX"), Get("currentPlayerY")));
 			Steps(GameSettings.generalSettings.defaultWaitAfterWrong + 1.1f);
 			Assert.False(game.trialBehaviour.trialAnimPlaying);

@@ -1019,7 +1019,7 @@ namespace QuateVia.ingame
             yield return new WaitForSeconds(0.5f);
 
             // Turn to target pos
-            Vector3 currentPos = GetWorldPosForTile(currentPlayerX, currentPlayerY);
+            Vector3 currentPos = GetWorldPosForTile(currentPlayerX, currentPlayerY, playerWrapper.position.y);
             avatarAdjuster.targetPosition = new Vector3(targetPos.x, playerWrapper.position.y, targetPos.z);
             yield return new WaitForSeconds(0.35f);
 
