@@ -172,7 +172,7 @@ namespace QuateVia.ingame
 
                 var miniLevel = gameLevels.GetLevel(miniLog.levelName, false);
 
-                if (miniLevel != null && miniLevel.settings.moduleSettings.gameModule == currentLevel.settings.moduleSettings.gameModule &&
+                if (miniLevel != null && miniLevel.settings != null && miniLevel.settings.moduleSettings.gameModule == currentLevel.settings.moduleSettings.gameModule &&
                     miniLevel.settings.analysisSettings.contentType == currentLevel.settings.analysisSettings.contentType)
                 {
                     for (int j = miniLog.trials.Count - 1; j >= 0; j--)
