@@ -325,6 +325,11 @@ namespace QuateVia.ingame
             }
 
 
+            if (currentWord.Length > 0)
+            {
+                return null; // items ran out before the word was spelled
+            }
+
             return sortedItems;
 
         }
