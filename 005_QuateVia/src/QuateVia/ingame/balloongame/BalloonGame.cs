@@ -266,12 +266,14 @@ namespace QuateVia.ingame.balloongame
             // background gradient whenever lighting changes, and only balloons created afterwards
             // pick up the new tint.
             balloonColorTint = new Color(1, 1, 1);
-            LightmapManager.OnLightingChanged += delegate (LightmapManager lm)
-            {
-                balloonColorTint = lm.globalTint;
-                backgroundGradient.gradient = lm.backgroundGradient.gradient;
-                backgroundGradient.enabled = true;
-            };
+            LightmapManager.OnLightingChanged += HandleLightingChanged;
+        }
+
+        private void HandleLightingChanged(LightmapManager lm)
+        {
+            balloonColorTint = lm.globalTint;
+            backgroundGradient.gradient = lm.backgroundGradient.gradient;
+            backgroundGradient.enabled = true;
         }
 
         protected override void StartLevel()
@@ -514,12 +516,11 @@ namespace QuateVia.ingame.balloongame
                         // overshoots, so it gets the remaining 2, giving [2, 2, 2].
                         for (int row = 0; row < tempRows.Count; row++)
                         {
-                            // Rows past the point where every balloon is placed stay in the list
-                            // with zero balloons.
+                            // Rows past the point where every balloon is placed are left out of
+                            // the list.
                             if (ballonsAdded == balloonCount)
                             {
-                                rows.Add(0);
-                                continue;
+                                break;
                             }
                             int extendedRowItemCount = Mathf.CeilToInt(tempRows[row] * rowMultiplier);
                             // Rounding up can overshoot the total, so the last used row is clipped
@@ -617,7 +618,7 @@ namespace QuateVia.ingame.balloongame
                 while (rowWidth > maxTopRowWidth && itemOnRow > 0)
                 {
                     //recalculate width with less items
-                    rowWidth = Mathf.Sin(arcAngle * (--itemOnRow)) * wireDistance + 2 * balloonRadius;
+                    rowWidth = Mathf.Sin(arcAngle * (--itemOnRow) * 0.5f) * wireDistance * 2 + 2 * balloonRadius;
                 }
 
                 // no balloon can be (or rather) should fit here
@@ -939,6 +940,7 @@ namespace QuateVia.ingame.balloongame
         /// <summary> Destroy GOKit when game is done </summary>
         protected override void OnDestroy()
         {
+            LightmapManager.OnLightingChanged -= HandleLightingChanged;
             // Stops every GoKitLite tween, not only this level's, before the base teardown.
             if (GoKitLite.HasInstance)
                 GoKitLite.instance.stopAllTweens(false);
