@@ -247,8 +247,9 @@ namespace QuateVia.ingame.balloongame {
 			BirdScript leaderBird = balloonGame.aidingBird;
 			yield return StartCoroutine(leaderBird.LeeroyJenkins());
 			
-			Vector3 topLeftViewport = Camera.main.ViewportToWorldPoint(new Vector3(0f, 1f, leaderBird.transform.position.z));
-			Vector3 topRightViewport = Camera.main.ViewportToWorldPoint(new Vector3(1f, 1f, leaderBird.transform.position.z));
+			float birdDepth = Vector3.Dot(leaderBird.transform.position - Camera.main.transform.position, Camera.main.transform.forward);
+			Vector3 topLeftViewport = Camera.main.ViewportToWorldPoint(new Vector3(0f, 1f, birdDepth));
+			Vector3 topRightViewport = Camera.main.ViewportToWorldPoint(new Vector3(1f, 1f, birdDepth));
 
 			
 			// Worked example for three balloons: raw times 1.0, 0.8 and 1.2 sum to 3.0. With

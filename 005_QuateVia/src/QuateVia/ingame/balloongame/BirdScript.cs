@@ -333,8 +333,8 @@ namespace QuateVia.ingame.balloongame {
       face.SetActive(false);
       spriteRenderer.sprite = birdDash;
       targetPosition = positionReader();
-      birdIdlePosition = targetPosition;
       targetPosition.z = transform.position.z;
+      birdIdlePosition = targetPosition;
       dashing = true;
       GetComponent<Interpolation>().SmoothStep(targetPosition, dashTime);
       yield return new WaitForSeconds(dashTime);
@@ -388,8 +388,8 @@ namespace QuateVia.ingame.balloongame {
 
     public IEnumerator LeeroyJenkins() {
       Interpolation moving = GetComponent<Interpolation>();
-      // Target is viewport point (0.3, 0.6), converted to world space using the bird's z.
-      Vector3 screenCenter = Camera.main.ViewportToWorldPoint(new Vector3(0.3f, 0.6f, transform.position.z));
+      // Target is viewport point (0.3, 0.6), converted to world space at the bird's depth from the camera.
+      Vector3 screenCenter = Camera.main.ViewportToWorldPoint(new Vector3(0.3f, 0.6f, Vector3.Dot(transform.position - Camera.main.transform.position, Camera.main.transform.forward)));
       yield return StartCoroutine(DashRoutine(() => screenCenter, 0.5f));
       constantFacingUpdate = false;
       // After the dash the bird turns round, stops flying and disables Interpolation so it hangs
