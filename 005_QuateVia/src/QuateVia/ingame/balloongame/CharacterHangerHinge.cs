@@ -72,7 +72,7 @@ namespace QuateVia.ingame.balloongame {
       }
       // The anchor sits radius units against the balloon's up direction, and the distance is the
       // centre distance minus radius. Example: a balloon 2 units away with radius 0.3 gives 1.7.
-      Vector2 balloonAnchor = balloon.transform.up.normalized * -radius;
+      Vector2 balloonAnchor = balloon.transform.InverseTransformVector(balloon.transform.up.normalized * -radius);
       joint.connectedBody = balloon.transform.GetComponent<Rigidbody2D>();
       joint.connectedAnchor = balloonAnchor;
       joint.distance = (balloon.transform.position - transform.position).magnitude - radius;
