@@ -35,7 +35,10 @@ namespace QuateVia.ingame.bubblegame
             {
                 testLevel = GameLevels.Instance.GetLevel("Testing:" + GameID.BubbleGame, true);
                 
-                testLevel.settings.passSettings.levelTimeOut = 30;
+                if (testLevel != null)
+                {
+                    testLevel.settings.passSettings.levelTimeOut = 30;
+                }
             }
             
             if (testLevel == null)
