@@ -211,6 +211,12 @@ namespace QuateVia.ingame.climbinggame
             crackedPart1.transform.localRotation = Quaternion.identity;
             crackedPart2.transform.localPosition = Vector3.zero;
             crackedPart2.transform.localRotation = Quaternion.identity;
+            var rb1 = crackedPart1.GetComponent<Rigidbody2D>();
+            rb1.velocity = Vector2.zero;
+            rb1.angularVelocity = 0f;
+            var rb2 = crackedPart2.GetComponent<Rigidbody2D>();
+            rb2.velocity = Vector2.zero;
+            rb2.angularVelocity = 0f;
             breakEffect.gameObject.SetActive(false);
             Falling = false;
             // Stops any pending appear or shrink tween left over from the previous trial.
