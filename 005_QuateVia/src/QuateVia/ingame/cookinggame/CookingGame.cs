@@ -993,7 +993,7 @@ namespace QuateVia.ingame.cookinggame
                     PlayerAvatarExpressions.SetCurrentExpression(UnityEngine.Random.value < 0.6f ? ExpressionName.Dislike : ExpressionName.Disgust, 5f);
                     EventScheduler.Instance.ScheduleEvent(() => {
                         PlayerAvatarExpressions.SetCurrentExpression("Sigh");
-                    }, (float)anim.duration * 0.6f);
+                    }, (anim != null ? (float)anim.duration : (float)effect.duration) * 0.6f);
 
                     EventScheduler.Instance.ScheduleEvent(() => {
                         AddColorToSoup(Color.Lerp(burntColor1, burntColor2, UnityEngine.Random.value));
@@ -1021,7 +1021,7 @@ namespace QuateVia.ingame.cookinggame
                     PlayerAvatarExpressions.SetCurrentExpression(ExpressionName.Disappointed, 5f);
                     EventScheduler.Instance.ScheduleEvent(() => {
                         PlayerAvatarExpressions.SetCurrentExpression("Sigh");
-                    }, (float)anim.duration * 0.6f);
+                    }, (anim != null ? (float)anim.duration : (float)effect.duration) * 0.6f);
                     break;
 
                 default:
