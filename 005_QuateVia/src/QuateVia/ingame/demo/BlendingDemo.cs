@@ -157,7 +157,7 @@ namespace QuateVia.ingame.demo
                 // indexes found here fit origModel. If the part is not found, hilightI is -1 and
                 // the next search starts again at 0.
                 int hilightI = modelText.text.IndexOf(wordText2.text, modelStartIndex);
-                modelStartIndex = hilightI + 1;
+                modelStartIndex = hilightI >= 0 ? hilightI + wordText2.text.Length : 0;
                 if (hilightI >= 0)
                 {
                     // Rebuilds the text as the prefix, then the marked and coloured part, then the
