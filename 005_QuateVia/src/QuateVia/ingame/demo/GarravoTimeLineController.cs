@@ -32,6 +32,12 @@ namespace QuateVia.ingame.demo {
       director.stopped -= OnPlayableDirectorStopped;
     }
 
+    private void OnDestroy() {
+      if (ContinueConversation != null) {
+        ContinueConversation.RemoveListener(OnContinueConversation);
+      }
+    }
+
     private void Start() {
       director = GetComponent<PlayableDirector>();
       conversationSystem = GameObject.Find("ConversationView").GetComponent<ConversationSystem>();
