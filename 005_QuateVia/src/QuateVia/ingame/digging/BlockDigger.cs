@@ -149,9 +149,9 @@ namespace QuateVia.ingame.digging
 						{
 							rockBlock = (RockBlock)diggableBlock;
 						}
-						// Only diggable blocks whose IsDigged is true are collected. When none
+						// Only diggable blocks whose IsDigged is false are collected. When none
 						// are, the step becomes a walk.
-						if (diggableBlock.IsDigged)
+						if (!diggableBlock.IsDigged)
 						{
 							diggableBlock.DiggingDirection = direction;
 							blocksToDig.Add(diggableBlock);
@@ -227,11 +227,15 @@ namespace QuateVia.ingame.digging
 			// it was.
 			if (!this.ground.GetBlock<BackgroundBlock>(blockGroup).IsDigged)
 			{
+				this.isWalking = false;
+				this.isDigging = false;
 				throw new InvalidOperationException("Unable to walk through a wall!");
 			}
 			switch (direction)
 			{
 			case DigStep.Down:
+				this.isWalking = false;
+				this.isDigging = false;
 				throw new InvalidOperationException("Cannot walk downwards!");
 			case DigStep.Left:
 				this.ground.Center = new BlockGrid.Coordinate(this.ground.Center.row, this.ground.Center.column - 1);
