@@ -57,9 +57,9 @@ namespace QuateVia.ingame.digging {
         }
 
         /// <summary>
-        /// True while progress is at most 0.0001.
+        /// True once progress reaches 1.
         /// </summary>
-        public bool IsDigged => DiggingProgress <= 0.0001f;
+        public bool IsDigged => DiggingProgress >= 1f;
 
         public override void ResetBlock() {
             base.ResetBlock();
