@@ -344,7 +344,7 @@ public class FlashingWordsGame : BaseTrialGame
             
         // fill the character gaps with the masks:
         float diff = wordSize.x - maskSize.x;
-        wordText.characterSpacing = (diff / (wordToMask.Length-1) * 0.5f) - 2f;
+        wordText.characterSpacing = wordToMask.Length > 1 ? (diff / (wordToMask.Length-1) * 0.5f) - 2f : 0f;
     }
 
 	/// <summary>
