@@ -95,7 +95,7 @@ namespace QuateVia.ingame.flowgame
             // diff points from the target to the fish. The heading therefore faces away from the
             // target, and the subtraction below moves the fish toward it.
             Vector3 diff = (currentPosition - targetPos);
-            diff.z = currentPosition.z;
+            diff.z = 0f;
 
             if (leader == null || (followLeader == false))
             {
