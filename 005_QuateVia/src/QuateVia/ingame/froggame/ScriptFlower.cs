@@ -54,7 +54,7 @@ namespace QuateVia.ingame.froggame
             beeSpriteRenderer = bee.GetComponent<SpriteRenderer>();
 
             flowerZ = transform.position.z;
-            beeZ = bee.transform.position.z;
+            beeZ = bee.transform.localPosition.z;
 
             StartBeeMovement();
         }
@@ -93,7 +93,7 @@ namespace QuateVia.ingame.froggame
                 float targetX = Mathf.SmoothStep(movingFrom.x, movingTo.x, (Time.time - movementStarted) / movementDuration);
                 float targetY = Mathf.SmoothStep(movingFrom.y, movingTo.y, (Time.time - movementStarted) / movementDuration);
 
-                transform.position = new Vector3(targetX + floatingOffset.x, targetY + floatingOffset.y, flowerZ) + floatingOffset;
+                transform.position = new Vector3(targetX + floatingOffset.x, targetY + floatingOffset.y, flowerZ);
             }
             else
             {
@@ -107,7 +107,7 @@ namespace QuateVia.ingame.froggame
                 float targetX = Mathf.SmoothStep(beeMovingFrom.x, beeMovingTo.x, (Time.time - beeMovementStarted) / beeMovementDuration);
                 float targetY = Mathf.SmoothStep(beeMovingFrom.y, beeMovingTo.y, (Time.time - beeMovementStarted) / beeMovementDuration);
 
-                bee.transform.localPosition = new Vector3(targetX + floatingOffset.x, targetY + floatingOffset.y, beeZ) + floatingOffset;
+                bee.transform.localPosition = new Vector3(targetX + floatingOffset.x, targetY + floatingOffset.y, beeZ);
             }
         }
 
