@@ -288,8 +288,8 @@ namespace QuateVia.ingame.hurdling
                 settings.PantsColor = PickColor(opponentPantsColors);
                 // Hat and shoe colors are drawn from the clothes colors without removing them, so
                 // they may repeat.
-                settings.HatColor = opponentClothesColors[Random.Range(0, opponentClothesColors.Count)];
-                settings.ShoeColor = opponentClothesColors[Random.Range(0, opponentClothesColors.Count)];
+                settings.HatColor = opponentClothesColors != null && opponentClothesColors.Count > 0 ? opponentClothesColors[Random.Range(0, opponentClothesColors.Count)] : Color.white;
+                settings.ShoeColor = opponentClothesColors != null && opponentClothesColors.Count > 0 ? opponentClothesColors[Random.Range(0, opponentClothesColors.Count)] : Color.white;
                 settings.EyeColor = eyeColors[Random.Range(0, eyeColors.Count)].colorARGB.ARGBUIntToColor();
                 // Integer Random.Range excludes its upper bound, so head and eyebrow models are
                 // 0–5 and ear models are 0–4.
