@@ -165,7 +165,7 @@ namespace QuateVia.ingame.laddergame
 
 			// Stretches the strip to a fixed width of 1.95 logical units, then lines up its top
 			// edge with the top of the floor.
-			floor.SetScaleX(floorWidth / floor.GetLogicalWidth());
+			floor.SetScaleX(floor.transform.localScale.x * (floorWidth / floor.GetLogicalWidth()));
 			floor.SetLogicalPositionY((logicalHeight*0.5f) - floor.GetLogicalHeight() * 0.5f);
 
 			floor.transform.Translate(new Vector3 (0, 0, 0.001f));
