@@ -72,10 +72,12 @@ namespace QuateVia.ingame.laddergame
 				// Acts only on a change, so repeated sets do not restart the sound, animation or
 				// particles.
 				if (value != _playAdhdEffects) {
+					if (value) {
+						IsJumping = false;
+					}
 					_playAdhdEffects = value;
 					var main = adhdParticles.main;
 					if (value) {
-						IsJumping = false;
 						if (adhdAudioEffect != null) {
 							SoundEngine.Instance.Play(adhdAudioEffect);
 						}
