@@ -65,9 +65,9 @@ namespace QuateVia.ingame.laddergame
 				targetPos.z = transform.position.z;
 				Debug.DrawLine(targetPos, transform.position, Color.white);
 				Vector3 diff = targetPos - transform.position;
-				// The offset is scaled by half the view width and clamped to length 1, so the eyes
+				// The offset is divided by half the view width and clamped to length 1, so the eyes
 				// shift by at most maxTravel.
-				diff *= viewportSize.x * 0.5f;
+				diff /= viewportSize.x * 0.5f;
 				diff.z = 0f;
 				diff = Vector3.ClampMagnitude(diff, 1f);
 				transform.localPosition = initPos + diff * maxTravel;
