@@ -176,6 +176,17 @@ namespace QuateVia.Tests
 			for (int frame = 0; frame < 60 && completed == null; frame++)
 				EngineLoop.Step();
 			Assert.Same(letter, completed);
+
+			// A letter traced and then reset for the next trial while its fill runs reports nothing.
+			letter.ResetTrace();
+			letter.Points.Add(new GameObject("point", typeof(MeshRenderer)).AddComponent<TracePoint>());
+			completed = null;
+			Drag(letter, cam, Vector3.zero, Vector3.zero);
+			Assert.True(letter.FullyTraced);
+			letter.ResetTrace();
+			for (int frame = 0; frame < 60; frame++)
+				EngineLoop.Step();
+			Assert.Null(completed);
 		}
 
 		[Fact]

@@ -54,7 +54,7 @@ namespace QuateVia.ingame.lettertracing {
                 }
 
                 if (fillRoutine != null) {
-                    StopCoroutine(fillRoutine);
+                    Game.StopCoroutine(fillRoutine);
                     fillRoutine = null;
                 }
             }
@@ -102,7 +102,7 @@ namespace QuateVia.ingame.lettertracing {
             isTracing = false;
 
             if (fillRoutine != null) {
-                StopCoroutine(fillRoutine);
+                Game.StopCoroutine(fillRoutine);
                 fillRoutine = null;
             }
 
