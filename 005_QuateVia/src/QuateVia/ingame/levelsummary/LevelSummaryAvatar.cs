@@ -626,7 +626,8 @@ namespace QuateVia.ingame.levelsummary
     {
       if ((int)phase < (int)LevelSummaryPhase.end)
       {
-        SkipUIAnimations();
+        if (inPosition)
+          SkipUIAnimations();
       }
       else
       {
