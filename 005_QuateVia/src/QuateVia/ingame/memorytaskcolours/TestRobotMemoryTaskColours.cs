@@ -40,7 +40,7 @@ namespace QuateVia.ingame.memorytaskcolours
 							Debug.LogError("Wisp/Robot didn't find a way to click an item!");
 						}
 
-						if (eventDispatcher.enabled && target2.activeSelf)
+						else if (eventDispatcher.enabled && target2.activeSelf)
 						{
 							if (!target.GetComponent<ItemHolder>().item.isTarget)
 							{
