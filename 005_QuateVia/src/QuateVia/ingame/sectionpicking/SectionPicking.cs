@@ -143,6 +143,12 @@ namespace QuateVia.ingame.sectionpicking
             this.levelCanvas.gameObject.SetActive(true);
             this.applyButton.gameObject.SetActive(true);
             this.sectionPickHandler.enabled = true;
+            foreach (GameObject cross in this.crossImages.Values)
+            {
+                ObjectPool.Recycle(cross);
+            }
+            this.crossImages.Clear();
+            this.selectedIndices.Clear();
             correctIndices.Clear();
             List<TrialItem> items = activeTrial.Items;
             modelText = items[0].RichText;
