@@ -30,6 +30,8 @@ namespace QuateVia.ingame.segmentation
     private bool dragged;
     public bool positioned { get; set; }
     private int tweenId;
+    private int returnRotTweenId;
+    private int returnMoveTweenId;
 
     void Awake()
     {
@@ -43,6 +45,14 @@ namespace QuateVia.ingame.segmentation
       if (tweenId != 0 && GoKitLite.HasInstance)
       {
         GoKitLite.instance.stopTween(tweenId);
+      }
+      if (returnRotTweenId != 0 && GoKitLite.HasInstance)
+      {
+        GoKitLite.instance.stopTween(returnRotTweenId);
+      }
+      if (returnMoveTweenId != 0 && GoKitLite.HasInstance)
+      {
+        GoKitLite.instance.stopTween(returnMoveTweenId);
       }
     }
 
@@ -125,11 +135,15 @@ namespace QuateVia.ingame.segmentation
       TweenFlow f = new TweenFlow()
         .add(0f, () =>
         {
-          return GoKitLite.instance.localRotationTo(transform, animTime, targetRot, true).setEaseFunction(GoKitLiteEasing.Cubic.EaseInOut);
+          var rotTween = GoKitLite.instance.localRotationTo(transform, animTime, targetRot, true).setEaseFunction(GoKitLiteEasing.Cubic.EaseInOut);
+          returnRotTweenId = rotTween.getId();
+          return rotTween;
         })
         .add(0f, () =>
         {
-          return GoKitLite.instance.positionTo(transform, animTime, containerPosition, false).setEaseFunction(GoKitLiteEasing.Cubic.EaseInOut);
+          var moveTween = GoKitLite.instance.positionTo(transform, animTime, containerPosition, false).setEaseFunction(GoKitLiteEasing.Cubic.EaseInOut);
+          returnMoveTweenId = moveTween.getId();
+          return moveTween;
         });
 
       f.setCompletionHandler(() =>
