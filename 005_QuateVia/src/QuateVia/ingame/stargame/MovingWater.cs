@@ -41,5 +41,13 @@ namespace QuateVia.ingame.stargame
             }
             mesh.uv = uvs;
         }
+
+        private void OnDestroy()
+        {
+            if (mesh != null)
+            {
+                Destroy(mesh);
+            }
+        }
     }
 }
