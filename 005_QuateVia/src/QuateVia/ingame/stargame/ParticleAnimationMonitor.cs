@@ -68,6 +68,7 @@ namespace QuateVia.ingame.stargame
                 // The finish time is the constant start lifetime: with a lifetime of 2, observers
                 // run 2 seconds after Play.
                 var time = particles.main.startLifetime.constant;
+                EventScheduler.Instance.RemoveScheduledEvent(finishEvent);
                 finishEvent = EventScheduler.Instance.ScheduleEvent(HandleAnimationFinishing, time);
             }
         }
