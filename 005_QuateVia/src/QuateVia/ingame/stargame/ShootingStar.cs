@@ -97,7 +97,7 @@ namespace QuateVia.ingame.stargame
             { 
                 case 0:
                     // left side
-                    viewportPosition = new Vector3(0.0f, Mathf.Clamp(randm, targetPosition.y + pad, 1), cam.nearClipPlane);
+                    viewportPosition = new Vector3(0.0f, Mathf.Clamp(randm, cam.WorldToViewportPoint(targetPosition).y + pad, 1), cam.nearClipPlane);
                     break;
                 case 1: 
                     // top
@@ -105,7 +105,7 @@ namespace QuateVia.ingame.stargame
                     break;
                 case 2:
                     // right side
-                    viewportPosition = new Vector3(1, Mathf.Clamp(randm, targetPosition.y + pad, 1), cam.nearClipPlane); 
+                    viewportPosition = new Vector3(1, Mathf.Clamp(randm, cam.WorldToViewportPoint(targetPosition).y + pad, 1), cam.nearClipPlane); 
                     break;
             }
             // convert the viewport position to world position
