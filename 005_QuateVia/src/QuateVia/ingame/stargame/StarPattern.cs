@@ -222,7 +222,7 @@ namespace QuateVia.ingame.stargame {
                     var close = new List<Vector2>();
                     for (int j = i + 1; j < plist.Count(); ++j) {
                         Vector2 other = plist[j];
-                        if (Vector2.Distance(other, star) <= distance && !close.Contains(other)) {
+                        if (other != star && Vector2.Distance(other, star) <= distance && !close.Contains(other)) {
                             close.Add(other);
                         }
                     }
@@ -382,6 +382,7 @@ namespace QuateVia.ingame.stargame {
             tween.setCompletionHandler((tr) => {
                 HandleLineFadeFinishing();
             });
+            patternLineAlphaTweenId = tween.getId();
             SoundEngine.Instance.Play(patternCompleteSound, .75f, 1f);
         }
         /* when the lines have fade out, clean up and generate new pattern */
