@@ -25,9 +25,9 @@ namespace QuateVia.ingame.stargame {
                 if (dir == Direction.FORWARD || dir == Direction.BIDIRECTIONAL) {
                     // The forward walk stops when Next is a root, which happens where a closed
                     // loop returns to its start. In that case only the presence of Next on both
-                    // sides is compared.
+                    // sides and its root flag are compared.
                     if (p1.Next != null && p2.Next != null) {
-                        if (!p1.Next.IsRoot && !this.Equals(p1.Next, p2.Next, Direction.FORWARD))
+                        if (p1.Next.IsRoot != p2.Next.IsRoot || (!p1.Next.IsRoot && !this.Equals(p1.Next, p2.Next, Direction.FORWARD)))
                             return false;
                     } else if (p1.Next != null || p2.Next != null) {
                         return false;  /* one of the patterns ended, but not both.. equlity impossible*/
