@@ -108,6 +108,7 @@ namespace QuateVia.ingame.traingame
 
             Marked = false;
             Pulsing = false;
+            wrongAnswerAnim = false;
             time = 0f;
         }
     }
