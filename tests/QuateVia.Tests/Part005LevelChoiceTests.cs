@@ -186,6 +186,8 @@ namespace QuateVia.Tests
 
 			progress.SetSetting(ProgressID.EkapeliAlkuWordAdaptationIndex, new Dictionary<string, int> { { "Words", 600 } });
 			Assert.Equal("Words", StreamOf(Assert.Single(selector.Next(1))));
+			// Restricted to one letter level, the fluent reader gets it, though no word level is left.
+			Assert.Equal("Practice:a", Assert.Single(GameSettings.levelSelection.levelChooser.FindNextPlayLevels(1, null, new[] { "Practice:a" })).FullName);
 
 			progress.SetSetting(ProgressID.readingLevelSetting, Graphogame.levels.ReadingLevelSetting.AuditoryDuration);
 			Assert.Equal(new[] { "DurationPractice", "DurationPractice" }, selector.Next(3).Select(StreamOf));

@@ -45,8 +45,7 @@ namespace QuateVia.levelchooser
         }
 
         /// <summary>
-        /// Expects both named streams to exist and the letter stream to keep at least one level
-        /// after restriction, since its first level is always taken.
+        /// Expects both named streams to exist.
         /// </summary>
         public virtual List<GameLevel> FindNextPlayLevels(int preferredCount, IGenericModuleChooser genericModuleChooser, string[] restrictToLevels)
         {
@@ -87,10 +86,13 @@ namespace QuateVia.levelchooser
                 float percentLearned = (float)countOfLearnedLetters / (float)letters.Length;
                 pWord = System.Math.Max(0, (percentLearned - 0.5f) * 2);
             }
-            // A letter level from the shuffled stream is always scheduled, and it is removed so it
-            // cannot be drawn again.
-            scheduledLevels.Add(letterStream.streamLevels[0]);
-            letterStream.streamLevels.RemoveAt(0);
+            // A letter level from the shuffled stream is scheduled whenever one is left, and it is
+            // removed so it cannot be drawn again.
+            if (letterStream.streamLevels.Count > 0)
+            {
+                scheduledLevels.Add(letterStream.streamLevels[0]);
+                letterStream.streamLevels.RemoveAt(0);
+            }
 
             // Each draw removes the chosen level, so none repeats. A draw from an empty stream
             // picks nothing, and the cap of 100 draws ends the loop if the streams run out before

@@ -219,7 +219,7 @@ namespace QuateVia.levelchooser
             }
 
             //check if we need to shift to words
-            if (fluencyFactor > 0)
+            if (fluencyFactor > 0 && wordStream.streamLevels.Count > 0)
             {
                 //first word will be wordStream[0]
                 availableLevels.Add(wordStream.streamLevels[0]);
@@ -228,7 +228,7 @@ namespace QuateVia.levelchooser
 
             // At a fluency factor of 0.6 or more the guaranteed letter level is dropped, so the
             // batch may hold no letter level at all.
-            if (fluencyFactor < .6f)
+            if (fluencyFactor < .6f && letterStream.streamLevels.Count > 0)
             {
                 //first letter level will be letterStream[0]
                 availableLevels.Add(letterStream.streamLevels[0]);
