@@ -96,11 +96,6 @@ namespace QuateVia.Analysis
         bool initialLoadComplete;
 
         /// <summary>
-        /// Set by SaveMiniLog when writing the last log's file failed.
-        /// </summary>
-        private bool lastSaveFailed;
-
-        /// <summary>
         /// Loaded minilogs
         /// </summary>
         private List<ProtoMiniLog> _miniLogs = new List<ProtoMiniLog>();
@@ -185,11 +180,7 @@ namespace QuateVia.Analysis
                             ProtoMiniLog log = logs[j];
                             // addToLogsList is false because the list is filled from disk later by
                             // the lazy load.
-                            SaveMiniLog(log, false);
-                            if (lastSaveFailed)
-                            {
-                                allSaved = false;
-                            }
+                            allSaved &= SaveMiniLog(log, false);
                         }
                     }
 
@@ -283,7 +274,8 @@ namespace QuateVia.Analysis
         /// Save a minilog to own storage.
         /// </summary>
         /// <param name="miniLog">Minilog to save</param>
-        public void SaveMiniLog(ProtoMiniLog miniLog, bool addToLogsList = true)
+        /// <returns>True when the log's file was written.</returns>
+        public bool SaveMiniLog(ProtoMiniLog miniLog, bool addToLogsList = true)
         {
             if (addToLogsList)
             {
@@ -304,10 +296,9 @@ namespace QuateVia.Analysis
             if (!PlayerHandler.IsPlayerSelected)
             {
                 //Unit test
-                return;
+                return false;
             }
 
-            lastSaveFailed = false;
             try
             {
                 byte[] data = ProtoSerializer.SerializeProtoObject(miniLog);
@@ -321,10 +312,10 @@ namespace QuateVia.Analysis
                 // The CreateDirectory flag lets the first save for a player create the minilogs
                 // directory.
                 FileOperations.WriteBinaryFileAuto(data, file, FileFlags.CreateDirectory);
+                return true;
             }
             catch (DiskFullException e)
             {
-                lastSaveFailed = true;
                 // A DiskFullException already marked handled only logs a warning; otherwise it is
                 // logged and the game's disk space warning is shown. Either way the log stays in
                 // memory and the method returns normally.
@@ -340,9 +331,9 @@ namespace QuateVia.Analysis
             }
             catch (Exception e)
             {
-                lastSaveFailed = true;
                 Debug.LogException(e);
             }
+            return false;
         }
 
         private void CheckForNULLData(byte[] data, ProtoMiniLog log)
