@@ -48,16 +48,21 @@ namespace QuateVia.sound
 		{
 			if (defaultAudioMixerGroup != null)
 			{
-				if (defaultAudioMixerGroup.audioMixer.FindSnapshot("Silent") != null)
-				{
-					snapShots = new AudioMixerSnapshot[2];
-					snapShots[0] = defaultAudioMixerGroup.audioMixer.FindSnapshot("Default");
-					snapShots[1] = defaultAudioMixerGroup.audioMixer.FindSnapshot("Silent");
-				}
-				else {
-					snapShots = new AudioMixerSnapshot[1];
-					snapShots[0] = defaultAudioMixerGroup.audioMixer.FindSnapshot("Default");
-				}
+				FindSnapshots();
+			}
+		}
+
+		private void FindSnapshots()
+		{
+			if (defaultAudioMixerGroup.audioMixer.FindSnapshot("Silent") != null)
+			{
+				snapShots = new AudioMixerSnapshot[2];
+				snapShots[0] = defaultAudioMixerGroup.audioMixer.FindSnapshot("Default");
+				snapShots[1] = defaultAudioMixerGroup.audioMixer.FindSnapshot("Silent");
+			}
+			else {
+				snapShots = new AudioMixerSnapshot[1];
+				snapShots[0] = defaultAudioMixerGroup.audioMixer.FindSnapshot("Default");
 			}
 		}
 
@@ -785,11 +790,7 @@ namespace QuateVia.sound
 			// Takes the first group whose name matches. Master gain is then reapplied, and every
 			// existing channel is rerouted to the new group.
 			defaultAudioMixerGroup = mix.FindMatchingGroups (groupName)[0];
-			AudioMixer groupMixer = defaultAudioMixerGroup.audioMixer;
-			AudioMixerSnapshot silent = groupMixer.FindSnapshot("Silent");
-			snapShots = silent != null
-				? new AudioMixerSnapshot[] { groupMixer.FindSnapshot("Default"), silent }
-				: new AudioMixerSnapshot[] { groupMixer.FindSnapshot("Default") };
+			FindSnapshots();
 			LocalSettingsManager settings = LocalSettingsManager.Instance;
 			defaultAudioMixerGroup.audioMixer.SetFloat("masterGain", VolumeToGain(settings.MasterVolume));
 			for (int i = 0; i < channels.Count; ++i)
