@@ -60,9 +60,9 @@ namespace QuateVia.levelchooser
             List<GameLevel> writingLevels = new List<GameLevel>();
             foreach (GameLevel level in allLevels)
             {
-                // && binds before ||, so when the inherited schedule is empty every level in the
-                // game qualifies, writing or not.
-                if (level.FullName.Contains("Writing") && streams.Contains(level.StreamName) || streams.Count == 0)
+                // Only writing levels qualify; when the inherited schedule is empty every writing
+                // level in the game qualifies.
+                if (level.FullName.Contains("Writing") && (streams.Contains(level.StreamName) || streams.Count == 0))
                 {
                     writingLevels.Add(level.DeepCopy());
                 }
