@@ -45,13 +45,17 @@ namespace QuateVia.levels
         }
 
         /// <summary>
-        /// Copies only the name, description and default settings. The public DeepCopy then adds
+        /// Copies only the name, description, rewards and default settings. The public DeepCopy then adds
         /// the levels, after the name is set, so the setter does not touch them.
         /// </summary>
         private GameLevelStream(GameLevelStream originalStream)
         {
             streamName = originalStream.streamName;
             description = originalStream.description;
+            if (originalStream.streamRewards != null)
+            {
+                streamRewards = new List<int>(originalStream.streamRewards);
+            }
 
             if (originalStream.streamDefaultSettings != null)
             {
@@ -72,12 +76,16 @@ namespace QuateVia.levels
 
         /// <summary>
         /// Fills an existing stream instead of making a new one. Its old levels are cleared first
-        /// so the result never mixes old and new entries. When this stream has no default settings,
-        /// the target keeps its own.
+        /// so the result never mixes old and new entries. When this stream has no default settings
+        /// or rewards, the target keeps its own.
         /// </summary>
         public void DeepCopy(GameLevelStream copiedStream)
         {
             copiedStream.description = description;
+            if (streamRewards != null)
+            {
+                copiedStream.streamRewards = new List<int>(streamRewards);
+            }
             if (streamDefaultSettings != null)
             {
                 copiedStream.streamDefaultSettings = streamDefaultSettings.DeepCopy();
@@ -87,6 +95,7 @@ namespace QuateVia.levels
             for (int i = 0; i < streamLevels.Count; i++)
             {
                 var newLevel = streamLevels[i].DeepCopy();
+                newLevel.StreamName = copiedStream.streamName;
                 copiedStream.streamLevels.Add(newLevel);
             }
         }
