@@ -127,6 +127,11 @@ e u
             Assert.Equal(new List<string> { "a, o | e u" }, grouped.contentRawData);
             Assert.Equal(2, levels.GetStream("Letters").streamLevels.Count);
 
+            // A level that references another one may add adaptation params of its own.
+            var referencing = new GameLevels();
+            referencing.Load(LevelsText + "#Letters:a_o_fixed\nreferenceLevel: Letters:a_o\nadaptationParams: fixedOrder=true\n", "test levels");
+            Assert.True(referencing.GetLevel("Letters:a_o_fixed").settings.adaptationSettings.GetAdaptationParam(GroupedSetsAdaptation.AdaptationParams.fixedOrder, false));
+
             var broken = new GameLevels();
             var e = Assert.Throws<IOException>(() => broken.Load("#Letters:x\ntemplate: ClassicGame\nno colon here\n", "broken levels"));
             Assert.Contains("Unrecognized line", e.Message);

@@ -445,7 +445,7 @@ namespace QuateVia.levels
                 }
 
                 // Verify adaptation params
-                if (level.adaptationParamsRawData != null)
+                if (level.adaptationParamsRawData != null && level.settings != null)
                 {
                     // Keys are source line numbers, used in error messages. The params are parsed
                     // only now, after the overrides above, so the adaptation chosen by a key: line
@@ -493,6 +493,20 @@ namespace QuateVia.levels
                             level.settings = other.settings.DeepCopy();
                             level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
                             level.templateName = other.templateName;
+                            if (level.adaptationParamsRawData != null)
+                            {
+                                foreach (KeyValuePair<int, string> pair in level.adaptationParamsRawData)
+                                {
+                                    try
+                                    {
+                                        AddOverrideAdaptationParams(level, pair.Key, pair.Value);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        throw new ArgumentException("Failed to verify adaptation params for level " + level.FullName + " in " + levelsFileName + " line " + pair.Key, e);
+                                    }
+                                }
+                            }
                         }
                     }
 
@@ -598,9 +612,17 @@ namespace QuateVia.levels
                     try
                     {
                         // Every shortcut prefix ends in ':', so the colon is always found, and the
-                        // key is exactly the prefix without it, untrimmed.
+                        // key is the prefix without it, untrimmed, with an alias mapped to its field.
                         int colon = line.IndexOf(':');
                         string key = line.Substring(0, colon);
+                        if (key == "instructions")
+                        {
+                            key = "instructionSounds";
+                        }
+                        else if (key == "demo")
+                        {
+                            key = "joinDemo";
+                        }
                         if (!level.overrideSettingsRawData.Remove(key))
                         {
                             // See if there is a "partial match" ending in '.key'
@@ -662,8 +684,8 @@ namespace QuateVia.levels
             {
                 level.referenceFile = line.Substring("referenceFile:".Length).Trim();
                 // The file is parsed recursively on this same instance, so it shares
-                // stringReplacements, and after it returns, phase holds whatever value the nested
-                // parse ended with. The file must produce exactly one stream, whose first level
+                // stringReplacements, and after it returns, phase is set back to LevelSettings for
+                // the lines that follow. The file must produce exactly one stream, whose first level
                 // supplies the content, template name and settings.
                 string text = ResourceList.Instance.GetText(level.referenceFile);
                 if (string.IsNullOrEmpty(text))
@@ -671,6 +693,7 @@ namespace QuateVia.levels
                     throw new IOException("Error reading levels file:" + levelsFileName + "\n  Line: " + lineNumber + ". Referenced file " + level.referenceFile + " does not exist!");
                 }
                 IList<GameLevelStream> referenceParsed = LoadFileInternal(text, level.referenceFile);
+                phase = Phase.LevelSettings;
                 if (referenceParsed.Count != 1)
                 {
                     throw new IOException("Error reading levels file:" + levelsFileName + "\n  Line: " + lineNumber + ". Referenced file " + level.referenceFile + " contains " + referenceParsed.Count + " levels! There should be only one level specified in referenced file.");
