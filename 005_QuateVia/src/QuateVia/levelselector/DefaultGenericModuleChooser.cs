@@ -38,6 +38,12 @@ namespace QuateVia.levelselector
                 }
 
                 level.settings.SetBaseSettings(minigame);
+
+                if (level.overrideSettingsRawData != null)
+                {
+                    //Apply overrides for this level
+                    level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
+                }
             }
         }
 

@@ -322,11 +322,12 @@ namespace QuateVia.levelselector {
 		}
 
 		/// <summary>
-		/// Applies the chosen module's base settings to the copy, then runs it through StartLevel
-		/// again.
+		/// Applies the chosen module's base settings and then the level's overrides to the copy,
+		/// then runs it through StartLevel again.
 		/// </summary>
 		void StartLevelWithModule(GameLevel level, ingame.IngameModule module) {
 			level.settings.SetBaseSettings(module);
+			level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
 			StartLevel(level);
 		}
 	}

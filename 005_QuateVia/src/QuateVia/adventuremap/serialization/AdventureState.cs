@@ -943,6 +943,7 @@ namespace QuateVia.adventuremap.serialization
                                     }
                                     //this is safe now, since we're making a copy of the level group.
                                     level.settings.SetBaseSettings(module);
+                                    level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
                                 }
 
                                 this.nextPlayLevels.Add(level);

@@ -59,6 +59,7 @@ namespace QuateVia.levelselector.map
                     if (gameLevel.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
                     {
                         gameLevel.settings.SetBaseSettings(pawn.module);
+                        gameLevel.settings.ApplyOverrideSettings(gameLevel.overrideSettingsRawData);
                     }
 
                     mapPawn = CreatePawn(gameLevel, grid, new MapScreenGrid.Coordinate(pawn.row, pawn.column), clickHandler);
