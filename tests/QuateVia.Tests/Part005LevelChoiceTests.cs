@@ -551,6 +551,9 @@ namespace QuateVia.Tests
 			Part005IngameTests.BootWithLevel(scene => new GameObject(scene.name).AddComponent<EkapeliInitializer>(), "", null);
 			PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.hasPlayed, true);
 			TreasureCard.AddCardToPlayerProfile(CardsMap.Instance.GetCard(371354957));
+			// Used while no map screen is there, it does nothing and stays in the inventory.
+			Assert.False(CardsMap.Instance.GetCard(371354957).Use());
+			Assert.Single(PlayerHandler.CurrentPlayer.progress.GetSetting<PlayerInventory>(ProgressID.playerInventory).GetCardList());
 			using var errors = new LoggedMessages(LogType.Error);
 
 			// The map scene, woken once its parts are set: its buttons, the inventory the inventory

@@ -131,6 +131,8 @@ namespace QuateVia.levelselector.map {
 			MapLevelBatch level = GetLastLevel();
 			if (level == null) {
 				Debug.LogError("Couldn't find the levels from the MapScreen module!");
+				Card.NotifyUsingEnded();
+				return false;
 			}
 
 			List<MapPawn> newPawns = new List<MapPawn>(levelIds.Length);
