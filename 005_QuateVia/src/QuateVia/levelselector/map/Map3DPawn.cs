@@ -139,13 +139,15 @@ namespace QuateVia.levelselector.map {
 			get {
 				return m_fakeAlpha;
 			}
-			// Any value below 1 hides the content, so there is no partial fade. Content with both
-			// a main renderer and a shadow must be set first.
+			// Any value below 1 hides the content, so there is no partial fade. Content with a
+			// main renderer must be set first; the shadow is optional.
 			set {
 				m_fakeAlpha = value;
 				bool show = value >= 1f;
 				m_contentObjectRenderer.enabled = show;
-				m_contentShadow.enabled = show;
+				if (m_contentShadow != null) {
+					m_contentShadow.enabled = show;
+				}
 			}
 		}
 
