@@ -3,7 +3,7 @@
  * loaded from the listed Resources folders. Both pools are built lazily on first access and then
  * cached, and NonSerialized keeps them out of serialization so each run builds them anew. Each
  * source object becomes either a sprite pawn or a 3D pawn wrapped in an instance of pawnPrefab,
- * named after the requested id. An empty id picks a random pool entry, while a named id rebuilds
+ * named after its source object. An empty id picks a random pool entry, while a named id rebuilds
  * that exact decoration.
  */
 using System.Collections.Generic;
@@ -135,7 +135,7 @@ namespace QuateVia.levelselector.map {
                 pawn = Create3DPawn(prefabObject);
             }
             if (pawn != null) {
-                pawn.name = id;
+                pawn.name = obj.name;
             }
             else {
                 throw new System.Exception("Unable to create decorator pawn from object: " + obj);
