@@ -1,11 +1,11 @@
 /*
  * Base for containers that own a list of map objects, parent them under themselves, destroy them
- * on removal and fade their transparency. Every fade goes through the one Alpha property. SetAlpha
- * records the target objects, then either sets Alpha at once or tweens it with GoKitLite, and the
- * setter pushes each value only to those targets through the subclass's SetAlpha. Only one fade
- * runs at a time: a new one stops the previous tween and replaces the target set. The public fade
- * methods are coroutines that wait for the tween to end and can destroy the faded objects
- * afterwards.
+ * on removal and fade their transparency. Every tweened fade goes through the one Alpha property.
+ * SetAlpha records the target objects, then either sets each target's alpha at once or tweens Alpha
+ * with GoKitLite, and the setter pushes each value only to those targets through the subclass's
+ * SetAlpha. Only one fade runs at a time: a new one stops the previous tween and replaces the
+ * target set. The public fade methods are coroutines that wait for the tween to end and can
+ * destroy the faded objects afterwards.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -148,7 +148,14 @@ namespace QuateVia.levelselector.map
             {
                 // This path returns before the destroy step, so destroyAfter has effect only with
                 // a positive duration.
-                this.Alpha = alpha;
+                foreach (T target in alphaTargets)
+                {
+                    if (containerObjects.Contains(target))
+                    {
+                        SetAlpha(target, alpha);
+                    }
+                }
+                currentAlpha = alpha;
                 yield break;
             }
 
