@@ -79,7 +79,7 @@ namespace QuateVia.levelselector.map
 
         public virtual Bounds GetPawnBoundsOnGrid(MapScreenGrid grid)
         {
-            return this.GetPawnBoundsOnGrid(grid, m_positioner.GetPosition());
+            return this.GetPawnBoundsOnGrid(grid, this.Positioner.GetPosition());
         }
 
         public virtual Bounds GetPawnBoundsOnGrid(MapScreenGrid grid, MapScreenGrid.Coordinate coordinates)
