@@ -1440,6 +1440,11 @@ namespace QuateVia.levelselector.map
             // Saving right after creation means an exit during the appearance animation still
             // keeps the new batch.
             SaveLevels(); // avoid bug with exit before anything stored
+            if (lastLevel == null) // no more levels
+            {
+                HandleNoMoreLevels();
+                yield break;
+            }
             yield return StartCoroutine(PlayLevelCreation(lastLevel, useAnimations: true));
         }
 
@@ -1637,7 +1642,7 @@ namespace QuateVia.levelselector.map
             MapScreenGrid.Coordinate playerCoordinate = CoordinateReader.GetCoordinates(playerPawn);
             MapScreenGrid.Coordinate target = targetCoordinate;
             MapPath path = GetPathBetween(playerCoordinate, target, useStraightLine);
-            if (path != null)
+            if (path != null && path.Curve.Length > 0)
             {
                 yield return StartCoroutine(MovePlayerAlong(path));
             }
