@@ -174,9 +174,9 @@ namespace QuateVia.levelselector.map
 		{
 			if (StepCount > 0)
 			{
-				// The per-step increment is the range divided by the step count, and the last step
-				// is set exactly. Four steps from 0 to 1 get 0, 0.25, 0.5 and 1.
-				float alphaRange = (lastStepAlpha - firstStepAlpha) / StepCount;
+				// The per-step increment is the range divided by the step count minus one, and the last step
+				// is set exactly. Four steps from 0 to 1 get 0, 1/3, 2/3 and 1.
+				float alphaRange = (lastStepAlpha - firstStepAlpha) / Mathf.Max(1, StepCount - 1);
 				float stepAlpha = firstStepAlpha;
 				for(int i=0; i<StepCount; i++)
 				{
@@ -222,9 +222,10 @@ namespace QuateVia.levelselector.map
 					if (i < m_steps.Count)
 					{
 						sr = m_steps[i];
-						// Steps that stayed active keep their position; only reactivated ones are
-						// placed again.
-						stepPlacementNeeded = !sr.gameObject.activeSelf;
+						// Reused steps are placed again, as the curve or the spacing may have
+						// changed.
+						stepPlacementNeeded = true;
+						sr.sprite = m_stepSprite;
 						sr.gameObject.SetActive(true);
 					}
 					else
