@@ -731,6 +731,7 @@ namespace QuateVia.levelselector.stars
                     }
                     else
                     {
+                        levelButton.levelStars = stars;
                         levelButton.starsPanel.SetActive(false);
                     }
 
