@@ -79,10 +79,9 @@ namespace QuateVia.pets
           moveDir = moveDirNormal * maxAcceleration;
         }
 
-        // The velocity grows by flySpeed every physics step in the target's direction, not scaled
-        // by time, and is then capped at maxMoveDistance per step. With flySpeed 1 and
-        // maxMoveDistance 1, it hits the cap after one step.
-        currentSpeed += moveDirNormal * flySpeed;
+        // The velocity grows by the clamped acceleration times flySpeed, scaled by the physics
+        // step, and is then capped at maxMoveDistance per step.
+        currentSpeed += moveDir * flySpeed * Time.fixedDeltaTime;
 
         if (currentSpeed.sqrMagnitude > maxMoveDistance * maxMoveDistance)
         {
