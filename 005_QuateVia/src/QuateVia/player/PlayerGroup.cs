@@ -336,7 +336,7 @@ namespace QuateVia.player
         /// <summary>
         /// Works on the raw file rather than a cached PlayerGroup, and a cached instance for the
         /// same file keeps its old list. List.Remove drops only the first occurrence, and the new
-        /// ID is appended at the end, so member order changes. The file is rewritten only when
+        /// ID is appended at the end unless already present, so member order changes. The file is rewritten only when
         /// oldID was present.
         /// </summary>
         public static void FixPlayerID(FileInfo file, long oldID, long newID)
@@ -357,7 +357,7 @@ namespace QuateVia.player
             if (group.playerIDs != null && group.playerIDs.Contains(oldID))
             {
                 group.playerIDs.Remove(oldID);
-                group.playerIDs.Add(newID);
+                if (!group.playerIDs.Contains(newID)) group.playerIDs.Add(newID);
                 FileOperations.WriteBinaryFileAuto(ProtoSerializer.SerializeProtoObject(group), file, FileFlags.REGULAR | FileFlags.OVERWRITE);
             }
         }
