@@ -838,9 +838,10 @@ namespace QuateVia.player
 
                             // The player leaves the local user's group, and that user's current
                             // group selection is reset so it no longer points at the moved
-                            // profile.
+                            // profile. A cached group still lists the old ID, while one read
+                            // from its file, which ChangePlayerID rewrote, lists the new one.
                             PlayerGroup g2 = User.LoadLocalUserPlayerGroup();
-                            if (g2.RemovePlayer(player.playerID))
+                            if (g2.RemovePlayer(oldPlayerID) | g2.RemovePlayer(player.playerID))
                             {
                                 g2.SaveToFile();
                                 User u = UserHandler.Instance.GetUser(0);
@@ -1037,6 +1038,7 @@ namespace QuateVia.player
                                     {
                                         Debug.LogError("Failed to load minilogs of player " + player.playerID);
                                         Debug.LogException(e);
+                                        callback(true);
                                     }
 
 
