@@ -210,7 +210,7 @@ public class ProgressOverview : IGraphoSerializable {
         // Stored bytes are little-endian; on a big-endian host they are reversed before
         // conversion.
         if (!BitConverter.IsLittleEndian)
-            Array.Reverse(data);
+            Array.Reverse(data = (byte[])data.Clone());
 
         return BitConverter.ToInt32(data, 0);
     }
@@ -220,7 +220,7 @@ public class ProgressOverview : IGraphoSerializable {
         if (data == null || data.Length == 0) return defaultValue;
 
         if (!BitConverter.IsLittleEndian)
-            Array.Reverse(data);
+            Array.Reverse(data = (byte[])data.Clone());
 
         // Same layout as ints, read as a four-byte float.
         return BitConverter.ToSingle(data, 0);
@@ -230,7 +230,7 @@ public class ProgressOverview : IGraphoSerializable {
         if (data == null || data.Length == 0) return defaultValue;
 
         if (!BitConverter.IsLittleEndian)
-            Array.Reverse(data);
+            Array.Reverse(data = (byte[])data.Clone());
 
         // Same layout, read as eight bytes.
         return BitConverter.ToInt64(data, 0);
