@@ -96,7 +96,7 @@ public class SessionPlayTimes {
         extraActivityTimeMS += timeMS;
         // Compared in seconds: with a 300 s limit, 300001 ms locks extras, and the bonus time is
         // set back to zero.
-        if (extraActivityTimeMS * 0.001f > GameSettings.researchSettings.limitExtraActivitySeconds) {
+        if (GameSettings.researchSettings.limitExtraActivitySeconds > 0 && extraActivityTimeMS * 0.001f > GameSettings.researchSettings.limitExtraActivitySeconds) {
             RestrictExtraActivies();
             if(_extrasLockEvent != null) {
                 _extrasLockEvent();
