@@ -170,7 +170,7 @@ namespace QuateVia.playercreation
                 !user.UserHandler.Instance.CurrentUser.isLocal)
             {
                 // Input stays off while the request is pending, so the form cannot be pressed
-                // again. Only the failure branch below turns it back on.
+                // again. Both result branches below turn it back on.
                 GInput.inputEnabled = false;
                 
                 // Show progress dialog while validating
@@ -193,6 +193,7 @@ namespace QuateVia.playercreation
                         if (result == connection.GraphoStatusCode.DONE)
                         {
                             // Proceed with player creation after validation
+                            GInput.inputEnabled = true;
                             ProceedWithPlayerCreation();
                         }
                         else
