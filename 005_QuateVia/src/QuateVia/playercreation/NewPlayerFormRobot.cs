@@ -23,13 +23,13 @@ namespace QuateVia.playercreation
         
         public override void Awake()
         {
-            // The module is replaced only when one is already assigned. The form on the
+            // The module is looked up only when none is assigned. The form on the
             // GameController-tagged object then takes its place, and its research code field is
             // used if none was assigned.
             base.Awake();
             
             // Support for both old and new forms
-            if (module != null)
+            if (module == null)
             {
                 GameObject game = GameObject.FindGameObjectWithTag("GameController");
                 if (game != null)
