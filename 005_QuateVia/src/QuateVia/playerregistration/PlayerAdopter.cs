@@ -202,6 +202,12 @@ namespace QuateVia.playerregistration
 					else
 						return a.Player.playerName.CompareTo(b.Player.playerName);
 				});
+
+				// Apply the sorted order to the on-screen entries as well
+				for (int i = 0; i < playerEntries.Count; i++)
+				{
+					playerEntries[i].transform.SetAsLastSibling();
+				}
 			}
 			
 			SelectionChanged(PlayersSelectedByDefault);
