@@ -489,6 +489,10 @@ namespace QuateVia.playerselector
                 StopCoroutine(robotRoutine);
             }
             robotRoutine = null;
+            if (waitingToClick != null)
+            {
+                ClearWaitingToClick();
+            }
         }
 
         private void OnEnable()
