@@ -1078,7 +1078,7 @@ namespace QuateVia.playerselector {
 			// Every existing element with the same name is relabelled with its ID suffix, and
 			// count records how many there were, so both namesakes end up showing it.
 			for (int i = 0; i < players.Count; i++) {
-				if (players[i].PlayerData.playerName == playerData.playerName) {
+				if (players[i].PlayerData.playerName == playerData.playerName && players[i].PlayerData.playerID != playerData.playerID) {
 					count++;
 					UpdatePlayerName(players[i], true);
 				}
@@ -2377,10 +2377,10 @@ namespace QuateVia.playerselector {
 			ShowPlayerManagerButton();
 			// Show a hint to show user how to create new players
 
-			if (playerIDs.Count > 0)
+			if (playerIDs.Count > 1)
 				return;
 
-			// The hint is attached to the new-player button only when playerIDs is empty.
+			// The hint is attached to the new-player button only when playerIDs holds just the new-player entry.
 			AddTutorialHint( newPlayerButton );
 		}
 
