@@ -157,7 +157,7 @@ namespace QuateVia.playerselector
                         continue;
                     }
                     
-                    robotPlayers.Add(sortKey, selectable);
+                    robotPlayers[sortKey] = selectable;
                 } 
             }
 
