@@ -101,7 +101,7 @@ namespace QuateVia.statistics
 			// this method.
 			timesShown = trials.Count;
 			timesShownObj.text = "x" + trials.Count;
-			itemNameObj.transform.parent.GetComponent<Image>().color = percentageGradient.Evaluate(percentage);
+			itemNameObj.transform.parent.GetComponent<Image>().color = percentageGradient.Evaluate(percentage / 100f);
 			
 			// Set any unnecessary graphs objects to inactive state
 			for(int i = trials.Count; i < graph.childCount; ++i)
