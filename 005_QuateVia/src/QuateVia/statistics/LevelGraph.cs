@@ -75,9 +75,9 @@ namespace QuateVia.statistics
 				// Set the level time and store it.
 				float time = miniLog.GetLevelTime();
 				
-				// Whole minutes, then the remainder as rounded seconds: 125.4 seconds shows "2m
-				// 5s".
-				levelStats.levelTime.text = string.Format("{0}m {1:0}s", (int)(time / 60), time % 60);
+				// The time rounded to whole seconds, as minutes and seconds: 125.4 seconds shows
+				// "2m 5s", and 119.6 shows "2m 0s".
+				levelStats.levelTime.text = string.Format("{0}m {1}s", Mathf.RoundToInt(time) / 60, Mathf.RoundToInt(time) % 60);
 				levelStats.time = time;
 			}
 			else
