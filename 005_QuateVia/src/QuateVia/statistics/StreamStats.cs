@@ -203,15 +203,15 @@ namespace QuateVia.statistics
             {
                 row = Instantiate(levelRowPrefab).transform as RectTransform;
                 row.SetParent(levelStatsHolder, false);
-                // index is written only when a row is created, and it equals the child position at
-                // that moment. Reused rows keep the value they were given then, and the index
-                // comparer sorts by that value.
+                // index is written whenever a row is filled, and it equals the stream position of
+                // the level it shows. The index comparer sorts by that value.
                 row.GetComponent<LevelStats>().index = index;
             }
             else
             {
                 row = levelStatsHolder.GetChild(index) as RectTransform;
                 row.gameObject.SetActive(true);
+                row.GetComponent<LevelStats>().index = index;
             }
             return row.GetComponent<LevelStats>();
         }
@@ -468,8 +468,8 @@ namespace QuateVia.statistics
         }
 
         /// <summary>
-        /// Orders rows by the index stored at creation. It is also the tie-breaker that keeps the
-        /// other level comparers' results deterministic.
+        /// Orders rows by the index stored when the row is filled. It is also the tie-breaker that
+        /// keeps the other level comparers' results deterministic.
         /// </summary>
         private struct LevelStatsOriginalIndexComparer : IComparer<LevelStats>
         {
