@@ -114,7 +114,7 @@ namespace QuateVia.treasure
                 {
                     Card predeterminedCard = treasureContents.predeterminedCards[i];
                     cards.Add(predeterminedCard);
-                    Debug.Log("Added predetermined reward card " + predeterminedCard.prefabID);
+                    Debug.Log("Added predetermined reward card " + (predeterminedCard != null ? predeterminedCard.prefabID : 0));
                 }
             }
 

@@ -92,9 +92,9 @@ namespace QuateVia.treasure
             cards = cardsMenu.PrepareCards(treasureContents);
 
             // Create TreasureCards without parameters. Parameters will be set once the chest is opened
-            unrevealedCardsCount = cards.Count;
+            unrevealedCardsCount = cards.FindAll(c => c != null).Count;
             // The array is sized like cards so the same index names the same card in both.
-            treasureCards = new TreasureCard[unrevealedCardsCount];
+            treasureCards = new TreasureCard[cards.Count];
 
             // Wait a frame to give other stuff a change to execute in the right order. Not scientifically proven though.
             yield return new WaitForEndOfFrame();
@@ -126,6 +126,10 @@ namespace QuateVia.treasure
                 // reaches CardRevealed.
                 treasureCard.AddRevealListener(CardRevealed);
             }
+
+            // With no card to reveal, the close button is shown at once.
+            if (unrevealedCardsCount <= 0)
+                CardRevealed();
 
             // Wait a frame for the LayoutGroup to kick in
             yield return null;
@@ -231,6 +235,9 @@ namespace QuateVia.treasure
                 // Cards start 0.2 seconds apart and each flight lasts 1 second. With 3 cards, the
                 // last starts at 0.4 seconds and lands at 1.4; the loop ends at 0.6 seconds and
                 // the wait below runs to 1.7.
+                if (treasureCards[index] == null)
+                    continue;
+
                 treasureCards[index].HideCard(targetPos);
                 yield return waitFor; // wait a little before animating next card away
             }
