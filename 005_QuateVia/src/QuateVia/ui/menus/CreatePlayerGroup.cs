@@ -85,7 +85,7 @@ namespace QuateVia.ui.menus
                     return;
                 }
                 nameField.text = GroupToRename.groupName;
-                if (previousGroupName == null) {
+                if (previousGroupName != GroupToRename.groupName) {
                     previousGroupName = GroupToRename.groupName;
                 }
                 nameField.onFocusSelectAll = true;
