@@ -43,7 +43,7 @@ namespace QuateVia.ui.menus
         }
 
         public void VerifyCode() {
-            enteredCode = codeField.text;
+            enteredCode = codeField.text.Trim();
             ProgressDialogUI.ShowProgressDialog(string.Empty, true, false);
             GameServer.Instance.QueueNetworkCall(() =>
             {
