@@ -2,9 +2,9 @@
  * Opens the current player's expanded progress card from a menu button and keeps the game paused
  * while the card is shown. The card lives in a separate scene that LoadExpandedCardScene adds the
  * first time it is needed. That method finds the canvas, points it at the GUI camera, hooks the
- * card's close event, resets the card and binds it to the player. Later opens skip the load and
- * call ExpandCard directly. ExpandCard subscribes OnEscPressed to escape input, and CloseCard
- * unsubscribes it and unpauses, so the two must stay paired.
+ * card's close event, resets the card and binds it to the player. Later opens skip the load, bind
+ * the card to the current player again and call ExpandCard. ExpandCard subscribes OnEscPressed
+ * to escape input, and CloseCard unsubscribes it and unpauses, so the two must stay paired.
  */
 using QuateVia.player;
 using QuateVia.ui.menus;
@@ -86,6 +86,7 @@ namespace QuateVia.ui.menus
 			}
 			else
 			{
+				if (IsPlayerCardReady) expandedCard.dummyPlayerCard.Init(PlayerHandler.CurrentPlayer, null);
 				ExpandCard();
 			}
 		}
