@@ -268,13 +268,14 @@ namespace QuateVia.ui.menus {
 				}
 			}
 
+			showGuideArrowsToggle.gameObject.SetActive(false);
 			if(LaunchConfig.Instance.gameID == GameID.GraphoGame2022 || LaunchConfig.Instance.gameID == GameID.GraphoGame2021
 				|| game.GameSettings.levelSelection.levelSelector == game.LevelSelectorType.ADVENTURE_MAP)
 			{
 			    // Guide arrows default to on when the player has no stored value.
 			    showGuideArrowsToggle.isOn = CurrentPlayer.progress.GetSetting(ProgressID.showAdventureMapGuideArrowsSetting, true);
+			    showGuideArrowsToggle.gameObject.SetActive(true);
 			}
-			showGuideArrowsToggle.gameObject.SetActive(false);
 
 			if ( !game.GameSettings.textSettings.showPlayerLetterCaseSetting || game.GameSettings.textSettings.letterCase == ItemCase.OFF )
 			{
@@ -335,9 +336,9 @@ namespace QuateVia.ui.menus {
 			// type differs.
 			pinButton.SetActive(game.GameSettings.playerCreation.PinSettingType == PINType.Default);
 			setHousePassCodeButton.SetActive(game.GameSettings.playerCreation.PinSettingType == PINType.HousePassCode);
-            if (!string.IsNullOrEmpty(player.passCode))
+            if (!string.IsNullOrEmpty(CurrentPlayer.passCode))
             {
-                PINType pinCodeType = PINBaseMenu.GetPINTypeForPassCode(player.passCode);
+                PINType pinCodeType = PINBaseMenu.GetPINTypeForPassCode(CurrentPlayer.passCode);
                 if (pinCodeType == PINType.Default && !pinButton.activeSelf)
                 {
                     pinButton.SetActive(true);
