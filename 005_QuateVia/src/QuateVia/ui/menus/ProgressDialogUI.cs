@@ -119,11 +119,12 @@ namespace QuateVia.ui.menus
                     for (int i = 0; i < progressItems.Count; i++) {
                         if (progressItems[i].name == updatedParams.name) {
                             progressItems[i] = updatedParams;
-                            return;
+                            updatedParams = null;
+                            break;
                         }
                     }
 
-                    if (!updatedParams.hide) {
+                    if (updatedParams != null && !updatedParams.hide) {
                         progressItems.Add(updatedParams);
                         updateSize = true;
                     }
