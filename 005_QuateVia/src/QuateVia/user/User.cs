@@ -289,6 +289,8 @@ namespace QuateVia.user
                 return LoadDefaultGroup();
             if (groupID == -2L)
                 return LoadArchivedGroup();
+            if (playerGroupRights == null)
+                return null;
             for (int i = 0; i < playerGroupRights.Count; i++)
             {
                 ProtoPlayerGroupRights pgr = playerGroupRights[i];
