@@ -64,7 +64,10 @@ namespace QuateVia.user
 						this.currentUser.settings.SendToServer(false);
 					}
 					this.currentUser = value;
-					this.currentUser.UserSelected();
+					if (this.currentUser != null)
+					{
+						this.currentUser.UserSelected();
+					}
 				}
 			}
 		}
