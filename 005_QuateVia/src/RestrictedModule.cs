@@ -42,7 +42,7 @@ public class RestrictedModule : MonoBehaviour {
 
         }
         
-        if (GameSettings.researchSettings.limitExtraActivitySeconds <= countDownLimit - 30f) {
+        if (GameSettings.researchSettings.limitExtraActivitySeconds <= countDownLimit + 30f) {
             countDownLimit = Mathf.Max(0, GameSettings.researchSettings.limitExtraActivitySeconds - 30f);
         }
 
@@ -79,7 +79,7 @@ public class RestrictedModule : MonoBehaviour {
 
 	private void Update() {
         // No countdown is shown until the module has run longer than initialLimit.
-        if (QuateVia.ModuleTime.instance.elapsedModuleTime.Seconds > initialLimit) { 
+        if (QuateVia.ModuleTime.instance.elapsedModuleTime.TotalSeconds > initialLimit) { 
             totalExtraSeconds = startExtraTimeSeconds + (float)stopWatch.Elapsed.TotalSeconds;
 
             
