@@ -34,6 +34,8 @@ public class RobotDeskLevelSelector : Robot
 
     private Watchdog _watchdog;
 
+    private Coroutine _robotRoutine;
+
     private void Start()
     {
         lastWatchdogTest = Time.time;
@@ -41,7 +43,16 @@ public class RobotDeskLevelSelector : Robot
 
     private void OnEnable()
     {
-        StartCoroutine(RunRobot());
+        _robotRoutine = StartCoroutine(RunRobot());
+    }
+
+    private void OnDisable()
+    {
+        if (_robotRoutine != null)
+        {
+            StopCoroutine(_robotRoutine);
+            _robotRoutine = null;
+        }
     }
 
     private IEnumerator RunRobot()
