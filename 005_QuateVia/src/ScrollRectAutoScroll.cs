@@ -104,6 +104,8 @@ public class ScrollRectAutoScroll: UIBehaviour, IBeginDragHandler, IEndDragHandl
 		LayoutGroup layoutGroup = content.GetComponent<LayoutGroup>();
 		if (layoutGroup != null) 
 			this.padding = layoutGroup.padding;
+		else
+			this.padding = new RectOffset();
 		for (int i=0; i<content.childCount; i++) {
 			RectTransform childRect = (RectTransform)content.GetChild(i);
 			if (childRect.gameObject.activeSelf) {
@@ -116,7 +118,7 @@ public class ScrollRectAutoScroll: UIBehaviour, IBeginDragHandler, IEndDragHandl
 		// Content 1040 wide, with 20 padding on each side and 200-wide items, gives 800, so five
 		// items sit 200 pixels, or 0.25 normalized, apart.
 		scrollableWidth = content.rect.width - padding.left - padding.right - contentElementWidth;
-		if (selectedIndex > visibleContentCount) {
+		if (selectedIndex >= visibleContentCount) {
 			this.selectedIndex = 0;
 			scrollRect.horizontalNormalizedPosition = 0;
 		}
