@@ -655,6 +655,10 @@ public class ShopContents : MonoBehaviour {
 			inventoryCardIDs = inventory.GetCardPrefabIDsList( true );
 		}
 
+		for( int i = 0; i < self.currentCards.Count; i++ ) {
+			if( self.currentCards[i] != null )
+				Destroy( self.currentCards[i].gameObject );
+		}
 		self.currentCards.Clear();
 
 		// remove old children
@@ -682,6 +686,7 @@ public class ShopContents : MonoBehaviour {
 			// to get some cards to be visible while loading, we'll set first cards visible as true, then put to non active parent
 			c.visibleNow = true;
 		}
+		yield return QuateVia.Game.Instance.StartCoroutine( ShopContents.SetLayoutsEnabled( self, true ) );
 		yield return null;
 
 		// Called after the tiles exist and a frame has passed.
@@ -784,6 +789,8 @@ public class ShopContents : MonoBehaviour {
 	/// Runs on every coin change and recomputes affordability for all current tiles.
 	/// </summary>
 	public void ColorizePriceTags() {
+		if( currentCards == null )
+			return;
 		int coinCount = QuateVia.player.PlayerHandler.CurrentPlayer.progress.CoinCount;
 		for( int i = 0; i < currentCards.Count; i++ ) {
 			ShopCard card = currentCards[i];
