@@ -443,6 +443,8 @@ public class ShowCardSelector : MonoBehaviour {
 
             // The bought event is raised before the state changes, so listeners such as ShopScreen
             // charge for and store the card while it is still selected.
+            if (m_currentState != CardState.VISIBLE)
+                return;
             if (CardBoughtListeners != null) CardBoughtListeners(SelectedShopCard);
             BuySelectedCard();
         }
