@@ -74,15 +74,17 @@ public class SpriteButton : MonoBehaviour
 
     void Update()
     {
-        // A change of toggled, from a click or from outside, swaps in the toggled set's normal
-        // sprite only while the renderer shows the untoggled normal sprite. Any other sprite stays
+        // A change of toggled, from a click or from outside, swaps in the new set's normal
+        // sprite only while the renderer shows the other set's normal sprite. Any other sprite stays
         // until the next mouse event.
         if(old_toggled != toggled)
         {
             old_toggled = toggled;
-            if(m_spriteRenderer.sprite == normalSprites.GetSprite(StateSprites.State.NORMAL))
+            StateSprites fromSprites = toggled ? normalSprites : toggledSprites;
+            StateSprites toSprites = toggled ? toggledSprites : normalSprites;
+            if(m_spriteRenderer.sprite == fromSprites.GetSprite(StateSprites.State.NORMAL))
             {
-                SetSprite(toggledSprites.GetSprite(StateSprites.State.NORMAL));
+                SetSprite(toSprites.GetSprite(StateSprites.State.NORMAL));
             }
         }
     }
