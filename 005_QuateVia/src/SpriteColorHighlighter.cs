@@ -104,7 +104,7 @@ public class SpriteColorHighlighter : ItemHighlighter {
 
     private void OnDisable()
     {
-        if (disabledColor.a <= 0f && renderers[0].color == baseColor)
+        if (disabledColor.a > 0f && renderers[0].color == baseColor)
         {
             for (int i = 0; i < renderers.Count; i++)
             {
