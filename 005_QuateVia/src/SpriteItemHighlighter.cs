@@ -26,10 +26,10 @@ public class SpriteItemHighlighter : ItemHighlighter
         {
             _monitorMouseEvents = value;
             // Switching monitoring off drops any hover or press look at once: the base sprite
-            // while enabled, otherwise the disabled sprite.
+            // while enabled, otherwise the disabled sprite when one is assigned.
             if (!value)
             {
-                _spriteRenderer.sprite = enabled ? baseSprite : disabledSprite;
+                _spriteRenderer.sprite = enabled ? baseSprite : (disabledSprite != null ? disabledSprite : _spriteRenderer.sprite);
             }
         }
         get { return _monitorMouseEvents; }
