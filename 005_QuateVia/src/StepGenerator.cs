@@ -52,6 +52,7 @@ public class StepGenerator : MonoBehaviour
         this.stepSprite = other.stepSprite;
         this.stepOffsets = other.stepOffsets;
         this.stepInitialColor = other.stepInitialColor;
+        this.fadingSpeed = other.fadingSpeed;
     }
 
     SpriteRenderer Create()
