@@ -33,7 +33,7 @@ public class TMPRaycastFilter : MonoBehaviour, ICanvasRaycastFilter
             // overflow mode, lines not on the shown page; pageNumber counts from zero and
             // pageToDisplay from one, hence the +1.
             if ((lineInfo.characterCount == 1 && textInfo.characterInfo[lineInfo.firstCharacterIndex].character == '\n') ||
-                i > tmpText.maxVisibleLines ||
+                i >= tmpText.maxVisibleLines ||
                 (tmpText.overflowMode == TextOverflowModes.Page &&
                 textInfo.characterInfo[lineInfo.firstCharacterIndex].pageNumber + 1 != tmpText.pageToDisplay))
                 continue;
