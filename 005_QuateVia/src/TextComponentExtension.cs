@@ -122,6 +122,7 @@ public static class TextComponentExtension
         if (component != null)
         {
             var getMethod = typeof(TextComponentExtension).GetMethod(getterName, new[] { t });
+            if (getMethod == null) return null;
             return () =>
             {
                 // Invoke returns object, so a float result is unboxed back through this cast.
