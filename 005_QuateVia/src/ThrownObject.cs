@@ -63,6 +63,7 @@ public class ThrownObject : MonoBehaviour
                 {
                     Debug.LogError("Thrown item didn't hit anything when it timed out: " + this);
                 }
+                flying = false;
                 ObjectPool.Recycle(this);
             }
         }
