@@ -210,7 +210,7 @@ public class TrialDemoShower : MonoBehaviour
         {
             if (i > 0 && spacingOriginal > 0.01f)
             {
-                sb.Append("<space=" + spacingOriginal + ">");
+                sb.Append("<space=" + spacingOriginal.ToString(System.Globalization.CultureInfo.InvariantCulture) + ">");
             }
             if (highlightedIndex == i) sb.Append("<#FF8000>");
             sb.Append(items[i].PlainText);
@@ -266,6 +266,7 @@ public class TrialDemoShower : MonoBehaviour
         TextMeshProUGUI text = myDemoTextBox.GetComponentInChildren<TextMeshProUGUI>();
         RectTransform textRT = myDemoTextBox.GetComponent<RectTransform>();
         textRT.SetParent(canvas.transform, true);
+        text.text = textToShow;
         text.ForceMeshUpdate();
         textRT.localScale = Vector3.one;
         textRT.anchoredPosition = Vector2.zero;
