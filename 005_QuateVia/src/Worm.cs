@@ -462,6 +462,7 @@ public class Worm : MonoBehaviour
 					if (target == null)
 					{
 						State = WormState.EATEN;
+						StartCoroutine(FinishedEating(foodDigestLength, nextProgressIncrement > 0));
 					}
 					else
 					{

@@ -1573,6 +1573,17 @@ namespace QuateVia.Tests
 			Wait(2.4f);
 			Assert.Equal((Worm.WormState.IDLE, 0), (worm.State, worm.Progress));
 			Assert.False(Eating(game));
+			// A picked word far off that is gone before the worm gets there counts as eaten: the
+			// worm digests and goes back to idle.
+			(game, worm) = NewTrial(out items);
+			items["kala"].transform.position = new Vector3(50f, 0f, 0f);
+			Pick(game, items, "kala");
+			Wait(0.05f);
+			Assert.Equal(Worm.WormState.EATING, worm.State);
+			UnityEngine.Object.Destroy(items["kala"]);
+			Wait(1.5f);
+			Assert.Equal(Worm.WormState.IDLE, worm.State);
+			Assert.False(Eating(game));
 		}
 
 		// The picture matching game as its level leaves it once loaded: the loading in Awake is left
