@@ -44,6 +44,7 @@ public class WormPart : MonoBehaviour
 	float baseScale; // Base size of the sprite
 	float finsGrowth; // Finx growth rate.
 	float glowCounter; // Used to animate sin with the fins.
+	Color finColor = Color.white; // Current fin palette colour.
 
 	public SpriteRenderer wormPartRenderer { get; private set; } // SpriteRenderer to use.
 	public GameObject fins; // If score increases by 10 more fins are added.
@@ -140,7 +141,7 @@ public class WormPart : MonoBehaviour
 				// Every fifth part, counted by PartId + 1, uses the second fin sprite.
 				finsRenderer.sprite = finSprites[(PartId + 1) % 5 != 0 ? 0 : 1];
 			}
-			finsRenderer.color = CreateColor(colors[colorIndex, 0]);
+			finsRenderer.color = finColor = CreateColor(colors[colorIndex, 0]);
 
 			wormPartRenderer.sprite = tailSprites[index % tailSprites.Length];
 
@@ -159,11 +160,11 @@ public class WormPart : MonoBehaviour
 		UpdatePosition(deltaTime);
 
 		float glowValue = Mathf.Sin(glowCounter);
-		// Over one sine cycle the alpha goes from 0.25 up to 1 and the grey level from 0.75 up to
-		// 1.
+		// Over one sine cycle the alpha goes from 0.25 up to 1 and the brightness of the fin colour
+		// from 0.75 up to 1.
 		float colVal = Mathf.Clamp(0.75f + (glowValue * 0.5f), 0f, 1f);
 		float colValPlus = Mathf.Clamp(1.0f + (glowValue * 0.25f), 0f, 1f);
-		finsRenderer.color = new Color(colValPlus, colValPlus, colValPlus, colVal);
+		finsRenderer.color = finColor * new Color(colValPlus, colValPlus, colValPlus, colVal);
 
         if (Target)
         {
