@@ -40,16 +40,21 @@ namespace QuateVia.levelselector.map
                 // changes just those two.
                 if (System.Math.Abs(currentAlpha - value) > Mathf.Epsilon)
                 {
-                    for (int i = 0; i < containerObjects.Count; ++i)
-                    {
-                        if (alphaTargets == null || alphaTargets.Contains(containerObjects[i]))
-                        {
-                            SetAlpha(containerObjects[i], value);
-                        }
-                    }
-                    currentAlpha = value;
+                    ApplyAlpha(value);
                 }
             }
+        }
+
+        private void ApplyAlpha(float value)
+        {
+            for (int i = 0; i < containerObjects.Count; ++i)
+            {
+                if (alphaTargets == null || alphaTargets.Contains(containerObjects[i]))
+                {
+                    SetAlpha(containerObjects[i], value);
+                }
+            }
+            currentAlpha = value;
         }
 
         public int Count { get { return containerObjects.Count; } }
@@ -148,14 +153,9 @@ namespace QuateVia.levelselector.map
             {
                 // This path returns before the destroy step, so destroyAfter has effect only with
                 // a positive duration.
-                foreach (T target in alphaTargets)
-                {
-                    if (containerObjects.Contains(target))
-                    {
-                        SetAlpha(target, alpha);
-                    }
-                }
-                currentAlpha = alpha;
+                // ApplyAlpha, not the Alpha setter, so targets are set even when currentAlpha
+                // already holds this value.
+                ApplyAlpha(alpha);
                 yield break;
             }
 
