@@ -444,23 +444,11 @@ namespace QuateVia.levels
                     }
                 }
 
-                // Verify adaptation params
+                // Verify adaptation params. A level that references another has no settings yet;
+                // its params are verified once the reference is resolved below.
                 if (level.adaptationParamsRawData != null && level.settings != null)
                 {
-                    // Keys are source line numbers, used in error messages. The params are parsed
-                    // only now, after the overrides above, so the adaptation chosen by a key: line
-                    // is the one used.
-                    foreach (KeyValuePair<int, string> pair in level.adaptationParamsRawData)
-                    {
-                        try
-                        {
-                            AddOverrideAdaptationParams(level, pair.Key, pair.Value);
-                        }
-                        catch (Exception e)
-                        {
-                            throw new ArgumentException("Failed to verify adaptation params for level " + level.FullName + " in " + levelsFileName + " line " + pair.Key, e);
-                        }
-                    }
+                    VerifyAdaptationParams(level, levelsFileName);
                 }
             }
 
@@ -495,17 +483,7 @@ namespace QuateVia.levels
                             level.templateName = other.templateName;
                             if (level.adaptationParamsRawData != null)
                             {
-                                foreach (KeyValuePair<int, string> pair in level.adaptationParamsRawData)
-                                {
-                                    try
-                                    {
-                                        AddOverrideAdaptationParams(level, pair.Key, pair.Value);
-                                    }
-                                    catch (Exception e)
-                                    {
-                                        throw new ArgumentException("Failed to verify adaptation params for level " + level.FullName + " in " + levelsFileName + " line " + pair.Key, e);
-                                    }
-                                }
+                                VerifyAdaptationParams(level, levelsFileName);
                             }
                         }
                     }
@@ -1048,6 +1026,26 @@ namespace QuateVia.levels
                 level.settings.moduleSettings.AddModuleParam(moduleParamKey, Convert.ChangeType(ParseType(paramValueRaw, expectedType), expectedType, CultureInfo.InvariantCulture));
             }
 
+        }
+
+        /// <summary>
+        /// Keys are source line numbers, used in error messages. The params are parsed only in the
+        /// post-read pass, after the overrides, so the adaptation chosen by a key: line is the one
+        /// used.
+        /// </summary>
+        private void VerifyAdaptationParams(GameLevel level, string levelsFileName)
+        {
+            foreach (KeyValuePair<int, string> pair in level.adaptationParamsRawData)
+            {
+                try
+                {
+                    AddOverrideAdaptationParams(level, pair.Key, pair.Value);
+                }
+                catch (Exception e)
+                {
+                    throw new ArgumentException("Failed to verify adaptation params for level " + level.FullName + " in " + levelsFileName + " line " + pair.Key, e);
+                }
+            }
         }
 
         /// <summary>
