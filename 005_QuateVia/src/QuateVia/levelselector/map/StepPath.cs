@@ -216,15 +216,11 @@ namespace QuateVia.levelselector.map
 
 				for (int i = 0; i < currentSteps; i++)
 				{
-					bool stepPlacementNeeded = true;
 					SpriteRenderer sr;
 					// Create or get footstep object
 					if (i < m_steps.Count)
 					{
 						sr = m_steps[i];
-						// Reused steps are placed again, as the curve or the spacing may have
-						// changed.
-						stepPlacementNeeded = true;
 						sr.sprite = m_stepSprite;
 						sr.gameObject.SetActive(true);
 					}
@@ -244,10 +240,9 @@ namespace QuateVia.levelselector.map
 						m_steps.Add(sr);
 					}
 
-					if (stepPlacementNeeded)
-					{
-						PositionStep(sr.transform, i, allSteps, emptyPlusFootStep);
-					}
+					// Reused steps are placed again too, as the curve or the spacing may have
+					// changed.
+					PositionStep(sr.transform, i, allSteps, emptyPlusFootStep);
 				}
 				
 				for (int i = currentSteps; i < m_steps.Count; i++)
