@@ -77,7 +77,8 @@ namespace QuateVia.statistics
 				
 				// The time rounded to whole seconds, as minutes and seconds: 125.4 seconds shows
 				// "2m 5s", and 119.6 shows "2m 0s".
-				levelStats.levelTime.text = string.Format("{0}m {1}s", Mathf.RoundToInt(time) / 60, Mathf.RoundToInt(time) % 60);
+				int seconds = Mathf.RoundToInt(time);
+				levelStats.levelTime.text = string.Format("{0}m {1}s", seconds / 60, seconds % 60);
 				levelStats.time = time;
 			}
 			else

@@ -203,17 +203,17 @@ namespace QuateVia.statistics
             {
                 row = Instantiate(levelRowPrefab).transform as RectTransform;
                 row.SetParent(levelStatsHolder, false);
-                // index is written whenever a row is filled, and it equals the stream position of
-                // the level it shows. The index comparer sorts by that value.
-                row.GetComponent<LevelStats>().index = index;
             }
             else
             {
                 row = levelStatsHolder.GetChild(index) as RectTransform;
                 row.gameObject.SetActive(true);
-                row.GetComponent<LevelStats>().index = index;
             }
-            return row.GetComponent<LevelStats>();
+            // index is written whenever a row is filled, and it equals the stream position of the
+            // level it shows. The index comparer sorts by that value.
+            LevelStats levelStats = row.GetComponent<LevelStats>();
+            levelStats.index = index;
+            return levelStats;
         }
 
         /// <summary>
