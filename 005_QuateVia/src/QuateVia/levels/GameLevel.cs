@@ -178,6 +178,16 @@ namespace QuateVia.levels
         }
 
         /// <summary>
+        /// Gives the level the module's base settings and then its own overrides again, so a
+        /// level whose module is chosen only now keeps the keys its own lines set.
+        /// </summary>
+        public void SetModule(QuateVia.ingame.IngameModule module)
+        {
+            settings.SetBaseSettings(module);
+            settings.ApplyOverrideSettings(overrideSettingsRawData);
+        }
+
+        /// <summary>
         /// The input is trimmed before the prefix check. Lines read from a referenced file are
         /// added exactly as read, untrimmed and including blank lines, and are not checked again
         /// for "file:". A missing or empty file logs an error and adds nothing.

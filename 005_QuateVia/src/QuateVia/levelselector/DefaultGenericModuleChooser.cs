@@ -37,13 +37,7 @@ namespace QuateVia.levelselector
                     minigame = genericModules[random.Next(genericModules.Length)];
                 }
 
-                level.settings.SetBaseSettings(minigame);
-
-                if (level.overrideSettingsRawData != null)
-                {
-                    //Apply overrides for this level
-                    level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
-                }
+                level.SetModule(minigame);
             }
         }
 
@@ -106,15 +100,9 @@ namespace QuateVia.levelselector
                     if (!usedModules.Contains(module))
                     {
                         usedModules.Add(module);
-                        level.settings.SetBaseSettings(module);
-
                         // The level's raw override data, when present, is applied after the base
                         // settings for the chosen module.
-                        if (level.overrideSettingsRawData != null)
-                        {
-                            //Apply overrides for this level
-                            level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
-                        }
+                        level.SetModule(module);
                         return true;
                     }
                 }

@@ -326,8 +326,7 @@ namespace QuateVia.levelselector {
 		/// then runs it through StartLevel again.
 		/// </summary>
 		void StartLevelWithModule(GameLevel level, ingame.IngameModule module) {
-			level.settings.SetBaseSettings(module);
-			level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
+			level.SetModule(module);
 			StartLevel(level);
 		}
 	}

@@ -942,8 +942,7 @@ namespace QuateVia.adventuremap.serialization
                                             UnityEngine.Random.Range(0, level.moduleSettings.possibleGameModules.Length)];
                                     }
                                     //this is safe now, since we're making a copy of the level group.
-                                    level.settings.SetBaseSettings(module);
-                                    level.settings.ApplyOverrideSettings(level.overrideSettingsRawData);
+                                    level.SetModule(module);
                                 }
 
                                 this.nextPlayLevels.Add(level);

@@ -58,8 +58,7 @@ namespace QuateVia.levelselector.map
                     // own module keep it.
                     if (gameLevel.settings.moduleSettings.gameModule == QuateVia.ingame.IngameModule.Generic)
                     {
-                        gameLevel.settings.SetBaseSettings(pawn.module);
-                        gameLevel.settings.ApplyOverrideSettings(gameLevel.overrideSettingsRawData);
+                        gameLevel.SetModule(pawn.module);
                     }
 
                     mapPawn = CreatePawn(gameLevel, grid, new MapScreenGrid.Coordinate(pawn.row, pawn.column), clickHandler);
