@@ -105,24 +105,24 @@ public class MersenneTwister : Random
 
 	private double genrand_real1()
 	{
-		return (double)genrand_int32() * 2.3283064370807974E-10;
+		return genrand_int32() * 2.3283064370807974E-10;
 	}
 
 	private double genrand_real2()
 	{
-		return (double)genrand_int32() * 2.3283064365386963E-10;
+		return genrand_int32() * 2.3283064365386963E-10;
 	}
 
 	private double genrand_real3()
 	{
-		return ((double)genrand_int32() + 0.5) * 2.3283064365386963E-10;
+		return (genrand_int32() + 0.5) * 2.3283064365386963E-10;
 	}
 
 	private double genrand_res53()
 	{
 		long num = genrand_int32() >> 5;
 		long num2 = genrand_int32() >> 6;
-		return ((double)num * 67108864.0 + (double)num2) * 1.1102230246251565E-16;
+		return (num * 67108864.0 + num2) * 1.1102230246251565E-16;
 	}
 
 	/// <summary>

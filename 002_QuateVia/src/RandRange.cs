@@ -19,7 +19,7 @@ public static class RandRange
 			return low;
 		}
 		// High is exclusive; low 3, high 7, draw 10 gives 3 + 10 % 4 = 5.
-		return (int)((long)low + presetRandom.genrand_int32() % num);
+		return (int)(low + presetRandom.genrand_int32() % num);
 	}
 
 	public static float RandFloat(float low, float high)

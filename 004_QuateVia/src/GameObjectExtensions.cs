@@ -470,7 +470,7 @@ public static class GameObjectExtensions{
         // until the listener has set it up.
         prefab.SetActive(false);
         
-        GameObject instantiated = UnityEngine.Object.Instantiate(prefab) as GameObject;
+        GameObject instantiated = UnityEngine.Object.Instantiate(prefab);
 
         if (instantiated == null) {
             throw new InvalidOperationException("Failed to instantiate Object " + prefab);

@@ -78,7 +78,7 @@ public class GradientMesh : MonoBehaviour
 		Color32[] colors = new Color32[vertexCount];
 		Vector2[] uvs = generateUVs ? new Vector2[vertexCount] : null;
 
-		int halfVertex = (int)(vertexCount / 2);
+		int halfVertex = vertexCount / 2;
 		int gradientIndex = 0;
 
 		for(int y = 0; y < halfVertex; y++)

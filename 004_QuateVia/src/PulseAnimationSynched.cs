@@ -51,7 +51,7 @@ public class PulseAnimationSynched : MonoBehaviour {
             for (int i = 0; i < count; i++) {
                 // Targets are grouped by index modulo phaseDiff; with phaseDiff 3, target 4 gets
                 // phase 1/3 and runs a third of a timer unit behind target 3, which has phase 0.
-                float phase = ((float)(i % phaseDiff)) / ((float)phaseDiff);
+                float phase = i % phaseDiff / ((float)phaseDiff);
                 float scale = 1.0f + (Mathf.PingPong((timer - phase) * animSpeed, 1.0f) * maxExtraScale);
                 targets[i].localScale = defaultScales[i] * scale;
             }

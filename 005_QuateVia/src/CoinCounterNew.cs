@@ -133,7 +133,7 @@ using UnityEngine.Serialization;
 
 		private void UpdateVisual()
 		{
-			coinCounter.SetText(COUNTER_FORMAT, (float)_coinCount);
+			coinCounter.SetText(COUNTER_FORMAT, _coinCount);
 		}
 
 		public IEnumerator ShowCoinIndicator(Transform targetText, string indicatorText)

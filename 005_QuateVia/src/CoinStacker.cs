@@ -171,7 +171,7 @@ public class CoinStacker : MonoBehaviour
 						}
 
 						// Create new instance of coin.
-						GameObject coin = Instantiate (coinPrefab) as GameObject;
+						GameObject coin = Instantiate (coinPrefab);
 						// The running counter spans all stacks, so each coin draws over every coin
 						// created before it, both lower in its own stack and in earlier stacks.
 						coin.GetComponent<SpriteRenderer> ().sortingOrder = coinCountCounter;

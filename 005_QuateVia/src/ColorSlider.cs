@@ -153,7 +153,7 @@ public class ColorSlider : MonoBehaviour
             if (colorsInSliderRow[i].ColorToARGBUInt() == colorValue)
             {
                 // if we have a match, calculate a percentage and move the pointer
-                sliderPos = (float)i / (float)colors;
+                sliderPos = i / (float)colors;
                 UpdatePointerPosition(width, sliderPos);
                 return;
             }

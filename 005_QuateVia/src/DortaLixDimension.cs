@@ -578,7 +578,7 @@ public class DortaLixDimension {
         // failure. Other results score 0 and, with recordResult, reset the entry's knowledge. The
         // distractor count changes only on the first showing (repeatCount 0).
         if (trialResult.Equals(TrialResult.CorrectOnFirst)) {
-            previousTrialAnswers.AddLast(1.0 - 1.0 / (double)itemsCount);
+            previousTrialAnswers.AddLast(1.0 - 1.0 / itemsCount);
         }
         else {
             previousTrialAnswers.AddLast(0.0);
@@ -671,7 +671,7 @@ public class DortaLixDimension {
      */
     public float getPercentageKnown() {
         // An empty content list gives 0f/0f, which is NaN.
-        return (float)getKnownCount() / (float)difficultyAdjustedContent.Count;
+        return getKnownCount() / (float)difficultyAdjustedContent.Count;
     }
 
     public void clearPreviousTrialKnowledge() {

@@ -135,7 +135,7 @@ public class LearnedLettersScreen : GameModule
         float maxPerf = WORST_PERFORMANCE;
         foreach (KeyValuePair<string, LetterPerformance> kvp in letterPerformance)
         {
-            float performance = (float)kvp.Value.wrongCount / (float)kvp.Value.trialCount;
+            float performance = kvp.Value.wrongCount / (float)kvp.Value.trialCount;
             
             if(performance > maxPerf) {
                 maxPerf = performance;
@@ -211,7 +211,7 @@ public class LearnedLettersScreen : GameModule
                 //If the letter has performance data, make a potion
                 if (performance.trialCount > 0 && maxPerf > 0.05f)
                 {
-                    float perf = (float) performance.wrongCount / (float) performance.trialCount;
+                    float perf = performance.wrongCount / (float) performance.trialCount;
                     
                     // Trial count scales confidence up to full at 10 trials, and the error rate is
                     // relative to the worst letter. E.g. 5 trials with 2 wrong gives 0.4; with
@@ -582,7 +582,7 @@ public class LearnedLettersScreen : GameModule
             if(p.wrongAnswers.TryGetValue(distractor, out count)) {
                 // The denominator leaves out trials whose wrong answer equalled the target. E.g. 3
                 // confusions with 10 correct and 5 wrong gives 3/15 = 0.2.
-                return (float)count / (float)(p.wrongCount + p.correctCount);
+                return count / (float)(p.wrongCount + p.correctCount);
             }
         }
 

@@ -41,7 +41,7 @@ public class LearningGraphBase
 				return 0;
 			}
 			// Share of correct trials: 7 correct of 10 gives 0.7.
-			return Mathf.Clamp01((float)correctAnswers / (float)totalCount);
+			return Mathf.Clamp01(correctAnswers / (float)totalCount);
 		}
 
 		internal float ComputeReadingSpeed()
@@ -50,7 +50,7 @@ public class LearningGraphBase
 			{
 				// Letters per unit of selection time over correct trials, so 20 letters in 10
 				// gives 2.
-				return (float)totalLetters / totalTime;
+				return totalLetters / totalTime;
 			}
 			return 0;
 		}
@@ -78,7 +78,7 @@ public class LearningGraphBase
 
 		internal string GetCorrectAnswersString()
 		{
-			float pctg = ((float)correctAnswers / (float)totalAnswers);
+			float pctg = (correctAnswers / (float)totalAnswers);
 			return correctAnswers + "/" + totalAnswers + " (" + String.Format(Language.Get ("playerManager_knowledgeReadingLevelUnit"), pctg) + ")";
 		}
 	}

@@ -53,7 +53,7 @@ internal class MicrophoneHandler {
         }
         if (total > 0)
         {
-            return (float)done / (float)total;
+            return done / (float)total;
         }
         if (compressors.Count > 0)
         {

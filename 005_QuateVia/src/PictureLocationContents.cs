@@ -32,7 +32,7 @@ public class PictureLocationContents : UIBehaviour {
 		// count over rows, rounded up. For a rect 400 wide and 300 tall with 6 items: sqrt(4.5) ≈
 		// 2.12 gives 3 rows, and 6/3 gives 2 columns.
 		rowsY = Mathf.CeilToInt(Mathf.Sqrt(rt.rect.height * count / rt.rect.width));
-		rowsX = Mathf.CeilToInt((float) count / (float) rowsY);
+		rowsX = Mathf.CeilToInt(count / (float) rowsY);
 	}
 
 	internal void Fit(int elementCount) {
@@ -41,7 +41,7 @@ public class PictureLocationContents : UIBehaviour {
 		grid.constraintCount = cellColumns;
 		grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
 		// Items fit in a grid with width that is equal in all cells.
-		float width = Mathf.Min(rt.rect.height / (float)cellRows, rt.rect.width / (float)cellColumns);
+		float width = Mathf.Min(rt.rect.height / cellRows, rt.rect.width / cellColumns);
 		grid.cellSize = new Vector2(width, width);
 	}
 }

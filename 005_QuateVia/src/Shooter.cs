@@ -141,7 +141,7 @@ public class Shooter : MonoBehaviour {
 
     public GameObject ShootTowards(Vector3 direction, Vector3 targetPos)
     {
-        GameObject instance = (GameObject)Instantiate(projectile); // Create the projectile
+        GameObject instance = Instantiate(projectile); // Create the projectile
 
         // Set position and use correct rotation for given projectile starting position
         instance.transform.position = ShootingPoint;

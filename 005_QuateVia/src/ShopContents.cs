@@ -273,7 +273,7 @@ public class ShopContents : MonoBehaviour {
 						// Position fraction within the category. Example: 5 cards at 0.5 give 0,
 						// 0.25, 0.5, 0.75 and 1, so only indexes 3 and 4 lock. A single-card
 						// category never reaches this line, so there is no division by zero.
-						float percentage = ( (float)i ) / ( ( float )catMax - 1 );
+						float percentage = i / ( ( float )catMax - 1 );
 						card.locked = ( percentage > dynamicPercentage );
 					}
 

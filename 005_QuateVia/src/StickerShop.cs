@@ -216,7 +216,7 @@ public class StickerShop : MonoBehaviour {
 	private StickerObject CreateShopSticker(int index, Sprite sprite, int id, int maxPrice) {
 
 		// instantiate object
-		StickerObject newSticker = (Instantiate(stickerObjectPrefab) as GameObject).GetComponent<StickerObject>();
+		StickerObject newSticker = Instantiate(stickerObjectPrefab).GetComponent<StickerObject>();
 		newSticker.priceTag.SetActive(true);
 		newSticker.transform.SetParent(this.stickerContainer.transform, false);
 		newSticker.PositionAndScale(Vector3.zero, Vector3.one, sprite, false);
@@ -238,7 +238,7 @@ public class StickerShop : MonoBehaviour {
                 return ShopContents.ConvertCardPrice(price, null, CardPriceCategory.NONE, true);
             case QuateVia.game.ShopSettings.ShopPriceType.Adaptive:
                 float maxCoins = Mathf.Max(10f, averageCorrectAnswers * 2f);
-                return (int)((((float)price) / ((float)maxPrice)) * maxCoins);
+                return (int)((price / ((float)maxPrice)) * maxCoins);
             default:
                 return price;
         }

@@ -73,7 +73,7 @@ public class ThrownObject : MonoBehaviour
     {
         // Replaces the prefab reference with this item's own particle instance, so each item moves
         // and plays its own copy.
-        hitParticles = Instantiate(hitParticles, hitParticles.transform.position, hitParticles.transform.rotation) as GameObject;
+        hitParticles = Instantiate(hitParticles, hitParticles.transform.position, hitParticles.transform.rotation);
     }
 
     void OnCollisionEnter(Collision collision)

@@ -434,7 +434,7 @@ public class Worm : MonoBehaviour
 
 					for (int i = 0; i < numParts; i++)
 					{
-						float relPos = (float)i / (float)(numParts-1);
+						float relPos = i / (float)(numParts-1);
 
 						float d = Mathf.Abs(relPos - wavepos);
 						if (d <= wavewidth)

@@ -171,9 +171,9 @@ public class WormPart : MonoBehaviour
 	        float n = numParts;
 	        // Example: with 5 parts, PartId 3 gets 0.9 - 0.6 * 0.7 = 0.48 of the root's y scale,
 	        // and a brightness of 1 - 0.6 * 0.35 = 0.79 in red and green.
-	        float s =  rootPart.transform.lossyScale.y * (0.9f - ((float)PartId / n) * 0.7f); //Scale of the item
+	        float s =  rootPart.transform.lossyScale.y * (0.9f - (PartId / n) * 0.7f); //Scale of the item
 	        fins.SetScale(finsGrowth > 0 ? (finScale * finsGrowth) * 1.1f : 0.001f);
-	        float brightness = 1.0f - ((float)PartId / n) * 0.35f;
+	        float brightness = 1.0f - (PartId / n) * 0.35f;
 	        wormPartRenderer.color = new Color(brightness, brightness, 1f, 1f);
 	        gameObject.SetScale(baseScale * s);
 	        // Each part lags half a radian behind the part before it, so the glow moves down the

@@ -365,7 +365,7 @@ namespace QuateVia
 
             // 4) calculate how to inset up to max row length, skip empty spots
             // create evenly used rows
-            gridRowCount = (int) Mathf.Ceil((float) itemCount / (float) gridColumnCount);
+            gridRowCount = (int) Mathf.Ceil(itemCount / (float) gridColumnCount);
             // rowsUsed reports the row count after it is recomputed from the columns, which drops
             // any row the items would leave empty.
             layout.rowsUsed = gridRowCount;

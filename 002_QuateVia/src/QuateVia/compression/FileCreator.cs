@@ -153,7 +153,7 @@ namespace QuateVia.compression
 		{
 			// The counter is pre-incremented, so the first file reports 1/total and the last
 			// reports exactly 1. For example, file 3 of 12 gives 0.25.
-			this.progressListener( ( float )++processedFiles / ( float )totalFiles );
+			this.progressListener(++processedFiles / ( float )totalFiles );
 			
 			if ( !Running ) 
 			{

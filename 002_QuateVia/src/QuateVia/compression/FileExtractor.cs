@@ -98,7 +98,7 @@ namespace QuateVia.compression
 		private void ProcessFileMethod( object sender, ScanEventArgs args )
 		{
 			// Pre-incremented, so the fifth of 10 entries reports 0.5.
-			this.progressListener( ( float )++processedFiles / ( float )totalFiles );
+			this.progressListener(++processedFiles / ( float )totalFiles );
 			
 			if ( !Running ) 
 			{

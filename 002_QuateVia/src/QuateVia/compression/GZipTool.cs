@@ -28,7 +28,7 @@ namespace QuateVia.compression
 					// reads of at most 4096 bytes each.
 					while ((size = gzipInputStream.Read(buff, 0, buff.Length)) > 0) 
 					{
-						dataOut.Write(buff, 0, (int)size);
+						dataOut.Write(buff, 0, size);
 					}
 					return dataOut.ToArray();
 				}

@@ -31,7 +31,7 @@ namespace QuateVia.Analysis
         {
             add
             {
-                changeEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(changeEvent, value);
+                changeEvent = DelegateHelper.RegisterEvent(changeEvent, value);
             }
             remove
             {

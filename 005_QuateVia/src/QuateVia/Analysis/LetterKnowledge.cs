@@ -157,7 +157,7 @@ namespace QuateVia.Analysis
 
             if (itemData.timesAppearedAsTarget > 0)
             {
-                knowledge = (float)itemData.timesCorrectAsTarget / (float)itemData.timesAppearedAsTarget;
+                knowledge = itemData.timesCorrectAsTarget / (float)itemData.timesAppearedAsTarget;
                 knowledge *= targetMultiplier;
             }
 

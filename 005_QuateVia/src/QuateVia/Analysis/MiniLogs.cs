@@ -531,7 +531,7 @@ namespace QuateVia.Analysis
                 return 0;
             }
 
-            return (float)totalCorrect / (float)totalWithData;
+            return totalCorrect / (float)totalWithData;
         }
     }
 }

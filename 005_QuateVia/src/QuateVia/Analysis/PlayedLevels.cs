@@ -454,7 +454,7 @@ namespace QuateVia.Analysis
                                 // RoundToInt of 85 percent of all answers is the bar for two
                                 // stars. For example, 17 correct and 3 wrong gives total 20 and
                                 // threshold 17, so two stars; 16 correct and 4 wrong stays at one.
-                                int threshold3Stars = Mathf.RoundToInt((float)total * 0.85f);
+                                int threshold3Stars = Mathf.RoundToInt(total * 0.85f);
                                 // For small totals the rounded threshold reaches the total itself.
                                 // For 2 correct and 1 wrong, 3 * 0.85 = 2.55 rounds to 3, so
                                 // instead exactly one wrong answer still gives two stars.
@@ -509,7 +509,7 @@ namespace QuateVia.Analysis
 
             // The share of active levels passed, from 0 to 1: 8 passed of 10 active gives 0.8.
             // With no active levels the result is 0.
-            return (float)passedInList / (float)totalInList;
+            return passedInList / (float)totalInList;
         }
     }
 }

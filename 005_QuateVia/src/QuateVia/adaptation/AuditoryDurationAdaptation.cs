@@ -146,7 +146,7 @@ namespace QuateVia.adaptation {
                     nGood++;
                 }
             }
-            return (float)nGood / (float)history.Count;
+            return nGood / (float)history.Count;
         }
 
         public static void UpdateAnswerHistory(bool correctAnswer, List<bool> answerHistory) {

@@ -233,7 +233,7 @@ namespace QuateVia.adaptation
             // Computes the fraction of correct trials and the mean selectable time per trial for
             // this level.
             float correctness = log.GetCorrectTrialCount() / (float)log.trials.Count;
-            float speed = log.GetTotalTrialSelectableTime() / (float)log.trials.Count;
+            float speed = log.GetTotalTrialSelectableTime() / log.trials.Count;
             // Baseline used when no earlier level of this adaptation is found.
             float choosetime = 1000;
             List<ProtoMiniLog> logs = PlayerHandler.CurrentPlayer.MiniLogs.miniLogs;
@@ -251,7 +251,7 @@ namespace QuateVia.adaptation
                 GameLevel found = levels.GetLevel(log1.levelName, false);
                 if (found != null && found.settings.adaptationSettings.adaptation == this.levelSettings.adaptationSettings.adaptation)
                 {
-                    choosetime = log1.GetTotalTrialSelectableTime() / (float)log1.trials.Count;
+                    choosetime = log1.GetTotalTrialSelectableTime() / log1.trials.Count;
                     break;
                 }
             }

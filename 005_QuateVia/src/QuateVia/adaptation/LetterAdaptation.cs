@@ -446,7 +446,7 @@ namespace QuateVia.adaptation
 
             // With 3 of 4 letters known this is 0.75; with no letters it is 0/0, which is NaN and
             // fails every later comparison.
-            initiallyKnownPercent = (float)knownCount / (float)allCount;
+            initiallyKnownPercent = knownCount / (float)allCount;
 
             if (distractorProbabilityFile != null)
             {
@@ -1114,7 +1114,7 @@ namespace QuateVia.adaptation
                 }
                 all++;
             }
-            return (float)correct / (float)all;
+            return correct / (float)all;
         }
 
         /// <summary>

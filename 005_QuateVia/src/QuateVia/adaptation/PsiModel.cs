@@ -71,7 +71,7 @@ internal class PsiModel
             for (i = 0; i < b.GetLength(0); i++)
             {
                 // Every cell gets 1/(apoints*bpoints); a 10 by 5 grid gives 0.02 per cell.
-                prior[j, i] = 1.0 / ((double)(a.GetLength(0) * b.GetLength(0)));
+                prior[j, i] = 1.0 / (a.GetLength(0) * b.GetLength(0));
             }
         }
         psi_tbl = new double[xvals.GetLength(0), a.GetLength(0), b.GetLength(0)];

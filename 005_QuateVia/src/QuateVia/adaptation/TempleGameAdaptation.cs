@@ -787,7 +787,7 @@ namespace QuateVia.adaptation
                 // Example: with 10 hints and multiplier 1, each first-try correct answer adds 0.1,
                 // so ten fill the group. Once the group is at 1.0, every further one raises
                 // overall progress by globalDifficultyAdvanceMul and extends the streak.
-                currentGroup.DifficultyProgress += 1.0f / (float)currentGroup.NumHints * difficultyAdvanceMul;
+                currentGroup.DifficultyProgress += 1.0f / currentGroup.NumHints * difficultyAdvanceMul;
                 if (currentGroup.DifficultyProgress >= 1.0f)
                 {
                     PlayerDifficultyProgress += 1.0f * globalDifficultyAdvanceMul;
@@ -996,7 +996,7 @@ namespace QuateVia.adaptation
                         continue;
                     }
 
-                    int itemIndex = (int)text[match.Index + 2] - 48;
+                    int itemIndex = text[match.Index + 2] - 48;
                     TrialItem item = substitutions[itemIndex];
                     // Each slot draws a definition allowed in the current group, so different
                     // slots for one item may use different definitions.
@@ -1267,7 +1267,7 @@ namespace QuateVia.adaptation
                         continue;
                     }
 
-                    int itemIndex = (int)line[match.Index + 2] - 48;
+                    int itemIndex = line[match.Index + 2] - 48;
                     if (itemIndex < 0 || itemIndex > 3)
                     {
                         Debug.LogError("Invalid slot index " + itemIndex + " (should be 0-" + 3 + ") in " + match.Value + ", line: " + line);
@@ -1660,7 +1660,7 @@ namespace QuateVia.adaptation
                 {
                     // Subtracting 48, the code of '0', turns the digit character into 0-9 for
                     // indexing used.
-                    int index = (int)text[idx + 2] - 48;
+                    int index = text[idx + 2] - 48;
                     used[index] = true;
                 }else
                 {

@@ -323,7 +323,7 @@ namespace QuateVia.adaptation {
                 float totalTrialTime = log.GetTotalTrialTime();
                 float correctness = 0f;
                 if (log.trials.Count > 0) {
-                    correctness = (float) log.GetCorrectTrialCount() / (float) log.trials.Count;
+                    correctness = log.GetCorrectTrialCount() / (float) log.trials.Count;
                 }
                 // With a desired time of 60 s, finishing under 48 s with more than 75% correct
                 // adds one, while taking over 84 s or getting under 30% correct subtracts one;

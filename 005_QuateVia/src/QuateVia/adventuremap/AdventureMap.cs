@@ -913,7 +913,7 @@ namespace QuateVia.adventuremap
 
                         if (obj != null)
                         {
-                            initializeList.Add((SaveableMapObject)obj);
+                            initializeList.Add(obj);
                         }
                     }
                 }

@@ -1458,7 +1458,7 @@ namespace QuateVia.adventuremap
                     {
                         // The new pet carries the card id so that later calls see a match and do
                         // not replace it again.
-                        var petObj = Instantiate(petAsset.mapPetPrefab) as GameObject;
+                        var petObj = Instantiate(petAsset.mapPetPrefab);
                         petObj.GetComponent<PlayerPet>().PetCardID = playerPetCardID;
 
                         var dynObj = petObj.GetComponent<DynamicMapObject>();

@@ -500,7 +500,7 @@ namespace QuateVia.adventuremap
 
                         // With pitch 1 → 2 and 20 gems, the tenth pickup plays at 1.5; the lerp
                         // clamps, so later pickups stay at endPitch.
-                        float pitch = Mathf.Lerp(startPitch, endPitch, (float)soundPitchCounter / (float)visualGems);
+                        float pitch = Mathf.Lerp(startPitch, endPitch, soundPitchCounter / (float)visualGems);
 
                         SoundEngine.Instance.Play(collectSounds, 1f, pitch);
                         lastSoundTime = Time.time;

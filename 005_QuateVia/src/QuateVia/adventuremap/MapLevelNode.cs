@@ -270,7 +270,7 @@ namespace QuateVia.adventuremap
 				SoundEngine.Instance.Play(levelCompleteSound);
 			}
 			if (levelCompleteEffect != null) {
-				ParticleSystem effect = GameObject.Instantiate(levelCompleteEffect) as ParticleSystem;
+				ParticleSystem effect = GameObject.Instantiate(levelCompleteEffect);
 				effect.transform.position = GetComponent<MapBillboard>().billboard.position;
 			}
 		}

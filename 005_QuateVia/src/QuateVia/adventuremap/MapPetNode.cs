@@ -236,7 +236,7 @@ namespace QuateVia.adventuremap {
 			for (int i = 0; i < p.Length; i++) {
 				// NOTE: The weight is never zero, even if card price
 				// is equal to max, 0.1f
-				p[i] = max > 0 ? 1.1f - ((float) availablePets[i].price / (float) max) : 1.1f;
+				p[i] = max > 0 ? 1.1f - (availablePets[i].price / (float) max) : 1.1f;
 				// The weight is 1.1 - price/max. Prices 0, 50 and 100 give 1.1, 0.6 and 0.1,
 				// summing to 1.8, so after normalizing the chances are about 61%, 33% and 6%.
 				chanceSum += p[i];

@@ -30,7 +30,7 @@ namespace QuateVia.adventuremap
             using (var writer = new System.IO.BinaryWriter(stream))
             {
                 // Layout: a four-byte version, then the called flag, five bytes in all.
-                writer.Write((int)0); // Version 
+                writer.Write(0); // Version 
                 writer.Write(called);
                 return stream.ToArray();
             }

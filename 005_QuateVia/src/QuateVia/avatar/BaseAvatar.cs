@@ -496,7 +496,7 @@ namespace QuateVia.avatar
 				{
 					try
 					{
-						GameObject itemPrefab = ((PrefabsMap)WearableItems.Instance).GetPrefab(itemID);
+						GameObject itemPrefab = WearableItems.Instance.GetPrefab(itemID);
 						if (itemPrefab != null)
 						{
 							// An item is skipped when it has no WearableItem, or when all of its
@@ -636,7 +636,7 @@ namespace QuateVia.avatar
 							return;
 						}
 					}
-					GameObject itemPrefab = ((PrefabsMap)WearableItems.Instance).GetPrefab(itemID);
+					GameObject itemPrefab = WearableItems.Instance.GetPrefab(itemID);
 					if (itemPrefab != null)
 					{
 						WearItem(itemPrefab, false, false);
@@ -656,7 +656,7 @@ namespace QuateVia.avatar
 		/// </summary>
 		public void WearItem(int itemID)
 		{
-			GameObject itemPrefab = ((PrefabsMap)WearableItems.Instance).GetPrefab(itemID);
+			GameObject itemPrefab = WearableItems.Instance.GetPrefab(itemID);
 			if (itemPrefab != null)
 			{
 				WearItem(itemPrefab, false, false);

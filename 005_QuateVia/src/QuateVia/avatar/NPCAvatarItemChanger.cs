@@ -35,7 +35,7 @@ namespace QuateVia.avatar
 
         public void ChangeItem(int itemId)
         {
-            GameObject itemPrefab = ((PrefabsMap)WearableItems.Instance).GetPrefab(itemId);
+            GameObject itemPrefab = WearableItems.Instance.GetPrefab(itemId);
             WearableItem desc = itemPrefab.GetComponent<WearableItem>();
 
             avatar.WearItem(itemPrefab, false, true); //wear the new item on the body (replace old)

@@ -160,7 +160,7 @@ namespace QuateVia.connection
         /// </summary>
         public void RegisterUser(String email, String password, RegisterUserCallback callback)
         {
-            GraphoRequestPacket request = new GraphoRequestPacket((GraphoServerCommands)GraphoServerCommands.registeruser);
+            GraphoRequestPacket request = new GraphoRequestPacket(GraphoServerCommands.registeruser);
             request.AddParameter(email);
             request.AddParameter(password);
             request.AddParameter("YOUR_CLIENT_SALT");//clear salt, for checking for browser typos
@@ -235,7 +235,7 @@ namespace QuateVia.connection
         /// </summary>
         public void LoginWithPassword(String userName, String password, String deviceID, Boolean permanentLogin, LoginCallback callback)
         {
-            GraphoRequestPacket request = new GraphoRequestPacket((GraphoServerCommands)GraphoServerCommands.login);
+            GraphoRequestPacket request = new GraphoRequestPacket(GraphoServerCommands.login);
             request.AddParameter(userName);
             request.AddParameter(password);
             request.AddParameter(deviceID);
@@ -620,7 +620,7 @@ namespace QuateVia.connection
         /// </summary>
         public void DeleteUserAccount(User user, string userPassword, DeleteUserAccountCallback callback)
         {
-            GraphoRequestPacket request = new GraphoRequestPacket((GraphoServerCommands)GraphoServerCommands.deleteuser);
+            GraphoRequestPacket request = new GraphoRequestPacket(GraphoServerCommands.deleteuser);
             request.AddParameter(user.AuthToken);
             request.AddParameter(user.UserName);
             request.AddParameter(userPassword);
@@ -665,7 +665,7 @@ namespace QuateVia.connection
         /// </summary>
         public void RequestNewPasswordToEmail(String email, RequestPasswordCallback callback)
         {
-            GraphoRequestPacket request = new GraphoRequestPacket((GraphoServerCommands)GraphoServerCommands.passwordrequest);
+            GraphoRequestPacket request = new GraphoRequestPacket(GraphoServerCommands.passwordrequest);
             request.AddParameter(email);
             request.AddParameter(config.Locale.ToString());
 
@@ -701,7 +701,7 @@ namespace QuateVia.connection
         /// </summary>
         public void VerifyPassword(User user, String password, VerifyPasswordCallback callback)
         {
-            GraphoRequestPacket request = new GraphoRequestPacket((GraphoServerCommands)GraphoServerCommands.verifypassword);
+            GraphoRequestPacket request = new GraphoRequestPacket(GraphoServerCommands.verifypassword);
             request.AddParameter(user.AuthToken);
             request.AddParameter(password);
 

@@ -352,7 +352,7 @@ namespace QuateVia.connection
 				{
 					Loom.QueueOnMainThread(delegate
 					{
-						callback.Invoke(GraphoStatusCode.CommunicationFailedOrInvalidResponse, player, (long) player.playerID, (long) player.playerID);
+						callback.Invoke(GraphoStatusCode.CommunicationFailedOrInvalidResponse, player, player.playerID, player.playerID);
 					});
 				}
 				else
@@ -362,7 +362,7 @@ namespace QuateVia.connection
 					{
 						Loom.QueueOnMainThread(delegate
 						{
-							callback.Invoke(serverResult, player, (long) player.playerID, (long) player.playerID);
+							callback.Invoke(serverResult, player, player.playerID, player.playerID);
 						});
 					}
 					else
@@ -371,7 +371,7 @@ namespace QuateVia.connection
 						long playerid = response.GetNextParameter<long>();
 						Loom.QueueOnMainThread(delegate
 						{
-							callback.Invoke(GraphoStatusCode.Succeeded, player, (long) player.playerID, playerid);
+							callback.Invoke(GraphoStatusCode.Succeeded, player, player.playerID, playerid);
 						});
 					}
 				}

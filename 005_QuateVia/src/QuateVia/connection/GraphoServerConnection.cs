@@ -132,7 +132,7 @@ public abstract class GraphoServerConnection {
     {
         var config = new LaunchConfig( gameID);
         // Accept only valid server certificates:
-        System.Net.ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback) ((s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None);
+        System.Net.ServicePointManager.ServerCertificateValidationCallback = (s, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
         // Caps concurrent HTTP connections to a single host at four.
         System.Net.ServicePointManager.DefaultConnectionLimit = 4;
         // Disable Expect-100 status:

@@ -124,11 +124,11 @@ public abstract class BaseTrialGame : GameModule {
     /// Adding goes through DelegateHelper.RegisterEvent, while removing is a plain delegate
     /// subtraction.
     /// </summary>
-    public event LevelResultDelegate LevelResultEvent { add { _levelResultEvent = (LevelResultDelegate)DelegateHelper.RegisterEvent(_levelResultEvent, value); } remove { _levelResultEvent -= value; } }
+    public event LevelResultDelegate LevelResultEvent { add { _levelResultEvent = DelegateHelper.RegisterEvent(_levelResultEvent, value); } remove { _levelResultEvent -= value; } }
     private DefaultDelegate _levelEndedEvent;
-    public event DefaultDelegate LevelEndedEvent { add { _levelEndedEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_levelEndedEvent, value); } remove { _levelEndedEvent -= value; } }
+    public event DefaultDelegate LevelEndedEvent { add { _levelEndedEvent = DelegateHelper.RegisterEvent(_levelEndedEvent, value); } remove { _levelEndedEvent -= value; } }
     private DefaultDelegate _levelTimeOutEvent;
-    public event DefaultDelegate LevelTimeOutEvent { add { _levelTimeOutEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_levelTimeOutEvent, value); } remove { _levelTimeOutEvent -= value; } }
+    public event DefaultDelegate LevelTimeOutEvent { add { _levelTimeOutEvent = DelegateHelper.RegisterEvent(_levelTimeOutEvent, value); } remove { _levelTimeOutEvent -= value; } }
     /// <summary>
     /// Starts as Failed and becomes Passed only when ProcessLevelEnding finds the level passed;
     /// skipping sets Cheated and aborting sets Quit.
@@ -567,7 +567,7 @@ public abstract class BaseTrialGame : GameModule {
         showLevelSummary = GetModuleParam<bool>(BaseModuleParams.ShowLevelSummary, true);
         // Each level gets its own trial sound engine instance, separate from the global
         // SoundEngine.
-        GameObject go = Instantiate(Resources.Load("TrialSoundEngine") as GameObject) as GameObject;
+        GameObject go = Instantiate(Resources.Load("TrialSoundEngine") as GameObject);
         trialSoundEngine = go.GetComponent<BaseSoundEngine>();
         trialCountBehaviour = gameObject.AddOrGetComponent<TrialCountBehaviour>();
         trialCountBehaviour.Initialize();
@@ -2810,8 +2810,8 @@ public abstract class BaseTrialGame : GameModule {
     /// </summary>
     private void TrialFinishedListener() {
         AnalysisData analysisData = PlayerHandler.CurrentPlayer.analysisData;
-        analysisData.IncreaseTrialTime((int)Mathf.RoundToInt((float)trialTimeCounter.trialTime.TotalMilliseconds));
-        analysisData.IncreaseTrialSelectableTime((int)Mathf.RoundToInt((float)trialTimeCounter.trialSelectableTime.TotalMilliseconds));
+        analysisData.IncreaseTrialTime(Mathf.RoundToInt((float)trialTimeCounter.trialTime.TotalMilliseconds));
+        analysisData.IncreaseTrialSelectableTime(Mathf.RoundToInt((float)trialTimeCounter.trialSelectableTime.TotalMilliseconds));
     }
 
     /// <summary>

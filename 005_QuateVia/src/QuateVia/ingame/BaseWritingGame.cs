@@ -356,7 +356,7 @@ namespace QuateVia.ingame {
 
                     postViewItem = item;
 
-                } else if (item.itemType == ItemType.PREVIEW || (int)item.itemType == 0) { //Zero is default item type
+                } else if (item.itemType == ItemType.PREVIEW || item.itemType == 0) { //Zero is default item type
 
                     trialItems.Add(item);
                 }
@@ -733,14 +733,14 @@ namespace QuateVia.ingame {
             if (rightToLeft) {
                 for (int j = answer.Count - 1; j >= 0; j--) {
                     if (answer [j] == null) {
-                        answerSlotIndex = (int)j;
+                        answerSlotIndex = j;
                         break;
                     }
                 }
             } else {
                 foreach (WordFormingItem wfitem in answer) {
                     if (wfitem == null) {
-                        answerSlotIndex = (int)answerslotscount;
+                        answerSlotIndex = answerslotscount;
                         break;
                     }
                     answerslotscount++;
@@ -773,7 +773,7 @@ namespace QuateVia.ingame {
                 }
             }
             IgnoreBlockCollisions (block, true, true);
-            ((Joint2D)block.GetComponent<Joint2D> ()).enabled = false;
+            block.GetComponent<Joint2D>().enabled = false;
 
             // The answer is no longer complete, so the apply button is disabled until the last
             // slot fills again.

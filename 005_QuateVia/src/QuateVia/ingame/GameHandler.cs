@@ -87,7 +87,7 @@ namespace QuateVia.ingame
 		/// </summary>
 		public event DefaultDelegate LevelStartEvent
 		{
-			add { _levelStartEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_levelStartEvent, value); }
+			add { _levelStartEvent = DelegateHelper.RegisterEvent(_levelStartEvent, value); }
 			remove { _levelStartEvent -= value; }
 		}
 

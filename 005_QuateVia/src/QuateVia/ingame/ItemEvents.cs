@@ -12,7 +12,7 @@ namespace QuateVia.ingame
         private TrialSelectedDelegate _trialSelectedEvent;
         public event TrialSelectedDelegate TrialSelectedEvent
         {
-            add => _trialSelectedEvent = (TrialSelectedDelegate)DelegateHelper.RegisterEvent(_trialSelectedEvent, value);
+            add => _trialSelectedEvent = DelegateHelper.RegisterEvent(_trialSelectedEvent, value);
             remove => _trialSelectedEvent -= value;
         }
 
@@ -20,7 +20,7 @@ namespace QuateVia.ingame
         private ItemSelectedDelegate _itemSelectedEvent;
         public event ItemSelectedDelegate ItemSelectedEvent
         {
-            add => _itemSelectedEvent = (ItemSelectedDelegate)DelegateHelper.RegisterEvent(_itemSelectedEvent, value);
+            add => _itemSelectedEvent = DelegateHelper.RegisterEvent(_itemSelectedEvent, value);
             remove => _itemSelectedEvent -= value;
         }
 

@@ -104,7 +104,7 @@ namespace QuateVia.ingame
                     }
                 }
 
-                activeTrial.AddSoundInstruction((IList<RandomSound>)targetSounds);
+                activeTrial.AddSoundInstruction(targetSounds);
             }
             PlayTrialInstruction(0, InstructionsPlayed, false);
             return givenItems;

@@ -617,7 +617,7 @@ namespace QuateVia.ingame
         {
             yield return new WaitForSeconds(2f);
             item.movable = true;
-            ((Graphic)item.itemImage.GetComponentInChildren<Image>()).color = new Color(1f, 1f, 1f);
+            item.itemImage.GetComponentInChildren<Image>().color = new Color(1f, 1f, 1f);
         }
 
 

@@ -768,8 +768,8 @@ namespace QuateVia.ingame
                     // Chebyshev distance with the Y term scaled. With the 1.5 penalty, a tile 2
                     // columns away scores 2, a tile 2 rows away scores 3, and a diagonal neighbour
                     // scores 1.5, so side tiles come first.
-                    float da = Mathf.Max((float)Mathf.Abs(xa - tileX), Mathf.Abs(ya - tileY) * verticalPenalty);
-                    float db = Mathf.Max((float)Mathf.Abs(xb - tileX), Mathf.Abs(yb - tileY) * verticalPenalty);
+                    float da = Mathf.Max(Mathf.Abs(xa - tileX), Mathf.Abs(ya - tileY) * verticalPenalty);
+                    float db = Mathf.Max(Mathf.Abs(xb - tileX), Mathf.Abs(yb - tileY) * verticalPenalty);
                     return da.CompareTo(db);
                 });
             }

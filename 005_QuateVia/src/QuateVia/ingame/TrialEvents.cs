@@ -30,7 +30,7 @@ namespace QuateVia.ingame
                 // The helper receives the current delegate and the new handler. Its return value,
                 // cast back to the delegate type, becomes the new field value, so every
                 // subscription passes through that helper's rules.
-                _trialStartingEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_trialStartingEvent, value);
+                _trialStartingEvent = DelegateHelper.RegisterEvent(_trialStartingEvent, value);
             }
             remove
             {
@@ -56,7 +56,7 @@ namespace QuateVia.ingame
         {
             add
             {
-                _trialActiveEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_trialActiveEvent, value);
+                _trialActiveEvent = DelegateHelper.RegisterEvent(_trialActiveEvent, value);
             }
             remove
             {
@@ -79,7 +79,7 @@ namespace QuateVia.ingame
         {
             add
             {
-                _trialEndingEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_trialEndingEvent, value);
+                _trialEndingEvent = DelegateHelper.RegisterEvent(_trialEndingEvent, value);
             }
             remove
             {
@@ -102,7 +102,7 @@ namespace QuateVia.ingame
         {
             add
             {
-                _trialFinishedEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_trialFinishedEvent, value);
+                _trialFinishedEvent = DelegateHelper.RegisterEvent(_trialFinishedEvent, value);
             }
             remove
             {
@@ -125,7 +125,7 @@ namespace QuateVia.ingame
         {
             add
             {
-                _postTrialFinishedEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_postTrialFinishedEvent, value);
+                _postTrialFinishedEvent = DelegateHelper.RegisterEvent(_postTrialFinishedEvent, value);
             }
             remove
             {
@@ -146,7 +146,7 @@ namespace QuateVia.ingame
         {
             add
             {
-                _trialTimeOutEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_trialTimeOutEvent, value);
+                _trialTimeOutEvent = DelegateHelper.RegisterEvent(_trialTimeOutEvent, value);
             }
             remove
             {
@@ -172,7 +172,7 @@ namespace QuateVia.ingame
         {
             add
             {
-                _itemsClickableEvent = (BoolDelegate)DelegateHelper.RegisterEvent(_itemsClickableEvent, value);
+                _itemsClickableEvent = DelegateHelper.RegisterEvent(_itemsClickableEvent, value);
             }
             remove
             {

@@ -53,7 +53,7 @@ namespace QuateVia.ingame
                 // flatten letters out
                 for (int i = 0; i < game.answer.Count; i++)
                 {
-                    WordFormingItem item = (WordFormingItem)game.answer[i];
+                    WordFormingItem item = game.answer[i];
                     if (item == null) continue;
 
                     // With the collider off and drag at 100, the rigidbody barely moves on its own

@@ -83,7 +83,7 @@ namespace QuateVia.levelchooser
                         countOfLearnedLetters++;
                     }
                 }
-                float percentLearned = (float)countOfLearnedLetters / (float)letters.Length;
+                float percentLearned = countOfLearnedLetters / (float)letters.Length;
                 pWord = System.Math.Max(0, (percentLearned - 0.5f) * 2);
             }
             // A letter level from the shuffled stream is scheduled whenever one is left, and it is

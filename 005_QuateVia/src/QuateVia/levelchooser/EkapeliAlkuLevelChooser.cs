@@ -330,7 +330,7 @@ namespace QuateVia.levelchooser
                 }
             }
 
-            float letterPercentage = (float)knownLetterCount / (float)allLetters.Length;
+            float letterPercentage = knownLetterCount / (float)allLetters.Length;
             return letterPercentage;
         }
 

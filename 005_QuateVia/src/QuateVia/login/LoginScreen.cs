@@ -153,7 +153,7 @@ namespace QuateVia.login
             UserHandler.Instance.RemoveAutoLogin(true);
             // User id 0 is the local user. It replaces any previous auto-login and is saved as the
             // new one before the player selector starts.
-            UserHandler.Instance.SelectUser((long)0);//select local user
+            UserHandler.Instance.SelectUser(0);//select local user
             UserHandler.Instance.SaveAutoLogin(UserHandler.Instance.CurrentUser);
             
             PlayerSelector.StartPlayerSelector();

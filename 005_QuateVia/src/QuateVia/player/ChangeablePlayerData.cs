@@ -18,7 +18,7 @@ namespace QuateVia.player
         public event ProgressChangeEventType ProgressChangeEvent {
             // Subscribing goes through DelegateHelper.RegisterEvent, while unsubscribing is plain
             // delegate removal.
-            add { _progressChangeEvent = (ProgressChangeEventType) DelegateHelper.RegisterEvent(_progressChangeEvent, value); }
+            add { _progressChangeEvent = DelegateHelper.RegisterEvent(_progressChangeEvent, value); }
             remove { _progressChangeEvent -= value; }
         }
 

@@ -48,7 +48,7 @@ public class SessionPlayTimes {
     private event DefaultDelegate _extrasLockEvent;
     public event DefaultDelegate extrasLockEvent {
         add {
-            _extrasLockEvent = (DefaultDelegate)DelegateHelper.RegisterEvent(_extrasLockEvent, value);
+            _extrasLockEvent = DelegateHelper.RegisterEvent(_extrasLockEvent, value);
         }
         remove {
             _extrasLockEvent -= value;

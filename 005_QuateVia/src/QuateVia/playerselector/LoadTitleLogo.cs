@@ -18,7 +18,7 @@ namespace QuateVia.playerselector
 
             if (prefab != null)
             {
-                GameObject logo = Instantiate(prefab) as GameObject;
+                GameObject logo = Instantiate(prefab);
                 if (!replaceImage)
                 {
                     logo.transform.SetParent(transform, false);

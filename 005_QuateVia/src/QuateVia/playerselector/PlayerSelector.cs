@@ -1444,7 +1444,7 @@ namespace QuateVia.playerselector {
 				return;
 			}
 
-			((MonoBehaviour)selectedPlayer).enabled = false;
+			selectedPlayer.enabled = false;
 			// Disables the component and its button so the element can't be clicked twice.
 			selectedPlayer.GetComponent<Button>().enabled = false;
 
@@ -1599,7 +1599,7 @@ namespace QuateVia.playerselector {
 					anim.SetTrigger("Chosen");
 				}
 
-				((BaseSoundEngine)SoundEngine.Instance).Play(chosenSound, 1f, 1f);
+				SoundEngine.Instance.Play(chosenSound, 1f, 1f);
 
 				HideAllButSelectedPlayer(selectedPlayer);
 

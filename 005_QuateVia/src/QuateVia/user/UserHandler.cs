@@ -55,7 +55,7 @@ namespace QuateVia.user
 			{
 				// Compared as object references, so only a different instance triggers the switch;
 				// assigning the same user again neither sends settings nor calls UserSelected.
-				if ((object)this.currentUser != (object)value)
+				if (currentUser != value)
 				{
 					if (this.currentUser != null)
 					{

@@ -217,7 +217,7 @@ namespace QuateVia.adaptation.dimension
             {
                 p += previousTrialAnswers[i];
             }
-            return (float)p / (float)previousTrialAnswers.Count;
+            return (float)p / previousTrialAnswers.Count;
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace QuateVia.adaptation.dimension
                     p++;
                 }
             }
-            return (float)p / (float)previousTrialAnswers.Count;
+            return (float)p / previousTrialAnswers.Count;
         }
 
         /// <summary>
@@ -536,7 +536,7 @@ namespace QuateVia.adaptation.dimension
         /// </summary>
         public float GetPercentageKnown()
         {
-            return (float)GetKnownCount() / (float)difficultyAdjustedContent.Count;
+            return GetKnownCount() / (float)difficultyAdjustedContent.Count;
         }
 
         /// <summary>
@@ -617,7 +617,7 @@ namespace QuateVia.adaptation.dimension
 
             try
             {
-                sb.Append((int)((float)learnt.Count / (float)(learnt.Count + unLearnt.Count) * 100f) + "% ");
+                sb.Append((int)(learnt.Count / (float)(learnt.Count + unLearnt.Count) * 100f) + "% ");
             }
             catch (Exception)
             {

@@ -782,7 +782,7 @@ namespace QuateVia.adaptation.generaldimension
 				// 1/3 ≈ 0.67. When at most two choices are possible, every success scores 0.5.
 				if (maxDist > 2)
 				{
-					result = basePercentage + (1f - basePercentage) * ((float)(itemsCount - 2) / (float)(maxDist - 2));
+					result = basePercentage + (1f - basePercentage) * ((itemsCount - 2) / (float)(maxDist - 2));
 				}
 				previousTrialAnswers.AddLast(result);
 			}
@@ -927,7 +927,7 @@ namespace QuateVia.adaptation.generaldimension
 				}
 			}
 			// Example: 2 of 4 instances known gives 0.5, below the 0.75 easy threshold.
-			return (float)knowCount / (float)data.instances.Count;
+			return knowCount / (float)data.instances.Count;
 		}
 
 		/// <summary>
@@ -955,7 +955,7 @@ namespace QuateVia.adaptation.generaldimension
 					allyCount += cd.instances.Count;
 				}
 			}
-			return (float)knownCount / (float)allyCount;
+			return knownCount / (float)allyCount;
 		}
 
 		/// <summary>

@@ -132,9 +132,9 @@ namespace QuateVia.adventuremap.serialization
         /// </summary>
         public static void WriteVector3(BinaryWriter writer, Vector3 v)
         {
-            writer.Write((float)v.x);
-            writer.Write((float)v.y);
-            writer.Write((float)v.z);
+            writer.Write(v.x);
+            writer.Write(v.y);
+            writer.Write(v.z);
         }
 
         public static Vector3 ReadVector3(BinaryReader reader)
@@ -151,10 +151,10 @@ namespace QuateVia.adventuremap.serialization
         /// </summary>
         public static void WriteQuaternion(BinaryWriter writer, Quaternion q)
         {
-            writer.Write((float)q.x);
-            writer.Write((float)q.y);
-            writer.Write((float)q.z);
-            writer.Write((float)q.w);
+            writer.Write(q.x);
+            writer.Write(q.y);
+            writer.Write(q.z);
+            writer.Write(q.w);
         }
 
         public static Quaternion ReadQuaternion(BinaryReader reader)

@@ -1133,7 +1133,7 @@ namespace QuateVia.ingame.balloongame
             }
 
             GameObject newExplosion = Instantiate(explosionPrefab, explosionPos, targetBalloon.transform.rotation);
-            ((BaseSoundEngine)SoundEngine.Instance).Play(balloonPop);
+            SoundEngine.Instance.Play(balloonPop);
 
             // The explosion effect is removed after one second.
             Destroy(newExplosion, 1.0f);
@@ -1213,7 +1213,7 @@ namespace QuateVia.ingame.balloongame
 
             StartCoroutine(aidingBird.GetComponent<BirdScript>().WrongAnswerAnimation());
 
-            ((BaseSoundEngine)SoundEngine.Instance).Play(boingSound);
+            SoundEngine.Instance.Play(boingSound);
 
             StartCoroutine(targetBalloon.GetComponent<Balloon>().BalloonDownScaling());
 

@@ -293,7 +293,7 @@ namespace QuateVia.ingame.balloongame {
 					leaderBird.transform.position.z
 					);
 
-				BirdScript newBird = Instantiate(birdPrefab) as BirdScript;
+				BirdScript newBird = Instantiate(birdPrefab);
 				newBird.transform.position = birdPos;
 				newBird.name += " - Flock " + i;
 				newBird.constantFacingUpdate = true;
@@ -418,7 +418,7 @@ namespace QuateVia.ingame.balloongame {
 		/// </summary>
 		private void CreateCinematicSkipButton() {
 			GameObject skipButtonPrefab = Resources.Load("graphics/controls2/SkipButton_old") as GameObject;
-			skipButton = Instantiate(skipButtonPrefab) as GameObject;
+			skipButton = Instantiate(skipButtonPrefab);
 			skipButton.SetObjectLayer( ObjectLayer.UI );
 			// The click handler removes the button and then defers to SkipCinematic, which does
 			// nothing unless the start sequence is still running.

@@ -39,7 +39,7 @@ namespace QuateVia.ingame.bubblegame
             // a limit of 0 or less skips this check.
             int totalClicks = (bubbleItemBehaviour.CorrectClicks + bubbleItemBehaviour.WrongClicks + bubbleItemBehaviour.MissedTargets);
             
-            float correctPercentage = totalClicks > 0 ? (float) bubbleItemBehaviour.CorrectClicks / (float) totalClicks : 0f;
+            float correctPercentage = totalClicks > 0 ? bubbleItemBehaviour.CorrectClicks / (float) totalClicks : 0f;
             
             int maxWrongPerItem = baseModule.currentLevel.settings.passSettings.maxMistakesPerItem;
             

@@ -791,7 +791,7 @@ namespace QuateVia.ingame.climbinggame
             // Share of correct among all counted trials, 0 when there were none: 7 correct and 3
             // wrong give 0.7, just enough for the flight.
             float portOfCorrectTrials = this.correctTrialsInLevel + this.wrongTrialsInLevel > 0 ? 
-                (float) this.correctTrialsInLevel / (float) (this.correctTrialsInLevel + this.wrongTrialsInLevel) : 0;
+                this.correctTrialsInLevel / (float) (this.correctTrialsInLevel + this.wrongTrialsInLevel) : 0;
             MonoBehaviour.print("Correct percentage: " + portOfCorrectTrials);
 
             if(portOfCorrectTrials >= 0.7f)

@@ -81,7 +81,7 @@ namespace QuateVia.ingame.digging
 		{
 			// Column sets x and row sets negative y: row 2, column 3 with BlockSize (1, 0.5) gives
 			// (3, -1).
-			return new Vector2((float)column * this.BlockSize.x, (float)(-1 * row) * this.BlockSize.y);
+			return new Vector2(column * this.BlockSize.x, -1 * row * this.BlockSize.y);
 		}
 
 		private Dictionary<BlockGrid.Coordinate, Transform> blockGroups = new Dictionary<BlockGrid.Coordinate, Transform>();

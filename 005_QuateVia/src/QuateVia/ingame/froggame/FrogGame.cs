@@ -483,7 +483,7 @@ namespace QuateVia.ingame.froggame
             {
                 // Random point inside the off-screen spawn area; flowers may overlap.
                 Vector3 position = new Vector3(UnityEngine.Random.Range(flowerSpawnArea.x, flowerSpawnArea.x + flowerSpawnArea.width), UnityEngine.Random.Range(flowerSpawnArea.y, flowerSpawnArea.y + flowerSpawnArea.height), 0);
-                GameObject flower = Instantiate(prefabFlower, position, prefabFlower.transform.rotation) as GameObject;
+                GameObject flower = Instantiate(prefabFlower, position, prefabFlower.transform.rotation);
                 flowers.Add(flower);
 
                 trialItemFactory.SetTrialItemParent(flower.transform);

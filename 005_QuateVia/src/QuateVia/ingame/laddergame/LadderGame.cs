@@ -298,7 +298,7 @@ namespace QuateVia.ingame.laddergame
 
         internal void CreateBell()
         {
-            bell = Instantiate(bellPrefab) as GameObject;
+            bell = Instantiate(bellPrefab);
             bell.AddEventListener<MouseClickedEvent>(BellClicked);
             bell.AddComponent<PulseAnimation>();
 
@@ -437,14 +437,14 @@ namespace QuateVia.ingame.laddergame
             }
             // spread the items between current and lookahead floor
             int floorMaxItemCount = itemsOnLadders
-                ? (int)floor.ladders.Count
-                : (int)currentLevel.moduleSettings.maxItemsOnScreen;
+                ? floor.ladders.Count
+                : currentLevel.moduleSettings.maxItemsOnScreen;
 
             // Capacity in ladder mode is the current floor's ladder count plus the lookahead
             // floor's. Otherwise it is maxItemsOnScreen.
             if (lookAheadFloor != null && itemsOnLadders)
             {
-                floorMaxItemCount += (int)lookAheadFloor.ladders.Count;
+                floorMaxItemCount += lookAheadFloor.ladders.Count;
             }
 
             List<ItemHolder> trialItems = new List<ItemHolder>();
@@ -504,7 +504,7 @@ namespace QuateVia.ingame.laddergame
                 IList<GameObject> ladders = floor.ladders;
                 // Fills the current floor's ladders first, in ladder order. With 5 items and 3
                 // ladders, items 0 to 2 go here and 2 are left for the lookahead floor.
-                int count = Math.Min((int)ladders.Count, floorMaxItemCount);
+                int count = Math.Min(ladders.Count, floorMaxItemCount);
 
                 // Now if we have enough ladders for the trial, fill both floors
                 for (int i = 0; i < count; i++)

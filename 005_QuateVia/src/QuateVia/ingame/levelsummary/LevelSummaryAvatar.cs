@@ -477,7 +477,7 @@ namespace QuateVia.ingame.levelsummary
         // shows 70%.
         if (resultStats.answersCorrect + resultStats.answersWrong > 0)
         {
-          percentage = 100.0f * (float)resultStats.answersCorrect / (resultStats.answersCorrect + resultStats.answersWrong);
+          percentage = 100.0f * resultStats.answersCorrect / (resultStats.answersCorrect + resultStats.answersWrong);
         }
         percentageText.text = string.Format("{0}%", Mathf.RoundToInt(percentage));
         percentageText.gameObject.SetActive(true);

@@ -139,8 +139,8 @@ namespace QuateVia.ingame.stargame {
             /// closed chain is written once. The outer writer stores the chain's flags and size.
             /// </summary>
             public void WriteBinary(BinaryWriter writer) {
-                writer.Write((float)Position.x);
-                writer.Write((float)Position.y);
+                writer.Write(Position.x);
+                writer.Write(Position.y);
                 if (next != null && !next.IsRoot) {
                     next.WriteBinary(writer);
                 }

@@ -43,7 +43,7 @@ namespace QuateVia.levelselector.map {
 				// Needs the shadow as well, because the effect is placed just above it. The effect
 				// is destroyed after five seconds.
 				if (particleEffect && shadow) {
-					GameObject go = (GameObject) Instantiate (particleEffect, shadow.transform.position + new Vector3 (0f, 0.25f, 0f), Quaternion.identity);
+					GameObject go = Instantiate(particleEffect, shadow.transform.position + new Vector3(0f, 0.25f, 0f), Quaternion.identity);
 					go.transform.parent = transform;
 					Destroy (go, 5f);
 				}

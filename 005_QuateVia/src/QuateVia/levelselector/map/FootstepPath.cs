@@ -12,7 +12,7 @@ namespace QuateVia.levelselector.map {
 		public override void PositionStep(Transform step, int stepIndex, int stepCount, float stepLength) {
 			base.PositionStep(step, stepIndex, stepCount, stepLength);
 
-			float t = (float)stepIndex / (float)stepCount; // 0 to 1 t along the path for this step
+			float t = stepIndex / (float)stepCount; // 0 to 1 t along the path for this step
 
 			Vector3 normal = curve.DirectionAt(t);
 

@@ -35,7 +35,7 @@ namespace QuateVia.levelselector.map
 
 		private void AddButton(MapShopPawn mapShopPawn)
 		{
-			var buttonObject = (GameObject) Instantiate(buttonPrefab);
+			var buttonObject = Instantiate(buttonPrefab);
 			// worldPositionStays is false so the button takes its layout from the parent UI.
 			buttonObject.transform.SetParent(transform, false);
 			var button = buttonObject.GetComponent<Button>();

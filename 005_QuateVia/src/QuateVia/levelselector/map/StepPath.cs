@@ -192,7 +192,7 @@ namespace QuateVia.levelselector.map
 		{
 			// Steps sit at t = index / total steps of the full path, so lowering progress hides
 			// later steps without moving earlier ones.
-			float t = (float)stepIndex / (float)stepCount;
+			float t = stepIndex / (float)stepCount;
 
 			step.position = curve.PointAt(t);
 			// Each step faces against the grid's forward axis and is turned along the curve

@@ -297,7 +297,7 @@ namespace QuateVia.levelselector.stars
                 if (!streamSelected && !passed && !showAllLevels)
                 {
                     streamSelected = true;
-                    closestStream = (float)(sc);
+                    closestStream = sc;
                     latestStreamButton = streamButton.button;
                 }
             }

@@ -88,7 +88,7 @@ namespace QuateVia.levelselector.stars
                 // Passed first means the next level index equals the level count; progress is that
                 // index over the count, e.g. 3 of 8 gives 0.375.
                 streamPassed = (nextLevel == stream.streamLevels.Count);
-                float progress = (float)(nextLevel) / (float)(stream.streamLevels.Count);
+                float progress = nextLevel / (float)(stream.streamLevels.Count);
                 progressBar.value = progress;
                 progressBar.gameObject.SetActive(true);
                 // The star requirement a level must reach for the path to stay passed.

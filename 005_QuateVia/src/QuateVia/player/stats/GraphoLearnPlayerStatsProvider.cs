@@ -402,7 +402,7 @@ public class GraphoLearnPlayerStatsProvider : DefaultPlayerStatsProvider {
             // Example: 3 correct and 1 wrong with mistakes b=1 prints [p, correct:3/4 (75%),
             // mistakes: b=1, ].
             return String.Format("[{0}, correct:{1}/{2} ({4:0}%), mistakes: {3} ]", target, correctCount,
-                correctCount + wrongCount, buf.ToString(), (((float) correctCount) / (float) (correctCount + wrongCount)) * 100f);
+                correctCount + wrongCount, buf.ToString(), (correctCount / (float) (correctCount + wrongCount)) * 100f);
         }
 
         /// <summary>
@@ -486,7 +486,7 @@ public class GraphoLearnPlayerStatsProvider : DefaultPlayerStatsProvider {
             get {
                 int totalItems = (wrongCount + correctCount);
                 if (totalItems <= 0) return 0f;
-                return ((float) correctCount)/((float)totalItems);
+                return correctCount / ((float)totalItems);
             }
         }
 

@@ -564,7 +564,7 @@ public class HousePassCodeDialog : PINBaseMenu
 
             remainingItems.RemoveAt(index);
 
-            GameObject go = Instantiate(movableImageModel) as GameObject;
+            GameObject go = Instantiate(movableImageModel);
 
             HouseDraggableObject obj = go.GetComponent<HouseDraggableObject>();
             obj.image.sprite = selected.sprite;

@@ -190,7 +190,7 @@ namespace Assets.shared.Script.user {
         private byte[] Serialize() {
             using (var memoryStream = new MemoryStream()) {
                 using (var writer = new BinaryWriter(memoryStream)) {
-                    writer.Write((byte)format);
+                    writer.Write(format);
                     writer.Write(currentSettings.changeCount);
                     writer.Write(currentSettings.settings.Count);
                     foreach (var pair in currentSettings.settings) {
