@@ -34,8 +34,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	{
 		// Only the exact ProtoVector3 type is accepted; an instance of any derived type makes
 		// ThrowUnexpectedSubtype throw before anything reaches dest.
-		if (((object)obj).GetType() != (object)typeof(QuateVia.Protobuf.GameObject.ProtoVector3))
-			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.GameObject.ProtoVector3), ((object)obj).GetType());
+		if (obj.GetType() != (object)typeof(QuateVia.Protobuf.GameObject.ProtoVector3))
+			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.GameObject.ProtoVector3), obj.GetType());
 		global::System.Single val = obj.x;
 		if (val != 0f)
 		{
@@ -107,8 +107,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	/// </summary>
 	static void Write(QuateVia.Protobuf.GameObject.ProtoQuaternion obj, ProtoBuf.ProtoWriter dest)
 	{
-		if (((object)obj).GetType() != (object)typeof(QuateVia.Protobuf.GameObject.ProtoQuaternion))
-			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.GameObject.ProtoQuaternion), ((object)obj).GetType());
+		if (obj.GetType() != (object)typeof(QuateVia.Protobuf.GameObject.ProtoQuaternion))
+			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.GameObject.ProtoQuaternion), obj.GetType());
 		global::System.Single val = obj.x;
 		if (val != 0f)
 		{
@@ -183,8 +183,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	/// </summary>
 	static void Write(QuateVia.Protobuf.Player.ProtoAvatarSettings obj, ProtoBuf.ProtoWriter dest)
 	{
-		if (((object)obj).GetType() != (object)typeof(QuateVia.Protobuf.Player.ProtoAvatarSettings))
-			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Player.ProtoAvatarSettings), ((object)obj).GetType());
+		if (obj.GetType() != (object)typeof(QuateVia.Protobuf.Player.ProtoAvatarSettings))
+			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Player.ProtoAvatarSettings), obj.GetType());
 		global::System.Int64 val = obj.playerID;
 		// playerID is a plain signed 64-bit varint, so a negative ID takes ten bytes on the wire.
 		ProtoBuf.ProtoWriter.WriteFieldHeader(1, ProtoBuf.WireType.Variant, dest);
@@ -416,8 +416,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	/// </summary>
 	static void Write(QuateVia.Protobuf.Player.ProtoPlayer obj, ProtoBuf.ProtoWriter dest)
 	{
-		if (((object)obj).GetType() != (object)typeof(QuateVia.Protobuf.Player.ProtoPlayer))
-			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Player.ProtoPlayer), ((object)obj).GetType());
+		if (obj.GetType() != (object)typeof(QuateVia.Protobuf.Player.ProtoPlayer))
+			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Player.ProtoPlayer), obj.GetType());
 		global::System.Int64 val = obj.playerID;
 		ProtoBuf.ProtoWriter.WriteFieldHeader(1, ProtoBuf.WireType.Variant, dest);
 		ProtoBuf.ProtoWriter.WriteInt64(val, dest);
@@ -1260,24 +1260,20 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static void Write(global::QuateVia.Protobuf.Player.ProtoPlayerProgress obj, global::ProtoBuf.ProtoWriter writer)
         {
-            var typedObj = (global::QuateVia.Protobuf.Player.ProtoPlayerProgress)obj;
             // Only the exact type may be written, because no fields of a derived type would be
             // emitted; any subclass throws here before a byte is written.
             if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgress)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgress), obj.GetType());
             // Each field starts with a header equal to field number times 8 plus the wire type.
             // For example, playerID 300 is written as 0x08 followed by the varint bytes 0xAC 0x02.
             ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
-        	var bytesData = typedObj.playerID;
-        	ProtoWriter.WriteInt64(bytesData, writer);
+        	ProtoWriter.WriteInt64(obj.playerID, writer);
             ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
-        	var bytesData0 = typedObj.coinCount;
-        	ProtoWriter.WriteInt32(bytesData0, writer);
+        	ProtoWriter.WriteInt32(obj.coinCount, writer);
             ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, writer);
-        	var bytesData1 = typedObj.timeStamp;
-        	ProtoWriter.WriteInt64(bytesData1, writer);
+        	ProtoWriter.WriteInt64(obj.timeStamp, writer);
             {
             	// A null list and an empty list produce identical output: no field-4 bytes at all.
-            	var list = typedObj.progressData;
+            	var list = obj.progressData;
             	if (list != null)
                 {
             		foreach (var subValue in list)
@@ -1299,22 +1295,21 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             }
             // When playedLevels is null, field 5 is left out entirely, and Read then keeps
             // whatever value the target object already had.
-            if (typedObj.playedLevels != null)
+            if (obj.playedLevels != null)
             {
                 ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.String, writer);
-                var subValue0 = typedObj.playedLevels;
+                var subValue0 = obj.playedLevels;
                 var token0 = ProtoWriter.StartSubItem(subValue0 , writer);
                 
                  Write(subValue0, writer);
                  ProtoWriter.EndSubItem(token0, writer);
             }
-            var bytesData2 = typedObj.graphoPoints;
             // A zero graphoPoints produces no bytes, so reading such data leaves graphoPoints
             // unchanged on the target object, unlike fields 1 to 3.
-            if(bytesData2 != default(long)) 
+            if(obj.graphoPoints != default(long)) 
             {
                 ProtoWriter.WriteFieldHeader(6, global::ProtoBuf.WireType.Variant, writer);
-            	ProtoWriter.WriteInt64(bytesData2, writer);
+            	ProtoWriter.WriteInt64(obj.graphoPoints, writer);
             }
 
         }
@@ -1429,20 +1424,17 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static void Write(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData obj, global::ProtoBuf.ProtoWriter writer)
         {
-            var typedObj = (global::QuateVia.Protobuf.Player.ProtoPlayerProgressData)obj;
             if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData), obj.GetType());
             ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
-        	var bytesData = typedObj.progressID;
-        	ProtoWriter.WriteUInt16(bytesData, writer);
+        	ProtoWriter.WriteUInt16(obj.progressID, writer);
             ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
-        	var bytesData0 = typedObj.dataType;
-        	ProtoWriter.WriteByte(bytesData0, writer);
+        	ProtoWriter.WriteByte(obj.dataType, writer);
             // A null payload omits field 3; an empty array is still written as a zero-length
             // field.
-            if (typedObj.bytes != null)
+            if (obj.bytes != null)
             {
                 ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.String, writer);
-            	ProtoWriter.WriteBytes(typedObj.bytes, writer);
+            	ProtoWriter.WriteBytes(obj.bytes, writer);
             }
 
         }
@@ -1496,11 +1488,9 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static void Write(global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary obj, global::ProtoBuf.ProtoWriter writer)
         {
-            var typedObj = (global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary)obj;
             if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary), obj.GetType());
             ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.Variant, writer);
-        	var bytesData = typedObj.totalPlayTime;
-        	ProtoWriter.WriteInt64(bytesData, writer);
+        	ProtoWriter.WriteInt64(obj.totalPlayTime, writer);
 
         }
         /// <summary>
@@ -1532,15 +1522,14 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static void Write(global::QuateVia.Protobuf.Player.ProtoPlayerGroup obj, global::ProtoBuf.ProtoWriter writer)
         {
-            var typedObj = (global::QuateVia.Protobuf.Player.ProtoPlayerGroup)obj;
             if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoPlayerGroup)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoPlayerGroup), obj.GetType());
-            if (typedObj.groupName != null)
+            if (obj.groupName != null)
             {
                 ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, writer);
-            	ProtoWriter.WriteString(typedObj.groupName, writer);
+            	ProtoWriter.WriteString(obj.groupName, writer);
             }
             {
-            	var list = typedObj.playerIDs;
+            	var list = obj.playerIDs;
             	if (list != null)
                 {
             		foreach (var subValue in list)
@@ -1553,9 +1542,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             	}
             }
             ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, writer);
-        	var bytesData = typedObj.groupID;
-        	ProtoWriter.WriteInt64(bytesData, writer);
-            var boolData = typedObj.isShared;
+        	ProtoWriter.WriteInt64(obj.groupID, writer);
+            var boolData = obj.isShared;
             // A false isShared writes nothing, so on reading it keeps whatever value the target
             // object held before.
             if(boolData == true) 
@@ -1655,45 +1643,40 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static void Write(global::QuateVia.Protobuf.Player.ProtoProgressOverview obj, global::ProtoBuf.ProtoWriter writer)
         {
-            var typedObj = (global::QuateVia.Protobuf.Player.ProtoProgressOverview)obj;
             if(obj.GetType() != typeof(global::QuateVia.Protobuf.Player.ProtoProgressOverview)) global::ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(global::QuateVia.Protobuf.Player.ProtoProgressOverview), obj.GetType());
-            if (typedObj.playerPicture != null)
+            if (obj.playerPicture != null)
             {
                 ProtoWriter.WriteFieldHeader(1, global::ProtoBuf.WireType.String, writer);
-            	ProtoWriter.WriteBytes(typedObj.playerPicture, writer);
+            	ProtoWriter.WriteBytes(obj.playerPicture, writer);
             }
-        	var bytesData = typedObj.totalPlayTime;
             // A zero totalPlayTime is omitted, so a reader keeps its existing value for it.
-            if(bytesData != default(long)) 
+            if(obj.totalPlayTime != default(long)) 
             {
                 ProtoWriter.WriteFieldHeader(2, global::ProtoBuf.WireType.Variant, writer);
-            	ProtoWriter.WriteInt64(bytesData, writer);
+            	ProtoWriter.WriteInt64(obj.totalPlayTime, writer);
             }
-        	var bytesData0 = typedObj.totalLevelTime;
-            if(bytesData0 != default(long)) 
+            if(obj.totalLevelTime != default(long)) 
             {
                 ProtoWriter.WriteFieldHeader(3, global::ProtoBuf.WireType.Variant, writer);
-            	ProtoWriter.WriteInt64(bytesData0, writer);
+            	ProtoWriter.WriteInt64(obj.totalLevelTime, writer);
             }
-        	var bytesData1 = typedObj.totalCorrectPercentage;
-            if(bytesData1 != default(float)) 
+            if(obj.totalCorrectPercentage != default(float)) 
             {
                 // A float uses the fixed 32-bit wire type. It is always four bytes after the
                 // header 0x25, whatever its value.
                 ProtoWriter.WriteFieldHeader(4, global::ProtoBuf.WireType.Fixed32, writer);
-            	ProtoWriter.WriteSingle(bytesData1, writer);
+            	ProtoWriter.WriteSingle(obj.totalCorrectPercentage, writer);
             }
-        	var bytesData2 = typedObj.timeStamp;
-            if(bytesData2 != default(long)) 
+            if(obj.timeStamp != default(long)) 
             {
                 ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.Variant, writer);
-            	ProtoWriter.WriteInt64(bytesData2, writer);
+            	ProtoWriter.WriteInt64(obj.timeStamp, writer);
             }
             {
             	// Each key/value pair is written as one field-6 sub-item through the KeyValuePair
             	// overload of Write. The order of the output follows the dictionary's enumeration
             	// order.
-            	var dict = typedObj.stringsMap;
+            	var dict = obj.stringsMap;
             	if (dict != null)
                 {
             		foreach (var subValue in dict)
@@ -1708,7 +1691,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             		}
             	}
             }
-            var intData = typedObj.playerStatsDataVersion;
+            var intData = obj.playerStatsDataVersion;
             // A playerStatsDataVersion of 0 is not written.
             if(intData != default(int)) 
             {
@@ -1718,7 +1701,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             {
             	// varyingData is stored the same way as stringsMap, with one field-8 sub-item per
             	// entry.
-            	var dict = typedObj.varyingData;
+            	var dict = obj.varyingData;
             	if (dict != null)
                 {
             		foreach (var subValue in dict)
@@ -1893,8 +1876,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
   {
     // A null protoUser throws here at GetType. A derived type is rejected because only ProtoUser's
     // own fields would be written.
-    if (((object) protoUser).GetType() != typeof (ProtoUser))
-      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUser), ((object) protoUser).GetType());
+    if (protoUser.GetType() != typeof (ProtoUser))
+      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUser), protoUser.GetType());
     long userId = protoUser.userID;
     // A field header is the tag (field << 3) | wire type, so a user id of 5 becomes the bytes 0x08
     // 0x05.
@@ -2023,7 +2006,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.userID = reader.ReadInt64();
           continue;
@@ -2031,7 +2014,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           string str1 = reader.ReadString();
           // A null string leaves the existing value untouched rather than clearing it.
@@ -2043,7 +2026,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           string str2 = reader.ReadString();
           if (str2 == null)
@@ -2054,7 +2037,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           string str3 = reader.ReadString();
           if (str3 == null)
@@ -2065,7 +2048,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.userType = reader.ReadByte();
           continue;
@@ -2073,7 +2056,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           // The original list reference is kept so the code can tell afterwards whether a new list
           // was created and must be assigned back.
@@ -2103,7 +2086,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           }
           // Only a freshly created list is assigned back. If the existing list was appended to in
           // place, the property already holds it.
-          List<long> list1 = playerIds2 == playerIds1 ? (List<long>) null : playerIds1;
+          List<long> list1 = playerIds2 == playerIds1 ? null : playerIds1;
           if (list1 == null)
             continue;
           instance.playerIDs = list1;
@@ -2112,7 +2095,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           List<long> gameIds1 = instance.gameIDs;
           List<long> gameIds2 = gameIds1;
@@ -2134,7 +2117,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
               gameIds1.Add(reader.ReadInt64());
             ProtoReader.EndSubItem(token, reader);
           }
-          List<long> list2 = gameIds2 == gameIds1 ? (List<long>) null : gameIds1;
+          List<long> list2 = gameIds2 == gameIds1 ? null : gameIds1;
           if (list2 == null)
             continue;
           instance.gameIDs = list2;
@@ -2143,7 +2126,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.timeStamp = reader.ReadInt64();
           continue;
@@ -2151,7 +2134,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           List<string> groupNames1 = instance.playerGroupNames;
           List<string> groupNames2 = groupNames1;
@@ -2165,7 +2148,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             groupNames1.Add(reader.ReadString());
           }
           while (reader.TryReadFieldHeader(field1));
-          List<string> list3 = groupNames2 == groupNames1 ? (List<string>) null : groupNames1;
+          List<string> list3 = groupNames2 == groupNames1 ? null : groupNames1;
           if (list3 == null)
             continue;
           instance.playerGroupNames = list3;
@@ -2174,7 +2157,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           string str4 = reader.ReadString();
           if (str4 == null)
@@ -2185,7 +2168,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           string str5 = reader.ReadString();
           if (str5 == null)
@@ -2196,7 +2179,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.currentPlayerGroupID = reader.ReadInt64();
           continue;
@@ -2204,7 +2187,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           List<ProtoPlayerGroupRights> groupUserRights1 = instance.playerGroupRights;
           List<ProtoPlayerGroupRights> groupUserRights2 = groupUserRights1;
@@ -2222,7 +2205,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             protoPlayerGroupRightsList.Add(playerGroupRights);
           }
           while (reader.TryReadFieldHeader(field2));
-          List<ProtoPlayerGroupRights> list4 = groupUserRights2 == groupUserRights1 ? (List<ProtoPlayerGroupRights>) null : groupUserRights1;
+          List<ProtoPlayerGroupRights> list4 = groupUserRights2 == groupUserRights1 ? null : groupUserRights1;
           if (list4 == null)
             continue;
           instance.playerGroupRights = list4;
@@ -2231,7 +2214,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.defaultGroupID = reader.ReadInt64();
           continue;
@@ -2239,7 +2222,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.archivedGroupID = reader.ReadInt64();
           continue;
@@ -2247,7 +2230,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUser();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           // Unknown field numbers are skipped, so their data is dropped if the user is written
           // back.
@@ -2260,7 +2243,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     if (instance == null)
     {
       instance = new ProtoUser();
-      ProtoReader.NoteObject((object) instance, reader);
+      ProtoReader.NoteObject(instance, reader);
     }
     return instance;
   }
@@ -2272,8 +2255,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
   /// </summary>
   private static void Write(ProtoUsersSave protoUsersSave, ProtoWriter writer)
   {
-    if (((object) protoUsersSave).GetType() != typeof (ProtoUsersSave))
-      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUsersSave), ((object) protoUsersSave).GetType());
+    if (protoUsersSave.GetType() != typeof (ProtoUsersSave))
+      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUsersSave), protoUsersSave.GetType());
     long savedUserId = protoUsersSave.savedUserID;
     if (savedUserId != 0L)
     {
@@ -2288,7 +2271,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         ProtoWriter.WriteFieldHeader(2, WireType.String, writer);
         // Each dictionary entry is passed to the key/value overload inside its own length-prefixed
         // field-2 sub-item.
-        SubItemToken token = ProtoWriter.StartSubItem((object) null, writer);
+        SubItemToken token = ProtoWriter.StartSubItem(null, writer);
         Write(keyValuePair, writer);
         ProtoWriter.EndSubItem(token, writer);
       }
@@ -2299,7 +2282,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     foreach (ProtoUser protoUser in users)
     {
       ProtoWriter.WriteFieldHeader(3, WireType.String, writer);
-      SubItemToken token = ProtoWriter.StartSubItem((object) protoUser, writer);
+      SubItemToken token = ProtoWriter.StartSubItem(protoUser, writer);
       Write(protoUser, writer);
       ProtoWriter.EndSubItem(token, writer);
     }
@@ -2320,7 +2303,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUsersSave();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.savedUserID = reader.ReadInt64();
           continue;
@@ -2328,7 +2311,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUsersSave();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           // Entries are added to the instance's existing dictionary if it has one. Otherwise a new
           // dictionary is built and assigned only after the run of consecutive field-2 entries
@@ -2352,7 +2335,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             dictionary.Add(keyValuePair2.Key, keyValuePair2.Value);
           }
           while (reader.TryReadFieldHeader(field1));
-          Dictionary<long, ProtoUser> dictionary1 = usersOld2 == usersOld1 ? (Dictionary<long, ProtoUser>) null : usersOld1;
+          Dictionary<long, ProtoUser> dictionary1 = usersOld2 == usersOld1 ? null : usersOld1;
           if (dictionary1 == null)
             continue;
           instance.usersOld = dictionary1;
@@ -2361,7 +2344,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUsersSave();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           List<ProtoUser> users1 = instance.users;
           List<ProtoUser> users2 = users1;
@@ -2379,7 +2362,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             protoUserList.Add(protoUser);
           }
           while (reader.TryReadFieldHeader(field2));
-          List<ProtoUser> list = users2 == users1 ? (List<ProtoUser>) null : users1;
+          List<ProtoUser> list = users2 == users1 ? null : users1;
           if (list == null)
             continue;
           instance.users = list;
@@ -2388,7 +2371,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUsersSave();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           reader.SkipField();
           continue;
@@ -2397,7 +2380,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     if (instance == null)
     {
       instance = new ProtoUsersSave();
-      ProtoReader.NoteObject((object) instance, reader);
+      ProtoReader.NoteObject(instance, reader);
     }
     return instance;
   }
@@ -2407,8 +2390,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
   /// </summary>
   private static void Write(ProtoUserAutoLogin protoUserAutoLogin, ProtoWriter writer)
   {
-    if (((object) protoUserAutoLogin).GetType() != typeof (ProtoUserAutoLogin))
-      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUserAutoLogin), ((object) protoUserAutoLogin).GetType());
+    if (protoUserAutoLogin.GetType() != typeof (ProtoUserAutoLogin))
+      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoUserAutoLogin), protoUserAutoLogin.GetType());
     long gameId = protoUserAutoLogin.gameID;
     ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
     ProtoWriter.WriteInt64(gameId, writer);
@@ -2432,7 +2415,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUserAutoLogin();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.gameID = reader.ReadInt64();
           continue;
@@ -2440,7 +2423,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUserAutoLogin();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.userID = reader.ReadInt64();
           continue;
@@ -2448,7 +2431,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoUserAutoLogin();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           reader.SkipField();
           continue;
@@ -2457,7 +2440,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     if (instance == null)
     {
       instance = new ProtoUserAutoLogin();
-      ProtoReader.NoteObject((object) instance, reader);
+      ProtoReader.NoteObject(instance, reader);
     }
     return instance;
   }
@@ -2468,8 +2451,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
   /// </summary>
   private static void Write(ProtoPlayerGroupRights groupUserRights, ProtoWriter writer)
   {
-    if (((object) groupUserRights).GetType() != typeof (ProtoPlayerGroupRights))
-      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoPlayerGroupRights), ((object) groupUserRights).GetType());
+    if (groupUserRights.GetType() != typeof (ProtoPlayerGroupRights))
+      TypeModel.ThrowUnexpectedSubtype(typeof (ProtoPlayerGroupRights), groupUserRights.GetType());
     long userId = groupUserRights.userID;
     ProtoWriter.WriteFieldHeader(1, WireType.Variant, writer);
     ProtoWriter.WriteInt64(userId, writer);
@@ -2498,7 +2481,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoPlayerGroupRights();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.userID = reader.ReadInt64();
           continue;
@@ -2506,7 +2489,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoPlayerGroupRights();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.groupID = reader.ReadInt64();
           continue;
@@ -2514,7 +2497,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoPlayerGroupRights();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           instance.rightsType = reader.ReadInt32();
           continue;
@@ -2522,7 +2505,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           if (instance == null)
           {
             instance = new ProtoPlayerGroupRights();
-            ProtoReader.NoteObject((object) instance, reader);
+            ProtoReader.NoteObject(instance, reader);
           }
           reader.SkipField();
           continue;
@@ -2531,7 +2514,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     if (instance == null)
     {
       instance = new ProtoPlayerGroupRights();
-      ProtoReader.NoteObject((object) instance, reader);
+      ProtoReader.NoteObject(instance, reader);
     }
     return instance;
   }
@@ -2692,7 +2675,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 				// The property is written back only when a new collection was created here. For
 				// example, if a.moduleTimes was null, y0 is null and x is new, so x gets assigned;
 				// if it already existed, y0 and x are the same and nothing is reassigned.
-				y0 = ((object)y0==(object)x) ? null : x;
+				y0 = (y0 == x) ? null : x;
 				if(y0!=null)a.moduleTimes = y0;
 				break;
 			}
@@ -2710,7 +2693,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 					ProtoReader.EndSubItem(t, b);
 					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>>)y).Add(d);
 				} while(b.TryReadFieldHeader(f));
-				y0 = ((object)y0==(object)x) ? null : x;
+				y0 = (y0 == x) ? null : x;
 				if(y0!=null)a.itemKnowledge = y0;
 				break;
 			}
@@ -2728,7 +2711,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 					ProtoReader.EndSubItem(t, b);
 					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>>)y).Add(d);
 				} while(b.TryReadFieldHeader(f));
-				y0 = ((object)y0==(object)x) ? null : x;
+				y0 = (y0 == x) ? null : x;
 				if(y0!=null)a.itemDistractorKnowledge = y0;
 				break;
 			}
@@ -2747,7 +2730,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 					ProtoReader.EndSubItem(t, b);
 					y.Add(d);
 				} while(b.TryReadFieldHeader(f));
-				y0 = ((object)y0==(object)x) ? null : x;
+				y0 = (y0 == x) ? null : x;
 				if(y0!=null)a.dimensionAdaptationStates = y0;
 				break;
 			}
@@ -2764,7 +2747,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 					ProtoReader.EndSubItem(t, b);
 					y.Add(d);
 				} while(b.TryReadFieldHeader(f));
-				y0 = ((object)y0==(object)x) ? null : x;
+				y0 = (y0 == x) ? null : x;
 				if(y0!=null)a.miniLogs = y0;
 				break;
 			}
