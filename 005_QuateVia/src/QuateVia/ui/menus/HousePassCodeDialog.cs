@@ -236,16 +236,16 @@ public class HousePassCodeDialog : PINBaseMenu
 
             for (int slotIndex = 0; slotIndex < roomRegions.Length; slotIndex++)
             {
-                var num = GetSlotAssignment(PassCodeToVerify, slotIndex);
+                var slotDigit = GetSlotAssignment(PassCodeToVerify, slotIndex);
                 // Digits outside 0..movableImagesCount are logged and shown as an empty slot.
-                if (num < 0 || num > movableImagesCount)
+                if (slotDigit < 0 || slotDigit > movableImagesCount)
                 {
-                    Debug.LogError($"Pass code {PassCodeToVerify} contains invalid num: {num}");
-                    num = 0;
+                    Debug.LogError($"Pass code {PassCodeToVerify} contains invalid num: {slotDigit}");
+                    slotDigit = 0;
                 }
                 
                 var slot = roomRegions[slotIndex];
-                if (num <= 0)
+                if (slotDigit <= 0)
                 {
                     slot.ObjectInSlot = null;
                 }
@@ -253,7 +253,7 @@ public class HousePassCodeDialog : PINBaseMenu
                 {
                     // Digit n picks side bar child n. RandomizeImages keeps child 0, so digit 1
                     // maps to the first generated item.
-                    slot.ObjectInSlot = sideBar.GetChild(num).GetComponent<HouseDraggableObject>();    
+                    slot.ObjectInSlot = sideBar.GetChild(slotDigit).GetComponent<HouseDraggableObject>();    
                 }
                 
                 
@@ -269,9 +269,9 @@ public class HousePassCodeDialog : PINBaseMenu
 
     internal override void OnHideMenu()
     {
-        foreach (var obj in smokeEffects)
+        foreach (var effect in smokeEffects)
         {
-            Destroy(obj.gameObject);
+            Destroy(effect.gameObject);
         }
         smokeEffects.Clear();
 
@@ -490,12 +490,12 @@ public class HousePassCodeDialog : PINBaseMenu
         StartCoroutine(DestroyAfter(clone, 1));
     }
 
-    private IEnumerator DestroyAfter(GameObject obj, float delay)
+    private IEnumerator DestroyAfter(GameObject effect, float delay)
     {
         // Real time is used so effects expire even at a time scale of 0.
         yield return new WaitForSecondsRealtime(delay);
-        smokeEffects.Remove(obj.GetComponent<ParticleSystem>());
-        Destroy(obj);
+        smokeEffects.Remove(effect.GetComponent<ParticleSystem>());
+        Destroy(effect);
     }
 
     private void Update()
@@ -566,24 +566,24 @@ public class HousePassCodeDialog : PINBaseMenu
 
             GameObject go = Instantiate(movableImageModel);
 
-            HouseDraggableObject obj = go.GetComponent<HouseDraggableObject>();
-            obj.image.sprite = selected.sprite;
-            obj.House = this;
-            obj.SetLetterText(selected.LetterText, selected.letterColor);
+            HouseDraggableObject draggable = go.GetComponent<HouseDraggableObject>();
+            draggable.image.sprite = selected.sprite;
+            draggable.House = this;
+            draggable.SetLetterText(selected.LetterText, selected.letterColor);
 
             go.transform.SetParent(sideBar, false);
 
             // Each copy's button reports its own item, so a click selects that item.
-            obj.GetComponent<Button>().onClick.AddListener(() =>
+            draggable.GetComponent<Button>().onClick.AddListener(() =>
             {
-                ObjectClicked(obj);
+                ObjectClicked(draggable);
             });
         }
 
         movableImageModel.SetActive(false);
     }
     
-    private void ObjectClicked(HouseDraggableObject obj)
+    private void ObjectClicked(HouseDraggableObject clicked)
     {
         // Clicks are ignored while an item is being dragged.
         if (CurrentState == HouseDialogState.DragObject)
@@ -594,7 +594,7 @@ public class HousePassCodeDialog : PINBaseMenu
             ClickedObject.Highlighted = false;
 
             // Clicking the selected item again deselects it and returns to Idle.
-            if (ClickedObject == obj)
+            if (ClickedObject == clicked)
             {
                 ClickedObject = null;
                 CurrentState = HouseDialogState.Idle;
@@ -605,9 +605,9 @@ public class HousePassCodeDialog : PINBaseMenu
             }
         }
 
-        obj.Highlighted = true;
+        clicked.Highlighted = true;
         CurrentState = HouseDialogState.ClickObject;
-        ClickedObject = obj;
+        ClickedObject = clicked;
 
         SoundEngine.Instance.PlayClickEffect();
         return;
