@@ -261,13 +261,13 @@ namespace QuateVia.adventuremap
 
             if (deepSearch)
             {
-                List<IdentifiableMapObject> obj = new List<IdentifiableMapObject>();
-                GameObjectExtensions.FindObjectsOfTypeInActiveScene(true, obj);
-                if (obj.Count > 0)
+                List<IdentifiableMapObject> sceneObjects = new List<IdentifiableMapObject>();
+                GameObjectExtensions.FindObjectsOfTypeInActiveScene(true, sceneObjects);
+                if (sceneObjects.Count > 0)
                 {
-                    for (int i = 0; i < obj.Count; i++)
+                    for (int i = 0; i < sceneObjects.Count; i++)
                     {
-                        IdentifiableMapObject currObj = obj[i];
+                        IdentifiableMapObject currObj = sceneObjects[i];
                         if (currObj.mapObjectID == objectID)
                         {
                             // Registering here adds the object to mappedObjects, so the next
@@ -864,22 +864,22 @@ namespace QuateVia.adventuremap
                         // below still leaves the stream positioned at the next record.
                         byte[] objectData = reader.ReadBytes(dataSize);
 
-                        SaveableMapObject obj = null;
+                        SaveableMapObject loadedObject = null;
                         switch (objectType)
                         {
                             case MapObjectType.Saveable:
                                 // Saveable objects already exist in the scene, so they are found
                                 // by ID, using the deep search, and their state is overwritten in
                                 // place.
-                                obj = (SaveableMapObject)FindMapObjectByID(objectID, true);
-                                if (obj == null)
+                                loadedObject = (SaveableMapObject)FindMapObjectByID(objectID, true);
+                                if (loadedObject == null)
                                 {
                                     Debug.LogWarning("Could not find saveable scene object with ID " + objectID);
                                     continue;
                                 }
                                 else
                                 {
-                                    obj.Deserialize(objectData);
+                                    loadedObject.Deserialize(objectData);
                                 }
                                 break;
 
@@ -888,7 +888,7 @@ namespace QuateVia.adventuremap
                                 {
                                     // Dynamic objects are rebuilt from their bytes. A failure is
                                     // logged and only that record is skipped.
-                                    obj = DynamicMapObject.LoadObject(objectData, this);
+                                    loadedObject = DynamicMapObject.LoadObject(objectData, this);
                                 }
                                 catch(Exception e)
                                 {
@@ -906,14 +906,14 @@ namespace QuateVia.adventuremap
 
                         // Parent links are collected now and applied after every record has been
                         // read, so a parent that appears later in the stream can still be found.
-                        if(obj.parentMapObjectID != 0)
+                        if(loadedObject.parentMapObjectID != 0)
                         {
-                            pathParentMapping.Add(new Tuple<int, int>(obj.mapObjectID, obj.parentMapObjectID));
+                            pathParentMapping.Add(new Tuple<int, int>(loadedObject.mapObjectID, loadedObject.parentMapObjectID));
                         }
 
-                        if (obj != null)
+                        if (loadedObject != null)
                         {
-                            initializeList.Add(obj);
+                            initializeList.Add(loadedObject);
                         }
                     }
                 }
