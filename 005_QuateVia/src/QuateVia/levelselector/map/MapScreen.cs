@@ -357,10 +357,10 @@ namespace QuateVia.levelselector.map
                 Debug.LogError("Expecting to find Buttons-game object containing the Exit etc. buttons!");
                 return null;
             }
-            Transform obj = menuButtons.transform.Find(name);
-            if (obj)
+            Transform button = menuButtons.transform.Find(name);
+            if (button)
             {
-                return obj.gameObject;
+                return button.gameObject;
             }
             return null;
         }
@@ -1659,10 +1659,10 @@ namespace QuateVia.levelselector.map
             {
                 Debug.Log("Game finished for the first time!");
                 PlayerHandler.CurrentPlayer.progress.SetSetting(ProgressID.gameFinished, 1);
-                UnityEngine.Object obj = Resources.Load("GameEnd");
-                if (obj != null)
+                UnityEngine.Object gameEndPrefab = Resources.Load("GameEnd");
+                if (gameEndPrefab != null)
                 {
-                    Instantiate(obj);
+                    Instantiate(gameEndPrefab);
                 }
             }
         }
