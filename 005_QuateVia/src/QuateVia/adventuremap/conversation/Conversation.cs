@@ -230,15 +230,15 @@ namespace QuateVia.adventuremap.conversation
 
         public override string ToString()
         {
-            StringBuilder str = new StringBuilder();
-            str.Append("Sound folder: ");
-            str.AppendLine(SoundFolder);
+            StringBuilder sb = new StringBuilder();
+            sb.Append("Sound folder: ");
+            sb.AppendLine(SoundFolder);
             foreach (var kvp in segments ?? new Dictionary<string, ConversationSegment>())
             {
-                str.Append(" - ");
-                str.AppendLine(kvp.Value.ToString());
+                sb.Append(" - ");
+                sb.AppendLine(kvp.Value.ToString());
             }
-            return str.ToString();
+            return sb.ToString();
         }
     }
 }
