@@ -58,9 +58,9 @@ namespace QuateVia.ui.menus
                                     plManager.playerGroupList.PopulateList();
 
                                     GameServer.Instance.QueueNetworkCall(() => {
-                                       GameServer.Instance.UpdatePlayerProfiles(players, (result2, updatedPlayers) => {
+                                       GameServer.Instance.UpdatePlayerProfiles(players, (updateResult, updatedPlayers) => {
                                             // update the player group in the player manager..
-                                            if (result2 == GraphoStatusCode.OK) {
+                                            if (updateResult == GraphoStatusCode.OK) {
                                                 // Runs only after both calls succeed, refreshing the
                                                 // manager's list for the current user's current
                                                 // group.
