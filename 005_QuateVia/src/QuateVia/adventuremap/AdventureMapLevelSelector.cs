@@ -251,8 +251,7 @@ namespace QuateVia.adventuremap
             }
             if (PlayerHandler.CurrentPlayer != null)
             {
-                bool adventureMapEnabledSetting = PlayerHandler.CurrentPlayer.progress.GetSetting<bool>(ProgressID.adventureMapEnabledSetting, false);
-                if (adventureMapEnabledSetting)
+                if (PlayerHandler.CurrentPlayer.progress.GetSetting<bool>(ProgressID.adventureMapEnabledSetting, false))
                 {
                     return true;
                 }
@@ -1560,17 +1559,17 @@ namespace QuateVia.adventuremap
                     {
                         rendererTempList = new List<Renderer>(128);
                     }
-                    Scene s = SceneManager.GetSceneByName(currentSceneName);
-                    GameObject[] rootObjs = s.GetRootGameObjects();
-                    foreach (GameObject obj in rootObjs)
+                    Scene currentScene = SceneManager.GetSceneByName(currentSceneName);
+                    GameObject[] rootObjs = currentScene.GetRootGameObjects();
+                    foreach (GameObject rootObject in rootObjs)
                     {
                         // Only root objects without hide flags are searched, and only active,
                         // enabled renderers are kept, so closing the inventory re-enables just
                         // what this code disabled.
-                        if (obj.hideFlags == HideFlags.None)
+                        if (rootObject.hideFlags == HideFlags.None)
                         {
                             rendererTempList.Clear();
-                            obj.GetComponentsInChildren(false, rendererTempList);
+                            rootObject.GetComponentsInChildren(false, rendererTempList);
                             for (int i = rendererTempList.Count - 1; i >= 0; i--)
                             {
                                 if (!rendererTempList[i].enabled)
