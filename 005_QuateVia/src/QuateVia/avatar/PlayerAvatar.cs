@@ -152,20 +152,20 @@ namespace QuateVia.avatar
                     }
                     if(elapsedTime < savedScaler.durationInMinutes*60)
                     {
-                        TimedAvatarScaler s = Game.Instance.gameObject.AddComponent<TimedAvatarScaler>();
+                        TimedAvatarScaler scaler = Game.Instance.gameObject.AddComponent<TimedAvatarScaler>();
 
                         // The loaded object is changed in place before being handed to the scaler.
                         // Max keeps the minutes from going below zero.
                         savedScaler.durationInMinutes = Mathf.Max(0, savedScaler.durationInMinutes - (float)elapsedTime/60);
 
-                        s.ProtoData = savedScaler;
+                        scaler.ProtoData = savedScaler;
 
                         if (Game.IsDebugBuild)
                         {
                             ErrorLog.LogInfo("RESTORING.. " + savedScaler.durationInMinutes);
                         }
                         
-                        s.StartScaler(true);
+                        scaler.StartScaler(true);
                     }
                     else
                     {
