@@ -46,17 +46,17 @@ namespace QuateVia.adventuremap
 
         private SongList()
         {
-            string list = ResourceList.Instance.GetText(SONG_LIST_FILE);
+            string songListText = ResourceList.Instance.GetText(SONG_LIST_FILE);
 
-            if (list != null)
+            if (songListText != null)
             {
-                ParseSongs(list);
+                ParseSongs(songListText);
             }
         }
 
-        private void ParseSongs(string list)
+        private void ParseSongs(string songListText)
         {
-            using (StringReader reader = new StringReader(list))
+            using (StringReader reader = new StringReader(songListText))
             {
                 string line = null;
 
