@@ -245,8 +245,7 @@ namespace QuateVia.RobotRunner
 			{
 				JSONObject jsonObject = RobotReportJSONSerializer.Serialize (this);
 				// UTF-8 bytes of the JSON text built by RobotReportJSONSerializer.
-				byte[] bytes = Encoding.UTF8.GetBytes (jsonObject.ToString (true));
-				return bytes;
+				return Encoding.UTF8.GetBytes (jsonObject.ToString (true));
 			}
 
 			public void Serialize (string filePath)
