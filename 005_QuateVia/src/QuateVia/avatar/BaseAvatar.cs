@@ -832,8 +832,7 @@ namespace QuateVia.avatar
 				return;
 			}
 
-			bool thisAvatarIsNew = IsNewAvatarModel;
-			if (thisAvatarIsNew)
+			if (IsNewAvatarModel)
 			{
 				if (itemDefinition.newModel != null && itemDefinition.legacyModels != null && itemDefinition.legacyModels.Length > 0)
 				{
