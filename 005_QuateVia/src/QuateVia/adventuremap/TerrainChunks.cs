@@ -115,17 +115,17 @@ namespace QuateVia.adventuremap {
             holder.transform.localPosition = Vector3.zero;
             holder.transform.localScale = Vector3.one;
 
-            foreach( GameObject obj in terrainChunks ) {
-                MeshCollider col = obj.GetComponentInChildren<MeshCollider>();
+            foreach( GameObject chunk in terrainChunks ) {
+                MeshCollider col = chunk.GetComponentInChildren<MeshCollider>();
                 if( col != null ) {
-                    GameObject tmpChunk = new GameObject( obj.name ) {
+                    GameObject tmpChunk = new GameObject( chunk.name ) {
                         layer = holder.layer
                     };
                     tmpChunk.transform.SetParent( holder.transform, false );
                     // Each copy takes the chunk's world position and rotation but only its local
                     // scale.
-                    tmpChunk.transform.SetPositionAndRotation( obj.transform.position, obj.transform.rotation );
-                    tmpChunk.transform.localScale = obj.transform.localScale;
+                    tmpChunk.transform.SetPositionAndRotation( chunk.transform.position, chunk.transform.rotation );
+                    tmpChunk.transform.localScale = chunk.transform.localScale;
                     MeshCollider tmpChunkCol = tmpChunk.AddComponent<MeshCollider>();
                     tmpChunkCol.convex = col.convex;
                     tmpChunkCol.isTrigger = col.isTrigger;
@@ -142,10 +142,10 @@ namespace QuateVia.adventuremap {
             if( AvatarNavigator.HasInstance ) {
                 Collider avCol = AvatarNavigator.Instance.GetComponent<Collider>();
                 if( avCol == null ) return;
-                foreach( Transform obj in holder.transform ) {
-                    Physics.IgnoreCollision( avCol, obj.GetComponentInChildren<Collider>(), true );
+                foreach( Transform chunkCopy in holder.transform ) {
+                    Physics.IgnoreCollision( avCol, chunkCopy.GetComponentInChildren<Collider>(), true );
                     if( Game.IsDebugBuild ) {
-                        print( " - Ignoring avatar collisions with " + obj );
+                        print( " - Ignoring avatar collisions with " + chunkCopy );
                     }
                 }
             }
