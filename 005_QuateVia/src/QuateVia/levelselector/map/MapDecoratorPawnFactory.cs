@@ -108,37 +108,37 @@ namespace QuateVia.levelselector.map {
             if (id == null) {
                 throw new System.ArgumentNullException("id");
             }
-            Object obj = null;
+            Object decoratorObject = null;
             if (AllDecoratorObjects.Count > 0) {
                 // An empty id chooses a random pool entry through RandRange.RandInt; any other id
                 // takes the first object with exactly that name.
                 if (id == "") {
-                    obj = AllDecoratorObjects[RandRange.RandInt(0, AllDecoratorObjects.Count)];
+                    decoratorObject = AllDecoratorObjects[RandRange.RandInt(0, AllDecoratorObjects.Count)];
                 }
                 else {
-                    obj = AllDecoratorObjects.FirstOrDefault(x => x.name == id);
+                    decoratorObject = AllDecoratorObjects.FirstOrDefault(x => x.name == id);
                 }
             }
             // An unknown id, or an empty pool, returns null instead of throwing.
-            if (obj == null) {
+            if (decoratorObject == null) {
                 return null;
             }
             MapPawn pawn = null;
             // Sprites and GameObjects are the only kinds handled. Any other object, or a
             // pawnPrefab without the matching pawn component, ends in the exception below.
-            if (obj is Sprite) {
-                var picture = obj as Sprite;
+            if (decoratorObject is Sprite) {
+                var picture = decoratorObject as Sprite;
                 pawn = CreateDecoratorSpritePawn(picture);
             }
-            else if (obj is GameObject) {
-                var prefabObject = obj as GameObject;
+            else if (decoratorObject is GameObject) {
+                var prefabObject = decoratorObject as GameObject;
                 pawn = Create3DPawn(prefabObject);
             }
             if (pawn != null) {
-                pawn.name = obj.name;
+                pawn.name = decoratorObject.name;
             }
             else {
-                throw new System.Exception("Unable to create decorator pawn from object: " + obj);
+                throw new System.Exception("Unable to create decorator pawn from object: " + decoratorObject);
             }
             return pawn;
         }
