@@ -82,8 +82,8 @@ namespace QuateVia.avatar
             
             Destroy(ModelInstance.GetComponent<BlendShapeEyeBlinker>());
             ModelInstance.transform.localPosition = new Vector3(0.0f, -7.0f, 0.0f);
-            foreach(GameObject obj in newAvatarCustomization.heads) {
-                SkinnedMeshRenderer skin = obj.GetComponent<SkinnedMeshRenderer>();
+            foreach(GameObject head in newAvatarCustomization.heads) {
+                SkinnedMeshRenderer skin = head.GetComponent<SkinnedMeshRenderer>();
                 // A fixed local box replaces the head's computed bounds for culling.
                 skin.localBounds = new Bounds(new Vector3(0.0f, 0.09f, -0.02f), new Vector3(0.08f, 0.08f, 0.001f));
                 if(mannequinMaterial != null) {
@@ -97,8 +97,8 @@ namespace QuateVia.avatar
             }
 
             if(mannequinEarMaterial != null) {
-                foreach(GameObject obj in newAvatarCustomization.ears) {
-                    Renderer render = obj.GetComponent<Renderer>();
+                foreach(GameObject ear in newAvatarCustomization.ears) {
+                    Renderer render = ear.GetComponent<Renderer>();
                     render.sharedMaterial =mannequinEarMaterial;                    
                 }
             }
