@@ -113,10 +113,10 @@ namespace QuateVia.pets
             // component.
             if (prefabsMap.ContainsKey(petAssetID))
             {
-                var obj = GetPrefab(petAssetID); 
-                if (obj != null)
+                var prefab = GetPrefab(petAssetID); 
+                if (prefab != null)
                 {
-                    return obj.GetComponent<PetAsset>();
+                    return prefab.GetComponent<PetAsset>();
                 }
             }
             return null;
