@@ -932,17 +932,17 @@ namespace QuateVia.adventuremap
             {
                 Tuple<int, int> parentMap = pathParentMapping[i];
 
-                SaveableMapObject tmp = FindMapObjectByID(parentMap.First, false) as SaveableMapObject;
+                SaveableMapObject childObj = FindMapObjectByID(parentMap.First, false) as SaveableMapObject;
                 IdentifiableMapObject parentObj = FindMapObjectByID(parentMap.Second);
 
-                if (tmp == null)
+                if (childObj == null)
                 {
                     Debug.LogError("Setting parent for non-saveable object? ID: " + parentMap.First);
                     continue;
                 }
                 else if (parentObj == null)
                 {
-                    Debug.LogWarning("Could not find parent object with ID " + parentMap.Second + " for saveable object " + tmp);
+                    Debug.LogWarning("Could not find parent object with ID " + parentMap.Second + " for saveable object " + childObj);
                     continue;
                 }
                 else
@@ -950,8 +950,8 @@ namespace QuateVia.adventuremap
                     // The saved local transform is applied first, and SetParent with
                     // worldPositionStays set to false keeps those local values under the new
                     // parent.
-                    tmp.ApplyChildLocalTransform();
-                    tmp.transform.SetParent(parentObj.transform, false);
+                    childObj.ApplyChildLocalTransform();
+                    childObj.transform.SetParent(parentObj.transform, false);
                 }
             }
             
