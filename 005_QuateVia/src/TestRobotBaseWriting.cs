@@ -58,16 +58,16 @@ public class TestRobotBaseWriting : TestRobot
 				{
 					// Copy of all blocks minus those already in the answer, so a placed block is
 					// not chosen again in this pass.
-					List<WordFormingItem> list = new List<WordFormingItem>(currentTrialObjects);
+					List<WordFormingItem> freeItems = new List<WordFormingItem>(currentTrialObjects);
 					for (int i = 0; i < WritingGameModule.answer.Count; i++)
 					{
 						if (WritingGameModule.answer[i] != null)
 						{
-							for (int j = 0; j < list.Count; j++)
+							for (int j = 0; j < freeItems.Count; j++)
 							{
-								if (WritingGameModule.answer[i] == list[j])
+								if (WritingGameModule.answer[i] == freeItems[j])
 								{
-									list.RemoveAt(j);
+									freeItems.RemoveAt(j);
 								}
 							}
 						}
@@ -81,40 +81,40 @@ public class TestRobotBaseWriting : TestRobot
 							continue;
 						}
 						WordFormingItem wordFormingItem = null;
-						bool flag = Random.Range(0f, 1f) < performanceChance;
-						if (flag)
+						bool pickCorrect = Random.Range(0f, 1f) < performanceChance;
+						if (pickCorrect)
 						{
-							for (int l = 0; l < list.Count; l++)
+							for (int l = 0; l < freeItems.Count; l++)
 							{
-								if (list[l].Item.RichText == currentTrialCorrectItemOrder[k].RichText)
+								if (freeItems[l].Item.RichText == currentTrialCorrectItemOrder[k].RichText)
 								{
-									wordFormingItem = list[l];
-									list.RemoveAt(l);
+									wordFormingItem = freeItems[l];
+									freeItems.RemoveAt(l);
 									break;
 								}
 							}
 							// No matching block is left, so the slot falls back to a wrong pick.
 							if (wordFormingItem == null)
 							{
-								flag = false;
+								pickCorrect = false;
 							}
 						}
-						if (!flag)
+						if (!pickCorrect)
 						{
-							List<WordFormingItem> list2 = new List<WordFormingItem>();
-							for (int m = 0; m < list.Count; m++)
+							List<WordFormingItem> wrongItems = new List<WordFormingItem>();
+							for (int m = 0; m < freeItems.Count; m++)
 							{
-								if (list[m].Item.RichText != currentTrialCorrectItemOrder[k].RichText)
+								if (freeItems[m].Item.RichText != currentTrialCorrectItemOrder[k].RichText)
 								{
-									list2.Add(list[m]);
+									wrongItems.Add(freeItems[m]);
 								}
 							}
 							// If every remaining block matches the expected text, no block is
 							// chosen and the slot stays empty this pass.
-							if (list2.Count > 0)
+							if (wrongItems.Count > 0)
 							{
-								wordFormingItem = list2[RandRange.RandInt(0, list2.Count)];
-								list.Remove(wordFormingItem);
+								wordFormingItem = wrongItems[RandRange.RandInt(0, wrongItems.Count)];
+								freeItems.Remove(wordFormingItem);
 							}
 						}
 						if (WritingGameModule.AllowInteraction && wordFormingItem != null && wordFormingItem.gameObject.IsClickable())
