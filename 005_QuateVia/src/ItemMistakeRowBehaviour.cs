@@ -52,20 +52,20 @@ public class ItemMistakeRowBehaviour : CustomStatRowBehaviour
     public override void PopulateWithData(PlayerManagerExpandedElement.CustomStatRow statRow)
     {
         if (statRow == null) throw new ArgumentNullException("statRow");
-        object obj = statRow.GetCustomParam("item");
+        object itemParam = statRow.GetCustomParam("item");
         // The type check also fails on null, so a missing or wrongly typed param always throws.
-        if (obj == null || !(obj is GraphoLearnPlayerStatsProvider.ItemInfo))
+        if (itemParam == null || !(itemParam is GraphoLearnPlayerStatsProvider.ItemInfo))
         {
             throw new InvalidOperationException("Stat row should have 'item' param that is of ItemInfo type!");
         }
 
-        GraphoLearnPlayerStatsProvider.ItemInfo itemInfo = (GraphoLearnPlayerStatsProvider.ItemInfo)obj;
-        int num = itemInfo.wrongCount + itemInfo.correctCount;
+        GraphoLearnPlayerStatsProvider.ItemInfo itemInfo = (GraphoLearnPlayerStatsProvider.ItemInfo)itemParam;
+        int attemptCount = itemInfo.wrongCount + itemInfo.correctCount;
 
         // Fill data
         itemText.text = itemInfo.target;
         itemTooltip.tooltipText = itemInfo.target;
-        itemAttempts.SetText("x{0}", num);
+        itemAttempts.SetText("x{0}", attemptCount);
         // WrongPercentage is scaled by 100 and shown with no decimals, so 0.25 shows as "25 %".
         itemPercentage.SetText("{0:0} %", itemInfo.WrongPercentage * 100);
 
