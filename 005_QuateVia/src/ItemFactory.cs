@@ -91,8 +91,8 @@ public abstract class ItemFactory : BaseItemFactory
             // Falls back to a found or created TrialItemsPool object when none is assigned.
             if (_itemsPoolHolder == null)
             {
-                GameObject obj = GameObjectExtensions.FindOrCreateGameObject(TRIAL_ITEMS_POOL_NAME);
-                _itemsPoolHolder = obj.transform;
+                GameObject poolObject = GameObjectExtensions.FindOrCreateGameObject(TRIAL_ITEMS_POOL_NAME);
+                _itemsPoolHolder = poolObject.transform;
             }
             return _itemsPoolHolder;
         }
@@ -104,8 +104,8 @@ public abstract class ItemFactory : BaseItemFactory
         {
             if (activeTrialItemsHolder == null)
             {
-                GameObject obj = GameObjectExtensions.FindOrCreateGameObject(TRIAL_ITEMS_OBJ_NAME);
-                activeTrialItemsHolder = obj.transform;
+                GameObject holderObject = GameObjectExtensions.FindOrCreateGameObject(TRIAL_ITEMS_OBJ_NAME);
+                activeTrialItemsHolder = holderObject.transform;
             }
             return activeTrialItemsHolder;
         }
