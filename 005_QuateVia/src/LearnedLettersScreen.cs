@@ -89,17 +89,17 @@ public class LearnedLettersScreen : GameModule
     internal static int GetLettersKnownInAnyCase()
     {
         string[] letterScreenLetters = GameSettings.generalSettings.letterScreenLetters;
-        int num = 0;
+        int knownCount = 0;
         for (int i = 0; i < letterScreenLetters.Length; i++)
         {
             // A letter counts if either its uppercase or its lowercase form has knowledge at or
             // above the threshold, whatever case is on screen.
             if (PlayerKnowledge.GetItemKnowledge(letterScreenLetters[i].ToUpperInvariant()) >= LETTER_KNOWN_THRESHOLD || PlayerKnowledge.GetItemKnowledge(letterScreenLetters[i].ToLowerInvariant()) >= LETTER_KNOWN_THRESHOLD)
             {
-                ++num;
+                ++knownCount;
             }
         }
-        return num;
+        return knownCount;
     }
 
     private bool testMode = false;
@@ -369,13 +369,13 @@ public class LearnedLettersScreen : GameModule
                 // trials for letters not on screen are ignored.
                 string target = FilterLetterCase(trial.target);
 
-                LetterPerformance temp;
+                LetterPerformance performance;
 
-                if (letterPerformanceTemp.TryGetValue(target, out temp))
+                if (letterPerformanceTemp.TryGetValue(target, out performance))
                 {
                     // Counting stops after 51 trials per letter. The next trial for that letter
                     // removes it, and once every letter is removed the scan ends.
-                    if (temp.trialCount > 50)
+                    if (performance.trialCount > 50)
                     {
                         letterPerformanceTemp.Remove(target);;
                         //Optimization: one stops took 160 milliseconds total when the mini logs were huge. Now it takes max 17 ms.
@@ -390,14 +390,14 @@ public class LearnedLettersScreen : GameModule
                     // trialCount but neither correctCount nor wrongCount.
                     if (trial.answerWasCorrect)
                     {
-                        temp.AddCorrect();
+                        performance.AddCorrect();
                     }
                     else if (target != trial.answer)
                     {
-                        temp.AddInCorrect(FilterLetterCase(trial.answer));
+                        performance.AddInCorrect(FilterLetterCase(trial.answer));
                     }
 
-                    temp.trialCount++;
+                    performance.trialCount++;
                 }
             }
         }
