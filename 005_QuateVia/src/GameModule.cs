@@ -57,9 +57,9 @@ public abstract class GameModule : MonoBehaviour, IAvatarScaler
         else
         {
             // Without a GUI camera, every object tagged GraphoButton is deactivated one by one.
-            foreach (GameObject obj in GameObject.FindGameObjectsWithTag("GraphoButton"))
+            foreach (GameObject button in GameObject.FindGameObjectsWithTag("GraphoButton"))
             {
-                obj.SetActive(false);
+                button.SetActive(false);
             }
         }
     }
