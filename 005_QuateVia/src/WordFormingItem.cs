@@ -186,13 +186,13 @@ public class WordFormingItem : SpriteTrialObject
 				baseWritingGame.FreeSlot(this);
 				baseWritingGame.lastChosenObject = null;
 			}
-			Bounds bounds = base.gameObject.GetComponent<Renderer>().bounds;
+			Bounds blockBounds = base.gameObject.GetComponent<Renderer>().bounds;
 			for (int i = 0; i < baseWritingGame.answer.Count; i++)
 			{
-				Bounds bounds2 = baseWritingGame.answerSlots[i].GetComponent<Renderer>().bounds;
+				Bounds slotBounds = baseWritingGame.answerSlots[i].GetComponent<Renderer>().bounds;
 				// The block's renderer center must lie strictly inside a slot's renderer bounds on
 				// both axes; the first matching slot ends the search.
-				if (!(bounds.center.x > bounds2.min.x) || !(bounds.center.x < bounds2.max.x) || !(bounds.center.y > bounds2.min.y) || !(bounds.center.y < bounds2.max.y))
+				if (!(blockBounds.center.x > slotBounds.min.x) || !(blockBounds.center.x < slotBounds.max.x) || !(blockBounds.center.y > slotBounds.min.y) || !(blockBounds.center.y < slotBounds.max.y))
 				{
 					continue;
 				}
@@ -200,15 +200,15 @@ public class WordFormingItem : SpriteTrialObject
 				// Unity's bool check also treats destroyed objects as missing. An empty slot takes
 				// the block, and a clickable occupant is sent home and replaced. An unclickable
 				// occupant leaves the drop ignored.
-				bool flag = !baseTrialObject || baseTrialObject.gameObject.IsClickable();
+				bool occupantReplaceable = !baseTrialObject || baseTrialObject.gameObject.IsClickable();
 				if (baseTrialObject == null)
 				{
 					baseWritingGame.MoveToAnswerSlot(this, i, true, true);
 				}
-				else if (flag)
+				else if (occupantReplaceable)
 				{
-					WordFormingItem component = baseTrialObject.GetComponent<WordFormingItem>();
-					component.StartCoroutine(component.RevertToHomeSlot());
+					WordFormingItem occupant = baseTrialObject.GetComponent<WordFormingItem>();
+					occupant.StartCoroutine(occupant.RevertToHomeSlot());
 					baseWritingGame.MoveToAnswerSlot(this, i, true, true);
 				}
 				break;
