@@ -174,7 +174,7 @@ public class HotAirBalloon : MonoBehaviour
 
             // Clears the label when the balloon has no item, so an item-less balloon never shows
             // stale text.
-            Action<Transform> completionHandler = (obj) =>
+            Action<Transform> completionHandler = (tweenedTransform) =>
             {
                 if (Item == null)
                 {
@@ -403,9 +403,9 @@ public class HotAirBalloon : MonoBehaviour
         // The target is x = ±50 and y = -10 in local space, reached in 3 s.
         Vector3 offscreen = new Vector3((direction == Direction.LEFT ? -1 : 1) * 50.0f, -10.0f, transform.position.z);
 		GoKitLite.Tween tween = GoKitLite.instance.localPositionTo(transform, 3.0f, offscreen).setEaseFunction(GoKitLiteEasing.Quadratic.EaseIn);
-		tween.setCompletionHandler((obj) => {
+		tween.setCompletionHandler((tweenedTransform) => {
 			// When the flee ends the TrialObject is deactivated and reset.
-			TrialObject item = obj.GetComponent<TrialObject>();
+			TrialObject item = tweenedTransform.GetComponent<TrialObject>();
 			item.ItemState = BaseTrialObject.TrialItemState.DEACTIVATED;
 			item.ResetTrialObject();
 		});
