@@ -34,8 +34,8 @@ public class LevelsTest : MonoBehaviour
 
             AdaptationBase adaptation = AdaptationBase.CreateAdaptationInstance(gameLevel);
             adaptation.SetupAdaptation();
-            int b = 0;
-            while ((trial = adaptation.GetNextTrial()) != null && b < 20)
+            int trialCount = 0;
+            while ((trial = adaptation.GetNextTrial()) != null && trialCount < 20)
             {
                 // start collects distinct first targets across all rounds; shown keeps only those
                 // first seen in this round.
@@ -64,7 +64,7 @@ public class LevelsTest : MonoBehaviour
                     adaptation.TrialFinished(TrialResult.Wrong, 1);
                 }
 
-                ++b;
+                ++trialCount;
             }
 
             adaptation.EndAdaptation(null, LevelResult.Passed);
