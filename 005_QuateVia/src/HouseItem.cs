@@ -18,9 +18,9 @@ public class HouseItem {
 	public string LetterText {
 		get {
 			string retVal = id;
-			string text = HOUSE_ITEM_TRANSLATION_KEY + id;
-			if (Language.Has(text, "HousePassCode")) {
-				retVal = Language.Get(text, "HousePassCode");
+			string translationKey = HOUSE_ITEM_TRANSLATION_KEY + id;
+			if (Language.Has(translationKey, "HousePassCode")) {
+				retVal = Language.Get(translationKey, "HousePassCode");
 			}
 			return retVal[0].ToString();
 		}
