@@ -172,7 +172,7 @@ public class TrialDemoShower : MonoBehaviour
             text.text = "<#FF8000>" + targetItem.PlainText + "</color>";
             if (DemoRunning)
             {
-                soundEngine.LoadAndQueueSounds(targetItem.ItemSounds, delegate (QueuedSound b)
+                soundEngine.LoadAndQueueSounds(targetItem.ItemSounds, delegate (QueuedSound sound)
                 {
                     playedTarget = true;
                     if (text == null)
@@ -284,54 +284,54 @@ public class TrialDemoShower : MonoBehaviour
     /// in turn; the second callback highlights the item, and the first clears the highlight and
     /// lets the loop move on.
     /// </summary>
-    protected internal virtual IEnumerator PlayLetterSounds(TextMeshProUGUI text, List<TrialItem> items2, TrialItem targetItem, BaseSoundEngine soundEngine, float timeInBetweenSounds)
+    protected internal virtual IEnumerator PlayLetterSounds(TextMeshProUGUI text, List<TrialItem> items, TrialItem targetItem, BaseSoundEngine soundEngine, float timeInBetweenSounds)
     {
-        List<float> tmp = new List<float>();
+        List<float> clipLengths = new List<float>();
         List<AudioClip> clips = new List<AudioClip>();
-        bool res = true;
-        for (int i = 0; i < items2.Count; i++)
+        bool allClipsHaveLength = true;
+        for (int i = 0; i < items.Count; i++)
         {
-            AudioClip clip = BaseSoundEngine.LoadClip(items2[i].FirstItemSound);
+            AudioClip clip = BaseSoundEngine.LoadClip(items[i].FirstItemSound);
             float clipLength = clip.length;
             if (clipLength <= 0)
-                res = false;
-            tmp.Add(clipLength);
+                allClipsHaveLength = false;
+            clipLengths.Add(clipLength);
             clips.Add(clip);
         }
-        if (res)
+        if (allClipsHaveLength)
         {
-            for (int i = 0; i < items2.Count; i++)
+            for (int i = 0; i < items.Count; i++)
             {
                 highlightedIndex = i;
                 if (text == null)
                 {
                     yield break;
                 }
-                text.text = SpaceText(spacingOriginal, items2);
+                text.text = SpaceText(spacingOriginal, items);
                 soundEngine.PlayIndependent(clips[i]);
-                yield return new WaitForSeconds(tmp[i] + timeInBetweenSounds);
+                yield return new WaitForSeconds(clipLengths[i] + timeInBetweenSounds);
                 highlightedIndex = -1;
                 if (text == null)
                 {
                     yield break;
                 }
-                text.text = SpaceText(spacingOriginal, items2);
+                text.text = SpaceText(spacingOriginal, items);
             }
             yield break;
         }
-        for (int i = 0; i < items2.Count; i++)
+        for (int i = 0; i < items.Count; i++)
         {
-            TrialItem t = items2[i];
+            TrialItem item = items[i];
             bool played = false;
-            soundEngine.LoadAndQueueSounds(t.ItemSounds, delegate (QueuedSound b)
+            soundEngine.LoadAndQueueSounds(item.ItemSounds, delegate (QueuedSound sound)
             {
                 highlightedIndex = -1;
-                text.text = SpaceText(spacingOriginal, items2);
+                text.text = SpaceText(spacingOriginal, items);
                 played = true;
-            }, delegate (QueuedSound b)
+            }, delegate (QueuedSound sound)
             {
                 highlightedIndex = i;
-                text.text = SpaceText(spacingOriginal, items2);
+                text.text = SpaceText(spacingOriginal, items);
             }, 0f, 1.5f);
             while (!played)
             {
