@@ -61,9 +61,9 @@ public class Shooter : MonoBehaviour {
             // Insertion sort into the linked list, nearest first. An area that is not nearer than
             // any listed one is appended, so ties go after existing entries. Distances 5, 3, 7
             // give [5], then [3, 5], then [3, 5, 7].
-            for (int i1 = 1; i1 < shootingAreas.Length; i1++)
+            for (int i = 1; i < shootingAreas.Length; i++)
             {
-                ShootingArea area = shootingAreas[i1];
+                ShootingArea area = shootingAreas[i];
                 float d1 = Vector3.Distance(ShootingPoint, area.Center);
                 for (var sa = areaList.First; sa != null; sa = sa.Next)
                 {
