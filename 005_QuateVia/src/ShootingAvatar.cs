@@ -59,11 +59,11 @@ public class ShootingAvatar : MonoBehaviour
         {
             // A correct throw ignores collisions with other spawned items that still have
             // colliders, so an earlier item still in the air cannot intercept it.
-            foreach (GameObject thrownItem2 in throwedItemPrefab.GetSpawned())
+            foreach (GameObject spawnedItem in throwedItemPrefab.GetSpawned())
             {
-                if (thrownItem2 != thrownItem)
+                if (spawnedItem != thrownItem)
                 {
-                    ThrownObject otherThrown = thrownItem2.GetComponent<ThrownObject>();
+                    ThrownObject otherThrown = spawnedItem.GetComponent<ThrownObject>();
 
                     if (otherThrown.GetCollider().enabled)
                     {
