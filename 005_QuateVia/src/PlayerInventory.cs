@@ -161,9 +161,9 @@ public class PlayerInventory : IGraphoSerializable
 		// list is not kept.
 		if (nonExistingItems != null)
 		{
-			for (int ii = 0; ii < nonExistingItems.Count; ii++)
+			for (int i = 0; i < nonExistingItems.Count; i++)
 			{
-				idList.Add(nonExistingItems[ii]);
+				idList.Add(nonExistingItems[i]);
 			}
 		}
 		return ProtoSerializer.SerializeProtoObject(idList);
