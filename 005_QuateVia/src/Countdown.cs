@@ -40,20 +40,20 @@ public class Countdown : MonoBehaviour {
                 gameObject.SetActive(false);
                 return;
             }
-            // The fill is the remaining fraction and f maps it onto 0..3; with countdownTime 1.5
-            // and 0.9 s left, the fill is 0.6, f is 1.8, the digit is 2 and the scale is Lerp(1,
-            // 0.3, 0.2) = 0.86.
-            float f = (countdownImage.fillAmount = countdownTimer / countdownTime) * COUNTDOWN_NUM;
-            int i = Mathf.CeilToInt(f);
+            // The fill is the remaining fraction and scaledTime maps it onto 0..3; with
+            // countdownTime 1.5 and 0.9 s left, the fill is 0.6, scaledTime is 1.8, the digit is 2
+            // and the scale is Lerp(1, 0.3, 0.2) = 0.86.
+            float scaledTime = (countdownImage.fillAmount = countdownTimer / countdownTime) * COUNTDOWN_NUM;
+            int digit = Mathf.CeilToInt(scaledTime);
             // A tick plays only when the digit drops; Activate plays the first tick, for 3, itself
             // when asked to.
-            if (i < countdownPreviousNumber) {
+            if (digit < countdownPreviousNumber) {
                 PlayCountdownTick();
             }
-            countdownPreviousNumber = i;
-            float scale = Mathf.Lerp(1f, 0.3f, i - f);
+            countdownPreviousNumber = digit;
+            float scale = Mathf.Lerp(1f, 0.3f, digit - scaledTime);
             countdownText.transform.localScale = new Vector3(scale, scale, scale);
-            countdownText.SetText("{0}", i);
+            countdownText.SetText("{0}", digit);
         }
     }
 
