@@ -214,13 +214,13 @@ namespace QuateVia.ingame.sentenceforming
             if (trialResultBefore == TrialResult.Wrong)
                 return;
 
-            // A sentence not yet in the dictionary leaves num at 0, so its first recorded mistake
+            // A sentence not yet in the dictionary leaves mistakeCount at 0, so its first recorded mistake
             // stores 1.
-            int num = 0;
-            itemMistakes.TryGetValue(modelSentence, out num);
-            ++num;
+            int mistakeCount = 0;
+            itemMistakes.TryGetValue(modelSentence, out mistakeCount);
+            ++mistakeCount;
 
-            itemMistakes[modelSentence] = num;
+            itemMistakes[modelSentence] = mistakeCount;
         }
     }
 }

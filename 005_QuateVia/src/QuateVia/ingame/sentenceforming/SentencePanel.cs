@@ -189,24 +189,24 @@ namespace QuateVia.ingame.sentenceforming
         internal string GetCurrentLoggingSentence()
         {
             Transform t = sentenceLayout.transform;
-            var str = new StringBuilder();
+            var sentence = new StringBuilder();
             for (int i = 0; i < t.childCount; i++)
             {
-                SentenceTrialObject obj = t.GetChild(i).GetComponentInChildren<SentenceTrialObject>();
+                SentenceTrialObject tile = t.GetChild(i).GetComponentInChildren<SentenceTrialObject>();
                 string wordStr;
-                if (obj != null)
+                if (tile != null)
                 {
-                    wordStr = obj.Item.loggingName;
+                    wordStr = tile.Item.loggingName;
                 }
                 else
                 {
                     wordStr = String.Empty;
                 }
-                if (str.Length > 0) str.Append('|');
-                str.Append(wordStr);
+                if (sentence.Length > 0) sentence.Append('|');
+                sentence.Append(wordStr);
             }
 
-            return str.ToString();
+            return sentence.ToString();
         }
 
         /// <summary>
@@ -217,26 +217,26 @@ namespace QuateVia.ingame.sentenceforming
         internal string GetCurrentSentence(out bool allTargets)
         {
             Transform t = sentenceLayout.transform;
-            var str = new StringBuilder();
+            var sentence = new StringBuilder();
             allTargets = true;
             for (int i = 0; i < t.childCount; i++)
             {
-                SentenceTrialObject obj = t.GetChild(i).GetComponentInChildren<SentenceTrialObject>();
+                SentenceTrialObject tile = t.GetChild(i).GetComponentInChildren<SentenceTrialObject>();
                 string wordStr;
-                if (obj != null)
+                if (tile != null)
                 {
-                    wordStr = obj.Item.PlainText;
+                    wordStr = tile.Item.PlainText;
                 }
                 else
                 {
                     allTargets = false;
                     wordStr = String.Empty;
                 }
-                if (str.Length > 0) str.Append("|");
-                str.Append(wordStr);
+                if (sentence.Length > 0) sentence.Append("|");
+                sentence.Append(wordStr);
             }
 
-            return str.ToString();
+            return sentence.ToString();
         }
 
         /// <summary>
@@ -276,16 +276,16 @@ namespace QuateVia.ingame.sentenceforming
             // First pass only colours tiles: red for a mismatch, white for a match.
             for (int i = trans.childCount - 1; i >= 0; i--)
             {
-                SentenceTrialObject obj = trans.GetChild(i).GetComponentInChildren<SentenceTrialObject>();
-                if (obj != null)
+                SentenceTrialObject tile = trans.GetChild(i).GetComponentInChildren<SentenceTrialObject>();
+                if (tile != null)
                 {
-                    if (!obj.Item.PlainText.Equals(modelParts[i]))
+                    if (!tile.Item.PlainText.Equals(modelParts[i]))
                     {
-                        SetDisabledColor(obj.draggableText, wrongColor);
+                        SetDisabledColor(tile.draggableText, wrongColor);
                     }
                     else
                     {
-                        SetDisabledColor(obj.draggableText, Color.white);
+                        SetDisabledColor(tile.draggableText, Color.white);
                     }
                 }
             }
@@ -298,13 +298,13 @@ namespace QuateVia.ingame.sentenceforming
             {
                 Transform positionTr = trans.GetChild(i);
                 WordPosition wordPos = positionTr.GetComponent<WordPosition>();
-                SentenceTrialObject obj = positionTr.GetComponentInChildren<SentenceTrialObject>();
-                if (obj != null)
+                SentenceTrialObject tile = positionTr.GetComponentInChildren<SentenceTrialObject>();
+                if (tile != null)
                 {
-                    if (!obj.Item.PlainText.Equals(modelParts[i]))
+                    if (!tile.Item.PlainText.Equals(modelParts[i]))
                     {
                         wordPos.CurrentText = null;
-                        SetDisabledColor(obj.draggableText, Color.white);
+                        SetDisabledColor(tile.draggableText, Color.white);
                     }
                 }
                 else

@@ -35,15 +35,15 @@ namespace QuateVia.ingame.sentenceforming
             {
                 for (int i = 0; i < baseModule.trialItemFactory.activeTrialObjects.Count; i++)
                 {
-                    SentenceTrialObject obj = (SentenceTrialObject)baseModule.trialItemFactory.activeTrialObjects[i];
+                    SentenceTrialObject tile = (SentenceTrialObject)baseModule.trialItemFactory.activeTrialObjects[i];
                     if (target)
                     {
                         // originalIndex is compared with a slot index, so the hint is the tile
                         // whose place is the next empty slot; with slots 0 and 1 filled, that is
                         // the tile with originalIndex 2.
-                        if (obj.Item.originalIndex == firstFree)
+                        if (tile.Item.originalIndex == firstFree)
                         {
-                            return obj;
+                            return tile;
                         }
                     }
                 }
