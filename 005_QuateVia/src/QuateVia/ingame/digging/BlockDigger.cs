@@ -133,16 +133,16 @@ namespace QuateVia.ingame.digging
 				List<DiggableBlock> blocksToDig = new List<DiggableBlock>();
 				for (int i = 0; i < blockGroup.childCount; i++)
 				{
-					Block component = blockGroup.GetChild(i).GetComponent<Block>();
+					Block block = blockGroup.GetChild(i).GetComponent<Block>();
 					// Entering marks the group's background block as dug, which Walk later
 					// requires.
-					if (component is BackgroundBlock)
+					if (block is BackgroundBlock)
 					{
-						((BackgroundBlock)component).IsDigged = true;
+						((BackgroundBlock)block).IsDigged = true;
 					}
-					else if (component is DiggableBlock)
+					else if (block is DiggableBlock)
 					{
-						DiggableBlock diggableBlock = (DiggableBlock)component;
+						DiggableBlock diggableBlock = (DiggableBlock)block;
 						// The first RockBlock found becomes the obstacle that selects rock sounds
 						// and animation, whether or not it counts as dug.
 						if (rockBlock == null && diggableBlock is RockBlock)
@@ -188,21 +188,21 @@ namespace QuateVia.ingame.digging
 				this.ground.Center = new BlockGrid.Coordinate(this.ground.Center.row, this.ground.Center.column + 1);
 				break;
 			}
-			Vector3 vector = this.GetWorldCoordinateOffset(direction);
+			Vector3 positionOffset = this.GetWorldCoordinateOffset(direction);
 			List<Coroutine> routines = new List<Coroutine>();
 			if (obstacleBlock == null)
 			{
 				routines.Add(base.StartCoroutine(this.sounds.PlayDirtDiggingSound(this.diggingDuration)));
-				routines.Add(base.StartCoroutine(this.avatar.DigDirt(direction, this.diggingDuration, vector.magnitude)));
+				routines.Add(base.StartCoroutine(this.avatar.DigDirt(direction, this.diggingDuration, positionOffset.magnitude)));
 			}
 			else
 			{
 				routines.Add(base.StartCoroutine(this.sounds.PlayRockDiggingSound(this.diggingDuration)));
-				routines.Add(base.StartCoroutine(this.avatar.DigRock(blockGroup, direction, this.diggingDuration, vector.magnitude, obstacleBlock.CurrentRenderer.color)));
+				routines.Add(base.StartCoroutine(this.avatar.DigRock(blockGroup, direction, this.diggingDuration, positionOffset.magnitude, obstacleBlock.CurrentRenderer.color)));
 			}
 			// The tween is awaited first, then each avatar and sound routine, so the step ends
 			// only when the longest of them has finished.
-			yield return base.StartCoroutine(this.ProcessDiggingSteps(blocksToDig, vector, this.diggingDuration, moveObjects));
+			yield return base.StartCoroutine(this.ProcessDiggingSteps(blocksToDig, positionOffset, this.diggingDuration, moveObjects));
 			foreach (Coroutine coroutine in routines)
 			{
 				yield return coroutine;
@@ -212,9 +212,9 @@ namespace QuateVia.ingame.digging
 			// test skips this block.
 			if (direction == DigStep.Down && this.digDepthCounter > 1 && this.backgroundObjects[0].activeSelf)
 			{
-				foreach (GameObject gameObject in this.backgroundObjects)
+				foreach (GameObject backgroundObject in this.backgroundObjects)
 				{
-					gameObject.SetActive(false);
+					backgroundObject.SetActive(false);
 				}
 			}
 			yield break;
@@ -267,7 +267,7 @@ namespace QuateVia.ingame.digging
 			// The tween calls this with a step that the lerp treats as progress from 0 to 1. For
 			// example, step 0.5 moves each object half the offset and sets every dug block's
 			// DiggingProgress to 0.5.
-			Action<Transform, float> a = delegate (Transform trans, float step)
+			Action<Transform, float> applyStep = delegate (Transform trans, float step)
 			{
 				if (blocksToDig != null)
 				{
@@ -278,14 +278,14 @@ namespace QuateVia.ingame.digging
 				}
 				if (moveObjects)
 				{
-					foreach (Transform block2 in this.movableObjects)
+					foreach (Transform block in this.movableObjects)
 					{
-						Vector3 vector = startingPositions[block2];
-						block2.position = Vector3.Lerp(vector, vector + positionOffset, step);
+						Vector3 startPosition = startingPositions[block];
+						block.position = Vector3.Lerp(startPosition, startPosition + positionOffset, step);
 					}
 				}
 			};
-			int tweenId = GoKitLite.instance.customAction(base.transform, duration, a).getId();
+			int tweenId = GoKitLite.instance.customAction(base.transform, duration, applyStep).getId();
 			// Polls once per frame until GoKitLite reports that the tween is no longer active.
 			while (GoKitLite.instance.isTweenActive(tweenId))
 			{

@@ -46,10 +46,10 @@ namespace QuateVia.ingame.digging
 
 		public Transform GetBlockGroup(int row, int column)
 		{
-			Transform result = null;
-			if (this.blockGroups.TryGetValue(new BlockGrid.Coordinate(row, column), out result))
+			Transform blockGroup = null;
+			if (this.blockGroups.TryGetValue(new BlockGrid.Coordinate(row, column), out blockGroup))
 			{
-				return result;
+				return blockGroup;
 			}
 			return null;
 		}
@@ -63,18 +63,18 @@ namespace QuateVia.ingame.digging
 
 		public Transform AddOrGetBlockGroup(int row, int column)
 		{
-			Transform transform = this.GetBlockGroup(row, column);
-			if (transform == null)
+			Transform blockGroup = this.GetBlockGroup(row, column);
+			if (blockGroup == null)
 			{
-				GameObject gameObject = new GameObject(string.Format("Block group (row {0}, column {1})", row, column));
-				transform = gameObject.transform;
-				transform.SetParent(base.transform);
+				GameObject blockGroupObject = new GameObject(string.Format("Block group (row {0}, column {1})", row, column));
+				blockGroup = blockGroupObject.transform;
+				blockGroup.SetParent(base.transform);
 				// Positioned from the same row and column it is stored under, so its place and key
 				// agree.
-				transform.localPosition = this.GetCoordinatePosition(row, column);
-				this.blockGroups.Add(new BlockGrid.Coordinate(row, column), transform);
+				blockGroup.localPosition = this.GetCoordinatePosition(row, column);
+				this.blockGroups.Add(new BlockGrid.Coordinate(row, column), blockGroup);
 			}
-			return transform;
+			return blockGroup;
 		}
 
 		public Vector2 GetCoordinatePosition(int row, int column)
@@ -105,9 +105,9 @@ namespace QuateVia.ingame.digging
 			public override int GetHashCode()
 			{
 				// Example: row 1, column 2 gives (13·7 + 1)·7 + 2 = 646.
-				int num = 13;
-				num = num * 7 + this.row.GetHashCode();
-				return num * 7 + this.column.GetHashCode();
+				int hash = 13;
+				hash = hash * 7 + this.row.GetHashCode();
+				return hash * 7 + this.column.GetHashCode();
 			}
 
 			public override string ToString()
