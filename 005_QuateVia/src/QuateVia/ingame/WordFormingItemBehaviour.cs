@@ -11,8 +11,8 @@ namespace QuateVia.ingame
 
         internal override void ItemClicked(BaseEvent e)
         {
-            BaseTrialObject obj = e.sender.GetComponent<BaseTrialObject>();
-            itemEvents.InvokeItemSelectedEvent(obj, false);
+            BaseTrialObject clickedObject = e.sender.GetComponent<BaseTrialObject>();
+            itemEvents.InvokeItemSelectedEvent(clickedObject, false);
         }
 
         internal void WordFormed(string slotString, bool correct)

@@ -195,11 +195,11 @@ namespace QuateVia.ingame
 
         public override WispTarget GetWispTarget()
         {
-            BaseTrialObject obj = GetTargetAnswerObject();
+            BaseTrialObject targetObject = GetTargetAnswerObject();
 
-            if (obj != null)
+            if (targetObject != null)
             {
-                return obj.GetComponentInChildren<WispTarget>();
+                return targetObject.GetComponentInChildren<WispTarget>();
             }
 
             return null;
