@@ -766,9 +766,9 @@ namespace QuateVia.ingame.bubblegame
         {
             // Up to 0.04 units of horizontal jitter keeps stacked collected bubbles from landing
             // exactly on top of each other.
-            GameObject obj = Instantiate(collectedBubble, collectedBubbleHolder.position + new Vector3(Random.Range(-0.04f, 0.04f), 0f, 0f), Quaternion.identity, collectedBubbleHolder);
+            GameObject spawnedBubble = Instantiate(collectedBubble, collectedBubbleHolder.position + new Vector3(Random.Range(-0.04f, 0.04f), 0f, 0f), Quaternion.identity, collectedBubbleHolder);
             
-            collectedBubbles.Add(obj.GetComponent<Rigidbody2D>());
+            collectedBubbles.Add(spawnedBubble.GetComponent<Rigidbody2D>());
         }
 
         /// <summary>
@@ -854,10 +854,10 @@ namespace QuateVia.ingame.bubblegame
                 {
                     text.colorGradientPreset = null;
 
-                    Color c1 = textColors.Evaluate(Random.value);
-                    Color c2 = textColors.Evaluate(Random.value);
+                    Color topColor = textColors.Evaluate(Random.value);
+                    Color bottomColor = textColors.Evaluate(Random.value);
                     
-                    text.colorGradient = new VertexGradient(c1, c1, c2, c2);
+                    text.colorGradient = new VertexGradient(topColor, topColor, bottomColor, bottomColor);
                 }
                 
                 text.enableVertexGradient = true;
