@@ -45,9 +45,9 @@ public class FlashingWordsTrialBehaviour : BaseTrialBehaviour
         if (baseModule.trialItemFactory != null)
             for (int i = baseModule.trialItemFactory.activeTrialObjects.Count-1; i >= 0; i--)
             {
-                var obj = baseModule.trialItemFactory.activeTrialObjects[i].gameObject;
-                if (obj.activeSelf)
-                    baseModule.FadeAndResetTrialItem(obj, false);
+                var itemObject = baseModule.trialItemFactory.activeTrialObjects[i].gameObject;
+                if (itemObject.activeSelf)
+                    baseModule.FadeAndResetTrialItem(itemObject, false);
             }
 
         yield return trialEndWait;
