@@ -333,12 +333,12 @@ namespace QuateVia.ingame.laddergame
         }
 
         /// <summary>
-        /// Places obj at the ladder's logical x. Its y is the ladder's logical y plus floorY plus
+        /// Places holder at the ladder's logical x. Its y is the ladder's logical y plus floorY plus
         /// half the ladder's logical width.
         /// </summary>
-        private void PositionOnLadder(GameObject obj, GameObject ladder, float floorY)
+        private void PositionOnLadder(GameObject holder, GameObject ladder, float floorY)
         {
-            obj.SetLogicalPosition(ladder.GetLogicalPositionX(),
+            holder.SetLogicalPosition(ladder.GetLogicalPositionX(),
                 ladder.GetLogicalPositionY() + floorY + ladder.GetLogicalWidth() * 0.5f);
         }
 

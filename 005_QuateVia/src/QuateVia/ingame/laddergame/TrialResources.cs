@@ -36,8 +36,7 @@ namespace QuateVia.ingame.laddergame
 
         public GameObject CreateFloor(Transform parent)
         {
-            GameObject obj = ObjectPool.Spawn(floorResources.floorResource, parent);
-            return obj;
+            return ObjectPool.Spawn(floorResources.floorResource, parent);
         }
 
         public GameObject CreateWall(WallType type, Transform parent)
