@@ -487,16 +487,16 @@ namespace QuateVia.ingame.levelsummary
             // Spawns one falling copy of the template coin for each newly shown coin, with random
             // spin and offset, and plays a landing sound half a second later.
             while (dropCoinCount < showCoins) {
-                GameObject obj = Instantiate(dropCoinModel);
+                GameObject coin = Instantiate(dropCoinModel);
                 // World position is kept when reparenting. The copy is then placed next to the
                 // template coin, which stays hidden.
-                obj.transform.SetParent(dropCoinModel.transform.parent, true);
-                obj.transform.position = dropCoinModel.transform.position + new Vector3(UnityEngine.Random.Range(-0.1f, 0.1f), 0, 0);
-                obj.transform.localScale = dropCoinModel.transform.localScale;
-                obj.transform.rotation = UnityEngine.Random.rotation;
-                obj.GetComponent<Rigidbody>().angularVelocity = new Vector3(UnityEngine.Random.Range(-100f, 100f), UnityEngine.Random.Range(-100f, 100f), UnityEngine.Random.Range(-100f, 100f));
+                coin.transform.SetParent(dropCoinModel.transform.parent, true);
+                coin.transform.position = dropCoinModel.transform.position + new Vector3(UnityEngine.Random.Range(-0.1f, 0.1f), 0, 0);
+                coin.transform.localScale = dropCoinModel.transform.localScale;
+                coin.transform.rotation = UnityEngine.Random.rotation;
+                coin.GetComponent<Rigidbody>().angularVelocity = new Vector3(UnityEngine.Random.Range(-100f, 100f), UnityEngine.Random.Range(-100f, 100f), UnityEngine.Random.Range(-100f, 100f));
 
-                obj.SetActive(true);
+                coin.SetActive(true);
                 StartCoroutine(PlayCoinSound(0.5f));
 
                 dropCoinCount++;
