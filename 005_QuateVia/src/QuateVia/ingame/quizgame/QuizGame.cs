@@ -200,14 +200,14 @@ namespace QuateVia.ingame.quizgame
 
 			for (int i = 0; i < trialObjects.Count; i++)
 			{
-				var obj = trialObjects[i]; //holder
+				var holder = trialObjects[i];
 				// Resets every holder to white, clearing the green or red left by MarkSelectedItem
 				// or WrongItemClicked in an earlier trial. Only holders that carry an item are
 				// collected for resizing.
-				obj.GetComponent<Image>().color = Color.white;
-				if (obj.Item != null)
+				holder.GetComponent<Image>().color = Color.white;
+				if (holder.Item != null)
 				{
-					textObjects.Add(obj.text);
+					textObjects.Add(holder.text);
 				}
 
 			}
