@@ -52,8 +52,8 @@ namespace QuateVia.ingame.scorebar {
 			public float time;
 			public Vector3 speed;
 			public float emitValue;
-			public ClickPos(Vector3 vector3) {
-				this.position = vector3;
+			public ClickPos(Vector3 position) {
+				this.position = position;
 			}
 		}
 
