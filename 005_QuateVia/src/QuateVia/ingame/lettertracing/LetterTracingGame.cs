@@ -426,13 +426,13 @@ namespace QuateVia.ingame.lettertracing {
         /// second and replays the stimulus, then fades the traced letter and restores its
         /// positioner once that fade is done.
         /// </summary>
-        private IEnumerator CorrectAnswerRoutine(TraceableObject obj) {
+        private IEnumerator CorrectAnswerRoutine(TraceableObject tracedObj) {
             // Fade out the other trial item
-            var otherObj = obj == LeftTraceObj ? RightTraceObj : LeftTraceObj;
+            var otherObj = tracedObj == LeftTraceObj ? RightTraceObj : LeftTraceObj;
 
             FadeAndResetTrialItem(otherObj.gameObject, false, 0.5f);
 
-            var positioner = obj.GetComponentInChildren<ScreenPercentagePositioner>();
+            var positioner = tracedObj.GetComponentInChildren<ScreenPercentagePositioner>();
             // The positioner is disabled while horizontalPos is animated and re-enabled with the
             // original value at the end.
             positioner.enabled = false;
@@ -462,7 +462,7 @@ namespace QuateVia.ingame.lettertracing {
 
             // The flag is cleared only after the move, the replay and a further one-second wait.
             trialBehaviour.trialAnimPlaying = false;
-            FadeAndResetTrialItem(obj.gameObject, false, 0.5f);
+            FadeAndResetTrialItem(tracedObj.gameObject, false, 0.5f);
 
             yield return new WaitForSeconds(0.5f);
 
@@ -518,15 +518,15 @@ namespace QuateVia.ingame.lettertracing {
                 return;
             }
 
-            foreach (var obj in leftPoints) {
-                if (obj.enabled) {
-                    obj.AnimatePoint();
+            foreach (var point in leftPoints) {
+                if (point.enabled) {
+                    point.AnimatePoint();
                 }
             }
             
-            foreach (var obj in rightPoints) {
-                if (obj.enabled) {
-                    obj.AnimatePoint();
+            foreach (var point in rightPoints) {
+                if (point.enabled) {
+                    point.AnimatePoint();
                 }
             }
         }
