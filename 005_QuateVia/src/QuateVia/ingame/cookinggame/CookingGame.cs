@@ -468,7 +468,7 @@ namespace QuateVia.ingame.cookinggame
             }
         }
 
-        private void ItemSelected(CookingTrialObject obj, bool isSelected) {
+        private void ItemSelected(CookingTrialObject trialObject, bool isSelected) {
             //Enable/disable done button (at least one ingredient needs to be selected)
             int selectedItemsCount = 0;
             // Only ingredient buttons count, so a tool alone never enables Done.
@@ -477,7 +477,7 @@ namespace QuateVia.ingame.cookinggame
             doneButton.interactable = (selectedItemsCount > 0);
 
             // The selected button pulses while it is on.
-            obj.GetComponentInChildren<PulseAnimation>().enabled = isSelected;
+            trialObject.GetComponentInChildren<PulseAnimation>().enabled = isSelected;
 
             // The cooking routines switch toggles off while an animation plays, and that fires
             // this handler; the click sound is skipped then so that only real taps click.
