@@ -274,11 +274,11 @@ namespace QuateVia.ingame.stargame
      
             // The fall is created only when the rise completes, so the two halves together span
             // the same 6 seconds as the horizontal tween.
-            upwards.setCompletionHandler((obj) => {
+            upwards.setCompletionHandler((target) => {
                 
                 // The fall ends at local y -1, 2 units below the top of the rise.
                 var downwards = GoKitLite.instance
-                    .localPositionTo(obj, flyOverTime / 2f, new Vector3(0, -verticalMovement, 0), false)
+                    .localPositionTo(target, flyOverTime / 2f, new Vector3(0, -verticalMovement, 0), false)
                     .setEaseFunction(GoKitLiteEasing.Quadratic.EaseIn);
                 
                 verticalDownFlyingTweenId = downwards.getId();

@@ -147,9 +147,9 @@ namespace QuateVia.ingame.stargame
             // call throws. Each generated item is then lifted by 0.1 units.
             var objects = (trialItemFactory as PositioningItemFactory).GenerateLineTrial(activeTrial, 0, itemBehaviour.ItemClicked, false);
 
-            foreach (var obj in objects)
+            foreach (var trialObject in objects)
             {
-                obj.transform.Translate(0, 0.1f, 0f);
+                trialObject.transform.Translate(0, 0.1f, 0f);
             }
 
             PlayTrialInstruction(0f, null, false);
