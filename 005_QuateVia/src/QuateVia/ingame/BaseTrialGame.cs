@@ -2064,9 +2064,9 @@ public abstract class BaseTrialGame : GameModule {
         if (maxErrorsPerItem > 0) {
             StringBuilder pairSB = new StringBuilder();
             foreach (string key in itemMistakes.Keys) {
-                int val = itemMistakes[key];
-                if (val > maxErrorsPerItem) {
-                    levelResultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.PerItemValue, val));
+                int mistakeCount = itemMistakes[key];
+                if (mistakeCount > maxErrorsPerItem) {
+                    levelResultParams.Add(new LogEventParameter(LevelResultParams.ParamKey.PerItemValue, mistakeCount));
                     failed = true;
                     if (pairSB.Length > 0) {
                         pairSB.Append("\n");
@@ -2530,10 +2530,10 @@ public abstract class BaseTrialGame : GameModule {
                 count++;
             }
 
-            float val = averageClickingValue / count;
+            float average = averageClickingValue / count;
 
             float sensitivity = 0.55f; 
-            return val / sensitivity;
+            return average / sensitivity;
         } catch (System.Exception e) {
             Debug.LogWarning("Exception in speed clicking detection!");
             Debug.LogException(e);
@@ -2653,13 +2653,13 @@ public abstract class BaseTrialGame : GameModule {
         if (trialItemFactory != null) {
             for (int i = trialItemFactory.activeTrialObjects.Count - 1; i >= 0; i--) {
                 BaseTrialObject trialObject = trialItemFactory.activeTrialObjects[i];
-                GameObject gameObject = trialObject.gameObject;
-                if (gameObject.activeSelf) {
+                GameObject itemObject = trialObject.gameObject;
+                if (itemObject.activeSelf) {
                     if ((trialObject.Item == null || trialObject.Item.itemType != ItemType.POSTVIEW)) {
                         if (showCorrect && trialObject.Item != null && trialObject.Item.isTarget) {
-                            FadeAndResetTrialItem(gameObject, false, 0.6f, startDelay);
+                            FadeAndResetTrialItem(itemObject, false, 0.6f, startDelay);
                         } else {
-                            FadeAndResetTrialItem(gameObject, false, 0.6f, 0f);
+                            FadeAndResetTrialItem(itemObject, false, 0.6f, 0f);
                         }
                     }
                 }
@@ -2754,10 +2754,10 @@ public abstract class BaseTrialGame : GameModule {
         }
 		if (activeTrial.firstTarget != null) {
             string key = activeTrial.firstTarget.loggingName;
-            int val;
-            itemMistakes.TryGetValue(key, out val);
-            val++;
-            itemMistakes[key] = val;
+            int mistakeCount;
+            itemMistakes.TryGetValue(key, out mistakeCount);
+            mistakeCount++;
+            itemMistakes[key] = mistakeCount;
 		} else {
 			Debug.LogWarning("No target in trial, can't record mistake!");
 		}
