@@ -69,9 +69,9 @@ namespace QuateVia.ingame
             if (baseModule.levelEnded)
                 Debug.LogError("Clicked item after level end!");
 
-            GameObject gameObject = e.sender;
+            GameObject clickedObject = e.sender;
 
-            BaseTrialObject trialObject = gameObject.GetComponent<BaseTrialObject>();
+            BaseTrialObject trialObject = clickedObject.GetComponent<BaseTrialObject>();
             bool answerWasCorrect = trialObject.Item.isTarget;
 
             // Restores the label's full opacity before any feedback runs.
@@ -91,11 +91,11 @@ namespace QuateVia.ingame
 
             if (answerWasCorrect)
             {
-                CorrectItemClicked(gameObject);
+                CorrectItemClicked(clickedObject);
             }
             else
             {
-                WrongItemClicked(gameObject);
+                WrongItemClicked(clickedObject);
             }
         }
 
