@@ -34,8 +34,8 @@ namespace QuateVia.ingame
                 // no entries; the other types are still mapped.
                 try
                 {
-                    Type typ = AdaptationFinder.GetAdaptationClass(t);
-                    Type enumkeys = typ.GetNestedType("AdaptationParams");
+                    Type adaptationType = AdaptationFinder.GetAdaptationClass(t);
+                    Type enumkeys = adaptationType.GetNestedType("AdaptationParams");
 
                     if (enumkeys == null)
                     {
