@@ -501,8 +501,8 @@ namespace QuateVia.ingame.climbinggame
             if (!this.levelEnded) {
                 // Update obstacles
                 foreach (var obstacle in this.obstacles) {
-                    var transform = obstacle.transform;
-                    var pos = transform.position;
+                    var obstacleTransform = obstacle.transform;
+                    var pos = obstacleTransform.position;
 
                     // Obstacles miss the border a bit so rocks can stay at same place until they're completely gone
                     if (pos.y < borderY - 2 && obstacle.activeSelf) {
@@ -520,7 +520,7 @@ namespace QuateVia.ingame.climbinggame
 
                         pos.y = maxY + OBSTACLE_SPACING;
                         pos.x = Random.Range(-rockAreaWidth, rockAreaWidth + 1);
-                        transform.position = pos;
+                        obstacleTransform.position = pos;
                         obstacle.GetComponent<ClimbObstacle>().ApplyVariantAndRotation();
 
                         obstacle.SetActive(true);
@@ -534,8 +534,8 @@ namespace QuateVia.ingame.climbinggame
             
             // Update blocks
             foreach (var rock in rocks) {
-                var transform = rock.transform;
-                var pos = transform.position;
+                var rockTransform = rock.transform;
+                var pos = rockTransform.position;
 
                 if (pos.y < borderY) {
                     // Find new position
@@ -564,7 +564,7 @@ namespace QuateVia.ingame.climbinggame
                             }
                         }
 
-                        transform.position = pos;
+                        rockTransform.position = pos;
                         rock.SetActive(activeRock);
                     }
                 }
@@ -897,12 +897,12 @@ namespace QuateVia.ingame.climbinggame
                 // The flight goes to a random x within 15 units, 13 above the cliff, over 4
                 // seconds with ease-in; when it ends, the camera stops following and drifts toward
                 // 5 above the cliff with smoothing 1.5.
-                Vector3 endPos2 = new Vector3(Random.Range(-15f, 15f), newCliffPos.y + 13f, -3f);
-                eyeTarget.lookAtPosition = endPos2;
+                Vector3 flightEndPos = new Vector3(Random.Range(-15f, 15f), newCliffPos.y + 13f, -3f);
+                eyeTarget.lookAtPosition = flightEndPos;
 
-                var tween2 = GoKitLite.instance.positionTo(this.monkeyRobot.transform, flightDur, endPos2, false)
+                var flightTween = GoKitLite.instance.positionTo(this.monkeyRobot.transform, flightDur, flightEndPos, false)
                     .setEaseFunction(GoKitLiteEasing.Cubic.EaseIn);
-                while(GoKitLite.instance.isTweenActive(tween2.getId()))
+                while(GoKitLite.instance.isTweenActive(flightTween.getId()))
                 {
                     yield return null;
                 }
