@@ -435,14 +435,14 @@ namespace QuateVia.ingame.hurdling
                 // Player blindly jumps without clicking
                 float blindJumpBack = 1.25f, blindJumpFront = 0.6f, superJump = 0.8f;
                 dist = AdjustDistance(blindJumpBack, dt);
-                float dist2 = AdjustDistance(blindJumpFront, dt);
-                float dist3 = AdjustDistance(superJump, dt);
+                float frontDist = AdjustDistance(blindJumpFront, dt);
+                float superJumpDist = AdjustDistance(superJump, dt);
                 // After a first-try correct answer, the player jumps automatically once the hurdle
                 // is between 0.6 and 1.25 units ahead. A super jump is only possible while it is
                 // still farther than 0.8, and then at 25%.
-                if (hurdlePos < dist && hurdlePos > dist2 && !hurdle.Ignore && GameModule.trialResult == TrialResult.CorrectOnFirst)
+                if (hurdlePos < dist && hurdlePos > frontDist && !hurdle.Ignore && GameModule.trialResult == TrialResult.CorrectOnFirst)
                 {
-                    Jump(hurdlePos > dist3 && UnityEngine.Random.value < 0.25f);
+                    Jump(hurdlePos > superJumpDist && UnityEngine.Random.value < 0.25f);
                     hurdle.Ignore = true;
                 }
             }
