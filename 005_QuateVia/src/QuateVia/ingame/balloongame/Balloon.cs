@@ -120,9 +120,9 @@ namespace QuateVia.ingame.balloongame
         
         private void Update()
         {
-            var vector = (ropePosition.position - transform.position).normalized;
-            stub.position = transform.position + vector * stubDistance;
-            float angle = Mathf.Atan2(vector.y, vector.x) * Mathf.Rad2Deg;
+            var ropeDirection = (ropePosition.position - transform.position).normalized;
+            stub.position = transform.position + ropeDirection * stubDistance;
+            float angle = Mathf.Atan2(ropeDirection.y, ropeDirection.x) * Mathf.Rad2Deg;
             // Adds 90 degrees to the direction angle: with the rope straight below, Atan2 gives
             // -90, so the stub's rotation is 0.
             stub.rotation = Quaternion.Euler(0, 0, angle+ 90);
