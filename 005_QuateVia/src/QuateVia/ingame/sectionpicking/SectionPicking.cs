@@ -525,8 +525,8 @@ namespace QuateVia.ingame.sectionpicking
             // The target object is created once and then moved on each call.
             if (this.wispTarget == null)
             {
-                GameObject gameObject = new GameObject("WispTarget");
-                this.wispTarget = gameObject.AddComponent<WispTarget>();
+                GameObject wispTargetObject = new GameObject("WispTarget");
+                this.wispTarget = wispTargetObject.AddComponent<WispTarget>();
             }
             GameObject clickable;
             Vector3 clickPos;
