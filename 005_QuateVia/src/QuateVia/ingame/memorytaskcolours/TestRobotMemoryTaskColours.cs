@@ -32,15 +32,15 @@ namespace QuateVia.ingame.memorytaskcolours
 
 					if (target != null)
 					{
-						GameObject target2 = target.gameObject;
-						EventDispatcher eventDispatcher = target2.GetComponentInChildrenRecursive<EventDispatcher>();
+						GameObject targetObject = target.gameObject;
+						EventDispatcher eventDispatcher = targetObject.GetComponentInChildrenRecursive<EventDispatcher>();
 
 						if (eventDispatcher == null)
 						{
 							Debug.LogError("Wisp/Robot didn't find a way to click an item!");
 						}
 
-						else if (eventDispatcher.enabled && target2.activeSelf)
+						else if (eventDispatcher.enabled && targetObject.activeSelf)
 						{
 							if (!target.GetComponent<ItemHolder>().item.isTarget)
 							{
