@@ -238,8 +238,8 @@ namespace QuateVia.ingame.stargame {
                 closeStars.Clear();
                 /* step one: adjacent stars have minimal distance..note them */
                 for (int i = 0; i < points.Count; ++i) {
-                    Vector2 key1 = points.Keys.ElementAt(i);
-                    var count = points[key1].Count;
+                    Vector2 star = points.Keys.ElementAt(i);
+                    var count = points[star].Count;
                     // Collects every point that ties for the highest near-neighbour count. If all
                     // counts are zero, acc stays 0 and the method returns the remaining keys.
                     if (count >= acc) {
@@ -356,8 +356,7 @@ namespace QuateVia.ingame.stargame {
                     line.loop = hasNext;
                     for (int i = 0; i < lineType.Count(); ++i) {
                         var pos = lineType.ElementAt(i).Position;
-                        var v3 = pos;
-                        line.SetPosition(i, v3);
+                        line.SetPosition(i, pos);
                     }
                 }
                 lineModel.SetActive(false);
