@@ -37,10 +37,10 @@ namespace QuateVia.ingame.freestyleforming
             {
                 for (int i = 0; i < baseModule.trialItemFactory.activeTrialObjects.Count; i++)
                 {
-                    var sto = (SentenceTrialObject)baseModule.trialItemFactory.activeTrialObjects[i];
-                    if (target && sto.Item.originalIndex == nextEmptyPositionIndex)
+                    var tile = (SentenceTrialObject)baseModule.trialItemFactory.activeTrialObjects[i];
+                    if (target && tile.Item.originalIndex == nextEmptyPositionIndex)
                     {
-                        return sto;
+                        return tile;
                     }
                 }
             }
