@@ -342,8 +342,8 @@ namespace QuateVia.ingame.flashlight
 
 			// True when the first line spans more than 90% of the viewport width, i.e. when the
 			// text is too wide to show at once.
-			var textFits = lineViewPointEnd.x - lineViewPointStart.x > 0.9f;
-			if (textFits)
+			var textTooWide = lineViewPointEnd.x - lineViewPointStart.x > 0.9f;
+			if (textTooWide)
 			{
 				Debug.Log("The text does NOT fit the screen!");
 			}
@@ -357,7 +357,7 @@ namespace QuateVia.ingame.flashlight
 
 			// Wide text is left-aligned with its pivot on the left edge, so it starts at x = 0 and
 			// runs right for the sweep to follow; narrower text stays centred on x = 0.
-			if (textFits)
+			if (textTooWide)
 			{
 				wallText.alignment = TextAlignmentOptions.MidlineLeft;
 				wallText.rectTransform.pivot = new Vector2(0f, 0.5f);
@@ -417,7 +417,7 @@ namespace QuateVia.ingame.flashlight
 			// For wide text, the camera starts at the sweep start and later follows it. Otherwise
 			// the camera and avatar are parked at the centred text and stay still while only the
 			// light moves.
-			if (textFits)
+			if (textTooWide)
 			{
 				cameraFollow.transform.position = lightTarget.start + cameraFollow.offset;
 			}
@@ -449,7 +449,7 @@ namespace QuateVia.ingame.flashlight
 			spotLightMask.gameObject.SetActive(true);
 			flashlightHalo.SetActive(true);
 
-			if (textFits)
+			if (textTooWide)
 			{
 				cameraFollow.enabled = true;
 
