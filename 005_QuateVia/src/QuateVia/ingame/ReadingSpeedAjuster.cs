@@ -79,8 +79,7 @@ namespace QuateVia.ingame
             {
                 return FixedValue;
             }
-            var currentReadingSpeed = PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.AdaptiveReadingSpeed, defaultSpeedValue);
-            return currentReadingSpeed;
+            return PlayerHandler.CurrentPlayer.progress.GetSetting(ProgressID.AdaptiveReadingSpeed, defaultSpeedValue);
         }
 
         public float GetValue(int characterCount, int wordCount)
