@@ -204,8 +204,8 @@ namespace QuateVia.connection
 			GraphoRequestPacket request = new GraphoRequestPacket(GraphoServerCommands.UPDATE_GROUP);
 			request.AddParameter(UserHandler.Instance.CurrentUser.AuthToken);
 			request.AddParameter(group.groupID);
-			int num = group.count;
-			request.AddParameter(num);
+			int memberCount = group.count;
+			request.AddParameter(memberCount);
 			foreach (long id in group.playerIDs)
 			{
 				request.AddParameter(id);
@@ -448,8 +448,8 @@ namespace QuateVia.connection
 				List<ProtoPlayerGroupRights> rightsList = new List<ProtoPlayerGroupRights>();
 				List<long> playerIDs = new List<long>();
 				List<Player> allPlayers = new List<Player>();
-				int num = response.GetNextParameter<int>();
-				for (int i = 0; i < num; i++)
+				int groupCount = response.GetNextParameter<int>();
+				for (int i = 0; i < groupCount; i++)
 				{
 					long groupID = response.GetNextParameter<long>();
 					string groupName = response.GetNextParameter<string>();
@@ -470,7 +470,7 @@ namespace QuateVia.connection
 						rightsType = rightsType
 					};
 					rightsList.Add(rights);
-					int nextParameter = response.GetNextParameter<int>();
+					int memberCount = response.GetNextParameter<int>();
 					// An existing group file is reused, so data already held locally for it is
 					// kept; a missing group is created from the server's ID and name.
 					PlayerGroup playerGroup = UserHandler.Instance.CurrentUser.LoadPlayerGroup(groupID);
@@ -481,24 +481,24 @@ namespace QuateVia.connection
 					playerGroup.isShared = isShared;
 					playerGroup.groupName = groupName;
 					Dictionary<long, Player> playersMap = new Dictionary<long, Player>();
-					for (int j = 0; j < nextParameter; j++)
+					for (int j = 0; j < memberCount; j++)
 					{
-						long num2 = response.GetNextParameter<long>();
-						if (!playerIDs.Contains(num2))
+						long playerID = response.GetNextParameter<long>();
+						if (!playerIDs.Contains(playerID))
 						{
-							playerIDs.Add(num2);
+							playerIDs.Add(playerID);
 						}
 						// Players not stored locally become blank Player objects under the server
 						// ID. They are saved and cached at once, so a later UpdatePlayerProfiles
 						// can fill in their details.
-						Player player = PlayerHandler.LoadPlayer(num2, 0);
+						Player player = PlayerHandler.LoadPlayer(playerID, 0);
 						if (player == null)
 						{
-							player = new Player(num2);
+							player = new Player(playerID);
 							PlayerHandler.SavePlayerToDisk(player);
 							PlayerHandler.CachePlayer(player);
 						}
-						playersMap[num2] = player;
+						playersMap[playerID] = player;
 						if (!allPlayers.Contains(player))
 						{
 							allPlayers.Add(player);
@@ -523,7 +523,7 @@ namespace QuateVia.connection
 				}
 				if (Game.IsDebugBuild)
 				{
-					Debug.Log("Loaded " + num + " player groups from server");
+					Debug.Log("Loaded " + groupCount + " player groups from server");
 				}
 				// ResetCurrentPlayerGroup runs once every group file has been written, before the
 				// rights list is swapped and the user is saved.
@@ -735,43 +735,43 @@ namespace QuateVia.connection
 						else
 						{
 							List<Player> updatedPlayers = new List<Player>();
-							int num = 0;
+							int profileCount = 0;
 							while (response.HasMoreParameters)
 							{
-								num++;
-								Player player2 = PlayerHandler.LoadPlayer(response.GetNextParameter<long>(), 0);
-								player2.ResearchCode = response.GetNextParameter<string>();
-								player2.playerName = response.GetNextParameter<string>();
-								player2.gender = response.GetNextParameter<Gender>();
+								profileCount++;
+								Player updatedPlayer = PlayerHandler.LoadPlayer(response.GetNextParameter<long>(), 0);
+								updatedPlayer.ResearchCode = response.GetNextParameter<string>();
+								updatedPlayer.playerName = response.GetNextParameter<string>();
+								updatedPlayer.gender = response.GetNextParameter<Gender>();
 								// Setting CurrentKnownServerDataTimeStamp here makes it differ
 								// from LoadedServerDataTimeStamp when the server holds newer data,
 								// which is what lets GetGameState decide to download.
-								player2.CurrentKnownServerDataTimeStamp = response.GetNextParameter<DateTime>();
-								LoadAvatarAndProgressData(response, player2);
+								updatedPlayer.CurrentKnownServerDataTimeStamp = response.GetNextParameter<DateTime>();
+								LoadAvatarAndProgressData(response, updatedPlayer);
 								// LatestMinilogOnServer is later compared in GetLogs with
 								// LatestDownloadedMinilog to decide whether a download is needed.
-								player2.LatestMinilogOnServer = response.GetNextParameter<DateTime>();
+								updatedPlayer.LatestMinilogOnServer = response.GetNextParameter<DateTime>();
 								// At protocol 11 the creation time arrives as ticks, matching how
 								// RegisterPlayer sends it.
 								if (ProtocolVersion >= 11)
 								{
-									player2.createdTimeStamp = new DateTime(response.GetNextParameter<long>());
+									updatedPlayer.createdTimeStamp = new DateTime(response.GetNextParameter<long>());
 								}
 								else
 								{
-									player2.createdTimeStamp = response.GetNextParameter<DateTime>();
+									updatedPlayer.createdTimeStamp = response.GetNextParameter<DateTime>();
 								}
 								// ProfileLoadedFromServerTimeStamp records the local UTC time of
 								// this refresh, not a time sent by the server.
-								player2.ProfileLoadedFromServerTimeStamp = DateTime.UtcNow;
-								player2.passCode = response.GetNextParameter<string>();
-								player2.isShared = response.GetNextParameter<bool>();
+								updatedPlayer.ProfileLoadedFromServerTimeStamp = DateTime.UtcNow;
+								updatedPlayer.passCode = response.GetNextParameter<string>();
+								updatedPlayer.isShared = response.GetNextParameter<bool>();
 								if (ProtocolVersion >= 10)
 								{
-									player2.CurrentKnownServerDataVersion = response.GetNextParameter<int>();
+									updatedPlayer.CurrentKnownServerDataVersion = response.GetNextParameter<int>();
 								}
-								PlayerHandler.SavePlayerToDisk(player2);
-								updatedPlayers.Add(player2);
+								PlayerHandler.SavePlayerToDisk(updatedPlayer);
+								updatedPlayers.Add(updatedPlayer);
 							}
 							// Each player is saved as it is read, and PlayerDataSaver writes once
 							// after the whole packet.
@@ -803,14 +803,14 @@ namespace QuateVia.connection
 		/// </summary>
 		private static void LoadAvatarAndProgressData(GraphoResponsePacket response, Player player)
 		{
-			byte[] array = response.GetNextParameter<byte[]>();
-			if (array != null && array.Length != 0)
+			byte[] avatarData = response.GetNextParameter<byte[]>();
+			if (avatarData != null && avatarData.Length != 0)
 			{
 				if (player.avatarSettings == null)
 				{
 					player.avatarSettings = new PlayerAvatarSettings(player.playerID, player.gender);
 				}
-				player.avatarSettings.Deserialize(array);
+				player.avatarSettings.Deserialize(avatarData);
 				// After deserializing, the stored PlayerID is forced to the player's own ID, so
 				// the saved avatar belongs to this player even if the blob carried another ID.
 				if (player.avatarSettings.PlayerID != player.playerID)
@@ -819,8 +819,8 @@ namespace QuateVia.connection
 				}
 				player.avatarSettings.SaveToDisk(player.avatarSettings.Serialize());
 			}
-			byte[] array2 = response.GetNextParameter<byte[]>();
-			if (array2 != null && array2.Length != 0)
+			byte[] progressOverviewData = response.GetNextParameter<byte[]>();
+			if (progressOverviewData != null && progressOverviewData.Length != 0)
 			{
 				if (player.progressOverview == null)
 				{
@@ -829,7 +829,7 @@ namespace QuateVia.connection
 					// overview before it is saved.
 					player.LoadLocalProgressOverview(false);
 				}
-				player.progressOverview.Deserialize(array2);
+				player.progressOverview.Deserialize(progressOverviewData);
 				player.LoadAlerts();
 				player.progressOverview.SaveToDisk(player.playerID);
 			}
@@ -958,11 +958,11 @@ namespace QuateVia.connection
 					{
 						player.CurrentKnownServerDataVersion = response.GetNextParameter<int>();
 						DateTime serverModifiedTime = response.GetNextParameter<DateTime>();
-						long num = response.GetNextParameter<long>();
+						long serverGraphoPoints = response.GetNextParameter<long>();
 						player.CurrentKnownServerDataTimeStamp = serverModifiedTime;
 						Loom.QueueOnMainThread(delegate
 						{
-							callback.Invoke(serverResult, player, 4, player.LoadedServerDataTimeStamp, player.LocalGraphoPoints, player.CurrentKnownServerDataVersion, serverModifiedTime, num);
+							callback.Invoke(serverResult, player, 4, player.LoadedServerDataTimeStamp, player.LocalGraphoPoints, player.CurrentKnownServerDataVersion, serverModifiedTime, serverGraphoPoints);
 						});
 						return;
 					}
@@ -970,11 +970,11 @@ namespace QuateVia.connection
 					{
 						player.CurrentKnownServerDataVersion = response.GetNextParameter<int>();
 						DateTime serverModifiedTime = response.GetNextParameter<DateTime>();
-						long num = response.GetNextParameter<long>();
+						long serverGraphoPoints = response.GetNextParameter<long>();
 						player.CurrentKnownServerDataTimeStamp = serverModifiedTime;
 						Loom.QueueOnMainThread(delegate
 						{
-							callback.Invoke(serverResult, player, 4, player.LoadedServerDataTimeStamp, player.LocalGraphoPoints, player.CurrentKnownServerDataVersion, serverModifiedTime, num);
+							callback.Invoke(serverResult, player, 4, player.LoadedServerDataTimeStamp, player.LocalGraphoPoints, player.CurrentKnownServerDataVersion, serverModifiedTime, serverGraphoPoints);
 						});
 						return;
 					}
@@ -1111,20 +1111,20 @@ namespace QuateVia.connection
 						// Each state blob is optional, and a null one leaves that part of the
 						// local data untouched. PlayerID is forced to the player's own ID, as with
 						// the avatar.
-						byte[] nextParameter = response.GetNextParameter<byte[]>();
-						if (nextParameter != null)
+						byte[] progressBytes = response.GetNextParameter<byte[]>();
+						if (progressBytes != null)
 						{
-							player.progress.Deserialize(GZipTool.UncompressBytesGZip(nextParameter));
+							player.progress.Deserialize(GZipTool.UncompressBytesGZip(progressBytes));
 							if (player.progress.PlayerID != player.playerID)
 							{
 								player.progress.PlayerID = player.playerID;
 							}
 							player.progress.SaveToDisk(player.progress.Serialize());
 						}
-						byte[] nextParameter2 = response.GetNextParameter<byte[]>();
-						if (nextParameter2 != null)
+						byte[] analysisBytes = response.GetNextParameter<byte[]>();
+						if (analysisBytes != null)
 						{
-							player.analysisData.Deserialize(GZipTool.UncompressBytesGZip(nextParameter2));
+							player.analysisData.Deserialize(GZipTool.UncompressBytesGZip(analysisBytes));
 							if (player.analysisData.PlayerID != player.playerID)
 							{
 								player.analysisData.PlayerID = player.playerID;
@@ -1245,13 +1245,13 @@ namespace QuateVia.connection
 				}
 				// Reply layout: the token string, then the player IDs it covers, read until the
 				// packet ends.
-				string nextParameter = response.GetNextParameter<string>();
-				List<long> list = new List<long>();
+				string token = response.GetNextParameter<string>();
+				List<long> tokenPlayerIDs = new List<long>();
 				while (response.HasMoreParameters)
 				{
-					list.Add(response.GetNextParameter<long>());
+					tokenPlayerIDs.Add(response.GetNextParameter<long>());
 				}
-				user.playerToken = new User.PlayerToken(nextParameter, list.ToArray());
+				user.playerToken = new User.PlayerToken(token, tokenPlayerIDs.ToArray());
 				Debug.Log("Player token fetched");
 				playerTokenRetries = 0;
 				callback.Invoke(GraphoStatusCode.Succeeded, user);
@@ -1687,33 +1687,33 @@ namespace QuateVia.connection
 				}
 				else if (serverResult == GraphoStatusCode.Succeeded)
 				{
-					int num = response.GetNextParameter<int>();
-					List<PendingShare> shares = new List<PendingShare>(num);
-					for (int i = 0; i < num; i++)
+					int shareCount = response.GetNextParameter<int>();
+					List<PendingShare> shares = new List<PendingShare>(shareCount);
+					for (int i = 0; i < shareCount; i++)
 					{
 						PendingShare pendingShare = new PendingShare();
 						pendingShare.sharerName = response.GetNextParameter<string>();
 						pendingShare.targetEmail = response.GetNextParameter<string>();
 						pendingShare.authCode = response.GetNextParameter<string>();
-						byte b = response.GetNextParameter<byte>();
-						if (b == 1)
+						byte shareKind = response.GetNextParameter<byte>();
+						if (shareKind == 1)
 						{
-							int num2 = response.GetNextParameter<int>();
-							pendingShare.groupNames = new List<string>(num2);
-							for (int j = 0; j < num2; j++)
+							int groupNameCount = response.GetNextParameter<int>();
+							pendingShare.groupNames = new List<string>(groupNameCount);
+							for (int j = 0; j < groupNameCount; j++)
 							{
 								pendingShare.groupNames.Add(response.GetNextParameter<string>());
 							}
 						}
 						else
 						{
-							if (b != 2)
+							if (shareKind != 2)
 							{
 								continue;
 							}
-							int num3 = response.GetNextParameter<int>();
-							pendingShare.playerNames = new List<string>(num3);
-							for (int j = 0; j < num3; j++)
+							int playerNameCount = response.GetNextParameter<int>();
+							pendingShare.playerNames = new List<string>(playerNameCount);
+							for (int j = 0; j < playerNameCount; j++)
 							{
 								pendingShare.playerNames.Add(response.GetNextParameter<string>());
 							}
@@ -1763,33 +1763,33 @@ namespace QuateVia.connection
 				}
 				else if (serverResult == GraphoStatusCode.Succeeded)
 				{
-					int num = response.GetNextParameter<int>();
-					List<PendingShare> shares = new List<PendingShare>(num);
-					for (int i = 0; i < num; i++)
+					int shareCount = response.GetNextParameter<int>();
+					List<PendingShare> shares = new List<PendingShare>(shareCount);
+					for (int i = 0; i < shareCount; i++)
 					{
 						PendingShare pendingShare = new PendingShare();
 						pendingShare.sharerName = response.GetNextParameter<string>();
 						pendingShare.targetEmail = response.GetNextParameter<string>();
 						pendingShare.authCode = response.GetNextParameter<string>();
-						byte b = response.GetNextParameter<byte>();
-						if (b == 1)
+						byte shareKind = response.GetNextParameter<byte>();
+						if (shareKind == 1)
 						{
-							int num2 = response.GetNextParameter<int>();
-							pendingShare.groupNames = new List<string>(num2);
-							for (int j = 0; j < num2; j++)
+							int groupNameCount = response.GetNextParameter<int>();
+							pendingShare.groupNames = new List<string>(groupNameCount);
+							for (int j = 0; j < groupNameCount; j++)
 							{
 								pendingShare.groupNames.Add(response.GetNextParameter<string>());
 							}
 						}
 						else
 						{
-							if (b != 2)
+							if (shareKind != 2)
 							{
 								continue;
 							}
-							int num3 = response.GetNextParameter<int>();
-							pendingShare.playerNames = new List<string>(num3);
-							for (int j = 0; j < num3; j++)
+							int playerNameCount = response.GetNextParameter<int>();
+							pendingShare.playerNames = new List<string>(playerNameCount);
+							for (int j = 0; j < playerNameCount; j++)
 							{
 								pendingShare.playerNames.Add(response.GetNextParameter<string>());
 							}
