@@ -52,18 +52,18 @@ internal class PsiModel
         this.xvals = xv;
         int i;
         a = new double[apoints];
-        double num = Math.Log(astart);
+        double logA = Math.Log(astart);
         // The step is the log range divided by apoints - 1, so both ends are reached: astart 1,
         // aend 100 and apoints 3 give 1, 10, 100.
-        for (i = 0; i < apoints; i++, num += (Math.Log(aend) - Math.Log(astart)) / (apoints - 1))
+        for (i = 0; i < apoints; i++, logA += (Math.Log(aend) - Math.Log(astart)) / (apoints - 1))
         {
-            a[i] = Math.Exp(num);
+            a[i] = Math.Exp(logA);
         }
         b = new double[bpoints];
-        double num2 = Math.Log(bstart);
-        for (i = 0; i < bpoints; i++, num2 += (Math.Log(bend) - Math.Log(bstart)) / (bpoints - 1))
+        double logB = Math.Log(bstart);
+        for (i = 0; i < bpoints; i++, logB += (Math.Log(bend) - Math.Log(bstart)) / (bpoints - 1))
         {
-            b[i] = Math.Exp(num2);
+            b[i] = Math.Exp(logB);
         }
         prior = new double[a.GetLength(0), b.GetLength(0)];
         for (int j = 0; j < a.GetLength(0); j++)
@@ -107,13 +107,13 @@ internal class PsiModel
     /// </summary>
     public double mean(int i)
     {
-        double num = 0.0;
+        double logSum = 0.0;
         if (i == 0)
         {
-            double[] array = this.marginal(i);
-            for (int j = 0; j < array.GetLength(0); j++)
+            double[] marginalA = this.marginal(i);
+            for (int j = 0; j < marginalA.GetLength(0); j++)
             {
-                num += Math.Log(a[j]) * array[j];
+                logSum += Math.Log(a[j]) * marginalA[j];
             }
         }
         else
@@ -122,13 +122,13 @@ internal class PsiModel
             {
                 return -1.0;
             }
-            double[] array2 = this.marginal(i);
-            for (int k = 0; k < array2.GetLength(0); k++)
+            double[] marginalB = this.marginal(i);
+            for (int k = 0; k < marginalB.GetLength(0); k++)
             {
-                num += Math.Log(b[k]) * array2[k];
+                logSum += Math.Log(b[k]) * marginalB[k];
             }
         }
-        return Math.Exp(num);
+        return Math.Exp(logSum);
     }
 
     /// <summary>
@@ -139,28 +139,28 @@ internal class PsiModel
     /// </summary>
     public double[] confInterval(int i, double itv)
     {
-        double[] array = new double[2];
-        array[0] = 0.0;
-        array[1] = 0.0;
+        double[] interval = new double[2];
+        interval[0] = 0.0;
+        interval[1] = 0.0;
         if (i == 0)
         {
             double[] marg = this.marginal(i);
 
             for (int j = 0; j < marg.GetLength(0); j++)
             {
-                array[0] += marg[j];
-                if (j + 1 >= marg.GetLength(0) || array[0] + marg[j + 1] > (1.0 - itv) / 2.0)
+                interval[0] += marg[j];
+                if (j + 1 >= marg.GetLength(0) || interval[0] + marg[j + 1] > (1.0 - itv) / 2.0)
                 {
-                    array[0] = a[j];
+                    interval[0] = a[j];
                     break;
                 }
             }
             for (int k = marg.GetLength(0) - 1; k >= 0; k--)
             {
-                array[1] += marg[k];
-                if (k == 0 || array[1] + marg[k - 1] > (1.0 - itv) / 2.0)
+                interval[1] += marg[k];
+                if (k == 0 || interval[1] + marg[k - 1] > (1.0 - itv) / 2.0)
                 {
-                    array[1] = a[k];
+                    interval[1] = a[k];
                     break;
                 }
             }
@@ -175,24 +175,24 @@ internal class PsiModel
   
             for (int j = 0; j < marg.GetLength(0); j++)
             {
-                array[0] += marg[j];
-                if (j + 1 >= marg.GetLength(0) || array[0] + marg[j + 1] > (1.0 - itv) / 2.0)
+                interval[0] += marg[j];
+                if (j + 1 >= marg.GetLength(0) || interval[0] + marg[j + 1] > (1.0 - itv) / 2.0)
                 {
-                    array[0] = b[j];
+                    interval[0] = b[j];
                     break;
                 }
             }
             for (int k = marg.GetLength(0) - 1; k >= 0; k--)
             {
-                array[1] += marg[k];
-                if (k == 0 || array[1] + marg[k - 1] > (1.0 - itv) / 2.0)
+                interval[1] += marg[k];
+                if (k == 0 || interval[1] + marg[k - 1] > (1.0 - itv) / 2.0)
                 {
-                    array[1] = b[k];
+                    interval[1] = b[k];
                     break;
                 }
             }
         }
-        return array;
+        return interval;
     }
 
     /// <summary>
@@ -201,15 +201,15 @@ internal class PsiModel
     /// </summary>
     private double[] marginal(int i)
     {
-        double[] array;
+        double[] totals;
         if (i == 0)
         {
-            array = new double[prior.GetLength(0)];
+            totals = new double[prior.GetLength(0)];
             for (int j = 0; j < prior.GetLength(0); j++)
             {
                 for (int k = 0; k < prior.GetLength(1); k++)
                 {
-                    array[j] += prior[j, k];
+                    totals[j] += prior[j, k];
                 }
             }
         }
@@ -219,16 +219,16 @@ internal class PsiModel
             {
                 return null;
             }
-            array = new double[prior.GetLength(1)];
+            totals = new double[prior.GetLength(1)];
             for (int l = 0; l < prior.GetLength(1); l++)
             {
                 for (int m = 0; m < prior.GetLength(0); m++)
                 {
-                    array[l] += prior[m, l];
+                    totals[l] += prior[m, l];
                 }
             }
         }
-        return array;
+        return totals;
     }
 
     /// <summary>
@@ -244,42 +244,42 @@ internal class PsiModel
             Debug.LogError("Error! Can't find the x value!");
             return;
         }
-        double[,] array = new double[this.prior.GetLength(0), this.prior.GetLength(1)];
+        double[,] posterior = new double[this.prior.GetLength(0), this.prior.GetLength(1)];
         if (result == 1)
         {
-            for (int j = 0; j < array.GetLength(0); j++)
+            for (int j = 0; j < posterior.GetLength(0); j++)
             {
-                for (int k = 0; k < array.GetLength(1); k++)
+                for (int k = 0; k < posterior.GetLength(1); k++)
                 {
-                    array[j, k] = this.prior[j, k] * this.psi_tbl[index, j, k];
+                    posterior[j, k] = this.prior[j, k] * this.psi_tbl[index, j, k];
                 }
             }
         }
         else
         {
-            for (int l = 0; l < array.GetLength(0); l++)
+            for (int l = 0; l < posterior.GetLength(0); l++)
             {
-                for (int m = 0; m < array.GetLength(1); m++)
+                for (int m = 0; m < posterior.GetLength(1); m++)
                 {
-                    array[l, m] = this.prior[l, m] * (1.0 - this.psi_tbl[index, l, m]);
+                    posterior[l, m] = this.prior[l, m] * (1.0 - this.psi_tbl[index, l, m]);
                 }
             }
         }
         // Normalizer; dividing by it restores a total of 1, so marginal, mean and infogain read
         // true probabilities.
-        double num = 0.0;
-        for (int n = 0; n < array.GetLength(0); n++)
+        double total = 0.0;
+        for (int n = 0; n < posterior.GetLength(0); n++)
         {
-            for (int num2 = 0; num2 < array.GetLength(1); num2++)
+            for (int k = 0; k < posterior.GetLength(1); k++)
             {
-                num += array[n, num2];
+                total += posterior[n, k];
             }
         }
-        for (int i = 0; i < array.GetLength(0); i++)
+        for (int i = 0; i < posterior.GetLength(0); i++)
         {
-            for (int num3 = 0; num3 < array.GetLength(1); num3++)
+            for (int j = 0; j < posterior.GetLength(1); j++)
             {
-                prior[i, num3] = array[i, num3] / num;
+                prior[i, j] = posterior[i, j] / total;
             }
         }
     }
@@ -291,30 +291,30 @@ internal class PsiModel
     /// </summary>
     private double infogain(double x)
     {
-        int num = indexOf(xvals, x);
-        if (num == -1)
+        int index = indexOf(xvals, x);
+        if (index == -1)
         {
             Debug.LogError("Error. The value " + x + " not found in xvals!");
             return -1.0;
         }
-        double num2 = 0.0;
-        double num3 = 0.0;
+        double meanPsi = 0.0;
+        double meanEntropy = 0.0;
         for (int i = 0; i < prior.GetLength(0); i++)
         {
             for (int j = 0; j < prior.GetLength(1); j++)
             {
-                num2 += prior[i, j] * psi_tbl[num, i, j];
-                num3 += prior[i, j] * h_psi_tbl[num, i, j];
+                meanPsi += prior[i, j] * psi_tbl[index, i, j];
+                meanEntropy += prior[i, j] * h_psi_tbl[index, i, j];
             }
         }
-        return h(num2) - num3;
+        return h(meanPsi) - meanEntropy;
     }
 
-    private int indexOf(double[] vector, double val)
+    private int indexOf(double[] values, double value)
     {
-        for (int i = 0; i < vector.GetLength(0); i++)
+        for (int i = 0; i < values.GetLength(0); i++)
         {
-            if (vector[i] == val)
+            if (values[i] == value)
             {
                 return i;
             }
@@ -339,18 +339,18 @@ internal class PsiModel
     /// </summary>
     public double getBestX()
     {
-        double num = 0.0;
-        double result = 0.0;
+        double bestGain = 0.0;
+        double bestX = 0.0;
         for (int i = 0; i < xvals.GetLength(0); i++)
         {
-            double num2 = infogain(xvals[i]);
-            if (num2 > num)
+            double gain = infogain(xvals[i]);
+            if (gain > bestGain)
             {
-                num = num2;
-                result = xvals[i];
+                bestGain = gain;
+                bestX = xvals[i];
             }
         }
-        return result;
+        return bestX;
     }
 
 }
