@@ -26,42 +26,42 @@ namespace QuateVia.adaptation.dimension
 		/// </summary>
 		protected internal virtual string[] GetRandomDistractor(string target, string structure, int count)
 		{
-			IList<string> list = new List<string>();
-			int num = 0;
+			IList<string> distractors = new List<string>();
+			int totalAttempts = 0;
 			for (int i = 0; i < count; i++)
 			{
-				bool flag = true;
-				string text = "-";
-				int num2 = 0;
-				while (flag && num2 < 100)
+				bool rejected = true;
+				string candidate = "-";
+				int attempts = 0;
+				while (rejected && attempts < 100)
 				{
-					num++;
-					num2++;
-					flag = false;
+					totalAttempts++;
+					attempts++;
+					rejected = false;
 					// allowSame is true, so the static overload returns its first draw without its
 					// own retry. The checks below take the place of that retry, including the
 					// IsAllowed check.
-					text = GetRandomDistractor(target, structure, true, distractorSetting);
-					if (text.EqualsIgnoreCase(target) || !IsAllowed(text))
+					candidate = GetRandomDistractor(target, structure, true, distractorSetting);
+					if (candidate.EqualsIgnoreCase(target) || !IsAllowed(candidate))
 					{
-						flag = true;
+						rejected = true;
 					}
 					else
 					{
-						foreach (string value in list)
+						foreach (string value in distractors)
 						{
-							if (value.EqualsIgnoreCase(text))
+							if (value.EqualsIgnoreCase(candidate))
 							{
-								flag = true;
+								rejected = true;
 							}
 						}
 					}
 				}
-				list.Add(text);
+				distractors.Add(candidate);
 			}
-			string[] array = new string[list.Count];
-			list.CopyTo(array, 0);
-			return array;
+			string[] distractorArray = new string[distractors.Count];
+			distractors.CopyTo(distractorArray, 0);
+			return distractorArray;
 		}
         /// <summary>
         /// Draws one candidate from the private overload. With allowSame false it keeps drawing
@@ -258,16 +258,16 @@ namespace QuateVia.adaptation.dimension
 
 		static FinnishSyllableDistractorGenerator()
 		{
-			string[] array = new string[]
+			string[] words = new string[]
 			{
 			"fag",
 			"cum",
 			"ass",
 			"tit"
 			};
-			foreach (string item in array)
+			foreach (string word in words)
 			{
-                FinnishSyllableDistractorGenerator.forbiddenWords.Add(item);
+                FinnishSyllableDistractorGenerator.forbiddenWords.Add(word);
 			}
 		}
 		/// <summary>
@@ -337,15 +337,15 @@ namespace QuateVia.adaptation.dimension
             string a = null;
             switch (syllableStructure)
             {
-                // Changes one random position and keeps the rest. For "talo" with num2 = 1, 'a' is
+                // Changes one random position and keeps the rest. For "talo" with position = 1, 'a' is
                 // in voc, so the result is "t" + a random vowel + "lo", such as "tulo". A
                 // character found in neither voc nor con is replaced by a random character of
                 // target itself.
                 case SyllableStructure.UNDEFINED:
                     {
-                        int num2 = RandRange.RandInt(0, target.Length);
-                        char c = target[num2];
-                        stringBuilder.Append(target.Substring(0, num2));
+                        int position = RandRange.RandInt(0, target.Length);
+                        char c = target[position];
+                        stringBuilder.Append(target.Substring(0, position));
                         if (Contains(voc, c))
                         {
                             stringBuilder.Append(Generate(voc));
@@ -358,7 +358,7 @@ namespace QuateVia.adaptation.dimension
                         {
                             stringBuilder.Append(target[RandRange.RandInt(0, target.Length)]);
                         }
-                        stringBuilder.Append(target.Substring(num2 + 1, target.Length - num2 - 1));
+                        stringBuilder.Append(target.Substring(position + 1, target.Length - position - 1));
                         return stringBuilder.ToString();
                     }
                 case SyllableStructure.CV:
@@ -452,8 +452,8 @@ namespace QuateVia.adaptation.dimension
                         // Three options, each changing one part: the first consonant, the middle
                         // vowel pair through dift, or the final consonant through con2. Any other
                         // value leaves through the break to the log line and returns target.
-                        int num3 = RandRange.RandInt(0, 3);
-                        if (num3 == 0)
+                        int choice = RandRange.RandInt(0, 3);
+                        if (choice == 0)
                         {
                             stringBuilder.Append(Generate(con));
                             stringBuilder.Append(target[1]);
@@ -461,14 +461,14 @@ namespace QuateVia.adaptation.dimension
                             stringBuilder.Append(target[3]);
                             return stringBuilder.ToString();
                         }
-                        if (num3 == 1)
+                        if (choice == 1)
                         {
                             stringBuilder.Append(target[0]);
                             stringBuilder.Append(Generate(dift));
                             stringBuilder.Append(target[3]);
                             return stringBuilder.ToString();
                         }
-                        if (num3 == 2)
+                        if (choice == 2)
                         {
                             stringBuilder.Append(target[0]);
                             stringBuilder.Append(target[1]);
@@ -482,8 +482,8 @@ namespace QuateVia.adaptation.dimension
                     {
                         // Works like CVVC, except that the middle option writes one random vowel
                         // twice between target[0] and target[3].
-                        int num4 = RandRange.RandInt(0, 3);
-                        if (num4 == 0)
+                        int choice = RandRange.RandInt(0, 3);
+                        if (choice == 0)
                         {
                             stringBuilder.Append(Generate(con));
                             stringBuilder.Append(target[1]);
@@ -491,7 +491,7 @@ namespace QuateVia.adaptation.dimension
                             stringBuilder.Append(target[3]);
                             return stringBuilder.ToString();
                         }
-                        if (num4 == 1)
+                        if (choice == 1)
                         {
                             a = Generate(voc);
                             stringBuilder.Append(target[0]);
@@ -500,7 +500,7 @@ namespace QuateVia.adaptation.dimension
                             stringBuilder.Append(target[3]);
                             return stringBuilder.ToString();
                         }
-                        if (num4 == 2)
+                        if (choice == 2)
                         {
                             stringBuilder.Append(target[0]);
                             stringBuilder.Append(target[1]);
@@ -546,8 +546,8 @@ namespace QuateVia.adaptation.dimension
                     {
                         // Changes the first consonant or the vowel, or replaces the last two
                         // letters with a concon cluster.
-                        int num5 = RandRange.RandInt(0, 3);
-                        if (num5 == 0)
+                        int choice = RandRange.RandInt(0, 3);
+                        if (choice == 0)
                         {
                             stringBuilder.Append(Generate(con));
                             stringBuilder.Append(target[1]);
@@ -555,7 +555,7 @@ namespace QuateVia.adaptation.dimension
                             stringBuilder.Append(target[3]);
                             return stringBuilder.ToString();
                         }
-                        if (num5 == 1)
+                        if (choice == 1)
                         {
                             stringBuilder.Append(target[0]);
                             stringBuilder.Append(Generate(voc));
@@ -563,7 +563,7 @@ namespace QuateVia.adaptation.dimension
                             stringBuilder.Append(target[3]);
                             return stringBuilder.ToString();
                         }
-                        if (num5 == 2)
+                        if (choice == 2)
                         {
                             stringBuilder.Append(target[0]);
                             stringBuilder.Append(target[1]);
@@ -576,22 +576,22 @@ namespace QuateVia.adaptation.dimension
                     {
                         // Changes exactly one of the three letters: "kal" can give "mal", "kyl" or
                         // "kas".
-                        int num6 = RandRange.RandInt(0, 3);
-                        if (num6 == 0)
+                        int choice = RandRange.RandInt(0, 3);
+                        if (choice == 0)
                         {
                             stringBuilder.Append(Generate(con));
                             stringBuilder.Append(target[1]);
                             stringBuilder.Append(target[2]);
                             return stringBuilder.ToString();
                         }
-                        if (num6 == 1)
+                        if (choice == 1)
                         {
                             stringBuilder.Append(target[0]);
                             stringBuilder.Append(Generate(voc));
                             stringBuilder.Append(target[2]);
                             return stringBuilder.ToString();
                         }
-                        if (num6 == 2)
+                        if (choice == 2)
                         {
                             stringBuilder.Append(target[0]);
                             stringBuilder.Append(target[1]);
@@ -611,12 +611,11 @@ namespace QuateVia.adaptation.dimension
 		/// Compares c, as a one-character string, with each pool entry through EqualsIgnoreCase.
 		/// Multi-letter entries such as those in concon never match.
 		/// </summary>
-		private static bool Contains(string[] voc2, char c)
+		private static bool Contains(string[] pool, char c)
 		{
-			string[] array = voc2;
-			foreach (string item in array)
+			foreach (string entry in pool)
 			{
-				if (item.EqualsIgnoreCase("" + c))
+				if (entry.EqualsIgnoreCase("" + c))
 				{
 					return true;
 				}
@@ -646,25 +645,24 @@ namespace QuateVia.adaptation.dimension
 				}
 				return list;
 			}
-			int val = PlayerKnowledge.GetDistractorsCount(content.content);
-			val = Math.Min(GetMaxDistractors(), val);
+			int distractorCount = PlayerKnowledge.GetDistractorsCount(content.content);
+			distractorCount = Math.Min(GetMaxDistractors(), distractorCount);
 			if (forceDistractors > 0)
 			{
-				val = forceDistractors;
+				distractorCount = forceDistractors;
 			}
-			if (val < 1)
+			if (distractorCount < 1)
 			{
-				val = 1;
+				distractorCount = 1;
 				PlayerKnowledge.SetDistractorsCount(content.content, 1);
 			}
 			// content.content is passed as the structure name. The count argument selects the
 			// instance overload, which does the retrying and duplicate checks.
-			string[] randomDistractor = GetRandomDistractor(target.RichText, content.content, val);
-			string[] array = randomDistractor;
-			foreach (string text in array)
+			string[] distractors = GetRandomDistractor(target.RichText, content.content, distractorCount);
+			foreach (string distractor in distractors)
 			{
-				TrialItem item2 = new TrialItem(text, text, string.Empty);
-				list.Add(item2);
+				TrialItem distractorItem = new TrialItem(distractor, distractor, string.Empty);
+				list.Add(distractorItem);
 			}
 			return list;
 		}
@@ -682,19 +680,19 @@ namespace QuateVia.adaptation.dimension
 		/// </summary>
 		public virtual void TrialFinished(string structure, ingame.TrialResult trialResult)
 		{
-			int num = PlayerKnowledge.GetDistractorsCount(structure);
-			if (num < 1)
+			int distractorCount = PlayerKnowledge.GetDistractorsCount(structure);
+			if (distractorCount < 1)
 			{
-				num = 1;
+				distractorCount = 1;
 			}
 			if (trialResult == ingame.TrialResult.CorrectOnFirst)
 			{
-				if (num < maxDistractors)
+				if (distractorCount < maxDistractors)
 				{
 					PlayerKnowledge.IncreaseDistractorsCount(structure, 1);
 				}
 			}
-			else if (num > 1)
+			else if (distractorCount > 1)
 			{
 				PlayerKnowledge.IncreaseDistractorsCount(structure, -1);
 			}
