@@ -55,27 +55,27 @@ namespace QuateVia.adaptation.dimension
         /// </summary>
         public static string[] GetRandomDistractorWords(string target, string structure, int distractorCount, int includeDoubleLetterDistractors, string[] distractorsToAvoid = null)
         {
-            IList<string> list = new List<string>();
+            IList<string> distractors = new List<string>();
             bool gotBackwardDistractor = false;
             for (int i = 0; i < distractorCount; i++)
             {
-                int num = 0;
-                while (num < 100)
+                int attempts = 0;
+                while (attempts < 100)
                 {
                     whileCounter2++;
-                    num++;
-                    string text = null;
+                    attempts++;
+                    string candidate = null;
                     if (i < includeDoubleLetterDistractors)
                     {
-                        text = GetDoubleLetterDistractor(target);
+                        candidate = GetDoubleLetterDistractor(target);
                     }
-                    if (text == null && gotBackwardDistractor == false)
+                    if (candidate == null && gotBackwardDistractor == false)
                     {
                         float addBackward = Mathf.Min(0.25f, distractorCount * 0.1f);
                         if(RandRange.RandFloat(0.0f, 1.0f) < addBackward)
                         {
-                            text = GetBackwardDistractor(target, structure);
-                            if (text != null)
+                            candidate = GetBackwardDistractor(target, structure);
+                            if (candidate != null)
                             {
                                 // Set as soon as a reversal is produced, even if the checks below
                                 // then reject it, so no second reversal is tried in this call.
@@ -83,24 +83,24 @@ namespace QuateVia.adaptation.dimension
                             }
                         }
                     }
-                    if (text == null)
+                    if (candidate == null)
                     {
-                        text = GetRandomWordDistractor(target, structure);
+                        candidate = GetRandomWordDistractor(target, structure);
                     }
                     // Length counts hyphens too. Candidates of five characters or fewer that mix
                     // a/o/u with ä/ö/y are dropped: "ka-lä" has five characters and is rejected,
                     // while a six-character mix passes. The caller's distractorsToAvoid is checked
-                    // along with the kept list.
-                    if (!text.EqualsIgnoreCase(target) && (text.Length > 5 || !ContainsBackAndForwardVowels(text)) && !Unacceptable(text) && !AlreadyHave(list, text, distractorsToAvoid))
+                    // along with the kept distractors.
+                    if (!candidate.EqualsIgnoreCase(target) && (candidate.Length > 5 || !ContainsBackAndForwardVowels(candidate)) && !Unacceptable(candidate) && !AlreadyHave(distractors, candidate, distractorsToAvoid))
                     {
-                        list.Add(text);
+                        distractors.Add(candidate);
                         break;
                     }
                 }
             }
-            string[] array = new string[list.Count];
-            list.CopyTo(array, 0);
-            return array;
+            string[] distractorArray = new string[distractors.Count];
+            distractors.CopyTo(distractorArray, 0);
+            return distractorArray;
         }
 
         /// <summary>
@@ -109,12 +109,12 @@ namespace QuateVia.adaptation.dimension
         /// </summary>
         private static string GetBackwardDistractor(string target, string structure)
         {
-            string text = Reverse(target);
-            if (text.EqualsIgnoreCase(target))
+            string reversed = Reverse(target);
+            if (reversed.EqualsIgnoreCase(target))
             {
                 return null;
             }
-            return text;
+            return reversed;
         }
 
         public static string Reverse(string s)
@@ -132,17 +132,17 @@ namespace QuateVia.adaptation.dimension
         {
             if (distractorsToAvoid != null)
             {
-                foreach (string text in distractorsToAvoid)
+                foreach (string avoided in distractorsToAvoid)
                 {
-                    if (text.EqualsIgnoreCase(newOne))
+                    if (avoided.EqualsIgnoreCase(newOne))
                     {
                         return true;
                     }
                 }
             }
-            foreach (string text2 in dist)
+            foreach (string kept in dist)
             {
-                if (text2.EqualsIgnoreCase(newOne))
+                if (kept.EqualsIgnoreCase(newOne))
                 {
                     return true;
                 }
@@ -345,34 +345,34 @@ namespace QuateVia.adaptation.dimension
         /// Splits on '-', picks one chunk at random, replaces only that chunk and rejoins with '-'.
         /// A one-letter chunk goes to GetRandomLetter. A longer chunk goes to the syllable
         /// generator with the structure WordStructure.GetStructure gives it and allowSame false,
-        /// which retries until the result differs and is allowed. For "ka-la" with num = 1, "ka-"
+        /// which retries until the result differs and is allowed. For "ka-la" with chunkIndex = 1, "ka-"
         /// is kept and only "la" is rebuilt.
         /// </summary>
         protected internal static string GetRandomWordDistractor(string target, string structure)
         {
-            string[] array = target.Split('-');
-            int num = RandRange.RandInt(0, array.Length);
+            string[] chunks = target.Split('-');
+            int chunkIndex = RandRange.RandInt(0, chunks.Length);
             var _sb = new System.Text.StringBuilder();
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < chunks.Length; i++)
             {
                 if (i > 0)
                 {
                     _sb.Append('-');
                 }
-                if (num == i)
+                if (chunkIndex == i)
                 {
-                    if (array[i].Length == 1)
+                    if (chunks[i].Length == 1)
                     {
-                        _sb.Append(GetRandomLetter(array[i][0]));
+                        _sb.Append(GetRandomLetter(chunks[i][0]));
                     }
                     else
                     {
-                        _sb.Append(FinnishSyllableDistractorGenerator.GetRandomDistractor(array[i], WordStructure.GetStructure(array[i]), false, null));
+                        _sb.Append(FinnishSyllableDistractorGenerator.GetRandomDistractor(chunks[i], WordStructure.GetStructure(chunks[i]), false, null));
                     }
                 }
                 else
                 {
-                    _sb.Append(array[i]);
+                    _sb.Append(chunks[i]);
                 }
             }
             return _sb.ToString();
@@ -385,8 +385,8 @@ namespace QuateVia.adaptation.dimension
         /// </summary>
         protected internal static string GetRandomLetter(char character)
         {
-            string text = char.ToString(character);
-            string[] array = new string[]
+            string letter = char.ToString(character);
+            string[] consonants = new string[]
             {
                 "p",
                 "t",
@@ -398,13 +398,13 @@ namespace QuateVia.adaptation.dimension
                 "n",
                 "h"
             };
-            if (text.Equals("a") || text.Equals("e") || text.Equals("i") || text.Equals("o") || text.Equals("u") || text.Equals("y") || text.Equals("ä") || text.Equals("ö") || text.Equals("å"))
+            if (letter.Equals("a") || letter.Equals("e") || letter.Equals("i") || letter.Equals("o") || letter.Equals("u") || letter.Equals("y") || letter.Equals("ä") || letter.Equals("ö") || letter.Equals("å"))
             {
-                int num = RandRange.RandInt(0, vowels.Length);
-                return vowels[num];
+                int vowelIndex = RandRange.RandInt(0, vowels.Length);
+                return vowels[vowelIndex];
             }
-            int num2 = RandRange.RandInt(0, array.Length);
-            return array[num2];
+            int consonantIndex = RandRange.RandInt(0, consonants.Length);
+            return consonants[consonantIndex];
         }
 
         /// <summary>
@@ -417,40 +417,40 @@ namespace QuateVia.adaptation.dimension
             IList<TrialItem> list = new List<TrialItem>();
             if (content.content.StartsWith("M"))
             {
-                foreach (string text in content.instances)
+                foreach (string instance in content.instances)
                 {
-                    if (!text.Equals(target.RichText))
+                    if (!instance.Equals(target.RichText))
                     {
-                        TrialItem item = new TrialItem(text, text, string.Empty);
+                        TrialItem item = new TrialItem(instance, instance, string.Empty);
                         list.Add(item);
                     }
                 }
                 return list;
             }
             string structure = WordStructure.GetStructure(target.RichText);
-            int val = PlayerKnowledge.GetDistractorsCount(structure);
-            val = Math.Min(GetMaxDistractors(), val);
+            int distractorCount = PlayerKnowledge.GetDistractorsCount(structure);
+            distractorCount = Math.Min(GetMaxDistractors(), distractorCount);
 
             // Admin can demand a specified amount of distractors
             if (forceDistractors > 0)
             {
-                val = forceDistractors;
+                distractorCount = forceDistractors;
             }
 
             // Setting distractorcount setting to 1 if it contradicts.
-            if (val < 1)
+            if (distractorCount < 1)
             {
-                val = 1;
+                distractorCount = 1;
                 PlayerKnowledge.SetDistractorsCount(structure, 1);
             }
 
             // Random.Range(0, 2) returns 0 or 1, so in half the calls the first slot tries a
             // double-letter change first.
-            string[] randomDistractors = GetRandomDistractorWords(target.RichText, structure, val, UnityEngine.Random.Range(0, 2), null);
-            foreach (string text2 in randomDistractors)
+            string[] randomDistractors = GetRandomDistractorWords(target.RichText, structure, distractorCount, UnityEngine.Random.Range(0, 2), null);
+            foreach (string distractor in randomDistractors)
             {
-                TrialItem item2 = new TrialItem(text2, text2, string.Empty);
-                list.Add(item2);
+                TrialItem distractorItem = new TrialItem(distractor, distractor, string.Empty);
+                list.Add(distractorItem);
             }
             return list;
         }
@@ -470,10 +470,10 @@ namespace QuateVia.adaptation.dimension
         /// <summary>
         /// Joins the entries into one string, each entry preceded by a space.
         /// </summary>
-        private static string P(string[] array)
+        private static string P(string[] entries)
         {
             var s = string.Empty;
-            foreach (string a in array)
+            foreach (string a in entries)
             {
                 s += " " + a;
             }
