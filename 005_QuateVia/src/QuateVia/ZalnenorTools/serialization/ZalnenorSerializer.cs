@@ -127,7 +127,7 @@ namespace QuateVia.ZalnenorTools.serialization
 
 		private static IList DeserializeList(byte[] bytes)
 		{
-			IList obj = null;
+			IList list = null;
 		    using (var stream = new MemoryStream(bytes, 0, bytes.Length))
 		    {
 		        using (var reader = new BinaryReader(stream))
@@ -146,15 +146,15 @@ namespace QuateVia.ZalnenorTools.serialization
 		                        continue;
 		                    }
 
-		                    if (obj == null)
+		                    if (list == null)
 		                    {
-		                        obj = Activator.CreateInstance(typeof(List<>).MakeGenericType(value.GetType())) as
+		                        list = Activator.CreateInstance(typeof(List<>).MakeGenericType(value.GetType())) as
 		                            IList;
 		                    }
 
-		                    if (obj != null)
+		                    if (list != null)
 		                    {
-		                        obj.Add(value);
+		                        list.Add(value);
 		                    }
 		                }
 		                catch (System.Exception e)
@@ -165,7 +165,7 @@ namespace QuateVia.ZalnenorTools.serialization
 		        }
 		    }
 
-		    return obj;
+		    return list;
 		}
 
 		private static byte[] SerializeDictionary(IDictionary dict)
@@ -193,12 +193,12 @@ namespace QuateVia.ZalnenorTools.serialization
                     writer.Write((byte) first);
                     writer.Write((byte) second);
 
-                    foreach (object key1 in dict.Keys)
+                    foreach (object entryKey in dict.Keys)
                     {
-                        object value1 = dict[key1];
+                        object entryValue = dict[entryKey];
 
-                        Write(writer, first, key1);
-                        Write(writer, second, value1);
+                        Write(writer, first, entryKey);
+                        Write(writer, second, entryValue);
                     }
 
                     writer.Flush();
@@ -216,15 +216,15 @@ namespace QuateVia.ZalnenorTools.serialization
 		        {
 		            int count = reader.ReadInt32();
 
-		            var type1 = (DataType) reader.ReadByte();
-		            var type2 = (DataType) reader.ReadByte();
+		            var keyType = (DataType) reader.ReadByte();
+		            var valueType = (DataType) reader.ReadByte();
 
 		            for (int i = 0; i < count; i++)
 		            {
 		                try
 		                {
-		                    object bytesKey = Read(reader, type1);
-		                    object bytesValue = Read(reader, type2);
+		                    object bytesKey = Read(reader, keyType);
+		                    object bytesValue = Read(reader, valueType);
 
 		                    if (bytesKey == null || bytesValue == null)
 		                    {
