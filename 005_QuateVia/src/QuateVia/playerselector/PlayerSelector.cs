@@ -1324,8 +1324,7 @@ namespace QuateVia.playerselector {
 				SearchPlayers(playersList, searchTerm);
 
 			// Returns how many elements are left visible.
-			int result = UpdateVisibility(resetView);
-			return result;
+			return UpdateVisibility(resetView);
 		}
 
 		void SearchPlayers(List<Player> list, string searchTerm) {
@@ -2134,7 +2133,7 @@ namespace QuateVia.playerselector {
 								// and the result callback only records error text.
 								LogServer.Instance.QueueNetworkCall(() => {
 									try {
-										LogServer.Instance.SendLogs(UserHandler.Instance.CurrentUser, player, (result, b, c) => {
+										LogServer.Instance.SendLogs(UserHandler.Instance.CurrentUser, player, (result, sentUser, sentPlayer) => {
 											if (result != GraphoStatusCode.OK) {
 												serverErrorText = result.ToString();
 											}
@@ -2434,16 +2433,16 @@ namespace QuateVia.playerselector {
 		/// Name", and a 25-letter name gets a line break after 12 characters.
 		/// </summary>
 		private static string SplitName(string name) {
-			var str = splitBuf;
-			str.Length = 0;
-			str.Append(name);
+			var builder = splitBuf;
+			builder.Length = 0;
+			builder.Append(name);
 
 			int lineChars = 0;
 			// Go through the word, inserting breaks in appropriate places
-			for (int i = 0; i < str.Length; i++) {
+			for (int i = 0; i < builder.Length; i++) {
 				lineChars++;
-				var c = str[i];
-				if (c == '\n' || i >= str.Length - 1) {
+				var c = builder[i];
+				if (c == '\n' || i >= builder.Length - 1) {
 					// Check if we have too many chars before linebreak, then split line evenly to same sizes
 					if (lineChars > MAX_TEXTLINE_CHARS) {
 						// Number of extra lines: (25 − 1) / 20 = 1 for a 25-character line, so
@@ -2453,7 +2452,7 @@ namespace QuateVia.playerselector {
 
 						int length = lineChars / (lines + 1);
 						for (int l = 0; l < lines; l++) {
-							str.Insert(start + (l + 1) * length + (l + 1), '\n');
+							builder.Insert(start + (l + 1) * length + (l + 1), '\n');
 						}
 					}
 
@@ -2465,12 +2464,12 @@ namespace QuateVia.playerselector {
 					// An underscore after at least five characters becomes a space and restarts
 					// the count; earlier underscores stay.
 					if (c == '_') {
-						str[i] = ' ';
+						builder[i] = ' ';
 						lineChars = 0;
 					}
 					else {
-						if (i < str.Length - 1) {
-							var nextChar = str[i + 1];
+						if (i < builder.Length - 1) {
+							var nextChar = builder[i + 1];
 							if (nextChar == '\n' || nextChar == ' ' || nextChar == '_')
 								continue;
 
@@ -2480,7 +2479,7 @@ namespace QuateVia.playerselector {
 							// a name and a trailing number, and i += 2 steps past the inserted
 							// space.
 							if (currentCharCase != nextCharCase) {
-								str.Insert(i + 1, ' ');
+								builder.Insert(i + 1, ' ');
 								i += 2;
 								lineChars = 0;
 							}
@@ -2489,9 +2488,9 @@ namespace QuateVia.playerselector {
 				}
 			}
 
-			var returnString = str.ToString();
+			var returnString = builder.ToString();
 			// The shared builder is emptied so the next call starts clean.
-			str.Length = 0; // Clear builder for next usage
+			builder.Length = 0; // Clear builder for next usage
 			return returnString;
 		}
 	}
