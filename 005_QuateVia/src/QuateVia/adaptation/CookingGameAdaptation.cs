@@ -113,10 +113,10 @@ namespace QuateVia.adaptation {
             public Recipe(string line) {
                 if (line.Contains('|')) {
                     this.ParseName(line.Substring(1, line.IndexOf('|') - 1));
-                    string val = CookingGameAdaptation.GetParameterValue("maxtools=", line);
-                    if (!string.IsNullOrEmpty(val)) {
+                    string maxToolsValue = CookingGameAdaptation.GetParameterValue("maxtools=", line);
+                    if (!string.IsNullOrEmpty(maxToolsValue)) {
                         int parsed;
-                        if (int.TryParse(val, out parsed)) {
+                        if (int.TryParse(maxToolsValue, out parsed)) {
                             maxTools = parsed;
                         }
                     }

@@ -277,9 +277,9 @@ namespace QuateVia.adaptation
 					// checker every set counts as fully known.
 					if (itemKnownChecker != null & allItemsKnown)
 					{
-	                    string item2 = item.PlainText.Replace("[", "").Replace("]", "");
+	                    string plainText = item.PlainText.Replace("[", "").Replace("]", "");
 						logUnknownItems.Append(" known: ");
-						if (!itemKnownChecker.IsKnown(trialName, item2))
+						if (!itemKnownChecker.IsKnown(trialName, plainText))
 						{
 							allItemsKnown = false;
 

@@ -114,7 +114,7 @@ public class RandomTestAdaptation : AdaptationBase
         }
 
         // Stops early when the pool runs out, so a trial can hold fewer than trialItemCount items.
-        for (int num5 = 0; num5 < trialItemCount - 1; num5++)
+        for (int distractorSlot = 0; distractorSlot < trialItemCount - 1; distractorSlot++)
         {
             if (shuffledDistractors.Count == 0)
             {

@@ -78,9 +78,9 @@ public class SentenceAdaptation : AdaptationBase
     public override void SetContent(IList<string> content)
     {
         sentences = new List<TrialItem>(content.Count);
-        foreach (string str in content)
+        foreach (string sentenceText in content)
         {
-            TrialItem sentence = new TrialItem(str, str, null);
+            TrialItem sentence = new TrialItem(sentenceText, sentenceText, null);
             sentences.Add(sentence);
         }
         // Shuffling depends on fixedOrder, which SetupAdaptation sets, so SetupAdaptation must run

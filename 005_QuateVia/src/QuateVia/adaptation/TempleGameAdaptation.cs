@@ -416,13 +416,13 @@ namespace QuateVia.adaptation
             {
                 get
                 {
-                    int num = 0;
+                    int hintCount = 0;
                     foreach (var p in HintTextPools)
                     {
-                        num += p.Count;
+                        hintCount += p.Count;
                     }
 
-                    return num;
+                    return hintCount;
                 }
             }
             public int Difficulty
