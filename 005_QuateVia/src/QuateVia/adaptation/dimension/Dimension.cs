@@ -292,8 +292,8 @@ namespace QuateVia.adaptation.dimension
                 indices.Add(indices[0]);
             }
 
-            int i2 = targetSelector.GetTarget(indices, rand);
-            return difficultyAdjustedContent[i2];
+            int targetIndex = targetSelector.GetTarget(indices, rand);
+            return difficultyAdjustedContent[targetIndex];
         }
 
         /// <summary>
@@ -339,8 +339,8 @@ namespace QuateVia.adaptation.dimension
                     }
                     Debug.Log(knownsStr);
                 }
-                int i2 = targetSelector.GetTarget(knownIndices, rand);
-                return difficultyAdjustedContent[i2];
+                int targetIndex = targetSelector.GetTarget(knownIndices, rand);
+                return difficultyAdjustedContent[targetIndex];
             }
 
             return null;
@@ -563,11 +563,11 @@ namespace QuateVia.adaptation.dimension
                 {
                     return null;
                 }
-                string str = nt.firstTarget.RichText;
+                string target = nt.firstTarget.RichText;
                 bool exists = false;
                 for (int i = 0; i < hardItems.Count; i++)
                 {
-                    if (hardItems[i].Equals(str))
+                    if (hardItems[i].Equals(target))
                     {
                         exists = true;
                         break;
@@ -575,7 +575,7 @@ namespace QuateVia.adaptation.dimension
                 }
                 if (!exists)
                 {
-                    hardItems.Add(str);
+                    hardItems.Add(target);
                 }
             }
             if (hardItems.Count == 0)
@@ -585,12 +585,12 @@ namespace QuateVia.adaptation.dimension
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < hardItems.Count; i++)
             {
-                string str = hardItems[i];
+                string hardItem = hardItems[i];
                 if (sb.Length > 0)
                 {
                     sb.Append(", ");
                 }
-                sb.Append(str);
+                sb.Append(hardItem);
             }
             return sb.ToString();
         }

@@ -499,8 +499,7 @@ namespace QuateVia.adaptation.generaldimension
 			else
 			{
 				int selectedChar = targetSelector.GetTarget(acceptedIndexes, rand);
-				ContentData content = difficultyAdjustedContent[selectedChar];
-				return content;
+				return difficultyAdjustedContent[selectedChar];
 			}
 		}
 
