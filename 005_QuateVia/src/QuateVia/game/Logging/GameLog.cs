@@ -804,8 +804,7 @@ namespace QuateVia.game.Logging {
                 throw new InvalidOperationException("Invalid file extension, " + logFile.FullName);
             }
 
-            JSONObject json = new JSONObject(contents, false);
-            return json;
+            return new JSONObject(contents, false);
         }
 
         /// <summary>
