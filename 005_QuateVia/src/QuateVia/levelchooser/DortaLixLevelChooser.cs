@@ -107,9 +107,9 @@ namespace QuateVia.levelchooser
 
                 float total = 0;
 
-                for (int i3 = 0; i3 < streamToPlay.streamLevels.Count; i3++)
+                for (int i = 0; i < streamToPlay.streamLevels.Count; i++)
                 {
-                    float probabilityMultiplier = streamToPlay.streamLevels[i3].levelProbabilityMultiplier;
+                    float probabilityMultiplier = streamToPlay.streamLevels[i].levelProbabilityMultiplier;
                     total += probabilityMultiplier;
                 }
 

@@ -174,33 +174,33 @@ namespace QuateVia.levelchooser
                 }
                 else if (PlayLevelAndGetResult(PRETEST + "LetterSound 2", ref nextLevel, ref result, ref passed))
                 {
-                    // LetterSound 2 only has to be tried; its score is never checked. result1 and
-                    // result2 keep the word and writing scores apart for the final log line.
-                    ProtoPlayedLevelResult result1 = null;
-                    ProtoPlayedLevelResult result2 = null;
-                    if (PlayLevelAndGetResult(PRETEST + "WordRecognition", ref nextLevel, ref result1, ref passed))
+                    // LetterSound 2 only has to be tried; its score is never checked. wordResult and
+                    // writingResult keep the word and writing scores apart for the final log line.
+                    ProtoPlayedLevelResult wordResult = null;
+                    ProtoPlayedLevelResult writingResult = null;
+                    if (PlayLevelAndGetResult(PRETEST + "WordRecognition", ref nextLevel, ref wordResult, ref passed))
                     {
                         // Word recognition sends the player to phonology when under 8 correct or
                         // not passed. 8 to 11 correct starts at Stream 1, and 12 or more goes on
                         // to the writing test.
-                        if (!passed || result1.correct < 8)
+                        if (!passed || wordResult.correct < 8)
                         {
                             startFromPreTestWordStream = true;
                         }
-                        else if (passed && result1.correct >= 8 && result1.correct <= 11)
+                        else if (passed && wordResult.correct >= 8 && wordResult.correct <= 11)
                         {
                             startStreamIndex = streamNames.IndexOf("Stream 1");
                         }
-                        else if (PlayLevelAndGetResult(PRETEST + "WritingTest", ref nextLevel, ref result2, ref passed))
+                        else if (PlayLevelAndGetResult(PRETEST + "WritingTest", ref nextLevel, ref writingResult, ref passed))
                         {
                             // Writing starts at Stream 1 when 8 or fewer are correct or it was not
                             // passed. 9 to 15 correct starts at Stream 5, and 16 or more goes on
                             // to the reading test.
-                            if (!passed || result2.correct <= 8)
+                            if (!passed || writingResult.correct <= 8)
                             {
                                 startStreamIndex = streamNames.IndexOf("Stream 1");
                             }
-                            else if (passed && result2.correct >= 9 && result2.correct <= 15)
+                            else if (passed && writingResult.correct >= 9 && writingResult.correct <= 15)
                             {
                                 startStreamIndex = streamNames.IndexOf("Stream 5");
                             }
@@ -208,8 +208,8 @@ namespace QuateVia.levelchooser
                             {
                                 if (result != null)
                                 {
-                                    UnityEngine.Debug.Log("<color=orange>FINAL SCORES, reading: " + result.correct + ", word tests: " + result1.correct
-                                    + ", writing: " + result2.correct + "</color>");
+                                    UnityEngine.Debug.Log("<color=orange>FINAL SCORES, reading: " + result.correct + ", word tests: " + wordResult.correct
+                                    + ", writing: " + writingResult.correct + "</color>");
                                 }
                                 // A passed reading result with at least 49 correct starts at
                                 // Stream 10. Anything else, including an unpassed try, starts at
