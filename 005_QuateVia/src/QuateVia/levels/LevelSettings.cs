@@ -276,18 +276,18 @@ namespace QuateVia.levels
                         // enumeration order.
                         if (item.Key.ToString() == key.ToString())
                         {
-                            object val = item.Value;
+                            object value = item.Value;
                             // Asking for object returns the stored value as is, skipping
                             // conversion, so values that cannot be converted can still be fetched.
                             if (typeof(T) == typeof(object))
                             {
-                                return (T)val;
+                                return (T)value;
                             }
 
                             // Other types go through invariant-culture conversion; for example, a
                             // stored int 3 read as float yields 3.0. A value that cannot be
                             // converted throws.
-                            return (T)Convert.ChangeType(val, typeof(T), CultureInfo.InvariantCulture);
+                            return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
                         }
                     }
                 }

@@ -145,8 +145,8 @@ namespace QuateVia.statistics
 						}
 						else
 						{
-							RectTransform obj = Instantiate(graphPointPrefab).transform as RectTransform;
-							obj.SetParent(graphPointsHolder, false);
+							RectTransform graphPoint = Instantiate(graphPointPrefab).transform as RectTransform;
+							graphPoint.SetParent(graphPointsHolder, false);
 						}
 					}
 				}
