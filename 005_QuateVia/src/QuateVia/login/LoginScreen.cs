@@ -48,9 +48,9 @@ namespace QuateVia.login
             if (!GameSettings.onlineSettings.AllowLocalMode)
             {
                 // Hide local play buttons
-                foreach (GameObject obj in offlinePlayRelated)
+                foreach (GameObject offlineObject in offlinePlayRelated)
                 {
-                    obj.SetActive(false);
+                    offlineObject.SetActive(false);
                 }
             }
 

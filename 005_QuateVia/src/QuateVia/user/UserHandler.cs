@@ -148,10 +148,10 @@ namespace QuateVia.user
 			// it are skipped.
 			try
 			{
-				bool flag = this.users.Remove(user.UserID);
+				bool removed = this.users.Remove(user.UserID);
 				// Remove returns false for an unknown ID, in which case nothing is saved or
 				// deleted.
-				if (flag)
+				if (removed)
 				{
 					// The users file is rewritten before any per-user files are removed, so the
 					// account is gone from storage even if a deletion below fails.
@@ -278,12 +278,12 @@ namespace QuateVia.user
 		{
 			// Linear scan with exact, case-sensitive comparison; returns the first match in
 			// dictionary order, or null.
-			foreach (KeyValuePair<long, User> keyValuePair in this.users)
+			foreach (KeyValuePair<long, User> entry in this.users)
 			{
-				User value = keyValuePair.Value;
-				if (value.UserName == userName)
+				User user = entry.Value;
+				if (user.UserName == userName)
 				{
-					return value;
+					return user;
 				}
 			}
 			return null;
