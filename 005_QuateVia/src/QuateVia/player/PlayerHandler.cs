@@ -1052,9 +1052,9 @@ namespace QuateVia.player
                                     callback(false);
                                 }
                             }
-                            catch (Exception e2)
+                            catch (Exception e)
                             {
-                                Debug.LogError(e2);
+                                Debug.LogError(e);
                                 callback(false);
                             }
                         });

@@ -103,9 +103,9 @@ public class PlayerProgress : ChangeablePlayerData, IGraphoSerializable {
         using (MemoryStream stream = new MemoryStream(data.bytes, 0, data.bytes.Length)) {
             using (var reader = new BinaryReader(stream)) {
                 try {
-                    object obj = ZalnenorSerializer.Read(reader, (DataType)data.dataType);
-                    if (obj != null) {
-                        progressData[(ProgressID)data.progressID] = obj;
+                    object value = ZalnenorSerializer.Read(reader, (DataType)data.dataType);
+                    if (value != null) {
+                        progressData[(ProgressID)data.progressID] = value;
                     }
                 } catch (Exception e) {
                     Debug.LogException(e);
@@ -133,7 +133,7 @@ public class PlayerProgress : ChangeablePlayerData, IGraphoSerializable {
 
         foreach (var entry in progressData) {
             ProgressID key = entry.Key;
-            object obj = entry.Value;
+            object value = entry.Value;
 
             ProtoPlayerProgressData item = new ProtoPlayerProgressData();
             item.progressID = (ushort)key;
@@ -144,10 +144,10 @@ public class PlayerProgress : ChangeablePlayerData, IGraphoSerializable {
                         // The type byte saved beside the bytes tells LoadData which reader to use;
                         // an entry that can't be written is logged and left out of the file, so it
                         // is gone after the next load.
-                        DataType dataType = obj.GetDataType();
+                        DataType dataType = value.GetDataType();
                         item.dataType = (byte)dataType;
 
-                        ZalnenorSerializer.Write(writer, dataType, obj);
+                        ZalnenorSerializer.Write(writer, dataType, value);
                     } catch (Exception e) {
                         Debug.LogError("Failed to serialize " + key);
                         Debug.LogException(e);
@@ -168,9 +168,9 @@ public class PlayerProgress : ChangeablePlayerData, IGraphoSerializable {
 
     public bool GetDimensionOn(ContentType contentType) {
         if (progressData.ContainsKey(ProgressID.DimensionOn)) {
-            var dictionary = (Dictionary<ContentType, bool>)progressData[ProgressID.DimensionOn];
-            if (dictionary.ContainsKey(contentType))
-                return dictionary[contentType];
+            var dimensionOn = (Dictionary<ContentType, bool>)progressData[ProgressID.DimensionOn];
+            if (dimensionOn.ContainsKey(contentType))
+                return dimensionOn[contentType];
         }
         // A content type never set, or no map at all, counts as on.
         return true; // default ON

@@ -36,11 +36,11 @@ namespace QuateVia.player.alerts {
 
             // At most five entries from mistakes, in list order; the text reads like "(12%)
             // target-answer   ...", with the rate truncated, so 0.129 shows as 12.
-            int num = Mathf.Min(5, mistakes.Count);
+            int shownCount = Mathf.Min(5, mistakes.Count);
 
             builder.Append("(" + (int)(100*mistakePercentage) + "%)" + "   ");
 
-            for (int i = 0; i < num; i++) {
+            for (int i = 0; i < shownCount; i++) {
                 var key = mistakes[i].Key;
                 builder.Append(key);
 
@@ -49,7 +49,7 @@ namespace QuateVia.player.alerts {
                     builder.Append(currentData.latestMistake[key]);
                 }
 
-                if (i < num - 1) builder.Append("   ");
+                if (i < shownCount - 1) builder.Append("   ");
             }
 
             // Hyphens and middle dots are stripped from the words, then the escape becomes a real
