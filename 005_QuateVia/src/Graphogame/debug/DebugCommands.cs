@@ -141,13 +141,13 @@ namespace Graphogame.debug {
 				// reading once instead of rebuilding the string every frame.
 				if (_fpsScript.Updated) {
 					_fpsScript.Updated = false;
-					string str = guiTextStr.Replace("[FPS]", _fpsScript.FpsStr);
+					string fpsLine = guiTextStr.Replace("[FPS]", _fpsScript.FpsStr);
 
 					// Without a QualityMonitor the text ends at the average label with no number.
 					if (QualityMonitor.HasInstance) {
-						_fpsText.text = str + QualityMonitor.Instance.ComputeAverageFPS().ToString("0.0");
+						_fpsText.text = fpsLine + QualityMonitor.Instance.ComputeAverageFPS().ToString("0.0");
 					} else {
-						_fpsText.text = str;
+						_fpsText.text = fpsLine;
 					}
 				}
 			}

@@ -104,10 +104,10 @@ namespace graphogame.adaptation.dimensionvisualizer
 
 			// Groups are numbered from 1 in the order of difficultyAdjustedContent, each showing
 			// the share of its content that is known.
-			int num = 0;
+			int groupNumber = 0;
 			syllablesTab.GetComponentInChildren<TMP_Text>().SetText("Syllables {0}%", Mathf.RoundToInt(syllableContents.GetPercentageKnown() * 100));
 			foreach (var content in syllableContents.syllableDimension.difficultyAdjustedContent) {
-				DimensionInfo syllablesDim = syllablesTab.AddDimension(++num, syllableContents.syllableDimension.getContentPercentageKnown(content));
+				DimensionInfo syllablesDim = syllablesTab.AddDimension(++groupNumber, syllableContents.syllableDimension.getContentPercentageKnown(content));
 				foreach (string syllable in content.instances) {
 					syllablesDim.AddItem(syllable, PlayerKnowledge.GetItemKnowledge(syllable));
 				}
