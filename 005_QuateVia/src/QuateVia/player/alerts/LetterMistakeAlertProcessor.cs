@@ -73,16 +73,16 @@ namespace QuateVia.player.alerts
             // map keeps its counts in the permanent one.
             foreach (var letter in lettersUpper)
             {
-                LearnedLettersScreen.LetterPerformance value = new LearnedLettersScreen.LetterPerformance();
-                letterPerfUpperCase[letter] = value;
-                letterPerfUpperCaseTemp[letter] = value;
+                LearnedLettersScreen.LetterPerformance performance = new LearnedLettersScreen.LetterPerformance();
+                letterPerfUpperCase[letter] = performance;
+                letterPerfUpperCaseTemp[letter] = performance;
             }
 
             foreach (var letter in lettersLower)
             {
-                LearnedLettersScreen.LetterPerformance value = new LearnedLettersScreen.LetterPerformance();
-                letterPerfLowerCase[letter] = value;
-                letterPerfLowerCaseTemp[letter] = value;
+                LearnedLettersScreen.LetterPerformance performance = new LearnedLettersScreen.LetterPerformance();
+                letterPerfLowerCase[letter] = performance;
+                letterPerfLowerCaseTemp[letter] = performance;
             }
         }
 
