@@ -552,8 +552,8 @@ namespace QuateVia.game.Logging {
             if (logEvent is GameLogTrial log) {
                 if (log.trialLogItems != null && log.trialLogItems.Count > 0) {
                     JSONObject items = new JSONObject(JSONObject.Type.ARRAY);
-                    for (int iii = 0; iii < log.trialLogItems.Count; iii++) {
-                        GameLogTrial.TrialLogItem item = log.trialLogItems[iii];
+                    for (int i = 0; i < log.trialLogItems.Count; i++) {
+                        GameLogTrial.TrialLogItem item = log.trialLogItems[i];
                         items.Add(GetJSONItem(item));
                     }
 
