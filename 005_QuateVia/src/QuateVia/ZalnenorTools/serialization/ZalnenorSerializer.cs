@@ -561,16 +561,16 @@ namespace QuateVia.ZalnenorTools.serialization
 				case DataType.ENUM:
 					byte[] bytesEnum = SerializeBinaryFormatter(val);
 
-					int length2 = 0; //Default length 0
+					int enumLength = 0; //Default length 0
 					if (bytesEnum != null)
-						length2 = bytesEnum.Length;
+						enumLength = bytesEnum.Length;
 
-					if (length2 > byte.MaxValue)
-						throw new IOException("Serialized enum too long: " + length2 + " bytes");
+					if (enumLength > byte.MaxValue)
+						throw new IOException("Serialized enum too long: " + enumLength + " bytes");
 
-					writer.Write((byte)length2);
+					writer.Write((byte)enumLength);
 
-					if (length2 > 0)
+					if (enumLength > 0)
 						writer.Write(bytesEnum);
                     break;
 				case DataType.OTHER_OBJECT:
