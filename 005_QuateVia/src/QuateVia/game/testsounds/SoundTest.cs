@@ -91,17 +91,17 @@ namespace QuateVia.game.testsounds
         }
         void AddSound(string soundAssetPath)
         {
-            int slash1 = soundAssetPath.IndexOf('/');
-            int slash2 = soundAssetPath.LastIndexOf('/');
+            int firstSlash = soundAssetPath.IndexOf('/');
+            int lastSlash = soundAssetPath.LastIndexOf('/');
 
             string folder = string.Empty;
 
-            if (slash2 > 0 && slash2 > slash1)
+            if (lastSlash > 0 && lastSlash > firstSlash)
             {
                 // The folder is everything between the first and last slash. "sound/letters/a.ogg"
                 // gives "letters", "sound/a/b/c.ogg" gives "a/b", and a path with one slash or
                 // none goes under the empty folder name.
-                folder = soundAssetPath.Substring(slash1 + 1, slash2 - (slash1 + 1));
+                folder = soundAssetPath.Substring(firstSlash + 1, lastSlash - (firstSlash + 1));
             }
 
             List<string> files = null;
