@@ -740,10 +740,10 @@ namespace QuateVia.adaptation
                     // choosing a distractor in place of the target, keeps the letter unknown.
                     foreach (string myDistractor in myDistractors)
                     {
-                        int count2;
-                        if (performance.wrongAnswers.TryGetValue(myDistractor, out count2))
+                        int wrongPicks;
+                        if (performance.wrongAnswers.TryGetValue(myDistractor, out wrongPicks))
                         {
-                            if (count2 > 2)
+                            if (wrongPicks > 2)
                             {
                                 return false;
                             }
