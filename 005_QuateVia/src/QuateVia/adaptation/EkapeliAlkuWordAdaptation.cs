@@ -152,9 +152,9 @@ namespace QuateVia.adaptation
 
             foreach (string wordOrSyllable in distractors)
             {
-                string wordOrSyllable2 = (HandleCase(wordOrSyllable, this.letterCaseSetting));
+                string casedText = (HandleCase(wordOrSyllable, this.letterCaseSetting));
                 // The shown text replaces dashes with a middle dot.
-                TrialItem trialItem = new TrialItem(wordOrSyllable2, wordOrSyllable2.Replace("-", "·"));
+                TrialItem trialItem = new TrialItem(casedText, casedText.Replace("-", "·"));
                 trial.AddItem(trialItem);
             }
 
