@@ -185,29 +185,29 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	{
 		if (obj.GetType() != (object)typeof(QuateVia.Protobuf.Player.ProtoAvatarSettings))
 			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Player.ProtoAvatarSettings), obj.GetType());
-		global::System.Int64 val = obj.playerID;
+		global::System.Int64 playerId = obj.playerID;
 		// playerID is a plain signed 64-bit varint, so a negative ID takes ten bytes on the wire.
 		ProtoBuf.ProtoWriter.WriteFieldHeader(1, ProtoBuf.WireType.Variant, dest);
-		ProtoBuf.ProtoWriter.WriteInt64(val, dest);
+		ProtoBuf.ProtoWriter.WriteInt64(playerId, dest);
 		// gender is a byte but goes out as a varint, so values up to 127 take one byte and 128 to
 		// 255 take two.
-		global::System.Byte val1 = obj.gender;
+		global::System.Byte byteValue = obj.gender;
 		ProtoBuf.ProtoWriter.WriteFieldHeader(2, ProtoBuf.WireType.Variant, dest);
-		ProtoBuf.ProtoWriter.WriteByte(val1, dest);
+		ProtoBuf.ProtoWriter.WriteByte(byteValue, dest);
 		// Int32 values use plain varint encoding, not zigzag, so a negative prefab ID costs ten
 		// bytes on the wire.
-		global::System.Int32 val2 = obj.hairColorPrefabID;
+		global::System.Int32 intValue = obj.hairColorPrefabID;
 		ProtoBuf.ProtoWriter.WriteFieldHeader(3, ProtoBuf.WireType.Variant, dest);
-		ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
-		val2 = obj.skinColor;
+		ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
+		intValue = obj.skinColor;
 		ProtoBuf.ProtoWriter.WriteFieldHeader(4, ProtoBuf.WireType.Variant, dest);
-		ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
-		val2 = obj.clothesColorPrefabID;
+		ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
+		intValue = obj.clothesColorPrefabID;
 		ProtoBuf.ProtoWriter.WriteFieldHeader(5, ProtoBuf.WireType.Variant, dest);
-		ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
-		val2 = obj.pantsColorPrefabID;
+		ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
+		intValue = obj.pantsColorPrefabID;
 		ProtoBuf.ProtoWriter.WriteFieldHeader(6, ProtoBuf.WireType.Variant, dest);
-		ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
+		ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
 		// equippedItems is written unpacked: each entry gets its own field-7 header, so [4, 4]
 		// yields two field-7 entries, with duplicates and order kept. A null list and an empty
 		// list both write nothing, and a reader cannot tell them apart.
@@ -218,61 +218,61 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 			{
 				while (en.MoveNext())
 				{
-					System.Int32 val3 = en.Current;
+					System.Int32 equippedItem = en.Current;
 					ProtoBuf.ProtoWriter.WriteFieldHeader(7, ProtoBuf.WireType.Variant, dest);
-					ProtoBuf.ProtoWriter.WriteInt32(val3, dest);
+					ProtoBuf.ProtoWriter.WriteInt32(equippedItem, dest);
 				}
 			}
 		}
 		// From here on, zero counts as absent; reading the message back leaves these fields at
 		// their initial values.
-		val2 = obj.eyeColorPrefabID;
-		if (val2 != 0)
+		intValue = obj.eyeColorPrefabID;
+		if (intValue != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(8, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
+			ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
 		}
-		val1 = obj.newAvatarHeadModel;
-		if (val1 != 0)
+		byteValue = obj.newAvatarHeadModel;
+		if (byteValue != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(9, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteByte(val1, dest);
+			ProtoBuf.ProtoWriter.WriteByte(byteValue, dest);
 		}
-		val1 = obj.newAvatarEarModel;
-		if (val1 != 0)
+		byteValue = obj.newAvatarEarModel;
+		if (byteValue != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(10, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteByte(val1, dest);
+			ProtoBuf.ProtoWriter.WriteByte(byteValue, dest);
 		}
-		val1 = obj.newAvatarBrowModel;
-		if (val1 != 0)
+		byteValue = obj.newAvatarBrowModel;
+		if (byteValue != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(11, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteByte(val1, dest);
+			ProtoBuf.ProtoWriter.WriteByte(byteValue, dest);
 		}
-		val2 = obj.newAvatarSkinColorPrefabID;
-		if (val2 != 0)
+		intValue = obj.newAvatarSkinColorPrefabID;
+		if (intValue != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(12, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
+			ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
 		}
-		val2 = obj.hatColorPrefabID;
-		if (val2 != 0)
+		intValue = obj.hatColorPrefabID;
+		if (intValue != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(13, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
+			ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
 		}
-		val2 = obj.shoeColorPrefabID;
-		if (val2 != 0)
+		intValue = obj.shoeColorPrefabID;
+		if (intValue != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(14, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
+			ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
 		}
-		val2 = obj.defaultHairPrefabID;
-		if (val2 != 0)
+		intValue = obj.defaultHairPrefabID;
+		if (intValue != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(15, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt32(val2, dest);
+			ProtoBuf.ProtoWriter.WriteInt32(intValue, dest);
 		}
 	}
 
@@ -336,10 +336,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 						// The current field number is kept so that TryReadFieldHeader consumes the
 						// next header only when it is field 7 again. Any other header is left for
 						// the outer loop.
-						int fieldNumber2 = source.FieldNumber;
+						int field = source.FieldNumber;
 						do
 							col.Add(source.ReadInt32());
-						while (source.TryReadFieldHeader(fieldNumber2));
+						while (source.TryReadFieldHeader(field));
 					}
 					else
 					{
@@ -418,103 +418,103 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	{
 		if (obj.GetType() != (object)typeof(QuateVia.Protobuf.Player.ProtoPlayer))
 			ProtoBuf.Meta.TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Player.ProtoPlayer), obj.GetType());
-		global::System.Int64 val = obj.playerID;
+		global::System.Int64 playerId = obj.playerID;
 		ProtoBuf.ProtoWriter.WriteFieldHeader(1, ProtoBuf.WireType.Variant, dest);
-		ProtoBuf.ProtoWriter.WriteInt64(val, dest);
+		ProtoBuf.ProtoWriter.WriteInt64(playerId, dest);
 		// Strings go out as length-prefixed UTF-8. An empty string is still sent as a zero-length
 		// field and reads back as empty, while null is omitted and leaves the reader's value
 		// untouched.
-		global::System.String val1 = obj.playerName;
-		if (val1 != null)
+		global::System.String text = obj.playerName;
+		if (text != null)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(2, ProtoBuf.WireType.String, dest);
-			ProtoBuf.ProtoWriter.WriteString(val1, dest);
+			ProtoBuf.ProtoWriter.WriteString(text, dest);
 		}
-		global::System.Byte val2 = obj.gender;
+		global::System.Byte gender = obj.gender;
 		ProtoBuf.ProtoWriter.WriteFieldHeader(3, ProtoBuf.WireType.Variant, dest);
-		ProtoBuf.ProtoWriter.WriteByte(val2, dest);
+		ProtoBuf.ProtoWriter.WriteByte(gender, dest);
 		// birthYear 0 is treated as absent and never written.
-		global::System.Int32 val3 = obj.birthYear;
-		if (val3 != 0)
+		global::System.Int32 birthYear = obj.birthYear;
+		if (birthYear != 0)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(4, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt32(val3, dest);
+			ProtoBuf.ProtoWriter.WriteInt32(birthYear, dest);
 		}
-		val1 = obj.firstName;
-		if (val1 != null)
+		text = obj.firstName;
+		if (text != null)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(5, ProtoBuf.WireType.String, dest);
-			ProtoBuf.ProtoWriter.WriteString(val1, dest);
+			ProtoBuf.ProtoWriter.WriteString(text, dest);
 		}
-		val1 = obj.surName;
-		if (val1 != null)
+		text = obj.surName;
+		if (text != null)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(6, ProtoBuf.WireType.String, dest);
-			ProtoBuf.ProtoWriter.WriteString(val1, dest);
+			ProtoBuf.ProtoWriter.WriteString(text, dest);
 		}
-		val1 = obj.birthPlace;
-		if (val1 != null)
+		text = obj.birthPlace;
+		if (text != null)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(7, ProtoBuf.WireType.String, dest);
-			ProtoBuf.ProtoWriter.WriteString(val1, dest);
+			ProtoBuf.ProtoWriter.WriteString(text, dest);
 		}
 		// birthDate, timeStamp, graphoPoints, created and localPlayerID share this Int64 local,
 		// and each is omitted when it equals 0L.
-		global::System.Int64 val4 = obj.birthDate;
-		if (val4 != 0L)
+		global::System.Int64 longValue = obj.birthDate;
+		if (longValue != 0L)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(8, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt64(val4, dest);
+			ProtoBuf.ProtoWriter.WriteInt64(longValue, dest);
 		}
 		// Booleans are written only when true, so false never appears on the wire and a reader
 		// leaves the field at the instance's initial value.
-		global::System.Boolean val5 = obj.excludeFromAnalysis;
-		if (val5)
+		global::System.Boolean boolValue = obj.excludeFromAnalysis;
+		if (boolValue)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(9, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteBoolean(val5, dest);
+			ProtoBuf.ProtoWriter.WriteBoolean(boolValue, dest);
 		}
-		val4 = obj.timeStamp;
-		if (val4 != 0L)
+		longValue = obj.timeStamp;
+		if (longValue != 0L)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(10, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt64(val4, dest);
+			ProtoBuf.ProtoWriter.WriteInt64(longValue, dest);
 		}
-		val4 = obj.graphoPoints;
-		if (val4 != 0L)
+		longValue = obj.graphoPoints;
+		if (longValue != 0L)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(11, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt64(val4, dest);
+			ProtoBuf.ProtoWriter.WriteInt64(longValue, dest);
 		}
-		val1 = obj.additionalText;
-		if (val1 != null)
+		text = obj.additionalText;
+		if (text != null)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(12, ProtoBuf.WireType.String, dest);
-			ProtoBuf.ProtoWriter.WriteString(val1, dest);
+			ProtoBuf.ProtoWriter.WriteString(text, dest);
 		}
-		val4 = obj.created;
-		if (val4 != 0L)
+		longValue = obj.created;
+		if (longValue != 0L)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(13, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt64(val4, dest);
+			ProtoBuf.ProtoWriter.WriteInt64(longValue, dest);
 		}
-		val4 = obj.localPlayerID;
-		if (val4 != 0L)
+		longValue = obj.localPlayerID;
+		if (longValue != 0L)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(14, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteInt64(val4, dest);
+			ProtoBuf.ProtoWriter.WriteInt64(longValue, dest);
 		}
-		val1 = obj.passCode;
-		if (val1 != null)
+		text = obj.passCode;
+		if (text != null)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(15, ProtoBuf.WireType.String, dest);
-			ProtoBuf.ProtoWriter.WriteString(val1, dest);
+			ProtoBuf.ProtoWriter.WriteString(text, dest);
 		}
-		val5 = obj.isShared;
-		if (val5)
+		boolValue = obj.isShared;
+		if (boolValue)
 		{
 			ProtoBuf.ProtoWriter.WriteFieldHeader(16, ProtoBuf.WireType.Variant, dest);
-			ProtoBuf.ProtoWriter.WriteBoolean(val5, dest);
+			ProtoBuf.ProtoWriter.WriteBoolean(boolValue, dest);
 		}
 	}
 
@@ -1298,11 +1298,11 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             if (obj.playedLevels != null)
             {
                 ProtoWriter.WriteFieldHeader(5, global::ProtoBuf.WireType.String, writer);
-                var subValue0 = obj.playedLevels;
-                var token0 = ProtoWriter.StartSubItem(subValue0 , writer);
+                var playedLevels = obj.playedLevels;
+                var token = ProtoWriter.StartSubItem(playedLevels , writer);
                 
-                 Write(subValue0, writer);
-                 ProtoWriter.EndSubItem(token0, writer);
+                 Write(playedLevels, writer);
+                 ProtoWriter.EndSubItem(token, writer);
             }
             // A zero graphoPoints produces no bytes, so reading such data leaves graphoPoints
             // unchanged on the target object, unlike fields 1 to 3.
@@ -1320,19 +1320,19 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static global::QuateVia.Protobuf.Player.ProtoPlayerProgress Read(global::QuateVia.Protobuf.Player.ProtoPlayerProgress obj, global::ProtoBuf.ProtoReader reader)
         {
-            int num;
-            while ((num = reader.ReadFieldHeader()) > 0)
-            if (num != 1)
+            int fieldNumber;
+            while ((fieldNumber = reader.ReadFieldHeader()) > 0)
+            if (fieldNumber != 1)
             {
-                if (num != 2)
+                if (fieldNumber != 2)
                 {
-                    if (num != 3)
+                    if (fieldNumber != 3)
                     {
-                        if (num != 4)
+                        if (fieldNumber != 4)
                         {
-                            if (num != 5)
+                            if (fieldNumber != 5)
                             {
-                                if (num != 6)
+                                if (fieldNumber != 6)
                                 {
                                     // Unknown field numbers are skipped, not rejected, so data
                                     // that carries extra fields still loads.
@@ -1341,8 +1341,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                                 else
                                 {
                                     if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
-                                    var scalar = reader.ReadInt64();
-                                    obj.graphoPoints = scalar;
+                                    obj.graphoPoints = reader.ReadInt64();
                                     
                                 }
                             }
@@ -1352,11 +1351,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                                 // The existing playedLevels is passed into the nested Read so that
                                 // its fields are updated in place. The field is reassigned only
                                 // when a non-null result comes back.
-                                SubItemToken token0 = ProtoReader.StartSubItem(reader);
-                                var oldValue0 = obj.playedLevels;
-                                var subValue0 = Read(oldValue0, reader);
-                                ProtoReader.EndSubItem(token0, reader);
-                                if (subValue0 != null) obj.playedLevels = subValue0;
+                                SubItemToken token = ProtoReader.StartSubItem(reader);
+                                var playedLevels = Read(obj.playedLevels, reader);
+                                ProtoReader.EndSubItem(token, reader);
+                                if (playedLevels != null) obj.playedLevels = playedLevels;
                             }
                         }
                         else
@@ -1376,13 +1374,12 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                             // continues only when the next header is also field 4. For headers 4,
                             // 4, 6, two entries are added and field 6 goes back to the outer loop.
                             do {
-                                var item0 = list;
                                 SubItemToken token = ProtoReader.StartSubItem(reader);
                                 // Each entry is read into a default (null) value, so every list
                                 // element is a new instance.
-                                var listValue0 = Read(default(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData), reader);
+                                var entry = Read(default(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData), reader);
                                 ProtoReader.EndSubItem(token, reader);
-                                item0.Add(listValue0);
+                                list.Add(entry);
                             } while (reader.TryReadFieldHeader(field));
                             // Assigns the list only when a new one was created; otherwise the
                             // existing list has already been filled in place.
@@ -1392,24 +1389,21 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                     else
                     {
                         if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
-                        var scalar0 = reader.ReadInt64();
-                        obj.timeStamp = scalar0;
+                        obj.timeStamp = reader.ReadInt64();
                         
                     }
                 }
                 else
                 {
                     if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
-                    var scalar1 = reader.ReadInt32();
-                    obj.coinCount = scalar1;
+                    obj.coinCount = reader.ReadInt32();
                     
                 }
             }
             else
             {
                 if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgress(); ProtoReader.NoteObject(obj, reader);}
-                var scalar2 = reader.ReadInt64();
-                obj.playerID = scalar2;
+                obj.playerID = reader.ReadInt64();
                 
             }
             // An empty message still yields a new default instance, so Read never returns null.
@@ -1443,13 +1437,13 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static global::QuateVia.Protobuf.Player.ProtoPlayerProgressData Read(global::QuateVia.Protobuf.Player.ProtoPlayerProgressData obj, global::ProtoBuf.ProtoReader reader)
         {
-            int num;
-            while ((num = reader.ReadFieldHeader()) > 0)
-            if (num != 1)
+            int fieldNumber;
+            while ((fieldNumber = reader.ReadFieldHeader()) > 0)
+            if (fieldNumber != 1)
             {
-                if (num != 2)
+                if (fieldNumber != 2)
                 {
-                    if (num != 3)
+                    if (fieldNumber != 3)
                     {
                         if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
                         reader.SkipField();                    }
@@ -1467,16 +1461,14 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                 {
                     if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
                     // The varint is narrowed to a byte by the reader.
-                    var scalar = reader.ReadByte();
-                    obj.dataType = scalar;
+                    obj.dataType = reader.ReadByte();
                     
                 }
             }
             else
             {
                 if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
-                var scalar0 = reader.ReadUInt16();
-                obj.progressID = scalar0;
+                obj.progressID = reader.ReadUInt16();
                 
             }
             if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressData(); ProtoReader.NoteObject(obj, reader);}
@@ -1498,17 +1490,16 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary Read(global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary obj, global::ProtoBuf.ProtoReader reader)
         {
-            int num;
-            while ((num = reader.ReadFieldHeader()) > 0)
-            if (num != 1)
+            int fieldNumber;
+            while ((fieldNumber = reader.ReadFieldHeader()) > 0)
+            if (fieldNumber != 1)
             {
                 if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary(); ProtoReader.NoteObject(obj, reader);}
                 reader.SkipField();            }
             else
             {
                 if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerProgressSummary(); ProtoReader.NoteObject(obj, reader);}
-                var scalar = reader.ReadInt64();
-                obj.totalPlayTime = scalar;
+                obj.totalPlayTime = reader.ReadInt64();
                 
             }
             // An empty message still returns a new instance, never null.
@@ -1559,31 +1550,29 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static global::QuateVia.Protobuf.Player.ProtoPlayerGroup Read(global::QuateVia.Protobuf.Player.ProtoPlayerGroup obj, global::ProtoBuf.ProtoReader reader)
         {
-            int num;
-            while ((num = reader.ReadFieldHeader()) > 0)
-            if (num != 1)
+            int fieldNumber;
+            while ((fieldNumber = reader.ReadFieldHeader()) > 0)
+            if (fieldNumber != 1)
             {
-                if (num != 2)
+                if (fieldNumber != 2)
                 {
-                    if (num != 3)
+                    if (fieldNumber != 3)
                     {
-                        if (num != 4)
+                        if (fieldNumber != 4)
                         {
                             if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
                             reader.SkipField();                        }
                         else
                         {
                             if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
-                            var scalar = reader.ReadBoolean();
-                            obj.isShared = scalar;
+                            obj.isShared = reader.ReadBoolean();
                             
                         }
                     }
                     else
                     {
                         if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
-                        var scalar0 = reader.ReadInt64();
-                        obj.groupID = scalar0;
+                        obj.groupID = reader.ReadInt64();
                         
                     }
                 }
@@ -1626,9 +1615,9 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             else
             {
                 if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoPlayerGroup(); ProtoReader.NoteObject(obj, reader);}
-                var scalar1 = reader.ReadString();
+                var groupName = reader.ReadString();
                 // A null result leaves the current groupName in place.
-                if (scalar1 != null) obj.groupName = scalar1;
+                if (groupName != null) obj.groupName = groupName;
                 
             }
             // An empty message yields a new group instead of null.
@@ -1722,34 +1711,34 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
         /// </summary>
         private static global::QuateVia.Protobuf.Player.ProtoProgressOverview Read(global::QuateVia.Protobuf.Player.ProtoProgressOverview obj, global::ProtoBuf.ProtoReader reader)
         {
-            int num;
-            while ((num = reader.ReadFieldHeader()) > 0)
-            if (num != 1)
+            int fieldNumber;
+            while ((fieldNumber = reader.ReadFieldHeader()) > 0)
+            if (fieldNumber != 1)
             {
-                if (num != 2)
+                if (fieldNumber != 2)
                 {
-                    if (num != 3)
+                    if (fieldNumber != 3)
                     {
-                        if (num != 4)
+                        if (fieldNumber != 4)
                         {
-                            if (num != 5)
+                            if (fieldNumber != 5)
                             {
-                                if (num != 6)
+                                if (fieldNumber != 6)
                                 {
-                                    if (num != 7)
+                                    if (fieldNumber != 7)
                                     {
-                                        if (num != 8)
+                                        if (fieldNumber != 8)
                                         {
                                             if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
                                             reader.SkipField();                                        }
                                         else
                                         {
                                             if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
-                                            global::System.Collections.Generic.Dictionary<string, byte[]> oldValue3;
+                                            global::System.Collections.Generic.Dictionary<string, byte[]> oldValue;
                                             // Creates a dictionary only when the object has none;
                                             // otherwise the pairs are added to the existing one.
-                                            var dict = oldValue3 = obj.varyingData;
-                                            if (oldValue3 == null)
+                                            var dict = oldValue = obj.varyingData;
+                                            if (oldValue == null)
                                             {
                                                 dict = new global::System.Collections.Generic.Dictionary<string, byte[]>();
                                             }
@@ -1759,19 +1748,18 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                                             // already present, whether the repeat comes from the
                                             // data or from reading into a filled object.
                                             do {
-                                                var item3 = dict;
-                                                global::System.Collections.Generic.KeyValuePair<string, byte[]> tmpItem3;
+                                                global::System.Collections.Generic.KeyValuePair<string, byte[]> tmpItem;
                                                 // Each pair starts from a default value before its
                                                 // sub-item is read.
-                                                tmpItem3 = default(global::System.Collections.Generic.KeyValuePair<string, byte[]>);
+                                                tmpItem = default(global::System.Collections.Generic.KeyValuePair<string, byte[]>);
                                                 SubItemToken token = ProtoReader.StartSubItem(reader);
-                                                var pair3 = Read(tmpItem3, reader);
+                                                var pair = Read(tmpItem, reader);
                                                 ProtoReader.EndSubItem(token, reader);
-                                                ((global::System.Collections.Generic.ICollection<global::System.Collections.Generic.KeyValuePair<string, byte[]>>)item3).Add(pair3);
+                                                ((global::System.Collections.Generic.ICollection<global::System.Collections.Generic.KeyValuePair<string, byte[]>>)dict).Add(pair);
                                             } while (reader.TryReadFieldHeader(field));
                                             // Assigns the dictionary only when a new one was
                                             // created.
-                                            if (oldValue3 != dict) obj.varyingData = dict;
+                                            if (oldValue != dict) obj.varyingData = dict;
                                         }
                                     }
                                     else
@@ -1779,8 +1767,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                                         if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
                                         // A version number that is absent from the data leaves the
                                         // current value unchanged.
-                                        var scalar = reader.ReadInt32();
-                                        obj.playerStatsDataVersion = scalar;
+                                        obj.playerStatsDataVersion = reader.ReadInt32();
                                         
                                     }
                                 }
@@ -1790,32 +1777,30 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                                     global::System.Collections.Generic.Dictionary<string, string> oldValue;
                                     // stringsMap follows the same rules as varyingData: entries
                                     // are added to an existing map, and a repeated key throws.
-                                    var dict0 = oldValue = obj.stringsMap;
+                                    var dict = oldValue = obj.stringsMap;
                                     if (oldValue == null)
                                     {
-                                        dict0 = new global::System.Collections.Generic.Dictionary<string, string>();
+                                        dict = new global::System.Collections.Generic.Dictionary<string, string>();
                                     }
-                                    var field0 = reader.FieldNumber;
+                                    var field = reader.FieldNumber;
                                     // Stops when the next header is not field 6, leaving that
                                     // header to the outer loop.
                                     do {
-                                        var item = dict0;
                                         global::System.Collections.Generic.KeyValuePair<string, string> tmpItem;
                                         tmpItem = default(global::System.Collections.Generic.KeyValuePair<string, string>);
-                                        SubItemToken token0 = ProtoReader.StartSubItem(reader);
+                                        SubItemToken token = ProtoReader.StartSubItem(reader);
                                         var pair = Read(tmpItem, reader);
-                                        ProtoReader.EndSubItem(token0, reader);
-                                        ((global::System.Collections.Generic.ICollection<global::System.Collections.Generic.KeyValuePair<string, string>>)item).Add(pair);
-                                    } while (reader.TryReadFieldHeader(field0));
+                                        ProtoReader.EndSubItem(token, reader);
+                                        ((global::System.Collections.Generic.ICollection<global::System.Collections.Generic.KeyValuePair<string, string>>)dict).Add(pair);
+                                    } while (reader.TryReadFieldHeader(field));
                                     // Assigns the map only when a new one was created.
-                                    if (oldValue != dict0) obj.stringsMap = dict0;
+                                    if (oldValue != dict) obj.stringsMap = dict;
                                 }
                             }
                             else
                             {
                                 if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
-                                var scalar0 = reader.ReadInt64();
-                                obj.timeStamp = scalar0;
+                                obj.timeStamp = reader.ReadInt64();
                                 
                             }
                         }
@@ -1823,24 +1808,21 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                         {
                             if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
                             // Reads the four-byte float written under the fixed 32-bit wire type.
-                            var scalar1 = reader.ReadSingle();
-                            obj.totalCorrectPercentage = scalar1;
+                            obj.totalCorrectPercentage = reader.ReadSingle();
                             
                         }
                     }
                     else
                     {
                         if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
-                        var scalar2 = reader.ReadInt64();
-                        obj.totalLevelTime = scalar2;
+                        obj.totalLevelTime = reader.ReadInt64();
                         
                     }
                 }
                 else
                 {
                     if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
-                    var scalar3 = reader.ReadInt64();
-                    obj.totalPlayTime = scalar3;
+                    obj.totalPlayTime = reader.ReadInt64();
                     
                 }
             }
@@ -1849,8 +1831,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                 if (obj == null) {obj = new global::QuateVia.Protobuf.Player.ProtoProgressOverview(); ProtoReader.NoteObject(obj, reader);}
                 // AppendBytes joins any new bytes to an existing picture, so reading into an
                 // overview that already holds a picture lengthens it and does not replace it.
-                var scalar4 = ProtoReader.AppendBytes(obj.playerPicture, reader);
-                if (scalar4 != null) obj.playerPicture = scalar4;
+                var picture = ProtoReader.AppendBytes(obj.playerPicture, reader);
+                if (picture != null) obj.playerPicture = picture;
                 
             }
             // An empty message yields a new overview instead of null.
@@ -1909,19 +1891,19 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     List<long> playerIds = protoUser.playerIDs;
     if (playerIds != null)
     {
-      foreach (long num6 in playerIds)
+      foreach (long playerId in playerIds)
       {
         ProtoWriter.WriteFieldHeader(6, WireType.Variant, writer);
-        ProtoWriter.WriteInt64(num6, writer);
+        ProtoWriter.WriteInt64(playerId, writer);
       }
     }
     List<long> gameIds = protoUser.gameIDs;
     if (gameIds != null)
     {
-      foreach (long num6 in gameIds)
+      foreach (long gameId in gameIds)
       {
         ProtoWriter.WriteFieldHeader(7, WireType.Variant, writer);
-        ProtoWriter.WriteInt64(num6, writer);
+        ProtoWriter.WriteInt64(gameId, writer);
       }
     }
     long timeStamp = protoUser.timeStamp;
@@ -1930,10 +1912,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
     List<string> playerGroupNames = protoUser.playerGroupNames;
     if (playerGroupNames != null)
     {
-      foreach (string str in playerGroupNames)
+      foreach (string playerGroupName in playerGroupNames)
       {
         ProtoWriter.WriteFieldHeader(9, WireType.String, writer);
-        ProtoWriter.WriteString(str, writer);
+        ProtoWriter.WriteString(playerGroupName, writer);
       }
     }
     string deviceName = protoUser.deviceName;
@@ -1992,12 +1974,12 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
   /// </summary>
   private static ProtoUser Read(ProtoUser instance, ProtoReader reader)
   {
-    int num;
+    int fieldNumber;
     // Field order in the input does not matter. If a scalar field occurs more than once, each
     // occurrence overwrites the last, so the final one wins.
-    while ((num = reader.ReadFieldHeader()) > 0)
+    while ((fieldNumber = reader.ReadFieldHeader()) > 0)
     {
-      switch (num)
+      switch (fieldNumber)
       {
         case 1:
           // The object is created lazily on the first field and registered with NoteObject so the
@@ -2016,11 +1998,11 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUser();
             ProtoReader.NoteObject(instance, reader);
           }
-          string str1 = reader.ReadString();
+          string userName = reader.ReadString();
           // A null string leaves the existing value untouched rather than clearing it.
-          if (str1 == null)
+          if (userName == null)
             continue;
-          instance.userName = str1;
+          instance.userName = userName;
           continue;
         case 3:
           if (instance == null)
@@ -2028,10 +2010,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUser();
             ProtoReader.NoteObject(instance, reader);
           }
-          string str2 = reader.ReadString();
-          if (str2 == null)
+          string passwordHash = reader.ReadString();
+          if (passwordHash == null)
             continue;
-          instance.passwordHash = str2;
+          instance.passwordHash = passwordHash;
           continue;
         case 4:
           if (instance == null)
@@ -2039,10 +2021,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUser();
             ProtoReader.NoteObject(instance, reader);
           }
-          string str3 = reader.ReadString();
-          if (str3 == null)
+          string refreshToken = reader.ReadString();
+          if (refreshToken == null)
             continue;
-          instance.refreshToken = str3;
+          instance.refreshToken = refreshToken;
           continue;
         case 5:
           if (instance == null)
@@ -2060,10 +2042,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           }
           // The original list reference is kept so the code can tell afterwards whether a new list
           // was created and must be assigned back.
-          List<long> playerIds1 = instance.playerIDs;
-          List<long> playerIds2 = playerIds1;
-          if (playerIds1 == null)
-            playerIds1 = new List<long>();
+          List<long> playerIds = instance.playerIDs;
+          List<long> existingPlayerIds = playerIds;
+          if (playerIds == null)
+            playerIds = new List<long>();
           // Both encodings are accepted. In the unpacked form each id has its own header, and
           // TryReadFieldHeader keeps consuming field-6 headers that follow directly. In the packed
           // form (wire type String, header 0x32), one length-delimited block holds varints until
@@ -2073,7 +2055,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             int field = reader.FieldNumber;
             do
             {
-              playerIds1.Add(reader.ReadInt64());
+              playerIds.Add(reader.ReadInt64());
             }
             while (reader.TryReadFieldHeader(field));
           }
@@ -2081,15 +2063,15 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           {
             SubItemToken token = ProtoReader.StartSubItem(reader);
             while (ProtoReader.HasSubValue(WireType.Variant, reader))
-              playerIds1.Add(reader.ReadInt64());
+              playerIds.Add(reader.ReadInt64());
             ProtoReader.EndSubItem(token, reader);
           }
           // Only a freshly created list is assigned back. If the existing list was appended to in
           // place, the property already holds it.
-          List<long> list1 = playerIds2 == playerIds1 ? null : playerIds1;
-          if (list1 == null)
+          List<long> newPlayerIds = existingPlayerIds == playerIds ? null : playerIds;
+          if (newPlayerIds == null)
             continue;
-          instance.playerIDs = list1;
+          instance.playerIDs = newPlayerIds;
           continue;
         case 7:
           if (instance == null)
@@ -2097,16 +2079,16 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUser();
             ProtoReader.NoteObject(instance, reader);
           }
-          List<long> gameIds1 = instance.gameIDs;
-          List<long> gameIds2 = gameIds1;
-          if (gameIds1 == null)
-            gameIds1 = new List<long>();
+          List<long> gameIds = instance.gameIDs;
+          List<long> existingGameIds = gameIds;
+          if (gameIds == null)
+            gameIds = new List<long>();
           if (reader.WireType != WireType.String)
           {
             int field = reader.FieldNumber;
             do
             {
-              gameIds1.Add(reader.ReadInt64());
+              gameIds.Add(reader.ReadInt64());
             }
             while (reader.TryReadFieldHeader(field));
           }
@@ -2114,13 +2096,13 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           {
             SubItemToken token = ProtoReader.StartSubItem(reader);
             while (ProtoReader.HasSubValue(WireType.Variant, reader))
-              gameIds1.Add(reader.ReadInt64());
+              gameIds.Add(reader.ReadInt64());
             ProtoReader.EndSubItem(token, reader);
           }
-          List<long> list2 = gameIds2 == gameIds1 ? null : gameIds1;
-          if (list2 == null)
+          List<long> newGameIds = existingGameIds == gameIds ? null : gameIds;
+          if (newGameIds == null)
             continue;
-          instance.gameIDs = list2;
+          instance.gameIDs = newGameIds;
           continue;
         case 8:
           if (instance == null)
@@ -2136,22 +2118,22 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUser();
             ProtoReader.NoteObject(instance, reader);
           }
-          List<string> groupNames1 = instance.playerGroupNames;
-          List<string> groupNames2 = groupNames1;
-          if (groupNames1 == null)
-            groupNames1 = new List<string>();
+          List<string> groupNames = instance.playerGroupNames;
+          List<string> existingGroupNames = groupNames;
+          if (groupNames == null)
+            groupNames = new List<string>();
           // Strings cannot be packed, so only the repeated-header form is read. A field-9 entry
           // that appears later, after other fields, is appended on a later pass through this case.
-          int field1 = reader.FieldNumber;
+          int groupNamesField = reader.FieldNumber;
           do
           {
-            groupNames1.Add(reader.ReadString());
+            groupNames.Add(reader.ReadString());
           }
-          while (reader.TryReadFieldHeader(field1));
-          List<string> list3 = groupNames2 == groupNames1 ? null : groupNames1;
-          if (list3 == null)
+          while (reader.TryReadFieldHeader(groupNamesField));
+          List<string> newGroupNames = existingGroupNames == groupNames ? null : groupNames;
+          if (newGroupNames == null)
             continue;
-          instance.playerGroupNames = list3;
+          instance.playerGroupNames = newGroupNames;
           continue;
         case 10:
           if (instance == null)
@@ -2159,10 +2141,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUser();
             ProtoReader.NoteObject(instance, reader);
           }
-          string str4 = reader.ReadString();
-          if (str4 == null)
+          string deviceName = reader.ReadString();
+          if (deviceName == null)
             continue;
-          instance.deviceName = str4;
+          instance.deviceName = deviceName;
           continue;
         case 11:
           if (instance == null)
@@ -2170,10 +2152,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUser();
             ProtoReader.NoteObject(instance, reader);
           }
-          string str5 = reader.ReadString();
-          if (str5 == null)
+          string currentPlayerGroupName = reader.ReadString();
+          if (currentPlayerGroupName == null)
             continue;
-          instance.currentPlayerGroupName = str5;
+          instance.currentPlayerGroupName = currentPlayerGroupName;
           continue;
         case 12:
           if (instance == null)
@@ -2189,26 +2171,25 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUser();
             ProtoReader.NoteObject(instance, reader);
           }
-          List<ProtoPlayerGroupRights> groupUserRights1 = instance.playerGroupRights;
-          List<ProtoPlayerGroupRights> groupUserRights2 = groupUserRights1;
-          if (groupUserRights1 == null)
-            groupUserRights1 = new List<ProtoPlayerGroupRights>();
-          int field2 = reader.FieldNumber;
+          List<ProtoPlayerGroupRights> groupUserRights = instance.playerGroupRights;
+          List<ProtoPlayerGroupRights> existingGroupUserRights = groupUserRights;
+          if (groupUserRights == null)
+            groupUserRights = new List<ProtoPlayerGroupRights>();
+          int groupUserRightsField = reader.FieldNumber;
           do
           {
-            List<ProtoPlayerGroupRights> protoPlayerGroupRightsList = groupUserRights1;
             SubItemToken token = ProtoReader.StartSubItem(reader);
             // Each rights record starts from null, so a new object is made for every entry even if
             // the list already held records.
             ProtoPlayerGroupRights playerGroupRights = Read((ProtoPlayerGroupRights) null, reader);
             ProtoReader.EndSubItem(token, reader);
-            protoPlayerGroupRightsList.Add(playerGroupRights);
+            groupUserRights.Add(playerGroupRights);
           }
-          while (reader.TryReadFieldHeader(field2));
-          List<ProtoPlayerGroupRights> list4 = groupUserRights2 == groupUserRights1 ? null : groupUserRights1;
-          if (list4 == null)
+          while (reader.TryReadFieldHeader(groupUserRightsField));
+          List<ProtoPlayerGroupRights> newGroupUserRights = existingGroupUserRights == groupUserRights ? null : groupUserRights;
+          if (newGroupUserRights == null)
             continue;
-          instance.playerGroupRights = list4;
+          instance.playerGroupRights = newGroupUserRights;
           continue;
         case 14:
           if (instance == null)
@@ -2294,10 +2275,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
   /// </summary>
   private static ProtoUsersSave Read(ProtoUsersSave instance, ProtoReader reader)
   {
-    int num;
-    while ((num = reader.ReadFieldHeader()) > 0)
+    int fieldNumber;
+    while ((fieldNumber = reader.ReadFieldHeader()) > 0)
     {
-      switch (num)
+      switch (fieldNumber)
       {
         case 1:
           if (instance == null)
@@ -2316,29 +2297,27 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
           // Entries are added to the instance's existing dictionary if it has one. Otherwise a new
           // dictionary is built and assigned only after the run of consecutive field-2 entries
           // ends.
-          Dictionary<long, ProtoUser> usersOld1 = instance.usersOld;
-          Dictionary<long, ProtoUser> usersOld2 = usersOld1;
-          if (usersOld1 == null)
-            usersOld1 = new Dictionary<long, ProtoUser>();
-          int field1 = reader.FieldNumber;
+          Dictionary<long, ProtoUser> usersOld = instance.usersOld;
+          Dictionary<long, ProtoUser> existingUsersOld = usersOld;
+          if (usersOld == null)
+            usersOld = new Dictionary<long, ProtoUser>();
+          int usersOldField = reader.FieldNumber;
           do
           {
-            Dictionary<long, ProtoUser> dictionary = usersOld1;
-            KeyValuePair<long, ProtoUser> instance1 = new KeyValuePair<long, ProtoUser>();
-            KeyValuePair<long, ProtoUser> keyValuePair1 = instance1;
+            KeyValuePair<long, ProtoUser> emptyPair = new KeyValuePair<long, ProtoUser>();
             SubItemToken token = ProtoReader.StartSubItem(reader);
-            KeyValuePair<long, ProtoUser> keyValuePair2 = Read(keyValuePair1, reader);
+            KeyValuePair<long, ProtoUser> pair = Read(emptyPair, reader);
             ProtoReader.EndSubItem(token, reader);
             // Dictionary.Add throws ArgumentException if two entries share a key, or if the key
             // already exists in a dictionary being merged into. A duplicate key therefore aborts
             // the whole read.
-            dictionary.Add(keyValuePair2.Key, keyValuePair2.Value);
+            usersOld.Add(pair.Key, pair.Value);
           }
-          while (reader.TryReadFieldHeader(field1));
-          Dictionary<long, ProtoUser> dictionary1 = usersOld2 == usersOld1 ? null : usersOld1;
-          if (dictionary1 == null)
+          while (reader.TryReadFieldHeader(usersOldField));
+          Dictionary<long, ProtoUser> newUsersOld = existingUsersOld == usersOld ? null : usersOld;
+          if (newUsersOld == null)
             continue;
-          instance.usersOld = dictionary1;
+          instance.usersOld = newUsersOld;
           continue;
         case 3:
           if (instance == null)
@@ -2346,26 +2325,25 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             instance = new ProtoUsersSave();
             ProtoReader.NoteObject(instance, reader);
           }
-          List<ProtoUser> users1 = instance.users;
-          List<ProtoUser> users2 = users1;
-          if (users1 == null)
-            users1 = new List<ProtoUser>();
+          List<ProtoUser> users = instance.users;
+          List<ProtoUser> existingUsers = users;
+          if (users == null)
+            users = new List<ProtoUser>();
           // Each user is read into a fresh object within its own sub-item, so consecutive field-3
           // entries become separate list elements.
-          int field2 = reader.FieldNumber;
+          int usersField = reader.FieldNumber;
           do
           {
-            List<ProtoUser> protoUserList = users1;
             SubItemToken token = ProtoReader.StartSubItem(reader);
             ProtoUser protoUser = Read((ProtoUser) null, reader);
             ProtoReader.EndSubItem(token, reader);
-            protoUserList.Add(protoUser);
+            users.Add(protoUser);
           }
-          while (reader.TryReadFieldHeader(field2));
-          List<ProtoUser> list = users2 == users1 ? null : users1;
-          if (list == null)
+          while (reader.TryReadFieldHeader(usersField));
+          List<ProtoUser> newUsers = existingUsers == users ? null : users;
+          if (newUsers == null)
             continue;
-          instance.users = list;
+          instance.users = newUsers;
           continue;
         default:
           if (instance == null)
@@ -2406,10 +2384,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
   /// </summary>
   private static ProtoUserAutoLogin Read(ProtoUserAutoLogin instance, ProtoReader reader)
   {
-    int num;
-    while ((num = reader.ReadFieldHeader()) > 0)
+    int fieldNumber;
+    while ((fieldNumber = reader.ReadFieldHeader()) > 0)
     {
-      switch (num)
+      switch (fieldNumber)
       {
         case 1:
           if (instance == null)
@@ -2472,10 +2450,10 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
   /// </summary>
   private static ProtoPlayerGroupRights Read(ProtoPlayerGroupRights instance, ProtoReader reader)
   {
-    int num;
-    while ((num = reader.ReadFieldHeader()) > 0)
+    int fieldNumber;
+    while ((fieldNumber = reader.ReadFieldHeader()) > 0)
     {
-      switch (num)
+      switch (fieldNumber)
       {
         case 1:
           if (instance == null)
@@ -2528,292 +2506,280 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	* a reader that fills an existing object keeps that object's value for any field the stream leaves
 	* out.
 	*/
-	private static void Write(QuateVia.Protobuf.Analysis.ProtoAnalysisData a, ProtoWriter b) {
+	private static void Write(QuateVia.Protobuf.Analysis.ProtoAnalysisData obj, ProtoWriter dest) {
 		// Only the exact type is accepted; a subclass instance throws rather than silently losing
 		// its extra members.
-		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData),a.GetType());
+		if(obj.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoAnalysisData),obj.GetType());
 		{ // playerID
-			long x = a.playerID;
-			ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
-			ProtoWriter.WriteInt64(x, b);
+			long value = obj.playerID;
+			ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
+			ProtoWriter.WriteInt64(value, dest);
 		}
 		{ // totalTrialTime
-			long x = a.totalTrialTime;
+			long value = obj.totalTrialTime;
 			// Zero totals are skipped to save space; the reader then leaves the field at whatever
 			// the target object already holds, which is 0 for a freshly constructed one.
-			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
-				ProtoWriter.WriteInt64(x, b);
+			if(value != default(long)) {
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
+				ProtoWriter.WriteInt64(value, dest);
 			}
 		}
 		{ // totalLevelTime
-			long x = a.totalLevelTime;
-			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
-				ProtoWriter.WriteInt64(x, b);
+			long value = obj.totalLevelTime;
+			if(value != default(long)) {
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, dest);
+				ProtoWriter.WriteInt64(value, dest);
 			}
 		}
 		{ // totalGameTime
-			long x = a.totalGameTime;
-			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
-				ProtoWriter.WriteInt64(x, b);
+			long value = obj.totalGameTime;
+			if(value != default(long)) {
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, dest);
+				ProtoWriter.WriteInt64(value, dest);
 			}
 		}
 		// Each dictionary entry becomes its own occurrence of field 5, wrapped as a sub-item and
 		// encoded by the key/value pair overload; a null or empty dictionary writes nothing.
-		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoModuleTime> x0 = a.moduleTimes;
-		if(x0!=null)
-		foreach(var y in x0) {
-			ProtoWriter.WriteFieldHeader(5, WireType.String, b);
+		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoModuleTime> moduleTimes = obj.moduleTimes;
+		if(moduleTimes!=null)
+		foreach(var item in moduleTimes) {
+			ProtoWriter.WriteFieldHeader(5, WireType.String, dest);
 			// The pair is a value type, so no instance is handed to StartSubItem here, unlike the
 			// list items below.
-			var t = ProtoWriter.StartSubItem(null, b);
-			Write(y, b);
-			ProtoWriter.EndSubItem(t, b);
+			var token = ProtoWriter.StartSubItem(null, dest);
+			Write(item, dest);
+			ProtoWriter.EndSubItem(token, dest);
 		}
-		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge> x1 = a.itemKnowledge;
-		if(x1!=null)
-		foreach(var y in x1) {
-			ProtoWriter.WriteFieldHeader(6, WireType.String, b);
-			var t = ProtoWriter.StartSubItem(null, b);
-			Write(y, b);
-			ProtoWriter.EndSubItem(t, b);
+		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge> itemKnowledge = obj.itemKnowledge;
+		if(itemKnowledge!=null)
+		foreach(var item in itemKnowledge) {
+			ProtoWriter.WriteFieldHeader(6, WireType.String, dest);
+			var token = ProtoWriter.StartSubItem(null, dest);
+			Write(item, dest);
+			ProtoWriter.EndSubItem(token, dest);
 		}
-		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge> x2 = a.itemDistractorKnowledge;
-		if(x2!=null)
-		foreach(var y in x2) {
-			ProtoWriter.WriteFieldHeader(7, WireType.String, b);
-			var t = ProtoWriter.StartSubItem(null, b);
-			Write(y, b);
-			ProtoWriter.EndSubItem(t, b);
+		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge> itemDistractorKnowledge = obj.itemDistractorKnowledge;
+		if(itemDistractorKnowledge!=null)
+		foreach(var item in itemDistractorKnowledge) {
+			ProtoWriter.WriteFieldHeader(7, WireType.String, dest);
+			var token = ProtoWriter.StartSubItem(null, dest);
+			Write(item, dest);
+			ProtoWriter.EndSubItem(token, dest);
 		}
 		// List items keep their order on the wire, and the reader appends them in that same order.
-		List<QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState> x3 = a.dimensionAdaptationStates;
-		if(x3!=null)
-		foreach(var y in x3) {
-			ProtoWriter.WriteFieldHeader(8, WireType.String, b);
-			var t = ProtoWriter.StartSubItem(y, b);
-			Write(y, b);
-			ProtoWriter.EndSubItem(t, b);
+		List<QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState> dimensionAdaptationStates = obj.dimensionAdaptationStates;
+		if(dimensionAdaptationStates!=null)
+		foreach(var item in dimensionAdaptationStates) {
+			ProtoWriter.WriteFieldHeader(8, WireType.String, dest);
+			var token = ProtoWriter.StartSubItem(item, dest);
+			Write(item, dest);
+			ProtoWriter.EndSubItem(token, dest);
 		}
-		List<QuateVia.Protobuf.Logging.ProtoMiniLog> x4 = a.miniLogs;
-		if(x4!=null)
-		foreach(var y in x4) {
-			ProtoWriter.WriteFieldHeader(9, WireType.String, b);
-			var t = ProtoWriter.StartSubItem(y, b);
-			Write(y, b);
-			ProtoWriter.EndSubItem(t, b);
+		List<QuateVia.Protobuf.Logging.ProtoMiniLog> miniLogs = obj.miniLogs;
+		if(miniLogs!=null)
+		foreach(var item in miniLogs) {
+			ProtoWriter.WriteFieldHeader(9, WireType.String, dest);
+			var token = ProtoWriter.StartSubItem(item, dest);
+			Write(item, dest);
+			ProtoWriter.EndSubItem(token, dest);
 		}
 		{ // totalTrialSelectableTime
 			// Field 10 is written after field 9, so tags are not in ascending order; the reader's
 			// switch does not depend on order.
-			long x = a.totalTrialSelectableTime;
-			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(10, WireType.Variant, b);
-				ProtoWriter.WriteInt64(x, b);
+			long value = obj.totalTrialSelectableTime;
+			if(value != default(long)) {
+				ProtoWriter.WriteFieldHeader(10, WireType.Variant, dest);
+				ProtoWriter.WriteInt64(value, dest);
 			}
 		}
 	}
 
 	/// <summary>
 	/// Decodes fields until ReadFieldHeader returns 0, the end of this message or sub-item, filling
-	/// a if one was passed in, or a new instance otherwise. A scalar that appears twice keeps its
+	/// obj if one was passed in, or a new instance otherwise. A scalar that appears twice keeps its
 	/// last value.
 	/// </summary>
-	private static QuateVia.Protobuf.Analysis.ProtoAnalysisData Read(QuateVia.Protobuf.Analysis.ProtoAnalysisData a, ProtoReader b) {
-		int i;
-		while((i = b.ReadFieldHeader())>0)
-		switch(i) {
+	private static QuateVia.Protobuf.Analysis.ProtoAnalysisData Read(QuateVia.Protobuf.Analysis.ProtoAnalysisData obj, ProtoReader source) {
+		int fieldNumber;
+		while((fieldNumber = source.ReadFieldHeader())>0)
+		switch(fieldNumber) {
 			case 1: {
 				// The object is created lazily on the first field and registered with the reader
 				// through NoteObject before its members are filled.
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = b.ReadInt64();
-				a.playerID = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				obj.playerID = source.ReadInt64();
 				break;
 			}
 			case 2: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = b.ReadInt64();
-				a.totalTrialTime = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				obj.totalTrialTime = source.ReadInt64();
 				break;
 			}
 			case 3: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = b.ReadInt64();
-				a.totalLevelTime = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				obj.totalLevelTime = source.ReadInt64();
 				break;
 			}
 			case 4: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = b.ReadInt64();
-				a.totalGameTime = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				obj.totalGameTime = source.ReadInt64();
 				break;
 			}
 			case 5: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
 				// Entries are added to the existing dictionary when there is one, so decoding into
 				// a populated object merges rather than replaces.
-				var x = a.moduleTimes;
-				var y0 = x;
-				if(x==null)x=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>();
-				int f = b.FieldNumber;
+				var dict = obj.moduleTimes;
+				var original = dict;
+				if(dict==null)dict=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>();
+				int field = source.FieldNumber;
 				// The do/while consumes every consecutive field-5 entry in one pass; if another
 				// tag splits the entries, case 5 runs again and reuses the now-assigned
 				// dictionary.
 				do {
-					var y = x;
-					KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoModuleTime> z = default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>);
-					var t = ProtoReader.StartSubItem(b);
+					var token = ProtoReader.StartSubItem(source);
 					// An empty pair goes into the pair overload, which returns the decoded key and
 					// value.
-					var d = Read(z, b);
-					ProtoReader.EndSubItem(t, b);
-					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>>)y).Add(d);
-				} while(b.TryReadFieldHeader(f));
+					var pair = Read(default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>), source);
+					ProtoReader.EndSubItem(token, source);
+					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoModuleTime>>)dict).Add(pair);
+				} while(source.TryReadFieldHeader(field));
 				// The property is written back only when a new collection was created here. For
-				// example, if a.moduleTimes was null, y0 is null and x is new, so x gets assigned;
-				// if it already existed, y0 and x are the same and nothing is reassigned.
-				y0 = (y0 == x) ? null : x;
-				if(y0!=null)a.moduleTimes = y0;
+				// example, if obj.moduleTimes was null, original is null and dict is new, so dict
+				// gets assigned; if it already existed, original and dict are the same and nothing
+				// is reassigned.
+				original = (original == dict) ? null : dict;
+				if(original!=null)obj.moduleTimes = original;
 				break;
 			}
 			case 6: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = a.itemKnowledge;
-				var y0 = x;
-				if(x==null)x=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>();
-				int f = b.FieldNumber;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				var dict = obj.itemKnowledge;
+				var original = dict;
+				if(dict==null)dict=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>();
+				int field = source.FieldNumber;
 				do {
-					var y = x;
-					KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge> z = default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>);
-					var t = ProtoReader.StartSubItem(b);
-					var d = Read(z, b);
-					ProtoReader.EndSubItem(t, b);
-					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>>)y).Add(d);
-				} while(b.TryReadFieldHeader(f));
-				y0 = (y0 == x) ? null : x;
-				if(y0!=null)a.itemKnowledge = y0;
+					var token = ProtoReader.StartSubItem(source);
+					var pair = Read(default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>), source);
+					ProtoReader.EndSubItem(token, source);
+					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemKnowledge>>)dict).Add(pair);
+				} while(source.TryReadFieldHeader(field));
+				original = (original == dict) ? null : dict;
+				if(original!=null)obj.itemKnowledge = original;
 				break;
 			}
 			case 7: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = a.itemDistractorKnowledge;
-				var y0 = x;
-				if(x==null)x=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>();
-				int f = b.FieldNumber;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				var dict = obj.itemDistractorKnowledge;
+				var original = dict;
+				if(dict==null)dict=new Dictionary<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>();
+				int field = source.FieldNumber;
 				do {
-					var y = x;
-					KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge> z = default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>);
-					var t = ProtoReader.StartSubItem(b);
-					var d = Read(z, b);
-					ProtoReader.EndSubItem(t, b);
-					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>>)y).Add(d);
-				} while(b.TryReadFieldHeader(f));
-				y0 = (y0 == x) ? null : x;
-				if(y0!=null)a.itemDistractorKnowledge = y0;
+					var token = ProtoReader.StartSubItem(source);
+					var pair = Read(default(KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>), source);
+					ProtoReader.EndSubItem(token, source);
+					((ICollection<KeyValuePair<string,QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>>)dict).Add(pair);
+				} while(source.TryReadFieldHeader(field));
+				original = (original == dict) ? null : dict;
+				if(original!=null)obj.itemDistractorKnowledge = original;
 				break;
 			}
 			case 8: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = a.dimensionAdaptationStates;
-				var y0 = x;
-				if(x==null)x=new List<QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState>();
-				int f = b.FieldNumber;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				var list = obj.dimensionAdaptationStates;
+				var original = list;
+				if(list==null)list=new List<QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState>();
+				int field = source.FieldNumber;
 				do {
-					var y = x;
-					var t = ProtoReader.StartSubItem(b);
+					var token = ProtoReader.StartSubItem(source);
 					// A null target makes the nested reader build a fresh adaptation state for
 					// every entry.
-					var d = Read((QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState)null, b);
-					ProtoReader.EndSubItem(t, b);
-					y.Add(d);
-				} while(b.TryReadFieldHeader(f));
-				y0 = (y0 == x) ? null : x;
-				if(y0!=null)a.dimensionAdaptationStates = y0;
+					var item = Read((QuateVia.Protobuf.Analysis.ProtoDimensionAdaptationState)null, source);
+					ProtoReader.EndSubItem(token, source);
+					list.Add(item);
+				} while(source.TryReadFieldHeader(field));
+				original = (original == list) ? null : list;
+				if(original!=null)obj.dimensionAdaptationStates = original;
 				break;
 			}
 			case 9: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = a.miniLogs;
-				var y0 = x;
-				if(x==null)x=new List<QuateVia.Protobuf.Logging.ProtoMiniLog>();
-				int f = b.FieldNumber;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				var list = obj.miniLogs;
+				var original = list;
+				if(list==null)list=new List<QuateVia.Protobuf.Logging.ProtoMiniLog>();
+				int field = source.FieldNumber;
 				do {
-					var y = x;
-					var t = ProtoReader.StartSubItem(b);
-					var d = Read((QuateVia.Protobuf.Logging.ProtoMiniLog)null, b);
-					ProtoReader.EndSubItem(t, b);
-					y.Add(d);
-				} while(b.TryReadFieldHeader(f));
-				y0 = (y0 == x) ? null : x;
-				if(y0!=null)a.miniLogs = y0;
+					var token = ProtoReader.StartSubItem(source);
+					var item = Read((QuateVia.Protobuf.Logging.ProtoMiniLog)null, source);
+					ProtoReader.EndSubItem(token, source);
+					list.Add(item);
+				} while(source.TryReadFieldHeader(field));
+				original = (original == list) ? null : list;
+				if(original!=null)obj.miniLogs = original;
 				break;
 			}
 			case 10: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				var x = b.ReadInt64();
-				a.totalTrialSelectableTime = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				obj.totalTrialSelectableTime = source.ReadInt64();
 				break;
 			}
 			// Unknown tags are skipped, so data written with extra fields still loads, and those
 			// fields are lost on the next save.
 			default:
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-				b.SkipField();
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+				source.SkipField();
 				break;
 		}
 		// An empty message, with no fields at all, still yields a default instance rather than
 		// null.
-		if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),b);
-		return a;
+		if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoAnalysisData(),source);
+		return obj;
 	}
 
 	/// <summary>
 	/// Writes one item's knowledge record; every member is optional on the wire.
 	/// </summary>
-	private static void Write(QuateVia.Protobuf.Analysis.ProtoItemKnowledge a, ProtoWriter b) {
-		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoItemKnowledge))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoItemKnowledge),a.GetType());
+	private static void Write(QuateVia.Protobuf.Analysis.ProtoItemKnowledge obj, ProtoWriter dest) {
+		if(obj.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoItemKnowledge))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoItemKnowledge),obj.GetType());
 		{ // itemName
-			var x = a.itemName;
+			var value = obj.itemName;
 			// A null name is left out, and the reader assigns only non-null strings, so a missing
 			// name keeps the target's existing value.
-			if(x != null) {
-				ProtoWriter.WriteFieldHeader(1, WireType.String, b);
-				ProtoWriter.WriteString(x, b);
+			if(value != null) {
+				ProtoWriter.WriteFieldHeader(1, WireType.String, dest);
+				ProtoWriter.WriteString(value, dest);
 			}
 		}
 		{ // itemKnowledge
-			float x = a.itemKnowledge;
+			float value = obj.itemKnowledge;
 			// The float travels as a fixed 4-byte value. Since -0.0f equals 0f, negative zero is
 			// skipped as well, while NaN is not equal to zero and is written.
-			if(x != default(float)) {
-				ProtoWriter.WriteFieldHeader(2, WireType.Fixed32, b);
-				ProtoWriter.WriteSingle(x, b);
+			if(value != default(float)) {
+				ProtoWriter.WriteFieldHeader(2, WireType.Fixed32, dest);
+				ProtoWriter.WriteSingle(value, dest);
 			}
 		}
 		{ // shownCount
-			int x = a.shownCount;
+			int value = obj.shownCount;
 			// Counts are Int32 varints; a negative count would take ten bytes because it is
 			// sign-extended to 64 bits.
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		{ // distractorsCount
-			int x = a.distractorsCount;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.distractorsCount;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		{ // learnedTimeStamp
-			long x = a.learnedTimeStamp;
-			if(x != default(long)) {
-				ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
-				ProtoWriter.WriteInt64(x, b);
+			long value = obj.learnedTimeStamp;
+			if(value != default(long)) {
+				ProtoWriter.WriteFieldHeader(5, WireType.Variant, dest);
+				ProtoWriter.WriteInt64(value, dest);
 			}
 		}
 	}
@@ -2822,75 +2788,71 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	/// Mirrors the writer: tags 1 to 5 fill the matching members, and an absent tag leaves the
 	/// member untouched.
 	/// </summary>
-	private static QuateVia.Protobuf.Analysis.ProtoItemKnowledge Read(QuateVia.Protobuf.Analysis.ProtoItemKnowledge a, ProtoReader b) {
-		int i;
-		while((i = b.ReadFieldHeader())>0)
-		switch(i) {
+	private static QuateVia.Protobuf.Analysis.ProtoItemKnowledge Read(QuateVia.Protobuf.Analysis.ProtoItemKnowledge obj, ProtoReader source) {
+		int fieldNumber;
+		while((fieldNumber = source.ReadFieldHeader())>0)
+		switch(fieldNumber) {
 			case 1: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
-				var x = b.ReadString();
-				if(x!=null)a.itemName = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),source);
+				var text = source.ReadString();
+				if(text!=null)obj.itemName = text;
 				break;
 			}
 			case 2: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),source);
 				// ReadSingle reads the 4-byte fixed value that the writer stored.
-				var x = b.ReadSingle();
-				a.itemKnowledge = x;
+				obj.itemKnowledge = source.ReadSingle();
 				break;
 			}
 			case 3: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
-				var x = b.ReadInt32();
-				a.shownCount = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),source);
+				obj.shownCount = source.ReadInt32();
 				break;
 			}
 			case 4: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
-				var x = b.ReadInt32();
-				a.distractorsCount = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),source);
+				obj.distractorsCount = source.ReadInt32();
 				break;
 			}
 			case 5: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
-				var x = b.ReadInt64();
-				a.learnedTimeStamp = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),source);
+				obj.learnedTimeStamp = source.ReadInt64();
 				break;
 			}
 			default:
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
-				b.SkipField();
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),source);
+				source.SkipField();
 				break;
 		}
-		if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),b);
-		return a;
+		if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoItemKnowledge(),source);
+		return obj;
 	}
 
 	/// <summary>
 	/// All three counters are skipped when zero, so an all-zero distractor record encodes as an
 	/// empty sub-item and reads back as a default instance.
 	/// </summary>
-	private static void Write(QuateVia.Protobuf.Analysis.ProtoDistractorData a, ProtoWriter b) {
-		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoDistractorData))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoDistractorData),a.GetType());
+	private static void Write(QuateVia.Protobuf.Analysis.ProtoDistractorData obj, ProtoWriter dest) {
+		if(obj.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoDistractorData))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoDistractorData),obj.GetType());
 		{ // timesWronglySelected
-			int x = a.timesWronglySelected;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(1, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.timesWronglySelected;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(1, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		{ // timesAppearedInAllTrials
-			int x = a.timesAppearedInAllTrials;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.timesAppearedInAllTrials;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		{ // timesAppearedInCorrectTrial
-			int x = a.timesAppearedInCorrectTrial;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.timesAppearedInCorrectTrial;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 	}
@@ -2899,96 +2861,93 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 	/// Uses the same lazy-create, skip-unknown loop as the other readers; a later repeat of a tag
 	/// overwrites the earlier value.
 	/// </summary>
-	private static QuateVia.Protobuf.Analysis.ProtoDistractorData Read(QuateVia.Protobuf.Analysis.ProtoDistractorData a, ProtoReader b) {
-		int i;
-		while((i = b.ReadFieldHeader())>0)
-		switch(i) {
+	private static QuateVia.Protobuf.Analysis.ProtoDistractorData Read(QuateVia.Protobuf.Analysis.ProtoDistractorData obj, ProtoReader source) {
+		int fieldNumber;
+		while((fieldNumber = source.ReadFieldHeader())>0)
+		switch(fieldNumber) {
 			case 1: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
-				var x = b.ReadInt32();
-				a.timesWronglySelected = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),source);
+				obj.timesWronglySelected = source.ReadInt32();
 				break;
 			}
 			case 2: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
-				var x = b.ReadInt32();
-				a.timesAppearedInAllTrials = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),source);
+				obj.timesAppearedInAllTrials = source.ReadInt32();
 				break;
 			}
 			case 3: {
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
-				var x = b.ReadInt32();
-				a.timesAppearedInCorrectTrial = x;
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),source);
+				obj.timesAppearedInCorrectTrial = source.ReadInt32();
 				break;
 			}
 			default:
-				if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
-				b.SkipField();
+				if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),source);
+				source.SkipField();
 				break;
 		}
 		// An empty sub-item still returns a new default record, so dictionary values built from it
 		// are never null.
-		if(a==null)ProtoReader.NoteObject(a=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),b);
-		return a;
+		if(obj==null)ProtoReader.NoteObject(obj=new QuateVia.Protobuf.Analysis.ProtoDistractorData(),source);
+		return obj;
 	}
 
 	/// <summary>
 	/// Writes the per-item distractor summary, with scalar counters first and then the
 	/// per-distractor map as repeated field 7.
 	/// </summary>
-	private static void Write(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge a, ProtoWriter b) {
-		if(a.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge),a.GetType());
+	private static void Write(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge obj, ProtoWriter dest) {
+		if(obj.GetType()!=typeof(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge))TypeModel.ThrowUnexpectedSubtype(typeof(QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge),obj.GetType());
 		{ // itemName
-			var x = a.itemName;
-			if(x != null) {
-				ProtoWriter.WriteFieldHeader(1, WireType.String, b);
-				ProtoWriter.WriteString(x, b);
+			var value = obj.itemName;
+			if(value != null) {
+				ProtoWriter.WriteFieldHeader(1, WireType.String, dest);
+				ProtoWriter.WriteString(value, dest);
 			}
 		}
 		{ // timesAppearedAsTarget
-			int x = a.timesAppearedAsTarget;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(2, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.timesAppearedAsTarget;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(2, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		{ // timesCorrectAsTarget
-			int x = a.timesCorrectAsTarget;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(3, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.timesCorrectAsTarget;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(3, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		{ // timesAppearedAsDistractorInAllTrials
-			int x = a.timesAppearedAsDistractorInAllTrials;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(4, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.timesAppearedAsDistractorInAllTrials;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(4, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		{ // timesWronglySelectedAsDistractor
-			int x = a.timesWronglySelectedAsDistractor;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(5, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.timesWronglySelectedAsDistractor;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(5, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		{ // timesAppearedAsDistractorInCorrectTrial
-			int x = a.timesAppearedAsDistractorInCorrectTrial;
-			if(x != default(int)) {
-				ProtoWriter.WriteFieldHeader(6, WireType.Variant, b);
-				ProtoWriter.WriteInt32(x, b);
+			int value = obj.timesAppearedAsDistractorInCorrectTrial;
+			if(value != default(int)) {
+				ProtoWriter.WriteFieldHeader(6, WireType.Variant, dest);
+				ProtoWriter.WriteInt32(value, dest);
 			}
 		}
 		// Each entry of the nested map is its own field-7 sub-item, encoded by the pair overload;
 		// the order follows the dictionary's enumeration order.
-		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoDistractorData> x0 = a.distractorData;
-		if(x0!=null)
-		foreach(var y in x0) {
-			ProtoWriter.WriteFieldHeader(7, WireType.String, b);
-			var t = ProtoWriter.StartSubItem(null, b);
-			Write(y, b);
-			ProtoWriter.EndSubItem(t, b);
+		Dictionary<string,QuateVia.Protobuf.Analysis.ProtoDistractorData> distractorData = obj.distractorData;
+		if(distractorData!=null)
+		foreach(var item in distractorData) {
+			ProtoWriter.WriteFieldHeader(7, WireType.String, dest);
+			var token = ProtoWriter.StartSubItem(null, dest);
+			Write(item, dest);
+			ProtoWriter.EndSubItem(token, dest);
 		}
 	}
 
@@ -3179,19 +3138,19 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             {
                 case 1:
                     {
-                        var tmp = source.ReadString();
+                        var key = source.ReadString();
                         // A string that reads as null leaves the earlier key unchanged.
-                        if (tmp != default) _key = tmp;
+                        if (key != default) _key = key;
                         break;
                     }
                 case 2:
                     {
-                        var tmp = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        var token = global::ProtoBuf.ProtoReader.StartSubItem(source);
                         // The current value is passed in, so the nested reader merges into it
                         // rather than starting fresh. Fields missing from the stream keep the
                         // values they already had.
                         var sub = Read(_value, source);
-                        global::ProtoBuf.ProtoReader.EndSubItem(tmp, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(token, source);
                         // The merged result replaces _value only when it is non-null.
                         if (sub != default) _value = sub;
                         break;
@@ -3204,8 +3163,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             }
         // The pair is rebuilt even when no field was read. An empty frame therefore returns a pair
         // equal to the input.
-        obj = new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge>(_key, _value);
-        return obj;
+        return new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemKnowledge>(_key, _value);
     }
     /// <summary>
     /// Same layout as the ProtoItemKnowledge pair: the key is field 1 and the value is a
@@ -3243,15 +3201,15 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             {
                 case 1:
                     {
-                        var tmp = source.ReadString();
-                        if (tmp != default) _key = tmp;
+                        var key = source.ReadString();
+                        if (key != default) _key = key;
                         break;
                     }
                 case 2:
                     {
-                        var tmp = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        var token = global::ProtoBuf.ProtoReader.StartSubItem(source);
                         var sub = Read(_value, source);
-                        global::ProtoBuf.ProtoReader.EndSubItem(tmp, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(token, source);
                         if (sub != default) _value = sub;
                         break;
                     }
@@ -3259,8 +3217,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                     source.SkipField();
                     break;
             }
-        obj = new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>(_key, _value);
-        return obj;
+        return new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoItemDistractorKnowledge>(_key, _value);
     }
     /// <summary>
     /// Writes the pair whose value is a ProtoDistractorData, using the same two-field layout and
@@ -3298,15 +3255,15 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             {
                 case 1:
                     {
-                        var tmp = source.ReadString();
-                        if (tmp != default) _key = tmp;
+                        var key = source.ReadString();
+                        if (key != default) _key = key;
                         break;
                     }
                 case 2:
                     {
-                        var tmp = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        var token = global::ProtoBuf.ProtoReader.StartSubItem(source);
                         var sub = Read(_value, source);
-                        global::ProtoBuf.ProtoReader.EndSubItem(tmp, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(token, source);
                         if (sub != default) _value = sub;
                         break;
                     }
@@ -3314,8 +3271,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                     source.SkipField();
                     break;
             }
-        obj = new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData>(_key, _value);
-        return obj;
+        return new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Analysis.ProtoDistractorData>(_key, _value);
     }
     /// <summary>
     /// Writes the pair whose value is a ProtoPlayedLevel. The key is field 1 and the nested level
@@ -3353,15 +3309,15 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
             {
                 case 1:
                     {
-                        var tmp = source.ReadString();
-                        if (tmp != default) _key = tmp;
+                        var key = source.ReadString();
+                        if (key != default) _key = key;
                         break;
                     }
                 case 2:
                     {
-                        var tmp = global::ProtoBuf.ProtoReader.StartSubItem(source);
+                        var token = global::ProtoBuf.ProtoReader.StartSubItem(source);
                         var sub = Read(_value, source);
-                        global::ProtoBuf.ProtoReader.EndSubItem(tmp, source);
+                        global::ProtoBuf.ProtoReader.EndSubItem(token, source);
                         if (sub != default) _value = sub;
                         break;
                     }
@@ -3369,8 +3325,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                     source.SkipField();
                     break;
             }
-        obj = new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel>(_key, _value);
-        return obj;
+        return new global::System.Collections.Generic.KeyValuePair<string, global::QuateVia.Protobuf.Player.ProtoPlayedLevel>(_key, _value);
     }
     /// <summary>
     /// The page must not be null, because GetType on a null reference throws before anything is
@@ -3443,13 +3398,12 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                         // outer loop.
                         do
                         {
-                            var target = list;
                             var token = global::ProtoBuf.ProtoReader.StartSubItem(source);
                             // Each sticker is read from default, so every entry becomes a new
                             // object rather than a merge into an earlier one.
                             var sticker = Read(default(global::QuateVia.Protobuf.Player.ProtoStickerBook.ProtoSticker), source);
                             global::ProtoBuf.ProtoReader.EndSubItem(token, source);
-                            target.Add(sticker);
+                            list.Add(sticker);
                         } while (source.TryReadFieldHeader(fieldNumber));
                         // When the existing list was reused, the stickers were added in place and
                         // no assignment is needed. Only a newly made list is stored back on the
@@ -3527,9 +3481,8 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
                         // The existing position is passed in so that nested fields missing from
                         // the stream keep their values. The result is assigned only when it is
                         // non-null.
-                        var read = Read(current, source);
+                        var position = Read(current, source);
                         global::ProtoBuf.ProtoReader.EndSubItem(token, source);
-                        var position = read;
                         if (position != default) obj.position = position;
                     }
                     break;
