@@ -36,56 +36,56 @@ public static class CameraFrustumPlanes
 		Vector3 forward = camera.transform.forward;
 		Vector3 right = camera.transform.right;
 		Vector3 up = camera.transform.up;
-		float num = camera.farClipPlane;
-		float num2 = camera.nearClipPlane;
-		Vector3 vector = position + forward * num;
-		Vector3 vector2 = position + forward * num2;
+		float farClip = camera.farClipPlane;
+		float nearClip = camera.nearClipPlane;
+		Vector3 farCenter = position + forward * farClip;
+		Vector3 nearCenter = position + forward * nearClip;
 		FrustumPoints result = default(FrustumPoints);
 		// The far plane faces back toward the camera and the near plane faces forward, so points
 		// between them have positive distance to both.
-		planes[4] = new Plane(-forward, vector);
-		planes[5] = new Plane(forward, vector2);
+		planes[4] = new Plane(-forward, farCenter);
+		planes[5] = new Plane(forward, nearCenter);
 		// Orthographic sides are parallel planes offset by orthographicSize and by
 		// orthographicSize times aspect; the returned corners stay at their default zero here.
 		if (camera.orthographic)
 		{
-			Vector3 vector3 = right * camera.aspect * camera.orthographicSize;
-			Vector3 vector4 = up * camera.orthographicSize;
-			planes[0] = new Plane(-up, position + vector4);
-			planes[1] = new Plane(up, position - vector4);
-			planes[2] = new Plane(-right, position + vector3);
-			planes[3] = new Plane(right, position - vector3);
+			Vector3 halfWidth = right * camera.aspect * camera.orthographicSize;
+			Vector3 halfHeight = up * camera.orthographicSize;
+			planes[0] = new Plane(-up, position + halfHeight);
+			planes[1] = new Plane(up, position - halfHeight);
+			planes[2] = new Plane(-right, position + halfWidth);
+			planes[3] = new Plane(right, position - halfWidth);
 		}
 		else
 		{
 			// This is the tangent of half the vertical fov; fov 60 gives about 0.577, so at far
 			// 1000 the top edge sits about 577 units above the axis.
-			float num3 = Mathf.Tan(camera.fieldOfView * Mathf.PI / 360f);
-			float num4 = num3 * camera.aspect;
-			Vector3 vector5 = vector + up * num3 * num;
-			Vector3 vector6 = vector - up * num3 * num;
-			Vector3 vector7 = vector + num * right * num4;
-			Vector3 vector8 = vector - num * right * num4;
-			Vector3 vector9 = vector2 + up * num3 * num2;
-			Vector3 vector10 = vector2 - up * num3 * num2;
-			Vector3 vector11 = vector2 + num2 * right * num4;
-			Vector3 vector12 = vector2 - num2 * right * num4;
+			float tanHalfFov = Mathf.Tan(camera.fieldOfView * Mathf.PI / 360f);
+			float tanHalfHorizontalFov = tanHalfFov * camera.aspect;
+			Vector3 farTop = farCenter + up * tanHalfFov * farClip;
+			Vector3 farBottom = farCenter - up * tanHalfFov * farClip;
+			Vector3 farRight = farCenter + farClip * right * tanHalfHorizontalFov;
+			Vector3 farLeft = farCenter - farClip * right * tanHalfHorizontalFov;
+			Vector3 nearTop = nearCenter + up * tanHalfFov * nearClip;
+			Vector3 nearBottom = nearCenter - up * tanHalfFov * nearClip;
+			Vector3 nearRight = nearCenter + nearClip * right * tanHalfHorizontalFov;
+			Vector3 nearLeft = nearCenter - nearClip * right * tanHalfHorizontalFov;
 			// Each side plane runs through the far and near edge midpoints. The crossed axis is
 			// chosen so that the normal points into the frustum.
-			planes[0] = new Plane(Vector3.Cross(vector5 - vector9, -right).normalized, vector5);
-			planes[1] = new Plane(Vector3.Cross(vector6 - vector10, right).normalized, vector6);
-			planes[2] = new Plane(Vector3.Cross(vector7 - vector11, up).normalized, vector7);
-			planes[3] = new Plane(Vector3.Cross(vector8 - vector12, -up).normalized, vector8);
+			planes[0] = new Plane(Vector3.Cross(farTop - nearTop, -right).normalized, farTop);
+			planes[1] = new Plane(Vector3.Cross(farBottom - nearBottom, right).normalized, farBottom);
+			planes[2] = new Plane(Vector3.Cross(farRight - nearRight, up).normalized, farRight);
+			planes[3] = new Plane(Vector3.Cross(farLeft - nearLeft, -up).normalized, farLeft);
 			if (calculateFrustumCorners)
 			{
-				result.farRightTop = vector5 + right * num4 * num;
-				result.farLeftTop = vector5 - right * num4 * num;
-				result.farRightBottom = vector6 + right * num4 * num;
-				result.farLeftBottom = vector6 - right * num4 * num;
-				result.nearRightTop = vector9 + right * num4 * num2;
-				result.nearLeftTop = vector9 - right * num4 * num2;
-				result.nearRightBottom = vector10 + right * num4 * num2;
-				result.nearLeftBottom = vector10 - right * num4 * num2;
+				result.farRightTop = farTop + right * tanHalfHorizontalFov * farClip;
+				result.farLeftTop = farTop - right * tanHalfHorizontalFov * farClip;
+				result.farRightBottom = farBottom + right * tanHalfHorizontalFov * farClip;
+				result.farLeftBottom = farBottom - right * tanHalfHorizontalFov * farClip;
+				result.nearRightTop = nearTop + right * tanHalfHorizontalFov * nearClip;
+				result.nearLeftTop = nearTop - right * tanHalfHorizontalFov * nearClip;
+				result.nearRightBottom = nearBottom + right * tanHalfHorizontalFov * nearClip;
+				result.nearLeftBottom = nearBottom - right * tanHalfHorizontalFov * nearClip;
 			}
 		}
 		return result;
@@ -118,9 +118,9 @@ public static class CameraFrustumPlanes
 
 	public static bool IsPointVisibleInViewPort(this Camera camera, Vector3 point)
 	{
-		Vector3 vector = camera.WorldToViewportPoint(point);
+		Vector3 viewportPoint = camera.WorldToViewportPoint(point);
 		// Only x and y are tested, and points exactly on the edges count as visible.
-		if (vector.x >= 0f && vector.y >= 0f && vector.x <= 1f && vector.y <= 1f)
+		if (viewportPoint.x >= 0f && viewportPoint.y >= 0f && viewportPoint.x <= 1f && viewportPoint.y <= 1f)
 		{
 			return true;
 		}
