@@ -63,39 +63,39 @@ public class MersenneTwister : Random
 
 	public long genrand_int32()
 	{
-		long num;
+		long value;
 		// mti reaching 624 means every entry has been used, so the whole array is twisted in place
 		// and mti restarts at 0.
 		if (mti >= N_RANDOM)
 		{
-			long[] array = new long[2] { 0L, MATRIX_A };
+			long[] mag01 = new long[2] { 0L, MATRIX_A };
 			if (mti == N_RANDOM + 1)
 			{
 				init_genrand(5489L);
 			}
-			int num2 = 0;
-			while (num2 < N_RANDOM - M_RANDOM)
+			int k = 0;
+			while (k < N_RANDOM - M_RANDOM)
 			{
-				num = (mt[num2] & UPPER_MASK) | (mt[num2 + 1] & LOWER_MASK);
-				mt[num2] = mt[num2 + M_RANDOM] ^ (num >> 1) ^ array[num & 1];
-				num2++;
+				value = (mt[k] & UPPER_MASK) | (mt[k + 1] & LOWER_MASK);
+				mt[k] = mt[k + M_RANDOM] ^ (value >> 1) ^ mag01[value & 1];
+				k++;
 			}
-			while (num2 < N_RANDOM - 1)
+			while (k < N_RANDOM - 1)
 			{
-				num = (mt[num2] & UPPER_MASK) | (mt[num2 + 1] & LOWER_MASK);
-				mt[num2] = mt[num2 + (M_RANDOM - N_RANDOM)] ^ (num >> 1) ^ array[num & 1];
-				num2++;
+				value = (mt[k] & UPPER_MASK) | (mt[k + 1] & LOWER_MASK);
+				mt[k] = mt[k + (M_RANDOM - N_RANDOM)] ^ (value >> 1) ^ mag01[value & 1];
+				k++;
 			}
-			num = (mt[N_RANDOM - 1] & UPPER_MASK) | (mt[0] & LOWER_MASK);
-			mt[N_RANDOM - 1] = mt[M_RANDOM - 1] ^ (num >> 1) ^ array[num & 1];
+			value = (mt[N_RANDOM - 1] & UPPER_MASK) | (mt[0] & LOWER_MASK);
+			mt[N_RANDOM - 1] = mt[M_RANDOM - 1] ^ (value >> 1) ^ mag01[value & 1];
 			mti = 0;
 		}
-		num = mt[mti++];
-		num ^= num >> 11;
-		num ^= (num << 7) & 0x9D2C5680u;
-		num ^= (num << 15) & 0xEFC60000u;
-		num ^= num >> 18;
-		return num;
+		value = mt[mti++];
+		value ^= value >> 11;
+		value ^= (value << 7) & 0x9D2C5680u;
+		value ^= (value << 15) & 0xEFC60000u;
+		value ^= value >> 18;
+		return value;
 	}
 
 	private long genrand_int31()
@@ -120,9 +120,9 @@ public class MersenneTwister : Random
 
 	private double genrand_res53()
 	{
-		long num = genrand_int32() >> 5;
-		long num2 = genrand_int32() >> 6;
-		return (num * 67108864.0 + num2) * 1.1102230246251565E-16;
+		long high = genrand_int32() >> 5;
+		long low = genrand_int32() >> 6;
+		return (high * 67108864.0 + low) * 1.1102230246251565E-16;
 	}
 
 	/// <summary>
