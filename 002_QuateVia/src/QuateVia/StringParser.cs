@@ -14,81 +14,81 @@ namespace QuateVia{
 		/// </summary>
 		public class StringParser
 		{
-			public static byte GetByte(string str, byte defaultValue = 0) {
-				if (str == null || str.Trim().Length == 0) {
+			public static byte GetByte(string text, byte defaultValue = 0) {
+				if (text == null || text.Trim().Length == 0) {
 					return defaultValue;
 				}
 
 				try {
 					// Out-of-range text such as "300" throws OverflowException, which is not
 					// caught.
-					return byte.Parse(str.Trim());
+					return byte.Parse(text.Trim());
 				} catch (FormatException) {
 					return defaultValue;
 				}
 			}
 
-			public static int GetInt(string str, int defaultValue = 0) {
-				if (str == null || str.Trim().Length == 0) {
+			public static int GetInt(string text, int defaultValue = 0) {
+				if (text == null || text.Trim().Length == 0) {
 					return defaultValue;
 				}
 
 				try {
 					// Uses the current culture's number format, unlike the floating-point methods
 					// below.
-					return Convert.ToInt32(str.Trim());
+					return Convert.ToInt32(text.Trim());
 				} catch (FormatException) {
 					return defaultValue;
 				}
 			}
 
-			public static long GetLong(string str, long defaultValue = 0L) {
-				if (str == null || str.Trim().Length == 0) {
+			public static long GetLong(string text, long defaultValue = 0L) {
+				if (text == null || text.Trim().Length == 0) {
 					return defaultValue;
 				}
 
 				try {
-					return long.Parse(str.Trim());
+					return long.Parse(text.Trim());
 				} catch (FormatException) {
 					return defaultValue;
 				}
 			}
 
-			public static double GetDouble(string str, double defaultValue = 0.0) {
-				if (str == null || str.Trim().Length == 0) {
+			public static double GetDouble(string text, double defaultValue = 0.0) {
+				if (text == null || text.Trim().Length == 0) {
 					return defaultValue;
 				}
 
 				try {
 					// NumberStyles.Any with the invariant culture accepts ',' as a group
 					// separator, so "1,5" parses as 15, not 1.5.
-					return double.Parse(str.Trim(), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat);
+					return double.Parse(text.Trim(), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat);
 				} catch (FormatException) {
 					return defaultValue;
 				}
 			}
 
-			public static float GetFloat(string str, float defaultValue = 0.0f) {
-				if (str == null || str.Trim().Length == 0) {
+			public static float GetFloat(string text, float defaultValue = 0.0f) {
+				if (text == null || text.Trim().Length == 0) {
 					return defaultValue;
 				}
 
 				try {
-					return float.Parse(str.Trim(), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat);
+					return float.Parse(text.Trim(), System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat);
 				} catch (FormatException) {
 					return defaultValue;
 				}
 			}
 
-			public static bool GetBoolean(string str, bool defaultValue = false) {
-				if (str == null || str.Trim().Length == 0) {
+			public static bool GetBoolean(string text, bool defaultValue = false) {
+				if (text == null || text.Trim().Length == 0) {
 					return defaultValue;
 				}
 
 				// Accepts only true or false in any letter case; other text returns the
 				// default value.
 				try {
-					return Boolean.Parse(str.Trim());
+					return Boolean.Parse(text.Trim());
 				} catch (FormatException) {
 					return defaultValue;
 				}
