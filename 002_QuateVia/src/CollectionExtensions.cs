@@ -163,8 +163,8 @@ public static class CollectionExtensions
     {
         int hash = 17; // this setup basically comes from the wikipedia article on implementing a hash function
         if (input != null && input.Count > 0)
-            foreach (T t in input)
-                hash = (hash << 1) + hash + t.GetHashCode();
+            foreach (T item in input)
+                hash = (hash << 1) + hash + item.GetHashCode();
 
         return hash;
     }
