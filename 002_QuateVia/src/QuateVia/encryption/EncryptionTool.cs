@@ -65,8 +65,8 @@ namespace QuateVia.encryption
 				Array.Copy(aes.IV, 0, finalBytes, VERSION_LENGTH, aes.IV.Length);
 				Array.Copy(encryptedBytes, 0, finalBytes, VERSION_LENGTH + aes.IV.Length, encryptedBytes.Length);
 
-				string enc64 = Convert.ToBase64String(finalBytes);
-				return enc64;
+				string base64 = Convert.ToBase64String(finalBytes);
+				return base64;
 			}
 		}
 
@@ -115,8 +115,8 @@ namespace QuateVia.encryption
 				var bytes = new byte[cipheredBytes.Length - ivBytes.Length - VERSION_LENGTH];
 				Array.Copy (cipheredBytes, ivBytes.Length + VERSION_LENGTH, bytes, 0, bytes.Length);
 
-				var encReturn = Decrypt(bytes, aes);
-				return encReturn;
+				var decryptedBytes = Decrypt(bytes, aes);
+				return decryptedBytes;
 			}
 		}
 
@@ -126,8 +126,8 @@ namespace QuateVia.encryption
 			{
 				using (var encryptor = aes.CreateEncryptor())
 				{
-					var xBuff = encryptor.TransformFinalBlock(bytes, 0, bytes.Length);
-					return xBuff;
+					var encryptedBytes = encryptor.TransformFinalBlock(bytes, 0, bytes.Length);
+					return encryptedBytes;
 				}
 			}
 			catch (Exception e)
@@ -161,8 +161,8 @@ namespace QuateVia.encryption
 			{
 				using (var decryptor = aes.CreateDecryptor())
 				{
-					var ret = decryptor.TransformFinalBlock(cipheredBytes, 0, cipheredBytes.Length);
-					return ret;
+					var decryptedBytes = decryptor.TransformFinalBlock(cipheredBytes, 0, cipheredBytes.Length);
+					return decryptedBytes;
 				}
 			}
 			catch (Exception e)
@@ -175,14 +175,14 @@ namespace QuateVia.encryption
 		// Now, the duplicate is created required for saving.dat compatibility  
 		private static byte[] GetKeyBytesInsecure(int seedNum, int length)
 		{
-			MersenneTwister r = new MersenneTwister(seedNum);
-			byte[] newkey = new byte[length];
-			for (int n = 0; n < newkey.Length; n++)
+			MersenneTwister twister = new MersenneTwister(seedNum);
+			byte[] key = new byte[length];
+			for (int i = 0; i < key.Length; i++)
 			{
-				newkey [n] = (byte)RandRange.RandInt (r, 0, 128);
+				key [i] = (byte)RandRange.RandInt (twister, 0, 128);
 			}
 
-			return newkey;
+			return key;
 		}
 
 
