@@ -116,23 +116,23 @@ public class CameraShake : MonoBehaviour
 		{
 			// Amplitude follows the remaining time capped at 2. With displacement 0.2 it peaks at
 			// 0.4 and shrinks to zero during the last two seconds.
-			float num = Mathf.Min(ShakeTimer, 2f);
-			float num2 = Mathf.Sin(angleX) * displacement * num;
-			float num3 = Mathf.Cos(angleY) * displacement * num;
+			float amplitude = Mathf.Min(ShakeTimer, 2f);
+			float offsetX = Mathf.Sin(angleX) * displacement * amplitude;
+			float offsetY = Mathf.Cos(angleY) * displacement * amplitude;
 			if (!shakeX)
 			{
-				num2 = 0f;
+				offsetX = 0f;
 			}
 			if (!shakeY)
 			{
-				num3 = 0f;
+				offsetY = 0f;
 			}
-			float num4 = 0.5729578f;
+			float rollFactor = 0.5729578f;
 			if (rotateCamera)
 			{
-				base.transform.localEulerAngles = originalRotation + new Vector3(0f, 0f, Mathf.Sin(rotation) * num4 * num);
+				base.transform.localEulerAngles = originalRotation + new Vector3(0f, 0f, Mathf.Sin(rotation) * rollFactor * amplitude);
 			}
-			base.transform.localPosition = originalPos + new Vector3(num2, num3, 0f);
+			base.transform.localPosition = originalPos + new Vector3(offsetX, offsetY, 0f);
 		}
 	}
 }
