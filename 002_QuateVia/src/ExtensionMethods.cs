@@ -16,39 +16,39 @@ public static class ExtensionMethods
         return result;
     }
 
-    public static void AddChild(this GameObject gameObject, GameObject o)
+    public static void AddChild(this GameObject gameObject, GameObject child)
     {
         // Setting transform.parent keeps the child's world position.
-        o.transform.parent = gameObject.transform;
+        child.transform.parent = gameObject.transform;
     }
 
     // Math helpers
-    public static T Clamp<T>(this T val, T min, T max) where T : IComparable<T>
+    public static T Clamp<T>(this T value, T min, T max) where T : IComparable<T>
     {
         // Expects min to be at or below max. 15.Clamp(0, 10) returns 10, and -3 returns 0.
-        if (val.CompareTo(min) < 0) return min;
-        else if (val.CompareTo(max) > 0) return max;
-        else return val;
+        if (value.CompareTo(min) < 0) return min;
+        else if (value.CompareTo(max) > 0) return max;
+        else return value;
     }
 
-    public static bool EqualsIgnoreCase(this string str, string other)
+    public static bool EqualsIgnoreCase(this string text, string other)
     {
-        return str.Equals(other, System.StringComparison.OrdinalIgnoreCase);
+        return text.Equals(other, System.StringComparison.OrdinalIgnoreCase);
     }
 
-    public static bool ContainsIgnoreCase(this string str, string other)
+    public static bool ContainsIgnoreCase(this string text, string other)
     {
-        return str.IndexOf(other, StringComparison.OrdinalIgnoreCase) >= 0;
+        return text.IndexOf(other, StringComparison.OrdinalIgnoreCase) >= 0;
     }
 
-    public static bool StartsWithIgnoreCase(this string str, string other)
+    public static bool StartsWithIgnoreCase(this string text, string other)
     {
-        return str.StartsWith(other, StringComparison.OrdinalIgnoreCase);
+        return text.StartsWith(other, StringComparison.OrdinalIgnoreCase);
     }
 
     // The UTF-16 code units of the string in hex, e.g. "a\u0308" gives "0061 0308".
-    public static string ToHexString(this string str)
+    public static string ToHexString(this string text)
     {
-        return string.Join(" ", Array.ConvertAll(str.ToCharArray(), c => ((int) c).ToString("X4")));
+        return string.Join(" ", Array.ConvertAll(text.ToCharArray(), c => ((int) c).ToString("X4")));
     }
 }
