@@ -56,12 +56,12 @@ public class ScreenPercentagePositioner : MonoBehaviour
 			Vector3 position = cam.transform.position;
 			// Depth minus the camera z reaches the plane z = 0, so these are that plane's top-left
 			// and bottom-right corners.
-			Vector3 vector = cam.ViewportToWorldPoint(new Vector3(0f, 1f, 0f - position.z));
-			Vector3 vector2 = cam.ViewportToWorldPoint(new Vector3(1f, 0f, 0f - position.z));
-			Vector3 position2 = targetTransform.position;
+			Vector3 topLeft = cam.ViewportToWorldPoint(new Vector3(0f, 1f, 0f - position.z));
+			Vector3 bottomRight = cam.ViewportToWorldPoint(new Vector3(1f, 0f, 0f - position.z));
+			Vector3 targetPosition = targetTransform.position;
 			// With left -8, right 8 and horizontalPos 0.25, x = -8 + 16 * 0.25 = -4; verticalPos 0
 			// is the bottom edge. The target keeps its own z.
-			targetTransform.position = new Vector3(vector.x + (vector2.x - vector.x) * horizontalPos, vector2.y + (vector.y - vector2.y) * verticalPos, position2.z);
+			targetTransform.position = new Vector3(topLeft.x + (bottomRight.x - topLeft.x) * horizontalPos, bottomRight.y + (topLeft.y - bottomRight.y) * verticalPos, targetPosition.z);
 		}
 		needToUpdate = false;
 		lastPosH = horizontalPos;
@@ -70,11 +70,11 @@ public class ScreenPercentagePositioner : MonoBehaviour
 
 	private void LateUpdate()
 	{
-		float num = horizontalPos - lastPosH;
-		float num2 = verticalPos - lastPosV;
+		float deltaH = horizontalPos - lastPosH;
+		float deltaV = verticalPos - lastPosV;
 		// The last values start at -1 so the first frame repositions. A squared change above
 		// 0.0001 means a move of more than 0.01.
-		if (num * num > 0.0001f || num2 * num2 > 0.0001f)
+		if (deltaH * deltaH > 0.0001f || deltaV * deltaV > 0.0001f)
 		{
 			needToUpdate = true;
 		}
