@@ -13,13 +13,13 @@ public static class RandRange
 
 	public static int RandInt(MersenneTwister presetRandom, int low, int high)
 	{
-		int num = high - low;
-		if (num == 0)
+		int range = high - low;
+		if (range == 0)
 		{
 			return low;
 		}
 		// High is exclusive; low 3, high 7, draw 10 gives 3 + 10 % 4 = 5.
-		return (int)(low + presetRandom.genrand_int32() % num);
+		return (int)(low + presetRandom.genrand_int32() % range);
 	}
 
 	public static float RandFloat(float low, float high)
@@ -29,8 +29,8 @@ public static class RandRange
 
 	public static float RandFloat(MersenneTwister presetRandom, float low, float high)
 	{
-		float num = high - low;
-		return low + (float)presetRandom.NextDouble() * num;
+		float range = high - low;
+		return low + (float)presetRandom.NextDouble() * range;
 	}
 
 	public static bool RandBool()
