@@ -443,12 +443,12 @@ namespace QuateVia {
 
 			if(removeExtensions) {
 				for(int i = 0; i < files.Count; ++i) {
-					string str = files[i];
+					string file = files[i];
 					// Cuts at the last dot of the whole path, for example "sounds/cat.wav" becomes
 					// "sounds/cat".
-					int dotIndex = str.LastIndexOf('.');
+					int dotIndex = file.LastIndexOf('.');
 					if(dotIndex >= 0) {
-						files[i] = str.Substring(0, dotIndex);
+						files[i] = file.Substring(0, dotIndex);
 					}
 				}
 			}
@@ -477,10 +477,10 @@ namespace QuateVia {
 
 			if(removeExtensions) {
 				for(int i = 0; i < files.Count; ++i) {
-					string str = files[i];
-					int dotIndex = str.LastIndexOf('.');
+					string file = files[i];
+					int dotIndex = file.LastIndexOf('.');
 					if(dotIndex >= 0) {
-						files[i] = str.Substring(0, dotIndex);
+						files[i] = file.Substring(0, dotIndex);
 					}
 				}
 			}
