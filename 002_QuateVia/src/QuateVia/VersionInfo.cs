@@ -175,8 +175,8 @@ namespace QuateVia {
             return FromString(FileOperations.ReadTextFile(file), notifyErrors);
         }
 
-        public static VersionInfo FromString(string str, bool notifyErrors = true) {
-            return new VersionInfo(str.Trim().Split('\n'), notifyErrors);
+        public static VersionInfo FromString(string text, bool notifyErrors = true) {
+            return new VersionInfo(text.Trim().Split('\n'), notifyErrors);
         }
 
         public string BuildDateString() {
