@@ -26,7 +26,7 @@ public class CameraFOV : MonoBehaviour
 		{
 			cam = GetComponent<Camera>();
 		}
-		float num = defaultAspect / cam.aspect;
-		cam.fieldOfView *= num;
+		float aspectScale = defaultAspect / cam.aspect;
+		cam.fieldOfView *= aspectScale;
 	}
 }
