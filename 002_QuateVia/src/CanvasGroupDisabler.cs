@@ -20,8 +20,7 @@ public class CanvasGroupDisabler : MonoBehaviour
 
 	private void SetGroupsEnabled(bool value)
 	{
-		CanvasGroup[] array = canvasGroups;
-		foreach (CanvasGroup canvasGroup in array)
+		foreach (CanvasGroup canvasGroup in canvasGroups)
 		{
 			canvasGroup.blocksRaycasts = value;
 		}
