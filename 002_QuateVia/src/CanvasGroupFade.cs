@@ -107,9 +107,9 @@ public class CanvasGroupFade : MonoBehaviour
 		// The fade always begins from whatever alpha the group has now, so a restarted fade
 		// resumes from the restored start value.
 		alpha = canvasGroup.alpha;
-		FloatTweenProperty item = new FloatTweenProperty(canvasGroup, "alpha", targetAlpha);
+		FloatTweenProperty alphaProperty = new FloatTweenProperty(canvasGroup, "alpha", targetAlpha);
 
-		var tween = GoKitLite.instance.propertyTween(item, fadeTime)
+		var tween = GoKitLite.instance.propertyTween(alphaProperty, fadeTime)
 			.setDelay(delay).setEaseFunction(GoKitLiteEasing.Linear.EaseNone)
 			.setCompletionHandler(tweenComplete);
 		
