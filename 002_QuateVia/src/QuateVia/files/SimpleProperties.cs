@@ -28,14 +28,14 @@ namespace QuateVia.files
             return builder.ToString();
         }
 
-        public static Dictionary<string, string> Load(string str)
+        public static Dictionary<string, string> Load(string text)
         {
-            string[] lines = str.Split(new[] {'\n'});
+            string[] lines = text.Split(new[] {'\n'});
             var dict = new Dictionary<string, string>();
 
-            foreach (string x in lines)
+            foreach (string rawLine in lines)
             {
-                string line = x.Trim();
+                string line = rawLine.Trim();
                 if (line.Length > 0 && !line.StartsWith("//") && line.Contains(VALUE_DELIMITER))
                 {
                     string[] pair = line.Split(new[] {'='}, 2);
