@@ -392,8 +392,8 @@ public static class GameObjectExtensions{
         // The object's own components are skipped. Each direct child is searched in order with
         // GetComponentInChildren, which checks that child first and only looks at active objects.
         Transform _transform = gameObject.transform;
-        int num = _transform.childCount;
-        for (int i = 0; i < num; i++) {
+        int childCount = _transform.childCount;
+        for (int i = 0; i < childCount; i++) {
             T tempComponent = _transform.GetChild(i).GetComponentInChildren<T>();
             if (tempComponent) {
                 return tempComponent;
@@ -416,8 +416,8 @@ public static class GameObjectExtensions{
         }
 
         Transform _transform = gameObject.transform;
-        int num = _transform.childCount;
-        for (int i = 0; i < num; i++) {
+        int childCount = _transform.childCount;
+        for (int i = 0; i < childCount; i++) {
             T result = GetComponentInChildrenRecursive<T>(_transform.GetChild(i).gameObject);
             // The bool conversion is Unity's object test, so a destroyed component counts as not
             // found.
@@ -441,8 +441,8 @@ public static class GameObjectExtensions{
         }
 
         Transform _transform = gameObject.transform;
-        int num = _transform.childCount;
-        for (int i = 0; i < num; i++) {
+        int childCount = _transform.childCount;
+        for (int i = 0; i < childCount; i++) {
             GetComponentsInChildrenRecursive(_transform.GetChild(i).gameObject, components);
         }
     }
@@ -450,8 +450,8 @@ public static class GameObjectExtensions{
     public static void SetLayerRecursively(this GameObject gameObject, int layer) {
         gameObject.layer = layer;
         Transform _transform = gameObject.transform;
-        int num = _transform.childCount;
-        for (int i = 0; i < num; i++) {
+        int childCount = _transform.childCount;
+        for (int i = 0; i < childCount; i++) {
             SetLayerRecursively(_transform.GetChild(i).gameObject, layer);
         }
     }
