@@ -182,20 +182,20 @@ namespace QuateVia.ui
 		{
 			// Tries the tag first, then the same name, then the level holder's name; returns null
 			// after logging an error if none is found.
-			GameObject gameObject = GameObject.FindGameObjectWithTag("uGUI Holder");
-			if (gameObject == null)
+			GameObject holder = GameObject.FindGameObjectWithTag("uGUI Holder");
+			if (holder == null)
 			{
-				gameObject = GameObject.Find("uGUI Holder");
+				holder = GameObject.Find("uGUI Holder");
 			}
-			if (gameObject == null)
+			if (holder == null)
 			{
-				gameObject = GameObject.Find("Level uGUI Holder");
+				holder = GameObject.Find("Level uGUI Holder");
 			}
-			if (gameObject == null)
+			if (holder == null)
 			{
 				Debug.LogError("uGUI Holder not found");
 			}
-			return gameObject;
+			return holder;
 		}
 
 		private static void SetUIObjectsEnabled(bool value)
@@ -212,13 +212,13 @@ namespace QuateVia.ui
 		/// </summary>
 		public static void SetGUIButtonsDisabled(bool disabled)
 		{
-			foreach (GameObject gameObject in GameObject.FindGameObjectsWithTag("GraphoButton_New"))
+			foreach (GameObject button in GameObject.FindGameObjectsWithTag("GraphoButton_New"))
 			{
-				gameObject.AddOrGetComponent<CanvasGroup>().interactable = !disabled;
+				button.AddOrGetComponent<CanvasGroup>().interactable = !disabled;
 			}
-			foreach (GameObject gameObject2 in GameObject.FindGameObjectsWithTag("GraphoButton"))
+			foreach (GameObject button in GameObject.FindGameObjectsWithTag("GraphoButton"))
 			{
-				gameObject2.SetClickable(!disabled);
+				button.SetClickable(!disabled);
 			}
 		}
 
@@ -231,25 +231,25 @@ namespace QuateVia.ui
 		{
 			get
 			{
-				GameObject gameObject = null;
+				GameObject handlerObject = null;
 				if (GUIHandler.instance == null)
 				{
-					gameObject = GameObject.Find("GUIHandler");
-					if (gameObject != null)
+					handlerObject = GameObject.Find("GUIHandler");
+					if (handlerObject != null)
 					{
-						GUIHandler.instance = gameObject.GetComponent<GUIHandler>();
+						GUIHandler.instance = handlerObject.GetComponent<GUIHandler>();
 					}
 				}
 				if (GUIHandler.instance == null)
 				{
-					if (gameObject == null)
+					if (handlerObject == null)
 					{
-						gameObject = (UnityEngine.Object.Instantiate(Resources.Load("GUI/GuiHandler")) as GameObject);
-						gameObject.name = "GUIHandler";
-						UnityEngine.Object.DontDestroyOnLoad(gameObject);
-						Game.PersistentObject.AddChild(gameObject);
+						handlerObject = (UnityEngine.Object.Instantiate(Resources.Load("GUI/GuiHandler")) as GameObject);
+						handlerObject.name = "GUIHandler";
+						UnityEngine.Object.DontDestroyOnLoad(handlerObject);
+						Game.PersistentObject.AddChild(handlerObject);
 					}
-					GUIHandler.instance = gameObject.GetComponent<GUIHandler>();
+					GUIHandler.instance = handlerObject.GetComponent<GUIHandler>();
 				}
 				return GUIHandler.instance;
 			}
@@ -262,11 +262,11 @@ namespace QuateVia.ui
 		/// </summary>
 		public static GUIHandler.StoredCanvas[] DisableCanvases(bool makeInvisible = false)
 		{
-			CanvasGroup[] array = UnityEngine.Object.FindObjectsOfType<CanvasGroup>();
-			GUIHandler.StoredCanvas[] array2 = new GUIHandler.StoredCanvas[array.Length];
-			for (int i = 0; i < array.Length; i++)
+			CanvasGroup[] canvasGroups = UnityEngine.Object.FindObjectsOfType<CanvasGroup>();
+			GUIHandler.StoredCanvas[] storedCanvases = new GUIHandler.StoredCanvas[canvasGroups.Length];
+			for (int i = 0; i < canvasGroups.Length; i++)
 			{
-				CanvasGroup canvasGroup = array[i];
+				CanvasGroup canvasGroup = canvasGroups[i];
 				GUIHandler.StoredCanvas storedCanvas = new GUIHandler.StoredCanvas
 				{
 					canvasGroup = canvasGroup,
@@ -274,7 +274,7 @@ namespace QuateVia.ui
 					wasInteractable = canvasGroup.interactable,
 					alpha = canvasGroup.alpha
 				};
-				array2[i] = storedCanvas;
+				storedCanvases[i] = storedCanvas;
 				if (makeInvisible)
 				{
 					canvasGroup.alpha = 0f;
@@ -282,7 +282,7 @@ namespace QuateVia.ui
 				canvasGroup.interactable = false;
 				canvasGroup.blocksRaycasts = false;
 			}
-			return array2;
+			return storedCanvases;
 		}
 
 		/// <summary>
