@@ -73,14 +73,14 @@ public static class TransformExtensions
         // The parent itself can match even when it is inactive.
         if (parent.name.Equals(name)) return parent;
 
-        for (int i = 0, c = parent.childCount; i < c; i++)
+        for (int i = 0, childCount = parent.childCount; i < childCount; i++)
         {
-            var c0 = parent.GetChild(i);
+            var child = parent.GetChild(i);
             // Only direct children are checked for activeInHierarchy; below them
             // FindTransformInChildren searches inactive descendants too.
-            if (c0.gameObject.activeInHierarchy) // not ideal, but it's not much of overhead
+            if (child.gameObject.activeInHierarchy) // not ideal, but it's not much of overhead
             {
-                Transform found = c0.FindTransformInChildren(name);
+                Transform found = child.FindTransformInChildren(name);
                 if (found != null) return found;
             }
         }
