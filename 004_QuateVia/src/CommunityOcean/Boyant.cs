@@ -23,14 +23,14 @@ namespace CommunityOcean
 		{
 			if (this.ocean.canCheckBuoyancyNow[0] == 1)
 			{
-				float num = 0f;
+				float choppyOffset = 0f;
 				if (this.hasChoppy)
 				{
-					num = this.ocean.GetChoppyAtLocation2(base.transform.position.x, base.transform.position.z);
+					choppyOffset = this.ocean.GetChoppyAtLocation2(base.transform.position.x, base.transform.position.z);
 				}
 				// When choppiness is on, the sample point is moved back along x by the choppy
 				// offset.
-				float waterHeightAtLocation = this.ocean.GetWaterHeightAtLocation2(base.transform.position.x - num, base.transform.position.z);
+				float waterHeightAtLocation = this.ocean.GetWaterHeightAtLocation2(base.transform.position.x - choppyOffset, base.transform.position.z);
 				waterHeightAtLocation += this.buoyancy;
 				base.transform.position = new Vector3(base.transform.position.x, waterHeightAtLocation, base.transform.position.z);
 				this.oldPos = base.transform.position;
