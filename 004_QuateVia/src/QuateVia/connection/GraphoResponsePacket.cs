@@ -145,9 +145,9 @@ namespace QuateVia.connection {
 		/// </summary>
 		public T GetNextParameter<T>() {
 			if(HasMoreParameters) {
-				System.Object obj = parameters[parameterReadIndex];
+				System.Object parameter = parameters[parameterReadIndex];
 				parameterReadIndex++;
-				return (T)obj;
+				return (T)parameter;
 			} else
 				return default(T);
 		}
