@@ -35,19 +35,19 @@ namespace QuateVia.ui
 
 		private void SetObjectsActive(bool value)
 		{
-			foreach (GameObject gameObject in this.objects)
+			foreach (GameObject blinkingObject in this.objects)
 			{
-				gameObject.SetActive(value);
+				blinkingObject.SetActive(value);
 			}
 		}
 
 		private void ToggleObjects()
 		{
-			foreach (GameObject gameObject in this.objects)
+			foreach (GameObject blinkingObject in this.objects)
 			{
 				// Each object flips on its own activeSelf, so an object switched by other code
 				// stays out of step with the rest.
-				gameObject.SetActive(!gameObject.activeSelf);
+				blinkingObject.SetActive(!blinkingObject.activeSelf);
 			}
 		}
 
