@@ -637,7 +637,7 @@ public sealed partial class SaveDataSerializer : ProtoBuf.Meta.TypeModel
 		return val;
 	}
 
-	// The pairs below are the ones knownTypes and the other pieces call for but no piece held.
+	// The Write and Read pairs below serve types that knownTypes and the overloads elsewhere call for.
 	// Their readers create the object before the loop, which gives the same result as creating it
 	// at the first field: a message without fields still reads as a new object.
 
