@@ -16,10 +16,10 @@ namespace graphogame.adaptation.dimensionvisualizer
 
 		private DimensionKnowledgeVisualizer visualizer;
 
-		public void Init(int num, float percentage, DimensionKnowledgeVisualizer visualizer)
+		public void Init(int dimensionNumber, float percentage, DimensionKnowledgeVisualizer visualizer)
 		{
 			this.visualizer = visualizer;
-			dimensionNum.text = num.ToString();
+			dimensionNum.text = dimensionNumber.ToString();
 			// The fraction is shown as a whole percentage, e.g. 0.456 becomes 46%.
 			dimensionPercentage.SetText("{0}%", Mathf.RoundToInt(percentage * 100));
 		}

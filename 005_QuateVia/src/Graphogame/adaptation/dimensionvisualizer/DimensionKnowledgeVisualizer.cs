@@ -39,8 +39,8 @@ namespace graphogame.adaptation.dimensionvisualizer
 		/// <summary>
 		/// Accepts 1 for letters, 2 for syllables and 3 for words; any other value changes nothing.
 		/// </summary>
-		public void SetActiveTab(int val) {
-			switch(val) {
+		public void SetActiveTab(int tab) {
+			switch(tab) {
 				case 1:
 					lettersTab.gameObject.SetActive(true);
 					syllablesTab.gameObject.SetActive(false);

@@ -12,11 +12,11 @@ namespace graphogame.adaptation.dimensionvisualizer
 		[SerializeField] private Transform dimensionsHolder = null;
 		[SerializeField] private DimensionKnowledgeVisualizer visualizer = null;
 
-		public DimensionInfo AddDimension(int num, float percentage)
+		public DimensionInfo AddDimension(int dimensionNumber, float percentage)
 		{
 			DimensionInfo dim = Instantiate(dimensionPrefab);
 			dim.transform.SetParent(dimensionsHolder, false);
-			dim.Init(num, percentage, visualizer);
+			dim.Init(dimensionNumber, percentage, visualizer);
 			return dim;
 		}
 	}
