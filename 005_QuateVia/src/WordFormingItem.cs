@@ -112,8 +112,7 @@ public class WordFormingItem : SpriteTrialObject
 			SendToFront();
 			// The cursor in the block's local space becomes the joint anchor, so the block is held
 			// at the grabbed spot rather than its pivot.
-			Vector2 vector = transform.InverseTransformPoint(mainCam.MouseToWorldPoint());
-			joint2D.anchor = vector;
+			joint2D.anchor = transform.InverseTransformPoint(mainCam.MouseToWorldPoint());
 		}
 	}
 
