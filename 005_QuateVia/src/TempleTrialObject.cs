@@ -167,7 +167,7 @@ public class TempleTrialObject : TrialObject
 		symbolBillboardRenderer.sprite = symbol;
 		// Scales so the sprite's longer side becomes symbolSizeUnits, e.g. bounds 2 by 1 with
 		// symbolSizeUnits 1 gives 0.5; a null sprite keeps scale 1.
-		float symbolScale = ((!(symbol != null)) ? 1f : (symbolSizeUnits / Mathf.Max(symbol.bounds.size.x, symbol.bounds.size.y)));
+		float symbolScale = symbol == null ? 1f : symbolSizeUnits / Mathf.Max(symbol.bounds.size.x, symbol.bounds.size.y);
 		symbolRenderer.transform.localScale = new Vector3(symbolScale, symbolScale, symbolScale);
 		symbolBillboard.localScale = new Vector3(symbolScale * billboardSize, symbolScale * billboardSize, symbolScale * billboardSize);
 		// Divides the cached radius by the scale and multiplies by billboardSize: for symbolScale 0.5 and
