@@ -1094,12 +1094,7 @@ namespace QuateVia.connection
 					{
 						if (Game.IsDebugBuild)
 						{
-							Debug.Log(string.Concat(new object[]
-							{
-								"Player ",
-								player.playerID,
-								" has newer local data than server data."
-							}));
+							Debug.Log("Player " + player.playerID + " has newer local data than server data.");
 						}
 					}
 					else

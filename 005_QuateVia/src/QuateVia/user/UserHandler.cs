@@ -174,13 +174,7 @@ namespace QuateVia.user
 							userGameDir
 						});
 					}
-					global::UnityEngine.Debug.Log(string.Concat(new object[]
-					{
-						"Deleted user ",
-						user.UserID,
-						" / ",
-						user.UserName
-					}));
+					global::UnityEngine.Debug.Log("Deleted user " + user.UserID + " / " + user.UserName);
 				}
 			}
 			catch (Exception)
