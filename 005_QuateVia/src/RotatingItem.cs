@@ -130,14 +130,14 @@ public class RotatingItem : MonoBehaviour
             // turned back to level over 0.5 s.
             plate.GetComponent<Rigidbody>().isKinematic = true;
 
+            StopRotating();
+
             if (plate.transform.localEulerAngles.sqrMagnitude > 0.0001f)
             {
                 GoKitLite.Tween t = GoKitLite.instance.localRotationTo(plate.transform, 0.5f, Vector3.zero);
                 t.setEaseFunction(GoKitLiteEasing.Linear.EaseNone);
                 facingTweenId = t.getId();
             }
-
-            StopRotating();
 
             Vector3 targetValue;
             switch (position)

@@ -2322,6 +2322,25 @@ namespace QuateVia.Tests
 			Assert.True(hit.transform.Find("Model").GetComponent<Collider>().enabled);
 		}
 
+		[Fact]
+		public void ShootingRange_APlateTiltedByAHit_IsLevelledAsItTurnsIntoView()
+		{
+			EngineLoop.Reset();
+			var plateObject = new GameObject("talo");
+			plateObject.SetActive(false);
+			RotatingItem rotating = plateObject.AddComponent<RotatingItem>();
+			rotating.plate = new GameObject("Plate", typeof(Rigidbody));
+			rotating.plate.transform.SetParent(plateObject.transform);
+			plateObject.SetActive(true);
+			rotating.plate.transform.localRotation = Quaternion.Euler(0f, 0f, 30f);
+
+			rotating.Rotate(RotatingItem.RotationPosition.VISIBLE);
+			for (int frame = 0; frame < 60; frame++)
+				EngineLoop.Step();
+			Assert.Equal(RotatingItem.RotationPosition.VISIBLE, rotating.CurrentRotation);
+			Assert.True(Quaternion.Angle(rotating.plate.transform.localRotation, Quaternion.identity) < 0.01f);
+		}
+
 		// Part 005, the rule of the story game (StoryGame: the words read in turn, each lit while its
 		// sound and pause last, taps and skip only after the whole pass) and of the phonology task
 		// (PhonologyTaskUI: in the odd-one-out task a picked word is only the choice, the done button
