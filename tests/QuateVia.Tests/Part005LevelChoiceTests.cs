@@ -618,6 +618,21 @@ namespace QuateVia.Tests
 			Assert.DoesNotContain(errors.messages, e => e.StartsWith("Coroutine couldn't be started"));
 		}
 
+		[Fact]
+		public void MapPawnContainer_AFadeOutAtOnceThatDestroys_DropsTheFadedPawnsOnly()
+		{
+			EngineLoop.Reset();
+			MapPawnContainer container = Container("decorators");
+			MapPawn stone = Pawn<MapSpritePawn>("Stone"), tree = Pawn<MapSpritePawn>("Tree");
+			container.Pawns = new List<MapPawn> { stone, tree };
+
+			container.StartCoroutine(container.FadeOutExcept(new List<MapPawn> { tree }, destroyAfter: true));
+			EngineLoop.Step();
+			Assert.Equal(new[] { tree }, container.Pawns);
+			Assert.True(stone == null);
+			Assert.Equal(1f, tree.Alpha);
+		}
+
 		private static string[] Sorted(MapLevelProgress.Pawn[] pawns)
 		{
 			return pawns.Select(p => p.id).OrderBy(id => id).ToArray();

@@ -151,21 +151,22 @@ namespace QuateVia.levelselector.map
             // Set alpha directly when duration is zero
             if (duration == 0)
             {
-                // This path returns before the destroy step, so destroyAfter has effect only with
-                // a positive duration.
+                // No tween is started, so the wait below ends at once and the destroy step still
+                // runs.
                 // ApplyAlpha, not the Alpha setter, so targets are set even when currentAlpha
                 // already holds this value.
                 ApplyAlpha(alpha);
-                yield break;
             }
-
-            // Ok, if we are here, we have some work to do
-            currentAlpha = GetAlpha(alphaTargets[0]);
-            // The tween starts from the first target's actual alpha, set into currentAlpha just
-            // above; a target at 0.2 fading to 1 over 2 seconds rises linearly by 0.4 per second.
-            alphaTween = GoKitLite.instance.propertyTween(new FloatTweenProperty(this, "Alpha", alpha, false), duration)
-                .setEaseFunction(Prime31.GoKitLite.GoKitLiteEasing.Linear.EaseNone)
-                .getId();
+            else
+            {
+                // Ok, if we are here, we have some work to do
+                currentAlpha = GetAlpha(alphaTargets[0]);
+                // The tween starts from the first target's actual alpha, set into currentAlpha just
+                // above; a target at 0.2 fading to 1 over 2 seconds rises linearly by 0.4 per second.
+                alphaTween = GoKitLite.instance.propertyTween(new FloatTweenProperty(this, "Alpha", alpha, false), duration)
+                    .setEaseFunction(Prime31.GoKitLite.GoKitLiteEasing.Linear.EaseNone)
+                    .getId();
+            }
 
             // Polled each frame; the loop also ends when another fade or Clear stops this tween.
             while (GoKitLite.instance.isTweenActive(alphaTween))
