@@ -291,6 +291,17 @@ namespace QuateVia.Tests
             FileInfo zip = NewFile("words.zip");
             ZipFileCreator.CreateZip(zip, text, "words.txt");
             Assert.Equal(text, ZipFileExtractor.ReadZipAsString(zip, "words.txt"));
+
+            // Two folders into one archive: both folders' files are in it, and progress ends at 1.
+            DirectoryInfo first = NewFile("a").Directory.CreateSubdirectory("a"), second = NewFile("b").Directory.CreateSubdirectory("b");
+            File.WriteAllText(Path.Combine(first.FullName, "koira.txt"), "koira");
+            File.WriteAllText(Path.Combine(second.CreateSubdirectory("sub").FullName, "kissa.txt"), "kissa");
+            FileInfo both = NewFile("both.zip");
+            float progress = 0;
+            new ZipFileCreator().CompressFiles(p => progress = p, new ArchiveInfo { destinationArchivePath = both.FullName, sourceFolderPaths = first.FullName + "|" + second.FullName });
+            Assert.Equal("koira", ZipFileExtractor.ReadZipAsString(both, "koira.txt"));
+            Assert.Equal("kissa", ZipFileExtractor.ReadZipAsString(both, "sub/kissa.txt"));
+            Assert.Equal(1f, progress);
         }
     }
 }

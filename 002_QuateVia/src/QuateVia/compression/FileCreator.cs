@@ -1,9 +1,9 @@
 /*
  * Builds zip archives in three ways. CompressFiles zips whole folders with SharpZipLib FastZip and
- * reports progress. The byte and text CreateZip overloads write one named entry plus optional
- * extra files. The filtered CreateZip walks a folder tree itself. CompressFiles shares its
- * counters, listener and Running flag with ProcessFileMethod, which FastZip calls once per file,
- * and only one CompressFiles run per instance may be active at a time.
+ * reports progress; the folders of one archive all go into it. The byte and text CreateZip overloads
+ * write one named entry plus optional extra files. The filtered CreateZip walks a folder tree itself.
+ * CompressFiles shares its counters, listener and Running flag with ProcessFileMethod, called once
+ * per file, and only one CompressFiles run per instance may be active at a time.
  */
 using System;
 using System.Collections.Generic;
@@ -104,6 +104,7 @@ namespace QuateVia.compression
 			for( int i = 0; i < archives.Length; ++i )
 			{
 				ArchiveInfo archiveSetting = archives[ i ];
+				bool archiveCreated = false;
 				
 				foreach( string folderPath in archiveSetting.sourceFolderPaths.Split( '|' ) )
 				{	
@@ -120,9 +121,29 @@ namespace QuateVia.compression
 					
 					try
 					{
-						// Recurses into subfolders with no name filter. Empty folders get no
-						// entries because CreateEmptyDirectories is false.
-						fz.CreateZip( archiveSetting.destinationArchivePath, folder.FullName, true, null );
+						if ( !archiveCreated )
+						{
+							// Recurses into subfolders with no name filter. Empty folders get no
+							// entries because CreateEmptyDirectories is false.
+							fz.CreateZip( archiveSetting.destinationArchivePath, folder.FullName, true, null );
+							archiveCreated = true;
+						}
+						else
+						{
+							// FastZip always writes a new archive, so each later folder's files are
+							// added to the one already written, named relative to their own folder
+							// as FastZip names them, and counted for progress the same way.
+							using ( ZipFile zip = new ZipFile( archiveSetting.destinationArchivePath ) )
+							{
+								zip.BeginUpdate();
+								foreach( string file in Directory.GetFiles( folder.FullName, "*", SearchOption.AllDirectories ) )
+								{
+									if ( progressListener != null ) ProcessFileMethod( this, new ScanEventArgs( file ) );
+									zip.Add( file, Path.GetRelativePath( folder.FullName, file ) );
+								}
+								zip.CommitUpdate();
+							}
+						}
 					}
 					catch( Exception e )
 					{
