@@ -35,10 +35,9 @@ public static class RectTransformExtensions
 		smoothUIFade.targetAlpha = targetAlpha;
 		smoothUIFade.fadeTime = fadeTime;
 		smoothUIFade.timeScaleIndependent = timeScaleIndependent;
-		// Existing completion listeners are replaced only when a callback is passed; with null,
-		// earlier listeners stay attached and fire again.
+		// Listeners of an earlier fade are removed, so only this fade's callback, if any, runs.
+		smoothUIFade.onCompleteListener.RemoveAllListeners();
 		if (onCompleteCall != null) {
-			smoothUIFade.onCompleteListener.RemoveAllListeners();
 			smoothUIFade.onCompleteListener.AddListener(onCompleteCall);
 		}
 		smoothUIFade.enabled = true;

@@ -524,6 +524,11 @@ namespace QuateVia.Tests
 			EngineLoop.Run(Mathf.CeilToInt(0.2f / EngineLoop.FrameTime));
 			Assert.True(finished);
 			Assert.Equal(1f, panel.sentenceLayout.GetComponent<CanvasGroup>().alpha);
+			// A later fade of the line with no callback does not call the earlier one again.
+			finished = false;
+			((RectTransform)panel.sentenceLayout.transform).UIFade(0.1f, 0f, 1f);
+			EngineLoop.Run(Mathf.CeilToInt(0.2f / EngineLoop.FrameTime));
+			Assert.False(finished);
 		}
 			[Fact]
 		public void BalloonGame_APickedMatchingBalloonTurnsGreen_AnotherGoesBackToABlankBalloon()
