@@ -22,8 +22,8 @@ public class FileBrowserInputPath : MonoBehaviour
 
     public void ApplyPath()
     {
-        // The comparison uses the field's text from before OpenPanel prefilled it. An unreadable
-        // path keeps the old listing.
+        // The comparison is with the path OpenPanel prefilled, so only an edited path navigates.
+        // An unreadable path keeps the old listing.
         if (string.IsNullOrEmpty(InputPath) == false && string.Equals(this.oldInputPath, InputPath) == false) {
             System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(InputPath);
             this.browser.ShowDirectory(di);
@@ -32,8 +32,8 @@ public class FileBrowserInputPath : MonoBehaviour
 
     public void OpenPanel()
     {
-        this.oldInputPath = InputPath;
         InputPath = browser.currentDirText.text;
+        this.oldInputPath = InputPath;
         gameObject.SetActive(true);
     }
 

@@ -242,6 +242,21 @@ namespace QuateVia.Tests
 			Click(browser.newFolderCanvas.transform.Find("Create").GetComponent<Button>());
 			Assert.True(Directory.Exists(Path.Combine(folder.FullName, "Aino")));
 
+			// The path panel shows a typed folder, and the same path typed again after going up shows it again.
+			FileBrowserInputPath pathPanel = new GameObject("PathPanel").AddComponent<FileBrowserInputPath>();
+			var hidden = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			typeof(FileBrowserInputPath).GetField("pathInputField", hidden).SetValue(pathPanel, pathPanel.gameObject.AddComponent<InputField>());
+			typeof(FileBrowserInputPath).GetField("browser", hidden).SetValue(pathPanel, browser);
+			string sub = Path.Combine(folder.FullName, "sub");
+			for (int i = 0; i < 2; i++) {
+				pathPanel.OpenPanel();
+				Assert.Equal(folder.FullName, pathPanel.InputPath);
+				pathPanel.InputPath = sub;
+				pathPanel.ApplyPath();
+				Assert.Equal(sub, browser.currentDirText.text);
+				browser.GoUp();
+			}
+
 			Click(browser.okButton);
 			Assert.Equal(folder.FullName, chosen.FullName);
 			folder.Delete(true);
