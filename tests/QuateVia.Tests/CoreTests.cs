@@ -5,17 +5,21 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using QuateVia.adaptation;
 using QuateVia.Analysis;
 using QuateVia.files;
 using QuateVia.game;
 using QuateVia.game.Logging;
+using QuateVia.GraphoTools.serialization;
 using QuateVia.ingame;
 using QuateVia.levels;
 using QuateVia.player;
 using QuateVia.Protobuf.Logging;
 using QuateVia.Protobuf.User;
 using QuateVia.user;
+using QuateVia.ZalnenorTools.serialization;
 using UnityEngine;
 using Xunit;
 
@@ -88,6 +92,30 @@ e u
             loaded.LoadLocalPlayerProgress();
             Assert.Equal(12, loaded.progress.CoinCount);
             Assert.Equal("Letters", loaded.progress.GetSetting(ProgressID.LevelSetName, ""));
+        }
+
+        [Fact]
+        public void SavedSettingValues_ReadBackEnumsAndTheGamesOwnTypes_AndRefuseAForeignTypeInTheirBytes()
+        {
+            object RoundTrip(DataType type, object value)
+            {
+                var stream = new MemoryStream();
+                ZalnenorSerializer.Write(new BinaryWriter(stream), type, value);
+                stream.Position = 0;
+                return ZalnenorSerializer.Read(new BinaryReader(stream), type);
+            }
+            Assert.Equal(TutorialKey.FirstPetAcquired, RoundTrip(DataType.ENUM, TutorialKey.FirstPetAcquired));
+            Assert.Equal("b", ((QuateVia.adventuremap.MapVar)RoundTrip(DataType.OTHER_OBJECT, new QuateVia.adventuremap.MapVar("a", "b"))).value);
+
+            // The same layout with a framework type in the formatter's bytes, as an altered file holds it.
+            var foreign = new MemoryStream();
+            new BinaryFormatter().Serialize(foreign, new SortedSet<string> { "a" });
+            var data = new MemoryStream();
+            var writer = new BinaryWriter(data);
+            writer.Write((int)foreign.Length);
+            writer.Write(foreign.ToArray());
+            data.Position = 0;
+            Assert.Throws<SerializationException>(() => ZalnenorSerializer.Read(new BinaryReader(data), DataType.OTHER_OBJECT));
         }
 
         [Fact]

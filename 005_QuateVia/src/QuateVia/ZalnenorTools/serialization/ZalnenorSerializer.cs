@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using QuateVia.adventuremap.serialization;
@@ -606,8 +607,42 @@ namespace QuateVia.ZalnenorTools.serialization
         {
             using (var stream = new MemoryStream(bytes, 0, bytes.Length))
             {
-                var formatter = new BinaryFormatter();
+                // The binder admits only the types this program writes here, so data altered
+                // outside it can't make the formatter build any other type.
+                var formatter = new BinaryFormatter { Binder = new OwnTypesBinder() };
                 return formatter.Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// Admits enums, the game's own types, and the primitives, text, arrays and List,
+        /// Dictionary and HashSet collections (with their pairs and equality comparers) they hold;
+        /// any other type stops the read with a SerializationException.
+        /// </summary>
+        private sealed class OwnTypesBinder : SerializationBinder
+        {
+            public override System.Type BindToType(string assemblyName, string typeName)
+            {
+                System.Type type = System.Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsAdmitted(type))
+                    throw new SerializationException("Type not allowed in saved data: " + typeName);
+                return type;
+            }
+
+            private static bool IsAdmitted(System.Type type)
+            {
+                if (type.IsArray)
+                    return IsAdmitted(type.GetElementType());
+                if (type.IsGenericType)
+                {
+                    System.Type definition = type.GetGenericTypeDefinition();
+                    bool known = definition.Assembly == typeof(ZalnenorSerializer).Assembly
+                        || definition == typeof(List<>) || definition == typeof(Dictionary<,>) || definition == typeof(HashSet<>) || definition == typeof(KeyValuePair<,>)
+                        || definition.Assembly == typeof(object).Assembly && definition.Namespace == "System.Collections.Generic" && definition.Name.EndsWith("EqualityComparer`1");
+                    return known && Array.TrueForAll(type.GetGenericArguments(), IsAdmitted);
+                }
+                return type.IsEnum || type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(TimeSpan)
+                    || type.Assembly == typeof(ZalnenorSerializer).Assembly;
             }
         }
 
