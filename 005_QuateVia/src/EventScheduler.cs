@@ -1,8 +1,9 @@
 /*
  * Runs callbacks after a delay measured on its own clock, which Update advances by Time.deltaTime
  * each frame, so delays follow Unity's time scale. Strong events keep their delegate until they
- * fire or are removed. Weak events hold it through a WeakReference and are dropped without a call
- * once it is no longer alive. Each frame, weak entries are processed before strong ones.
+ * fire or are removed. Weak events hold the delegate's target through a WeakReference and are
+ * dropped without a call once that target is collected. Each frame, weak entries are processed
+ * before strong ones.
  * ScheduleNextFrame uses a coroutine to defer by one frame. A single instance is found or created
  * lazily through Instance.
  */
@@ -16,12 +17,13 @@ public delegate void ScheduledEventMethod();
 public class EventScheduler : MonoBehaviour
 {
     /// <summary>
-    /// A pending call whose delegate is held only weakly; TimeToCall is on the scheduler's timer,
-    /// not Time.time.
+    /// A pending call whose target is held only weakly, beside the method to call on it (eventRef
+    /// is null for a static method); TimeToCall is on the scheduler's timer, not Time.time.
     /// </summary>
     public struct ScheduledWeakEvent
     {
         public System.WeakReference eventRef;
+        public System.Reflection.MethodInfo eventMethod;
         public float TimeToCall;
     }
 
@@ -76,7 +78,10 @@ public class EventScheduler : MonoBehaviour
     internal void ScheduleWeakEvent(ScheduledEventMethod eventMethod, float delay)
     {
         ScheduledWeakEvent scheduledWeakEvent = new ScheduledWeakEvent();
-        scheduledWeakEvent.eventRef = new WeakReference(eventMethod);
+        // The target, not the delegate, is held weakly: a delegate made just for this call has no
+        // other reference and would be collected while its target still lives.
+        scheduledWeakEvent.eventRef = eventMethod.Target == null ? null : new WeakReference(eventMethod.Target);
+        scheduledWeakEvent.eventMethod = eventMethod.Method;
         scheduledWeakEvent.TimeToCall = timer + delay;
         scheduledWeakEvents.AddLast(scheduledWeakEvent);
     }
@@ -143,16 +148,17 @@ public class EventScheduler : MonoBehaviour
 
             ScheduledWeakEvent ev = current.Value;
             WeakReference eventRef = current.Value.eventRef;
+            object target = eventRef == null ? null : eventRef.Target;
 
-            //Clean up events that have been destroyed the natural way (e.g. without calling RemoveScheduledEvent)
-            if (eventRef == null || !eventRef.IsAlive)
+            //Clean up events whose target has been collected the natural way (e.g. without calling RemoveScheduledEvent)
+            if (eventRef != null && target == null)
             {
                 scheduledWeakEvents.Remove(current);
             }
             // It's time to perform event
             else if (timer >= ev.TimeToCall)
             {
-                ((ScheduledEventMethod)eventRef.Target)();
+                ((ScheduledEventMethod)Delegate.CreateDelegate(typeof(ScheduledEventMethod), target, ev.eventMethod))();
                 // Each weak event fires at most once and is removed right after its call.
                 scheduledWeakEvents.Remove(current);
             }

@@ -818,6 +818,30 @@ namespace QuateVia.Tests
 				ServerTests.Disconnect();
 			}
 		}
+
+		sealed class CallCounter { public int calls; public void Hit() { calls++; } }
+
+		// Passes a method group, as a caller that keeps no delegate of its own does.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		static void ScheduleWeakHit(EventScheduler scheduler, CallCounter counter, float delay)
+		{
+			typeof(EventScheduler).GetMethod("ScheduleWeakEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+				.Invoke(scheduler, new object[] { new ScheduledEventMethod(counter.Hit), delay });
+		}
+
+		[Fact]
+		public void EventScheduler_FiresAWeakEventGivenAsAMethodGroup_WhileItsTargetLives()
+		{
+			EngineLoop.Reset();
+			var scheduler = new GameObject("EventScheduler").AddComponent<EventScheduler>();
+			var counter = new CallCounter();
+			ScheduleWeakHit(scheduler, counter, 0.05f);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			for (int i = 0; i < 10; i++)
+				EngineLoop.Step();
+			Assert.Equal(1, counter.calls);
+		}
 	}
 
 	// A menu prefab's script, named in the test's prefab files.
