@@ -28,9 +28,11 @@ public class BezierCurve : MonoBehaviour
         [SerializeField]
         private Vector3[] m_points = new Vector3[4];
 
-        [SerializeField]
+        // Links are stored as references, so a saved or copied chain keeps each segment once, with
+        // its links to the same neighbours, however long it is.
+        [SerializeReference]
         private CubicSegment m_previous;
-        [SerializeField]
+        [SerializeReference]
         private CubicSegment m_next;
 
         /// <summary>
@@ -344,7 +346,7 @@ public class BezierCurve : MonoBehaviour
         }
     }
 
-    [SerializeField]
+    [SerializeReference]
     private CubicSegment m_segmentRoot;
 
     public IList<Vector3> Points

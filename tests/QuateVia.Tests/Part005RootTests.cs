@@ -819,6 +819,22 @@ namespace QuateVia.Tests
 			}
 		}
 
+		[Fact]
+		public void BezierCurve_StartsWithNoPoints_AndACopyKeepsItsWholeLinkedChain()
+		{
+			EngineLoop.Reset();
+			var curve = new GameObject("path").AddComponent<BezierCurve>();
+			Assert.Empty(curve.Points);
+
+			var points = Enumerable.Range(0, 15).Select(i => new Vector3(i, i % 2, 0)).ToList();
+			curve.Points = points;
+			var copy = UnityEngine.Object.Instantiate(curve);
+			Assert.Equal(points, copy.Points);
+			var segment = (BezierCurve.CubicSegment)typeof(BezierCurve).GetField("m_segmentRoot", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(copy);
+			for (; segment.Next != null; segment = segment.Next)
+				Assert.Same(segment, segment.Next.Previous);
+		}
+
 		sealed class CallCounter { public int calls; public void Hit() { calls++; } }
 
 		// Passes a method group, as a caller that keeps no delegate of its own does.

@@ -1,5 +1,6 @@
 // Part of the Unity stand-in: what Object.Instantiate does. Clones a GameObject with its hierarchy and components, copying
-// serialized fields (public or [SerializeField]) as Unity does, with references inside the clone pointed at the copies.
+// serialized fields (public, [SerializeField] or [SerializeReference]) as Unity does, with references inside the clone pointed
+// at the copies.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -67,6 +68,8 @@ namespace UnityEngine
 
         static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
         {
+            // The component's [SerializeReference] objects, each copied once: the engine keeps one table of them per object.
+            var refs = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             for (Type type = src.GetType(); type != null && type != typeof(Object); type = type.BaseType)
             {
                 bool engine = type.Assembly == s_Engine;
@@ -75,23 +78,28 @@ namespace UnityEngine
                     if (engine ? s_Bookkeeping.Contains(f.Name) : !IsSerialized(f)) continue;
                     if (f.IsInitOnly && !engine) continue;
                     object value = f.GetValue(src);
-                    if (TryCopy(value, f.FieldType, map, engine, 0, out object copy)) f.SetValue(dst, copy);
+                    if (TryCopy(value, f.FieldType, map, engine, 0, refs, IsReference(f), out object copy)) f.SetValue(dst, copy);
                 }
             }
         }
 
         static bool IsSerialized(FieldInfo f)
-            => !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
+            => !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true) || IsReference(f)) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
+
+        static bool IsReference(FieldInfo f) => f.IsDefined(typeof(SerializeReference), true);
 
         // Copies a field's value for the clone; false where Unity would not serialize it (the clone keeps its own initial value).
-        static bool TryCopy(object value, Type declared, Dictionary<Object, Object> map, bool engine, int depth, out object copy)
+        // A [SerializeReference] object is copied once into refs and shared by every field holding it, so links and cycles
+        // survive; its own fields count their depth afresh, as the engine stores each such object apart.
+        static bool TryCopy(object value, Type declared, Dictionary<Object, Object> map, bool engine, int depth, Dictionary<object, object> refs, bool reference, out object copy)
         {
             copy = value;
             if (value == null) return true;
             if (value is Object o) { if (map.TryGetValue(o, out Object m)) copy = m; return true; }
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || value is string || value is decimal) return true;
-            if (depth > 10) return engine;
+            if (reference && refs.TryGetValue(value, out object shared)) { copy = shared; return true; }
+            if (depth > 10 && !reference) return engine;
             if (value is Delegate) return engine;
             if (type.FullName.StartsWith("UnityEngine.Events.UnityEvent", StringComparison.Ordinal) || IsUnityEvent(type))
             {
@@ -106,7 +114,7 @@ namespace UnityEngine
                 var a = Array.CreateInstance(et, arr.Length);
                 for (int i = 0; i < arr.Length; i++)
                 {
-                    if (!TryCopy(arr.GetValue(i), et, map, engine, depth + 1, out object e)) return engine;
+                    if (!TryCopy(arr.GetValue(i), et, map, engine, depth + 1, refs, reference, out object e)) return engine;
                     a.SetValue(e, i);
                 }
                 copy = a;
@@ -118,7 +126,7 @@ namespace UnityEngine
                 var l = (IList)Activator.CreateInstance(type);
                 foreach (object item in (IList)value)
                 {
-                    if (!TryCopy(item, et, map, engine, depth + 1, out object e)) return engine;
+                    if (!TryCopy(item, et, map, engine, depth + 1, refs, reference, out object e)) return engine;
                     l.Add(e);
                 }
                 copy = l;
@@ -127,12 +135,13 @@ namespace UnityEngine
             if (type.IsValueType && type.Assembly == s_Engine) return true;
             if (!type.IsDefined(typeof(SerializableAttribute), false)) return engine;
             object obj = type.IsValueType ? Activator.CreateInstance(type) : RuntimeHelpers.GetUninitializedObject(type);
+            if (reference) refs[value] = obj;
             for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool serialized = engine || IsSerialized(f);
                     object fv = f.GetValue(value);
-                    if (serialized && TryCopy(fv, f.FieldType, map, engine, depth + 1, out object c)) f.SetValue(obj, c);
+                    if (serialized && TryCopy(fv, f.FieldType, map, engine, reference ? 1 : depth + 1, refs, IsReference(f), out object c)) f.SetValue(obj, c);
                     else f.SetValue(obj, fv);
                 }
             copy = obj;
