@@ -160,6 +160,11 @@ e u
             referencing.Load(LevelsText + "#Letters:a_o_fixed\nreferenceLevel: Letters:a_o\nadaptationParams: fixedOrder=true\n", "test levels");
             Assert.True(referencing.GetLevel("Letters:a_o_fixed").settings.adaptationSettings.GetAdaptationParam(GroupedSetsAdaptation.AdaptationParams.fixedOrder, false));
 
+            // A block comment closed on its own opening line, or at the end of a text line, ends there.
+            var commented = new GameLevels();
+            commented.Load("/* one line */\n/* two\nlines */\n" + LevelsText, "test levels");
+            Assert.Equal(2, commented.GetStream("Letters").streamLevels.Count);
+
             var broken = new GameLevels();
             var e = Assert.Throws<IOException>(() => broken.Load("#Letters:x\ntemplate: ClassicGame\nno colon here\n", "broken levels"));
             Assert.Contains("Unrecognized line", e.Message);

@@ -202,8 +202,9 @@ namespace QuateVia.levels
 
                 if (commenting)
                 {
-                    //Stop commenting on last line of commented section
-                    if (line.StartsWith("*/"))
+                    //Stop commenting on the line holding the closing */, which may be the opening
+                    //line itself or end a text line; that line is skipped whole
+                    if (line.IndexOf("*/", line.StartsWith("/*") ? 2 : 0) >= 0)
                     {
                         commenting = false;
                     }
